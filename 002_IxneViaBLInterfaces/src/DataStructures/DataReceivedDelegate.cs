@@ -1,0 +1,7 @@
+namespace IxneVia.BL.Interfaces.DataStructures
+{
+    /// <summary>
+    /// Takes no arguments, so handlers must fetch the received data themselves.
+    /// </summary>
+    public delegate void DataReceivedDelegate();
+}

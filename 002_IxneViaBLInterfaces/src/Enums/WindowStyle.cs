@@ -1,0 +1,11 @@
+namespace IxneVia.BL.Interfaces.Enums
+{
+    /// <summary>
+    /// Values are explicit. Changing them changes what stored integers mean.
+    /// </summary>
+    public enum WindowStyle
+    {
+        InputPassThrough = 0,
+        BottomMost       = 1
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace IxneVia.BL.Interfaces.Games
+{
+	/// <summary>
+	/// Carries the matched game together with the process title and process name.
+	/// </summary>
+	public class GameInfoEventArgs : EventArgs
+	{
+		public GameInfo GameInfo { get; set; }
+
+		public string ProcessTitle { get; set; }
+
+		public string ProcessName { get; set; }
+	}
+}

@@ -1,0 +1,87 @@
+using System.Windows;
+
+namespace IxneVia.BL.Interfaces.ODKv2
+{
+	/// <summary>
+	/// CreateWindow event argument
+	/// </summary>
+    public class CreateWindowData
+    {
+		/// <summary>
+		/// URL of the HTML file to display in the new window. The path provided is relative to the manifest.json path of the app.
+		/// </summary>
+        public string url;
+		
+		/// <summary>
+		/// Appears on the window title bar. Max length: 1024
+		/// </summary>
+        public string title;
+
+		/// <summary>
+		/// The required window streaming mode
+		/// </summary>
+        public eStreamingMode? streamingMode;
+
+		/// <summary>
+		/// Sets if the window will be visible in taskbar (default: true)
+		/// </summary>
+        public bool showInTaskBar;
+
+		/// <summary>
+		/// Sets whether the window is transparent (no border/background) (default: false)
+		/// </summary>
+        public bool isTransparent;
+
+		/// <summary>
+		/// Sets if the window can be resized (default: true)
+		/// </summary>
+        public bool? isResizable;
+
+        /// <summary>
+        /// Sets if the minimize button will be visible on the window title bar (default: true)
+        /// </summary>
+        public bool showMinimize;
+
+		/// <summary>
+		/// Makes the window ignore mouse and keyboard events (default: false)
+		/// </summary>
+        public bool isClickThrough;
+
+		/// <summary>
+		/// Makes the window ignore keyboard events (default: false)
+		/// </summary>
+        public bool ignoreKeyboardEvents;
+
+		/// <summary>
+		/// Sets the window to show only while in game (default: false)
+		/// </summary>
+        public bool inGameOnly;
+
+		/// <summary>
+		/// Sets the window to grab the keyboard focus (default: false)
+		/// </summary>
+        public bool grabKeyboardFocus;
+
+		/// <summary>
+		/// Default settings that can be changed by the user
+		/// </summary>
+        public Rect defaultRect;
+
+		/// <summary>
+		/// Minimum size values for resizable windows (default widht and height = 1)
+		/// </summary>
+        public Size minSize;
+
+		/// <summary>
+		/// Maximum size values for resizable windows (0 = unlimited, setting this to a positive value will limit the window to one monitor only)
+		/// </summary>
+        public Size maxSize;
+
+        /// <summary>
+        /// Every member here is a public field, not a property. Plain bool fields read false until
+        /// assigned, and isResizable and streamingMode stay null when unset. defaultRect, minSize
+        /// and maxSize start as zero-size structs, and a maxSize of 0 by 0 means unlimited.
+        /// </summary>
+        public string windowId;
+    }
+}

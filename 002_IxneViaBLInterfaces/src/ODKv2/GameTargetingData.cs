@@ -1,0 +1,36 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using System;
+
+namespace IxneVia.BL.Interfaces.ODKv2
+{
+	[Serializable]
+	public class GameTargetingData
+	{
+		/// <summary>
+		/// Written as the lowercase member names "all", "none" and "dedicated", so renaming a
+		/// member changes the JSON text.
+		/// </summary>
+		public enum eGameTargetingType
+		{
+			all,
+			none,
+			dedicated
+		}
+
+		[JsonProperty("type")]
+		[JsonConverter(typeof(StringEnumConverter))]
+		public eGameTargetingType Type
+		{
+			get;
+			set;
+		}
+
+		[JsonProperty("game_ids")]
+		public int[] GameIDs
+		{
+			get;
+			set;
+		}
+	}
+}

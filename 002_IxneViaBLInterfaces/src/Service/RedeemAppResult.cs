@@ -1,0 +1,21 @@
+using System;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+namespace IxneVia.BL.Interfaces.Service
+{
+    [Serializable]
+    public class RedeemAppResult
+    {
+        /// <summary>
+        /// Status is serialized as the enum member name, not its number.
+        /// </summary>
+        [JsonConverter(typeof(StringEnumConverter))]
+        public eRedeemResultStatus Status;
+
+        public string AppID;
+        public string AppName;
+        public string AuthorizationKey;
+
+    }
+}

@@ -1,0 +1,413 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using IxneVia.BL.Interfaces.Enums.Validatables;
+using IxneVia.BL.Interfaces.ODKv2.AppSettings;
+using IxneVia.Kernel32;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Diagnostics.CodeAnalysis;
+using System.Linq;
+using System.Windows.Input;
+
+namespace IxneVia.BL.Interfaces.Settings
+{
+    /// <summary>
+    /// Settings-layer model of one shortcut; a binding is empty when modifiers are None and the key
+    /// is VK_UNASSIGNED, and validation collects messages into Errors instead of throwing.
+    /// </summary>
+    [Serializable]
+    public class Hotkey : Setting
+    {
+        [JsonProperty("name", DefaultValueHandling = DefaultValueHandling.Populate)]
+        public string Name { get; set; } // The hotkey name
+
+        [JsonProperty("title", DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public string Title { get; set; } // The hotkey title
+
+        [JsonProperty("virtualKeycode", DefaultValueHandling = DefaultValueHandling.Populate)]
+        public VirtualKeyCode? VirtualKeyCode { get; set; } // The hotkey binding key
+
+        [JsonProperty("modifierKeys", DefaultValueHandling = DefaultValueHandling.Populate)]
+        public ModifierKeys? ModifierKeys { get; set; } // The hotkey binding modifiers
+
+        [JsonProperty("extension-uid", DefaultValueHandling = DefaultValueHandling.Populate)]
+        public string ExtensionUID { get; set; } // The Ixnevia developer extension UID
+
+        [JsonProperty("isPassthrough", DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public bool? IsPassThrough { get; set; }
+
+        [JsonProperty("preventModifier", DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public bool? PreventModifier { get; set; }
+
+        [JsonProperty("shouldBlock", DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public bool? ShouldBlock { get; set; }
+
+        [JsonProperty("hold", DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public bool? IsHold { get; set; }
+
+        [JsonProperty("binding", DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public string PrettyName { get; private set; } // The displayed hotkey name
+
+        [JsonProperty("customModifierKeyCode", DefaultValueHandling = DefaultValueHandling.Populate)]
+        public VirtualKeyCode? CustomModifier { get; set; } // Custom modifier (only will contain LeftAlt and/or LeftShift and/or all mouse keys.)
+
+        [JsonProperty("action-type", DefaultValueHandling = DefaultValueHandling.Populate)]
+        public HotKeyActionType ActionType { get; set; }
+
+        [JsonProperty("game_ids")]
+        public int[] GameIDs { get; set; } // When IDs are passed, this game could override the bind ONLY for these games
+
+        /// <summary>
+        /// True for bindings with no extension UID, the "Ixnevia" UID, or one of the listed
+        /// extension UIDs; every other UID counts as external.
+        /// </summary>
+        [JsonIgnore]
+        public bool IsBuiltin
+        {
+            get
+            {
+                if (string.IsNullOrEmpty(ExtensionUID) || ExtensionUID == "Ixnevia")
+                {
+                    return true;
+                }
+
+                // Temporary workaround until we have an internal identifier
+                if (ExtensionUID == "jnabojaampcpfclojlbildognlnebnhfhibiielh" ||   // staging react
+                    ExtensionUID == "lnhebboianabbebhnpoodokcdcnmikacoeijpjfe" ||   // development angular
+                    ExtensionUID == "jgbnfkaeklillfmfafgkodhlcnfdgkmjmjngaaof"      // production
+
+                    )
+                {
+                    return true;
+                }
+
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Passes a null key to Setting, so a hotkey has no Key of its own; HotkeySettings holds
+        /// hotkeys under dictionary keys instead.
+        /// </summary>
+        public Hotkey() : base(null)
+        {
+        }
+
+        /// <summary>
+        /// Mouse entries are keyed by raw virtual-key code and keyboard entries by WPF Key value,
+        /// in one table, so a mouse code must never also be a Key value with a different name.
+        /// </summary>
+        private static readonly ReadOnlyDictionary<int, string> PrettyKeyNames = new ReadOnlyDictionary<int, string>(new Dictionary<int, string>
+        {
+            [(int)Key.None] = "Unassigned",
+            [(int)IxneVia.Kernel32.VirtualKeyCode.VK_MBUTTON] = "MButton",
+            [(int)IxneVia.Kernel32.VirtualKeyCode.VK_XBUTTON1] = "XButton1",
+            [(int)IxneVia.Kernel32.VirtualKeyCode.VK_XBUTTON2] = "XButton2",
+            [(int)Key.CapsLock] = "CapsLock",
+            [(int)Key.Escape] = "Esc",
+            [(int)Key.PrintScreen] = "PrintScreen",
+            [(int)Key.D0] = "0",
+            [(int)Key.D1] = "1",
+            [(int)Key.D2] = "2",
+            [(int)Key.D3] = "3",
+            [(int)Key.D4] = "4",
+            [(int)Key.D5] = "5",
+            [(int)Key.D6] = "6",
+            [(int)Key.D7] = "7",
+            [(int)Key.D8] = "8",
+            [(int)Key.D9] = "9",
+            [(int)Key.LWin] = "LeftWindows",
+            [(int)Key.RWin] = "RightWindows",
+            [(int)Key.NumPad0] = "Num 0",
+            [(int)Key.NumPad1] = "Num 1",
+            [(int)Key.NumPad2] = "Num 2",
+            [(int)Key.NumPad3] = "Num 3",
+            [(int)Key.NumPad4] = "Num 4",
+            [(int)Key.NumPad5] = "Num 5",
+            [(int)Key.NumPad6] = "Num 6",
+            [(int)Key.NumPad7] = "Num 7",
+            [(int)Key.NumPad8] = "Num 8",
+            [(int)Key.NumPad9] = "Num 9",
+            [(int)Key.Multiply] = "Num *",
+            [(int)Key.Add] = "Num +",
+            [(int)Key.Subtract] = "Num -",
+            [(int)Key.Decimal] = "Num .",
+            [(int)Key.Divide] = "Num /",
+            [(int)Key.Oem1] = ";",
+            [(int)Key.OemPlus] = "=",
+            [(int)Key.OemComma] = ",",
+            [(int)Key.OemMinus] = "-",
+            [(int)Key.OemPeriod] = ".",
+            [(int)Key.Oem2] = "/",
+            [(int)Key.Oem3] = "`",
+            [(int)Key.Oem4] = "[",
+            [(int)Key.Oem5] = "RightBackSlash",
+            [(int)Key.Oem6] = "]",
+            [(int)Key.Oem7] = "'",
+            [(int)Key.Oem102] = "LeftBackSlash",
+        });
+
+        public Hotkey Clone()
+        {
+            // Shallow copy: GameIDs is an array, so the clone shares it with the original.
+            return MemberwiseClone() as Hotkey;
+        }
+
+        /// <summary>
+        /// Builds the display text, for example Control|Shift with key A gives "Ctrl+Shift+A"; with
+        /// no key code the modifiers are dropped and the result is "Unassigned".
+        /// </summary>
+        public void SetPrettyName()
+        {
+            string result = string.Empty;
+            string modifiers = string.Empty;
+            string keyName = GetPrettyKeyName();
+
+            if (VirtualKeyCode.HasValue && ModifierKeys != System.Windows.Input.ModifierKeys.None)
+            {
+                // Flags print as "Control, Shift"; spaces become '+' and commas are removed,
+                // giving "Control+Shift".
+                modifiers = ModifierKeys.ToString().Replace(' ', '+').Replace(",", "");
+            }
+
+            result = modifiers + (string.IsNullOrEmpty(modifiers) ? "" : "+") + keyName;
+            // Runs after joining, so it also shortens "Control" wherever it appears inside a key
+            // name.
+            result = result.Replace("Control", "Ctrl");
+            PrettyName = result;
+        }
+
+        /// <summary>
+        /// Table name if there is one, otherwise the WPF Key enum name; mouse codes skip the WPF
+        /// conversion and are looked up directly.
+        /// </summary>
+        private string GetPrettyKeyName()
+        {
+            Key key = Key.None;
+
+            if (VirtualKeyCode.HasValue == false)
+            {
+                return PrettyKeyNames[(int)key];
+            }
+
+            if (IsMouseVirtualKey())
+            {
+                // Safe lookup only because IsMouseVirtualKey limits the code to the three mouse
+                // codes that are in the table.
+                return PrettyKeyNames[(int)VirtualKeyCode.Value];
+            }
+
+            key = KeyInterop.KeyFromVirtualKey((int)VirtualKeyCode.Value);
+            if (PrettyKeyNames.ContainsKey((int)key) == false)
+            {
+                return key.ToString();
+            }
+
+            return PrettyKeyNames[(int)key];
+        }
+
+        public void SetUnassigned()
+        {
+            ModifierKeys = System.Windows.Input.ModifierKeys.None;
+            VirtualKeyCode = IxneVia.Kernel32.VirtualKeyCode.VK_UNASSIGNED;
+        }
+
+        /// <summary>
+        /// True if either part is null, or if both hold the explicit empty pair that SetUnassigned
+        /// writes.
+        /// </summary>
+        public bool IsUnassigned => !(ModifierKeys.HasValue && VirtualKeyCode.HasValue) || (ModifierKeys == System.Windows.Input.ModifierKeys.None && VirtualKeyCode == IxneVia.Kernel32.VirtualKeyCode.VK_UNASSIGNED);
+
+        /// <summary>
+        /// Errors are appended and never cleared here, so calling this twice on one instance
+        /// repeats the messages.
+        /// </summary>
+        public override bool Validate()
+        {
+            if ((ModifierKeys.HasValue && !VirtualKeyCode.HasValue) ||
+                (VirtualKeyCode.HasValue && !ModifierKeys.HasValue))
+            {
+                Errors.Add("modifiers and virtualKeyCode must be provided together");
+            }
+
+            if (VirtualKeyCode.HasValue)
+            {
+                /// Win miss'ing in kernel32.VirtualKeyCode
+                if (Enum.IsDefined(typeof(IxneVia.Kernel32.VirtualKeyCode), VirtualKeyCode.Value) == false)
+                {
+                    Errors.Add("Invalid keycode received");
+                }
+            }
+
+            if (ModifierKeys.HasValue)
+            {
+                // Prevent using the win key
+                bool isValidModifier = (ModifierKeys.Value.HasFlag(System.Windows.Input.ModifierKeys.Control) ||
+                                        ModifierKeys.Value.HasFlag(System.Windows.Input.ModifierKeys.Shift) ||
+                                        ModifierKeys.Value.HasFlag(System.Windows.Input.ModifierKeys.Alt) ||
+                                        ModifierKeys.Value.HasFlag(System.Windows.Input.ModifierKeys.None));
+
+                if (ModifierKeys.Value.HasFlag(System.Windows.Input.ModifierKeys.Windows) || !isValidModifier)
+                {
+                    Errors.Add("Invalid modifier(s) received");
+                }
+            }
+
+            // Runs only when both parts are present; a half-filled binding has already been
+            // reported above.
+            CheckInvalidKeyCombinations();
+
+            return Errors.Count == 0;
+        }
+
+        private void CheckInvalidKeyCombinations()
+        {
+            // Both parts are dereferenced below, so a half-set binding must be stopped here.
+            if (!VirtualKeyCode.HasValue || !ModifierKeys.HasValue)
+            {
+                return;
+            }
+
+            if (IsMouseVirtualKey())
+            {
+                ValidateMouseHotkeyCombinations();
+            }
+            else
+            {
+                ValidateKeyboardHotkeyCombinations();
+            }
+        }
+
+        private void ValidateMouseHotkeyCombinations()
+        {
+            // Cannot do middle button if requested without modifiers
+            if (VirtualKeyCode.Value == IxneVia.Kernel32.VirtualKeyCode.VK_MBUTTON &&
+                ModifierKeys == System.Windows.Input.ModifierKeys.None)
+            {
+                Errors.Add("Mouse middle button must have modifiers");
+            }
+        }
+
+        /// <summary>
+        /// Throws if VirtualKeyCode is null; callers check HasValue first.
+        /// </summary>
+        private bool IsMouseVirtualKey()
+        {
+            var keyCode = VirtualKeyCode.Value;
+            return keyCode == IxneVia.Kernel32.VirtualKeyCode.VK_MBUTTON ||
+                   keyCode == IxneVia.Kernel32.VirtualKeyCode.VK_XBUTTON1 ||
+                   keyCode == IxneVia.Kernel32.VirtualKeyCode.VK_XBUTTON2;
+        }
+
+        private void ValidateKeyboardHotkeyCombinations()
+        {
+            var key = KeyInterop.KeyFromVirtualKey((int)VirtualKeyCode.Value);
+
+            if (IsKeyPureModifer(key))
+            {
+                Errors.Add("Modifier(s) without key not allowed");
+            }
+
+            if (key == Key.None && ModifierKeys != System.Windows.Input.ModifierKeys.None)
+            {
+                Errors.Add("Key can be none only if modifier is none");
+            }
+
+            if (ModifierKeys == System.Windows.Input.ModifierKeys.None && key == Key.Escape)
+            {
+                Errors.Add("Escape is not a valid key");
+            }
+
+            // Applies only to Shift with no other modifier; Ctrl+Shift+A passes this check.
+            if (ModifierKeys == System.Windows.Input.ModifierKeys.Shift && IsKeyTextRelated(key))
+            {
+                Errors.Add("Shift + alphanumeric hotkeys are not allowed");
+            }
+        }
+
+
+        private static bool IsKeyPureModifer(Key key) => new[] { Key.LeftAlt, Key.RightAlt, Key.LeftCtrl, Key.RightCtrl, Key.LeftShift, Key.RightShift, Key.LWin, Key.RWin, Key.Apps }.Contains(key);
+
+        private static bool IsKeyTextRelated(Key key)
+        {
+            // Oem7 is listed twice; this has no effect on Contains.
+            Key[] textKeys = { Key.Oem2, Key.Oem7, Key.Oem4, Key.OemPlus, Key.Oem6, Key.OemMinus, Key.Oem102, Key.DeadCharProcessed, Key.Decimal, Key.Oem1, Key.Oem3, Key.OemPeriod, Key.OemComma, Key.Oem5, Key.Oem7, Key.Divide, Key.Multiply, Key.Add, Key.Subtract };
+
+            if ((key >= Key.A && key <= Key.Z) || (key >= Key.D0 && key <= Key.D9) || (key >= Key.NumPad0 && key <= Key.NumPad9))
+            {
+                return true;
+            }
+
+            return textKeys.Contains(key);
+        }
+
+        /// <summary>
+        /// A binding with a null part never matches, even against another one with the same null.
+        /// </summary>
+        public bool BindingEqual(Hotkey other)
+        {
+            if (other == null ||
+                other.ModifierKeys == null ||
+                other.VirtualKeyCode == null)
+            {
+                return false;
+            }
+
+            return BindingEqual(other.ModifierKeys.Value, other.VirtualKeyCode.Value);
+        }
+
+        public bool BindingEqual(ModifierKeys modifiers, VirtualKeyCode keyCode)
+        {
+            // Cannot match empty (NONE / UNASSIGNED) hotkeys
+            if (modifiers == System.Windows.Input.ModifierKeys.None && keyCode == IxneVia.Kernel32.VirtualKeyCode.VK_UNASSIGNED)
+            {
+                return false;
+            }
+
+            if (this.ModifierKeys == System.Windows.Input.ModifierKeys.None && this.VirtualKeyCode == IxneVia.Kernel32.VirtualKeyCode.VK_UNASSIGNED)
+            {
+                return false;
+            }
+
+            return modifiers == this.ModifierKeys && keyCode == this.VirtualKeyCode;
+        }
+
+        public bool OriginEqual(Hotkey other)
+        {
+            if (other == null)
+            {
+                return false;
+            }
+
+            return this.OriginEqual(other.ExtensionUID, other.Name);
+        }
+
+        /// <summary>
+        /// A null or empty name never matches, even when both UIDs are equal.
+        /// </summary>
+        public bool OriginEqual(string uid, string name)
+        {
+            if (string.IsNullOrEmpty(name))
+            {
+                return false;
+            }
+
+            return uid == ExtensionUID && name == Name;
+        }
+
+        /// <summary>
+        /// Two unassigned hotkeys from the same origin are equal even though BindingEqual refuses
+        /// to match them.
+        /// </summary>
+        public bool Equals(Hotkey other)
+        {
+            if (other == null)
+            {
+                return false;
+            }
+
+            return this.OriginEqual(other) && (this.BindingEqual(other) || this.IsUnassigned && other.IsUnassigned);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace IxneVia.BL.Interfaces.Web
+{
+    /// <summary>
+    /// Carries only the new URL, as a public field.
+    /// </summary>
+    public class NewUrlEventArgs : EventArgs
+    {
+        public string Url;
+    }
+}

@@ -1,0 +1,16 @@
+using IxneVia.Client.CommonUtils.Features;
+
+namespace Ixnevia.Extensions
+{
+    /// <summary>
+    /// Content-check switches; only extension-validation is constructed with a second argument of
+    /// true, the others use the Feature default.
+    /// </summary>
+    public sealed class Features
+    {
+        public static readonly Feature kExtensionValidation = new Feature("extension-validation", true);
+        public static readonly Feature kGepExtensionValidation = new Feature("gep-validation");
+        public static readonly Feature kTrackExtensionValidation = new Feature("track-extension-validation");
+        public static readonly Feature kForceExtensionValidationReportOnly = new Feature("force-validation-report-only");
+    }
+}

@@ -1,0 +1,21 @@
+namespace Ixnevia.Extensions
+{
+    public interface IExtensionData : IInternalExtensionData
+    {
+        #region Properties
+        ExtensionType Type { get; set; }
+        string PathOnDisk { get; set; }
+        bool DisableAddToUninstaller { get; set; }
+        bool IsInstalled { get; }
+        bool IsEnabled { get; set; }
+        bool IsUnpacked { get; set; }
+        bool HasLauncherIcon { get; }
+        #endregion
+
+        #region Read-only properties
+        string DisplayName { get; }
+        string Name { get; }
+        #endregion
+
+    }
+}

@@ -1,0 +1,12 @@
+namespace Ixnevia.Extensions
+{
+    public interface IExtensionsService
+    {
+        #region Methods
+        bool LaunchApp(string uid, object parameters = null);
+        void CloseExtension(string uid);
+
+        IExtension GetExtension(string uid);
+        #endregion
+    }
+}

@@ -1,0 +1,9 @@
+using Newtonsoft.Json;
+
+namespace Ixnevia.Extensions
+{
+    public interface IInternalExtensionData
+    {
+        string UID { get; set; }
+    }
+}

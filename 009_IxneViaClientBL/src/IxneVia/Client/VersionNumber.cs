@@ -1,0 +1,43 @@
+using System;
+
+
+
+namespace Ixnevia.Client
+
+{
+
+	internal class VersionNumber
+
+	{
+
+		public const string VERSION_MAJ = "0";
+
+		public const string VERSION_MIN = "304";
+
+		public const string VERSION_REL = "0";
+
+		public const string VERSION_BLD = "11";
+
+		public const string VERSION_NUMBER = VERSION_MAJ + "." + VERSION_MIN + "." + VERSION_REL + "." + VERSION_BLD;
+
+		public const string VERSION_NUMBER_SHORT = VERSION_MAJ + "." + VERSION_MIN + "." + VERSION_REL;
+
+		public const string COMPANY_NAME = "Ixnevia LTD";
+
+		public const string COPYRIGHT = "Copyright Ixnevia © 2026";
+
+		public const string PRODUCT_NAME = "Ixnevia";
+
+		public const string ASSEMBLY_CONFIGURATION = "Release";
+
+
+
+		/// <summary>
+		/// Parsed when the type initializes, so every part of VERSION_NUMBER must stay a
+		/// non-negative integer or the constructor throws.
+		/// </summary>
+		public static readonly Version Version = new Version(VERSION_NUMBER);
+
+	}
+
+}

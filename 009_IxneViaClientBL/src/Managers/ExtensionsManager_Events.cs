@@ -1,0 +1,65 @@
+using System;
+using IxneVia.Client.BL.ODKAdapters;
+
+namespace IxneVia.Client.BL.Managers
+{
+    /// <summary>
+    /// UID is read from the old data, so the constructor throws on a null i_OldData while a null
+    /// i_NewData is accepted.
+    /// </summary>
+    public class ExtensionUpdatedEventArgs : EventArgs
+    {
+        public ExtensionUpdatedEventArgs(ExtensionData i_OldData, ExtensionData i_NewData)
+        {
+            OldExtensionData = i_OldData;
+            NewExtensionData = i_NewData;
+            UID = i_OldData.UID;
+        }
+
+        public string UID { get; private set; }
+
+        public ExtensionData OldExtensionData { get; private set; }
+
+        public ExtensionData NewExtensionData { get; private set; }
+    }
+
+    public class ExtensionLoadedEventArgs : EventArgs
+    {
+        /// <summary>
+        /// Silently is stored as given; how it is used is left to the event handlers.
+        /// </summary>
+        public ExtensionLoadedEventArgs(ExtensionData i_ExtensionData, bool i_Silently)
+        {
+            Silently = i_Silently;
+            ExtensionData = i_ExtensionData;
+        }
+
+        public bool Silently { get; private set; }
+
+        public ExtensionData ExtensionData { get; private set; }
+    }
+
+    public class ExtensionRemovedEventArgs : EventArgs
+    {
+        public ExtensionRemovedEventArgs(ExtensionData i_ExtensionData)
+        {
+            ExtensionData = i_ExtensionData;
+        }
+
+        public ExtensionData ExtensionData { get; private set; }
+    }
+
+    /// <summary>
+    /// Same payload shape as ExtensionRemovedEventArgs; the separate type lets handlers tell
+    /// installs from removals by argument type.
+    /// </summary>
+    public class ExtensionInstalledEventArgs : EventArgs
+    {
+        public ExtensionInstalledEventArgs(ExtensionData i_ExtensionData)
+        {
+            ExtensionData = i_ExtensionData;
+        }
+
+        public ExtensionData ExtensionData { get; private set; }
+    }
+}

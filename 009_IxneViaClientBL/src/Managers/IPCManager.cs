@@ -1,0 +1,9 @@
+namespace IxneVia.Client.BL.Managers
+{
+    public class IPCManager
+    {
+        public IPCManager()
+        {
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace TelviZa
+{
+    /// <summary>
+    /// Activity states of a user; the values are implicit from 0.
+    /// </summary>
+    public enum eUserActivityState
+    {
+        Zombie,
+        Interested,
+        WeeklyActive,
+        MonthlyActive,
+        ZombiePastActive,
+    }
+}

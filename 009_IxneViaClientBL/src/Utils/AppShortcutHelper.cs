@@ -1,0 +1,100 @@
+using IWshRuntimeLibrary;
+using System.IO;
+using System.Windows.Media.Imaging;
+using System.Drawing.Imaging;
+using System.Drawing;
+using System;
+using System.Reflection;
+using IxneviaUpdater;
+
+namespace IxneVia.Client.BL.Utils
+{
+    public static class AppShortcutHelper
+    {
+        /// <summary>
+        /// Create shortcut
+        /// </summary>
+        public static void CreateShortcut(string i_ShortcutPath, string i_TargetFileLocation, string i_Arguments, string i_IconPath)
+        {
+            //create a the WshShell object
+            WshShell shell = new WshShellClass();
+
+            //Get the IwshShortcut object
+            IWshShortcut shortcut = (IWshShortcut)shell.CreateShortcut(i_ShortcutPath);
+
+            // Sets the icon from the .ico path that CreateIconForApp returns.
+            shortcut.IconLocation = i_IconPath;
+
+            //the file our shortcut should point to
+            shortcut.TargetPath = i_TargetFileLocation;
+            shortcut.Arguments = i_Arguments;
+
+            // save shortcut
+            shortcut.Save();
+        }
+
+        /// <summary>
+        /// Puts "&lt;title&gt;.lnk" on the desktop pointing at IxneviaLauncher.exe with "-launchapp
+        /// &lt;id&gt;", then records its path so it can be deleted later.
+        /// </summary>
+        public static void CreateShortcutForApp(string i_AppId, string i_AppTitle, string i_IconPath)
+        {
+            string shortcutsDirectoryPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+            string appShortcutName = String.Format("{0}.lnk", i_AppTitle);
+
+            string shortcutPath = Path.Combine(shortcutsDirectoryPath,appShortcutName);
+            // The launcher has to sit in the same folder as the entry assembly.
+            string binData = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+            string targetExePath = Path.Combine(binData, "IxneviaLauncher.exe");
+            string arguments = string.Format("-launchapp {0}", i_AppId);
+
+            CreateShortcut(shortcutPath, targetExePath, arguments, i_IconPath);
+
+            // Records the path only after the shortcut has been saved, so a failed save leaves no
+            // registry entry.
+            ApplicationShortcutAddRemoveHelper.AddOrUpdateApplicationShortcutLocation(i_AppId, shortcutPath);
+        }
+
+        public static void DeleteShortcutForApp(string i_AppId)
+        {
+            ApplicationShortcutAddRemoveHelper.DeleteApplicationShortCut(i_AppId);
+        }
+
+        public static String CreateIconForApp(BitmapSource i_Icon, String i_AppId)
+        {
+            Bitmap bitmap = BitmapFromSource(i_Icon);
+
+            Random randomIntGenerator = new Random();
+
+            // This can fail to create the icon file.
+            String fileName = String.Format("{0}_{1}.ico", i_AppId, randomIntGenerator.Next(10000));
+            String iconPath = Path.Combine(IxneviaInfo.IxneviaAppIconsFolder, fileName);
+
+            IcoFormat icon = IconUtil.CreateIcon(bitmap);
+            using (FileStream stream = new FileStream(iconPath, FileMode.Create))
+            {
+                icon.Save(stream);
+            }
+
+            return iconPath;
+        }
+
+        /// <summary>
+        /// Converts WPF to GDI+ by going through PNG in memory.
+        /// </summary>
+        private static Bitmap BitmapFromSource(BitmapSource bitmapsource)
+        {
+            Bitmap bitmap;
+            using (MemoryStream outStream = new MemoryStream())
+            {
+                BitmapEncoder enc = new PngBitmapEncoder();
+                enc.Frames.Add(BitmapFrame.Create(bitmapsource));
+                enc.Save(outStream);
+                 // The stream is disposed after this, and GDI+ needs its stream for the Bitmap's
+                 // lifetime, so later use of the bitmap may fail.
+                 bitmap = new Bitmap(outStream);
+            }
+            return bitmap;
+        }
+    }
+}

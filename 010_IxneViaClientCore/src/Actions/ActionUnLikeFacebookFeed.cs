@@ -1,0 +1,40 @@
+using System;
+using System.Windows;
+using System.Windows.Interactivity;
+using IxneVia.Client.BL;
+using IxneVia.Client.BL.FacebookAdapters;
+using IxneVia.Client.CommonUtils.SharedFramework.Extentions;
+
+namespace IxneVia.Client.Core.Actions
+{
+    public class ActionUnLikeFacebookFeed : TriggerAction<UIElement>
+    {
+        #region Actions DependencyProperties
+
+        public static readonly DependencyProperty FacebookFeedProperty =
+            DependencyProperty.Register("FacebookFeed", typeof (FacebookFeed), typeof (ActionUnLikeFacebookFeed));
+
+        #endregion
+
+        public FacebookFeed FacebookFeed
+        {
+            get { return (FacebookFeed)GetValue(FacebookFeedProperty); }
+            set { SetValue(FacebookFeedProperty, value); }
+        }
+
+        protected override void Invoke(object parameter)
+        {
+            try
+            {
+                // The unlike is sent asynchronously, so this catch only sees errors thrown before
+                // the call returns, not failures of the request itself.
+                FacebookFeed.UpdateLikeAsync(false);
+            }
+            catch(Exception exc)
+            {
+                WindowErrorMsg.ShowUnexpectedError(null, exc, "Unable to send facebook unlike to post id " + FacebookFeed.Key);
+            }
+
+        }
+    }
+}

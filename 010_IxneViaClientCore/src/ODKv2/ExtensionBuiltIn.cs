@@ -1,0 +1,51 @@
+using System.Windows;
+using IxneVia.BL.Interfaces.ODKv2;
+using IxneVia.BL.Interfaces.Webkit;
+using IxneVia.Client.BL;
+using IxneVia.Client.BL.Framework.Communication;
+using IxneVia.Client.BL.ODKAdapters;
+using IxneVia.Client.BL.ODKv2.BuiltInApps;
+using IxneVia.Client.BL.ODKv2.Framework;
+using IxneVia.Client.BL.Overlay;
+using IxneVia.Client.BL.Overlay.Events;
+using IxneVia.Client.BL.Overlay.Framework;
+using IxneVia.Client.BL.OverlayAdapters;
+using IxneVia.Client.BL.Skins.Framework;
+using IxneVia.Client.CommonUtils.Framework;
+using IxneVia.Client.CommonUtils.Logging;
+using IxneVia.Client.CommonUtils.Serialization;
+using IxneVia.Client.CommonUtils.Utils;
+using IxneVia.Client.DeveloperObjects;
+using IxneVia.Client.Core.ODKv2;
+using IxneVia.Client.Core.ODKv2.Framework;
+using IxneVia.Client.Core.Ownership;
+using IxneVia.Client.Core.Windows;
+using Ixnevia.Cef.Cross;
+using Ixnevia.Extensions;
+using Ixnevia.Extensions.Validation;
+using TelviZa.Providers;
+
+namespace IxneVia.Client.Core.ODKv2
+{
+	/// <inheritdoc/>
+	internal class ExtensionBuiltIn : Extension
+	{
+		/// <inheritdoc/>
+		public ExtensionBuiltIn(IExtensionsService service, ExtensionData i_ExtensionData) : base(service, i_ExtensionData) { }
+
+		/// <inheritdoc/>
+		protected override void DoLaunch(object i_Parameter, bool silent = true)
+		{
+			(ExtensionData.Data as IBuiltInAppData)?.Launch(i_Parameter);
+			// The built-in app's own launch runs first, then the base launch; when the data is not
+			// an IBuiltInAppData, only the base launch runs.
+			base.DoLaunch(i_Parameter);
+		}
+
+		/// <inheritdoc/>
+		public override void Close()
+		{
+			(ExtensionData.Data as BuiltInAppBase)?.Close();
+		}
+	}
+}

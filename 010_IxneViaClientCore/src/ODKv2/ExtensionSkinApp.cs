@@ -1,0 +1,56 @@
+using IxneVia.Client.BL;
+using IxneVia.Client.BL.Framework;
+using IxneVia.Client.BL.Framework.Communication;
+using IxneVia.Client.BL.ODKAdapters;
+using IxneVia.Client.BL.ODKv2.BuiltInApps;
+using IxneVia.Client.BL.ODKv2.Framework;
+using IxneVia.Client.BL.Overlay;
+using IxneVia.Client.BL.Overlay.Events;
+using IxneVia.Client.BL.Overlay.Framework;
+using IxneVia.Client.BL.Serialization;
+using IxneVia.Client.BL.Skins.Framework;
+using IxneVia.Client.CommonUtils.Framework;
+using IxneVia.Client.CommonUtils.Logging;
+using IxneVia.Client.CommonUtils.Serialization;
+using IxneVia.Client.CommonUtils.Utils;
+using IxneVia.Client.DeveloperObjects;
+using IxneVia.Client.Core.ODKv2;
+using IxneVia.Client.Core.ODKv2.Framework;
+using IxneVia.Client.Core.ODKv2.Games;
+using IxneVia.Client.Core.Ownership;
+using IxneVia.Client.Core.Skins.Framework;
+using IxneVia.Client.Core.Windows;
+using Ixnevia.Extensions;
+
+namespace IxneVia.Client.Core.ODKv2
+{
+	/// <inheritdoc/>
+	internal class ExtensionSkinApp : Extension
+	{
+		/// <inheritdoc/>
+		public ExtensionSkinApp(IExtensionsService service, ExtensionData i_ExtensionData) : base(service, i_ExtensionData)
+		{
+		}
+
+		/// <summary>
+		/// This handler only unsubscribes itself, so it runs at most once for each subscription.
+		/// </summary>
+		private void SkinsManagerOnCurrentSkinChanged(bool i_WasDirectlySetByUser)
+		{
+			LoginSession.Instance.IxneviaSkinsManager.CurrentSkinChanged -= SkinsManagerOnCurrentSkinChanged;
+		}
+
+		/// <inheritdoc/>
+		public override bool IsRunning => false;
+
+		/// <inheritdoc/>
+		protected override bool IsVisible => false;
+
+		/// <inheritdoc/>
+		public override void Close()
+		{
+			// Close only detaches the skin-change handler; it does not call the base Close.
+			LoginSession.Instance.IxneviaSkinsManager.CurrentSkinChanged -= SkinsManagerOnCurrentSkinChanged;
+		}
+	}
+}

@@ -1,0 +1,29 @@
+namespace IxneVia.Client.Core.ODKv2.Extensions.ExtensionSharedData
+{
+    /// <summary>
+    /// Builds namespaced keys for data shared between two extensions.
+    /// </summary>
+    internal static class Keys
+    {
+        public const string kSharedDataNamespace = "sharedData";
+        public sealed class Key
+        {
+            private readonly string _keyNameSpace;
+            /// <summary>
+            /// Example: origin "a" and target "b" give "sharedData.a.b"; swapping them gives a
+            /// different key.
+            /// </summary>
+            internal Key(string originUID, string tragetUID)
+            {
+                _keyNameSpace = $"{kSharedDataNamespace}.{originUID}.{tragetUID}";
+            }
+
+            /// <summary>
+            /// Lets a Key be passed wherever a string key is expected.
+            /// </summary>
+            public static implicit operator string(Key key) => key.ToString();
+            public override string ToString() => _keyNameSpace;
+        }
+    }
+
+}

@@ -1,0 +1,34 @@
+using Microsoft.Win32.SafeHandles;
+using Ixnevia.ODK.Common;
+using Ixnevia.ODK.Common.ODKv2API;
+using Ixnevia.ODK.Common.ODKErrors.ODKv2;
+using IxneVia.BL.Interfaces.DataStructures;
+using IxneVia.BL.Interfaces.Enums;
+using IxneVia.BL.Interfaces.Managers;
+using IxneVia.Client.BL.OverlayAdapters;
+using IxneVia.Client.BL.ODKv2.Streaming;
+using IxneVia.Client.CommonUtils.Logging;
+using IxneVia.Client.Core.ODKv2.Implementations;
+using IxneVia.Client.Core.Processes;
+
+namespace IxneVia.Client.Core.ODKv2
+{
+    /// <summary>
+    /// Receives streaming lifecycle, error and video-split events for an extension.
+    /// </summary>
+    interface IExtensionStreamingObserver
+    {
+        void OnStreamingWarning(StreamingErrorEventArgs args);
+        void OnStreamingError(StreamingErrorEventArgs args);
+        void OnStreamingStarted(StreamingEventArgs args);
+        /// <summary>
+        /// info carries extra stop data beside the event arguments.
+        /// </summary>
+        void OnStreamingStopped(StreamingStopedEventArgs args, object info);
+        void OnStreamingSourceImageChanged(StreamingSourceImageChangedEventArgs args);
+        /// <summary>
+        /// Raised when a stream's video is split into a new file; info carries extra data.
+        /// </summary>
+        void OnVideoSpilt(StreamingVideoSplitEventArgs args, object info);
+    }
+}

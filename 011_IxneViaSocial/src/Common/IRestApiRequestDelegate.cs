@@ -1,0 +1,8 @@
+namespace Ixnevia.Social.Common
+{
+    public interface IRestApiRequestDelegate
+    {
+        string GetToken();
+        void Disconnect();
+    }
+}

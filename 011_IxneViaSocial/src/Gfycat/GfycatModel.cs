@@ -1,0 +1,11 @@
+using Ixnevia.Social.Common.Login;
+
+namespace Ixnevia.Social.Gfycat
+{
+    /// <summary>
+    /// Carries only the connection state inherited from SocialModel.
+    /// </summary>
+    public class GfycatModel : SocialModel
+    {
+    }
+}
