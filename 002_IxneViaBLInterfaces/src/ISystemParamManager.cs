@@ -1,5 +1,6 @@
 using System;
 using IxneVia.Client.API;
+using IxneVia.Client.BL;
 
 namespace IxneVia.BL.Interfaces
 {

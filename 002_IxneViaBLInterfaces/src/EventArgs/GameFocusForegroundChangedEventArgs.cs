@@ -1,5 +1,4 @@
 using System;
-using IxneVia.BL.Interfaces.GameFocus;
 
 namespace IxneVia.BL.Interfaces.EventArgs
 {

@@ -5,7 +5,7 @@ namespace IxneVia.BL.Interfaces.Games
 	/// <summary>
 	/// Carries the matched game together with the process title and process name.
 	/// </summary>
-	public class GameInfoEventArgs : EventArgs
+	public class GameInfoEventArgs : System.EventArgs
 	{
 		public GameInfo GameInfo { get; set; }
 

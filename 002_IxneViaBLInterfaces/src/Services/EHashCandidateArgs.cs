@@ -5,7 +5,7 @@ namespace IxneVia.BL.Interfaces.Services
 	/// <summary>
 	/// Event data pairing a candidate string with the origin it was reported from.
 	/// </summary>
-	public class EHashCandidateArgs : EventArgs
+	public class EHashCandidateArgs : System.EventArgs
 	{
 		public string Candidate { get; set; }
 

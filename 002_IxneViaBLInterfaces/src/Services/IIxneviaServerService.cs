@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using IxneVia.BL.Interfaces.Games;
-using ixnevia.api;
 using IxneVia.Client.API;
 using IxneVia.Client.CommonUtils.IxneviaAPI;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;

@@ -6,7 +6,7 @@ namespace IxneVia.BL.Interfaces.Services
 	/// <summary>
 	/// Reports which package changed, the kind of operation, and its source.
 	/// </summary>
-	public class InstalledPackageChangedEventArgs : EventArgs
+	public class InstalledPackageChangedEventArgs : System.EventArgs
 	{
 		public string PackageId { get; set; }
 

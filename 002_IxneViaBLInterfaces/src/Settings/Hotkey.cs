@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using IxneVia.BL.Interfaces.Enums.Validatables;
 using IxneVia.BL.Interfaces.ODKv2.AppSettings;
 using IxneVia.Kernel32;
 using System;

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using IxneVia.BL.Interfaces.Enums.Validatables;
 using System.Collections.Generic;
 
 namespace IxneVia.BL.Interfaces.Settings

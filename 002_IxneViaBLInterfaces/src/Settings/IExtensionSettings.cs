@@ -1,10 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using Extensibility.API;
-using ixnevia.hotkeys;
-using IxneVia.BL.Interfaces.Annotations;
-using ixnevia.SettingsModel;
 using IxneVia.BL.Interfaces.Settings.Extensions;
 
 namespace IxneVia.BL.Interfaces.Settings

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using IxneVia.BL.Interfaces.Enums.Validatables;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;

@@ -2,7 +2,7 @@ using System;
 
 namespace IxneVia.BL.Interfaces.Web
 {
-    public class CertificateErrorEventArgs : EventArgs
+    public class CertificateErrorEventArgs : System.EventArgs
     {
         public CertificateErrorEventArgs(string i_Url, int i_CertificateErrorCode, Action<bool> i_DecisionAction)
         {

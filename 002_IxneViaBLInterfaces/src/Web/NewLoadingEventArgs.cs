@@ -2,7 +2,7 @@ using System;
 
 namespace IxneVia.BL.Interfaces.Web
 {
-    public class NewLoadingEventArgs : EventArgs
+    public class NewLoadingEventArgs : System.EventArgs
     {
         /// <summary>
         /// Public fields that the code raising the event fills in after construction.

@@ -5,7 +5,7 @@ namespace IxneVia.BL.Interfaces.Web
     /// <summary>
     /// Carries only the new URL, as a public field.
     /// </summary>
-    public class NewUrlEventArgs : EventArgs
+    public class NewUrlEventArgs : System.EventArgs
     {
         public string Url;
     }

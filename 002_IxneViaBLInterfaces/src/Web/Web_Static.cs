@@ -1,9 +1,4 @@
-using Extensibility.API;
-using Extensibility.CoreBL;
-using Extensibility.JSONRPC;
 using Newtonsoft.Json.Linq;
-using ixnevia.hotkeys;
-using ixnevia.json;
 using IxneVia.BL.Interfaces.Settings.Extensions;
 
 namespace IxneVia.BL.Interfaces.Web

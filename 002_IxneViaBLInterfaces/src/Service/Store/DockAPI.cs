@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using IxneVia.BL.Interfaces.Enums;
-using Logger = IxneVia.BL.Interfaces.DotNet.Logger;
-using IxneVia.BL.Interfaces.JSAPI;
 
 namespace IxneVia.BL.Interfaces.Service.Store
 {

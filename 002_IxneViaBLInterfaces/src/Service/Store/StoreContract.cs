@@ -2,6 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using IxneVia.Client.CommonUtils.Utils;
+using IxneVia.BL.Interfaces.ODKv2;
 using IxneVia.BL.Interfaces.ODKv2.AppSettings;
 using IxneVia.BL.Interfaces.Enums.Converters;
 
