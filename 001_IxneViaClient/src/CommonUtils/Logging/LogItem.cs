@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Text;
 using System.Threading;
 using Microsoft.Win32;
-using IxneVia.Client.CommonUtils.OW;
 
 namespace IxneVia.Client.CommonUtils.Logging
 {

@@ -1,6 +1,5 @@
 using log4net;
 using log4net.Core;
-using ResourceFiles;
 
 namespace IxneVia.Client.CommonUtils.Logging
 {
