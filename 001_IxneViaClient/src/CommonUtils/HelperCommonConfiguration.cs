@@ -13,8 +13,7 @@ namespace IxneVia.Client.CommonUtils
         public const string k_BrowserProcess = "IxneviaBrowser.exe";
         private const string k_ProductFolder = "Ixnevia";
 
-        public static string IxneviaAppDataFolder =>
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), k_ProductFolder);
+        public static string IxneviaAppDataFolder => IxneviaUpdater.IxneviaInfo.IxneviaLocalApplicationData;
 
         public static string IxneviaRoamingAppDataFolder =>
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), k_ProductFolder);
