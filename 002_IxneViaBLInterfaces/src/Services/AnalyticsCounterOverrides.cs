@@ -1,4 +1,3 @@
-using IxneVia.Client.CommonUtils.Analytics;
 
 namespace IxneVia.BL.Interfaces.Services
 {

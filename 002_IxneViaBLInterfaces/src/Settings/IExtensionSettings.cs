@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using IxneVia.BL.Interfaces.Settings.Extensions;
+using IxneVia.Client.BL.ODKAdapters;
 
 namespace IxneVia.BL.Interfaces.Settings
 {
