@@ -3,10 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using IxneVia.Client.CommonUtils.Utils;
+using Ixnevia.Login.Logic;
 
 namespace Ixnevia.Login.Model
 {
-    public class IxneviaToken
+    public class IxneviaToken : IRenewalToken
     {
         const string kScopeSocialLogin = @"social-login";
         const string kScopeLoggedIn = @"logged_in";
@@ -19,6 +20,7 @@ namespace Ixnevia.Login.Model
         const string kDev = @"dev";
         const string kUnverified = @"unverified";
         const string kSuspended = @"suspended";
+        const string kSub = @"sub";
 
         public enum eScope
         {
@@ -29,6 +31,7 @@ namespace Ixnevia.Login.Model
         public string EncodedToken { get; private set; }
 
         public string Id { get; private set; }
+        public string UUID { get; private set; }
         public DateTime IssuedAt { get; private set; }
         public DateTime Expiry { get; private set; }
         public eScope Scope { get; private set; }
@@ -42,6 +45,9 @@ namespace Ixnevia.Login.Model
         public bool Expired => DateTime.UtcNow > Expiry;
 
         public object RelayData { get; set; }
+
+        string IRenewalToken.Token => EncodedToken;
+        uint IRenewalToken.SecondsToExpiry => (uint)Math.Max(0, (int)(Expiry - DateTime.UtcNow).TotalSeconds);
 
         private IxneviaToken(string encodedToken)
         {
@@ -81,6 +87,11 @@ namespace Ixnevia.Login.Model
             if (body.ContainsKey(kScope))
             {
                 ParseScope(retVal, body[kScope]);
+            }
+
+            if (body.ContainsKey(kSub))
+            {
+                retVal.UUID = body[kSub].ToString();
             }
 
             // Uses |= so a "dev" entry already found in the scope list stays set even when the
