@@ -9,7 +9,7 @@ namespace IxneVia.Client.CommonUtils
     {
         private static readonly ILogger s_Logger = LogHelper.GetLogger(false);
 
-        public static string GetProcessUserInfo(Process i_ProcessHandle)
+        public static string GetProcessUserInfo(this Process i_ProcessHandle)
         {
             string OwnerInfo = string.Empty;
             try

@@ -35,7 +35,7 @@ namespace IxneVia.Client.CommonUtils.Logging
         public void LogInfoEx(string i_Message, Exception ex) { }
         public void LogVerboseEx(string i_Message, Exception ex) { }
         public void Flush() { }
-        public void HandleCatch(Exception i_Exception, string i_Message = "") { }
+        public void HandleCatch(Exception i_Exception, string i_Message = "", bool i_SendToServer = false) { }
         public void SendOldExceptionsFilesAsync() { }
         public void LogItemAsync(string i_ExceptionID, string i_Message, string i_SubSystem, int i_ScreenWidth, int i_ScreenHeight, string i_VersionId, string i_Extra, LoggerSeverity i_LoggerSeverity) { }
         public void LogItemAsync(string i_ExceptionID, string i_Message, string i_SubSystem, int i_ScreenWidth, int i_ScreenHeight, string i_VersionId, bool i_IsInGame, string i_LastGame, string i_Extra, string i_TypeId, LoggerSeverity i_LoggerSeverity) { }

@@ -38,7 +38,7 @@ namespace IxneVia.Client.CommonUtils.Logging
         void LogVerboseEx(string i_Message, Exception ex);
 
         void Flush();
-        void HandleCatch(Exception i_Exception, string i_Message = "");
+        void HandleCatch(Exception i_Exception, string i_Message = "", bool i_SendToServer = false);
         void SendOldExceptionsFilesAsync();
         void LogItemAsync(string i_ExceptionID, string i_Message, string i_SubSystem, int i_ScreenWidth, int i_ScreenHeight, string i_VersionId, string i_Extra, LoggerSeverity i_LoggerSeverity);
         void LogItemAsync(string i_ExceptionID, string i_Message, string i_SubSystem, int i_ScreenWidth, int i_ScreenHeight, string i_VersionId, bool i_IsInGame, string i_LastGame, string i_Extra, string i_TypeId, LoggerSeverity i_LoggerSeverity);

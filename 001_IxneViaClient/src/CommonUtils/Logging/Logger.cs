@@ -439,10 +439,14 @@ namespace IxneVia.Client.CommonUtils.Logging
             get { return m_Logger.Severity >= LoggerSeverity.Verbose; }
         }
 
-        public void HandleCatch(Exception i_Exception, string i_Message = "")
+        public void HandleCatch(Exception i_Exception, string i_Message = "", bool i_SendToServer = false)
         {
-            // Logged locally at Error only. Nothing is sent through LogServer.
+            // Logged locally at Error; sent through LogServer only when asked.
             Log(LoggerSeverity.Error, i_Message + Environment.NewLine + ToLongString(i_Exception), false);
+            if (i_SendToServer)
+            {
+                LogServer(LoggerSeverity.Error, i_Message, ToLongString(i_Exception), "");
+            }
         }
 
         public void SendOldExceptionsFilesAsync()

@@ -10,6 +10,12 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
     /// </summary>
     public class WorkerQueue
     {
+        /// <summary>
+        /// One queued piece of work. Nested, so it does not clash with System.Threading.Tasks.Task
+        /// in files that import both namespaces.
+        /// </summary>
+        public delegate void Task(object i_State);
+
         #region Members
 
         private LinkedList<TaskItem> m_Queue = new LinkedList<TaskItem>();
@@ -191,6 +197,6 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
     public class TaskItem
     {
         public object State { get; set; }
-        public Task Task { get; set; }
+        public WorkerQueue.Task Task { get; set; }
     }
 }
