@@ -29,7 +29,7 @@ namespace IxneVia.Client.CommonUtils.Web.RestApi
         private readonly IRestApiRequestDelegate _delegate = null;
         private readonly RestApiRequestConfig _config;
 
-        public RestApiRequest(IRestApiRequestDelegate i_Delegate, RestApiRequestConfig config)
+        public RestApiRequest(IRestApiRequestDelegate i_Delegate, RestApiRequestConfig config = null)
         {
             _delegate = i_Delegate;
             _config = config;
