@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using IxneVia.Client.CommonUtils.Logging;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace IxneVia.Client.CommonUtils.Utils
+{
+    /// <summary>
+    /// JSON through Newtonsoft.Json with the client's common settings.
+    /// </summary>
+    public static class JsonUtils
+    {
+        private static readonly ILogger s_Logger = LogHelper.GetLogger(false);
+
+        /// <summary>
+        /// Bad JSON throws, unless i_ThrowOnError is false: then it gives default(T) (logged when
+        /// i_LogError).
+        /// </summary>
+        public static T Deserialize<T>(string i_Json, bool i_ThrowOnError = true, bool i_LogError = true)
+        {
+            try
+            {
+                return JsonConvert.DeserializeObject<T>(i_Json);
+            }
+            catch (Exception ex)
+            {
+                if (i_LogError)
+                {
+                    s_Logger.LogWarningEx("Failed to deserialize " + typeof(T).Name, ex);
+                }
+                if (i_ThrowOnError)
+                {
+                    throw;
+                }
+                return default(T);
+            }
+        }
+
+        public static string Serialize(object i_Object)
+        {
+            return JsonConvert.SerializeObject(i_Object);
+        }
+
+        /// <summary>
+        /// Null when the object cannot be serialized.
+        /// </summary>
+        public static string TrySerializing(object i_Object)
+        {
+            try
+            {
+                return Serialize(i_Object);
+            }
+            catch (Exception ex)
+            {
+                s_Logger.LogWarningEx("Failed to serialize " + i_Object?.GetType().Name, ex);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// default(T) for null, empty or bad JSON.
+        /// </summary>
+        public static T TryDeserializing<T>(string i_Json)
+        {
+            if (string.IsNullOrEmpty(i_Json))
+            {
+                return default(T);
+            }
+            return Deserialize<T>(i_Json, false, true);
+        }
+
+        /// <summary>
+        /// The object's JSON properties by name.
+        /// </summary>
+        public static Dictionary<string, object> ObjectToDictionary(object i_Object)
+        {
+            return JObject.FromObject(i_Object).ToObject<Dictionary<string, object>>();
+        }
+
+        /// <summary>
+        /// True when both serialize to the same JSON tree (property order aside).
+        /// </summary>
+        public static bool DeepEquals(object i_First, object i_Second)
+        {
+            JToken first = i_First == null ? JValue.CreateNull() : i_First as JToken ?? JToken.FromObject(i_First);
+            JToken second = i_Second == null ? JValue.CreateNull() : i_Second as JToken ?? JToken.FromObject(i_Second);
+            return JToken.DeepEquals(first, second);
+        }
+    }
+}
