@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+
+namespace ODKv2API
+{
+    /// <summary>
+    /// A page-script callback that native code calls back, by the id the page gave it. KeepAlive
+    /// keeps the callback on the page side for further results.
+    /// </summary>
+    public abstract class JSFunctionDescriptorBase
+    {
+        protected JSFunctionDescriptorBase(int id)
+        {
+            ID = id;
+        }
+
+        public int ID { get; }
+
+        public bool KeepAlive { get; set; }
+
+        public virtual void Cancel()
+        {
+        }
+    }
+
+    /// <summary>A callback that takes any arguments.</summary>
+    public abstract class JSFunctionDescriptor : JSFunctionDescriptorBase
+    {
+        protected JSFunctionDescriptor(int id) : base(id)
+        {
+        }
+
+        public abstract void Invoke(params object[] i_Args);
+
+        /// <summary>
+        /// An error result that both the older ("status"/"reason") and the newer
+        /// ("success"/"error") page-side readers understand.
+        /// </summary>
+        public static Dictionary<string, object> CreateBackwardsCompatibleErrorResponse(string error)
+        {
+            return new Dictionary<string, object>
+            {
+                ["success"] = false,
+                ["error"] = error,
+                ["status"] = Constants.kStatusError,
+                ["reason"] = error,
+            };
+        }
+    }
+
+    /// <summary>A callback that takes one typed result.</summary>
+    public abstract class JSFunctionDescriptor<T> : JSFunctionDescriptorBase where T : JSFunctionBaseResult
+    {
+        protected JSFunctionDescriptor(int id) : base(id)
+        {
+        }
+
+        public abstract void Invoke(T result);
+    }
+
+    public static class Constants
+    {
+        public const string kStatusSuccess = "success";
+        public const string kStatusError = "error";
+    }
+}
