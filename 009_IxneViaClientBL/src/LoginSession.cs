@@ -1,0 +1,248 @@
+using System;
+using System.Windows;
+
+namespace IxneVia.Client.BL
+{
+    /// <summary>
+    /// The business-logic session: the flags read from the command line, and the one instance
+    /// that creates and holds every BL manager and service, signals the stages of start-up and
+    /// runs the shutdown. The chat and overlay services are created in LoginSession.Chat.cs, the
+    /// social and framework services in LoginSession.Social.cs.
+    /// </summary>
+    public partial class LoginSession
+    {
+        #region Command line
+
+        /// <summary>
+        /// The app to launch from "-launchapp" and where the launch came from ("-from-desktop",
+        /// "-from-startmenu").
+        /// </summary>
+        public class CMLaunchAppData
+        {
+            public string appId;
+            public string origin;
+        }
+
+        public static bool CommandLineArgumentOverlayDisabled { get; set; }
+        public static bool CommandLineArgumentSkipMandatoryUpdate { get; set; }
+        public static bool CommandLineArgumentStartSilent { get; set; }
+        public static bool CommandLineArgumentBetaMan { get; set; }
+        public static bool CommandLineArgumentBetaMan2 { get; set; }
+        public static bool CommandLineArgumentBetaMan2DisableAutoUpdate { get; set; }
+        public static bool CommandLineArgumentForceUpdate { get; set; }
+        public static bool CommandLineArgumentDisableBlackList { get; set; }
+        public static bool CommandLineArgumentLaunchedFromInstaller { get; set; }
+        public static bool CommandLineArgumentTestServerLogging { get; set; }
+        public static bool CommandLineArgumentFirstRun { get; set; }
+        public static bool CommandLineArgumentLocalizable { get; set; }
+        public static bool CommandLineArgumentStartWhileGameIsRunning { get; set; }
+        public static bool CommandLineArgumentTSOverlay { get; set; }
+        public static bool CommandLineArgumentTestingPlatformEnabled { get; set; }
+        public static bool CommandLineArgumentForceStartupError { get; set; }
+        public static int CommandLineArgumentRestartAttemptCount { get; set; }
+        public static string CommandLineArgumentSyncGameListPassword { get; set; }
+        public static string CommandLineArgumentOverlayProcess { get; set; }
+        public static string CommandLineArgumentInstallAddIn { get; set; }
+        public static string CommandLineArgumentUninstallAddIn { get; set; }
+        public static string CommandLineArgumentServerTesting { get; set; }
+        public static string CommandLineArgumentLaunchGameId { get; set; }
+        public static string CommandLineArgumentLaunchAppIdStorePage { get; set; }
+        public static string CommandLineArgumentEnvironmentName { get; set; }
+        public static string CommandLineArgumentCampaignToken { get; set; }
+        public static string CommandLineArgumentAppChannel { get; set; }
+        public static CMLaunchAppData CommandLineArgumentLaunchAppData { get; set; }
+
+        /// <summary>Set when a command-line app launch was held back, so it can run later.</summary>
+        public static bool CommandLineDidSkipLaunchApp { get; set; }
+
+        /// <summary>Opens the settings app on its "post_update" tab after an update.</summary>
+        public static bool LaunchSettingsAppPostUpdate { get; set; }
+
+        /// <summary>The client's version; "-simulateversion" replaces it.</summary>
+        public static string CurrentVersion { get; set; } = Ixnevia.Client.VersionNumber.VERSION_NUMBER;
+
+        /// <summary>The current version without its last (build) part.</summary>
+        public static string ShorterCurrentVersion
+        {
+            get
+            {
+                int lastDot = CurrentVersion.LastIndexOf('.');
+                return lastDot < 0 ? CurrentVersion : CurrentVersion.Substring(0, lastDot);
+            }
+        }
+
+        #endregion
+
+        #region Screen
+
+        public static double ScreenWidth => SystemParameters.VirtualScreenWidth;
+
+        public static double ScreenHeight => SystemParameters.VirtualScreenHeight;
+
+        #endregion
+
+        #region Instance
+
+        private static readonly Lazy<LoginSession> s_Instance = new Lazy<LoginSession>(() => new LoginSession());
+
+        public static LoginSession Instance => s_Instance.Value;
+
+        private readonly object m_StateLock = new object();
+        private bool m_Initialized;
+
+        private LoginSession()
+        {
+        }
+
+        #endregion
+
+        #region Start-up
+
+        /// <summary>Raised once every manager and service has been created.</summary>
+        public event EventHandler LoginSessionInitialized;
+
+        /// <summary>Raised once the installed apps are known to the extension data manager.</summary>
+        public event EventHandler OnExtensionDataManagerReady;
+
+        /// <summary>Raised once the overlay service is up.</summary>
+        public event EventHandler OnOverlayReady;
+
+        /// <summary>Raised when the BL start-up has finished.</summary>
+        public event EventHandler DoneBLInitialize;
+
+        /// <summary>Raised instead of DoneBLInitialize when the BL start-up failed.</summary>
+        public event EventHandler FailedBLInitialize;
+
+        /// <summary>The error that failed the start-up, if it failed.</summary>
+        public Exception InitializeError { get; private set; }
+
+        /// <summary>
+        /// Creates the managers and services and signals each stage of start-up. Runs once; a
+        /// second call does nothing. Returns false when the start-up failed.
+        /// </summary>
+        public bool Initialize()
+        {
+            lock (m_StateLock)
+            {
+                if (m_Initialized)
+                {
+                    return InitializeError == null;
+                }
+                m_Initialized = true;
+            }
+
+            try
+            {
+                CreateManagers();
+                LoginSessionInitialized?.Invoke(this, EventArgs.Empty);
+
+                StartManagers();
+            }
+            catch (Exception ex)
+            {
+                InitializeError = ex;
+                FailedBLInitialize?.Invoke(this, EventArgs.Empty);
+                return false;
+            }
+
+            DoneBLInitialize?.Invoke(this, EventArgs.Empty);
+            return true;
+        }
+
+        /// <summary>
+        /// Creates the managers of Managers/, then the chat and overlay services and the social
+        /// and framework services.
+        /// </summary>
+        private void CreateManagers()
+        {
+            CreateChatAndOverlayServices();
+            CreateSocialAndFrameworkServices();
+        }
+
+        /// <summary>Sets going the managers that work in the background, once all exist.</summary>
+        private void StartManagers()
+        {
+            OnExtensionDataManagerReady?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>Creates the chat, voice and overlay services (LoginSession.Chat.cs).</summary>
+        partial void CreateChatAndOverlayServices();
+
+        /// <summary>Creates the social-network and framework services (LoginSession.Social.cs).</summary>
+        partial void CreateSocialAndFrameworkServices();
+
+        /// <summary>Called by the overlay service once it is up.</summary>
+        internal void NotifyOverlayReady()
+        {
+            OnOverlayReady?.Invoke(this, EventArgs.Empty);
+        }
+
+        #endregion
+
+        #region System parameters
+
+        /// <summary>
+        /// Server-tuned values. The client has no source for them, so each caller's default
+        /// applies.
+        /// </summary>
+        public bool? GetSystemParam(eSystemParamTypeBool systemParam)
+        {
+            return null;
+        }
+
+        public bool GetSystemParam(eSystemParamTypeBool i_SystemParam, bool i_DefaultValue = false)
+        {
+            return GetSystemParam(i_SystemParam) ?? i_DefaultValue;
+        }
+
+        public int GetSystemParam(eSystemParamTypeInt i_SystemParam, int i_DefaultValue)
+        {
+            return i_DefaultValue;
+        }
+
+        public string GetSystemParam(eSystemParamTypeString i_SystemParam, string i_DefaultValue)
+        {
+            return i_DefaultValue;
+        }
+
+        #endregion
+
+        #region Shutdown
+
+        /// <summary>Raised first when the shutdown starts; handlers finish their work here.</summary>
+        public event EventHandler<IxneviaShutdownEventArgs> IxneviaShuttingDown;
+
+        /// <summary>Raised last, once the managers have been shut down.</summary>
+        public event EventHandler IxneviaShutsDown;
+
+        public bool IsShuttingDown { get; private set; }
+
+        public bool IsIxneviaShuttingDown => IsShuttingDown;
+
+        /// <summary>
+        /// Shuts the client's business logic down: tells the listeners, stops the managers, then
+        /// raises IxneviaShutsDown, on which the host closes. Only the first call runs.
+        /// </summary>
+        public void InvokeIxneviaShutdown(bool alsoCloseStore = false, ShutdownReason shutdownReason = ShutdownReason.UserStore, bool shutdownSilent = false)
+        {
+            lock (m_StateLock)
+            {
+                if (IsShuttingDown)
+                {
+                    return;
+                }
+                IsShuttingDown = true;
+            }
+
+            IxneviaShuttingDown?.Invoke(this, new IxneviaShutdownEventArgs(alsoCloseStore, shutdownReason));
+            ShutdownManagers();
+            IxneviaShutsDown?.Invoke(this, EventArgs.Empty);
+        }
+
+        private void ShutdownManagers()
+        {
+        }
+
+        #endregion
+    }
+}
