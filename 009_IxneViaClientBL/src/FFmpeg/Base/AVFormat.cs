@@ -22,7 +22,7 @@ namespace FFmpeg.Base
 
         public static unsafe bool FindStreamInfo(AVFormatContext context)
         {
-            return FFmpegInvoke.avformat_find_stream_info(context.NativeObj, null) < 0;
+            return FFmpegInvoke.avformat_find_stream_info(context.NativeObj, null) >= 0;
         }
     }
 }

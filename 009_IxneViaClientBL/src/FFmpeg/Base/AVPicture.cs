@@ -31,13 +31,13 @@ namespace FFmpeg.Base
         /// </summary>
         public static unsafe bool Fill(AVFrame frame, SByteBuffer buffer, AVPixelFormat format, int width, int height)
         {
-            return FFmpegInvoke.avpicture_fill((AutoGen.AVPicture*)frame.NativeObj, buffer.NativeObj, format, width, height) == 0;
+            return FFmpegInvoke.avpicture_fill((AutoGen.AVPicture*)frame.NativeObj, buffer.NativeObj, format, width, height) >= 0;
         }
 
         public static unsafe bool Fill(AVPicture picture, SByteBuffer buffer, AVPixelFormat format, int width, int height)
         {
-            // Succeeds only on a return of exactly 0.
-            return FFmpegInvoke.avpicture_fill(picture.NativeObj, buffer.NativeObj, format, width, height) == 0;
+            // The native call returns the picture size, or a negative error code.
+            return FFmpegInvoke.avpicture_fill(picture.NativeObj, buffer.NativeObj, format, width, height) >= 0;
         }
     }
 }
