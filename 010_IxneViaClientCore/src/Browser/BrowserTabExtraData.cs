@@ -1,13 +1,8 @@
 using IxneVia.Client.BL.CommonData;
 using IxneVia.Client.CommonUtils.Logging;
-using IxneVia.Client.Core.ContentGovernance;
-using IxneVia.Client.Core.IntentPlugins.Core;
-using IxneVia.Client.Core.IntentPlugins.PopupAutomationPlugins;
-using IxneVia.Client.Core.Loggers;
 using IxneVia.Client.Core.ODKv2;
 using IxneVia.Client.Core.RemoteConfiguration;
 using IxneVia.Client.Core.ViewModels.Browser;
-using IxneVia.Client.Core.ViewModels.Wrap;
 
 namespace IxneVia.Client.Core.Browser
 {

@@ -2,7 +2,6 @@ using Newtonsoft.Json.Converters;
 using Ixnevia.Extensions;
 using IxneVia.Client.BL.OverlayAdapters;
 using IxneVia.Client.CommonUtils;
-using IxneVia.Client.Core.Main;
 using IxneVia.Client.Core.ODKv2;
 using IxneVia.Client.Core.Utils;
 using System;

@@ -22,7 +22,6 @@ using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.IxneviaAPI.DTOs;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 using IxneVia.Client.CommonUtils.SharedFramework;
-using IxneVia.Client.Core.Configuration;
 using IxneVia.Client.Core.Controls;
 using IxneVia.Client.Core.Data;
 using IxneVia.Client.Core.Facades;

@@ -31,7 +31,6 @@ using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.IxneviaAPI.DTOs;
 using IxneVia.Client.CommonUtils.IxneviaAPI.DTOs.Marketplace;
 using IxneVia.Client.CommonUtils.SharedFramework;
-using IxneVia.Client.Core.Skins;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -17,8 +17,6 @@ using IxneVia.Client.CommonUtils.Serialization;
 using IxneVia.Client.CommonUtils.Utils;
 using IxneVia.Client.DeveloperObjects;
 using IxneVia.Client.Core.ODKv2;
-using IxneVia.Client.Core.ODKv2.Framework;
-using IxneVia.Client.Core.Ownership;
 using IxneVia.Client.Core.Windows;
 using Ixnevia.Cef.Cross;
 using Ixnevia.Extensions;

@@ -5,7 +5,6 @@ using Ixnevia.Extensions;
 using IxneVia.Client.Core.Capture.Replays;
 using IxneVia.Client.Core.Managers;
 using IxneVia.Client.CommonUtils.Logging;
-using IxneVia.Client.Core.Managers.App;
 
 namespace IxneVia.Client.Core.ODKv2
 {

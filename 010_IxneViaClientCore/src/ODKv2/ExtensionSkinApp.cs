@@ -15,10 +15,7 @@ using IxneVia.Client.CommonUtils.Serialization;
 using IxneVia.Client.CommonUtils.Utils;
 using IxneVia.Client.DeveloperObjects;
 using IxneVia.Client.Core.ODKv2;
-using IxneVia.Client.Core.ODKv2.Framework;
 using IxneVia.Client.Core.ODKv2.Games;
-using IxneVia.Client.Core.Ownership;
-using IxneVia.Client.Core.Skins.Framework;
 using IxneVia.Client.Core.Windows;
 using Ixnevia.Extensions;
 

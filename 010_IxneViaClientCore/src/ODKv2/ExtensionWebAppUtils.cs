@@ -8,7 +8,6 @@ using IxneVia.BL.Interfaces.OWCommandLine;
 using IxneVia.Client.CommonUtils.SharedFramework.CommonCalculation;
 using System.IO;
 using IxneVia.Client.Disk;
-using IxneVia.Client.Core.Stats.KPIServices;
 using IxneVia.Client.Core.Utils;
 
 namespace IxneVia.Client.Core.ODKv2

@@ -1,6 +1,5 @@
 using Ixnevia.ODK.Common;
 using Ixnevia.ODK.Common.ODKv2API;
-using IxneVia.Client.Core.ODKv2.Implementations;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.BL.Interfaces.Enums;

@@ -8,8 +8,6 @@ using IxneVia.BL.Interfaces.Managers;
 using IxneVia.Client.BL.OverlayAdapters;
 using IxneVia.Client.BL.ODKv2.Streaming;
 using IxneVia.Client.CommonUtils.Logging;
-using IxneVia.Client.Core.ODKv2.Implementations;
-using IxneVia.Client.Core.Processes;
 
 namespace IxneVia.Client.Core.ODKv2
 {

@@ -3,7 +3,6 @@ using IxneVia.BL.Interfaces.ODKv2;
 using IxneVia.Client.BL.Managers.SettingsManagment.Settings;
 using IxneVia.Client.CommonUtils.Interfaces;
 using IxneVia.Client.CommonUtils.Logging;
-using IxneVia.Client.Core.ODKv2.Game;
 using IxneVia.Client.Core.ODKv2.Store;
 using IxneVia.Client.Core.Windows;
 using System.Windows;

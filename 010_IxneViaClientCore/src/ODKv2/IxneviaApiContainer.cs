@@ -1,4 +1,3 @@
-using IxneVia.Client.Core.ODKv2.Api;
 using IxneVia.Client.Core.ODKv2.Permissions;
 using Ixnevia.Cef.Browser.Views;
 using Ixnevia.Cef.Browser.Views.Controls;

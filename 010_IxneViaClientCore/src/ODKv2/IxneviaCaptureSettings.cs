@@ -1,6 +1,5 @@
 using IxneVia.Client.BL;
 using IxneVia.Client.CommonUtils.Logging;
-using IxneVia.Client.Core.LocalReporting;
 using IxneVia.Client.Core.Windows;
 using Ixnevia.Cef.Browser.Views;
 using Ixnevia.Cef.Static;

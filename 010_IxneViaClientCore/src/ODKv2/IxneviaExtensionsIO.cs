@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.Utils;
-using IxneVia.Client.Core.Tracing;
 using IxneVia.Client.Core.Windows;
 using Ixnevia.Cef.Browser.Views;
 using Ixnevia.Extensions;

@@ -1,4 +1,3 @@
-using IxneVia.Client.Core.Launcher;
 using IxneVia.Client.BL;
 using System;
 using IxneVia.BL.Interfaces;

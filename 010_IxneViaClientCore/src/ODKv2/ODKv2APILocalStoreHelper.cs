@@ -1,6 +1,5 @@
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.Core.ODKv2.Store;
-using IxneVia.Client.Core.RPC;
 using IxneVia.Client.Core.Utils;
 using Ixnevia.Cef;
 using Ixnevia.Cef.Browser.Views;

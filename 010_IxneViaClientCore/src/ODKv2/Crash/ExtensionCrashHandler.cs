@@ -24,7 +24,6 @@ using IxneVia.BL.Interfaces;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using IxneVia.Client.Core.ODKv2.Utils;
-using IxneVia.Client.Core.IxneviaUtils;
 using IxneVia.Client.BL.Framework.Settings;
 
 namespace IxneVia.Client.Core.ODKv2.Crash

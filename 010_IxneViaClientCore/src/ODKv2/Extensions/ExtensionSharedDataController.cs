@@ -5,7 +5,7 @@ using IxneVia.Client.BL.Framework.Leveldb;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.Utils;
 using IxneVia.Client.CommonUtils.UtilsExtentions;
-using IxneVia.Client.Core.ODKv2.Extensions.ExtensionSharedData.Keys;
+using static IxneVia.Client.Core.ODKv2.Extensions.ExtensionSharedData.Keys;
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;

@@ -17,7 +17,6 @@ using Ixnevia.Extensions.ODKv2;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.Core.Managers;
-using IxneVia.Client.Core.ODKv2.Apps;
 using IxneVia.Client.Core.Windows;
 
 namespace IxneVia.Client.Core.ODKv2.Games

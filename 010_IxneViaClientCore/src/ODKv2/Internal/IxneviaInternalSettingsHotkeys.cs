@@ -5,7 +5,6 @@ using Ixnevia.Cef;
 using Ixnevia.Cef.Browser.Views;
 using Ixnevia.Extensions;
 using IxneVia.Client.Core.Managers.Hotkeys;
-using IxneVia.Client.Core.Managers.IPC;
 
 using IxneVia.Client.Core.ODKv2;
 using IxneVia.Client.Core.Windows;

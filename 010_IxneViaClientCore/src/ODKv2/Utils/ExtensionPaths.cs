@@ -1,6 +1,5 @@
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
-using IxneVia.Client.Core.IxneviaUtils;
 using System;
 using System.IO;
 using System.Windows;

@@ -7,7 +7,6 @@ namespace IxneVia.Client.Core.Web.CEF
     using Ixnevia.Cef.Browser.Views;
     using IxneVia.Client.BL.ODKAdapters;
     using IxneVia.Client.CommonUtils.Interfaces;
-    using IxneVia.Client.Core.Appenders;
     using IxneVia.Client.Core.ODKv2;
     using IxneVia.Client.Core.Managers;
     using IxneVia.Client.Core.Windows;

@@ -1,4 +1,4 @@
-using IxneVia.Client.CommonUtils.FirstRun;
+using IxneVia.Client.CommonUtils.IxneviaAPI.DTOs;
 
 namespace IxneVia.Client.Core.Managers.FirstRun.Actions
 {

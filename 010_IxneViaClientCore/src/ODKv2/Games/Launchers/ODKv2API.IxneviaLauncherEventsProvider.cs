@@ -16,7 +16,6 @@ using ODKv2API;
 using ODKv2API.Launchers;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.Core.Managers;
-using IxneVia.Client.Core.ODKv2.Apps;
 using IxneVia.Client.Core.Windows;
 
 namespace IxneVia.Client.Core.ODKv2.Games.Launchers

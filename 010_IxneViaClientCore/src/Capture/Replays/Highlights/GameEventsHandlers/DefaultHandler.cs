@@ -1,6 +1,5 @@
 using System;
 using IxneVia.Client.Core.Capture.Replays.Highlights.Configuration;
-using IxneVia.Client.Core.Common;
 using IxneVia.Client.Core.ODKv2.Games.Events.EventsBus;
 using ODKv2API;
 

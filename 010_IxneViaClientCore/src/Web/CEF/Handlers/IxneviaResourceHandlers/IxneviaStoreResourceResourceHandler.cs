@@ -7,7 +7,6 @@ using IxneVia.BL.Interfaces.Service.Store;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.Core.ODKv2.Store;
-using IxneVia.Client.Core.Resources.Store;
 using Xilium.CefGlue;
 
 namespace IxneVia.Client.Core.Web.CEF.Handlers.IxneviaResourceHandlers

@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using IxneVia.BL.Interfaces.Games;
+using IxneVia.Client.CommonUtils.Logging;
+using IxneVia.Client.Core.Notifications;
+using IxneVia.Client.Core.Windows;
+
+namespace IxneVia.Client.Core.Managers
+{
+    /// <summary>
+    /// Keeps the open notifications: a posted one is formatted and stays open until its timeout
+    /// passes or it is cancelled; the notification window is hidden when none is left.
+    /// </summary>
+    public class NotificationsManager : INotificationsManager
+    {
+        private static readonly ILogger s_Logger = LogHelper.GetLogger();
+        private readonly object m_Sync = new object();
+        private readonly List<Notification> m_OpenNotifications = new List<Notification>();
+        private readonly Dictionary<Notification, Timer> m_Timers = new Dictionary<Notification, Timer>();
+
+        public NotificationsManager(WindowNotification i_NotificationWindow = null)
+        {
+            NotificationWindow = i_NotificationWindow;
+        }
+
+        public WindowNotification NotificationWindow { get; private set; }
+
+        public event EventHandler<GameInfoEventArgs> InGameNotification;
+
+        public bool IsNotificationTypeDisplayed(Type notifType)
+        {
+            lock (m_Sync)
+            {
+                return m_OpenNotifications.Any(x => x.GetType() == notifType);
+            }
+        }
+
+        public void CancelNotifications<T>(Predicate<T> i_Predicate = null) where T : Notification
+        {
+            List<Notification> cancelled;
+            lock (m_Sync)
+            {
+                cancelled = m_OpenNotifications.OfType<T>().Where(x => i_Predicate == null || i_Predicate(x)).Cast<Notification>().ToList();
+            }
+            cancelled.ForEach(Close);
+        }
+
+        public bool PostNotification(Notification i_Notification)
+        {
+            if (i_Notification == null)
+                return false;
+
+            try
+            {
+                i_Notification.FormatMessage();
+            }
+            catch (Exception ex)
+            {
+                s_Logger.LogErrorEx("failed to format notification " + i_Notification.GetType().Name, ex);
+                return false;
+            }
+
+            lock (m_Sync)
+            {
+                m_OpenNotifications.Add(i_Notification);
+                if (i_Notification.Timeout.HasValue)
+                {
+                    m_Timers[i_Notification] = new Timer(_ => Close(i_Notification), null, i_Notification.Timeout.Value, System.Threading.Timeout.InfiniteTimeSpan);
+                }
+            }
+
+            s_Logger.LogInfo("notification posted: " + i_Notification);
+            if (NotificationWindow != null)
+                NotificationWindow.Dispatcher.BeginInvoke(new Action(() => NotificationWindow.Show()));
+            return true;
+        }
+
+        public void FireInGameNotification(GameInfoEventArgs i_GameInfoEventArgs)
+        {
+            InGameNotification?.Invoke(this, i_GameInfoEventArgs);
+        }
+
+        public bool IsAnyNotificationOpen()
+        {
+            lock (m_Sync)
+            {
+                return m_OpenNotifications.Count > 0;
+            }
+        }
+
+        private void Close(Notification i_Notification)
+        {
+            bool empty;
+            lock (m_Sync)
+            {
+                if (!m_OpenNotifications.Remove(i_Notification))
+                    return;
+
+                if (m_Timers.TryGetValue(i_Notification, out var timer))
+                {
+                    timer.Dispose();
+                    m_Timers.Remove(i_Notification);
+                }
+                empty = m_OpenNotifications.Count == 0;
+            }
+
+            if (empty)
+                NotificationWindow?.HideWindow();
+        }
+    }
+}
