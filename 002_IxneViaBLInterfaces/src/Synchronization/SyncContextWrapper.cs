@@ -5,6 +5,14 @@ namespace IxneVia.BL.Interfaces.Synchronization
     {
         private SynchronizationContext m_SyncContext;
         
+        /// <summary>
+        /// Wraps the calling thread's context, or a thread-pool context where it has none.
+        /// </summary>
+        public static SyncContextWrapper GetCurrent()
+        {
+            return new SyncContextWrapper(SynchronizationContext.Current ?? new SynchronizationContext());
+        }
+
         public SyncContextWrapper(SynchronizationContext i_SyncContext)
         {
             m_SyncContext = i_SyncContext;

@@ -15,6 +15,7 @@ using IxneVia.Client.CommonUtils.Web;
 using Ixnevia.Notifications;
 using Ixnevia.Video;
 using System;
+using IxneVia.BL.Interfaces.Synchronization;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;

@@ -1,8 +1,3 @@
-using IxneVia.Client.BL.Entities;
-using IxneVia.Client.BL.TwitterAdapters.API;
-using IxneVia.Client.BL.TwitterAdapters.API.Enums;
-using IxneVia.Client.BL.TwitterAdapters.Enums;
-using IxneVia.Client.LoginMethodsAPI.LoginMethods;
 
 namespace Ixnevia.Social.Twitter
 {

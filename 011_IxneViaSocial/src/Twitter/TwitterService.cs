@@ -1,4 +1,5 @@
 using System;
+using IxneVia.BL.Interfaces.Synchronization;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;

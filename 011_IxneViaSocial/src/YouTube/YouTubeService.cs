@@ -13,6 +13,7 @@ namespace Ixnevia.Social.YouTube
     using Ixnevia.Social.YouTube.Api;
     using Ixnevia.Social.YouTube.ShareHandlers;
     using System;
+using IxneVia.BL.Interfaces.Synchronization;
     using System.Linq;
     using System.Threading.Tasks;
     using IxneVia.BL.Interfaces.AccountServices;

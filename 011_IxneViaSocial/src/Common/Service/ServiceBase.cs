@@ -1,6 +1,5 @@
 using IxneVia.BL.Interfaces.AccountServices;
 using IxneVia.BL.Interfaces.Enums;
-using IxneVia.BL.Interfaces.ODK;
 using System.Collections.Generic;
 using IxneVia.BL.Interfaces.Services;
 using IxneVia.BL.Interfaces.Services.Settings;
@@ -115,7 +114,7 @@ namespace Ixnevia.Social.Common.Service
             try
             {
                 shareSuccessContext = context as SocialShareSuccessContextBase;
-                _serverService.SendAnalyticsCounterAsync(eIxneviaAnalytics.GBShareActionComplete, (int) SocialNetwork, gameId: shareSuccessContext?.Params.GameClassId ?? -1);
+                _serverService.SendAnalyticsCounterAsync(eIxneviaAnalytics.GBShareActionComplete, (int) SocialNetwork, null, new AnalyticsCounterOverrides { gameId = shareSuccessContext?.Params.GameClassId ?? -1 });
             }
             catch (Exception e)
             {
@@ -259,7 +258,7 @@ namespace Ixnevia.Social.Common.Service
             extras = DictionaryUtils.ClearEmptyKeys(extras);
             try
             {
-                _serverService.SendAnalyticsCounterAsync(eIxneviaAnalytics, (int) SocialNetwork, extras, gameId: gameId);
+                _serverService.SendAnalyticsCounterAsync(eIxneviaAnalytics, (int) SocialNetwork, extras, new AnalyticsCounterOverrides { gameId = gameId });
             }
             catch (Exception e)
             {
