@@ -58,7 +58,11 @@ namespace IxneVia.BL.Interfaces.Enums
 		None = 0,
 		ShowInSettings = 1,
 		AutoConnect = 2,
-		HashedPassword = 4
+		HashedPassword = 4,
+		AutoLogin = 8,
+		SupportsReconnection = 16,
+		AllowLogin = 32,
+		AllowLogout = 64
 	}
 
 	/// <summary>
@@ -529,7 +533,13 @@ namespace IxneVia.BL.Interfaces.Enums
 		Offline = 1,
 		Connecting = 2,
 		Online = 3,
-		Disconnecting = 4
+		Disconnecting = 4,
+		connectedWithMapping = 5,
+		// Other names the social services use for the same states.
+		Connected = Online,
+		connected = Online,
+		Disconnected = Offline,
+		ConnectingLogin = Connecting
 	}
 
 	public enum eGroupType
@@ -718,7 +728,17 @@ namespace IxneVia.BL.Interfaces.Enums
 		MMORPG,
 		Enjin,
 		VKontakte,
-		Neoseeker
+		Neoseeker,
+		Gfycat,
+		Discord,
+		Google,
+		GoogleVideo,
+		Reddit,
+		Unknown,
+		// Other spellings the callers use for the same networks.
+		YouTube = Youtube,
+		Mmorpg = MMORPG,
+		VK = VKontakte
 	}
 
 	public enum eLogCategories

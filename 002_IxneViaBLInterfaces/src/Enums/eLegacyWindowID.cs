@@ -45,7 +45,11 @@ namespace IxneVia.BL.Interfaces.Enums
         WindowWebAppGeneric_IRC                                 = 36,
         WindowWebAppGeneric_GooglePlus                          = 37,
         WindowWebAppGeneric_IWolfEditProfile                    = 38,
-		WindowWatermark											= 39
+		WindowWatermark											= 39,
+        AuthWindow                                              = 40,
+        eGfycatLogin                                            = 41,
+        Discord_Auth_Window                                     = 42,
+        YouTubeConnect                                          = 43
     }
 
 

@@ -17,6 +17,7 @@ namespace IxneVia.BL.Interfaces.EventArgs
         public BrowserWindowUrlChangedCallback BrowserWindowUrlChangedCallback { get; set; }
         public bool WindowIsHidden { get; set; }
         public eWindowID WindowID { get; set; }
+        public string ContentScript { get; set; }
     }
 
     public class OpenWindowEventArgs : System.EventArgs

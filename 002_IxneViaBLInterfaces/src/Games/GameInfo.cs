@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using Newtonsoft.Json;
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.BL.Interfaces.Enums;
-using IxneVia.Client.CommonUtils.BL.DataStructures;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Kernel32;
 using IxneVia.BL.Interfaces.CommnadLine;

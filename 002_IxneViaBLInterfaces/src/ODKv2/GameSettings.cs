@@ -3,7 +3,6 @@ using Newtonsoft.Json.Converters;
 using IxneVia.BL.Interfaces.Enums;
 using System;
 using System.Collections.Generic;
-using IxneVia.Client.CommonUtils.BL.DataStructures;
 using IxneVia.BL.Interfaces.Settings;
 
 namespace IxneVia.BL.Interfaces.ODKv2

@@ -1,5 +1,4 @@
 using Ixnevia.Social.Common.Login;
-using Ixnevia.Social.Common.Management;
 
 namespace Ixnevia.Social.Discord
 {

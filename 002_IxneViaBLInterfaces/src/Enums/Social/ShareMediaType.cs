@@ -6,6 +6,7 @@ namespace IxneVia.BL.Interfaces.Enums.Social
     public enum ShareMediaType
     {
         Video,
-        Image
+        Image,
+        Screenshot = Image
     }
 }

@@ -2,6 +2,7 @@ using Newtonsoft.Json.Linq;
 using Ixnevia.Social.Common.Video;
 using IxneVia.BL.Interfaces.AccountServices;
 using IxneVia.BL.Interfaces.Enums;
+using IxneVia.BL.Interfaces.ObjectModel;
 using IxneVia.Client.CommonUtils.Utils;
 using IxneVia.Client.CommonUtils.Web;
 using IxneVia.Client.CommonUtils.Web.RestApi;
@@ -65,6 +66,12 @@ namespace Ixnevia.Social.Common.Login
                 }
             }
         }
+
+        public ICSAccount LoggedInUser { get; set; }
+
+        public string LoggedInUserID => LoggedInUser?.AccountID;
+
+        public IAccountService AccountService { get; set; }
 
         #region INotifyPropertyChanged
 

@@ -9,7 +9,6 @@ using System.Threading;
 using System.Net.Http;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.Utils;
-using Ixnevia.Social.Common.Management;
 
 namespace Ixnevia.Social.Gfycat.Api
 {

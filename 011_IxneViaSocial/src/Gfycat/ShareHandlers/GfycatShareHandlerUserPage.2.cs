@@ -28,7 +28,7 @@ namespace Ixnevia.Social.Gfycat.ShareHandlers
 
       try
       {
-        InvokeOnProgress(ShareState.Uploading);
+        InvokeOnProgress(ShareState.Uploading, 0);
 
         // On a retry the account must still be the original one, or the clip would land on someone
         // else's page.
@@ -53,7 +53,7 @@ namespace Ixnevia.Social.Gfycat.ShareHandlers
           return false;
         }
 
-        InvokeOnProgress(ShareState.Processing);
+        InvokeOnProgress(ShareState.Processing, 0);
         token?.ThrowIfCancellationRequested();
 
         // Only this call gets the token, so cancellation can interrupt the file transfer itself.
