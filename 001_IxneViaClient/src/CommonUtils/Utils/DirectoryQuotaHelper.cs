@@ -130,7 +130,7 @@ namespace IxneVia.Client.CommonUtils.Utils
 
         private bool IsExcluded(string i_Path)
         {
-            return m_Excluded.Any(excluded => string.Equals(excluded, i_Path, StringComparison.OrdinalIgnoreCase) || IsWithin(excluded, i_Path));
+            return m_Excluded.Any(excluded => string.Equals(excluded, i_Path, StringComparison.OrdinalIgnoreCase) || IsWithin(i_Path, excluded));
         }
 
         private static bool IsWithin(string i_Path, string i_Folder)
