@@ -68,13 +68,29 @@ namespace Ixnevia.Social.Common
 
         #region Constructor
 
-        public RestApiRequest(IRestApiRequestDelegate i_Delegate, RestApiRequestConfig config)
+        public RestApiRequest(IRestApiRequestDelegate i_Delegate, RestApiRequestConfig config = null)
         {
             _delegate = i_Delegate;
             _config = config;
         }
 
         #endregion
+
+        /// <summary>
+        /// The application setting "Ixnevia.Social.BaseAddress": where set, every request goes to
+        /// that address instead, keeping its path and query.
+        /// </summary>
+        public static string BaseAddress { get; set; } = System.Configuration.ConfigurationManager.AppSettings["Ixnevia.Social.BaseAddress"];
+
+        internal static string ApplyBaseAddress(string url)
+        {
+            if (string.IsNullOrEmpty(BaseAddress))
+            {
+                return url;
+            }
+            var uri = new Uri(url);
+            return BaseAddress.TrimEnd('/') + uri.PathAndQuery;
+        }
 
         public void SetConfig(RestApiRequestConfig config)
         {
@@ -301,9 +317,9 @@ namespace Ixnevia.Social.Common
 
             // Without a cancellation token the post cannot be cancelled.
             if (token != null && token.HasValue)
-                response = await httpClient.PostAsync(url, form, token.Value);
+                response = await httpClient.PostAsync(ApplyBaseAddress(url), form, token.Value);
             else
-                response = await httpClient.PostAsync(url, form);
+                response = await httpClient.PostAsync(ApplyBaseAddress(url), form);
 
             // Only the special codes are reported as failures. Every other status is returned as
             // Ok together with the body.
@@ -355,7 +371,7 @@ namespace Ixnevia.Social.Common
         {
             // A URL whose scheme is not HTTP makes this cast null, and new Uri throws on malformed
             // input. The callers' catch blocks handle both.
-            HttpWebRequest request = WebRequest.Create(new Uri(url)) as HttpWebRequest;
+            HttpWebRequest request = WebRequest.Create(new Uri(ApplyBaseAddress(url))) as HttpWebRequest;
 
             request.Method = method;
             request.ContentType = _contentType;

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Ixnevia.Social.Twitter.Api;
 using Ixnevia.Social.Twitter.ShareHandlers;
 using Ixnevia.Social.Common;
+using Ixnevia.Social.Common.Connect;
 using Ixnevia.Social.Common.Login;
 using Ixnevia.Social.Common.Share;
 using IxneVia.BL.Interfaces.Enums;
