@@ -268,7 +268,7 @@ namespace Ixnevia.Social.Common.Video
 
         private static HttpWebRequest CreateWebRequest(string url, string method)
         {
-            HttpWebRequest request = WebRequest.Create(new Uri(url)) as HttpWebRequest;
+            HttpWebRequest request = WebRequest.Create(new Uri(RestApiRequest.ApplyBaseAddress(url))) as HttpWebRequest;
 
             request.Method = method;
             request.ContentType = kContentType;
