@@ -16,7 +16,7 @@ namespace IxneVia.BL.Interfaces.EventArgs
         public BrowserWindowStateChangedCallback BrowserWindowStateChangedCallback { get; set; }
         public BrowserWindowUrlChangedCallback BrowserWindowUrlChangedCallback { get; set; }
         public bool WindowIsHidden { get; set; }
-        public eWindowID WindowID { get; set; }
+        public string WindowID { get; set; }
         public string ContentScript { get; set; }
     }
 

@@ -221,6 +221,40 @@ namespace Ixnevia.Social.Twitter
             return Model.IsConnected;
         }
 
+        /// <summary>
+        /// The sign-in the check-in and sharing screens start: the same flow as PerformUserLogin.
+        /// </summary>
+        public void AuthorizeTwitterAccount()
+        {
+            PerformUserLogin();
+        }
+
+        /// <summary>
+        /// Called when the sign-in window closes: a sign-in that did not finish is abandoned.
+        /// </summary>
+        public void StopListener_OMT()
+        {
+            if (!Model.IsConnected)
+            {
+                Model.ConnectionStatus = eCSConnectionStatus.Disconnected;
+            }
+        }
+
+        /// <summary>
+        /// Posts a text status on the action queue; the result is only logged.
+        /// </summary>
+        public void PostStatusAsync(string status)
+        {
+            m_Actions.RegisterAsyncAction(async () =>
+            {
+                var result = await _twitterApi.PostStatus(status);
+                if (!result.Key.Success)
+                {
+                    _logger.LogError("Failed to post Twitter status: " + result.Key.ErrorCode);
+                }
+            });
+        }
+
         // Login callback url
         private async void browserLoginWindowUrlChanged(Uri url)
         {

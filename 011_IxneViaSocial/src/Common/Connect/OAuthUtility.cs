@@ -6,17 +6,10 @@ using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
 using System.Web;
+using Ixnevia.Social.Twitter.Api;
 
 namespace Ixnevia.Social.Common.Connect
 {
-    public class OAuthTokenResponse
-    {
-        public string Token { get; set; }
-        public string TokenSecret { get; set; }
-        public string UserId { get; set; }
-        public string ScreenName { get; set; }
-    }
-
     /// <summary>
     /// The two OAuth 1.0a steps of the Twitter sign-in: a request token for the authentication
     /// page, then the access token for the verifier the page returns. Calls go to the Twitter API
@@ -76,7 +69,7 @@ namespace Ixnevia.Social.Common.Connect
             {
                 Token = values["oauth_token"],
                 TokenSecret = values["oauth_token_secret"],
-                UserId = values["user_id"],
+                UserId = decimal.TryParse(values["user_id"], NumberStyles.Integer, CultureInfo.InvariantCulture, out var userId) ? userId : 0,
                 ScreenName = values["screen_name"]
             };
         }

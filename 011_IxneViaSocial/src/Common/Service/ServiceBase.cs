@@ -34,7 +34,7 @@ namespace Ixnevia.Social.Common.Service
             ServiceName = i_ServiceName;
         }
 
-        public ServiceBase(ISocialSettingsService settingsService, IIxneviaServerService serverService, ISocialNotificationPoster notificationPoster)
+        public ServiceBase(ISocialSettingsService settingsService, IIxneviaServerService serverService, ISocialNotificationPoster notificationPoster = null)
         {
             _settingsService = settingsService;
             _serverService = serverService;
