@@ -53,6 +53,9 @@ namespace Xilium.CefGlue
         public int WindowlessFrameRate { get; set; } = 30;
         public CefColor BackgroundColor { get; set; }
         public string DefaultEncoding { get; set; }
+        public bool AllowLocalFileAccess { get; set; }
+        public bool DisableOOPIFSConsoleMesssages { get; set; }
+        public string BrowserSubprocessPath { get; set; }
         public void Dispose() { }
     }
 
@@ -129,6 +132,7 @@ namespace Xilium.CefGlue
         public CefFrame GetMainFrame() => MainFrame;
         public CefFrame GetFocusedFrame() => MainFrame;
         public CefFrame GetFrame(string name) => name == MainFrame.Name ? MainFrame : null;
+        public CefFrame GetFrameByIdentifier(string identifier) => identifier == MainFrame.Identifier ? MainFrame : null;
         public bool IsSame(CefBrowser that) => that != null && that.Identifier == Identifier;
 
         public void GoBack() { }
@@ -204,6 +208,9 @@ namespace Xilium.CefGlue
         public bool IsAudioMuted => _muted;
         public void SetAudioMuted(bool mute) => _muted = mute;
 
+        /// <summary>Mutes all but the pages of the excluded schemes and hosts; with no page here, the whole browser.</summary>
+        public void SetAudioMuted(bool mute, string[] excludedSchemes, string[] excludedHosts) => _muted = mute;
+
         public bool HasFocus { get; private set; }
         public void SetFocus(bool focus) => HasFocus = focus;
 
@@ -270,8 +277,10 @@ namespace Xilium.CefGlue
     }
 
     /// <summary>Keeps cookies in memory.</summary>
-    public sealed class CefCookieManager
+    public sealed class CefCookieManager : IDisposable
     {
+        public void Dispose() { }
+
         private static readonly CefCookieManager s_Global = new CefCookieManager();
         private readonly List<(string Url, CefCookie Cookie)> _cookies = new List<(string, CefCookie)>();
 

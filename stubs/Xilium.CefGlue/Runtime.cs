@@ -41,6 +41,10 @@ namespace Xilium.CefGlue
         public int RemoteDebuggingPort { get; set; }
         public string AcceptLanguageList { get; set; }
         public CefColor BackgroundColor { get; set; }
+        public int ChromeAppIconId { get; set; }
+        public string JavaScriptFlags { get; set; }
+        public int UncaughtExceptionStackSize { get; set; }
+        public string CookieableSchemesList { get; set; }
     }
 
     /// <summary>A process command line: the program, switches and arguments.</summary>

@@ -6,8 +6,11 @@ using System.Linq;
 
 namespace Xilium.CefGlue
 {
-    public sealed class CefBinaryValue
+    public sealed class CefBinaryValue : IDisposable
     {
+        /// <summary>Releases the native handle; nothing is held here.</summary>
+        public void Dispose() { }
+
         private readonly byte[] _data;
 
         private CefBinaryValue(byte[] data) { _data = data ?? new byte[0]; }
@@ -21,8 +24,11 @@ namespace Xilium.CefGlue
     }
 
     /// <summary>One value of any CEF type.</summary>
-    public sealed class CefValue
+    public sealed class CefValue : IDisposable
     {
+        /// <summary>Releases the native handle; nothing is held here.</summary>
+        public void Dispose() { }
+
         internal object Data;
 
         public CefValueType ValueType { get; internal set; } = CefValueType.Null;
@@ -51,8 +57,11 @@ namespace Xilium.CefGlue
         public CefValue Copy() => Of(ValueType, Data);
     }
 
-    public sealed class CefListValue
+    public sealed class CefListValue : IDisposable
     {
+        /// <summary>Releases the native handle; nothing is held here.</summary>
+        public void Dispose() { }
+
         private readonly List<CefValue> _items = new List<CefValue>();
 
         public static CefListValue Create() => new CefListValue();
@@ -114,8 +123,11 @@ namespace Xilium.CefGlue
         }
     }
 
-    public sealed class CefDictionaryValue
+    public sealed class CefDictionaryValue : IDisposable
     {
+        /// <summary>Releases the native handle; nothing is held here.</summary>
+        public void Dispose() { }
+
         private readonly Dictionary<string, CefValue> _items = new Dictionary<string, CefValue>();
 
         public static CefDictionaryValue Create() => new CefDictionaryValue();
@@ -165,8 +177,11 @@ namespace Xilium.CefGlue
     }
 
     /// <summary>A named message between the browser and renderer processes.</summary>
-    public sealed class CefProcessMessage
+    public sealed class CefProcessMessage : IDisposable
     {
+        /// <summary>Releases the native handle; nothing is held here.</summary>
+        public void Dispose() { }
+
         private CefProcessMessage(string name, CefListValue arguments)
         {
             Name = name;

@@ -125,7 +125,7 @@ namespace Ixnevia.Cef.API
             }
         }
 
-        internal static JsonSerializerSettings SerializerSettings = new JsonSerializerSettings() { Context = new System.Runtime.Serialization.StreamingContext(System.Runtime.Serialization.StreamingContextStates.CrossProcess), Converters = new JsonConverter[] { new IxneVia.Client.CommonUtils.Utils.MyVersionJsonConverter() } };
+        internal static JsonSerializerSettings SerializerSettings = new JsonSerializerSettings() { Context = new System.Runtime.Serialization.StreamingContext(System.Runtime.Serialization.StreamingContextStates.CrossProcess), Converters = new JsonConverter[] { new IxneVia.BL.Interfaces.Enums.Converters.MyVersionJsonConverter() } };
 
         public static CefListValue ConvertToCefListValue(object[] i_Args)
         {

@@ -1,10 +1,9 @@
 using Ixnevia.Cef.Browser.Views;
-using Ixnevia.Cef.Interop;
 using System;
-using System.Control.CrossThreading;
 using System.Drawing;
 using System.Windows.Forms;
 using Xilium.CefGlue;
+using WebBrowser = Ixnevia.Cef.Browser.Views.WebBrowser;
 
 namespace Ixnevia.Cef.Browser.Handlers
 {

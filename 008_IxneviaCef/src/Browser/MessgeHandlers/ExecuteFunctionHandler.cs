@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Ixnevia.Cef.API;
 using Ixnevia.Cef.Common.Protocol;
-using Ixnevia.ODK.Common.BrowserMessgeHandlers;
 using Xilium.CefGlue;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.Helper;

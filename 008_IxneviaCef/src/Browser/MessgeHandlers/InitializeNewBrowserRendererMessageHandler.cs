@@ -1,7 +1,6 @@
 using System.Windows;
 using Ixnevia.Cef.Browser.Views;
 using Ixnevia.Cef.Common.Protocol;
-using Ixnevia.ODK.Common.BrowserMessgeHandlers;
 using Xilium.CefGlue;
 using IxneVia.Client.CommonUtils.Logging;
 

@@ -1,5 +1,4 @@
 using Ixnevia.Cef.Common.Protocol;
-using Ixnevia.ODK.Common.BrowserMessgeHandlers;
 using Xilium.CefGlue;
 using IxneVia.Client.CommonUtils.Logging;
 using Ixnevia.Cef.Browser.Views;

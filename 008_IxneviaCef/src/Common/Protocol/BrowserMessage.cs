@@ -25,11 +25,22 @@ namespace Ixnevia.Cef.Common.Protocol
         UpdateExtensionMediaFolder,
         FunctionCancelCallback,
 
+        // The same messages under the names that the app-window code sends them by.
+        ProtocolSetPropertyRequest = SetProperty,
+        ProtocolCreateObjectRequest = CreateObject,
+        ProtocolSetMethodRequest = SetCustomMethod,
+        CreateWindow = InitializeNewWindow,
+        UpdateContentScriptData = ApplyWindowsContentScript,
+        UpdateMatchesContentScriptData = ApplyMatchesContentScript,
+        LogitechInit = InitializeDynamicApi,
+        ImageDownloadResponse = GetIxneviaMediaCallback,
+        ExtensionHostedWebAppPermissions = UpdateHostedAppPermission,
+
 
         /// <summary>
         /// Renderer codes start right after this entry, so inserting elsewhere would shift every
         /// later code on both sides.
         /// </summary>
-        LastMessage                 // !!! DO NOT Change the order - only add message before this "LastMessage" one !!!
+        LastMessage = FunctionCancelCallback + 1 // !!! DO NOT Change the order - only add message before this "LastMessage" one !!!
     }
 }

@@ -14,6 +14,7 @@ namespace Ixnevia.Cef.Common.Protocol
         FunctionCallback = (int)BrowserMessage.LastMessage + 1,  //Start after last browsermessage
         InitializeNewBrowserTabCallback,
         InitializeNewWindowCallback,
+        InitializeNewWindow = InitializeNewWindowCallback,
         GetIxneviaMedia,
         ListenerAdded,
         ListenerRemoved,

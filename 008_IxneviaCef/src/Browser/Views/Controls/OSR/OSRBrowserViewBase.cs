@@ -16,7 +16,7 @@ using Rectangle = System.Drawing.Rectangle;
 using Size = System.Windows.Size;
 using Point = System.Windows.Point;
 using System.Windows.Threading;
-using Win32API = IxneVia.Client.CommonUtils.Win32Api.Win32Utilities;
+using Win32API = Ixnevia.Cef.Browser.Views.Controls.Win32API;
 
 namespace Ixnevia.Cef.Browser.Views.Controls.OSR
 {

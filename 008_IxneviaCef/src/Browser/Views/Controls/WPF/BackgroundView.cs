@@ -2,7 +2,6 @@ using System.IO;
 using System.Windows;
 using Xilium.CefGlue;
 using System;
-using Ixnevia.Cef.Browser.Utility;
 using Grid = System.Windows.Controls.Grid;
 using System.Windows.Controls;
 using System.Drawing;
