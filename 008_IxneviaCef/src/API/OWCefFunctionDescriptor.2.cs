@@ -61,6 +61,18 @@ namespace Ixnevia.Cef.API
             InvokeSpecial(BrowserMessage.GetExtraObjectCallback, i_Args);
         }
 
+        /// <summary>
+        /// Sends the callback under a message name; a name of a browser message is sent as that
+        /// message's code.
+        /// </summary>
+        public void InvokeSpecial(string i_MsgName, params object[] i_Args)
+        {
+            if (Enum.TryParse(i_MsgName, out BrowserMessage messageType))
+                InvokeSpecial(messageType, i_Args);
+            else
+                InvokeSpecial(CefProcessMessage.Create(i_MsgName), i_Args);
+        }
+
         private void InvokeSpecial(BrowserMessage messageType, params object[] i_Args)
         {
             try

@@ -26,6 +26,7 @@ namespace Ixnevia.Cef.Common.Protocol
         FunctionCancelCallback,
 
         // The same messages under the names that the app-window code sends them by.
+        GetServiceCallback = GetExtraObjectCallback,
         ProtocolSetPropertyRequest = SetProperty,
         ProtocolCreateObjectRequest = CreateObject,
         ProtocolSetMethodRequest = SetCustomMethod,
