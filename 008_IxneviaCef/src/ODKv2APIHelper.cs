@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Windows;
 using Newtonsoft.Json;
 using ODKv2API;
-using IxneVia.Client.CommonUtils.Extensions;
 using IxneVia.Client.CommonUtils.Logging;
 using Ixnevia.Cef.API;
 using Ixnevia.Cef.Browser;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using IxneVia.Client.CommonUtils.Logging;
 
 namespace ODKv2API
 {
@@ -9,6 +10,8 @@ namespace ODKv2API
     /// </summary>
     public abstract class JSFunctionDescriptorBase
     {
+        protected static readonly ILogger s_Logger = LogHelper.GetLogger(false);
+
         protected JSFunctionDescriptorBase(int id)
         {
             ID = id;

@@ -14,7 +14,6 @@ using IxneVia.BL.Interfaces.Web;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Features;
 using IxneVia.Client.CommonUtils.Logging;
-using IxneVia.Client.Extensions.Debugging;
 
 using Ixnevia.Extensions;
 

@@ -24,7 +24,7 @@ namespace Ixnevia.Cef.Browser.Views.Controls.WPF
     /// </summary>
     public class ViewPainter : IDisposable
     {
-        private static ILogger s_Logger = LogHelper.GetLogger(autoTypeFileName: false);
+        private static ILogger s_Logger = LogHelper.GetLogger(false);
 
         /// <summary>
         /// Read once per process from the primary screen. It falls back to 1 when detection throws,
