@@ -1,5 +1,7 @@
 using System;
 using System.Windows;
+using IxneVia.Client.BL.Actions;
+using IxneVia.Client.BL.Managers;
 
 namespace IxneVia.Client.BL
 {
@@ -96,6 +98,12 @@ namespace IxneVia.Client.BL
 
         #endregion
 
+        #region Managers
+
+        public IActionsManager ActionsManager { get; private set; }
+
+        #endregion
+
         #region Start-up
 
         /// <summary>Raised once every manager and service has been created.</summary>
@@ -155,6 +163,7 @@ namespace IxneVia.Client.BL
         /// </summary>
         private void CreateManagers()
         {
+            ActionsManager = new ActionsManager();
             CreateChatAndOverlayServices();
             CreateSocialAndFrameworkServices();
         }

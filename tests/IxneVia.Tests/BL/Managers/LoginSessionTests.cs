@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using IxneVia.Client.BL;
 using Xunit;
 
@@ -9,17 +8,11 @@ namespace IxneVia.Tests.BL.Managers
         [Fact]
         public void InitializeSignalsEachStageOnceAndInOrder()
         {
-            var session = LoginSession.Instance;
-            var stages = new List<string>();
-            session.LoginSessionInitialized += (s, e) => stages.Add("initialized");
-            session.OnExtensionDataManagerReady += (s, e) => stages.Add("extensions");
-            session.DoneBLInitialize += (s, e) => stages.Add("done");
-            session.FailedBLInitialize += (s, e) => stages.Add("failed");
+            Assert.True(LoginSession.Instance.Initialize());
+            Assert.True(LoginSession.Instance.Initialize());
 
-            Assert.True(session.Initialize());
-            Assert.True(session.Initialize());
-
-            Assert.Equal(new[] { "initialized", "extensions", "done" }, stages);
+            Assert.Equal(new[] { "initialized", "extensions", "done" }, SessionStages.Raised);
+            Assert.NotNull(LoginSession.Instance.ActionsManager);
         }
     }
 }
