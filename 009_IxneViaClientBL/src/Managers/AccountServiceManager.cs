@@ -13,7 +13,6 @@ using Ixnevia.Social.Gfycat;
 using Ixnevia.Social.Reddit;
 using Ixnevia.Social.Twitter;
 using Ixnevia.Social.YouTube;
-using Ixnevia.Video;
 using System;
 using System.Collections.Generic;
 

@@ -4,7 +4,6 @@ using IxneVia.Client.API;
 using IxneVia.Client.BL.Framework.Logging;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.ODKAdapters;
-using IxneVia.Client.BL.ODKAdapters.Games;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.GAuditing;
 using IxneVia.Client.CommonUtils.Logging;

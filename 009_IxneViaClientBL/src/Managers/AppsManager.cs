@@ -2,15 +2,11 @@ using System;
 using System.Linq;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.Framework.Logging;
-using IxneVia.Client.BL.NewsGetters;
-using IxneVia.Client.CommonUtils.PlatformServicesAPI.DataTypes;
 using IxneVia.Client.BL.Framework;
 using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.CommonUtils.IxneviaAPI.DTOs.Marketplace;
-using IxneVia.Client.CommonUtils.SharedFramework.Network;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.BL.Interfaces.Synchronization;
-using IxneVia.BL.Adapters.Wrappers;
 using IxneVia.Client.CommonUtils.SharedFramework;
 
 namespace IxneVia.Client.BL.Managers

@@ -2,15 +2,12 @@ using IxneVia.BL.Interfaces.AccountServices;
 using IxneVia.BL.Interfaces.EventArgs;
 using IxneVia.BL.Interfaces.ObjectModel;
 using IxneVia.Client.API;
-using IxneVia.Client.BL.Interfaces;
 using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.BL.Interfaces.DataStructures;
 using System;
 using System.IO.Pipes;
 using IxneVia.Client.CommonUtils.Utils;
-using IxneVia.Client.BL.Listeners.Tales;
 using IxneVia.BL.Interfaces;
-using IxneVia.Client.BL.Utils.ChannelAPI;
 using Ionic.Zip;
 using IxneVia.Client.CommonUtils;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using IxneVia.BL.Interfaces.ObjectModel;
-using IxneVia.BL.Interfaces.Managers;
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.BL.Interfaces.EventArgs;
 using IxneVia.BL.Interfaces.AccountServices;

@@ -4,7 +4,6 @@ using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.BL.Interfaces.Synchronization;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using IxneVia.Client.BL.Framework;
-using IxneVia.Client.BL.PurplizzerTunnelManagerImpl;
 using IxneVia.Client.BL.PurplizerAdapters;
 using Newtonsoft.Json;
 using IxneVia.BL.Interfaces.ObjectModel;

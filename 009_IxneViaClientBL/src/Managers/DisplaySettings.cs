@@ -2,7 +2,6 @@ using IxneVia.Client.BL.Managers;
 using System;
 using System.Linq;
 using System.Windows;
-using Ixnevia.Video.Common;
 using Ixnevia.ODK.Common;
 
 namespace IxneVia.Client.BL.Managers

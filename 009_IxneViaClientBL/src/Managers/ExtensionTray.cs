@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using IxneVia.Client.BL.ODKAdapters;
-using IxneVia.Client.BL.Managers.Tray;
 using System.Windows.Threading;
 using IxneVia.Client.BL.Framework;
 

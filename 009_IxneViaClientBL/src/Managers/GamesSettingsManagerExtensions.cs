@@ -3,7 +3,6 @@ using IxneVia.BL.Interfaces.ODKv2;
 using IxneVia.Client.BL.Framework;
 using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.BL.ODKv2.Managers.DataManager;
-using IxneVia.Client.BL.OverApps;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.Utils;
 using Ixnevia.Extensions;

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using IxneVia.BL.Interfaces;
 using IxneVia.Client.BL.Framework;
-using IxneVia.Client.BL.Framework.Utilities;
 using IxneVia.Client.CommonUtils.Logging;
 
 namespace IxneVia.Client.BL.Managers

@@ -1,7 +1,6 @@
 using IxneVia.BL.Interfaces;
 using IxneVia.BL.Interfaces.Settings;
 using IxneVia.Client.BL.Framework;
-using IxneVia.Client.BL.Framework.LocalInfo;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.ObjectModel;
 using IxneVia.Client.BL.ODKAdapters;

@@ -1,9 +1,4 @@
-using IxneVia.BL.Interfaces.Common;
-using IxneVia.BL.Interfaces.Crash;
 using IxneVia.BL.Interfaces.Games;
-using IxneVia.BL.Interfaces.Logs;
-using IxneVia.BL.Interfaces.ProcessCapturing;
-using IxneVia.BL.Interfaces.ProcessMonitoring;
 using IxneVia.Client.CommonUtils.Utils;
 using ODKv2API;
 namespace IxneVia.Client.BL.Managers

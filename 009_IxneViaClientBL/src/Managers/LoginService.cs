@@ -2,9 +2,7 @@ using System;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.ObjectModel;
-using IxneVia.Client.BL.IxneviaIntegrationSvc;
 using IxneVia.Client.BL.Properties;
-using IxneVia.Client.BL.Stores.WebServices.StoreWebService;
 
 namespace IxneVia.Client.BL.Managers
 {

@@ -18,9 +18,7 @@ using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.BL.ODKAdapters;
-using IxneVia.Client.BL.Configuration;
 using IxneVia.Client.BL.Framework.Settings;
-using IxneVia.Client.BL.Framework.Settings.Configurations;
 using IxneviaUpdater;
 
 

@@ -1,6 +1,5 @@
 using System;
 using IxneVia.Client.BL.Framework.Settings;
-using IxneVia.Client.CommonUtils.ODKv2;
 
 namespace IxneVia.Client.BL.Managers
 {

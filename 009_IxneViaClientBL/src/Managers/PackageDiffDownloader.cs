@@ -9,7 +9,6 @@ using System.IO;
 using Ionic.Zip;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using IxneVia.Client.CommonUtils.Utils;
-using IxneVia.Client.Integration.IndiePackages;
 using IxneVia.Client.BL;
 using OpenMcdf;
 using IxneVia.Client.API;
@@ -17,7 +16,6 @@ using System.ComponentModel;
 using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 using IxneVia.Client.CommonUtils.IxneviaAPI;
-using IxneVia.Client.CommonUtils.Logging.Loggers;
 
 namespace IxneVia.Client.BL.Managers
 {

@@ -1,4 +1,3 @@
-using IxneVia.Client.CommonUtils.WindowsNativeCalls;
 using IxneVia.Client.BL.Framework;
 
 namespace IxneVia.Client.BL.Managers

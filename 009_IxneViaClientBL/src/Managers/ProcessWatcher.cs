@@ -6,7 +6,6 @@ using IxneVia.Client.BL.OverlayAdapters;
 using IxneVia.Client.BL.Utils;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.ExtensionMethods;
-using IxneVia.Client.CommonUtils.Interfaces;
 
 namespace IxneVia.Client.BL.Managers
 {

@@ -1,5 +1,4 @@
 using IxneVia.Client.API;
-using IxneVia.Client.BL.Framework.Interfaces;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.CommonUtils;
 using System;

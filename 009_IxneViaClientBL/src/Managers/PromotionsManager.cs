@@ -4,15 +4,11 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 
-using IxneVia.BL.Interfaces.Promotions;
 using IxneVia.BL.Interfaces.Synchronization;
 using IxneVia.Client.API;
-using IxneVia.Client.BL.Ads;
 using IxneVia.Client.BL.Framework;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.IxneviaAdapter;
-using IxneVia.Client.BL.StatsAdapter;
-using IxneVia.Client.Common.Framework;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.SharedFramework;
@@ -23,7 +19,6 @@ using Framework = IxneVia.Client.BL.Framework;
 
 using Newtonsoft.Json;
 using IxneVia.Client.BL.Framework.Logging;
-using IxneVia.Client.BL.Game;
 
 namespace IxneVia.Client.BL.Managers
 {

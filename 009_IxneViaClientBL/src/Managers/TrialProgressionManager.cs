@@ -3,26 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media;
 using Newtonsoft.Json.Linq;
-using IxneVia.BL.BlizzardGameIntegration;
 using IxneVia.BL.Interfaces.Enums;
-using IxneVia.BL.Profiles;
-using IxneVia.BL.Settings;
 using IxneVia.BL.Interfaces;
-using IxneVia.BL.Settings.Configurable;
-using IxneVia.BL.Settings.EventArgs;
 using IxneVia.Client.CommonUtils;
-using IxneVia.Client.CommonUtils.Framework;
 using IxneVia.Client.CommonUtils.Logging;
-using IxneVia.Client.Framework;
-using IxneVia.Client.CommonUtils.IO;
 using IxneVia.Client.BL.MusicPlayerControllerAdapters;
-using IxneVia.Framework;
-using IxneVia.Client.BL.MusicFormats;
-using IxneVia.Client.CommonUtils.Ipc;
-using IxneVia.Client.CommonUtils.Ipc.Messages;
-using IxneVia.Client.CommonUtils.Web.EventArgs;
 using IxneVia.Client.CommonUtils.SharedFramework;
-using IxneVia.Client.CommonUtils.Serialization;
 
 namespace IxneVia.Client.BL.Managers
 {

@@ -7,7 +7,6 @@ using System.Net;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.BL.Interfaces.EventArgs;
 using IxneVia.BL.Interfaces.ObjectModel;
-using IxneVia.BL.Interfaces.Utils;
 using IxneVia.Client.BL.ObjectModel;
 using IxneVia.Client.BL.Utils;
 using IxneVia.Client.CommonUtils;

@@ -2,12 +2,8 @@ using System;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.BL.Framework;
 using IxneVia.Client.BL.Framework.Settings;
-using IxneVia.Client.BL.Notification;
-using IxneVia.Client.BL.IxneviaIntegrationSvc;
 using IxneVia.Client.BL.Utils;
 using IxneVia.Client.CommonUtils;
-using IxneVia.Client.CommonUtils.IO;
-using IxneVia.Client.CommonUtils.SQLiteProvider;
 using IxneVia.Client.CommonUtils.Utils;
 
 namespace IxneVia.Client.BL.Managers

@@ -9,7 +9,6 @@ using IxneVia.BL.Interfaces;
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.BL.Interfaces.Games;
 using IxneVia.Client.CommonUtils;
-using IxneVia.Client.CommonUtils.Events;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using IxneVia.Kernel32;

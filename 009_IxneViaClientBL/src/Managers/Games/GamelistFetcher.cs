@@ -1,6 +1,5 @@
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.BL.Interfaces.Games;
-using IxneVia.Client.BL.Components;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using IxneVia.Client.CommonUtils.Utils;

@@ -4,8 +4,6 @@ using System.ComponentModel;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using IxneVia.Client.BL.Framework.Settings;
-using IxneVia.Client.BL.Framework.Settings.GenericSettings;
-using IxneVia.Client.CommonUtils.CommonObjects;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 using IxneVia.Client.CommonUtils.SharedFramework;

@@ -1,5 +1,4 @@
 using Ixnevia.Login.Client.Enums;
-using IxneVia.Client.CommonUtils.CommonObjects;
 using IxneVia.Client.CommonUtils.ExtensionMethods;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.SharedFramework;

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using IxneVia.BL.Interfaces.Settings;
 using IxneVia.BL.Interfaces.Settings.Extensions;
-using IxneVia.Client.BL.Bl.Common;
 using IxneVia.Client.BL.Framework.Leveldb;
 using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.CommonUtils.Logging;

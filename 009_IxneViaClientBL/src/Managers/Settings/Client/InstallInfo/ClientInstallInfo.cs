@@ -1,6 +1,5 @@
 using IxneviaUpdater.dto;
 using IxneVia.Client.API;
-using IxneVia.Client.BL.Bl.Common.Client;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using System;
