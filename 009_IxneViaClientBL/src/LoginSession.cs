@@ -102,6 +102,10 @@ namespace IxneVia.Client.BL
 
         public IActionsManager ActionsManager { get; private set; }
 
+        public SettingsManager SettingsManager { get; private set; }
+
+        public BuddiesManager BuddiesManager { get; private set; }
+
         #endregion
 
         #region Start-up
@@ -126,7 +130,7 @@ namespace IxneVia.Client.BL
 
         /// <summary>
         /// Creates the managers and services and signals each stage of start-up. Runs once; a
-        /// second call does nothing. Returns false when the start-up failed.
+        /// later call waits for it and does nothing. Returns false when the start-up failed.
         /// </summary>
         public bool Initialize()
         {
@@ -137,24 +141,24 @@ namespace IxneVia.Client.BL
                     return InitializeError == null;
                 }
                 m_Initialized = true;
-            }
 
-            try
-            {
-                CreateManagers();
-                LoginSessionInitialized?.Invoke(this, EventArgs.Empty);
+                try
+                {
+                    CreateManagers();
+                    LoginSessionInitialized?.Invoke(this, EventArgs.Empty);
 
-                StartManagers();
-            }
-            catch (Exception ex)
-            {
-                InitializeError = ex;
-                FailedBLInitialize?.Invoke(this, EventArgs.Empty);
-                return false;
-            }
+                    StartManagers();
+                }
+                catch (Exception ex)
+                {
+                    InitializeError = ex;
+                    FailedBLInitialize?.Invoke(this, EventArgs.Empty);
+                    return false;
+                }
 
-            DoneBLInitialize?.Invoke(this, EventArgs.Empty);
-            return true;
+                DoneBLInitialize?.Invoke(this, EventArgs.Empty);
+                return true;
+            }
         }
 
         /// <summary>
@@ -163,7 +167,9 @@ namespace IxneVia.Client.BL
         /// </summary>
         private void CreateManagers()
         {
+            SettingsManager = new SettingsManager();
             ActionsManager = new ActionsManager();
+            BuddiesManager = new BuddiesManager();
             CreateChatAndOverlayServices();
             CreateSocialAndFrameworkServices();
         }
