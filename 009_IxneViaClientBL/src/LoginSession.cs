@@ -1,5 +1,7 @@
 using System;
 using System.Windows;
+using IxneVia.Client.BL.Actions;
+using IxneVia.Client.BL.Managers;
 
 namespace IxneVia.Client.BL
 {
@@ -96,6 +98,16 @@ namespace IxneVia.Client.BL
 
         #endregion
 
+        #region Managers
+
+        public IActionsManager ActionsManager { get; private set; }
+
+        public SettingsManager SettingsManager { get; private set; }
+
+        public BuddiesManager BuddiesManager { get; private set; }
+
+        #endregion
+
         #region Start-up
 
         /// <summary>Raised once every manager and service has been created.</summary>
@@ -118,7 +130,7 @@ namespace IxneVia.Client.BL
 
         /// <summary>
         /// Creates the managers and services and signals each stage of start-up. Runs once; a
-        /// second call does nothing. Returns false when the start-up failed.
+        /// later call waits for it and does nothing. Returns false when the start-up failed.
         /// </summary>
         public bool Initialize()
         {
@@ -129,24 +141,24 @@ namespace IxneVia.Client.BL
                     return InitializeError == null;
                 }
                 m_Initialized = true;
-            }
 
-            try
-            {
-                CreateManagers();
-                LoginSessionInitialized?.Invoke(this, EventArgs.Empty);
+                try
+                {
+                    CreateManagers();
+                    LoginSessionInitialized?.Invoke(this, EventArgs.Empty);
 
-                StartManagers();
-            }
-            catch (Exception ex)
-            {
-                InitializeError = ex;
-                FailedBLInitialize?.Invoke(this, EventArgs.Empty);
-                return false;
-            }
+                    StartManagers();
+                }
+                catch (Exception ex)
+                {
+                    InitializeError = ex;
+                    FailedBLInitialize?.Invoke(this, EventArgs.Empty);
+                    return false;
+                }
 
-            DoneBLInitialize?.Invoke(this, EventArgs.Empty);
-            return true;
+                DoneBLInitialize?.Invoke(this, EventArgs.Empty);
+                return true;
+            }
         }
 
         /// <summary>
@@ -155,6 +167,9 @@ namespace IxneVia.Client.BL
         /// </summary>
         private void CreateManagers()
         {
+            SettingsManager = new SettingsManager();
+            ActionsManager = new ActionsManager();
+            BuddiesManager = new BuddiesManager();
             CreateChatAndOverlayServices();
             CreateSocialAndFrameworkServices();
         }
