@@ -1,0 +1,189 @@
+// Stand-in for OWServerCLIWrapper, the managed bridge to the native in-game overlay and capture
+// engine (it injects into games, draws the overlay, records and streams). The engine is a host
+// program that is not rebuilt here: the bridge starts no engine, reports it as not running, and
+// answers every request as failed; it raises no events of its own. Only the members the client
+// calls.
+using System;
+
+namespace OWServerCLIWrapper
+{
+    public enum eGameConfigurations_ControlModes
+    {
+        GameOnly = 0,
+        DesktopView = 1,
+        On = 2,
+    }
+
+    public enum eDesktopCaptureMethod
+    {
+        DESKTOP_CAPTURE_AUTO = 0,
+        DESKTOP_CAPTURE_FORCE = 1,
+    }
+
+    public enum ErrorNotificationId : uint
+    {
+        Information = 0,
+        Error = 1,
+        DPI = 2,
+    }
+
+    /// <summary>Why the engine reported a process state change.</summary>
+    public enum eProcessStateChangeInfo
+    {
+        e_None = 0,
+        e_LaunchOOPProcessFailed = 1,
+        e_OopoProcessException = 2,
+    }
+
+    /// <summary>An error the engine reports for one of its subsystems.</summary>
+    public class ErrorNotificationsEventArgs : EventArgs
+    {
+        public uint EId { get; set; }
+        public string SubSystem { get; set; }
+        public string Message { get; set; }
+    }
+
+    /// <summary>A process as the engine's process watcher sees it.</summary>
+    public class ProcessInfo
+    {
+        public string ProcessName { get; set; }
+        public string ProcessCommandLine { get; set; }
+        public uint ProcessID { get; set; }
+        public bool IsAdmin { get; set; }
+        public bool Is64Bit { get; set; }
+        public bool IsOwInjected { get; set; }
+        public uint[] ParentProcessTree { get; set; }
+        public string Modules { get; set; }
+        public int Renderer { get; set; }
+        public int DetectionSource { get; set; }
+        public bool DisableFullScreenOptimization { get; set; }
+        public long CreationTime { get; set; }
+        public uint ExitCode { get; set; }
+        public bool IsOOPO { get; set; }
+        public int OOPOCrashCount { get; set; }
+        public bool IsApp { get; set; }
+        public long WindowHandle { get; set; }
+    }
+
+    /// <summary>
+    /// The bridge object. Commands and settings go to the engine; without an engine every call
+    /// reports failure.
+    /// </summary>
+    public class OWServerCLIWrapper : IDisposable
+    {
+        public bool IsRunning { get; private set; }
+
+        /// <summary>Raised with each JSON event line the engine sends.</summary>
+        public event EventHandler<string> ServerEvent;
+        public event EventHandler<ErrorNotificationsEventArgs> ErrorNotification;
+
+        /// <summary>Starts the engine; false here, as there is none.</summary>
+        public bool Start(string engineFolder) { IsRunning = false; return false; }
+
+        public void Stop() { IsRunning = false; }
+
+        public bool SendCommand(string jsonCommand) { return IsRunning; }
+
+        public bool SetVideoRecorderSettings_ShowOW(bool showOW) { return IsRunning; }
+
+        public int StartStreaming(Streaming.StreamingRTMPParams rtmp, Streaming.StreamingVideoOptions video,
+            Streaming.StreamingAudioOptions audio, Enum streamType, ref int streamId, string fileName = null, string thumbnailFolder = null)
+        {
+            streamId = -1;
+            return 0;
+        }
+
+        public int UpdateStreamingSetting(int streamId, Streaming.StreamingVideoOptions video, Streaming.StreamingAudioOptions audio) { return 0; }
+
+        public bool StopStreaming(int streamId) { return false; }
+
+        public bool SplitVideo(int streamId, ref string error)
+        {
+            error = "overlay engine is not running";
+            return false;
+        }
+
+        public bool UpdateOWOBSLocation(string path) { return false; }
+
+        public void Dispose() { Stop(); }
+    }
+}
+
+namespace OWServerCLIWrapper.Streaming
+{
+    using System;
+    public struct StreamingRTMPParams
+    {
+        public string ServerURL;
+        public string StreamKey;
+    }
+
+    public struct StreamingAudioOptions
+    {
+        public int GameVolume;
+        public int MicrophoneVolume;
+        public string InputDeviceId;
+        public string OutputDeviceId;
+        public string audioEncoder;
+        public bool InputDeviceMono;
+        public bool OutputDeviceMono;
+        public string ExtraOptionsJson;
+    }
+
+    public struct DesktopCaptureOptions
+    {
+        public bool captureDesktop;
+        public uint desktopMonitorHandle;
+        public eDesktopCaptureMethod method;
+    }
+
+    public struct OOPOVideoCapture
+    {
+        public bool enableOOPOGameCapture;
+        public bool disableWgc;
+        public bool recordIxneviaWindowWGC;
+    }
+
+    public struct auxSource
+    {
+        public enum eTransformSource { noTransform = 0, stretchTransform = 1 }
+
+        public bool enabled;
+        public eTransformSource transformSource;
+        public string secondaryFile;
+        public string name;
+        public string sourceId;
+        public string parameters;
+        public float posX, posY, scaleX, scaleY;
+    }
+
+    public struct StreamingVideoOptions
+    {
+        public bool autoCalcKbps;
+        public Enum mouseCaptureMethod;
+        public string extraOptionsJson;
+        public DesktopCaptureOptions desktopOptions;
+        public uint fps;
+        public uint maxKbps;
+        public uint width;
+        public uint height;
+        public uint replayTailMS;
+        public float notifyDroppedFrameRatioLimit;
+        public uint testDropFramesInterval;
+        public ulong maxFileSizeBytes;
+        public uint maxFileTimeSec;
+        public bool enableOnDemandSplit;
+        public bool includeFullSizeVideo;
+        public bool compatibilityMode;
+        public OOPOVideoCapture oopoOptions;
+        public bool keepCaptureGameOnLostFocus;
+        public string encoderConfigJson;
+        public auxSource[] auxSources;
+    }
+}
+
+namespace OWServerCLI.CallbackCLIAdapter
+{
+    /// <summary>The engine's callback for a process it watches.</summary>
+    public delegate void ProcessCallback(OWServerCLIWrapper.ProcessInfo process);
+}
