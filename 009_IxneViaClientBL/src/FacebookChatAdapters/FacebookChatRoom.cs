@@ -1,6 +1,5 @@
 using IxneVia.BL.Interfaces.ObjectModel;
 using IxneVia.Client.BL.PurplizerAdapters;
-using Purple;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.BL.Framework;

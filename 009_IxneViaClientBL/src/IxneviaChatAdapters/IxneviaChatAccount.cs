@@ -1,17 +1,10 @@
 using Newtonsoft.Json;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.BL.Interfaces.ObjectModel;
-using IxneVia.Client.BL.ClientServices.SocialNetwork.Core;
-using IxneVia.Client.BL.JsonObject.Api;
-using IxneVia.Client.BL.JsonObject.Services.SocialNetwork;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.ObjectModel;
-using IxneVia.Client.BL.ObjectModel.SocialNetworkIntegration;
-using IxneVia.Client.BL.ObjectModel.SocialNetworkIntegration.EventArgsClasses;
 using IxneVia.Client.BL.PurplizerAdapters;
 using IxneVia.Client.BL.Utils;
-using IxneVia.Client.BL.Utils.Json.Logic;
-using IxneVia.Client.BL.Utils.Json.Logic.Assemblers;
 using IxneVia.Client.CommonUtils.Logging;
 using System;
 using System.Collections.Concurrent;

@@ -4,7 +4,6 @@ using IxneVia.Client.BL.Framework;
 using IxneVia.Client.BL.ODKv2.Managers;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
-using Ixnevia.ExtensionsUpdate.Models;
 using System;
 using System.IO;
 using System.Linq;

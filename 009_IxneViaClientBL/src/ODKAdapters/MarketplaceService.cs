@@ -1,20 +1,14 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Ixnevia.ExtensionsUpdate.Models;
 using IxneVia.BL.Interfaces.Services;
 using IxneVia.Client.API;
-using IxneVia.Client.BL.Framework.DynamicUrl;
 using IxneVia.Client.BL.Framework.Logging;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.ODKv2;
-using IxneVia.Client.BL.ODKv2.Framework;
 using IxneVia.Client.BL.ODKv2.Managers;
-using IxneVia.Client.BL.RemoteServices;
 using IxneVia.Client.BL.Utils;
 using IxneVia.Client.CommonUtils;
-using IxneVia.Client.CommonUtils.Framework;
-using IxneVia.Client.CommonUtils.GAuditing;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.IxneviaAPI.DTOs;
 using IxneVia.Client.CommonUtils.IxneviaAPI.DTOs.Analytics;
@@ -31,7 +25,6 @@ using System.Net;
 using System.Windows;
 using IxneVia.BL.Interfaces;
 using Ixnevia.Extensions;
-using Ixnevia.ExtensionsUpdate;
 using IxneVia.Client.BL.ODKAdapters;
 
 namespace IxneVia.Client.BL.ODKAdapters

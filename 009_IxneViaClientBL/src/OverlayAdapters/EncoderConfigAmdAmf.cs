@@ -32,8 +32,8 @@ namespace IxneVia.Client.BL.OverlayAdapters
         /// </summary>
         protected override void SetRateControl(eRateControl rateControl)
         {
-            if (rateControl >= eRateControl.CRF || rateControl == eRateControl.VBR_LAT)
-                rateControl = eRateControl.VBR;
+            if (rateControl >= eRateControl.CRF || rateControl == eRateControl.RC_VBR_LAT)
+                rateControl = eRateControl.RC_VBR;
             this.rateControl = rateControl;
         }
 

@@ -96,13 +96,13 @@ namespace IxneVia.Client.BL.OverlayAdapters
         /// </summary>
         protected override void SetRateControl(eRateControl rateControl)
         {
-            if (rateControl >= eRateControl.VBR_LAT && rateControl < eRateControl.CRF)
+            if (rateControl >= eRateControl.RC_VBR_LAT && rateControl < eRateControl.CRF)
             {
-                rateControl = eRateControl.CBR;
+                rateControl = eRateControl.RC_CBR;
             }
             if ((int)rateControl > 13)
             {
-                rateControl = eRateControl.CBR;
+                rateControl = eRateControl.RC_CBR;
             }
 
             this.rateControl = rateControl;

@@ -70,8 +70,8 @@ namespace IxneVia.Client.BL.OverlayAdapters
         /// </summary>
         protected override void SetRateControl(eRateControl rateControl)
         {
-            if (rateControl > eRateControl.VBR_LAT)
-                rateControl = eRateControl.CBR;
+            if (rateControl > eRateControl.RC_VBR_LAT)
+                rateControl = eRateControl.RC_CBR;
             this.rateControl = rateControl;
         }
     }

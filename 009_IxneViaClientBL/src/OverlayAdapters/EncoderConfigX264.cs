@@ -27,7 +27,7 @@ namespace IxneVia.Client.BL.OverlayAdapters
         {
             KeyframeIntervalInSeconds = 2;
             this.preset = ePreset.ULTRAFAST;
-            this.rateControl = eRateControl.CBR;
+            this.rateControl = eRateControl.RC_CBR;
         }
 
         /// <summary>
@@ -47,12 +47,12 @@ namespace IxneVia.Client.BL.OverlayAdapters
         {
             switch (rateControl)
             {
-                case eRateControl.CBR:
-                case eRateControl.VBR:
+                case eRateControl.RC_CBR:
+                case eRateControl.RC_VBR:
                     break;
                 default:
                     if ((int)rateControl < 14)
-                        rateControl = eRateControl.CBR;
+                        rateControl = eRateControl.RC_CBR;
                     break;
             }
             this.rateControl = rateControl;

@@ -3,9 +3,7 @@ using System.Drawing;
 using System.Windows;
 using IxneVia.BL.Interfaces.EventArgs;
 using IxneVia.Client.BL.Managers;
-using IxneVia.Client.BL.Managers.Streaming;
 using IxneVia.Client.BL.ObjectModel;
-using IxneVia.Client.CommonUtils.ExtensionMethods;
 using IxneVia.Client.CommonUtils.SharedFramework;
 
 namespace IxneVia.Client.BL.OverlayAdapters

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Ixnevia.Client.CommonUtils.Utils.GameOperators;
 using IxneVia.BL.Interfaces.Games;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;

@@ -1,10 +1,8 @@
 using IxneVia.BL.Interfaces;
-using IxneVia.BL.Interfaces.App;
 using IxneVia.BL.Interfaces.EventArgs;
 using IxneVia.BL.Interfaces.Games;
 using IxneVia.BL.Interfaces.Services;
 using IxneVia.Client.BL.Framework;
-using IxneVia.Client.BL.Games;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
@@ -12,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Threading;
-using ODKv2API = Ixnevia.Subscriptions.ODKv2API;
 
 namespace IxneVia.Client.BL.OverlayAdapters
 {

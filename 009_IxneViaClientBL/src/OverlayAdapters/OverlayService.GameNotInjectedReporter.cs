@@ -9,12 +9,10 @@ using Newtonsoft.Json;
 using IxneVia.BL.Interfaces.Games;
 using IxneVia.Client.BL.IxneviaAdapter;
 using IxneVia.Client.CommonUtils;
-using IxneVia.Client.CommonUtils.DevOperators;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 using IxneVia.Client.CommonUtils.SharedFramework;
-using IxneVia.Client.CommonUtils.Utils.Privacy;
-using IxneVia.Client.CommonUtils.Utils.CrashManagement;
+using IxneVia.Client.CommonUtils.IxneviaAPI.Privacy;
 using IxneVia.Kernel32;
 
 using OWServerCLIWrapper;

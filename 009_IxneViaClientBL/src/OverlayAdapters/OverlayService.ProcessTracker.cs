@@ -1,6 +1,4 @@
 using System;
-using Ixnevia.Client.CommonUtils.Utils.GameOperators;
-using IxneVia.Client.BL.GamesManagement;
 using IxneVia.Client.CommonUtils;
 
 namespace IxneVia.Client.BL.OverlayAdapters

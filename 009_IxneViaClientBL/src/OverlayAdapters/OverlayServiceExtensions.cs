@@ -1,10 +1,6 @@
-using IxneVia.Client.BL.GamesManagement;
 using IxneVia.Client.BL.OverlayAdapters;
 using IxneVia.Client.CommonUtils;
-using IxneVia.Client.CommonUtils.DevOperators;
 using IxneVia.Client.CommonUtils.SharedFramework;
-using IxneVia.Client.CommonUtils.Utils.Crypt;
-using IxneVia.Client.CommonUtils.Utils.FileOperators;
 using IxneVia.Kernel32;
 using OWServerCLI.CallbackCLIAdapter;
 using OWServerCLIWrapper;

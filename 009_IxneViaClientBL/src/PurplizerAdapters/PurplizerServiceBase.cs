@@ -5,7 +5,6 @@ using System.Web;
 
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.BL.Interfaces.EventArgs;
-using IxneVia.BL.Interfaces.Exceptions;
 using IxneVia.BL.Interfaces.ObjectModel;
 using IxneVia.BL.Interfaces.Synchronization;
 
@@ -13,11 +12,9 @@ using IxneVia.Client.BL.BaseAdapters;
 using IxneVia.Client.BL.Framework;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.ObjectModel;
-using IxneVia.Client.BL.Repositories.RepoMetadata;
 using IxneVia.Client.BL.Utils;
 using System.ComponentModel;
 using IxneVia.Client.CommonUtils.SharedFramework;
-using IxneVia.Client.CommonUtils.WPF;
 
 
 namespace IxneVia.Client.BL.PurplizerAdapters

@@ -3,7 +3,6 @@ using IxneVia.BL.Interfaces.ObjectModel;
 using System.ComponentModel;
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.BL.Interfaces.Enums;
-using IxneVia.BL.Interfaces.BaseClasses;
 
 namespace IxneVia.Client.BL.SkypeAdapters
 {

@@ -1,10 +1,7 @@
-using IxneVia.BL.Interfaces.Hubs;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.BL.Interfaces.AccountServices;
-using IxneVia.BL.Interfaces.Managers;
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.BL.Interfaces.ObjectModel;
-using IxneVia.BL.Interfaces.Renderers;
 
 
 namespace IxneVia.Client.BL.SkypeAdapters

@@ -8,7 +8,6 @@ using System.Windows;
 using System.Runtime.Serialization.Json;
 using System.Diagnostics;
 using System.Timers;
-using Ixnevia.Social.JSON;
 using System.ComponentModel;
 using System.Web.UI;
 using IxneVia.BL.Interfaces.DataStructures;

@@ -2,11 +2,8 @@ using IxneVia.BL.Interfaces.Enums;
 using IxneVia.BL.Interfaces.ObjectModel;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.ObjectModel;
-using IxneVia.Client.BL.IxneviaIntegrationSvc;
 using IxneVia.Client.BL.PurplizerAdapters;
-using IxneVia.Client.BL.UserBehavior;
 using IxneVia.Client.CommonUtils;
-using IxneVia.Client.CommonUtils.CommonTypes;
 using IxneVia.BL.Interfaces.DataStructures;
 
 namespace IxneVia.Client.BL.YahooMessengerAdapters

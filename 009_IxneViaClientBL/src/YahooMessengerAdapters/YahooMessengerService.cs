@@ -3,7 +3,6 @@ using IxneVia.BL.Interfaces.Enums;
 using IxneVia.BL.Interfaces.ObjectModel;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.ObjectModel;
-using IxneVia.Client.BL.IxneviaIntegrationSvc;
 using IxneVia.Client.BL.Properties;
 using IxneVia.Client.BL.PurplizerAdapters;
 using IxneVia.BL.Interfaces.Synchronization;

@@ -1,5 +1,4 @@
 using IxneVia.Client.BL.Managers.Settings.Extensions;
-using IxneVia.Client.BL.Managers.Settings.Perks;
 using IxneVia.Client.CommonUtils.Logging;
 
 namespace IxneVia.Client.BL.ODKv2.Managers.DataManager
