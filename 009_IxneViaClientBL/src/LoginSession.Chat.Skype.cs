@@ -1,0 +1,16 @@
+using IxneVia.Client.BL.SkypeAdapters;
+
+namespace IxneVia.Client.BL
+{
+    public partial class LoginSession
+    {
+        /// <summary>Skype contacts, chat and calls, through the Skype client.</summary>
+        public SkypeService SkypeService { get; private set; }
+
+        partial void createSkypeService()
+        {
+            SkypeService = new SkypeService(m_ChatSyncContext);
+            registerChatService(SkypeService);
+        }
+    }
+}

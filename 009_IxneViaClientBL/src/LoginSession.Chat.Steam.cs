@@ -1,0 +1,16 @@
+using IxneVia.Client.BL.SteamAdapters;
+
+namespace IxneVia.Client.BL
+{
+    public partial class LoginSession
+    {
+        /// <summary>Steam friends and chat.</summary>
+        public SteamService SteamService { get; private set; }
+
+        partial void createSteamService()
+        {
+            SteamService = new SteamService(m_ChatSyncContext);
+            registerChatService(SteamService);
+        }
+    }
+}
