@@ -286,6 +286,14 @@ namespace IxneVia.Client.BL.IxneviaAdapter
             }
         }
 
+        /// <summary>
+        /// Counts a check-in to the game; the game's id goes as the extra.
+        /// </summary>
+        public void TrackChecking(GameInfo i_Game)
+        {
+            TrackEvent(eIxneviaTracking.Count_CheckedInToGame, 1, i_Game != null ? i_Game.NativeID.ToString() : null, i_Game);
+        }
+
         public void TrackStats(eIxneviaTracking i_EventType, string i_Extra = null)
         {
             m_Service.InsertStatsAsync(i_EventType, i_Extra);

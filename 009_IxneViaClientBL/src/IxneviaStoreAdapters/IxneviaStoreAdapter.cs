@@ -10,6 +10,7 @@ using IxneVia.BL.Interfaces.Games;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.BL.Interfaces.Enums;
+using IxneVia.BL.Interfaces.Service;
 using Ixnevia.Extensions;
 
 namespace IxneVia.Client.BL.IxneviaStoreAdapters
@@ -45,6 +46,7 @@ namespace IxneVia.Client.BL.IxneviaStoreAdapters
                 ProcessManager_DecideUnknownProcess;
             LoginSession.Instance.ProcessManager.ProcessStateChanged += ProcessManager_ProcessStateChanged;
             LoginSession.Instance.GamesManager.GameExecuted += GamesManager_GameExecuted;
+            LoginSession.Instance.GamesManager.GameTerminated += GamesManager_GameTerminated;
         }
 
         public bool HasStoreCrashed { get; set; }
@@ -52,6 +54,31 @@ namespace IxneVia.Client.BL.IxneviaStoreAdapters
         private void GamesManager_GameExecuted(GameInfo obj)
         {
             OnShouldCloseStoreUponGameExecution();
+            OnStoreEnterGame?.Invoke(this, new StoreEnterGameEventArgs(GetRunningGameData()));
+        }
+
+        private void GamesManager_GameTerminated(GameInfo obj)
+        {
+            OnStoreLeaveGame?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// The game now being played, with its size on screen; null when no game runs.
+        /// </summary>
+        public static RunningGameData GetRunningGameData()
+        {
+            GameInfo game = LoginSession.Instance.GamesManager.GetCurrentlyPlayedGame();
+            if (game == null)
+            {
+                return null;
+            }
+            var resolutionManager = LoginSession.Instance.WindowsManagerBL.ResolutionManager;
+            return new RunningGameData
+            {
+                id = game.NativeID,
+                width = (int)resolutionManager.GameLogicalWidth,
+                height = (int)resolutionManager.GameLogicalHeight
+            };
         }
 
         private void OnShouldCloseStoreUponGameExecution()
@@ -251,6 +278,10 @@ namespace IxneVia.Client.BL.IxneviaStoreAdapters
         public EventHandler MinimizeStoreRequested;
 
         public EventHandler<ShowStoreEventArgs> ShowStoreRequested;
+
+        public EventHandler<StoreEnterGameEventArgs> OnStoreEnterGame;
+
+        public EventHandler OnStoreLeaveGame;
 
         public EventHandler StoreRestarting;
 
