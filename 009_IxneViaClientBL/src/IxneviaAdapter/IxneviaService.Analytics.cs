@@ -57,16 +57,12 @@ namespace IxneVia.Client.BL.IxneviaAdapter
         public bool SendAnalyticsCounterWithLinkAsync(eIxneviaAnalytics i_Analytic, string i_Link, GameInfo i_Game, double i_Value)
         {
             var extra = new Dictionary<string, string> { { "link", i_Link } };
-            if (i_Game != null)
-            {
-                extra["game_id"] = i_Game.NativeID.ToString();
-            }
-            return SendAnalyticsCounterAsync(i_Analytic, i_Value, extra);
+            return SendAnalyticsCounterAsync(i_Analytic, i_Value, extra, gameInfo: i_Game);
         }
 
-        public bool SendAnalyticsCounterWithGameAsync(eIxneviaAnalytics i_Analytic, GameInfo i_Game, double i_Value, Dictionary<string, string> i_Extra)
+        public bool SendAnalyticsCounterWithGameAsync(eIxneviaAnalytics i_Analytic, GameInfo i_Game, double i_Value, IDictionary<string, string> i_Extra)
         {
-            return SendAnalyticsCounterAsync(i_Analytic, i_Value, i_Extra, new AnalyticsCounterOverrides { gameId = i_Game != null ? (int?)i_Game.NativeID : null });
+            return SendAnalyticsCounterAsync(i_Analytic, i_Value, i_Extra, gameInfo: i_Game);
         }
 
         public bool SendPromotionAnalyticsCounterAsync(string i_Analytic, string i_CampaignId, string i_GroupId, string i_MessageId, int i_Value = 1)
