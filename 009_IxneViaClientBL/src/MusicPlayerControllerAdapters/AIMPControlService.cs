@@ -5,16 +5,11 @@ using Microsoft.Win32;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.BL.Utils;
-using IxneVia.Client.CommonUtils.IO;
 using System.Threading;
 using IxneVia.Client.CommonUtils.SharedFramework;
-using IxneVia.Client.CommonUtils.Synchronization;
 using IxneVia.Client.CommonUtils.Web;
-using IxneVia.Client.BL.MusicFormats;
-using IxneVia.Client.CommonUtils.Ipc;
 using IxneVia.Client.BL.Framework;
 using IxneVia.BL.Interfaces.Synchronization;
-using IxneVia.Client.CommonUtils.Framework;
 
 namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
 {

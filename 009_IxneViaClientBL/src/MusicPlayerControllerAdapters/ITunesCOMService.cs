@@ -6,7 +6,6 @@ using iTunesLib;
 using System.IO;
 using IxneVia.Client.BL.Managers;
 using IxneVia.BL.Interfaces.Synchronization;
-using IxneVia.Client.BL.Adapters;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.CommonUtils;
 
@@ -190,6 +189,19 @@ namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
 					});
 				}
 			}, true);
+		}
+
+		public override void DisconnectFromService()
+		{
+			if (m_iTunes != null)
+			{
+				m_iTunes.OnPlayerPlayEvent -= m_iTunes_OnPlayerPlayEvent;
+				m_iTunes.OnPlayerStopEvent -= m_iTunes_OnPlayerStopEvent;
+				m_iTunes.OnSoundVolumeChangedEvent -= m_iTunes_OnSoundVolumeChangedEvent;
+				m_iTunes.OnPlayerPlayingTrackChangedEvent -= m_iTunes_OnPlayerPlayingTrackChangedEvent;
+				m_iTunes = null;
+			}
+			PlayerConnectionState = ePlayerConnectionState.Disconnected;
 		}
 
 		void m_iTunes_OnSoundVolumeChangedEvent(int i_NewVolume)

@@ -7,7 +7,6 @@ using IxneVia.Client.BL.Utils;
 using System.Windows;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.BL.Interfaces.Synchronization;
-using IxneVia.Client.BL.Adapters;
 
 namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
 {

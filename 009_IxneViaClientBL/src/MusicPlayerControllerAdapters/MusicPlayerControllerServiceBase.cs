@@ -1,16 +1,10 @@
 using System;
-using IxneVia.Client.CommonUtils.Web.EventArgs;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using IxneVia.Client.BL.Utils;
-using IxneVia.Client.BL.MusicFormats;
 using IxneVia.Client.CommonUtils.Logging;
-using IxneVia.Client.CommonUtils.IO;
-using IxneVia.Client.Framework;
 using IxneVia.BL.Interfaces.Synchronization;
-using IxneVia.Client.CommonUtils.Framework;
 using IxneVia.Client.BL.Framework;
-using IxneVia.Client.BL.AssetDownload;
 
 namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
 {

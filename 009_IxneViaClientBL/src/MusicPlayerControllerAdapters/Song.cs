@@ -4,13 +4,10 @@ using IxneVia.Client.CommonUtils.Logging;
 using HundredMilesSoftware.UltraID3Lib;
 using System.Net;
 using Newtonsoft.Json;
-using IxneVia.Client.BL.FacebookAPI;
 using IxneVia.Client.BL.Framework.Settings;
-using IxneVia.Client.BL.LastFM;
 using IxneVia.Client.BL.Utils;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.CommonUtils;
-using IxneVia.Client.BL.Adapters;
 
 namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
 {

@@ -1,11 +1,9 @@
 using IxneVia.BL.Interfaces.Synchronization;
-using IxneVia.Client.BL.MusicPlayerController;
 using System;
 using System.Linq;
 using Microsoft.Win32;
 using VLCHttpRemote;
 using IxneVia.Client.BL.Framework;
-using IxneVia.Client.BL.Framework.Diagnostics;
 using System.IO;
 
 using logger = IxneVia.Client.CommonUtils.Logging.LogHelper;

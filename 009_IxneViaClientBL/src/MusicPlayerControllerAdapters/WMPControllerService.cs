@@ -1,8 +1,5 @@
 using IxneVia.BL.Interfaces.Synchronization;
-using IxneVia.Client.BL.MusicPlayerController;
 using IxneVia.Client.BL.MusicPlayerControllerAdapters;
-using IxneVia.Client.BL.MusicPlayerControllerAdapters.Controllers;
-using IxneVia.Client.BL.MusicPlayerProviders;
 using System;
 using WMPRemote;
 using logger = IxneVia.Client.CommonUtils.Logging.LogHelper;

@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using IxneVia.BL.Interfaces.Synchronization;
-using IxneVia.Client.BL.MusicPlayerController;
 using System;
 using System.IO;
 using System.Windows.Controls;
