@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using IxneVia.BL.Interfaces.Enums;
-using IxneVia.BL.Interfaces.Games;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 using IxneVia.Client.CommonUtils.SharedFramework;
@@ -54,17 +52,6 @@ namespace IxneVia.Client.BL.IxneviaAdapter
             }
         }
 
-        public bool SendAnalyticsCounterWithLinkAsync(eIxneviaAnalytics i_Analytic, string i_Link, GameInfo i_Game, double i_Value)
-        {
-            var extra = new Dictionary<string, string> { { "link", i_Link } };
-            return SendAnalyticsCounterAsync(i_Analytic, i_Value, extra, gameInfo: i_Game);
-        }
-
-        public bool SendAnalyticsCounterWithGameAsync(eIxneviaAnalytics i_Analytic, GameInfo i_Game, double i_Value, IDictionary<string, string> i_Extra)
-        {
-            return SendAnalyticsCounterAsync(i_Analytic, i_Value, i_Extra, gameInfo: i_Game);
-        }
-
         public bool SendPromotionAnalyticsCounterAsync(string i_Analytic, string i_CampaignId, string i_GroupId, string i_MessageId, int i_Value = 1)
         {
             var counter = new Dictionary<string, object>
@@ -78,7 +65,7 @@ namespace IxneVia.Client.BL.IxneviaAdapter
             return postCounterAsync(counter, null);
         }
 
-        public bool InsertStatsAsync(eIxneviaTracking i_Stat, string i_Extra)
+        public bool InsertStatsAsync(IxneVia.BL.Interfaces.Enums.eIxneviaTracking i_Stat, string i_Extra)
         {
             var counter = new Dictionary<string, object>
             {

@@ -5,8 +5,6 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using IxneVia.BL.Interfaces.Games;
-using IxneVia.BL.Interfaces.Services;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 using IxneVia.Client.CommonUtils.Logging;
 
@@ -69,31 +67,31 @@ namespace IxneVia.Client.BL.IxneviaAdapter
             }
         }
 
-        public bool SendAnalyticsCounterAsync(eIxneviaAnalytics i_Analytic, double? i_Value = null, IDictionary<string, string> extraParams = null, AnalyticsCounterOverrides i_Overrides = null, Action<bool> i_ResultCB = null, GameInfo gameInfo = null)
+        public bool SendAnalyticsCounterAsync(eIxneviaAnalytics i_Analytic, double? i_Value = null, IDictionary<string, string> extraParams = null)
         {
-            return postCounterAsync(createCounter(i_Analytic, i_Value ?? 1, null, extraParams, i_Overrides, gameInfo), i_ResultCB);
+            return postCounterAsync(createCounter(i_Analytic, i_Value ?? 1, null, extraParams), null);
         }
 
-        public bool SendAnalyticsCounterAsync(eIxneviaAnalytics i_Analytic, string i_Name, double i_Value, IDictionary<string, string> i_ExtraValues = null, AnalyticsCounterOverrides i_Overrides = null, Action<bool> i_ResultCB = null, GameInfo gameInfo = null)
+        public bool SendAnalyticsCounterAsync(eIxneviaAnalytics i_Analytic, string i_Name, double i_Value, IDictionary<string, string> i_ExtraValues = null)
         {
-            return postCounterAsync(createCounter(i_Analytic, i_Value, i_Name, i_ExtraValues, i_Overrides, gameInfo), i_ResultCB);
+            return postCounterAsync(createCounter(i_Analytic, i_Value, i_Name, i_ExtraValues), null);
         }
 
         /// <summary>The callback gets whether the server took the counter.</summary>
         public bool SendAnalyticsCounterAsync(eIxneviaAnalytics i_Analytic, Action<bool> i_ResultCB, IDictionary<string, string> extraParams)
         {
-            return postCounterAsync(createCounter(i_Analytic, 1, null, extraParams, null, null), i_ResultCB);
+            return postCounterAsync(createCounter(i_Analytic, 1, null, extraParams), i_ResultCB);
         }
 
         /// <summary>Posts on the calling thread and returns whether the server took the counter.</summary>
         public bool SendAnalyticsCounterSync(eIxneviaAnalytics i_Analytic, double i_Value, bool i_Unique)
         {
-            Dictionary<string, object> counter = createCounter(i_Analytic, i_Value, null, null, null, null);
+            Dictionary<string, object> counter = createCounter(i_Analytic, i_Value, null, null);
             counter["unique"] = i_Unique;
             return postCounter(counter);
         }
 
-        private Dictionary<string, object> createCounter(eIxneviaAnalytics i_Analytic, double i_Value, string i_Name, IDictionary<string, string> i_Extra, AnalyticsCounterOverrides i_Overrides, GameInfo i_Game)
+        private Dictionary<string, object> createCounter(eIxneviaAnalytics i_Analytic, double i_Value, string i_Name, IDictionary<string, string> i_Extra)
         {
             var counter = new Dictionary<string, object>
             {
@@ -110,14 +108,6 @@ namespace IxneVia.Client.BL.IxneviaAdapter
             if (i_Extra != null)
             {
                 counter["extra"] = i_Extra;
-            }
-            if (i_Overrides != null && i_Overrides.gameId.HasValue)
-            {
-                counter["game_id"] = i_Overrides.gameId.Value;
-            }
-            else if (i_Game != null)
-            {
-                counter["game_id"] = i_Game.NativeID;
             }
             return counter;
         }
