@@ -7,10 +7,8 @@ using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.BL.Interfaces.ObjectModel;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.BaseAdapters;
-using IxneVia.Client.BL.Services.Skype.Registration;
 using IxneVia.Client.Core.ViewModels;
 using IxneVia.Client.Core.Windows;
-using IxneVia.Client.CommonUtils.SharedFramework.Extentions;
 using IxneVia.Client.Core.Data;
 
 

@@ -8,7 +8,6 @@ using IxneVia.Client.BL.BaseAdapters;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.Core.ViewModels;
 using IxneVia.Client.Core.Windows;
-using IxneVia.Client.CommonUtils.SharedFramework.Extentions;
 
 
 namespace IxneVia.Client.Core.Actions

@@ -4,8 +4,6 @@ using System.Windows.Interactivity;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.FacebookAdapters;
 using IxneVia.Client.BL.Framework.Logging;
-using IxneVia.Client.CommonUtils.GAuditing;
-using IxneVia.Client.CommonUtils.SharedFramework.Extentions;
 
 namespace IxneVia.Client.Core.Actions
 {

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Interactivity;
 using System.Windows.Threading;
 using IxneVia.Client.BL;
-using IxneVia.Client.CommonUtils.SharedFramework.Extentions;
 
 namespace IxneVia.Client.Core.Actions
 {

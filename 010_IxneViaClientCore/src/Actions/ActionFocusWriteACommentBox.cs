@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interactivity;
 using System.Windows.Threading;
-using IxneVia.BL.Interfaces.AccountServices.StreamItems;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.BL.FacebookAdapters;
 using IxneVia.Client.BL.GoogleAdapters;

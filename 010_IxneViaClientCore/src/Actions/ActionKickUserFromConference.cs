@@ -7,7 +7,6 @@ using IxneVia.BL.Interfaces.Enums;
 using IxneVia.BL.Interfaces.ObjectModel;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.BaseAdapters;
-using IxneVia.Client.CommonUtils.SharedFramework.Extentions;
 
 namespace IxneVia.Client.Core.Actions
 {

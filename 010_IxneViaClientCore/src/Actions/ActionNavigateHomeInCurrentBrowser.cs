@@ -4,7 +4,6 @@ using System.Windows.Interactivity;
 using IxneVia.BL.Interfaces.Web;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using IxneVia.Client.Core.ViewModels;
-using  IxneVia.Client.CommonUtils.SharedFramework.Extentions;
 
 namespace IxneVia.Client.Core.Actions
 {

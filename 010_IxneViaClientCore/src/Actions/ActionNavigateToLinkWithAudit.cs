@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Interactivity;
 using IxneVia.BL.Interfaces.Web;
 using IxneVia.Client.CommonUtils.SharedFramework;
-using IxneVia.Client.CommonUtils.SharedFramework.Extentions;
 using IxneVia.Client.Core.ViewModels;
 
 namespace IxneVia.Client.Core.Actions

@@ -10,28 +10,18 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.BL.Interfaces.Enums;
-using IxneVia.BL.Interfaces.Enums.AppFlow;
 using IxneVia.Client.BL;
-using IxneVia.Client.BL.Data.Applications;
 using IxneVia.Client.BL.Framework.Settings;
-using IxneVia.Client.BL.Framework.Views;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.Core.Controls;
 using IxneVia.Client.Core.ViewModels;
 using IxneVia.Client.CommonUtils.SharedFramework;
-using IxneVia.Client.CommonUtils.SharedFramework.EventUtils;
 using IxneVia.Client.Core.Data;
-using IxneVia.BL.Interfaces.Data;
 using IxneVia.BL.Interfaces.ObjectModel;
 using IxneVia.BL.Interfaces.Web;
-using IxneVia.Client.BL.Framework.Controls;
-using IxneVia.Client.BL.Framework.Controls.SecuredBrowser;
-using IxneVia.Client.BL.Framework.Controls.SecuredBrowser.CefGlue;
 using IxneVia.Client.BL.ObjectModel;
-using IxneVia.Client.BL.Services;
 using IxneVia.Client.Core.CEF;
 using IxneVia.Client.Core.Windows;
-using IxneVia.Client.CommonUtils.SharedFramework.Extentions;
 using System.Diagnostics;
 
 

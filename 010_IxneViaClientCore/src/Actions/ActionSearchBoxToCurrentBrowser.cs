@@ -3,13 +3,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interactivity;
-using IxneVia.BL.Interfaces.Data;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.BL.Interfaces.Web;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.CommonUtils.SharedFramework; 
-using IxneVia.Client.CommonUtils.SharedFramework.Extentions;
 using IxneVia.Client.Core.Data;
 using IxneVia.Client.Core.ViewModels;
 

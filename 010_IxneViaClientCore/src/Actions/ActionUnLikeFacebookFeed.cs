@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Interactivity;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.FacebookAdapters;
-using IxneVia.Client.CommonUtils.SharedFramework.Extentions;
 
 namespace IxneVia.Client.Core.Actions
 {

@@ -1,6 +1,6 @@
 using System.Windows;
 using System.ComponentModel;
-using Microsoft.Windows.Controls;
+using System.Windows.Controls;
 using System.Collections.Generic;
 using IxneVia.Client.Core.Utils;
 using System;

@@ -1,4 +1,4 @@
-using Microsoft.Xaml.Behaviors;
+using System.Windows.Interactivity;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

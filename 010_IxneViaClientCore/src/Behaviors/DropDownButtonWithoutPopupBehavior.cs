@@ -1,4 +1,4 @@
-using Microsoft.Xaml.Behaviors;
+using System.Windows.Interactivity;
 using IxneVia.Client.Core.Controls;
 using System;
 using System.Threading;

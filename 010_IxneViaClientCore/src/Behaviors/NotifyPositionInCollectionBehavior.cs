@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
-using Microsoft.Xaml.Behaviors;
+using System.Windows.Interactivity;
 
 namespace IxneVia.Client.Core.Behaviors
 {

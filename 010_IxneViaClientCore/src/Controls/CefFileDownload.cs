@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows.Threading;
 using IxneVia.BL.Interfaces.Enums;
-using IxneVia.Client.BL.BusinessLogic;
 using IxneVia.Client.CommonUtils.Logging;
 using Xilium.CefGlue;
 using System.Diagnostics;

@@ -6,17 +6,12 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using IxneVia.Client.Common.Enums;
-using IxneVia.Client.Core.DataManagement;
 using IxneVia.Client.Core.Utils;
 using IxneVia.Client.Core.ViewModels;
 
 using System.Windows.Interactivity;
-using IxneVia.Client.Common.Controller;
 using IxneVia.BL.Interfaces;
-using IxneVia.CommonTypes.Enums;
 using IxneVia.Client.Core.Windows;
-using IxneVia.Client.CommonUtils.InterpretingUtilities;
 using IxneVia.Client.Core.Controls;
 
 namespace IxneVia.Client.Core.Controls

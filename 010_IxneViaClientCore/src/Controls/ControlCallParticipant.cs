@@ -5,11 +5,8 @@ using System.Windows.Media;
 using IxneVia.BL.Interfaces;
 using IxneVia.BL.Interfaces.ObjectModel;
 using IxneVia.Client.BL.Managers;
-using IxneVia.Client.Common.Controller;
-using IxneVia.Client.Core.DataManagement;
 using IxneVia.Client.Core.Utils;
 using IxneVia.Client.BL.ObjectModel;
-using IxneVia.Client.BL.Managers.PlayerManager;
 
 namespace IxneVia.Client.Core.Controls
 {

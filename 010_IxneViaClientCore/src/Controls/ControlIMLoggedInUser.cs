@@ -1,10 +1,8 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using IxneVia.Client.Core.DataManagement;
 using IxneVia.Client.Core.Utils;
 using IxneVia.BL.Interfaces;
-using IxneVia.Client.BL.Video.Managers;
 using IxneVia.Client.Core.Windows;
 
 namespace IxneVia.Client.Core.Controls

@@ -3,22 +3,12 @@ using System.Windows;
 using System.Windows.Automation;
 using System.Windows.Controls;
 using IxneVia.Client.BL;
-using IxneVia.Client.BL.Loggers;
 using IxneVia.Client.BL.Managers;
-using IxneVia.Client.BL.Managers.ConversationManager;
-using IxneVia.Client.Common.Controller;
-using IxneVia.Client.Core.Controllers;
-using IxneVia.Client.Core.Controls.DynamicPanel;
-using IxneVia.Client.Core.DataManagement;
 using IxneVia.Client.Core.ViewModels;
 using IxneVia.BL.Interfaces;
 using IxneVia.BL.Interfaces.ObjectModel;
-using IxneVia.Client.BL.Managers.PlayerManager;
-using IxneVia.BL.Interfaces.General.MonitoringTools;
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.Client.BL.ObjectModel;
-using IxneVia.Client.ExtensionsCore;
-using IxneVia.CommonTypes.Enums;
 
 namespace IxneVia.Client.Core.Controls
 {

@@ -1,5 +1,4 @@
 using IxneVia.BL.Interfaces.Enums;
-using IxneVia.Client.BL.Interfaces;
 using IxneVia.Client.Core.ViewModels;
 using System;
 using System.Windows;

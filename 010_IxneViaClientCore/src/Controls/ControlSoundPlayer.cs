@@ -1,4 +1,3 @@
-using IxneVia.Client.BL.Interfaces;
 using System;
 using System.Windows;
 using System.Windows.Controls;

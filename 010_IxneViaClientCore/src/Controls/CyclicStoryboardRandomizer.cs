@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using IxneVia.Client.Core.Interfaces.UI;
 
 namespace IxneVia.Client.Core.Controls
 {

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using IxneVia.Client.BL.Framework;
-using IxneVia.Client.BL.Logic;
 using IxneVia.Client.CommonUtils.Features;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.Core.Actions;

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using IxneVia.Client.BL.Logic;
 using IxneVia.Client.CommonUtils.Logging;
 using Xilium.CefGlue;
 using Ixnevia.Cef.Browser.Views.Utils;

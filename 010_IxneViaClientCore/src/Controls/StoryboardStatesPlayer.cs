@@ -5,9 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using IxneVia.Client.Core.Controls.Navigation;
-using IxneVia.Client.Core.Interfaces.UI;
-using IxneVia.Client.CommonUtils.Patterns.Component_Model;
 
 namespace IxneVia.Client.Core.Controls
 {

@@ -3,7 +3,8 @@ namespace IxneVia.Client.Core.Controls
     using System;
     using System.Windows;
     using System.Windows.Controls;
-    using Microsoft.Xaml.Behaviors;
+    using System.Windows.Interactivity;
+    using TriggerAction = System.Windows.Interactivity.TriggerAction;
 
     /// <summary>
     /// TextBlock with an optional TriggerAction. Templates can bind to IsActionAvailable instead of

@@ -1,4 +1,3 @@
-using IxneVia.Client.Core.UI.Controls;
 
 using System;
 using System.Globalization;

@@ -1,11 +1,7 @@
 using System;
 using System.Windows;
-using IxneVia.BL.Interfaces.Communication.IM;
-using IxneVia.BL.Interfaces.Data;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.ODKAdapters;
-using IxneVia.Client.BL.WindowManager;
-using IxneVia.Client.Core.Utilities;
 
 namespace IxneVia.Client.Core.ViewModels
 {

@@ -17,7 +17,7 @@ using IxneVia.BL.Interfaces.EventArgs;
 using System.Media;
 using System.Threading;
 
-using Microsoft.Windows.Shell;
+using System.Windows.Shell;
 
 namespace IxneVia.Client.Core.ViewModels
 {

@@ -8,7 +8,6 @@ using IxneVia.BL.Interfaces.Enums;
 using IxneVia.BL.Interfaces.ObjectModel;
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.Client.CommonUtils.Logging;
-using IxneVia.Client.CommonUtils.SharedFramework.Settings;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.Core.Utils;
 using IxneVia.Client.Core.Windows;

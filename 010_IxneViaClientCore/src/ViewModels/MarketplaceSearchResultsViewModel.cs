@@ -1,13 +1,9 @@
 using IxneVia.Client.BL;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.SharedFramework;
-using IxneVia.Client.Core.BL;
-using IxneVia.Client.Core.Constants;
 using IxneVia.Client.Core.Managers;
 using IxneVia.Client.Core.Utils;
 using IxneVia.Client.Core.ViewModels.WindowMarketplaceViewModels.Enums;
-using IxneVia.Client.Core.Wrappers;
-using IxneVia.Client.ODK;
 using System;
 using System.Timers;
 using System.Windows;

@@ -1,13 +1,11 @@
 using System.Windows;
 using System.Windows.Input;
 
-using IxneVia.BL.Interfaces.DTO.Content;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.Core.Actions;
 using IxneVia.Client.Core.Commands;
 using IxneVia.Client.Core.Utils;
 using IxneVia.Client.CommonUtils;
-using IxneVia.Client.Core.ViewModels.WindowBrowser;
 
 namespace IxneVia.Client.Core.ViewModels
 {

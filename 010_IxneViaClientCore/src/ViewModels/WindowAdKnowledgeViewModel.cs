@@ -1,6 +1,5 @@
 using IxneVia.Client.Core.Data;
 using IxneVia.Client.Core.Managers;
-using IxneVia.Client.UI;
 using System;
 using System.Linq;
 using System.Windows;

@@ -6,8 +6,6 @@ using IxneVia.BL.Interfaces.DataStructures;
 using Enums = IxneVia.BL.Interfaces.Enums;
 using InterfacesEvents = IxneVia.BL.Interfaces.EventArgs;
 using IxneVia.Client.BL;
-using IxneVia.Client.Core.WindowsControl;
-using IxneVia.BL.Interfaces.Notifications;
 using MessageBox = System.Windows.MessageBox;
 using globalAsset = IxneVia.Client.CommonUtils.GlobalAsset;
 using ImageHelper = IxneVia.Client.CommonUtils.Utils.ImageHelper;
@@ -15,14 +13,11 @@ using WindowsMessageManager = IxneVia.Client.Core.WindowsControl.WindowsManager.
 using IxneVia.Client.Core.Utils;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.CommonUtils.Logging;
-using IxneVia.Client.BL.Model.PlatformsServices;
 using IxneVia.BL.Interfaces.ObjectModel;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using IxneVia.Client.Core.Windows;
 using System.Collections.Specialized;
-using IxneVia.Client.Core.ViewModels.CallPanelViewModels;
-using IxneVia.Client.BL.Model.PlatformsServices.ChatServices;
 
 namespace IxneVia.Client.Core.ViewModels
 {

@@ -11,7 +11,6 @@ namespace IxneVia.Client.Core.ViewModels
     using System.Linq;
 
     using IxneVia.Client.BL;
-    using IxneVia.BL.Interfaces.Client;
     using IxneVia.Client.BL.BaseAdapters;
     using IxneVia.Client.BL.Managers;
     using IxneVia.Client.BL.Utils;
@@ -21,7 +20,6 @@ namespace IxneVia.Client.Core.ViewModels
     using IxneVia.Client.Core.Utils;          
     using IxneVia.Client.Core.Windows;
     using IxneVia.Client.Core.Locales;
-    using IxneVia.Client.Core.ServicesManager;
     using IxneVia.Client.CommonUtils.SharedFramework;
     using IxneVia.BL.Interfaces.Enums;
     using CFILoggerManager = BL.Interfaces.ILoggerManager.LoggerManager;

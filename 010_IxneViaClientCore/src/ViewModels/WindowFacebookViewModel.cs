@@ -7,18 +7,15 @@ using System.Windows.Input;
 using System.Windows.Media;
 
 using IxneVia.BL.Interfaces.Enums;
-using IxneVia.Client.BL.UIModel;
 using IxneVia.Client.Core.Locales;
 using IxneVia.Client.Core.Commands;
 using IxneVia.Client.Core.Managers;
-using IxneVia.Client.CommonUtils.MessageBoxClassic;
 using IxneVia.Client.BL.FacebookAdapters;
 using IxneVia.Client.Core.Utils;
 using IxneVia.Client.BL.ObjectModel;
 using IxneVia.Client.BL;
 using System.Windows.Threading;
 using IxneVia.Client.BL.Managers;
-using IxneVia.Client.BL.Analytics;
 using IxneVia.BL.Interfaces;
 using IxneVia.BL.Interfaces.AccountServices;
 using Newtonsoft.Json.Linq;

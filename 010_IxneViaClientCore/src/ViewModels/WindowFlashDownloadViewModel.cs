@@ -7,7 +7,6 @@ using IxneVia.Client.BL.Managers;
 using Resources = IxneVia.Client.Core.Properties.Resources;
 using System.Net;
 using System.Diagnostics;
-using IxneVia.Client.BL.Model.PlatformsServices;
 using IxneVia.Client.CommonUtils.Utils;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.Core.Locales;

@@ -1,7 +1,6 @@
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.Core.Controls;
 using IxneVia.Client.Core.Utils;
-using IxneVia.Client.UI;
 
 namespace IxneVia.Client.Core.ViewModels
 {

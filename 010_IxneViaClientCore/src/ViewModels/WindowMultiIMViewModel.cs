@@ -7,7 +7,6 @@ using System.Windows.Input;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.Core.Commands;
-using IxneVia.Client.BL.LogServices;
 using IxneVia.Client.Core.Data;
 using IxneVia.Client.Core.Managers;
 using IxneVia.Client.Core.Utils;
@@ -17,7 +16,6 @@ using IxneVia.BL.Interfaces.EventArgs;
 using IxneVia.Client.BL.IxneviaChatAdapters;
 using IxneVia.Client.BL.Managers;
 using IxneVia.BL.Interfaces.ObjectModel;
-using IxneVia.Client.Core.Managers.Globalization;
 
 namespace IxneVia.Client.Core.ViewModels
 {

@@ -16,7 +16,6 @@ using IxneVia.Client.BL.Utils;
 using IxneVia.Client.Core.Commands;
 using IxneVia.Client.Core.Utils;
 using IxneVia.Client.Core.Windows;
-using IxneVia.Client.Core.WindowsManagement.PublicInterface;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using WindowsManager = IxneVia.Client.BL.Managers.WindowsManager;
 using IxneVia.Client.BL.Framework.Settings;

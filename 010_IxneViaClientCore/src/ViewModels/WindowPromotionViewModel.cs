@@ -1,10 +1,8 @@
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.API;
 using IxneVia.Client.BL.Framework.Settings;
-using IxneVia.Client.BL.IPC.Contracts;
 using IxneVia.Client.Core.Utils;
 using IxneVia.Client.Core.Windows;
-using IxneVia.Client.UI;
 using System;
 using System.Windows;
 using System.Windows.Threading;

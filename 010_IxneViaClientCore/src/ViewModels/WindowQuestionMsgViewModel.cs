@@ -1,5 +1,4 @@
 using System;
-using IxneVia.BL.Interfaces.Exceptions;
 using System.Windows;
 
 namespace IxneVia.Client.Core.ViewModels

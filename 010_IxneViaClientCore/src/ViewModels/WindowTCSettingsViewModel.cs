@@ -1,4 +1,3 @@
-using IxneVia.BL.Interfaces.Attributes;
 using IxneVia.Client.API;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.Framework.Settings;
@@ -8,7 +7,6 @@ using IxneVia.Client.BL.IxneviaAdapter;
 using IxneVia.Client.BL.PurplizerAdapters;
 using IxneVia.Client.BL.Utils;
 using IxneVia.Client.Core.Extensions;
-using IxneVia.Client.Core.Hotkeys;
 using IxneVia.Client.Core.ODKv2;
 using IxneVia.Client.Core.Utils;
 using IxneVia.Client.CommonUtils.SharedFramework;

@@ -5,7 +5,6 @@ using IxneVia.Client.BL.OverlayAdapters;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.Core.Utils;
 using IxneVia.Client.Core.Windows;
-using IxneVia.Client.UI;
 using System;
 using System.Windows;
 using System.Windows.Threading;

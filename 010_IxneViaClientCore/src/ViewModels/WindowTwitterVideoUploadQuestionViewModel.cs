@@ -2,8 +2,6 @@ using System.Windows;
 using System.Xml.Serialization;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.BaseAdapters;
-using IxneVia.Client.BL.Infra.Disposables;
-using IxneVia.Client.BL.ServicesWrapper.Logic;
 using IxneVia.Client.CommonUtils.Logging;
 
 namespace IxneVia.Client.Core.ViewModels

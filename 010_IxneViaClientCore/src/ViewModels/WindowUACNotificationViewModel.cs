@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Windows;
 
 using IxneVia.BL.Interfaces.Enums;
-using IxneVia.Client.BL.UIModel;
 using IxneVia.Client.Core.Windows;
 using System.Windows.Threading;
 using IxneVia.Client.Core.Utils;

@@ -10,8 +10,6 @@ using IxneVia.Client.CommonUtils.SharedFramework;
 using IxneVia.Client.Core.Commands;
 using IxneVia.Client.Core.Managers;
 using IxneVia.Client.Core.Windows;
-using IxneVia.Client.UI;
-using IxneVia.Client.UI.Controls;
 using System;
 using System.Windows;
 using System.Windows.Input;

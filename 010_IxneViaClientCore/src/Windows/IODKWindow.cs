@@ -6,7 +6,6 @@ using IxneVia.Client.CommonUtils.Utils;
 using IxneVia.Client.Core.ODKv2;
 using IxneVia.Client.Core.Utils;
 using IxneVia.Client.Core.ViewModels;
-using IxneVia.Client.Core.Windows.Deprecated;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using IxneVia.Client.Core.Cef;
 
 namespace IxneVia.Client.Core.Windows
 {

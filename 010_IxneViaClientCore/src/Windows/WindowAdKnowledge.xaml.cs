@@ -2,10 +2,7 @@ using System;
 using System.Windows;
 using IxneVia.BL.Interfaces.Web;
 using IxneVia.Client.CommonUtils.Logging;
-using IxneVia.Client.Core.ApplicationViewModels;
-using IxneVia.Client.Core.ApplicationViews;
 using IxneVia.Client.Core.ViewModels;
-using IxneVia.Client.Core.ViewModels.Base;
 
 namespace IxneVia.Client.Core.Windows
 {

@@ -1,4 +1,3 @@
-using IxneVia.Client.CommonUtils.Logs;
 using IxneVia.Client.CommonUtils.Utils.Taskbar;
 using IxneVia.Client.Core.ViewModels;
 using System.Windows;

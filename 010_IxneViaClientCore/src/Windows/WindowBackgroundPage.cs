@@ -4,7 +4,6 @@ using IxneVia.Client.Core.Controls;
 using IxneVia.Client.Core.Extensions;
 using IxneVia.Client.Core.ODKv2;
 using IxneVia.Client.Core.Utils;
-using IxneVia.Client.Core.Utils.WindowUtils;
 using IxneVia.Client.Core.ViewModels;
 using Ixnevia.Cef.Browser;
 using Ixnevia.Cef.Browser.Views;

@@ -7,7 +7,7 @@ using System;
 using System.Windows.Controls;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.Core.Utils;
-using Microsoft.Windows.Shell;
+using System.Windows.Shell;
 using System.Windows.Data;
 
 namespace IxneVia.Client.Core.Windows

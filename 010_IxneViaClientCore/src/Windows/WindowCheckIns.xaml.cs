@@ -3,10 +3,7 @@ using System.Windows.Controls;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.Core.Controls;
-using IxneVia.Client.Core.ApplicationViewModels;
-using IxneVia.Client.Core.ApplicationViews;
 using IxneVia.Client.Core.ViewModels;
-using IxneVia.Client.Core.ViewModels.Base;
 using System.Windows.Input;
 namespace IxneVia.Client.Core.Windows
 {

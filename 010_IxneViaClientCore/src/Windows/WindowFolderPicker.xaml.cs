@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using IxneVia.Client.Core.Utils;
 using IxneVia.Client.Core.ViewModels;
-using IxneVia.Client.Core.POCO;
 
 namespace IxneVia.Client.Core.Windows
 {

@@ -2,16 +2,9 @@ using System.Windows.Controls;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
-using IxneVia.Client.Core.BindingSourceObjects.Login;
 using IxneVia.Client.Core.Utils;
-using IxneVia.Client.Core.ApplicationViewModels;
-using IxneVia.Client.Core.ApplicationViews;
 using IxneVia.Client.Core.ViewModels;
-using IxneVia.Client.Core.ViewModels.Login;
-using IxneVia.Client.Core.ViewModels.Base;
 using IxneVia.Client.Core.Data;
-using IxneVia.Client.Core.ViewModels.Login.LoginProcess;
-using IxneVia.Client.Core.Controls.Buttons;
 
 namespace IxneVia.Client.Core.Windows
 {

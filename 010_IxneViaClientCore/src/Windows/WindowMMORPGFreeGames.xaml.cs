@@ -1,7 +1,5 @@
 using System;
 using IxneVia.Client.BL.MMORPGAdapters;
-using IxneVia.Client.Core.ApplicationViewModels;
-using IxneVia.Client.Core.ApplicationViews;
 
 namespace IxneVia.Client.Core.Windows
 {

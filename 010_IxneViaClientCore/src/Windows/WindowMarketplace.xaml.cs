@@ -7,7 +7,6 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 
 using IxneVia.BL.Interfaces;
-using IxneVia.BL.Interfaces.Data;
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.BL.Interfaces.ObjectModel;
@@ -27,13 +26,12 @@ using IxneVia.Client.BL.PurplizerAdapters;
 using IxneVia.Client.BL.BaseAdapters;
 using IxneVia.Client.Core.Managers;
 using IxneVia.Client.Core.Controls;
-using Microsoft.Windows.Controls;
-using Microsoft.Windows.Controls.Primitives;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Linq;
 using IxneVia.Client.Core.AttachedProperties;
 using IxneVia.Client.Core.ODKv2;
 using IxneVia.Client.Core.Data;
-using IxneVia.BL.Interfaces.Web.ODKv2;
 
 namespace IxneVia.Client.Core.Windows
 {

@@ -3,11 +3,8 @@ using System.Windows.Input;
 using IxneVia.Client.BL;
 using IxneVia.Client.Core.AttachedProperties;
 using IxneVia.Client.CommonUtils.Logging;
-using IxneVia.Client.Core.ApplicationViewModels;
-using IxneVia.Client.Core.ApplicationViews;
 using IxneVia.Client.Core.Data;
 using IxneVia.Client.Core.ViewModels;
-using IxneVia.Client.Core.ViewModels.Base;
 
 namespace IxneVia.Client.Core.Windows
 {

@@ -1,11 +1,7 @@
 using System.Windows;
 using System.Windows.Documents;
 using IxneVia.Client.Core.AttachedProperties;
-using IxneVia.Client.Core.Controls.Buttons;
-using IxneVia.Client.Core.ApplicationViewModels;
-using IxneVia.Client.Core.ApplicationViews;
 using IxneVia.Client.Core.ViewModels;
-using IxneVia.Client.Core.ViewModels.Base;
 
 namespace IxneVia.Client.Core.Windows
 {

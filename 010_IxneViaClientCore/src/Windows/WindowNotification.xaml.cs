@@ -6,13 +6,10 @@ using System.Windows.Interop;
 using IxneVia.Client.Core.Managers;
 using IxneVia.Client.Core.ViewModels;
 using IxneVia.Client.BL;
-using IxneVia.Client.BL.Data;
-using IxneVia.Client.BL.Data.Model.CommunicationData;
 using IxneVia.Client.CommonUtils.Utils;
 using IxneVia.Client.BL.OverlayAdapters;
 using IxneVia.Client.CommonUtils.Logging;
 
-using IxneVia.Client.Core.Cef.ExtensionHandlers.RequestHandlers;
 using System.Windows.Media.Effects;
 using IxneVia.Kernel32;
 

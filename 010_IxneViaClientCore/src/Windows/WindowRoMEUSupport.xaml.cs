@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using IxneVia.Client.Core.Managers;
-using IxneVia.Client.BL.Framework.Settings.V2;
 
 using IxneVia.Client.Core.Utils;
 

@@ -1,5 +1,3 @@
-using IxneVia.Client.Core.ApplicationViewModels;
-using IxneVia.Client.Core.ApplicationViews;
 
 namespace IxneVia.Client.Core.Windows
 {

@@ -15,7 +15,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Interop;
 using IxneVia.Client.BL;
-using IxneVia.Client.BL.Interfaces.DesktopClient;
 using IxneVia.Client.BL.OverlayAdapters;
 using IxneVia.Client.Core.Managers;
 using IxneVia.Client.Core.ODKv2;

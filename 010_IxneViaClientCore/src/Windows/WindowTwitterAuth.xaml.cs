@@ -5,8 +5,6 @@ using IxneVia.BL.Interfaces.Web;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.Utils;
 using IxneVia.Client.CommonUtils.Logging;
-using IxneVia.Client.Core.ApplicationViewModels;
-using IxneVia.Client.Core.ApplicationViews;
 using IxneVia.Client.Core.ViewModels;
 
 namespace IxneVia.Client.Core.Windows

@@ -12,7 +12,6 @@ using IxneVia.Client.Core.ViewModels;
 
 using IxneVia.Client.Core.Managers;
 using IxneVia.Client.Core.Utils;
-using IxneVia.Client.Core.POCO;
 using IxneVia.Client.Core.Controls;
 
 namespace IxneVia.Client.Core.Windows

@@ -1,10 +1,9 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
-using Microsoft.Windows.Shell;
+using System.Windows.Shell;
 using IxneVia.Client.BL;
 using IxneVia.Client.CommonUtils.Logging;
-using IxneVia.Client.Core.Controls.Buttons;
 using IxneVia.Client.Core.Converters;
 using IxneVia.Client.Core.Utils;
 

@@ -1,4 +1,3 @@
-using IxneVia.BL.Modules;
 using IxneVia.Client.Core.ViewModels;
 
 namespace IxneVia.Client.Core.Windows

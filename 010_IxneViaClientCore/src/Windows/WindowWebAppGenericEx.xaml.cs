@@ -1,8 +1,6 @@
 using System;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.BL.Framework.Settings;
-using IxneVia.Client.Core.ApplicationViewModels;
-using IxneVia.Client.Core.ApplicationViews;
 using IxneVia.Client.Core.Data;
 using IxneVia.Client.Core.ViewModels;
 

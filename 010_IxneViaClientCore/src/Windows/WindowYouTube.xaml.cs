@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using IxneVia.Client.BL.Framework.Settings.V2;
 
 using IxneVia.Client.Core.Utils;
 using System.Windows.Threading;
@@ -10,7 +9,6 @@ using IxneVia.Client.Core.UserControls;
 using IxneVia.Client.Core.Managers;
 using IxneVia.Client.Core.Controls;
 using IxneVia.Client.BL.Framework.Settings;
-using IxneVia.Client.BL.GameData;
 
 namespace IxneVia.Client.Core.Windows
 {

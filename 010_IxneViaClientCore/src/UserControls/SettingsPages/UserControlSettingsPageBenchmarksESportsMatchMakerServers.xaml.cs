@@ -1,8 +1,6 @@
 using System.Windows.Controls;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.CommonUtils.Logging;
-using IxneVia.Client.CommonUtils.SharedFramework.ConfigurationStructures;
-using IxneVia.Client.CommonUtils.SharedFramework.HTML;
 
 namespace IxneVia.Client.Core.UserControls.SettingsPages
 {

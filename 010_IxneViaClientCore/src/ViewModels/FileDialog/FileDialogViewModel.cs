@@ -1,13 +1,10 @@
 namespace IxneVia.Client.Core.ViewModels.FileDialog
 {
-    using IxneVia.Client.CommonUtils.Exceptions;
     using IxneVia.Client.CommonUtils.Logging;
     using IxneVia.Client.CommonUtils.SharedFramework;
     using IxneVia.Client.Core.Commands;
-    using IxneVia.Client.Core.Enums;
     using IxneVia.Client.Core.Helpers;
     using IxneVia.Client.Core.Utils;
-    using IxneVia.Client.Core.ViewModels.Base;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;

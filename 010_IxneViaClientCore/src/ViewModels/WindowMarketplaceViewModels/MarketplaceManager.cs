@@ -8,15 +8,11 @@ using IxneVia.Client.BL;
 using IxneVia.Client.Core.ODKv2;
 using IxneVia.Client.Core.Managers;
 using IxneVia.Client.Core.Data;
-using IxneVia.BL.Interfaces.ApplicationDiagnosticsService;
 using System.Web;
 using System.Windows;
 using System.Windows.Threading;
-using IxneVia.Client.Core.Utils.Comparers;
 using IxneVia.Client.BL.Managers;
-using IxneVia.Client.BL.CommonFramework.DownloadInfo;
 using IxneVia.BL.Interfaces.Enums;
-using IxneVia.Client.BL.Framework.DownloadInfo;
 using IxneVia.Client.Core.Windows.Dock;
 
 namespace IxneVia.Client.Core.ViewModels.WindowMarketplaceViewModels

@@ -1,0 +1,116 @@
+using System;
+using System.Windows;
+using System.Windows.Input;
+using IxneVia.Client.Core.Commands;
+
+namespace IxneVia.Client.Core.ViewModels
+{
+    /// <summary>
+    /// Base of the window view models: the window's name, how its close command ends the window
+    /// (hide or close), its position, (the promo layer area it can show is in BaseWindowViewModel.Promo.cs).
+    /// </summary>
+    public partial class BaseWindowViewModel : DependencyObject
+    {
+        private static readonly Type s_ThisType = typeof(BaseWindowViewModel);
+
+        public static readonly DependencyProperty TopProperty = DependencyProperty.Register("Top", typeof(double), s_ThisType, new PropertyMetadata(double.NaN));
+        public static readonly DependencyProperty LeftProperty = DependencyProperty.Register("Left", typeof(double), s_ThisType, new PropertyMetadata(double.NaN));
+
+        public BaseWindowViewModel(string i_WindowName)
+            : this(i_WindowName, false)
+        {
+        }
+
+        public BaseWindowViewModel(string i_WindowName, bool i_IsMutable)
+        {
+            WindowName = i_WindowName;
+            IsMutable = i_IsMutable;
+            CloseWindowSequence = eCloseWindowSequence.Hide;
+            CloseWindowCommand = new RelayCommand(param => OnWindowClosingByCommand());
+        }
+
+        public string WindowName { get; private set; }
+
+        /// <summary>
+        /// A mutable window gets no shadow.
+        /// </summary>
+        public bool IsMutable { get; private set; }
+
+        /// <summary>
+        /// Whether the close command hides the window (the default) or closes it.
+        /// </summary>
+        public eCloseWindowSequence CloseWindowSequence { get; set; }
+
+        public ICommand CloseWindowCommand { get; private set; }
+
+        /// <summary>
+        /// Raised when the view model asks its window to end (hide or close, by CloseWindowSequence).
+        /// </summary>
+        public event Action CloseRequested;
+
+        public double Top
+        {
+            get { return (double)GetValue(TopProperty); }
+            set { SetValue(TopProperty, value); }
+        }
+
+        public double Left
+        {
+            get { return (double)GetValue(LeftProperty); }
+            set { SetValue(LeftProperty, value); }
+        }
+
+        /// <summary>
+        /// Asks the window to end, as its close command does.
+        /// </summary>
+        public void Close()
+        {
+            CloseRequested?.Invoke();
+        }
+
+        internal virtual void OnWindowClosingByCommand()
+        {
+            Close();
+        }
+
+        /// <summary>
+        /// Called by the window when it is closing.
+        /// </summary>
+        internal virtual void OnWindowClosing()
+        {
+            onViewAreaClosing();
+        }
+
+        /// <summary>
+        /// The window is closing: the promo layer part tells the promo manager when a message was
+        /// left without interaction.
+        /// </summary>
+        partial void onViewAreaClosing();
+
+        /// <summary>
+        /// Whether the window's saved position is scaled by the screen DPI.
+        /// </summary>
+        protected virtual bool adjustDPIForWindowsProperties()
+        {
+            return false;
+        }
+
+        internal bool AdjustDPIForWindowsProperties
+        {
+            get { return adjustDPIForWindowsProperties(); }
+        }
+
+        /// <summary>
+        /// Called by the window when it is closed, to release what the view model holds.
+        /// </summary>
+        protected virtual void CleanUp()
+        {
+        }
+
+        internal void DoCleanUp()
+        {
+            CleanUp();
+        }
+
+    }
+}

@@ -1,0 +1,216 @@
+using System;
+using System.ComponentModel;
+using System.Windows;
+using IxneVia.Client.Core.Managers;
+using IxneVia.Client.Core.ViewModels;
+
+namespace IxneVia.Client.Core.Windows
+{
+    /// <summary>
+    /// Base of the client's windows: the window id the window managers find it by, the link to its
+    /// BaseWindowViewModel (the view model's close command hides or closes the window), the
+    /// clean-up when it closes, and the view audit when it is shown.
+    /// </summary>
+    public class WindowBase : Window
+    {
+        private BaseWindowViewModel m_ViewModel;
+
+        public WindowBase()
+        {
+            DataContextChanged += WindowBase_DataContextChanged;
+            IsVisibleChanged += WindowBase_IsVisibleChanged;
+        }
+
+        /// <summary>
+        /// The id that tells apart several windows of one type; null for a single-instance window.
+        /// </summary>
+        public string WindowID { get; set; }
+
+        public string WindowIDAsString
+        {
+            get { return WindowID; }
+            set { WindowID = value; }
+        }
+
+        /// <summary>
+        /// The name the window's views are audited under; the type name when not set.
+        /// </summary>
+        public string AuditingKey { get; set; }
+
+        /// <summary>
+        /// True once the window has closed; a closed window cannot be shown again.
+        /// </summary>
+        public bool IsClosed { get; private set; }
+
+        protected BaseWindowViewModel WindowViewModel
+        {
+            get { return m_ViewModel; }
+        }
+
+        /// <summary>
+        /// Whether the window sets its own position and size; false where the view model does.
+        /// </summary>
+        protected virtual bool ShouldSetWindowPropertiesByWindow => true;
+
+        /// <summary>
+        /// Hides the window; the view model's Hide sequence ends here.
+        /// </summary>
+        public virtual void HideWindow()
+        {
+            Hide();
+        }
+
+        /// <summary>
+        /// Ends the window as its view model's close command asks: hidden or closed, by the view
+        /// model's CloseWindowSequence.
+        /// </summary>
+        protected virtual void CloseWindowCommandExecuted()
+        {
+            if (m_ViewModel != null && m_ViewModel.CloseWindowSequence == eCloseWindowSequence.Hide)
+            {
+                HideWindow();
+            }
+            else
+            {
+                Close();
+            }
+        }
+
+        /// <summary>
+        /// Releases what the window holds; runs once, when the window has closed.
+        /// </summary>
+        protected virtual void CleanUp()
+        {
+            m_ViewModel?.DoCleanUp();
+        }
+
+        /// <summary>
+        /// Called when the window moved; windows that track their screen override it.
+        /// </summary>
+        protected virtual void UpdateWindowScreen()
+        {
+        }
+
+        /// <summary>
+        /// Whether input in this window counts as user activity.
+        /// </summary>
+        protected virtual bool WindowReportAsUserActive()
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// Called when a drag of the window ends.
+        /// </summary>
+        protected virtual void OnDragCompleted()
+        {
+        }
+
+        /// <summary>
+        /// Raised when a drag started by StartDragWindow ends.
+        /// </summary>
+        public event DragEvent DragCompleted;
+
+        /// <summary>
+        /// Drags the window with the mouse (the left button must be down); when the drag ends,
+        /// OnDragCompleted runs and DragCompleted is raised. False when no drag could start.
+        /// </summary>
+        public bool StartDragWindow()
+        {
+            double startLeft = Left;
+            double startTop = Top;
+            try
+            {
+                DragMove();
+            }
+            catch (InvalidOperationException)
+            {
+                return false;
+            }
+
+            OnDragCompleted();
+            DragCompleted?.Invoke(this, new System.Windows.Controls.Primitives.DragCompletedEventArgs(Left - startLeft, Top - startTop, false));
+            return true;
+        }
+
+        /// <summary>
+        /// Takes the window's position from its view model, where the view model holds one.
+        /// </summary>
+        protected void initializeViewModelProperties()
+        {
+            if (m_ViewModel == null || !ShouldSetWindowPropertiesByWindow)
+            {
+                return;
+            }
+
+            if (!double.IsNaN(m_ViewModel.Top))
+            {
+                Top = m_ViewModel.Top;
+            }
+
+            if (!double.IsNaN(m_ViewModel.Left))
+            {
+                Left = m_ViewModel.Left;
+            }
+        }
+
+        protected override void OnClosing(CancelEventArgs e)
+        {
+            base.OnClosing(e);
+            if (e.Cancel)
+            {
+                return;
+            }
+
+            m_ViewModel?.OnWindowClosing();
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            base.OnClosed(e);
+            IsClosed = true;
+            CleanUp();
+            if (m_ViewModel != null)
+            {
+                m_ViewModel.CloseRequested -= ViewModel_CloseRequested;
+            }
+        }
+
+        protected override void OnLocationChanged(EventArgs e)
+        {
+            base.OnLocationChanged(e);
+            if (m_ViewModel != null && ShouldSetWindowPropertiesByWindow)
+            {
+                m_ViewModel.Top = Top;
+                m_ViewModel.Left = Left;
+            }
+        }
+
+        private void WindowBase_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (m_ViewModel != null)
+            {
+                m_ViewModel.CloseRequested -= ViewModel_CloseRequested;
+            }
+
+            m_ViewModel = e.NewValue as BaseWindowViewModel;
+            if (m_ViewModel != null)
+            {
+                m_ViewModel.CloseRequested += ViewModel_CloseRequested;
+            }
+        }
+
+        private void ViewModel_CloseRequested()
+        {
+            CloseWindowCommandExecuted();
+        }
+
+        private void WindowBase_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if ((bool)e.NewValue)
+            {
+                CommonWindowsManager.AuditWindowView(AuditingKey ?? GetType().Name);
+            }
+        }
+    }
+}
