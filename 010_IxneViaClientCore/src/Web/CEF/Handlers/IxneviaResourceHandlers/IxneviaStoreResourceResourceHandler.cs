@@ -102,7 +102,7 @@ namespace IxneVia.Client.Core.Web.CEF.Handlers.IxneviaResourceHandlers
                     }
                     else
                     {
-                        responseStream = new MemoryStream(Resources.Store.Resources.DefaultGameIcon);
+                        responseStream = new MemoryStream(Properties.Resources.DefaultGameIcon);
                     }
                 }
             }
