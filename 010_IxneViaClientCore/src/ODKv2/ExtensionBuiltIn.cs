@@ -34,7 +34,7 @@ namespace IxneVia.Client.Core.ODKv2
 		/// <inheritdoc/>
 		protected override void DoLaunch(object i_Parameter, bool silent = true)
 		{
-			(ExtensionData.Data as IBuiltInAppData)?.Launch(i_Parameter);
+			(ExtensionData.Data as BuiltInAppBase)?.Launch(i_Parameter);
 			// The built-in app's own launch runs first, then the base launch; when the data is not
 			// an IBuiltInAppData, only the base launch runs.
 			base.DoLaunch(i_Parameter);

@@ -1,6 +1,5 @@
 using IxneVia.Client.Core.Capture.Replays.Highlights.Configuration;
 using IxneVia.Client.Core.ODKv2.Games.Events.EventsBus;
-using ODKv2API = IxneVia.Client.Core.ODKv2.ODKv2API;
 
 namespace IxneVia.Client.Core.Capture.Replays.Highlights.GameEventsHandlers
 {

@@ -9,11 +9,11 @@ namespace IxneVia.Client.Core.ODKv2.Games.Events.EventsBus
     public interface IGameEventsConsumer
     {
          void OnEvent(int game_id, GameEventsMetaData data);
-         void OnInfo(int game_id, IxneVia.Client.Core.ODKv2.ODKv2API.OdkV2GameEventsInfo metaData);
+         void OnInfo(int game_id, global::ODKv2API.OdkV2GameEventsInfo metaData);
          /// <summary>
          /// Native events arrive as a name and raw string data.
          /// </summary>
          void OnNativeEvent(int game_id, string name, string data);
-         void OnNativeInfo(int game_id, IxneVia.Client.Core.ODKv2.ODKv2API.OdkV2GameEventsInfo metaData);
+         void OnNativeInfo(int game_id, global::ODKv2API.OdkV2GameEventsInfo metaData);
     }
 }
