@@ -163,6 +163,9 @@ namespace Xilium.CefGlue
         public static CefApp App { get; private set; }
         public static CefSchemeRegistrar SchemeRegistrar { get; private set; }
 
+        /// <summary>The browser process command line, as the app set it up.</summary>
+        public static CefCommandLine CommandLine { get; private set; }
+
         public static void Load() => IsLoaded = true;
         public static void Load(string path) => IsLoaded = true;
 
@@ -178,7 +181,8 @@ namespace Xilium.CefGlue
             if (!IsLoaded) throw new CefRuntimeException("CEF runtime is not loaded.");
             if (IsInitialized) throw new CefRuntimeException("CEF runtime is already initialized.");
             App = application;
-            application?.RunBeforeCommandLineProcessing(string.Empty, CefCommandLine.Create());
+            CommandLine = CefCommandLine.Create();
+            application?.RunBeforeCommandLineProcessing(string.Empty, CommandLine);
             SchemeRegistrar = new CefSchemeRegistrar();
             application?.RunRegisterCustomSchemes(SchemeRegistrar);
             var handler = application?.BrowserProcessHandler;

@@ -1,0 +1,28 @@
+using System.Threading;
+using Ixnevia.Cef.Browser;
+using Ixnevia.Cef.Browser.Views;
+using Ixnevia.Cef.Browser.Views.Controls.OSR;
+using Xilium.CefGlue;
+using Xunit;
+
+namespace IxneVia.Tests.Cef
+{
+    /// <summary>An off-screen view whose browser is created the way a view creates it, without its native window.</summary>
+    internal class TestView : OSRBrowserViewBase
+    {
+        protected override IWebBrowser CreatePopupWindow(string url, CefPopupFeatures popupFeatures) => null;
+        protected override CefClient CreateCefClient() => new IxneviaBasicCefClient(WebBrowser);
+
+        public WebBrowser Web => (WebBrowser)WebBrowser;
+
+        public static WebBrowser Create(string url)
+        {
+            var web = new TestView { StartUrl = url }.Web;
+            web.Init(url, CefWindowInfo.Create(), new CefBrowserSettings());
+            for (int i = 0; i < 200 && web.Host == null; i++)
+                Thread.Sleep(10);
+            Assert.NotNull(web.Host);
+            return web;
+        }
+    }
+}
