@@ -36,6 +36,34 @@ namespace IxneVia.Tests.Cef
             }
         }
 
+        private class ProcessHandlerProbe : IxneviaCefBrowserProcessHandler
+        {
+            public void Launch(CefCommandLine commandLine) => OnBeforeChildProcessLaunch(commandLine);
+        }
+
+        [Fact]
+        public void ARendererLaunchedForAnAppIsTaggedWithTheAppOnlyOnce()
+        {
+            var handler = new ProcessHandlerProbe { ExtraParameters = new[] { "--lang=de" } };
+            var renderer = CefCommandLine.Create();
+            renderer.AppendSwitch("type", "renderer");
+            var second = CefCommandLine.Create();
+            second.AppendSwitch("type", "renderer");
+
+            using (new BrowserProcesURLTracker("ixnevia-extension://appuid/index.html", "My App"))
+            {
+                handler.Launch(renderer);
+                handler.Launch(second);
+            }
+
+            Assert.Equal("My App", renderer.GetSwitchValue("owapp"));
+            Assert.Equal("appuid", renderer.GetSwitchValue("uid"));
+            Assert.Equal("de", renderer.GetSwitchValue("lang"));
+            Assert.Equal(System.Diagnostics.Process.GetCurrentProcess().Id.ToString(), renderer.GetSwitchValue("ow-process-id"));
+            Assert.False(second.HasSwitch("owapp"));
+            Assert.False(second.HasSwitch("uid"));
+        }
+
         [Fact]
         public void ExtraParametersNeverOverrideSwitchesOrRepeatArguments()
         {

@@ -93,6 +93,33 @@ namespace IxneVia.Tests.Cef
         }
 
         [Fact]
+        public void ListenerChangesNameTheEventAndItsNamespaceAndNamesWithoutOneAreIgnored()
+        {
+            const string url = "ixnevia-extension://listen/index.html";
+            var web = TestView.Create(url);
+            var client = new IxneviaBasicCefClient(web);
+            var browser = web.Host.GetBrowser();
+            var added = new System.Collections.Generic.List<JavascriptCallbackInfo>();
+            bool removed = false;
+            web.OnEventListenerAdded += info => added.Add(info);
+            web.OnEventListenerRemoved += info => removed = true;
+
+            foreach (var name in new[] { "ixnevia.games.onGameInfoUpdated", "noNamespace" })
+            {
+                var message = MessagesFactory.CreateRendererMessage(RendererMessage.ListenerAdded);
+                message.Arguments.SetString(0, name);
+                message.Arguments.SetString(1, "");
+                message.Arguments.SetString(2, "");
+                client.ReceiveProcessMessage(browser, browser.GetMainFrame(), CefProcessId.Renderer, message);
+            }
+
+            var info = Assert.Single(added);
+            Assert.Equal("ixnevia.games", info.ObjectName);
+            Assert.Equal("onGameInfoUpdated", info.FunctionName);
+            Assert.False(removed);
+        }
+
+        [Fact]
         public void ArgumentsAreSentByTypeWithStringsAndObjectsTagged()
         {
             var list = OWCefFunctionDescriptor.ConvertToCefListValue(new object[] { "x", 1, 2.5, true, null, new[] { 1, 2 }, new { a = 1 } });
