@@ -263,6 +263,7 @@ namespace Xilium.CefGlue
 
     public abstract class CefRequestContextHandler : CefRefCounted
     {
+        protected virtual CefCookieManager GetCookieManager() => null;
     }
 
     public sealed class CefCookie
