@@ -1,5 +1,7 @@
 using System;
+using System.Threading;
 using System.Windows;
+using IxneVia.BL.Interfaces.Synchronization;
 using IxneVia.Client.BL.Actions;
 using IxneVia.Client.BL.Managers;
 
@@ -106,6 +108,12 @@ namespace IxneVia.Client.BL
 
         public BuddiesManager BuddiesManager { get; private set; }
 
+        /// <summary>
+        /// Where the managers and services queue their work: the context of the thread that
+        /// initialized the session (the UI thread in the client).
+        /// </summary>
+        internal ISynchronizationContext SyncContext { get; private set; }
+
         #endregion
 
         #region Start-up
@@ -167,9 +175,11 @@ namespace IxneVia.Client.BL
         /// </summary>
         private void CreateManagers()
         {
+            SyncContext = new SyncContextWrapper(SynchronizationContext.Current ?? new SynchronizationContext());
             SettingsManager = new SettingsManager();
             ActionsManager = new ActionsManager();
             BuddiesManager = new BuddiesManager();
+            CreateLoginServices();
             CreateChatAndOverlayServices();
             CreateSocialAndFrameworkServices();
         }
@@ -179,6 +189,9 @@ namespace IxneVia.Client.BL
         {
             OnExtensionDataManagerReady?.Invoke(this, EventArgs.Empty);
         }
+
+        /// <summary>Creates the login services (Managers/LoginSession.Login.cs).</summary>
+        partial void CreateLoginServices();
 
         /// <summary>Creates the chat, voice and overlay services (LoginSession.Chat.cs).</summary>
         partial void CreateChatAndOverlayServices();

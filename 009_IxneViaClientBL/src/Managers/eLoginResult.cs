@@ -9,6 +9,13 @@ namespace IxneVia.Client.BL.Managers
         WrongCredentials,
         NoInternet,
         GeneralCommunicationError,
-        GeneralError
+        GeneralError,
+        /// <summary>Already signed in.</summary>
+        LoggedIn,
+
+        // The names the older sign-in views use for the results above.
+        LoginFailed = WrongCredentials,
+        NoConnection = NoInternet,
+        ContactTimeout = GeneralCommunicationError
     }
 }

@@ -1,0 +1,25 @@
+using IxneVia.Client.BL.Managers;
+using IxneVia.Client.BL.Managers.Login;
+
+namespace IxneVia.Client.BL
+{
+    /// <summary>
+    /// The session's login services: the client's login service, the older login contract on
+    /// it, and the consent to the user policy.
+    /// </summary>
+    public partial class LoginSession
+    {
+        public Managers.Login.LoginService NewLoginService { get; private set; }
+
+        public ILoginService LoginService { get; private set; }
+
+        public UserPolicyConsentManager UserConsentManager { get; private set; }
+
+        partial void CreateLoginServices()
+        {
+            NewLoginService = new Managers.Login.LoginService(SyncContext);
+            LoginService = new IxneviaChatLoginService(NewLoginService);
+            UserConsentManager = new UserPolicyConsentManager();
+        }
+    }
+}
