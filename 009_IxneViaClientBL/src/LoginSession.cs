@@ -108,6 +108,8 @@ namespace IxneVia.Client.BL
 
         public BuddiesManager BuddiesManager { get; private set; }
 
+        public InternetConnectionManager InternetConnectionManager { get; private set; }
+
         /// <summary>
         /// Where the managers and services queue their work: the context of the thread that
         /// initialized the session (the UI thread in the client).
@@ -170,8 +172,9 @@ namespace IxneVia.Client.BL
         }
 
         /// <summary>
-        /// Creates the managers of Managers/, then the chat and overlay services and the social
-        /// and framework services.
+        /// Creates the managers of Managers/, then the social and framework services (the
+        /// product's web service first), the account services on them, and last the chat and
+        /// overlay services, which register with the account services.
         /// </summary>
         private void CreateManagers()
         {
@@ -179,9 +182,11 @@ namespace IxneVia.Client.BL
             SettingsManager = new SettingsManager();
             ActionsManager = new ActionsManager();
             BuddiesManager = new BuddiesManager();
+            InternetConnectionManager = new InternetConnectionManager(SyncContext);
             CreateLoginServices();
-            CreateChatAndOverlayServices();
             CreateSocialAndFrameworkServices();
+            CreateAccountServices();
+            CreateChatAndOverlayServices();
         }
 
         /// <summary>Sets going the managers that work in the background, once all exist.</summary>
@@ -192,6 +197,9 @@ namespace IxneVia.Client.BL
 
         /// <summary>Creates the login services (Managers/LoginSession.Login.cs).</summary>
         partial void CreateLoginServices();
+
+        /// <summary>Creates the account services and the window requests (Managers/LoginSession.Accounts.cs).</summary>
+        partial void CreateAccountServices();
 
         /// <summary>Creates the chat, voice and overlay services (LoginSession.Chat.cs).</summary>
         partial void CreateChatAndOverlayServices();
@@ -269,6 +277,7 @@ namespace IxneVia.Client.BL
 
         private void ShutdownManagers()
         {
+            InternetConnectionManager?.Dispose();
         }
 
         #endregion

@@ -4,6 +4,7 @@ using IxneVia.BL.Interfaces.Services;
 using IxneVia.BL.Interfaces.Services.Settings;
 using IxneVia.Client.BL.Framework;
 using IxneVia.Client.BL.Framework.Settings;
+using IxneVia.BL.Interfaces.Synchronization;
 using IxneVia.Client.BL.Managers.Core;
 using IxneVia.Client.BL.TeamSpeakAdapters;
 using IxneVia.Client.CommonUtils.Logging;
@@ -13,6 +14,7 @@ using Ixnevia.Social.Gfycat;
 using Ixnevia.Social.Reddit;
 using Ixnevia.Social.Twitter;
 using Ixnevia.Social.YouTube;
+using Ixnevia.Video;
 using System;
 using System.Collections.Generic;
 
