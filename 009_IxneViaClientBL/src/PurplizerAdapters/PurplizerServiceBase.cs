@@ -764,7 +764,7 @@ namespace IxneVia.Client.BL.PurplizerAdapters
             }
         }
 
-        private void purplizerBuddyFriendRequest_cb(string i_BuddyUsername, string i_Alias, string i_AskMessage, IxneVia.BL.Interfaces.Enums.eOnlineStatus i_OnlineStatus = IxneVia.BL.Interfaces.Enums.eOnlineStatus.Available)
+        private void purplizerBuddyFriendRequest_cb(string i_BuddyUsername, string i_Alias, string i_AskMessage, IxneVia.BL.Interfaces.Enums.eOnlineStatus i_OnlineStatus = IxneVia.BL.Interfaces.Enums.eOnlineStatus.Online)
         {
             PurplizerAccountBase acc = (PurplizerAccountBase)GetAccount(i_BuddyUsername);
             // A friend request is taken both from unknown senders and from existing buddies

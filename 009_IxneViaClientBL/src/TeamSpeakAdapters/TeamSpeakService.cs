@@ -24,7 +24,7 @@ using IxneVia.BL.Interfaces.Games;
 using IxneVia.BL.Interfaces.ObjectModel;
 using IxneVia.BL.Interfaces.Services;
 using IxneVia.BL.Interfaces.Services.Settings;
-using Ixnevia.Kernel32;
+using IxneVia.Kernel32;
 using IxneVia.Client.BL.Framework;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.ODKAdapters;
