@@ -112,7 +112,7 @@ namespace OWServerCLIWrapper
 namespace OWServerCLIWrapper.Streaming
 {
     using System;
-    public struct StreamingRTMPParams
+    public class StreamingRTMPParams
     {
         public string ServerURL;
         public string StreamKey;

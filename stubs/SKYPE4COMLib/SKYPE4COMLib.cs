@@ -86,6 +86,7 @@ namespace SKYPE4COMLib
         TChatMessageType Type { get; }
         TChatMessageStatus Status { get; }
         Chat Chat { get; }
+        bool Seen { get; set; }
     }
 
     public interface ChatMessageCollection : IEnumerable

@@ -14,6 +14,7 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
+using IxneVia.BL.Interfaces.Games;
 
 namespace IxneVia.Client.BL.IxneviaChatAdapters
 {

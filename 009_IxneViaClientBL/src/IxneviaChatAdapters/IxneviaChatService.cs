@@ -24,6 +24,7 @@ using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using IxneVia.Client.BL.Framework.Settings;
+using IxneVia.BL.Interfaces.Games;
 
 namespace IxneVia.Client.BL.IxneviaChatAdapters
 {

@@ -5,6 +5,7 @@ using IxneVia.BL.Interfaces.EventArgs;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.ObjectModel;
 using IxneVia.Client.CommonUtils.SharedFramework;
+using IxneVia.BL.Interfaces.Games;
 
 namespace IxneVia.Client.BL.OverlayAdapters
 {

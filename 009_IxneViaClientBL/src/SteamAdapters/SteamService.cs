@@ -18,6 +18,7 @@ using IxneVia.BL.Interfaces.Synchronization;
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.BL.Interfaces.EventArgs;
+using IxneVia.BL.Interfaces.Games;
 
 
 
