@@ -172,6 +172,15 @@ namespace IxneVia.Client.BL.BaseAdapters
         /// ChatRooms.
         /// </summary>
         public abstract IChatRoom CreateChatRoom(BOCDictionary<IChattable> i_TargetAccounts, bool i_AddToChatRooms);
+        public abstract IChatMessage CreateChatMessage(string i_Message, IChatRoom i_ChatRoom, IChattable i_Buddy, eTypingState i_TypingState);
+
+        public abstract void PopulateBuddiesAsync(AsyncCallback i_AsyncCallback);
+
+        public abstract ICSAccount GetAccount(string i_AccountID);
+
+        public abstract void AuthorizeBuddy(ICSAccount i_Account);
+
+        public abstract void DenyBuddy(ICSAccount i_Account);
         #endregion
     }
 }

@@ -1,7 +1,9 @@
 using IxneVia.Client.BL.Framework.Settings;
+using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.BL.ODKv2.Managers.DataManager;
 using IxneVia.Client.BL.Skins.Framework;
+using IxneVia.BL.Interfaces.Synchronization;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using Ixnevia.Extensions;
 using System;

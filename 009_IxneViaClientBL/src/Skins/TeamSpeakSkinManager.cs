@@ -1,5 +1,6 @@
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.Skins.Framework;
+using IxneVia.BL.Interfaces.Synchronization;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using System.Collections.Generic;
 

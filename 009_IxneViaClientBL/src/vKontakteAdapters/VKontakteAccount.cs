@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using IxneVia.Client.BL.BaseAdapters;
-using IxneVia.Client.BL.IxneviaAdapter.IxneviaService;
 using IxneVia.Client.BL.vKontakteAdapters;
 using IxneVia.BL.Interfaces.BaseAdapters;
 

@@ -1,5 +1,6 @@
 using IxneVia.BL.Interfaces;
 using IxneVia.Client.CommonUtils.Logging;
+using IxneVia.BL.Interfaces.Synchronization;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using System;
 using System.Windows.Threading;

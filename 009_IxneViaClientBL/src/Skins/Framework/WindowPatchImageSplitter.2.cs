@@ -1,4 +1,3 @@
-using IxneVia.Client.BL.Skins.Common;
 using IxneVia.Client.BL.Utils;
 using IxneVia.Client.CommonUtils.Logging;
 using System;
