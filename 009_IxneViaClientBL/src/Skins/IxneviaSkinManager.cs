@@ -1,5 +1,5 @@
 using IxneVia.Client.BL.Framework.Settings;
-using IxneVia.Client.BL.Managers;
+using ExtensionRemovedEventArgs = IxneVia.Client.BL.Managers.ExtensionRemovedEventArgs;
 using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.BL.ODKv2.Managers.DataManager;
 using IxneVia.Client.BL.Skins.Framework;
