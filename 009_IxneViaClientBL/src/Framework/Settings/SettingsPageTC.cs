@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using IxneVia.BL.Interfaces.Framework.Settings;
 using IxneVia.Client.CommonUtils.SharedFramework;
 
 namespace IxneVia.Client.BL.Framework.Settings

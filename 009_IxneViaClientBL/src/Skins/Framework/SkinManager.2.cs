@@ -1,4 +1,5 @@
 using IxneVia.BL.Interfaces;
+using IxneVia.Client.BL.Framework;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.BL.Interfaces.Synchronization;
 using IxneVia.Client.CommonUtils.SharedFramework;
