@@ -131,8 +131,27 @@ namespace IxneVia.Client.BL.BaseAdapters
             }
         }
 
-        public abstract bool PerformUserLogin();
-        protected abstract void PerformSingleShareRetry(ShareHandlerBase context);
+        /// <summary>
+        /// Signs in again with the stored credentials; services with their own login override it.
+        /// </summary>
+        public virtual bool PerformUserLogin()
+        {
+            if (!CanSignIn())
+            {
+                return false;
+            }
+            SignIn();
+            return true;
+        }
+
+        /// <summary>
+        /// Services that share through share handlers override this; the others have no share to
+        /// retry.
+        /// </summary>
+        protected virtual void PerformSingleShareRetry(ShareHandlerBase context)
+        {
+            s_Logger.LogWarning("{0} cannot retry a share", ServiceName);
+        }
         protected void PerformShareRetries()
         {
             ShareHandlerBase[] share = null;

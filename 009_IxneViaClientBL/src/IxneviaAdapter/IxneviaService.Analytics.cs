@@ -65,7 +65,7 @@ namespace IxneVia.Client.BL.IxneviaAdapter
             return postCounterAsync(counter, null);
         }
 
-        public bool InsertStatsAsync(IxneVia.BL.Interfaces.Enums.eIxneviaTracking i_Stat, string i_Extra)
+        public bool InsertStatsAsync(eIxneviaTracking i_Stat, string i_Extra)
         {
             var counter = new Dictionary<string, object>
             {

@@ -141,6 +141,10 @@ namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
     public enum ePlayerState
     {
         Paused = 0,
-        Playing = 1
+        Playing = 1,
+        // The same states under the names some players' adapters use.
+        NotPlaying = Paused,
+        DontPlay = Paused,
+        DoPlay = Playing
     }
 }

@@ -4,12 +4,8 @@ namespace IxneVia.Client.BL.Properties {
     
     using System.Configuration;
     using IxneVia.Client.CommonUtils.Logging;
-    using IxneVia.EventsTracking;
     using IxneVia.BL.Interfaces;
     using IxneVia.BL.Interfaces.EventArgs;
-    using IxneVia.scm;
-    using IxneVia.scm.data;
-    using IxneVia.BL.Interfaces.Providers.Chat;
     
     
     /// <summary>
