@@ -11,11 +11,7 @@ namespace IxneVia.Client.Core.ViewModels
     /// </summary>
     public partial class BaseWindowViewModel : DependencyObject
     {
-        private static readonly Type s_ThisType = typeof(BaseWindowViewModel);
-
-        public static readonly DependencyProperty TopProperty = DependencyProperty.Register("Top", typeof(double), s_ThisType, new PropertyMetadata(double.NaN));
-        public static readonly DependencyProperty LeftProperty = DependencyProperty.Register("Left", typeof(double), s_ThisType, new PropertyMetadata(double.NaN));
-
+        
         public BaseWindowViewModel(string i_WindowName)
             : this(i_WindowName, false)
         {
@@ -48,17 +44,10 @@ namespace IxneVia.Client.Core.ViewModels
         /// </summary>
         public event Action CloseRequested;
 
-        public double Top
-        {
-            get { return (double)GetValue(TopProperty); }
-            set { SetValue(TopProperty, value); }
-        }
-
-        public double Left
-        {
-            get { return (double)GetValue(LeftProperty); }
-            set { SetValue(LeftProperty, value); }
-        }
+        /// <summary>
+        /// Position, size, opacity and visibility of the window.
+        /// </summary>
+        public WindowProperties WindowProperties { get; } = new WindowProperties();
 
         /// <summary>
         /// Asks the window to end, as its close command does.

@@ -1,6 +1,9 @@
 using System;
 using System.ComponentModel;
+using System.IO;
 using System.Windows;
+using System.Windows.Media.Imaging;
+using IxneVia.Client.CommonUtils.Utils.Taskbar;
 using IxneVia.Client.Core.Managers;
 using IxneVia.Client.Core.ViewModels;
 
@@ -48,7 +51,8 @@ namespace IxneVia.Client.Core.Windows
         }
 
         /// <summary>
-        /// Whether the window sets its own position and size; false where the view model does.
+        /// Whether the window applies its view model's WindowProperties to itself when it gets the
+        /// view model; false where the view model drives the window itself.
         /// </summary>
         protected virtual bool ShouldSetWindowPropertiesByWindow => true;
 
@@ -82,6 +86,34 @@ namespace IxneVia.Client.Core.Windows
         protected virtual void CleanUp()
         {
             m_ViewModel?.DoCleanUp();
+        }
+
+        /// <summary>
+        /// How the window shows in the taskbar; null keeps the window's own title and icon.
+        /// </summary>
+        protected virtual TaskbarWindowOptions GetWindowTaskbarOptions()
+        {
+            return null;
+        }
+
+        protected override void OnSourceInitialized(EventArgs e)
+        {
+            base.OnSourceInitialized(e);
+            TaskbarWindowOptions options = GetWindowTaskbarOptions();
+            if (options == null)
+            {
+                return;
+            }
+
+            if (string.IsNullOrEmpty(Title) && !string.IsNullOrEmpty(options.Name))
+            {
+                Title = options.Name;
+            }
+
+            if (!string.IsNullOrEmpty(options.IconPath) && File.Exists(options.IconPath))
+            {
+                Icon = BitmapFrame.Create(new Uri(options.IconPath, UriKind.Absolute));
+            }
         }
 
         /// <summary>
@@ -134,24 +166,31 @@ namespace IxneVia.Client.Core.Windows
         }
 
         /// <summary>
-        /// Takes the window's position from its view model, where the view model holds one.
+        /// Takes the window's position, size and opacity from its view model's WindowProperties,
+        /// where they are set.
         /// </summary>
         protected void initializeViewModelProperties()
         {
-            if (m_ViewModel == null || !ShouldSetWindowPropertiesByWindow)
+            WindowProperties properties = m_ViewModel?.WindowProperties;
+            if (properties == null)
             {
                 return;
             }
 
-            if (!double.IsNaN(m_ViewModel.Top))
+            if (!double.IsNaN(properties.Width) && !double.IsNaN(properties.Height))
             {
-                Top = m_ViewModel.Top;
+                Width = properties.Width;
+                Height = properties.Height;
             }
 
-            if (!double.IsNaN(m_ViewModel.Left))
+            if (!double.IsNaN(properties.Left) && !double.IsNaN(properties.Top))
             {
-                Left = m_ViewModel.Left;
+                Left = properties.Left;
+                Top = properties.Top;
             }
+
+            Opacity = properties.Opacity;
+            properties.ReapplyAnchroing();
         }
 
         protected override void OnClosing(CancelEventArgs e)
@@ -176,16 +215,6 @@ namespace IxneVia.Client.Core.Windows
             }
         }
 
-        protected override void OnLocationChanged(EventArgs e)
-        {
-            base.OnLocationChanged(e);
-            if (m_ViewModel != null && ShouldSetWindowPropertiesByWindow)
-            {
-                m_ViewModel.Top = Top;
-                m_ViewModel.Left = Left;
-            }
-        }
-
         private void WindowBase_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (m_ViewModel != null)
@@ -197,6 +226,13 @@ namespace IxneVia.Client.Core.Windows
             if (m_ViewModel != null)
             {
                 m_ViewModel.CloseRequested += ViewModel_CloseRequested;
+                // The helper keeps the view model's WindowProperties connected to this window
+                // until the window closes.
+                new WindowConnectionHelper(this, m_ViewModel.WindowProperties);
+                if (ShouldSetWindowPropertiesByWindow)
+                {
+                    initializeViewModelProperties();
+                }
             }
         }
 
