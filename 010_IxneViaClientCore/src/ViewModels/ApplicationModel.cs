@@ -9,7 +9,7 @@ namespace IxneVia.Client.Core.ViewModels
     /// Root model holding the main managers; each is created once with this model and never
     /// replaced, since the properties have no setters.
     /// </summary>
-    public class ApplicationModel : DependencyObject
+    public partial class ApplicationModel : DependencyObject
     {
         public ApplicationModel()
         {
@@ -58,7 +58,7 @@ namespace IxneVia.Client.Core.ViewModels
         private DockButtonsManager m_DockButtonsManager = new DockButtonsManager();
         private GameShortcutsManager m_GameShortcutsManager = new GameShortcutsManager();
         private ViewModelsManager m_ViewModelsManager = new ViewModelsManager();
-        private IxneVia.Client.Core.MarketPlaceLegacy.IMarketplaceManager m_MarketplaceManager = new IxneVia.Client.Core.MarketPlaceLegacy.MarketplaceManager();
+        private IxneVia.Client.Core.MarketPlaceLegacy.IMarketplaceManager m_MarketplaceManager = new IxneVia.Client.Core.ViewModels.WindowMarketplaceViewModels.MarketplaceManager();
 
         #endregion //Members
     }

@@ -1,0 +1,7 @@
+namespace IxneVia.Client.Core.ViewModels
+{
+    public partial class ViewModelsManager
+    {
+        public WindowMarketplaceViewModel MarketplaceVM => getOrCreate(nameof(MarketplaceVM), () => new WindowMarketplaceViewModel());
+    }
+}
