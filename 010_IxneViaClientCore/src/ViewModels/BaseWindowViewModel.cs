@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
 using IxneVia.Client.Core.Commands;
@@ -9,7 +10,7 @@ namespace IxneVia.Client.Core.ViewModels
     /// Base of the window view models: the window's name, how its close command ends the window
     /// (hide or close), its position, (the promo layer area it can show is in BaseWindowViewModel.Promo.cs).
     /// </summary>
-    public partial class BaseWindowViewModel : DependencyObject
+    public partial class BaseWindowViewModel : DependencyObject, INotifyPropertyChanged
     {
         
         public BaseWindowViewModel(string i_WindowName)
@@ -26,6 +27,16 @@ namespace IxneVia.Client.Core.ViewModels
         }
 
         public string WindowName { get; private set; }
+
+        /// <summary>
+        /// Raised for view model properties that are not dependency properties.
+        /// </summary>
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(string i_PropertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(i_PropertyName));
+        }
 
         /// <summary>
         /// A mutable window gets no shadow.
