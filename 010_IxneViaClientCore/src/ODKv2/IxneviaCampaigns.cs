@@ -70,7 +70,7 @@ namespace IxneVia.Client.Core.ODKv2
 
             if (!campaigns)
             {
-                callback(new ODKv2API.GetCrossAppAvailableActionsResult() { Success = false, Error = "Failed to retrieve from database" });
+                callback.Invoke(new ODKv2API.GetCrossAppAvailableActionsResult() { Success = false, Error = "Failed to retrieve from database" });
                 return;
             }
 
@@ -80,7 +80,7 @@ namespace IxneVia.Client.Core.ODKv2
             var odkCampaigns = new List<ODKv2API.CrossAppCampaign>();
             filteredCampaigns?.ForEach(campaign => odkCampaigns.Add(ConvertCampaignObject(campaign)));
 
-            callback(new ODKv2API.GetCrossAppAvailableActionsResult() { Success = true, Actions = odkCampaigns.ToArray() });
+            callback.Invoke(new ODKv2API.GetCrossAppAvailableActionsResult() { Success = true, Actions = odkCampaigns.ToArray() });
         }
 
         /// <summary>
@@ -164,13 +164,13 @@ namespace IxneVia.Client.Core.ODKv2
 
             if (!conversions)
             {
-                callback(new ODKv2API.GetCrossAppConversionsResult() { Success = false, Error = "Failed to get conversions from DB" });
+                callback.Invoke(new ODKv2API.GetCrossAppConversionsResult() { Success = false, Error = "Failed to get conversions from DB" });
                 return;
             }
 
             if (crossAppConversions == null)
             {
-                callback(new ODKv2API.GetCrossAppConversionsResult() { Success = false, Error = "Failed to serialize conversions" });
+                callback.Invoke(new ODKv2API.GetCrossAppConversionsResult() { Success = false, Error = "Failed to serialize conversions" });
                 return;
             }
 
@@ -179,14 +179,14 @@ namespace IxneVia.Client.Core.ODKv2
             var conversionsCleared = Manager.ClearConversions(this.Extension?.UID);
             if (!conversionsCleared)
             {
-                callback(new ODKv2API.GetCrossAppConversionsResult() { Success = false, Error = "Failed to consume conversions" });
+                callback.Invoke(new ODKv2API.GetCrossAppConversionsResult() { Success = false, Error = "Failed to consume conversions" });
                 return;
             }
 
             var odkConversions = new List<ODKv2API.CrossAppCampaignConversion>();
             crossAppConversions.ForEach(cnv => odkConversions.Add(ConvertConversionObject(cnv)));
 
-            callback(new ODKv2API.GetCrossAppConversionsResult() { Success = true, Conversions = odkConversions.ToArray() });
+            callback.Invoke(new ODKv2API.GetCrossAppConversionsResult() { Success = true, Conversions = odkConversions.ToArray() });
         }
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace IxneVia.Client.Core.ODKv2
 			{
 				if (callback != null)
 				{
-					callback(new ODKv2API.JSFunctionBaseResult
+					callback.Invoke(new ODKv2API.JSFunctionBaseResult
 					{
 						Success = false,
 						Error = "Source or destination path not provided."
@@ -68,7 +68,7 @@ namespace IxneVia.Client.Core.ODKv2
 				{
 					if (callback != null)
 					{
-						callback(new ODKv2API.JSFunctionBaseResult
+						callback.Invoke(new ODKv2API.JSFunctionBaseResult
 						{
 							Success = false,
 							Error = "Source path does not exist."
@@ -82,7 +82,7 @@ namespace IxneVia.Client.Core.ODKv2
 			{
 				if (callback != null)
 				{
-					callback(new ODKv2API.JSFunctionBaseResult
+					callback.Invoke(new ODKv2API.JSFunctionBaseResult
 					{
 						Success = false,
 						Error = e.Message
@@ -94,7 +94,7 @@ namespace IxneVia.Client.Core.ODKv2
 
 			if (callback != null)
 			{
-				callback(new ODKv2API.JSFunctionBaseResult
+				callback.Invoke(new ODKv2API.JSFunctionBaseResult
 				{
 					Success = true
 				});
@@ -125,7 +125,7 @@ namespace IxneVia.Client.Core.ODKv2
 				{
 					if (callback != null)
 					{
-						callback(new ODKv2API.JSFunctionBaseResult
+						callback.Invoke(new ODKv2API.JSFunctionBaseResult
 						{
 							Success = false,
 							Error = "Source path does not exist."
@@ -139,7 +139,7 @@ namespace IxneVia.Client.Core.ODKv2
 			{
 				if (callback != null)
 				{
-					callback(new ODKv2API.JSFunctionBaseResult
+					callback.Invoke(new ODKv2API.JSFunctionBaseResult
 					{
 						Success = false,
 						Error = e.Message
@@ -151,7 +151,7 @@ namespace IxneVia.Client.Core.ODKv2
 
 			if (callback != null)
 			{
-				callback(new ODKv2API.JSFunctionBaseResult
+				callback.Invoke(new ODKv2API.JSFunctionBaseResult
 				{
 					Success = true
 				});
@@ -174,7 +174,7 @@ namespace IxneVia.Client.Core.ODKv2
 			{
 				if (callback != null)
 				{
-					callback(new ODKv2API.JSFunctionBaseResult
+					callback.Invoke(new ODKv2API.JSFunctionBaseResult
 					{
 						Success = false,
 						Error = e.Message
@@ -186,7 +186,7 @@ namespace IxneVia.Client.Core.ODKv2
 
 			if (callback != null)
 			{
-				callback(new ODKv2API.JSFunctionBaseResult
+				callback.Invoke(new ODKv2API.JSFunctionBaseResult
 				{
 					Success = true
 				});
@@ -226,7 +226,7 @@ namespace IxneVia.Client.Core.ODKv2
 						var deletionFailures = TryDeleteDirectory(space, filePath);
 						if (callback != null)
 						{
-							callback(new ODKv2API.DeleteResult
+							callback.Invoke(new ODKv2API.DeleteResult
 							{
 								Success = false,
 								Error = "Failed to delete directory content: " + ex.Message,
@@ -240,7 +240,7 @@ namespace IxneVia.Client.Core.ODKv2
 					{
 						if (callback != null)
 						{
-							callback(new ODKv2API.DeleteResult
+							callback.Invoke(new ODKv2API.DeleteResult
 							{
 								Success = false,
 								Error = e.Message
@@ -254,7 +254,7 @@ namespace IxneVia.Client.Core.ODKv2
 				{
 					if (callback != null)
 					{
-						callback(new ODKv2API.DeleteResult
+						callback.Invoke(new ODKv2API.DeleteResult
 						{
 							Success = false,
 							Error = "File or directory do not exist"
@@ -267,7 +267,7 @@ namespace IxneVia.Client.Core.ODKv2
 			{
 				if (callback != null)
 				{
-					callback(new ODKv2API.DeleteResult
+					callback.Invoke(new ODKv2API.DeleteResult
 					{
 						Success = false,
 						Error = e.Message
@@ -279,7 +279,7 @@ namespace IxneVia.Client.Core.ODKv2
 
 			if (callback != null)
 			{
-				callback(new ODKv2API.DeleteResult
+				callback.Invoke(new ODKv2API.DeleteResult
 				{
 					Success = true
 				});
@@ -305,7 +305,7 @@ namespace IxneVia.Client.Core.ODKv2
 			{
 				if (callback != null)
 				{
-					callback(new ODKv2API.DirResult
+					callback.Invoke(new ODKv2API.DirResult
 					{
 						Success = false,
 						Error = e.Message
@@ -326,7 +326,7 @@ namespace IxneVia.Client.Core.ODKv2
 				files.ForEach(file => relativeFiles.Add(_paths.GetSpaceRelativePath(space, file)));
 				if (callback != null)
 				{
-					callback(new ODKv2API.DirResult
+					callback.Invoke(new ODKv2API.DirResult
 					{
 						Success = true,
 						Files = relativeFiles,
@@ -338,7 +338,7 @@ namespace IxneVia.Client.Core.ODKv2
 			{
 				if (callback != null)
 				{
-					callback(new ODKv2API.DirResult
+					callback.Invoke(new ODKv2API.DirResult
 					{
 						Success = false,
 						Error = e.Message
@@ -353,7 +353,7 @@ namespace IxneVia.Client.Core.ODKv2
 			{
 				if (callback != null)
 				{
-					callback(new ODKv2API.ExistResult
+					callback.Invoke(new ODKv2API.ExistResult
 					{
 						Success = false,
 						Error = "Path not provided."
@@ -375,7 +375,7 @@ namespace IxneVia.Client.Core.ODKv2
 				{
 					if (callback != null)
 					{
-						callback(new ODKv2API.ExistResult
+						callback.Invoke(new ODKv2API.ExistResult
 						{
 							Success = true,
 							Type = ODKv2API.FileType.File
@@ -386,7 +386,7 @@ namespace IxneVia.Client.Core.ODKv2
 				{
 					if (callback != null)
 					{
-						callback(new ODKv2API.ExistResult
+						callback.Invoke(new ODKv2API.ExistResult
 						{
 							Success = true,
 							Type = ODKv2API.FileType.Directory
@@ -397,7 +397,7 @@ namespace IxneVia.Client.Core.ODKv2
 				{
 					if (callback != null)
 					{
-						callback(new ODKv2API.ExistResult
+						callback.Invoke(new ODKv2API.ExistResult
 						{
 							Success = false,
 							Error = fullpath + " does not exist."
@@ -409,7 +409,7 @@ namespace IxneVia.Client.Core.ODKv2
 			{
 				if (callback != null)
 				{
-					callback(new ODKv2API.ExistResult
+					callback.Invoke(new ODKv2API.ExistResult
 					{
 						Success = false,
 						Error = ex.Message
@@ -432,7 +432,7 @@ namespace IxneVia.Client.Core.ODKv2
 		{
 			if (callback != null)
 			{
-				callback(new ODKv2API.GetStoragePathResult
+				callback.Invoke(new ODKv2API.GetStoragePathResult
 				{
 					Success = true,
 					Path = _paths.SpaceToPath(space)

@@ -29,7 +29,7 @@ namespace IxneVia.Client.Core.ODKv2
 			{
 				if (callback != null)
 				{
-					callback(new ODKv2API.JSFunctionBaseResult
+					callback.Invoke(new ODKv2API.JSFunctionBaseResult
 					{
 						Success = false,
 						Error = e.Message
@@ -41,7 +41,7 @@ namespace IxneVia.Client.Core.ODKv2
 
 			if (callback != null)
 			{
-				callback(new ODKv2API.JSFunctionBaseResult
+				callback.Invoke(new ODKv2API.JSFunctionBaseResult
 				{
 					Success = true
 				});
@@ -59,7 +59,7 @@ namespace IxneVia.Client.Core.ODKv2
 			{
 				if (callback != null)
 				{
-					callback(new ODKv2API.JSFunctionBaseResult
+					callback.Invoke(new ODKv2API.JSFunctionBaseResult
 					{
 						Success = false,
 						Error = e.Message
@@ -71,7 +71,7 @@ namespace IxneVia.Client.Core.ODKv2
 
 			if (callback != null)
 			{
-				callback(new ODKv2API.JSFunctionBaseResult
+				callback.Invoke(new ODKv2API.JSFunctionBaseResult
 				{
 					Success = true
 				});
@@ -86,7 +86,7 @@ namespace IxneVia.Client.Core.ODKv2
 				{
 					if (callback != null)
 					{
-						callback(new ODKv2API.JSFunctionBaseResult
+						callback.Invoke(new ODKv2API.JSFunctionBaseResult
 						{
 							Success = false,
 							Error = "Missing path parameter"
@@ -107,7 +107,7 @@ namespace IxneVia.Client.Core.ODKv2
 				{
 					if (callback != null)
 					{
-						callback(new ODKv2API.JSFunctionBaseResult
+						callback.Invoke(new ODKv2API.JSFunctionBaseResult
 						{
 							Success = false,
 							Error = "Could not find file or directory"
@@ -119,7 +119,7 @@ namespace IxneVia.Client.Core.ODKv2
 			{
 				if (callback != null)
 				{
-					callback(new ODKv2API.JSFunctionBaseResult
+					callback.Invoke(new ODKv2API.JSFunctionBaseResult
 					{
 						Success = false,
 						Error = e.Message

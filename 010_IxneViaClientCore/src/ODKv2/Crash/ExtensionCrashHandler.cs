@@ -35,7 +35,7 @@ namespace IxneVia.Client.Core.ODKv2.Crash
     /// </summary>
     public class ExtensionCrashHandler 
     {
-        private static readonly ILogger s_Logger = LogHelper.GetLogger(logDebugInfo: false);
+        private static readonly ILogger s_Logger = LogHelper.GetLogger(false);
 
         private static readonly Lazy<ExtensionCrashHandler> _instance = new Lazy<ExtensionCrashHandler>(() => new ExtensionCrashHandler());
         public static ExtensionCrashHandler Instance

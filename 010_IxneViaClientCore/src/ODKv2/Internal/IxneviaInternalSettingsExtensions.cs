@@ -33,14 +33,14 @@ namespace ODKv2.Internal
 			// success.
 			if (settings == null)
 			{
-				callback(new GetExtensionSettingsResult()
+				callback.Invoke(new GetExtensionSettingsResult()
 				{
 					Success = false,
 					Error = "Failed to get extension settings"
 				});
 				return;
 			}
-			callback(new GetExtensionSettingsResult()
+			callback.Invoke(new GetExtensionSettingsResult()
 			{
 				Success = true,
 				Settings = settings
@@ -59,7 +59,7 @@ namespace ODKv2.Internal
 			{
 				if (callback != null)
 				{
-					callback(new JSFunctionBaseResult()
+					callback.Invoke(new JSFunctionBaseResult()
 					{
 						Success = false,
 						Error = result.Error
@@ -69,7 +69,7 @@ namespace ODKv2.Internal
 			}
 			if (callback != null)
 			{
-				callback(new JSFunctionBaseResult()
+				callback.Invoke(new JSFunctionBaseResult()
 				{
 					Success = true,
 				});

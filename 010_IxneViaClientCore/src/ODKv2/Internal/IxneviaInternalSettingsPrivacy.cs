@@ -29,7 +29,7 @@ namespace ODKv2.Internal
 
 			if (callback != null)
 			{
-				callback(new GetPrivacyResult()
+				callback.Invoke(new GetPrivacyResult()
 				{
 					Success = true,
 					Flags = new PrivacyFlags
@@ -71,7 +71,7 @@ namespace ODKv2.Internal
 
 			if (callback != null)
 			{
-				callback(new JSFunctionBaseResult()
+				callback.Invoke(new JSFunctionBaseResult()
 				{
 					Success = true
 				});

@@ -10,7 +10,7 @@ namespace IxneVia.Client.Core.ODKv2.Utils
 {
     public class ExtensionPaths
     {
-        private static readonly ILogger _logger = LogHelper.GetLogger(logDebugInfo: false);
+        private static readonly ILogger _logger = LogHelper.GetLogger(false);
 
         private readonly string _uid;
         private readonly string _displayName;
@@ -101,7 +101,7 @@ namespace IxneVia.Client.Core.ODKv2.Utils
 
             if (result && callback != null)
             {
-                callback(new T { Success = false, Error = "Permission denied" });
+                callback.Invoke(new T { Success = false, Error = "Permission denied" });
             }
 
             return result;

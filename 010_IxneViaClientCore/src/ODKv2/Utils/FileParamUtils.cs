@@ -7,7 +7,7 @@ namespace IxneVia.Client.Core.ODKv2.Utils
 {
     public class FileParamUtils
     {
-        private static readonly ILogger _logger = LogHelper.GetLogger(logDebugInfo: false);
+        private static readonly ILogger _logger = LogHelper.GetLogger(false);
 
         /// <summary>
         /// Extract the file information from input value (relative support for ODK)
