@@ -31,6 +31,7 @@ using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.IxneviaAPI.DTOs;
 using IxneVia.Client.CommonUtils.IxneviaAPI.DTOs.Marketplace;
 using IxneVia.Client.CommonUtils.SharedFramework;
+using IxneVia.BL.Communication;
 using System;
 using System.Collections.Generic;
 using System.IO;
