@@ -12,7 +12,7 @@ using IxneVia.Client.CommonUtils.Utils.ErrorHandling;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static ODKv2API;
+using ODKv2API;
 using IxneVia.Client.BL.Managers;
 using IxneVia.BL.Interfaces.Games;
 using IxneVia.BL.Interfaces.ODKv2;

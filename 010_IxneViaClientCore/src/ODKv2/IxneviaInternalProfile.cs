@@ -16,7 +16,7 @@ using IxneVia.Client.BL.Service;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.Utils.ErrorHandling;
 
-using static ODKv2API;
+using ODKv2API;
 using IxneVia.Client.CommonUtils.Utils;
 using IxneVia.BL.Interfaces.ODKv2;
 
