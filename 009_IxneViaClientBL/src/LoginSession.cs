@@ -1,5 +1,9 @@
 using System;
+using System.Threading;
 using System.Windows;
+using IxneVia.BL.Interfaces.Synchronization;
+using IxneVia.Client.BL.Actions;
+using IxneVia.Client.BL.Managers;
 
 namespace IxneVia.Client.BL
 {
@@ -96,6 +100,24 @@ namespace IxneVia.Client.BL
 
         #endregion
 
+        #region Managers
+
+        public IActionsManager ActionsManager { get; private set; }
+
+        public SettingsManager SettingsManager { get; private set; }
+
+        public BuddiesManager BuddiesManager { get; private set; }
+
+        public InternetConnectionManager InternetConnectionManager { get; private set; }
+
+        /// <summary>
+        /// Where the managers and services queue their work: the context of the thread that
+        /// initialized the session (the UI thread in the client).
+        /// </summary>
+        internal ISynchronizationContext SyncContext { get; private set; }
+
+        #endregion
+
         #region Start-up
 
         /// <summary>Raised once every manager and service has been created.</summary>
@@ -118,7 +140,7 @@ namespace IxneVia.Client.BL
 
         /// <summary>
         /// Creates the managers and services and signals each stage of start-up. Runs once; a
-        /// second call does nothing. Returns false when the start-up failed.
+        /// later call waits for it and does nothing. Returns false when the start-up failed.
         /// </summary>
         public bool Initialize()
         {
@@ -129,34 +151,42 @@ namespace IxneVia.Client.BL
                     return InitializeError == null;
                 }
                 m_Initialized = true;
-            }
 
-            try
-            {
-                CreateManagers();
-                LoginSessionInitialized?.Invoke(this, EventArgs.Empty);
+                try
+                {
+                    CreateManagers();
+                    LoginSessionInitialized?.Invoke(this, EventArgs.Empty);
 
-                StartManagers();
-            }
-            catch (Exception ex)
-            {
-                InitializeError = ex;
-                FailedBLInitialize?.Invoke(this, EventArgs.Empty);
-                return false;
-            }
+                    StartManagers();
+                }
+                catch (Exception ex)
+                {
+                    InitializeError = ex;
+                    FailedBLInitialize?.Invoke(this, EventArgs.Empty);
+                    return false;
+                }
 
-            DoneBLInitialize?.Invoke(this, EventArgs.Empty);
-            return true;
+                DoneBLInitialize?.Invoke(this, EventArgs.Empty);
+                return true;
+            }
         }
 
         /// <summary>
-        /// Creates the managers of Managers/, then the chat and overlay services and the social
-        /// and framework services.
+        /// Creates the managers of Managers/, then the social and framework services (the
+        /// product's web service first), the account services on them, and last the chat and
+        /// overlay services, which register with the account services.
         /// </summary>
         private void CreateManagers()
         {
-            CreateChatAndOverlayServices();
+            SyncContext = new SyncContextWrapper(SynchronizationContext.Current ?? new SynchronizationContext());
+            SettingsManager = new SettingsManager();
+            ActionsManager = new ActionsManager();
+            BuddiesManager = new BuddiesManager();
+            InternetConnectionManager = new InternetConnectionManager(SyncContext);
+            CreateLoginServices();
             CreateSocialAndFrameworkServices();
+            CreateAccountServices();
+            CreateChatAndOverlayServices();
         }
 
         /// <summary>Sets going the managers that work in the background, once all exist.</summary>
@@ -164,6 +194,12 @@ namespace IxneVia.Client.BL
         {
             OnExtensionDataManagerReady?.Invoke(this, EventArgs.Empty);
         }
+
+        /// <summary>Creates the login services (Managers/LoginSession.Login.cs).</summary>
+        partial void CreateLoginServices();
+
+        /// <summary>Creates the account services and the window requests (Managers/LoginSession.Accounts.cs).</summary>
+        partial void CreateAccountServices();
 
         /// <summary>Creates the chat, voice and overlay services (LoginSession.Chat.cs).</summary>
         partial void CreateChatAndOverlayServices();
@@ -241,6 +277,7 @@ namespace IxneVia.Client.BL
 
         private void ShutdownManagers()
         {
+            InternetConnectionManager?.Dispose();
         }
 
         #endregion
