@@ -96,16 +96,16 @@ namespace IxneVia.Tests.CommonUtils
             var cache = new DownloadableCache(NewFolder(), CacheFlags.None) { OnResultThread = action => action() };
             var ready = new List<string>();
             var errors = new List<string>();
-            var done = new AutoResetEvent(false);
-            cache.CacheFileReady += (id, path, state) => { lock (ready) ready.Add(File.ReadAllText(path) + ":" + state); done.Set(); };
-            cache.CacheFileError += (id, ex, state) => { lock (errors) errors.Add(id); done.Set(); };
+            var bothReady = new CountdownEvent(2);
+            var failed = new ManualResetEvent(false);
+            cache.CacheFileReady += (id, path, state) => { lock (ready) ready.Add(File.ReadAllText(path) + ":" + state); bothReady.Signal(); };
+            cache.CacheFileError += (id, ex, state) => { lock (errors) errors.Add(id); failed.Set(); };
             int writes = 0;
             CacheWriteFileDelegate write = (id, file, state) => { Interlocked.Increment(ref writes); Thread.Sleep(200); File.WriteAllText(file, "data"); };
 
             Assert.False(cache.GetFile("img/a.png", Md5("data"), out string path, "s1", write));
             Assert.False(cache.GetFile("img/a.png", Md5("data"), out path, "s2", write));
-            Assert.True(done.WaitOne(5000));
-            for (int i = 0; i < 50 && ready.Count < 2; i++) Thread.Sleep(20);
+            Assert.True(bothReady.Wait(5000));
             Assert.Equal(new[] { "data:s1", "data:s2" }, ready.OrderBy(r => r));
             Assert.Equal(1, writes);
 
@@ -113,7 +113,7 @@ namespace IxneVia.Tests.CommonUtils
             Assert.Equal("data", File.ReadAllText(path));
 
             Assert.False(cache.GetFile("b.png", Md5("other"), out path, null, write));
-            Assert.True(done.WaitOne(5000));
+            Assert.True(failed.WaitOne(5000));
             Assert.Equal(new[] { "b.png" }, errors);
             Assert.False(cache.FileExists("b.png", out _, true));
         }
