@@ -74,10 +74,11 @@ namespace IxneVia.Tests.CommonUtils
                     Interlocked.Decrement(ref running);
                 };
                 timer.StartNow();
-                Thread.Sleep(400);
+                for (int i = 0; i < 300 && Volatile.Read(ref ticks) < 3; i++) Thread.Sleep(10);
                 timer.Stop();
+                Thread.Sleep(100);
             }
-            Assert.True(ticks >= 2);
+            Assert.True(ticks >= 3);
             Assert.Equal(0, overlaps);
         }
 
