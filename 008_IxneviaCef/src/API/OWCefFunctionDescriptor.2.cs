@@ -61,6 +61,18 @@ namespace Ixnevia.Cef.API
             InvokeSpecial(BrowserMessage.GetExtraObjectCallback, i_Args);
         }
 
+        /// <summary>
+        /// Sends the callback under a message name; a name of a browser message is sent as that
+        /// message's code.
+        /// </summary>
+        public void InvokeSpecial(string i_MsgName, params object[] i_Args)
+        {
+            if (Enum.TryParse(i_MsgName, out BrowserMessage messageType))
+                InvokeSpecial(messageType, i_Args);
+            else
+                InvokeSpecial(CefProcessMessage.Create(i_MsgName), i_Args);
+        }
+
         private void InvokeSpecial(BrowserMessage messageType, params object[] i_Args)
         {
             try
@@ -125,7 +137,7 @@ namespace Ixnevia.Cef.API
             }
         }
 
-        internal static JsonSerializerSettings SerializerSettings = new JsonSerializerSettings() { Context = new System.Runtime.Serialization.StreamingContext(System.Runtime.Serialization.StreamingContextStates.CrossProcess), Converters = new JsonConverter[] { new IxneVia.Client.CommonUtils.Utils.MyVersionJsonConverter() } };
+        internal static JsonSerializerSettings SerializerSettings = new JsonSerializerSettings() { Context = new System.Runtime.Serialization.StreamingContext(System.Runtime.Serialization.StreamingContextStates.CrossProcess), Converters = new JsonConverter[] { new IxneVia.BL.Interfaces.Enums.Converters.MyVersionJsonConverter() } };
 
         public static CefListValue ConvertToCefListValue(object[] i_Args)
         {

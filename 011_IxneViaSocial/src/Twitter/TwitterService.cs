@@ -1,4 +1,5 @@
 using System;
+using IxneVia.BL.Interfaces.Synchronization;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
@@ -16,7 +17,6 @@ using IxneVia.BL.Interfaces.EventArgs;
 using IxneVia.BL.Interfaces.EventArgs.Social;
 using IxneVia.BL.Interfaces.Services;
 using IxneVia.BL.Interfaces.Services.Settings;
-using IxneVia.Client.CommonUtils.Http;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 using IxneVia.Client.CommonUtils.SharedFramework;
