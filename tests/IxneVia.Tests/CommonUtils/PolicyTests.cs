@@ -105,5 +105,19 @@ namespace IxneVia.Tests.CommonUtils
             Assert.True(VerifyRepairPolicy.IsBlindRepairAllowed(now.AddHours(-24), "1.0", "1.0", now));
             Assert.True(VerifyRepairPolicy.IsBlindRepairAllowed(now.AddHours(1), "1.0", "1.0", now));
         }
+
+        [Fact]
+        public void GamesAreMatchedToTheWindowsVersionTheirSchemesName()
+        {
+            var win10 = new Version(10, 0, 19045, 3636);
+            Assert.True(OSInfoHelper.IsMatchingOSSchemeList("6.1; 10.0.19045", win10));
+            Assert.True(OSInfoHelper.IsMatchingOSSchemeList("10", win10));
+            Assert.False(OSInfoHelper.IsMatchingOSSchemeList("10.0.1904", win10));
+            Assert.False(OSInfoHelper.IsMatchingOSSchemeList("", win10));
+            Assert.Equal(OSInfoHelper.eOSVersion.Windows10OrNewer, OSInfoHelper.ToOSVersion(win10));
+            Assert.Equal(OSInfoHelper.eOSVersion.Windows8IUp, OSInfoHelper.ToOSVersion(new Version(6, 3)));
+            Assert.Equal(OSInfoHelper.eOSVersion.Windows7Up, OSInfoHelper.ToOSVersion(new Version(6, 1, 7601)));
+            Assert.Equal(OSInfoHelper.eOSVersion.WindowsXPUp, OSInfoHelper.ToOSVersion(new Version(5, 1)));
+        }
     }
 }
