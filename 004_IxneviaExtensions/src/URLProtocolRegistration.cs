@@ -24,6 +24,7 @@ namespace Ixnevia.Extensions
             public string Name { get; set; }
             public string Scheme { get; set; }
             public string FriendlyName { get; set; }
+            public string[] Schemes { get; set; }
 
             public static bool operator ==(ProtocolInfo c1, ProtocolInfo c2)
             {
@@ -159,6 +160,25 @@ namespace Ixnevia.Extensions
             }
 
             RegisterUriScheme(info, launcherLocation);
+        }
+
+        /// <summary>
+        /// Registers Scheme, or each of Schemes when given, under the app; with repair set, each
+        /// registration is removed first so it is written anew.
+        /// </summary>
+        public static void RegisterExtension(ProtocolInfo info, bool repair)
+        {
+            var schemes = info.Schemes != null && info.Schemes.Length > 0 ? info.Schemes : new[] { info.Scheme };
+            foreach (var scheme in schemes)
+            {
+                var single = info;
+                single.Scheme = scheme;
+                if (repair)
+                {
+                    UnRegisterExtension(single);
+                }
+                RegisterExtension(single);
+            }
         }
 
         private static string CreateUrlProtocolLauncher(ProtocolInfo info)
