@@ -1,5 +1,8 @@
 using System;
+using System.Collections.ObjectModel;
 using IxneVia.BL.Interfaces.DataStructures;
+using IxneVia.BL.Interfaces.Enums.Converters;
+using IxneVia.BL.Interfaces.ODKv2;
 using IxneVia.BL.Interfaces.ODKv2.AppSettings;
 using IxneVia.BL.Interfaces.Service;
 using Newtonsoft.Json;
@@ -64,6 +67,31 @@ namespace IxneVia.Tests.Parts002to007
 
             items.Clear();
             Assert.False(items.ContainsKey("b"));
+        }
+
+        [Fact]
+        public void PermissionsTravelAsAnArrayOfNames()
+        {
+            var converter = new MyPermissionsConverter();
+            Assert.Equal("[\"Camera\",\"Logging\"]", JsonConvert.SerializeObject(Permissions.Camera | Permissions.Logging, converter));
+            Assert.Equal(Permissions.Microphone | Permissions.Logging, JsonConvert.DeserializeObject<Permissions>("[\"microphone\",\"Logging\"]", converter));
+            Assert.Equal((Permissions)0, JsonConvert.DeserializeObject<Permissions>("\"Camera\"", converter));
+            Assert.ThrowsAny<Exception>(() => JsonConvert.DeserializeObject<Permissions>("[\"NoSuchPermission\"]", converter));
+        }
+
+        [Fact]
+        public void CompositeCollectionMirrorsItsInnerCollections()
+        {
+            var first = new ObservableCollection<string> { "a" };
+            var second = new ObservableCollection<string>();
+            var all = new CompositeObservableCollection<string>();
+            all.AddCollection(first);
+            all.AddCollection(second);
+
+            second.Add("b");
+            first.Remove("a");
+            second[0] = "c";
+            Assert.Equal(new[] { "c" }, all);
         }
     }
 }
