@@ -62,7 +62,9 @@ namespace IxneVia.BL.Interfaces.Enums
 		AutoLogin = 8,
 		SupportsReconnection = 16,
 		AllowLogin = 32,
-		AllowLogout = 64
+		AllowLogout = 64,
+		SupportsShareOnFinish = 128,
+		SupportsIxneviaReplays = 256
 	}
 
 	/// <summary>
@@ -539,6 +541,7 @@ namespace IxneVia.BL.Interfaces.Enums
 		Connected = Online,
 		connected = Online,
 		Disconnected = Offline,
+		NotConnected = Offline,
 		ConnectingLogin = Connecting
 	}
 

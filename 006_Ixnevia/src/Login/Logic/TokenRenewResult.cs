@@ -6,7 +6,15 @@ public enum eTokenRenewError
 {
     NetworkError,
     InvalidToken,
-    UnknownError
+    UnknownError,
+    InternalError,
+    ServerError,
+    // Other names the callers use for the same outcomes.
+    TokenNotValid = InvalidToken,
+    AuthExpire = InvalidToken,
+    eTokenRenewError_Relog = InvalidToken,
+    eTokenRenewError_Unknown = UnknownError,
+    eTokenRenewError_Internal = InternalError
 }
 
 /// <summary>
