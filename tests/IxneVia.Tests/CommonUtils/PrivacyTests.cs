@@ -1,5 +1,6 @@
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Privacy;
+using IxneVia.Client.CommonUtils.Utils.Privacy;
 using Xunit;
 
 namespace IxneVia.Tests.CommonUtils

@@ -1,9 +1,18 @@
 using System;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
+using IxneVia.Client.CommonUtils.IxneviaAPI.Privacy;
 using Microsoft.Win32;
 
-namespace IxneVia.Client.CommonUtils.IxneviaAPI.Privacy
+namespace IxneVia.Client.CommonUtils.Utils.Privacy
 {
+    /// <summary>
+    /// The privacy choices features name by purpose.
+    /// </summary>
+    public static class eModesConsts
+    {
+        public const PrivacyMode Advertising = PrivacyMode.AmazonPublisher;
+    }
+
     /// <summary>
     /// The user's privacy choices, kept as a DWORD in the client's registry key and cached in
     /// memory. Until the user chooses, only Essential is allowed.
