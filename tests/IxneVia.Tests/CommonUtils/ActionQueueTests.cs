@@ -9,6 +9,7 @@ using Xunit;
 
 namespace IxneVia.Tests.CommonUtils
 {
+    [Collection("CommonUtils threads")]
     public class ActionQueueTests
     {
         /// <summary>Test helper: a sync context that runs posted work on one thread of its own.</summary>

@@ -12,6 +12,7 @@ using Xunit;
 
 namespace IxneVia.Tests.CommonUtils
 {
+    [Collection("CommonUtils threads")]
     public class RuntimeTests
     {
         private class Shared

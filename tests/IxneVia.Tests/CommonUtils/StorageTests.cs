@@ -11,6 +11,7 @@ using Xunit;
 
 namespace IxneVia.Tests.CommonUtils
 {
+    [Collection("CommonUtils threads")]
     public class StorageTests
     {
         public class Order

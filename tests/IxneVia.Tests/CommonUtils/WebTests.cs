@@ -13,6 +13,7 @@ using Xunit;
 
 namespace IxneVia.Tests.CommonUtils
 {
+    [Collection("CommonUtils threads")]
     public class WebTests
     {
         private sealed class Session : IRestApiRequestDelegate
