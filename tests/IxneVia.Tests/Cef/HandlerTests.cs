@@ -44,5 +44,26 @@ namespace IxneVia.Tests.Cef
             Assert.Equal("ixnevia-extension://handlers/next.html", changing);
             Assert.Equal(changing, web.HostCurrentUrl);
         }
+
+        private class RequestProbe : IxneviaBasicCefRequestHandler
+        {
+            public RequestProbe(IxneviaBasicCefClient client) : base(client) { }
+            public void Terminated(CefBrowser browser, CefTerminationStatus status) => OnRenderProcessTerminated(browser, status, 1, "crash");
+        }
+
+        [Fact]
+        public void AfterItsRendererDiesAViewNoLongerNavigates()
+        {
+            const string url = "ixnevia-extension://crash/index.html";
+            var web = TestView.Create(url);
+            var browser = web.Host.GetBrowser();
+            var handler = new RequestProbe(new IxneviaBasicCefClient(web));
+
+            handler.Terminated(browser, CefTerminationStatus.ProcessCrashed);
+            web.Navigate("ixnevia-extension://crash/other.html");
+
+            Assert.True(web.IsTerminated);
+            Assert.Equal(url, browser.GetMainFrame().Url);
+        }
     }
 }
