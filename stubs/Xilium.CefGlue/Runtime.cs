@@ -5,7 +5,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
+using System.Collections.Concurrent;
+using System.Threading;
 
 namespace Xilium.CefGlue
 {
@@ -242,14 +243,39 @@ namespace Xilium.CefGlue
             lock (s_PluginDirectories) s_PluginDirectories.Add(path);
         }
 
+        private static readonly Dictionary<CefThreadId, BlockingCollection<CefTask>> s_Threads = new Dictionary<CefThreadId, BlockingCollection<CefTask>>();
+
+        [ThreadStatic]
+        private static CefThreadId? t_CurrentThread;
+
+        /// <summary>Runs the task on the named thread: one thread each, tasks in the order posted.</summary>
         public static bool PostTask(CefThreadId threadId, CefTask task)
         {
             if (task == null) return false;
-            Task.Run(() => task.Run());
+            BlockingCollection<CefTask> queue;
+            lock (s_Threads)
+            {
+                if (!s_Threads.TryGetValue(threadId, out queue))
+                {
+                    queue = new BlockingCollection<CefTask>();
+                    s_Threads[threadId] = queue;
+                    var thread = new Thread(() =>
+                    {
+                        t_CurrentThread = threadId;
+                        foreach (var item in queue.GetConsumingEnumerable())
+                        {
+                            try { item.Run(); }
+                            catch { }
+                        }
+                    }) { IsBackground = true, Name = "CEF " + threadId };
+                    thread.Start();
+                }
+            }
+            queue.Add(task);
             return true;
         }
 
-        public static bool CurrentlyOn(CefThreadId threadId) => false;
+        public static bool CurrentlyOn(CefThreadId threadId) => t_CurrentThread == threadId;
 
         /// <summary>The MIME type of a file extension (without the dot), or null when unknown.</summary>
         public static string GetMimeType(string extension)

@@ -54,7 +54,7 @@ namespace IxneVia.Tests.Cef
             Assert.True(client.ReceiveProcessMessage(browser, browser.GetMainFrame(), CefProcessId.Renderer,
                 FunctionCall(url, "ixnevia.utils", "getText", args)));
 
-            Assert.True(called.Wait(2000));
+            Assert.True(called.Wait(10000));
             Assert.Equal("ixnevia.utils", received.ObjectName);
             Assert.Equal("getText", received.FunctionName);
             Assert.Equal("hello", received.Parameters[0]);

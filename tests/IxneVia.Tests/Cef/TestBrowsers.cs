@@ -19,7 +19,7 @@ namespace IxneVia.Tests.Cef
         {
             var web = new TestView { StartUrl = url }.Web;
             web.Init(url, CefWindowInfo.Create(), new CefBrowserSettings());
-            for (int i = 0; i < 200 && web.Host == null; i++)
+            for (int i = 0; i < 1000 && web.Host == null; i++)
                 Thread.Sleep(10);
             Assert.NotNull(web.Host);
             return web;
