@@ -187,6 +187,7 @@ namespace IxneVia.Client.BL
             CreateSocialAndFrameworkServices();
             CreateAccountServices();
             CreateChatAndOverlayServices();
+            CreateProcessManager();
         }
 
         /// <summary>Sets going the managers that work in the background, once all exist.</summary>
@@ -203,6 +204,12 @@ namespace IxneVia.Client.BL
 
         /// <summary>Creates the chat, voice and overlay services (LoginSession.Chat.cs).</summary>
         partial void CreateChatAndOverlayServices();
+
+        /// <summary>
+        /// Creates the relay of the overlay engine's processes, once the overlay service exists
+        /// (Managers/LoginSession.Processes.cs).
+        /// </summary>
+        partial void CreateProcessManager();
 
         /// <summary>Creates the social-network and framework services (LoginSession.Social.cs).</summary>
         partial void CreateSocialAndFrameworkServices();

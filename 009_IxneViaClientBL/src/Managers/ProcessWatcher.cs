@@ -5,7 +5,6 @@ using IxneVia.Client.BL.ObjectModel;
 using IxneVia.Client.BL.OverlayAdapters;
 using IxneVia.Client.BL.Utils;
 using IxneVia.Client.CommonUtils;
-using IxneVia.Client.CommonUtils.ExtensionMethods;
 
 namespace IxneVia.Client.BL.Managers
 {
