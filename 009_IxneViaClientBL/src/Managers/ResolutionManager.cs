@@ -90,19 +90,24 @@ namespace IxneVia.Client.BL.Managers
 
         private void Change(Action i_Change)
         {
-            double width, height;
             lock (this)
             {
-                double oldWidth = EffectiveWidth, oldHeight = EffectiveHeight;
+                var before = KnownEffectiveSize();
                 i_Change();
-                width = EffectiveWidth;
-                height = EffectiveHeight;
-                if (width == oldWidth && height == oldHeight)
+                if (KnownEffectiveSize().Equals(before))
                 {
                     return;
                 }
             }
-            EffectiveResolutionChanged?.Invoke(this, new ResolutionManagerChangeEventArgs { Width = width, Height = height });
+            EffectiveResolutionChanged?.Invoke(this, new ResolutionManagerChangeEventArgs { Width = EffectiveWidth, Height = EffectiveHeight });
+        }
+
+        /// <summary>The effective size as far as it was reported (the desktop's may not be yet).</summary>
+        private Tuple<double?, double?> KnownEffectiveSize()
+        {
+            return GameIsEffective
+                ? Tuple.Create<double?, double?>(GameLogicalWidth, GameLogicalHeight)
+                : Tuple.Create(m_DesktopWidth, m_DesktopHeight);
         }
     }
 }
