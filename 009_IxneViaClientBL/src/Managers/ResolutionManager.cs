@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using IxneVia.Client.BL.OverlayAdapters;
 
@@ -31,9 +32,16 @@ namespace IxneVia.Client.BL.Managers
         public static int NativeResolutionHeight => System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;
 
         /// <summary>The primary screen's size in WPF units.</summary>
-        public double PrimaryScreenWidth => m_DesktopWidth ?? SystemParameters.PrimaryScreenWidth;
+        public double PrimaryScreenWidth => m_DesktopWidth ?? SystemScreenSize().Width;
 
-        public double PrimaryScreenHeight => m_DesktopHeight ?? SystemParameters.PrimaryScreenHeight;
+        public double PrimaryScreenHeight => m_DesktopHeight ?? SystemScreenSize().Height;
+
+        /// <summary>Kept apart so WPF is loaded only when the desktop size was not reported.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static Size SystemScreenSize()
+        {
+            return new Size(SystemParameters.PrimaryScreenWidth, SystemParameters.PrimaryScreenHeight);
+        }
 
         /// <summary>Pixels per WPF unit on the primary screen (1.25 at 120 DPI).</summary>
         public double PrimaryScreenDPI => NativeResolutionWidth / PrimaryScreenWidth;
