@@ -1,3 +1,4 @@
+using IxneVia.BL.Interfaces.Synchronization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using IxneVia.BL.Interfaces.Services;

@@ -1,3 +1,4 @@
+using IxneVia.BL.Interfaces.Synchronization;
 using System;
 using System.Collections.Generic;
 using System.Linq;
