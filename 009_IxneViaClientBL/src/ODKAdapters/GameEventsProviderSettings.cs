@@ -1,5 +1,4 @@
 using IxneVia.Client.CommonUtils;
-using IxneVia.Client.CommonUtils.Extensions;
 using IxneVia.Client.CommonUtils.Logging;
 using Newtonsoft.Json;
 using System.Collections.Generic;

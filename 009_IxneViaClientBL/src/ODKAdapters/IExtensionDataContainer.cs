@@ -1,5 +1,4 @@
 using Ixnevia.Extensions;
-using Ixnevia.ODK.Common;
 
 namespace IxneVia.Client.BL.ODKAdapters
 {

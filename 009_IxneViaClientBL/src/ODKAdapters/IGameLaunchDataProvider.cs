@@ -1,3 +1,4 @@
+using IxneVia.BL.Interfaces.ODKv2;
 using IxneVia.BL.Interfaces.ODKv2.AppSettings;
 
 namespace IxneVia.Client.BL.ODKAdapters

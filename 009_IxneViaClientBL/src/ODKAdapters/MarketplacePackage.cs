@@ -1,3 +1,4 @@
+using DataManager = IxneVia.Client.BL.ODKv2.Managers.DataManager;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.API;
 using IxneVia.Client.BL.Framework;

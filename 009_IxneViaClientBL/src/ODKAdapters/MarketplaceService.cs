@@ -1,3 +1,4 @@
+using DataManager = IxneVia.Client.BL.ODKv2.Managers.DataManager;
 using IxneVia.BL.Interfaces.Synchronization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

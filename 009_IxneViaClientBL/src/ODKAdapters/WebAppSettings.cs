@@ -1,7 +1,7 @@
+using IxneVia.BL.Interfaces.ODKv2;
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.BL.Interfaces.ODKv2.AppSettings;
-using IxneVia.Client.CommonUtils.Extensions;
 using IxneVia.Client.CommonUtils.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

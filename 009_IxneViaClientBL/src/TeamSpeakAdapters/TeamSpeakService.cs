@@ -26,6 +26,7 @@ using IxneVia.BL.Interfaces.ObjectModel;
 using IxneVia.BL.Interfaces.Services;
 using IxneVia.BL.Interfaces.Services.Settings;
 using IxneVia.Kernel32;
+using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.Framework;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.ODKAdapters;
@@ -1335,7 +1336,7 @@ namespace IxneVia.Client.BL.TeamSpeakAdapters
         /// Only the plugin with this UID triggers a reconnect, and only when the client is already
         /// running.
         /// </summary>
-        private void ExtensionDataManager_ExtensionInstalled(object sender, DataManager.ExtensionInstalledEventArgs e)
+        private void ExtensionDataManager_ExtensionInstalled(object sender, ExtensionInstalledEventArgs e)
         {
 	        if (e.ExtensionData.Type != ExtensionType.TSPlugin)
 	        {
@@ -1366,7 +1367,7 @@ namespace IxneVia.Client.BL.TeamSpeakAdapters
         /// Removing this plugin disconnects the service. Disconnect errors are logged and not
         /// rethrown.
         /// </summary>
-        private void ExtensionDataManager_ExtensionRemoved(object sender, DataManager.ExtensionRemovedEventArgs e)
+        private void ExtensionDataManager_ExtensionRemoved(object sender, ExtensionRemovedEventArgs e)
         {
 	        if (e.ExtensionData.Type != ExtensionType.TSPlugin)
 	        {
