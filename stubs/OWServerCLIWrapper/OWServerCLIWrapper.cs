@@ -105,6 +105,13 @@ namespace OWServerCLIWrapper
 
         public bool UpdateOWOBSLocation(string path) { return false; }
 
+        /// <summary>Measured by the engine's native helper; not available here.</summary>
+        public static bool GetProcessPrivateWorkingSet(IntPtr processHandle, ref uint privateBytes)
+        {
+            privateBytes = 0;
+            return false;
+        }
+
         public void Dispose() { Stop(); }
     }
 }

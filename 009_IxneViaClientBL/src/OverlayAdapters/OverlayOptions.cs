@@ -27,6 +27,14 @@ namespace IxneVia.Client.BL.OverlayAdapters
         public oRect? dragHotZone;
         public int shadowBorder;
         public eWidgetStyle style;
+        public IxneVia.BL.Interfaces.ODKv2.eStreamingMode streamingMode;
+    }
+
+    /// <summary>A video capture device (web cam) the engine can record from.</summary>
+    public class VideoCaptureDevice
+    {
+        public string ID { get; set; }
+        public string Name { get; set; }
     }
 
     /// <summary>Capture of windows by the out-of-process overlay.</summary>

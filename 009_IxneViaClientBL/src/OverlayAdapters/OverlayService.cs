@@ -39,6 +39,8 @@ namespace IxneVia.Client.BL.OverlayAdapters
         private EventHandler<UnknwonProcessEventArgs> m_UnknownProcessCallback;
         private EventHandler<ProcessStateChangedEventArguments> m_ProcessStateChangedCallback;
         private int m_NextCaptureRequestId;
+        private int m_LastFps;
+        private List<VideoCaptureDevice> m_VideoDevices = new List<VideoCaptureDevice>();
         private bool m_HotKeysEnabled = true;
 
         /// <summary>Raised when an in-game drag of a widget ends.</summary>
@@ -255,6 +257,18 @@ namespace IxneVia.Client.BL.OverlayAdapters
                     break;
                 case "foreground":
                     Model.UpdateOverlayState((bool?)args["in_foreground"] ?? false, (bool?)args["game_in_focus"] ?? false);
+                    break;
+                case "fps":
+                    m_LastFps = (int?)args["fps"] ?? 0;
+                    MajorFrameRateChangeEvent?.Invoke(this, new FPSMajorChangedEventArgs
+                    {
+                        FPS = m_LastFps,
+                        AverageFPS = (int?)args["average"] ?? m_LastFps,
+                        PID = (int?)args["pid"] ?? 0,
+                    });
+                    break;
+                case "video_devices":
+                    m_VideoDevices = args["devices"]?.ToObject<List<VideoCaptureDevice>>() ?? new List<VideoCaptureDevice>();
                     break;
                 case "sht_support":
                     IsShtSupported = (bool?)args["supported"] ?? false;
@@ -492,6 +506,18 @@ namespace IxneVia.Client.BL.OverlayAdapters
             return names.ToArray();
         }
 
+        /// <summary>The injected game's frame rate, as last reported by the engine.</summary>
+        public int GetGameFps()
+        {
+            return m_LastFps;
+        }
+
+        /// <summary>The video capture devices the engine last reported.</summary>
+        public IEnumerable<VideoCaptureDevice> GetVideoDevices()
+        {
+            return m_VideoDevices;
+        }
+
         public EncoderData[] GetStreamEncoders()
         {
             return Streaming.GetSupportedVideoEncoders() ?? new EncoderData[0];
@@ -535,6 +561,7 @@ namespace IxneVia.Client.BL.OverlayAdapters
             sendCommand(kClassWindows, "SetProperties", new JObject
             {
                 ["hwnd"] = i_HWnd.ToInt64(), ["style"] = (int)(r_Properties?.style ?? eWidgetStyle.Windowed),
+                ["streaming_mode"] = (r_Properties?.streamingMode ?? default(IxneVia.BL.Interfaces.ODKv2.eStreamingMode)).ToString(),
             });
         }
 
@@ -563,6 +590,26 @@ namespace IxneVia.Client.BL.OverlayAdapters
             {
                 r_Properties.style &= ~eWidgetStyle.WS_DESKTOP_ONLY;
             }
+        }
+
+        public static void SetWidgetPropertiesStreamingMode(IxneVia.BL.Interfaces.ODKv2.eStreamingMode i_StreamingMode, ref WidgetProperties r_Properties)
+        {
+            r_Properties.streamingMode = i_StreamingMode;
+        }
+
+        /// <summary>The private working set of a process, as the engine measures it; false when it can't.</summary>
+        public static bool GetProcessPrivateWorkingSet(IntPtr i_ProcessHandle, ref uint r_PrivateBytes)
+        {
+            return OWServerCLIWrapper.OWServerCLIWrapper.GetProcessPrivateWorkingSet(i_ProcessHandle, ref r_PrivateBytes);
+        }
+
+        public bool StartResizeWindow(IntPtr i_HWnd, eWindowDragEdge i_Edge, Rectangle i_ContentRect)
+        {
+            return sendCommand(kClassWindows, "StartResize", new JObject
+            {
+                ["hwnd"] = i_HWnd.ToInt64(), ["edge"] = i_Edge.ToString(),
+                ["content"] = new JObject { ["x"] = i_ContentRect.X, ["y"] = i_ContentRect.Y, ["width"] = i_ContentRect.Width, ["height"] = i_ContentRect.Height },
+            });
         }
 
         public bool StartDragWindow(IntPtr i_HWnd, eDragDirection i_Direction)
