@@ -1,3 +1,5 @@
+using DataManager = IxneVia.Client.BL.ODKv2.Managers.DataManager;
+using IxneVia.BL.Interfaces.Synchronization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using IxneVia.BL.Interfaces.Services;
