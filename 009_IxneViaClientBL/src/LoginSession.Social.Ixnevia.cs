@@ -1,0 +1,29 @@
+using System;
+using IxneVia.Client.BL.IxneviaAdapter;
+using IxneVia.Client.BL.IxneviaStoreAdapters;
+
+namespace IxneVia.Client.BL
+{
+    public partial class LoginSession
+    {
+        public IxneviaService IxneviaService { get; private set; }
+
+        public IxneviaTracking IxneviaTracking { get; private set; }
+
+        public IxneviaStoreAdapter IxneviaStoreAdapter { get; private set; }
+
+        partial void createIxneviaServices()
+        {
+            IxneviaService = new IxneviaService();
+            IxneviaTracking = new IxneviaTracking(IxneviaService);
+            IxneviaStoreAdapter = new IxneviaStoreAdapter();
+
+            // Both follow the games manager, which exists once every manager has been created.
+            LoginSessionInitialized += (sender, e) =>
+            {
+                IxneviaTracking.Initialize();
+                IxneviaStoreAdapter.Initialize();
+            };
+        }
+    }
+}

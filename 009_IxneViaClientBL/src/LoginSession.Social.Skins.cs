@@ -1,0 +1,17 @@
+using IxneVia.Client.BL.Skins;
+
+namespace IxneVia.Client.BL
+{
+    public partial class LoginSession
+    {
+        public IxneviaSkinManager IxneviaSkinsManager { get; private set; }
+
+        public TeamSpeakSkinManager TeamSpeakSkinManager { get; private set; }
+
+        partial void createSkinManagers()
+        {
+            IxneviaSkinsManager = new IxneviaSkinManager(m_SocialSyncContext, ExtensionDataManager);
+            TeamSpeakSkinManager = new TeamSpeakSkinManager(m_SocialSyncContext);
+        }
+    }
+}
