@@ -1,10 +1,6 @@
 using IxneVia.BL.Interfaces.BaseAdapters;
-using IxneVia.BL.Interfaces.Buddies;
 using IxneVia.Client.BL.BaseAdapters;
 using IxneVia.Client.BL.Framework;
-using IxneVia.BL.Interfaces.FeedsUpdates;
-using IxneVia.BL.Interfaces.Files;
-using IxneVia.BL.Interfaces.Messages;
 
 using IxneVia.BL.Interfaces;
 

@@ -1,9 +1,5 @@
 using IxneVia.BL.Interfaces.AccountServices;
-using IxneVia.BL.Interfaces.Authentication;
-using IxneVia.Client.BL.AccountServices;
-using IxneVia.Client.BL.AccountServices.Authenticators;
 using IxneVia.Client.BL.BaseAdapters;
-using IxneVia.Client.Interfaces.AccountServices;
 
 namespace IxneVia.Client.BL.NeoseekerAdapters
 {
