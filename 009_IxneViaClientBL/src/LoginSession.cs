@@ -1,5 +1,7 @@
 using System;
+using System.Threading;
 using System.Windows;
+using IxneVia.BL.Interfaces.Synchronization;
 using IxneVia.Client.BL.Actions;
 using IxneVia.Client.BL.Managers;
 
@@ -106,6 +108,14 @@ namespace IxneVia.Client.BL
 
         public BuddiesManager BuddiesManager { get; private set; }
 
+        public InternetConnectionManager InternetConnectionManager { get; private set; }
+
+        /// <summary>
+        /// Where the managers and services queue their work: the context of the thread that
+        /// initialized the session (the UI thread in the client).
+        /// </summary>
+        internal ISynchronizationContext SyncContext { get; private set; }
+
         #endregion
 
         #region Start-up
@@ -162,16 +172,21 @@ namespace IxneVia.Client.BL
         }
 
         /// <summary>
-        /// Creates the managers of Managers/, then the chat and overlay services and the social
-        /// and framework services.
+        /// Creates the managers of Managers/, then the social and framework services (the
+        /// product's web service first), the account services on them, and last the chat and
+        /// overlay services, which register with the account services.
         /// </summary>
         private void CreateManagers()
         {
+            SyncContext = new SyncContextWrapper(SynchronizationContext.Current ?? new SynchronizationContext());
             SettingsManager = new SettingsManager();
             ActionsManager = new ActionsManager();
             BuddiesManager = new BuddiesManager();
-            CreateChatAndOverlayServices();
+            InternetConnectionManager = new InternetConnectionManager(SyncContext);
+            CreateLoginServices();
             CreateSocialAndFrameworkServices();
+            CreateAccountServices();
+            CreateChatAndOverlayServices();
         }
 
         /// <summary>Sets going the managers that work in the background, once all exist.</summary>
@@ -179,6 +194,12 @@ namespace IxneVia.Client.BL
         {
             OnExtensionDataManagerReady?.Invoke(this, EventArgs.Empty);
         }
+
+        /// <summary>Creates the login services (Managers/LoginSession.Login.cs).</summary>
+        partial void CreateLoginServices();
+
+        /// <summary>Creates the account services and the window requests (Managers/LoginSession.Accounts.cs).</summary>
+        partial void CreateAccountServices();
 
         /// <summary>Creates the chat, voice and overlay services (LoginSession.Chat.cs).</summary>
         partial void CreateChatAndOverlayServices();
@@ -256,6 +277,7 @@ namespace IxneVia.Client.BL
 
         private void ShutdownManagers()
         {
+            InternetConnectionManager?.Dispose();
         }
 
         #endregion
