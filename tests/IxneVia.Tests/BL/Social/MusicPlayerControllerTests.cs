@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Threading;
 using IxneVia.BL.Interfaces.Synchronization;
 using IxneVia.Client.BL.MusicPlayerControllerAdapters;
@@ -8,25 +9,52 @@ namespace IxneVia.Tests.BL.Social
 {
     public class MusicPlayerControllerTests
     {
+        /// <summary>One thread that runs what is posted to it, as the UI thread does.</summary>
+        private sealed class SingleThreadContext : ISynchronizationContext
+        {
+            private readonly BlockingCollection<Action> m_Queue = new BlockingCollection<Action>();
+
+            public SingleThreadContext()
+            {
+                new Thread(() => { foreach (Action action in m_Queue.GetConsumingEnumerable()) action(); }) { IsBackground = true }.Start();
+            }
+
+            public void Post(SendOrPostCallback d, object state)
+            {
+                m_Queue.Add(() => d(state));
+            }
+
+            public void Run(Action i_Action)
+            {
+                var done = new ManualResetEventSlim();
+                m_Queue.Add(() => { i_Action(); done.Set(); });
+                done.Wait();
+            }
+        }
+
         [Fact]
         public void AMissingVlcInstallationIsReportedAndConnectingStopsThere()
         {
-            var syncContext = new SyncContextWrapper(new SynchronizationContext());
+            var context = new SingleThreadContext();
             var reported = new ManualResetEventSlim();
-            var vlc = new VLCRemoteControlService(syncContext);
-            vlc.PlayerConnectionStateChanged += (sender, e) =>
+            VLCRemoteControlService vlc = null;
+            context.Run(() =>
             {
-                if (vlc.PlayerConnectionState == ePlayerConnectionState.Disconnected_NotInstalled)
+                vlc = new VLCRemoteControlService(context);
+                vlc.PlayerConnectionStateChanged += (sender, e) =>
                 {
-                    reported.Set();
-                }
-            };
+                    if (vlc.PlayerConnectionState == ePlayerConnectionState.Disconnected_NotInstalled)
+                    {
+                        reported.Set();
+                    }
+                };
+            });
 
             Assert.True(reported.Wait(TimeSpan.FromSeconds(15)));
             Assert.False(vlc.VLCInstalled);
 
             reported.Reset();
-            vlc.ConnectToService();
+            context.Run(() => vlc.ConnectToService());
             Assert.True(reported.Wait(TimeSpan.FromSeconds(15)));
         }
     }
