@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Windows;
+using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using IxneVia.Client.CommonUtils.Utils.Taskbar;
 using IxneVia.Client.Core.Managers;
@@ -62,6 +63,49 @@ namespace IxneVia.Client.Core.Windows
         public virtual void HideWindow()
         {
             Hide();
+        }
+
+        /// <summary>
+        /// Ends the window as its close button does (see CloseWindowCommandExecuted).
+        /// </summary>
+        public void CloseWindow()
+        {
+            CloseWindowCommandExecuted();
+        }
+
+        /// <summary>
+        /// Fades the window out, then closes it.
+        /// </summary>
+        public void FadedClose()
+        {
+            fadeOut(Close);
+        }
+
+        /// <summary>
+        /// Fades the window out, then hides it; it is opaque again when shown next.
+        /// </summary>
+        public void FadedHide()
+        {
+            fadeOut(() =>
+            {
+                HideWindow();
+                BeginAnimation(OpacityProperty, null);
+            });
+        }
+
+        /// <summary>
+        /// Makes the window fill the screen.
+        /// </summary>
+        public void MaximizeWindow()
+        {
+            WindowState = WindowState.Maximized;
+        }
+
+        private void fadeOut(Action i_Then)
+        {
+            DoubleAnimation fade = new DoubleAnimation(0, new Duration(TimeSpan.FromMilliseconds(200)));
+            fade.Completed += (sender, e) => i_Then();
+            BeginAnimation(OpacityProperty, fade);
         }
 
         /// <summary>
