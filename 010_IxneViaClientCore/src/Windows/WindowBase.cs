@@ -46,7 +46,10 @@ namespace IxneVia.Client.Core.Windows
         /// </summary>
         public bool IsClosed { get; private set; }
 
-        protected BaseWindowViewModel WindowViewModel
+        /// <summary>
+        /// The window's view model, when its DataContext is one.
+        /// </summary>
+        public BaseWindowViewModel BaseWindowVM
         {
             get { return m_ViewModel; }
         }
