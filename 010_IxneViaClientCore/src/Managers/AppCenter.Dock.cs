@@ -13,8 +13,14 @@ namespace IxneVia.Client.Core.Managers
     {
         partial void showFirstWindow()
         {
+            fillDock();
             StartShowDock();
         }
+
+        /// <summary>
+        /// Puts a button for each installed app in the dock (AppCenter.DockApps.cs).
+        /// </summary>
+        partial void fillDock();
 
         /// <summary>
         /// Creates the dock when it does not exist and shows it; with i_Activate it is also
