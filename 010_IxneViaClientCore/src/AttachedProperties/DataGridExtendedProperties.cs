@@ -5,6 +5,9 @@ using System.Collections.Generic;
 using IxneVia.Client.Core.Utils;
 using System;
 using System.Windows.Controls.Primitives;
+using DataGridWPFToolkit = System.Windows.Controls.DataGrid;
+using DataGridColumnWPFToolkit = System.Windows.Controls.DataGridColumn;
+using DataGridColumnHeaderWPFToolkit = System.Windows.Controls.Primitives.DataGridColumnHeader;
 
 namespace IxneVia.Client.Core.AttachedProperties
 {
