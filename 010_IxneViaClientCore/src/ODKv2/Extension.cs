@@ -4,7 +4,6 @@ using IxneVia.Client.CommonUtils.Logging;
 using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;
-using Ixnevia.ODK.Common.BehaviorStream.EventLog.v4;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.BL.Interfaces.Settings;

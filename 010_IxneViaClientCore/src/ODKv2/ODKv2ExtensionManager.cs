@@ -107,6 +107,23 @@ namespace IxneVia.Client.Core.ODKv2
         }
 
         /// <summary>
+        /// Called by an app's extension object when its launch threw.
+        /// </summary>
+        public void LaunchErrorMessage(string i_UID, IExtensionData i_Data, Exception i_Exception)
+        {
+            s_Logger.LogErrorEx("launch of app failed: " + i_UID, i_Exception);
+            MessageBox.Show(string.Format("{0} could not be launched: {1}", i_Data?.DisplayName ?? i_UID, i_Exception?.Message), i_Data?.DisplayName ?? i_UID);
+        }
+
+        /// <summary>
+        /// Called by an app's extension object each time it launched.
+        /// </summary>
+        public void OnExtensionLaunched(IExtension i_Extension)
+        {
+            s_Logger.LogInfo("app launched: " + i_Extension?.UID);
+        }
+
+        /// <summary>
         /// Raised by an app's extension object when its windows are all closed.
         /// </summary>
         internal void OnWebAppClosed(ExtensionWebApp i_WebApp, ExtensionTerminationReason i_Reason)

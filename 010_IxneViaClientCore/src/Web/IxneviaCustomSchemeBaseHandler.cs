@@ -1,7 +1,6 @@
 using System;
 using Ixnevia.Cef.Browser.Handlers;
 using Ixnevia.Cef.Browser.Views;
-using IxneVia.BL.Interfaces.Logger;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.Core.ODKv2;
 using Xilium.CefGlue;

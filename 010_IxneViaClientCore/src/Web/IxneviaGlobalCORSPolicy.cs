@@ -3,7 +3,6 @@ using System.Linq;
 using Ixnevia.Cef;
 using Ixnevia.Cef.Browser.Views;
 using IxneVia.BL.Interfaces;
-using IxneVia.BL.Interfaces.Logger;
 using IxneVia.BL.Interfaces.ODKv2;
 using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.CommonUtils;
