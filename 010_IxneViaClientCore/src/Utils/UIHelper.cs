@@ -11,7 +11,7 @@ using System.Windows.Media.Media3D;
 using System.Windows.Threading;
 using System.IO;
 using System.Windows.Controls;
-using Microsoft.Xaml.Behaviors;
+using System.Windows.Interactivity;
 
 namespace IxneVia.Client.Core.Utils
 {
@@ -238,12 +238,12 @@ namespace IxneVia.Client.Core.Utils
         {
             // Each action is traversed before it is detached. The emptied trigger is then
             // traversed and detached, and the collection goes last.
-            Microsoft.Xaml.Behaviors.TriggerCollection tc = Interaction.GetTriggers(i_Obj);
+            System.Windows.Interactivity.TriggerCollection tc = Interaction.GetTriggers(i_Obj);
 
-            foreach (Microsoft.Xaml.Behaviors.TriggerBase t in tc)
+            foreach (System.Windows.Interactivity.TriggerBase t in tc)
             {
 
-                foreach (Microsoft.Xaml.Behaviors.TriggerAction a in t.Actions)
+                foreach (System.Windows.Interactivity.TriggerAction a in t.Actions)
                 {
                     TraverseAndClear(a);
                     a.Detach();

@@ -1,0 +1,115 @@
+using System.Collections.Generic;
+using IxneVia.Client.Core.Capture.Replays.Highlights;
+using IxneVia.Client.Core.Capture.Replays.Highlights.Configuration;
+using IxneVia.Client.Core.Capture.Replays.Highlights.GameEventsHandlers;
+using IxneVia.Client.Core.ODKv2.Games.Events.EventsBus;
+using Newtonsoft.Json;
+using ODKv2API;
+using Xunit;
+
+namespace IxneVia.Tests.Core.ODKv2
+{
+    public class HighlightsTests
+    {
+        private const string kGameConfig = @"{
+            ""timing"": { ""past"": 10, ""future"": 5 },
+            ""events"": {
+                ""kill"": { ""data"": { ""1"": { ""name"": ""single_kill"" }, ""5"": { ""name"": ""penta"", ""timing"": { ""past"": 30, ""future"": 10 } } } },
+                ""death"": { ""is_shadow"": true, ""trigger_match_end"": true },
+                ""victory"": { ""feature"": ""match"", ""name"": ""won"", ""event_data"": ""true"", ""trigger_match_end"": true },
+                ""baron"": { ""info"": { ""feature"": ""objectives"", ""category"": ""game_info"", ""key"": ""baron"", ""value"": ""taken"" } }
+            }
+        }";
+
+        private sealed class Recorder : IGameEventsHandlerDelegate
+        {
+            public readonly List<string> Calls = new List<string>();
+            public readonly List<HighlightTriggeredData> Highlights = new List<HighlightTriggeredData>();
+            public GameConfig HighlightData { get; set; }
+            public bool HasMatchData => true;
+            public bool IsActive { get; set; } = true;
+            public void OnMatchStarted(string value) => Calls.Add("start:" + value);
+            public void OnMatchEnded(string value = "") => Calls.Add("end");
+            public void OnGameHighlight(HighlightTriggeredData data) => Highlights.Add(data);
+        }
+
+        private static Recorder NewRecorder()
+        {
+            var config = JsonConvert.DeserializeObject<GameConfig>(kGameConfig);
+            config.ParseData();
+            return new Recorder { HighlightData = config };
+        }
+
+        [Fact]
+        public void GameEvent_WithDataEntry_TriggersHighlightWithThatEntrysTiming()
+        {
+            var recorder = NewRecorder();
+            var handler = new DefaultHandler();
+
+            handler.OnEvent(new GameEventsMetaData("kill", "kill", "5"), recorder);
+            handler.OnEvent(new GameEventsMetaData("kill", "kill", "1"), recorder);
+            handler.OnEvent(new GameEventsMetaData("kill", "kill", "3"), recorder);
+
+            Assert.Equal(2, recorder.Highlights.Count);
+            Assert.Equal("penta", recorder.Highlights[0].Data);
+            Assert.Equal(30, recorder.Highlights[0].RecordingTiming.Past);
+            Assert.Equal("single_kill", recorder.Highlights[1].Data);
+            Assert.Equal(10, recorder.Highlights[1].RecordingTiming.Past);
+            Assert.Equal("kill", recorder.Highlights[1].FeatureName);
+        }
+
+        [Fact]
+        public void ShadowEvent_RecordsNothingButEndsTheMatch()
+        {
+            var recorder = NewRecorder();
+
+            new DefaultHandler().OnEvent(new GameEventsMetaData("death", "death"), recorder);
+
+            Assert.Empty(recorder.Highlights);
+            Assert.Equal(new[] { "end" }, recorder.Calls);
+        }
+
+        [Fact]
+        public void EventData_MustMatchExactly_ElseOnlyTheMatchEnds()
+        {
+            var recorder = NewRecorder();
+            var handler = new DefaultHandler();
+
+            handler.OnEvent(new GameEventsMetaData("match", "won", "false"), recorder);
+            Assert.Empty(recorder.Highlights);
+            Assert.Equal(new[] { "end" }, recorder.Calls);
+
+            handler.OnEvent(new GameEventsMetaData("match", "won", "true"), recorder);
+            Assert.Single(recorder.Highlights);
+            Assert.Equal("victory", recorder.Highlights[0].FeatureName);
+        }
+
+        [Fact]
+        public void InactiveCapture_IgnoresHighlights_ButFollowsTheMatch()
+        {
+            var recorder = NewRecorder();
+            recorder.IsActive = false;
+            var handler = new DefaultHandler();
+
+            handler.OnEvent(new GameEventsMetaData("kill", "kill", "5"), recorder);
+            handler.OnEvent(new GameEventsMetaData("match", "matchEnd"), recorder);
+            handler.OnInfo(new OdkV2GameEventsInfo { feature = "match_info", category = "match_info", key = "pseudo_match_id", value = "m-1" }, recorder);
+
+            Assert.Empty(recorder.Highlights);
+            Assert.Equal(new[] { "end", "start:m-1" }, recorder.Calls);
+        }
+
+        [Fact]
+        public void InfoUpdate_MatchingAllFourFields_TriggersHighlight()
+        {
+            var recorder = NewRecorder();
+            var handler = new DefaultHandler();
+
+            handler.OnInfo(new OdkV2GameEventsInfo { feature = "objectives", category = "game_info", key = "baron", value = "contested" }, recorder);
+            handler.OnInfo(new OdkV2GameEventsInfo { feature = "objectives", category = "game_info", key = "baron", value = "taken" }, recorder);
+
+            Assert.Single(recorder.Highlights);
+            Assert.Equal("baron", recorder.Highlights[0].FeatureName);
+        }
+    }
+}
