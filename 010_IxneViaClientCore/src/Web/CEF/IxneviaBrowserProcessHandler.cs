@@ -1,5 +1,6 @@
 using System.Security;
 using Ixnevia.Cef.Browser;
+using Xilium.CefGlue;
 
 namespace IxneVia.Client.Core.Web.CEF
 {
@@ -8,6 +9,22 @@ namespace IxneVia.Client.Core.Web.CEF
     /// </summary>
     public class IxneviaBrowserProcessHandler : IxneviaCefBrowserProcessHandler
     {
+        /// <summary>
+        /// Once CEF runs, the program's schemes get their handler factories and the
+        /// program's origins their cross-origin allow-list.
+        /// </summary>
+        protected override void OnContextInitialized()
+        {
+            base.OnContextInitialized();
+            CefRuntime.RegisterSchemeHandlerFactory("ixnevia", null, new IxneviaSchemeHandlerFactory());
+            CefRuntime.RegisterSchemeHandlerFactory("ixnevia-extension", null, new IxneviaExtensionSchemeHandlerFactory());
+            CefRuntime.RegisterSchemeHandlerFactory("ixnevia-fs", null, new IxneviaFileSystemSchemeHandlerFactory());
+            CefRuntime.RegisterSchemeHandlerFactory("folder", null, new IxneviaFolderSchemeHandlerFactory());
+            CefRuntime.RegisterSchemeHandlerFactory("ts3server", null, new IxneviaTeamSpeak3SchemeHandlerFactory());
+            IxneviaSpecialSchemeHandlerFactory.RegisterSpecialSchemes();
+            IxneviaGlobalCORSPolicy.RegisterIxneviaGlobalExternallyConnectable();
+        }
+
         [SecuritySafeCritical]
         protected override bool ShouldUseProcessPerSite(string url)
         {
