@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
 using IxneVia.Client.Core.Commands;
@@ -9,13 +10,9 @@ namespace IxneVia.Client.Core.ViewModels
     /// Base of the window view models: the window's name, how its close command ends the window
     /// (hide or close), its position, (the promo layer area it can show is in BaseWindowViewModel.Promo.cs).
     /// </summary>
-    public partial class BaseWindowViewModel : DependencyObject
+    public partial class BaseWindowViewModel : DependencyObject, INotifyPropertyChanged
     {
-        private static readonly Type s_ThisType = typeof(BaseWindowViewModel);
-
-        public static readonly DependencyProperty TopProperty = DependencyProperty.Register("Top", typeof(double), s_ThisType, new PropertyMetadata(double.NaN));
-        public static readonly DependencyProperty LeftProperty = DependencyProperty.Register("Left", typeof(double), s_ThisType, new PropertyMetadata(double.NaN));
-
+        
         public BaseWindowViewModel(string i_WindowName)
             : this(i_WindowName, false)
         {
@@ -30,6 +27,16 @@ namespace IxneVia.Client.Core.ViewModels
         }
 
         public string WindowName { get; private set; }
+
+        /// <summary>
+        /// Raised for view model properties that are not dependency properties.
+        /// </summary>
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(string i_PropertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(i_PropertyName));
+        }
 
         /// <summary>
         /// A mutable window gets no shadow.
@@ -48,17 +55,10 @@ namespace IxneVia.Client.Core.ViewModels
         /// </summary>
         public event Action CloseRequested;
 
-        public double Top
-        {
-            get { return (double)GetValue(TopProperty); }
-            set { SetValue(TopProperty, value); }
-        }
-
-        public double Left
-        {
-            get { return (double)GetValue(LeftProperty); }
-            set { SetValue(LeftProperty, value); }
-        }
+        /// <summary>
+        /// Position, size, opacity and visibility of the window.
+        /// </summary>
+        public WindowProperties WindowProperties { get; } = new WindowProperties();
 
         /// <summary>
         /// Asks the window to end, as its close command does.

@@ -17,7 +17,6 @@ using IxneVia.BL.Interfaces.EventArgs;
 using IxneVia.BL.Interfaces.EventArgs.Social;
 using IxneVia.BL.Interfaces.Services;
 using IxneVia.BL.Interfaces.Services.Settings;
-using IxneVia.Client.CommonUtils.Http;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 using IxneVia.Client.CommonUtils.SharedFramework;
