@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Windows;
+using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using IxneVia.Client.CommonUtils.Utils.Taskbar;
 using IxneVia.Client.Core.Managers;
@@ -45,7 +46,10 @@ namespace IxneVia.Client.Core.Windows
         /// </summary>
         public bool IsClosed { get; private set; }
 
-        protected BaseWindowViewModel WindowViewModel
+        /// <summary>
+        /// The window's view model, when its DataContext is one.
+        /// </summary>
+        public BaseWindowViewModel BaseWindowVM
         {
             get { return m_ViewModel; }
         }
@@ -62,6 +66,49 @@ namespace IxneVia.Client.Core.Windows
         public virtual void HideWindow()
         {
             Hide();
+        }
+
+        /// <summary>
+        /// Ends the window as its close button does (see CloseWindowCommandExecuted).
+        /// </summary>
+        public void CloseWindow()
+        {
+            CloseWindowCommandExecuted();
+        }
+
+        /// <summary>
+        /// Fades the window out, then closes it.
+        /// </summary>
+        public void FadedClose()
+        {
+            fadeOut(Close);
+        }
+
+        /// <summary>
+        /// Fades the window out, then hides it; it is opaque again when shown next.
+        /// </summary>
+        public void FadedHide()
+        {
+            fadeOut(() =>
+            {
+                HideWindow();
+                BeginAnimation(OpacityProperty, null);
+            });
+        }
+
+        /// <summary>
+        /// Makes the window fill the screen.
+        /// </summary>
+        public void MaximizeWindow()
+        {
+            WindowState = WindowState.Maximized;
+        }
+
+        private void fadeOut(Action i_Then)
+        {
+            DoubleAnimation fade = new DoubleAnimation(0, new Duration(TimeSpan.FromMilliseconds(200)));
+            fade.Completed += (sender, e) => i_Then();
+            BeginAnimation(OpacityProperty, fade);
         }
 
         /// <summary>
