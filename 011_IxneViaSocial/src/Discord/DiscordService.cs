@@ -27,13 +27,12 @@ namespace Ixnevia.Social.Discord
     /// Discord share service: signs in through the social login and posts images, or the video
     /// page of a video, to a channel. It is the API's delegate, so login state arrives here.
     /// </summary>
-    public class DiscordService : ShareServiceBase, IDiscordApiDelegate
+    public class DiscordService : SocialLoginShareServiceBase, IDiscordApiDelegate
     {
         private static readonly ILogger _logger = LogHelper.GetLogger();
         private readonly DiscordApi _discordApi;
         private readonly IVideoService _videoService;
         private readonly IWindowsManagerBL _windowsManager;
-        private SocialShareLogin _login;
 
         public DiscordService(ISocialSettingsService settingsService, IIxneviaServerService serverService, ISynchronizationContext syncContext,
             IWindowsManagerBL windowsManager, IVideoService videoService, ISocialNotificationPoster notificationPoster)
@@ -54,74 +53,13 @@ namespace Ixnevia.Social.Discord
 
         public override bool SupportsShareParamType<T>(T shareType) => shareType is DiscordShareParams;
 
-        #region IDiscordApiDelegate
-        public void OnLoggedIn(DiscordUser userInfo)
-        {
-            successfullConnection(null, null, _discordApi.GetToken());
-            Model.ConnectionStatus = eCSConnectionStatus.Connected;
-            TriggerLoggedInState(true);
-            PerformShareRetries();
-        }
+        public void OnLoggedIn(DiscordUser userInfo) => ApiLoggedIn();
 
-        public void OnLoggedOut() => doDisconnect();
+        protected override string ApiToken => _discordApi.GetToken();
 
-        public void OnLoggingIn() => Model.ConnectionStatus = eCSConnectionStatus.Connecting;
-        #endregion
+        protected override void SetApiToken(string token) => _discordApi.SetToken(token);
 
-        public void OnSocialLogin(object sender, string token)
-        {
-            _discordApi.SetToken(token);
-        }
-
-        public override bool Logout()
-        {
-            doDisconnect();
-            return !Model.IsConnected;
-        }
-
-        protected override void doConnect(Dictionary<string, string> i_Credentials)
-        {
-            string token = TokenFromCredentials(i_Credentials);
-            if (Model.IsConnected || string.IsNullOrEmpty(token))
-            {
-                return;
-            }
-            _discordApi.SetToken(token);
-        }
-
-        protected override void doDisconnect()
-        {
-            ClearTokenLocally();
-            _discordApi.Disconnect();
-            TriggerLoggedInState(false);
-            Model.ConnectionStatus = eCSConnectionStatus.Disconnected;
-        }
-
-        public override bool PerformUserLogin()
-        {
-            try
-            {
-                var login = new SocialShareLogin(SocialNetwork);
-                login.OnLoggedIn += OnSocialLogin;
-                _login = login;
-                m_Actions.RegisterSyncAction(() =>
-                {
-                    _login.Perform().ContinueWith(task =>
-                    {
-                        if (!task.Result.Success)
-                        {
-                            _login.OnLoggedIn -= OnSocialLogin;
-                            _login.Dispose();
-                        }
-                    });
-                });
-            }
-            catch (Exception ex)
-            {
-                _logger.HandleCatch(ex, "unable to perform user signIn");
-            }
-            return Model.IsConnected;
-        }
+        protected override void DisconnectApi() => _discordApi.Disconnect();
 
         protected override void PerformSingleShareRetry(ShareHandlerBase shareHandler)
         {
@@ -137,7 +75,7 @@ namespace Ixnevia.Social.Discord
                 discordShareHandler.CleanUpAssets();
                 return;
             }
-            m_Actions.RegisterAsyncAction(async () => await PerformShare(discordShareHandler));
+            m_Actions.RegisterAsyncAction(async () => await RunShare(discordShareHandler, discordShareHandler.ShareParams, discordShareHandler.CleanUpAssets, () => discordShareHandler.SuccessfulDiscordShareUri));
         }
 
         /// <summary>
@@ -172,59 +110,7 @@ namespace Ixnevia.Social.Discord
                 return new ShareResult(ApiStatus.Create(false, ApiStatus.Error.UnsupportedFile), null);
             }
 
-            UseIxneviaNotifications = discordParams.UseIxneviaNotifications;
-            if (!discordParams.WaitForFinish)
-            {
-                m_Actions.RegisterAsyncAction(async () => await PerformShare(share));
-                return new ShareResult(ApiStatus.Create(true, ApiStatus.Error.Ok), null);
-            }
-
-            token.ThrowIfCancellationRequested();
-            Action<ShareState, int> onProgress = (s, p) => TriggerShareProgress(share, s, p);
-            share.OnProgress += onProgress;
-            try
-            {
-                return await PerformShare(share, token);
-            }
-            finally
-            {
-                share.OnProgress -= onProgress;
-            }
-        }
-
-        private async Task<ShareResult> PerformShare(DiscordShareHandlerBase shareHandler, CancellationToken? token = null)
-        {
-            TriggerShareUploadStarted(new ShareUploadEventArgs(this, shareHandler.MediaType));
-
-            bool succeeded = false;
-            try
-            {
-                succeeded = await shareHandler.Perform(token);
-            }
-            catch (OperationCanceledException)
-            {
-                TriggerShareCancelled(new ShareFailedEventArgs(this, shareHandler.MediaType, shareHandler));
-                throw;
-            }
-            catch (Exception ex)
-            {
-                _logger.LogErrorEx("Discord share failed", ex);
-            }
-            shareHandler.CleanUpAssets();
-
-            if (!succeeded)
-            {
-                TriggerShareFailed(new ShareFailedEventArgs(this, shareHandler.MediaType, shareHandler));
-                return new ShareResult(ApiStatus.Create(false, shareHandler.LastError), null);
-            }
-
-            var context = new SocialShareSuccessContext<DiscordShareParams>(new SocialShareSuccessContextBase.CommonParams
-            {
-                GameClassId = shareHandler.ShareParams.GameClassId,
-                Uri = shareHandler.SuccessfulDiscordShareUri
-            }, shareHandler.ShareParams);
-            TriggerShareSucceeded(new ShareSucceededEventArgs(this, shareHandler.MediaType, context));
-            return new ShareResult(ApiStatus.Create(true, ApiStatus.Error.Ok), shareHandler.SuccessfulDiscordShareUri?.AbsoluteUri);
+            return await QueueOrRunShare(share, discordParams, share.CleanUpAssets, () => share.SuccessfulDiscordShareUri, token);
         }
     }
 }

@@ -26,7 +26,7 @@ namespace Ixnevia.Social.Reddit
     /// Reddit share service: signs in through the social login, and posts text or links, images
     /// and videos to a subreddit. It is the API's delegate, so login state arrives here.
     /// </summary>
-    public class RedditService : ShareServiceBase, IRedditApiDelegate
+    public class RedditService : SocialLoginShareServiceBase, IRedditApiDelegate
     {
         // Create an app in the Reddit preferences to receive the client id
         private const string kClientId = "YOUR_REDDIT_CLIENT_ID";
@@ -35,7 +35,6 @@ namespace Ixnevia.Social.Reddit
         private readonly RedditApi _redditApi;
         private readonly IVideoService _videoService;
         private readonly IWindowsManagerBL _windowsManager;
-        private SocialShareLogin _login;
 
         public static string GetClientId() => kClientId;
 
@@ -58,74 +57,13 @@ namespace Ixnevia.Social.Reddit
 
         public override bool SupportsShareParamType<T>(T shareType) => shareType is RedditShareParams;
 
-        #region IRedditApiDelegate
-        public void OnLoggedIn(RedditUser userInfo)
-        {
-            successfullConnection(null, null, _redditApi.CurrentToken);
-            Model.ConnectionStatus = eCSConnectionStatus.Connected;
-            TriggerLoggedInState(true);
-            PerformShareRetries();
-        }
+        public void OnLoggedIn(RedditUser userInfo) => ApiLoggedIn();
 
-        public void OnLoggedOut() => doDisconnect();
+        protected override string ApiToken => _redditApi.CurrentToken;
 
-        public void OnLoggingIn() => Model.ConnectionStatus = eCSConnectionStatus.Connecting;
-        #endregion
+        protected override void SetApiToken(string token) => _redditApi.SetToken(token);
 
-        public void OnSocialLogin(object sender, string token)
-        {
-            _redditApi.SetToken(token);
-        }
-
-        public override bool Logout()
-        {
-            doDisconnect();
-            return !Model.IsConnected;
-        }
-
-        protected override void doConnect(Dictionary<string, string> i_Credentials)
-        {
-            string token = TokenFromCredentials(i_Credentials);
-            if (Model.IsConnected || string.IsNullOrEmpty(token))
-            {
-                return;
-            }
-            _redditApi.SetToken(token);
-        }
-
-        protected override void doDisconnect()
-        {
-            ClearTokenLocally();
-            _redditApi.Disconnect();
-            TriggerLoggedInState(false);
-            Model.ConnectionStatus = eCSConnectionStatus.Disconnected;
-        }
-
-        public override bool PerformUserLogin()
-        {
-            try
-            {
-                var login = new SocialShareLogin(SocialNetwork);
-                login.OnLoggedIn += OnSocialLogin;
-                _login = login;
-                m_Actions.RegisterSyncAction(() =>
-                {
-                    _login.Perform().ContinueWith(task =>
-                    {
-                        if (!task.Result.Success)
-                        {
-                            _login.OnLoggedIn -= OnSocialLogin;
-                            _login.Dispose();
-                        }
-                    });
-                });
-            }
-            catch (Exception ex)
-            {
-                _logger.HandleCatch(ex, "unable to perform user signIn");
-            }
-            return Model.IsConnected;
-        }
+        protected override void DisconnectApi() => _redditApi.Disconnect();
 
         protected override void PerformSingleShareRetry(ShareHandlerBase shareHandler)
         {
@@ -141,7 +79,7 @@ namespace Ixnevia.Social.Reddit
                 redditShareHandler.CleanUpAssets();
                 return;
             }
-            m_Actions.RegisterAsyncAction(async () => await PerformShare(redditShareHandler));
+            m_Actions.RegisterAsyncAction(async () => await RunShare(redditShareHandler, redditShareHandler.ShareParams, redditShareHandler.CleanUpAssets, () => redditShareHandler.SuccessfulRedditShareUri));
         }
 
         /// <summary>
@@ -178,59 +116,7 @@ namespace Ixnevia.Social.Reddit
                 return new ShareResult(ApiStatus.Create(false, ApiStatus.Error.UnsupportedFile), null);
             }
 
-            UseIxneviaNotifications = redditParams.UseIxneviaNotifications;
-            if (!redditParams.WaitForFinish)
-            {
-                m_Actions.RegisterAsyncAction(async () => await PerformShare(share));
-                return new ShareResult(ApiStatus.Create(true, ApiStatus.Error.Ok), null);
-            }
-
-            token.ThrowIfCancellationRequested();
-            Action<ShareState, int> onProgress = (s, p) => TriggerShareProgress(share, s, p);
-            share.OnProgress += onProgress;
-            try
-            {
-                return await PerformShare(share, token);
-            }
-            finally
-            {
-                share.OnProgress -= onProgress;
-            }
-        }
-
-        private async Task<ShareResult> PerformShare(RedditShareHandlerBase shareHandler, CancellationToken? token = null)
-        {
-            TriggerShareUploadStarted(new ShareUploadEventArgs(this, shareHandler.MediaType));
-
-            bool succeeded = false;
-            try
-            {
-                succeeded = await shareHandler.Perform(token);
-            }
-            catch (OperationCanceledException)
-            {
-                TriggerShareCancelled(new ShareFailedEventArgs(this, shareHandler.MediaType, shareHandler));
-                throw;
-            }
-            catch (Exception ex)
-            {
-                _logger.LogErrorEx("Reddit share failed", ex);
-            }
-            shareHandler.CleanUpAssets();
-
-            if (!succeeded)
-            {
-                TriggerShareFailed(new ShareFailedEventArgs(this, shareHandler.MediaType, shareHandler));
-                return new ShareResult(ApiStatus.Create(false, shareHandler.LastError), null);
-            }
-
-            var context = new SocialShareSuccessContext<RedditShareParams>(new SocialShareSuccessContextBase.CommonParams
-            {
-                GameClassId = shareHandler.ShareParams.GameClassId,
-                Uri = shareHandler.SuccessfulRedditShareUri
-            }, shareHandler.ShareParams);
-            TriggerShareSucceeded(new ShareSucceededEventArgs(this, shareHandler.MediaType, context));
-            return new ShareResult(ApiStatus.Create(true, ApiStatus.Error.Ok), shareHandler.SuccessfulRedditShareUri?.AbsoluteUri);
+            return await QueueOrRunShare(share, redditParams, share.CleanUpAssets, () => share.SuccessfulRedditShareUri, token);
         }
     }
 }
