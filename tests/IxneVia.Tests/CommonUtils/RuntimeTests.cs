@@ -162,5 +162,26 @@ namespace IxneVia.Tests.CommonUtils
             Assert.Equal(2, read.Version);
             Assert.Equal(1L << 40, read.Size);
         }
+
+        [Fact]
+        public void ASleepAwareTimerFiresOnceOrByItsPeriodUntilDisposed()
+        {
+            int once = 0, periodic = 0;
+            var onceTimer = new SleepAwareTimer(state => Interlocked.Increment(ref once), null, TimeSpan.FromMilliseconds(30), TimeSpan.Zero);
+            var periodicTimer = new SleepAwareTimer(state => Interlocked.Increment(ref periodic), null, TimeSpan.Zero, TimeSpan.FromMilliseconds(20));
+            TimingToken start = new TimingManager().CurrentTime;
+            for (int i = 0; i < 300 && Volatile.Read(ref periodic) < 3; i++) Thread.Sleep(10);
+            Thread.Sleep(100);
+            periodicTimer.Dispose();
+            Thread.Sleep(30);
+            int afterDispose = Volatile.Read(ref periodic);
+            Thread.Sleep(100);
+
+            Assert.Equal(1, once);
+            Assert.True(afterDispose >= 3);
+            Assert.Equal(afterDispose, periodic);
+            Assert.True(new TimingManager().CurrentTime - start >= TimeSpan.FromMilliseconds(200));
+            onceTimer.Dispose();
+        }
     }
 }
