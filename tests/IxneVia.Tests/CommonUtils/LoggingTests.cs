@@ -21,8 +21,10 @@ namespace IxneVia.Tests.CommonUtils
         public void AfterInitWhatALoggerLogsLandsInTheLogFileAndErrorsInTheServerLog()
         {
             string folder = Path.Combine(Path.GetTempPath(), "ixnevia-log-" + Guid.NewGuid().ToString("N"));
+            var early = new Logger(folder, null, null, "Early");
             LogHelper.InitLogger(folder, "Client", null, true);
             ILogger logger = LogHelper.GetLogger("Job");
+            early.LogWarning("made before the writer");
 
             logger.LogInfo("started {0}", 42);
             logger.LogErrorEx("failed", new InvalidOperationException("boom"));
@@ -31,6 +33,7 @@ namespace IxneVia.Tests.CommonUtils
 
             string text = ReadShared(LogHelper.LogFileLocation);
             Assert.Contains("Job - started 42", text);
+            Assert.Contains("Early - made before the writer", text);
             Assert.Contains("boom", text);
             Assert.DoesNotContain("not shown", text);
 

@@ -19,6 +19,11 @@ namespace IxneVia.Client.CommonUtils.Logging
 
 		public static bool LoggerReady => s_LogWriter != null;
 
+		/// <summary>
+		/// The shared writer once InitLogger has run; loggers made before that write through it.
+		/// </summary>
+		internal static IOutputLogger Writer => s_LogWriter;
+
 		public static string LogFileLocation
 		{
 			get { return s_LogFullpath; }

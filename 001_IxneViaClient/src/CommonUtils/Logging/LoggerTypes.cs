@@ -66,14 +66,36 @@ namespace IxneVia.Client.CommonUtils.Logging
     }
 
     /// <summary>
-    /// Writer used before the logger is initialized: it drops every line.
+    /// Writer of a Logger made without one (e.g. in a static field, before LogHelper.InitLogger):
+    /// it drops every line until the shared writer exists, then writes through it.
     /// </summary>
     public class OutputLoggerDummy : IOutputLogger
     {
-        public LoggerSeverity Severity { get; set; } = LoggerSeverity.None;
-        public ILoggerMemoryStatProvider MemoryStatsProvider { get; set; }
-        public void Log(string i_Title, string i_Message, LoggerSeverity i_Severity, bool i_AddMemoryStats) { }
-        public void Flush() { }
+        private LoggerSeverity m_Severity = LoggerSeverity.None;
+        private ILoggerMemoryStatProvider m_MemoryStatsProvider;
+
+        public LoggerSeverity Severity
+        {
+            get { return LogHelper.Writer?.Severity ?? m_Severity; }
+            set { m_Severity = value; }
+        }
+
+        public ILoggerMemoryStatProvider MemoryStatsProvider
+        {
+            get { return LogHelper.Writer?.MemoryStatsProvider ?? m_MemoryStatsProvider; }
+            set { m_MemoryStatsProvider = value; }
+        }
+
+        public void Log(string i_Title, string i_Message, LoggerSeverity i_Severity, bool i_AddMemoryStats)
+        {
+            LogHelper.Writer?.Log(i_Title, i_Message, i_Severity, i_AddMemoryStats);
+        }
+
+        public void Flush()
+        {
+            LogHelper.Writer?.Flush();
+        }
+
         public void Close() { }
     }
 
