@@ -4,6 +4,8 @@ using IxneVia.Client.API;
 using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.Utils;
+using IxneVia.Client.BL.Utils;
+using Ixnevia.Extensions;
 using System;
 using System.Collections.Generic;
 

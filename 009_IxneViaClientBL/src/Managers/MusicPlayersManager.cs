@@ -1,5 +1,6 @@
 using System;
 using IxneVia.BL.Interfaces.Synchronization;
+using IxneVia.Client.CommonUtils.SharedFramework;
 using IxneVia.Client.BL.Framework;
 using IxneVia.Client.BL.MusicPlayerControllerAdapters;
 using IxneVia.Client.CommonUtils.Logging;

@@ -5,6 +5,8 @@ using IxneVia.Client.BL.ODKAdapters;
 using Newtonsoft.Json;
 using IxneVia.Client.API;
 using IxneVia.Client.CommonUtils.Utils;
+using IxneVia.Client.BL.Utils;
+using Ixnevia.Extensions;
 using IxneVia.Client.CommonUtils;
 
 namespace IxneVia.Client.BL.Managers

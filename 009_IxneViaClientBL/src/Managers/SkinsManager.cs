@@ -14,6 +14,7 @@ using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.BL.Interfaces.Synchronization;
+using IxneVia.Client.CommonUtils.SharedFramework;
 
 namespace IxneVia.Client.BL.Managers
 {

@@ -5,6 +5,7 @@ using System.Windows.Media;
 using Newtonsoft.Json.Linq;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.BL.Interfaces;
+using IxneVia.BL.Interfaces.Games;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.BL.MusicPlayerControllerAdapters;
