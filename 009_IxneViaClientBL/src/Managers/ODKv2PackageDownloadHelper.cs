@@ -221,7 +221,7 @@ namespace IxneVia.Client.BL.Managers
 
             if (isUpdate)
             {
-                Managers.LoginSession.Instance.IxneviaTracking.TrackEvent(eIxneviaTracking.WC_DownloadID, 0, info.ContainingPackage.PackageID, null, true);
+                LoginSession.Instance.IxneviaTracking.TrackEvent(eIxneviaTracking.WC_DownloadID, 0, info.ContainingPackage.PackageID, null, true);
             }
 
             string TempFilePath = HelperCommonConfiguration.GenerateTempFileName();

@@ -13,6 +13,9 @@ namespace IxneVia.Tests.BL.Managers
 
             Assert.Equal(new[] { "initialized", "extensions", "done" }, SessionStages.Raised);
             Assert.NotNull(LoginSession.Instance.ActionsManager);
+            Assert.NotNull(LoginSession.Instance.SettingsManager);
+            Assert.NotNull(LoginSession.Instance.BuddiesManager);
+            Assert.NotNull(LoginSession.Instance.InternetConnectionManager);
         }
     }
 }
