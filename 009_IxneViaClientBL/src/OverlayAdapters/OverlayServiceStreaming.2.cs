@@ -13,7 +13,6 @@ using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using OWServerCLIWrapper;
 using OWServerCLIWrapper.Streaming;
-using Ixnevia.ODK.Common.ODKv2API.Streaming;
 using System;
 using System.Collections.Generic;
 using System.IO;
