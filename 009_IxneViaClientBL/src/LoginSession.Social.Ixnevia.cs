@@ -1,6 +1,5 @@
 using System;
 using IxneVia.Client.BL.IxneviaAdapter;
-using IxneVia.Client.BL.IxneviaStoreAdapters;
 
 namespace IxneVia.Client.BL
 {
@@ -10,20 +9,13 @@ namespace IxneVia.Client.BL
 
         public IxneviaTracking IxneviaTracking { get; private set; }
 
-        public IxneviaStoreAdapter IxneviaStoreAdapter { get; private set; }
-
         partial void createIxneviaServices()
         {
             IxneviaService = new IxneviaService();
             IxneviaTracking = new IxneviaTracking(IxneviaService);
-            IxneviaStoreAdapter = new IxneviaStoreAdapter();
 
-            // Both follow the games manager, which exists once every manager has been created.
-            LoginSessionInitialized += (sender, e) =>
-            {
-                IxneviaTracking.Initialize();
-                IxneviaStoreAdapter.Initialize();
-            };
+            // Tracking follows the games manager, which exists once every manager has been created.
+            LoginSessionInitialized += (sender, e) => IxneviaTracking.Initialize();
         }
     }
 }

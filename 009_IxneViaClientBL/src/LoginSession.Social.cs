@@ -19,6 +19,7 @@ namespace IxneVia.Client.BL
 
             // The web service first: the others report to it.
             createIxneviaServices();
+            createStoreAdapter();
             createLocalSettingsDatabase();
             createSkinManagers();
             createBrowserPlaces();
@@ -30,6 +31,7 @@ namespace IxneVia.Client.BL
         }
 
         partial void createIxneviaServices();
+        partial void createStoreAdapter();
         partial void createLocalSettingsDatabase();
         partial void createSkinManagers();
         partial void createBrowserPlaces();

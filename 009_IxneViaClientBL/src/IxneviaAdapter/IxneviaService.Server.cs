@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using IxneVia.BL.Interfaces.Games;
 using IxneVia.BL.Interfaces.Services;
-using IxneVia.Client.CommonUtils.IxneviaAPI;
+using IxneVia.Client.API;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 
 namespace IxneVia.Client.BL.IxneviaAdapter
