@@ -14,7 +14,7 @@ namespace IxneVia.Client.Core.Managers
     /// placing windows, hiding them from the taskbar, and the messages other programs (a second
     /// instance) send to the client's windows.
     /// </summary>
-    public class CommonWindowsManager
+    public partial class CommonWindowsManager
     {
         private static readonly ILogger s_Logger = LogHelper.GetLogger();
 
