@@ -54,6 +54,7 @@ namespace IxneVia.Client.Core
 
         public static void Show(string i_Msg)
         {
+            Show(null, i_Msg);
         }
 
         /// <summary>
@@ -66,20 +67,52 @@ namespace IxneVia.Client.Core
             WindowsManager.Instance.MessageAndErrorWindowsManagerObj.ShowErrorMessage_ApplicationCrash();
         }
 
+        /// <summary>
+        /// As ShowUnexpectedError, with the error logged only when i_Log is set.
+        /// </summary>
         public static void ShowUnexpectedError(Window i_Owner, Exception ex, string i_ActionName, bool i_Log)
         {
+            if (i_Log)
+            {
+                s_Logger.HandleCatch(ex, "Failed to run: " + i_ActionName);
+            }
+
+            WindowsManager.Instance.MessageAndErrorWindowsManagerObj.ShowErrorMessage_ApplicationCrash();
         }
 
         public static void Show(Window i_Owner, string i_Msg)
         {
+            Show(i_Owner, i_Msg, null);
         }
 
         public static void Show(Window i_Owner, string i_Msg, string i_Title)
         {
+            Show(i_Owner, i_Msg, i_Title, null);
         }
 
+        /// <summary>
+        /// Shows the message and waits until the user closes it; a null title or button text
+        /// keeps the window's own.
+        /// </summary>
         public static void Show(Window i_Owner, string i_Msg, string i_Title, string i_ButtonText)
         {
+            WindowErrorMsg window = new WindowErrorMsg { MsgText = i_Msg };
+            if (i_Title != null)
+            {
+                window.MsgTitle = i_Title;
+            }
+
+            if (i_ButtonText != null)
+            {
+                window.ButtonText = i_ButtonText;
+            }
+
+            if (i_Owner != null && i_Owner.IsLoaded)
+            {
+                window.Owner = i_Owner;
+            }
+
+            window.ShowDialog();
         }
 
         private void _buttonSendLog_Click(object sender, RoutedEventArgs e)
