@@ -1,5 +1,7 @@
 using System;
+using System.Threading;
 using System.Windows;
+using IxneVia.BL.Interfaces.Synchronization;
 using IxneVia.Client.BL.Actions;
 using IxneVia.Client.BL.Managers;
 
@@ -104,7 +106,11 @@ namespace IxneVia.Client.BL
 
         public SettingsManager SettingsManager { get; private set; }
 
-        public BuddiesManager BuddiesManager { get; private set; }
+        /// <summary>
+        /// Where the managers and services queue their work: the context of the thread that
+        /// initialized the session (the UI thread in the client).
+        /// </summary>
+        internal ISynchronizationContext SyncContext { get; private set; }
 
         #endregion
 
@@ -162,16 +168,21 @@ namespace IxneVia.Client.BL
         }
 
         /// <summary>
-        /// Creates the managers of Managers/, then the chat and overlay services and the social
-        /// and framework services.
+        /// Creates the managers of Managers/, then the social and framework services (the
+        /// product's web service first), the account services on them, and last the chat and
+        /// overlay services, which register with the account services.
         /// </summary>
         private void CreateManagers()
         {
+            SyncContext = new SyncContextWrapper(SynchronizationContext.Current ?? new SynchronizationContext());
             SettingsManager = new SettingsManager();
             ActionsManager = new ActionsManager();
-            BuddiesManager = new BuddiesManager();
-            CreateChatAndOverlayServices();
+            CreateSessionManagers();
+            CreateLoginServices();
             CreateSocialAndFrameworkServices();
+            CreateAccountServices();
+            CreateChatAndOverlayServices();
+            CreateProcessManager();
         }
 
         /// <summary>Sets going the managers that work in the background, once all exist.</summary>
@@ -180,8 +191,26 @@ namespace IxneVia.Client.BL
             OnExtensionDataManagerReady?.Invoke(this, EventArgs.Empty);
         }
 
+        /// <summary>Creates the managers of the whole session (Managers/LoginSession.Managers.cs).</summary>
+        partial void CreateSessionManagers();
+
+        /// <summary>Stops the managers of the whole session (Managers/LoginSession.Managers.cs).</summary>
+        partial void ShutdownSessionManagers();
+
+        /// <summary>Creates the login services (Managers/LoginSession.Login.cs).</summary>
+        partial void CreateLoginServices();
+
+        /// <summary>Creates the account services and the window requests (Managers/LoginSession.Accounts.cs).</summary>
+        partial void CreateAccountServices();
+
         /// <summary>Creates the chat, voice and overlay services (LoginSession.Chat.cs).</summary>
         partial void CreateChatAndOverlayServices();
+
+        /// <summary>
+        /// Creates the relay of the overlay engine's processes, once the overlay service exists
+        /// (Managers/LoginSession.Processes.cs).
+        /// </summary>
+        partial void CreateProcessManager();
 
         /// <summary>Creates the social-network and framework services (LoginSession.Social.cs).</summary>
         partial void CreateSocialAndFrameworkServices();
@@ -256,6 +285,7 @@ namespace IxneVia.Client.BL
 
         private void ShutdownManagers()
         {
+            ShutdownSessionManagers();
         }
 
         #endregion

@@ -105,6 +105,13 @@ namespace OWServerCLIWrapper
 
         public bool UpdateOWOBSLocation(string path) { return false; }
 
+        /// <summary>Measured by the engine's native helper; not available here.</summary>
+        public static bool GetProcessPrivateWorkingSet(IntPtr processHandle, ref uint privateBytes)
+        {
+            privateBytes = 0;
+            return false;
+        }
+
         public void Dispose() { Stop(); }
     }
 }
@@ -112,7 +119,7 @@ namespace OWServerCLIWrapper
 namespace OWServerCLIWrapper.Streaming
 {
     using System;
-    public struct StreamingRTMPParams
+    public class StreamingRTMPParams
     {
         public string ServerURL;
         public string StreamKey;
