@@ -1,4 +1,3 @@
-using IxneVia.Client.BL.CommonData;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.Core.ODKv2;
 using IxneVia.Client.Core.RemoteConfiguration;

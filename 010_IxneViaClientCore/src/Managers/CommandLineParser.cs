@@ -11,8 +11,6 @@ using IxneVia.BL.Interfaces.Service;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.Framework;
 using IxneVia.Client.BL.Framework.Settings;
-using IxneVia.Client.BL.Framework.Startup;
-using IxneVia.Client.BL.Framework.Utils;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.BL.ODKv2.Managers.DataManager;

@@ -6,7 +6,6 @@ using IxneVia.BL.Interfaces.EventArgs;
 using IxneVia.BL.Interfaces.ObjectModel;
 using IxneVia.BL.Interfaces.Service;
 using IxneVia.BL.Interfaces.SharedClasses;
-using IxneVia.BL.Interfaces.Skins;
 using IxneVia.Client.API;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.Achievements;

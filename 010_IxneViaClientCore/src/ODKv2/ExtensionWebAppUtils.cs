@@ -5,9 +5,7 @@ using System.Collections.Generic;
 using Ixnevia.Extensions;
 using Ixnevia.Cef;
 using IxneVia.BL.Interfaces.OWCommandLine;
-using IxneVia.Client.CommonUtils.SharedFramework.CommonCalculation;
 using System.IO;
-using IxneVia.Client.Disk;
 using IxneVia.Client.Core.Utils;
 
 namespace IxneVia.Client.Core.ODKv2

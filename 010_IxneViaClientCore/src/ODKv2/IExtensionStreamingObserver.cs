@@ -4,9 +4,7 @@ using Ixnevia.ODK.Common.ODKv2API;
 using Ixnevia.ODK.Common.ODKErrors.ODKv2;
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.BL.Interfaces.Enums;
-using IxneVia.BL.Interfaces.Managers;
 using IxneVia.Client.BL.OverlayAdapters;
-using IxneVia.Client.BL.ODKv2.Streaming;
 using IxneVia.Client.CommonUtils.Logging;
 
 namespace IxneVia.Client.Core.ODKv2

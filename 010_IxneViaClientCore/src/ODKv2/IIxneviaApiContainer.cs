@@ -1,6 +1,4 @@
-using IxneVia.BL.Interfaces.Managers;
 using IxneVia.BL.Interfaces.ODKv2;
-using IxneVia.Client.BL.Managers.SettingsManagment.Settings;
 using IxneVia.Client.CommonUtils.Interfaces;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.Core.ODKv2.Store;

@@ -1,8 +1,6 @@
 using Newtonsoft.Json.Linq;
 using IxneVia.BL.Communication;
 using IxneVia.Client.BL;
-using IxneVia.Client.BL.Plugins;
-using IxneVia.Client.BL.Settings;
 using IxneVia.Client.BL.Utils;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;

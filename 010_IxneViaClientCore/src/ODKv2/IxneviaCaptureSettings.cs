@@ -2,7 +2,6 @@ using IxneVia.Client.BL;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.Core.Windows;
 using Ixnevia.Cef.Browser.Views;
-using Ixnevia.Cef.Static;
 using Ixnevia.Extensions;
 using Ixnevia.ODK.Common.ODKv2API;
 using Newtonsoft.Json;

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Ixnevia.Cef.ODKv2API;
 using Ixnevia.Extensions;
 using IxneVia.BL.Interfaces.Settings.Extensions;
 using IxneVia.Client.BL;
@@ -8,7 +7,6 @@ using IxneVia.Client.BL.Framework;
 using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
-using IxneVia.Client.CommonUtils.OSInfo;
 using IxneVia.Client.Core;
 using IxneVia.Client.Core.Managers;
 using IxneVia.Client.Core.Windows;

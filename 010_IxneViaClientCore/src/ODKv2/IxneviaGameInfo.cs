@@ -8,7 +8,6 @@ using IxneVia.Client.BL.IxneviaAdapter;
 using Util = IxneVia.Client.BL.Utils;
 using Core = IxneVia.Client.Core;
 using IxneVia.Client.BL.Utils;
-using IxneVia.Client.BL.Libraries;
 using ODKv2API;
 
 namespace IxneVia.Client.Core.ODKv2

@@ -1,12 +1,9 @@
 using Ixnevia.Cef.Browser.Views;
 using Ixnevia.Extensions;
-using IxneVia.Client.BL.FeatureAuthorizationManager;
 using IxneVia.Client.Core.HardwareMonitor;
 using IxneVia.Client.Core.Windows;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.Utils;
-using IxneVia.Client.CommonUtils.Utils.AccessPermissions;
-using IxneVia.Client.CommonUtils.Utils.ErrorHandling;
 using System;
 
 namespace IxneVia.Client.Core.ODKv2

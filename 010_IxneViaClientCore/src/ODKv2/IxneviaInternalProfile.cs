@@ -1,20 +1,15 @@
 using System;
 using System.Collections.Generic;
-using EmbeddedResources;
 using Ixnevia.Cef;
 using Ixnevia.Cef.Browser.Views;
 using Ixnevia.Extensions;
 using Ixnevia.Login.Model;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.BL;
-using IxneVia.Client.BL.LogEvents;
-using IxneVia.Client.BL.LogEvents.Structs;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.Managers.Login;
 using IxneVia.Client.BL.Managers.Settings.Experiments;
-using IxneVia.Client.BL.Service;
 using IxneVia.Client.CommonUtils.Logging;
-using IxneVia.Client.CommonUtils.Utils.ErrorHandling;
 
 using ODKv2API;
 using IxneVia.Client.CommonUtils.Utils;

@@ -1,7 +1,6 @@
 using System.Linq;
 using Ixnevia.Cef.Browser.Views;
 using Ixnevia.Cef.Browser.Views.Controls;
-using IxneVia.BL.Interfaces.DTO.Common;
 using IxneVia.Client.BL;
 using IxneVia.Client.Core.ODKv2.Windowing;
 using IxneVia.Client.Core.Managers;

@@ -11,7 +11,6 @@ using IxneVia.BL.Interfaces.Games;
 using IxneVia.Client.Core.Windows;
 using Ixnevia.Cef;
 using IxneVia.Client.Core.ODKv2.Games;
-using CommonUtils.Extensions;
 using IxneVia.Client.Core.ODKv2.LaunchEvents;
 using System.Linq;
 using ODKv2API;

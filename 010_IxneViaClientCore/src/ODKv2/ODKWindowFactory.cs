@@ -30,7 +30,6 @@ using System.Windows.Threading;
 using IxneVia.Client.BL.Framework;
 using Ixnevia.Extensions;
 using IxneVia.BL.Interfaces.Enums;
-using IxneVia.Client.BL.RemoteController;
 
 namespace IxneVia.Client.Core.ODKv2
 {

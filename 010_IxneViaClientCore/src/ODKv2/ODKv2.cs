@@ -6,8 +6,6 @@ using IxneVia.Client.CommonUtils.Utils;
 using IxneVia.Client.Core.Controls;
 using IxneVia.Client.Core.Utils;
 using IxneVia.Client.Core.Windows;
-using IxneVia.Client.Information;
-using IxneVia.Client.Interfaces;
 using IxneviaBrowser;
 using System;
 using System.IO;

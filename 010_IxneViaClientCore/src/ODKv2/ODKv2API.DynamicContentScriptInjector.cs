@@ -6,7 +6,6 @@ using Ixnevia.Cef.Browser.Views;
 using Ixnevia.Extensions;
 using IxneVia.Client.BL;
 using IxneVia.Client.Core.Managers;
-using IxneVia.Client.CommonUtils.ExtensionsHelpers;
 using IxneVia.Client.CommonUtils.Logging;
 using System.IO;
 

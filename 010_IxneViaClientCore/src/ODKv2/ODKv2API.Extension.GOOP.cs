@@ -6,7 +6,6 @@ using IxneVia.Client.Core.ODKv2.Crash;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.OverlayAdapters;
 using Ionic.Zip;
-using IxneVia.Client.CommonUtils.OWProcesses;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using System;
 using IxneVia.Client.CommonUtils;

@@ -13,7 +13,6 @@ namespace IxneVia.Client.Core.ODKv2
     using IxneVia.Client.BL;
     using IxneVia.Client.BL.Framework.Settings;
     using IxneVia.Client.BL.IxneviaChatAdapters;
-    using IxneVia.Client.BL.Social.FacebookAdapters;
     using IxneVia.Client.CommonUtils.Logging;
     using IxneVia.Client.Core.Actions;
     using IxneVia.Client.Core.Controls;

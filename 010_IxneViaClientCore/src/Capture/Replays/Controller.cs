@@ -1,11 +1,8 @@
 using Newtonsoft.Json;
 using IxneVia.Client.BL;
-using IxneVia.Client.BL.Framework.NativeMessaging;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.Managers.Media;
-using IxneVia.Client.BL.Native;
 using IxneVia.Client.BL.OverlayAdapters;
-using IxneVia.Client.Capture.Video.General;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Helper;
 using IxneVia.Client.CommonUtils.Logging;

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.Framework.Settings;
-using IxneVia.Client.BL.Messaging.Captures;
 using IxneVia.Client.CommonUtils.Helper;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using System;

@@ -16,7 +16,6 @@ using IxneVia.Client.CommonUtils.Logging;
 using Hotkey = IxneVia.BL.Interfaces.Settings.Hotkey;
 using HotKeyActionType = IxneVia.BL.Interfaces.Settings.HotKeyActionType;
 using IxneVia.Kernel32;
-using IxneVia.Client.BL.Diagnostics;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 using IxneVia.Client.CommonUtils.Helpers;
 using Ixnevia.Extensions;

@@ -1,6 +1,5 @@
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Privacy;
-using IxneVia.Client.CommonUtils.Utils.Observer;
 using IxneVia.Client.CommonUtils.Utils.Privacy;
 using IxneVia.Client.Core.ODKv2.Crash.Protocol;
 using Ixnevia.Extensions;
@@ -15,7 +14,6 @@ using System.Threading.Tasks;
 using Ixnevia.Cef.Browser.Views;
 using CommonConfiguration = IxneVia.Client.CommonUtils.HelperCommonConfiguration;
 using Ionic.Zip;
-using IxneVia.Client.CommonUtils.Utils.API;
 using IxneVia.Client.CommonUtils.IxneviaAPI;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 using IxneVia.Client.BL;

@@ -3,7 +3,6 @@ using Ixnevia.Extensions;
 using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.Utils;
-using IxneVia.Client.CommonUtils.UtilsExtentions;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.BL.Interfaces.Games;
 using System;

@@ -4,7 +4,6 @@ using IxneVia.Client.BL.Framework;
 using IxneVia.Client.BL.Framework.Leveldb;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.Utils;
-using IxneVia.Client.CommonUtils.UtilsExtentions;
 using static IxneVia.Client.Core.ODKv2.Extensions.ExtensionSharedData.Keys;
 using System;
 using System.Collections.Generic;

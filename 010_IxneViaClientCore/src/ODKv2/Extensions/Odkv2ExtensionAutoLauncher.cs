@@ -1,11 +1,9 @@
 using Ixnevia.Extensions;
 using Ixnevia.Login;
 using IxneVia.BL.Interfaces.Enums;
-using IxneVia.BL.Interfaces.System;
 using IxneVia.Client.API;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.ODKAdapters;
-using IxneVia.Client.BL.ODKv2.Managers.AppsManager;
 using IxneVia.Client.BL.ODKv2.Managers.DataManager;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;

@@ -1,6 +1,5 @@
 using Ixnevia.Cef.Browser.Views;
 using IxneVia.BL.Interfaces.Web;
-using IxneVia.BL.Interfaces.ODKv2.Store;
 using IxneVia.Kernel32;
 using System;
 using System.Windows.Threading;

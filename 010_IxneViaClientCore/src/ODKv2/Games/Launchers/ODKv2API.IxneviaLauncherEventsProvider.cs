@@ -11,7 +11,6 @@ using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.Core.ODKv2.Games.Launchers.EventsBus;
 using Ixnevia.Cef.Browser.Views;
 using Ixnevia.Extensions;
-using Ixnevia.Extensions.ODKv2;
 using ODKv2API;
 using ODKv2API.Launchers;
 using IxneVia.Client.BL.Managers;

@@ -1,11 +1,8 @@
 using IxneVia.BL.Interfaces.Service.Store;
 using IxneVia.BL.Interfaces.Service;
 using IxneVia.Client.BL.Framework;
-using IxneVia.Client.BL.Installation;
 using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.BL;
-using IxneVia.Client.UtilsBL;
-using IxneVia.Client.UtilsBL.GamesBL;
 using IxneVia.Client.CommonUtils.Utils.Privacy;
 using System;
 using System.Collections.Generic;
@@ -14,7 +11,6 @@ using System.Linq;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.BL.Interfaces.Enums;
-using IxneVia.Client.CommonUtils.IxneviaAPI.ErrorCodes;
 using IxneVia.Client.Core.Web.CEF.Handlers.IxneviaResourceHandlers;
 
 namespace IxneVia.Client.Core.ODKv2.Store.Handlers
