@@ -91,6 +91,17 @@ using Microsoft.Win32;
                 });
         }
         #endregion
+        #region OpenFlashDownload
+        /// <summary>
+        /// Raised when a page needs the Flash player; the client opens its download window.
+        /// </summary>
+        public event EventHandler OpenFlashDownloadWindow;
+
+        public void OpenFlashDownload()
+        {
+            OpenFlashDownloadWindow?.Invoke(this, EventArgs.Empty);
+        }
+        #endregion
         #region OpenAuthorizationWindow
         // Open the webbrowser window for authorizing stuff
         public event EventHandler<OpenBrowserWindowEventArgs> OpenAuthorizationWindow;
