@@ -12,6 +12,7 @@ using Xunit;
 
 namespace IxneVia.Tests.CommonUtils
 {
+    [Collection("CommonUtils threads")]
     public class RuntimeTests
     {
         private class Shared
@@ -74,10 +75,11 @@ namespace IxneVia.Tests.CommonUtils
                     Interlocked.Decrement(ref running);
                 };
                 timer.StartNow();
-                Thread.Sleep(400);
+                for (int i = 0; i < 300 && Volatile.Read(ref ticks) < 3; i++) Thread.Sleep(10);
                 timer.Stop();
+                Thread.Sleep(100);
             }
-            Assert.True(ticks >= 2);
+            Assert.True(ticks >= 3);
             Assert.Equal(0, overlaps);
         }
 
@@ -159,6 +161,27 @@ namespace IxneVia.Tests.CommonUtils
             Assert.Equal(0x4F57, read.Magic);
             Assert.Equal(2, read.Version);
             Assert.Equal(1L << 40, read.Size);
+        }
+
+        [Fact]
+        public void ASleepAwareTimerFiresOnceOrByItsPeriodUntilDisposed()
+        {
+            int once = 0, periodic = 0;
+            var onceTimer = new SleepAwareTimer(state => Interlocked.Increment(ref once), null, TimeSpan.FromMilliseconds(30), TimeSpan.Zero);
+            var periodicTimer = new SleepAwareTimer(state => Interlocked.Increment(ref periodic), null, TimeSpan.Zero, TimeSpan.FromMilliseconds(20));
+            TimingToken start = new TimingManager().CurrentTime;
+            for (int i = 0; i < 300 && Volatile.Read(ref periodic) < 3; i++) Thread.Sleep(10);
+            Thread.Sleep(100);
+            periodicTimer.Dispose();
+            Thread.Sleep(30);
+            int afterDispose = Volatile.Read(ref periodic);
+            Thread.Sleep(100);
+
+            Assert.Equal(1, once);
+            Assert.True(afterDispose >= 3);
+            Assert.Equal(afterDispose, periodic);
+            Assert.True(new TimingManager().CurrentTime - start >= TimeSpan.FromMilliseconds(200));
+            onceTimer.Dispose();
         }
     }
 }
