@@ -178,11 +178,13 @@ namespace IxneVia.Client.BL
             SettingsManager = new SettingsManager();
             ActionsManager = new ActionsManager();
             CreateSessionManagers();
+            CreateAppsManager();
             CreateLoginServices();
             CreateSocialAndFrameworkServices();
             CreateAccountServices();
             CreateChatAndOverlayServices();
             CreateProcessManager();
+            CreateSystemAudioManager();
         }
 
         /// <summary>Sets going the managers that work in the background, once all exist.</summary>
@@ -196,6 +198,12 @@ namespace IxneVia.Client.BL
 
         /// <summary>Stops the managers of the whole session (Managers/LoginSession.Managers.cs).</summary>
         partial void ShutdownSessionManagers();
+
+        /// <summary>Creates the app redemption and local apps list (Managers/LoginSession.Apps.cs).</summary>
+        partial void CreateAppsManager();
+
+        /// <summary>Creates the volume control once the overlay exists (Managers/LoginSession.Audio.cs).</summary>
+        partial void CreateSystemAudioManager();
 
         /// <summary>Creates the login services (Managers/LoginSession.Login.cs).</summary>
         partial void CreateLoginServices();

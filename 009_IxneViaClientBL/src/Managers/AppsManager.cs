@@ -8,6 +8,7 @@ using IxneVia.Client.CommonUtils.IxneviaAPI.DTOs.Marketplace;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.BL.Interfaces.Synchronization;
 using IxneVia.Client.CommonUtils.SharedFramework;
+using IxneVia.BL.Interfaces.Service;
 
 namespace IxneVia.Client.BL.Managers
 {
@@ -21,6 +22,27 @@ namespace IxneVia.Client.BL.Managers
         public delegate void AppRedeemedEventHandler(string i_AppId);
         public event AppRedeemedEventHandler AppRedeemed;
         private static readonly ILogger s_Logger = LogHelper.GetLogger();
+
+        /// <summary>The installed apps as the store last listed them.</summary>
+        private LocalAppData[] m_LocalApps = new LocalAppData[0];
+
+        public static AppsManager Instance => LoginSession.Instance.AppsManager;
+
+        public void SetLocalApps(LocalAppData[] i_LocalApps)
+        {
+            m_LocalApps = i_LocalApps;
+        }
+
+        public LocalAppData[] GetLocalAppsData()
+        {
+            return m_LocalApps;
+        }
+
+        /// <summary>The listed app with that id, null when it is not listed.</summary>
+        public LocalAppData GetAppData(string i_AppId)
+        {
+            return m_LocalApps.FirstOrDefault(app => app.UID == i_AppId);
+        }
 
         public AppsManager(ISynchronizationContext i_SyncContext)
         {
