@@ -9,7 +9,7 @@ namespace IxneVia.Client.BL
 
         partial void createMarketplaceService()
         {
-            MarketplaceService = new MarketplaceService(m_ChatSyncContext);
+            MarketplaceService = new MarketplaceService(SyncContext);
         }
     }
 }

@@ -22,14 +22,14 @@ namespace IxneVia.Client.BL
 
         partial void createPurplizerServices()
         {
-            PurplizerService = new PurplizerIOService(m_ChatSyncContext);
+            PurplizerService = new PurplizerIOService(SyncContext);
 
-            IxneviaChatService = new IxneviaChatService(m_ChatSyncContext, PurplizerService);
-            FacebookChatService = new FacebookChatService(m_ChatSyncContext, PurplizerService);
-            GTalkService = new GTalkService(m_ChatSyncContext, PurplizerService);
-            YahooMessengerService = new YahooMessengerService(m_ChatSyncContext, PurplizerService);
-            XFireService = new XFireService(m_ChatSyncContext, PurplizerService);
-            RaptrChatService = new RaptrChatService(m_ChatSyncContext, PurplizerService);
+            IxneviaChatService = new IxneviaChatService(SyncContext, PurplizerService);
+            FacebookChatService = new FacebookChatService(SyncContext, PurplizerService);
+            GTalkService = new GTalkService(SyncContext, PurplizerService);
+            YahooMessengerService = new YahooMessengerService(SyncContext, PurplizerService);
+            XFireService = new XFireService(SyncContext, PurplizerService);
+            RaptrChatService = new RaptrChatService(SyncContext, PurplizerService);
 
             registerChatService(IxneviaChatService);
             registerChatService(FacebookChatService);

@@ -9,7 +9,7 @@ namespace IxneVia.Client.BL
 
         partial void createSkypeService()
         {
-            SkypeService = new SkypeService(m_ChatSyncContext);
+            SkypeService = new SkypeService(SyncContext);
             registerChatService(SkypeService);
         }
     }

@@ -9,7 +9,7 @@ namespace IxneVia.Client.BL
 
         partial void createSteamService()
         {
-            SteamService = new SteamService(m_ChatSyncContext);
+            SteamService = new SteamService(SyncContext);
             registerChatService(SteamService);
         }
     }

@@ -1,6 +1,4 @@
-using System.Threading;
 using IxneVia.BL.Interfaces.AccountServices;
-using IxneVia.BL.Interfaces.Synchronization;
 
 namespace IxneVia.Client.BL
 {
@@ -11,13 +9,8 @@ namespace IxneVia.Client.BL
     /// </summary>
     public partial class LoginSession
     {
-        /// <summary>The context the chat services run their synchronous actions on (the UI thread's).</summary>
-        private ISynchronizationContext m_ChatSyncContext;
-
         partial void CreateChatAndOverlayServices()
         {
-            m_ChatSyncContext = new SyncContextWrapper(SynchronizationContext.Current ?? new SynchronizationContext());
-
             createOverlayService();
             createMarketplaceService();
             createPurplizerServices();
