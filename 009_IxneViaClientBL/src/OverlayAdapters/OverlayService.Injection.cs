@@ -1,6 +1,7 @@
 using System;
 using Newtonsoft.Json.Linq;
 using IxneVia.BL.Interfaces.Games;
+using IxneVia.Client.CommonUtils.SharedFramework;
 
 namespace IxneVia.Client.BL.OverlayAdapters
 {
