@@ -3,6 +3,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
+using IxneVia.BL.Interfaces.OWCommandLine;
 using IxneVia.Client.BL;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
@@ -13,7 +14,7 @@ namespace IxneVia.App
 {
     /// <summary>
     /// The start of the client: one instance per user (a second one hands its command line to the
-    /// first and ends), then the logger, the business layer (LoginSession) and the application
+    /// first and ends), then the command line, the logger, the business layer (LoginSession) and the application
     /// center, which shows the dock. A failure on the way is shown by
     /// StartApplicationErrorMessageBox and ends the program.
     /// </summary>
@@ -73,6 +74,8 @@ namespace IxneVia.App
 
         private void start(string[] i_Args)
         {
+            IxneviaCommandLine.Instance.Init();
+            AppCenter.ApplyCommandLine(i_Args);
             LogHelper.InitLogger(HelperCommonConfiguration.LogsFolder, k_LogPrefix, new AdditionalInfoDummy(), false);
             m_Logger = LogHelper.GetLogger();
             m_Logger.LogInfo("Starting, version " + LoginSession.CurrentVersion);

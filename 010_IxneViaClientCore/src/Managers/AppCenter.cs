@@ -53,8 +53,10 @@ namespace IxneVia.Client.Core.Managers
         public void Start()
         {
             s_Logger.LogInfo("Application center starting");
+            Startup.StartupHelperTask.OnApplicationStart();
             startListeningToOtherInstances();
             showFirstWindow();
+            handleStartCommandLine();
         }
 
         /// <summary>
@@ -70,6 +72,19 @@ namespace IxneVia.Client.Core.Managers
         partial void showFirstWindow();
 
         partial void startListeningToOtherInstances();
+
+        partial void handleStartCommandLine();
+
+        /// <summary>
+        /// Applies the start's command line to the client's flags (LoginSession); the start calls
+        /// it before the business layer is initialised.
+        /// </summary>
+        public static void ApplyCommandLine(string[] i_Args)
+        {
+            applyCommandLine(i_Args);
+        }
+
+        static partial void applyCommandLine(string[] i_Args);
 
         /// <summary>
         /// Starts a new instance of the client with the given arguments and shuts this one down.
