@@ -54,6 +54,10 @@ namespace IxneVia.Client.Core.Managers
         {
             s_Logger.LogInfo("Application center starting");
             Startup.StartupHelperTask.OnApplicationStart();
+            startRemoteConfigurations();
+            startHardwareMonitor();
+            startPromoLayer();
+            startStoreApiService();
             startListeningToOtherInstances();
             showFirstWindow();
             handleStartCommandLine();
@@ -74,6 +78,14 @@ namespace IxneVia.Client.Core.Managers
         partial void startListeningToOtherInstances();
 
         partial void handleStartCommandLine();
+
+        partial void startRemoteConfigurations();
+
+        partial void startHardwareMonitor();
+
+        partial void startPromoLayer();
+
+        partial void startStoreApiService();
 
         /// <summary>
         /// Applies the start's command line to the client's flags (LoginSession); the start calls
