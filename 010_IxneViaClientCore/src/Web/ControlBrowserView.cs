@@ -1,0 +1,45 @@
+using System.Windows;
+using Ixnevia.Cef.Browser.Views;
+using Ixnevia.Cef.Browser.Views.Controls.WPF;
+using IxneVia.Client.Core.Web;
+using IxneVia.Client.Core.Windows;
+using Xilium.CefGlue;
+
+namespace IxneVia.Client.Core.Controls
+{
+    /// <summary>
+    /// The program's WPF browser control. Its views use IxneviaCefClient, so the program's
+    /// request, permission and resource rules apply to them; a popup opens in a window of its
+    /// own holding another browser control.
+    /// </summary>
+    public class ControlBrowserView : ControlBrowserViewBase
+    {
+        private const double kPopupWidth = 1024;
+        private const double kPopupHeight = 768;
+
+        /// <summary>
+        /// The developer tools window opened from a browser control, while it is open.
+        /// </summary>
+        public static WindowODKGeneric DevToolsWindow { get; set; }
+
+        protected override CefClient CreateCefClient(IWebBrowser origin = null)
+        {
+            return new IxneviaCefClient(WebBrowser);
+        }
+
+        protected override IWebBrowser CreatePopupWindow(string url, CefPopupFeatures popupFeatures)
+        {
+            var popup = new ControlBrowserView { StartUrl = url };
+            var window = new Window
+            {
+                Title = url,
+                Content = popup,
+                Width = kPopupWidth,
+                Height = kPopupHeight,
+                Owner = Window.GetWindow(this)
+            };
+            window.Show();
+            return popup.WebBrowser;
+        }
+    }
+}
