@@ -106,10 +106,6 @@ namespace IxneVia.Client.BL
 
         public SettingsManager SettingsManager { get; private set; }
 
-        public BuddiesManager BuddiesManager { get; private set; }
-
-        public InternetConnectionManager InternetConnectionManager { get; private set; }
-
         /// <summary>
         /// Where the managers and services queue their work: the context of the thread that
         /// initialized the session (the UI thread in the client).
@@ -181,12 +177,12 @@ namespace IxneVia.Client.BL
             SyncContext = new SyncContextWrapper(SynchronizationContext.Current ?? new SynchronizationContext());
             SettingsManager = new SettingsManager();
             ActionsManager = new ActionsManager();
-            BuddiesManager = new BuddiesManager();
-            InternetConnectionManager = new InternetConnectionManager(SyncContext);
+            CreateSessionManagers();
             CreateLoginServices();
             CreateSocialAndFrameworkServices();
             CreateAccountServices();
             CreateChatAndOverlayServices();
+            CreateProcessManager();
         }
 
         /// <summary>Sets going the managers that work in the background, once all exist.</summary>
@@ -194,6 +190,12 @@ namespace IxneVia.Client.BL
         {
             OnExtensionDataManagerReady?.Invoke(this, EventArgs.Empty);
         }
+
+        /// <summary>Creates the managers of the whole session (Managers/LoginSession.Managers.cs).</summary>
+        partial void CreateSessionManagers();
+
+        /// <summary>Stops the managers of the whole session (Managers/LoginSession.Managers.cs).</summary>
+        partial void ShutdownSessionManagers();
 
         /// <summary>Creates the login services (Managers/LoginSession.Login.cs).</summary>
         partial void CreateLoginServices();
@@ -203,6 +205,12 @@ namespace IxneVia.Client.BL
 
         /// <summary>Creates the chat, voice and overlay services (LoginSession.Chat.cs).</summary>
         partial void CreateChatAndOverlayServices();
+
+        /// <summary>
+        /// Creates the relay of the overlay engine's processes, once the overlay service exists
+        /// (Managers/LoginSession.Processes.cs).
+        /// </summary>
+        partial void CreateProcessManager();
 
         /// <summary>Creates the social-network and framework services (LoginSession.Social.cs).</summary>
         partial void CreateSocialAndFrameworkServices();
@@ -277,7 +285,7 @@ namespace IxneVia.Client.BL
 
         private void ShutdownManagers()
         {
-            InternetConnectionManager?.Dispose();
+            ShutdownSessionManagers();
         }
 
         #endregion
