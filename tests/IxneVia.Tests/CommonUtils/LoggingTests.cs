@@ -29,6 +29,10 @@ namespace IxneVia.Tests.CommonUtils
             logger.LogInfo("started {0}", 42);
             logger.LogErrorEx("failed", new InvalidOperationException("boom"));
             logger.LogVerbose("not shown at the default level");
+            Exception deep;
+            try { throw new InvalidOperationException("deep"); }
+            catch (Exception ex) { deep = ex; }
+            LogHelper.GetLogger(enableNetLogging: false, enableStackTrace: false).LogErrorEx("quiet failure", deep);
             logger.Flush();
 
             string text = ReadShared(LogHelper.LogFileLocation);
@@ -36,11 +40,14 @@ namespace IxneVia.Tests.CommonUtils
             Assert.Contains("Early - made before the writer", text);
             Assert.Contains("boom", text);
             Assert.DoesNotContain("not shown", text);
+            Assert.Contains("quiet failure: : System.InvalidOperationException: deep", text);
+            Assert.DoesNotContain(nameof(AfterInitWhatALoggerLogsLandsInTheLogFileAndErrorsInTheServerLog), text);
 
             string serverLog = Directory.GetFiles(LogHelper.LogPath, "ServerClient*").Single();
             string server = ReadShared(serverLog);
             Assert.Contains("failed", server);
             Assert.DoesNotContain("started", server);
+            Assert.DoesNotContain("quiet failure", server);
         }
 
         [Fact]

@@ -37,6 +37,14 @@ namespace IxneVia.Tests.CommonUtils
         }
 
         [Fact]
+        public void TheSignInCallbackUrlGivesItsQueryParameters()
+        {
+            var query = IxneVia.Client.CommonUtils.Helper.HttpUtility.ParseQueryString("https://cb.example/done?oauth_token=a%20b&oauth_verifier=v#top");
+            Assert.Equal("a b", query.Get("oauth_token"));
+            Assert.Equal("v", query.Get("oauth_verifier"));
+        }
+
+        [Fact]
         public void APinnedFetchReturnsTheBodyOrWhyThereIsNone()
         {
             using (var server = new LocalHttpServer())

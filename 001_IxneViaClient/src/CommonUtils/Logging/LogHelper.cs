@@ -99,12 +99,17 @@ namespace IxneVia.Client.CommonUtils.Logging
 	    }
 
 
-		public static ILogger GetLogger(bool i_IsInDesignTime = false)
+		/// <summary>
+		/// enableNetLogging: false keeps this logger's errors off the server logger.
+		/// includeRepository: false writes under the root logger, without the caller's class as title.
+		/// enableStackTrace: false logs exceptions as type and message, without the stack trace.
+		/// </summary>
+		public static ILogger GetLogger(bool i_IsInDesignTime = false, bool enableNetLogging = true, bool includeRepository = true, bool enableStackTrace = true)
 		{
 			try
 			{
 				// Frame 1 is the caller of GetLogger, and its class name becomes the logger title.
-				string loggerTitle = new StackFrame(1).GetMethod().DeclaringType.Name;
+				string loggerTitle = includeRepository ? new StackFrame(1).GetMethod().DeclaringType.Name : null;
 				ILogger result;
 				if (!i_IsInDesignTime)
 				{
@@ -112,7 +117,7 @@ namespace IxneVia.Client.CommonUtils.Logging
 					{
                         // Passes null info, so this Logger gets AdditionalInfoDummy. Only
                         // GetLogger(string) passes s_AdditionalInfo.
-                        result = new Logger(s_LogPath, s_LogWriter, null, loggerTitle);
+                        result = new Logger(s_LogPath, s_LogWriter, null, loggerTitle) { NetLoggingEnabled = enableNetLogging, StackTraceEnabled = enableStackTrace };
 					}
 					catch (Exception)
 					{

@@ -22,6 +22,12 @@ namespace IxneVia.Client.CommonUtils.Logging
         private IAdditionalInfo m_Info;
         public bool SendingLogsInProgress { get; set; }
 
+        /// <summary>False: nothing this logger logs is forwarded to the server logger.</summary>
+        public bool NetLoggingEnabled { get; set; } = true;
+
+        /// <summary>False: a logged exception is written as its type and message only.</summary>
+        public bool StackTraceEnabled { get; set; } = true;
+
         public string Path
         {
             get { return m_Path; }
@@ -156,7 +162,8 @@ namespace IxneVia.Client.CommonUtils.Logging
                 // In that case a message containing braces never reaches String.Format.
                 if (i_Args.Length == 1 && i_Args[0] is Exception)
                 {
-                    message += ": " + i_Args[0];
+                    var ex = (Exception)i_Args[0];
+                    message += ": " + (StackTraceEnabled ? ex.ToString() : ex.GetType() + ": " + ex.Message);
                 }
                 else if (i_Args.Length > 0)
                 {
@@ -373,7 +380,7 @@ namespace IxneVia.Client.CommonUtils.Logging
             // Without a server logger (never initialized, or errors not sent to the server),
             // nothing is forwarded.
             var logger = ServerLogHelper.GetLogger();
-            if (logger == null)
+            if (logger == null || !NetLoggingEnabled)
             {
                 return;
             }

@@ -38,6 +38,7 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
         private int m_Incarnation;
         private bool m_Draining;
         private bool m_SyncBlocked;
+        private readonly bool m_ErrorsAreFatal;
 
         public ActionQueue(ISynchronizationContext i_SyncContext, Type i_Owner, bool i_DedicatedThread = false)
             : this(i_SyncContext, i_Owner?.Name, i_DedicatedThread)
@@ -48,10 +49,12 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
         /// Created on its owner's thread, which counts as the sync thread until a sync action
         /// runs on the context.
         /// </summary>
-        public ActionQueue(ISynchronizationContext i_SyncContext, string i_Name, bool i_DedicatedThread = false)
+        /// <param name="errorsAreFatal">True: an action's exception is rethrown after it is reported.</param>
+        public ActionQueue(ISynchronizationContext i_SyncContext, string i_Name, bool i_DedicatedThread = false, bool errorsAreFatal = false)
         {
             m_SyncContext = i_SyncContext;
             m_Name = i_Name ?? "ActionQueue";
+            m_ErrorsAreFatal = errorsAreFatal;
             m_SyncThreadId = Thread.CurrentThread.ManagedThreadId;
             if (i_DedicatedThread)
             {
@@ -289,9 +292,15 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
                 if (handler == null)
                 {
                     s_Logger.LogErrorEx(m_Name + ": unhandled exception in an action", ex);
-                    return;
                 }
-                handler(this, new ActionQueueUnhandledExceptionEventArgs(ex));
+                else
+                {
+                    handler(this, new ActionQueueUnhandledExceptionEventArgs(ex));
+                }
+                if (m_ErrorsAreFatal)
+                {
+                    throw;
+                }
             }
         }
     }

@@ -73,6 +73,14 @@ namespace IxneVia.Client.CommonUtils.Utils
         /// <summary>
         /// The object's JSON properties by name.
         /// </summary>
+        /// <summary>
+        /// The value of the named property, or null when the object has none.
+        /// </summary>
+        public static JToken GetProperty(this JObject i_Object, string i_Name)
+        {
+            return i_Object?[i_Name];
+        }
+
         public static Dictionary<string, object> ObjectToDictionary(object i_Object)
         {
             return JObject.FromObject(i_Object).ToObject<Dictionary<string, object>>();

@@ -3,7 +3,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 
-namespace IxneVia.Client.CommonUtils.SharedFramework
+namespace IxneVia.Client.CommonUtils
 {
     /// <summary>
     /// Encrypts the passwords and tokens kept in the local settings (DES, CBC, Base64 text).
