@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using IxneVia.BL.Interfaces.Settings;
 using IxneVia.Client.BL.Framework.Settings;
+using IxneVia.Client.BL.ODKAdapters;
 
 namespace IxneVia.Client.BL.Framework.Settings
 {
