@@ -1,4 +1,5 @@
 using IxneVia.BL.Interfaces.ObjectModel;
+using IxneVia.Client.BL.Framework;
 using IxneVia.Client.CommonUtils;
 using System;
 using System.Drawing;

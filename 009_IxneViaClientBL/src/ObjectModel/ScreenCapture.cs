@@ -6,6 +6,7 @@ using System.Windows.Media;
 using IxneVia.BL.Interfaces.EventArgs;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.BL.Managers;
+using IxneVia.Client.BL.Framework;
 using IxneVia.Client.CommonUtils;
 
 

@@ -2,6 +2,7 @@ using IxneVia.BL.Interfaces.Enums;
 using IxneVia.BL.Interfaces.EventArgs;
 using IxneVia.BL.Interfaces.ObjectModel;
 using IxneVia.Client.BL.Managers;
+using IxneVia.Client.BL.Framework;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.Utils;
