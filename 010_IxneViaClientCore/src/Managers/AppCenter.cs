@@ -3,7 +3,9 @@ using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using IxneVia.Client.BL;
+using IxneVia.Client.BL.Framework;
 using IxneVia.Client.CommonUtils.Logging;
+using IxneVia.Client.Core.ViewModels;
 
 namespace IxneVia.Client.Core.Managers
 {
@@ -43,6 +45,8 @@ namespace IxneVia.Client.Core.Managers
             s_Instance = appCenter;
             appCenter.createNotificationsManager();
             appCenter.createExtensionManager();
+            // An error of GUI work that asked to be shown is shown as an unexpected error.
+            RunOnGUI.ErrorOccurred += ex => WindowsManager.Instance.MessageAndErrorWindowsManagerObj.ShowUnexpectedError(null, ex, "GUI task");
             LoginSession.Instance.IxneviaShutsDown += (sender, e) => Application.Current?.Dispatcher.BeginInvoke(new Action(() => Application.Current.Shutdown()));
             return appCenter;
         }
