@@ -20,6 +20,14 @@ namespace IxneviaUpdater
         public static string IxneviaCommonProgramFilesX86 =>
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFilesX86), k_ProductFolder);
 
+        /// <summary>The icons made for app shortcuts; created when first asked for.</summary>
+        public static string IxneviaAppIconsFolder =>
+            Directory.CreateDirectory(Path.Combine(IxneviaLocalApplicationData, "AppIcons")).FullName;
+
+        /// <summary>The client's own temp folder; created when first asked for.</summary>
+        public static string IxneviaTempFolder =>
+            Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), k_ProductFolder)).FullName;
+
         public static string IxneviaStartMenuFolder =>
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), k_ProductFolder);
     }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace IxneVia.Client.CommonUtils.IxneviaAPI.DTOs
 {
-    public class FirstRunData
+    public class FirstRunData : FirstRun.FirstRunData
     {
         /// <summary>
         /// Starts empty, so callers can add or iterate without a null check.
