@@ -42,6 +42,17 @@ namespace IxneVia.Tests.CommonUtils
         }
 
         [Fact]
+        public void AnAppFolderIsComparedInAbsoluteFormAndNamesLoseInvalidCharacters()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "ixnevia-paths");
+            string folder = IxneVia.Client.CommonUtils.PathUtils.NormalizePath(Path.Combine(root, "Videos", "App") + Path.DirectorySeparatorChar);
+            Assert.Equal(Path.Combine(root, "Videos", "App"), folder);
+            Assert.StartsWith(folder, IxneVia.Client.CommonUtils.PathUtils.NormalizePath(Path.Combine(root, "Videos", ".", "App", "clip.mp4")));
+            Assert.False(IxneVia.Client.CommonUtils.PathUtils.NormalizePath(Path.Combine(root, "Videos", "App", "..", "..", "secret.txt")).StartsWith(folder));
+            Assert.Equal("ab", IxneVia.Client.CommonUtils.PathUtils.ValidateNamePathString(" a/b\0 "));
+        }
+
+        [Fact]
         public void ObjectsRoundTripThroughTheXmlSerializer()
         {
             var serializer = new XmlSerializer { Flags = XmlSerializerFlags.ReadableXml | XmlSerializerFlags.UseAttribute };
