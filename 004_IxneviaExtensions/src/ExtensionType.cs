@@ -12,6 +12,8 @@ namespace Ixnevia.Extensions
         GameEventsProvider,
         Recording,
         Component,
-        Unknown
+        Unknown,
+        // The name the app managers use for web apps.
+        App = WebApp
     }
 }

@@ -1,3 +1,5 @@
+using System;
+
 namespace Ixnevia.Extensions
 {
     public interface IExtensionData : IInternalExtensionData
@@ -15,6 +17,7 @@ namespace Ixnevia.Extensions
         #region Read-only properties
         string DisplayName { get; }
         string Name { get; }
+        Version Version { get; }
         #endregion
 
     }

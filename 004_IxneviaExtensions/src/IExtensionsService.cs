@@ -1,3 +1,6 @@
+using System;
+using System.Windows.Threading;
+
 namespace Ixnevia.Extensions
 {
     public interface IExtensionsService
@@ -7,6 +10,13 @@ namespace Ixnevia.Extensions
         void CloseExtension(string uid);
 
         IExtension GetExtension(string uid);
+        void LaunchErrorMessage(string i_UID, IExtensionData i_Data, Exception i_Exception);
+        void OnExtensionLaunched(IExtension i_Extension);
         #endregion
+
+        /// <summary>
+        /// The dispatcher of the thread apps are launched on.
+        /// </summary>
+        Dispatcher AppDispatcher { get; }
     }
 }

@@ -64,7 +64,8 @@ namespace IxneVia.BL.Interfaces.Enums
 		AllowLogin = 32,
 		AllowLogout = 64,
 		SupportsShareOnFinish = 128,
-		SupportsIxneviaReplays = 256
+		SupportsIxneviaReplays = 256,
+		HasCredentials = 512
 	}
 
 	/// <summary>
@@ -138,7 +139,14 @@ namespace IxneVia.BL.Interfaces.Enums
 		FriendshipRequests = 4,
 		NewsletterMessages = 8,
 		IxneviaChatDockButtonMessages = 16,
-		Total = 1024
+		ChatRooms = 32,
+		Fixed = 64,
+		GuidanceLayers = 128,
+		CynoZa = 256,
+		PromoDockButtonsBubblicons = 512,
+		Total = 1024,
+		IMServicesBubblicons = 2048,
+		Newsletter = NewsletterMessages
 	}
 
 	/// <summary>
@@ -304,7 +312,8 @@ namespace IxneVia.BL.Interfaces.Enums
 		Disconnected,
 		UserDoesNotExist,
 		LoginFailure,
-		Error
+		Error,
+		DisconnectedFromService
 	}
 
 	public enum eTrayIconConfiguration
@@ -467,7 +476,13 @@ namespace IxneVia.BL.Interfaces.Enums
 		InWindow_Large,
 		InWindow_Small,
 		InWindow_Specific,
-		InWindow_All
+		InWindow_All,
+		internal_window,
+		WindowPromotions,
+		AppStore,
+		Const_WindowBackground,
+		Const_ToolTip,
+		Const_WindowDock
 	}
 
 	public enum eViewLoginState
@@ -542,7 +557,15 @@ namespace IxneVia.BL.Interfaces.Enums
 		connected = Online,
 		Disconnected = Offline,
 		NotConnected = Offline,
-		ConnectingLogin = Connecting
+		ConnectingLogin = Connecting,
+		ValidatingCredentials = Connecting,
+		online = Online,
+		offline = Offline,
+		connecting = Connecting,
+		disconnecting = Disconnecting,
+		CONNECTED = Online,
+		DISCONNECTED = Offline,
+		DISCONNECTING = Disconnecting
 	}
 
 	public enum eGroupType
@@ -899,7 +922,11 @@ namespace IxneVia.BL.Interfaces.Enums
 	{
 		Redirect,
 		linkVisit,
-		typedVisit
+		typedVisit,
+		REFRESH_URL,
+		AUTO_COMPLETE_ACCEPT,
+		TYPED_BY_USER = typedVisit,
+		LINKED_ANCHOR = linkVisit
 	}
 
 	public enum eWebRequestStatus

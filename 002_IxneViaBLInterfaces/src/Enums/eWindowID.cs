@@ -185,10 +185,41 @@ namespace IxneVia.BL.Interfaces.Enums
         WindowWebAppGeneric_NeoseekerProfileApp = 148,
         WindowWebAppGeneric_NeoseekerWebsite = 149,
         /// <summary>
-        /// The highest value is 150; code that sizes a table or checks a range by the largest id
+        /// The highest value is 164; code that sizes a table or checks a range by the largest id
         /// must follow any new entry.
         /// </summary>
         WindowWatermark = 150,
+
+        // Names the built-in apps and windows use: the same windows as the ids above.
+        Calculator = WindowWebAppGeneric_Calculator,
+        EightTracks = WindowWebAppGeneric_8Tracks,
+        Facebook = WindowWebAppGeneric_FacebookWebapp,
+        GooglePlus = WindowWebAppGeneric_GooglePlus,
+        IRC = WindowWebAppGeneric_IRC,
+        Main_WebApp_Gmail = WindowWebAppGeneric_Gmail,
+        Main_WebApp_YouTube = WindowYouTube,
+        MessageBoxAppCannotBeInstalled = WindowMessageBox_AppCannotBeInstalledOnCurrentVersion,
+        Notepad = WindowWebAppGeneric_Notepad,
+        twitter = WindowWebAppGeneric_Twitter,
+        WindowAccountLoginGoogle = WindowLogin_GoogleLogin,
+        WindowGameMMORPGLogin = WindowLogin_MMORPGLogin,
+        WindowLoginMMORPG = WindowLogin_MMORPGLogin,
+
+        WindowID_MessagesBox = 151,
+        WindowID_Common_MessageBox = WindowID_MessagesBox,
+        MainBrowser = 152,
+        Settings = 153,
+        ProfileManagment = 154,
+        Signature = 155,
+        WindowLogin = 156,
+        IxneviaChatAccountSite = 157,
+        FacebookBrowser = 158,
+        RiftPlanarCharge_Enhanced = 159,
+        RoM_CashBuy_CynoZa = 160,
+        WildStar_Promotion = 161,
+        WindowROMShopPromotion = 162,
+        WindowRoMBuyCashPromotion = 163,
+        WindowRoMBuyCashPromotionUK = 164,
     }
 
     /// <summary>

@@ -150,6 +150,11 @@ namespace IxneVia.BL.Interfaces.ODKv2
         WhenVisible,
         Always,
         Never,
+        // The names the window managers use for the same modes.
+        eSM_Visible = Always,
+        AlwaysStream = Always,
+        eSM_Exclude = Never,
+        NeverStream = Never,
     }
     /// <summary>
     /// Twitch is the only provider, so it is also the default value 0.

@@ -20,7 +20,7 @@ namespace IxneVia.Tests.Parts002to007
         public void CopyDataPayloadCountsTheTerminatorAndIsFreedOnce()
         {
             COPYDATASTRUCT data = User32.CopyData.CreateForString(7, "abc");
-            Assert.Equal(new IntPtr(3), data.dwData);
+            Assert.Equal(new IntPtr(7), data.dwData);
             Assert.Equal(4, data.cbData);
             Assert.Equal(0x0014000Au, User32.MakeLParam(10, 20));
 

@@ -12,8 +12,8 @@ namespace IxneVia.BL.Interfaces.Framework.Settings
 		/// </summary>
 		public new event PropertyChangedEventHandler PropertyChanged;
 
-		public NotifiableSettingsProperty(T i_DefaultValue)
-			: base(i_DefaultValue)
+		public NotifiableSettingsProperty(T defaultValue)
+			: base(defaultValue)
 		{
 		}
 

@@ -45,12 +45,12 @@ namespace IxneVia.Kernel32
 			public string AsUnicodeString => Marshal.PtrToStringUni(lpData);
 
 			/// <summary>
-			/// The dwData and Unicode arguments are not used; dwData is always 3.
+			/// The Unicode argument is not used.
 			/// </summary>
 			public static COPYDATASTRUCT CreateForString(int dwData, string value, bool Unicode = false)
 			{
 				COPYDATASTRUCT result = default(COPYDATASTRUCT);
-				result.dwData = new IntPtr(3);
+				result.dwData = new IntPtr(dwData);
 				result.lpData = value;
 				// Length plus one counts the terminator; for "abc" cbData is 4.
 				result.cbData = value.Length + 1;
