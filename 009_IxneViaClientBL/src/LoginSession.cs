@@ -177,6 +177,7 @@ namespace IxneVia.Client.BL
             SyncContext = new SyncContextWrapper(SynchronizationContext.Current ?? new SynchronizationContext());
             SettingsManager = new SettingsManager();
             ActionsManager = new ActionsManager();
+            CreateGamesManager();
             CreateSessionManagers();
             CreateAppsManager();
             CreateLoginServices();
@@ -192,6 +193,9 @@ namespace IxneVia.Client.BL
         {
             OnExtensionDataManagerReady?.Invoke(this, EventArgs.Empty);
         }
+
+        /// <summary>Creates the games manager, which later managers subscribe to (Managers/LoginSession.Games.cs).</summary>
+        partial void CreateGamesManager();
 
         /// <summary>Creates the managers of the whole session (Managers/LoginSession.Managers.cs).</summary>
         partial void CreateSessionManagers();

@@ -16,6 +16,7 @@ namespace IxneVia.Tests.BL.Managers
             Assert.NotNull(LoginSession.Instance.SettingsManager);
             Assert.NotNull(LoginSession.Instance.BuddiesManager);
             Assert.NotNull(LoginSession.Instance.InternetConnectionManager);
+            Assert.NotNull(LoginSession.Instance.GamesManager);
         }
     }
 }
