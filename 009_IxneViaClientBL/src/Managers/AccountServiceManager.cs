@@ -6,6 +6,7 @@ using IxneVia.Client.BL.Framework;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.BL.Interfaces.Synchronization;
 using IxneVia.Client.BL.Managers.Core;
+using IxneVia.Client.BL.PurplizerAdapters;
 using IxneVia.Client.BL.TeamSpeakAdapters;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.SharedFramework;
@@ -17,6 +18,7 @@ using Ixnevia.Social.YouTube;
 using Ixnevia.Video;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace IxneVia.Client.BL.Managers
 {
@@ -229,6 +231,49 @@ namespace IxneVia.Client.BL.Managers
                 {
                     AccountServices[srvKey].SignIn();
                 }
+            }
+        }
+
+        /// <summary>
+        /// Whether the user has approved the privacy terms that signing in to an outside service
+        /// rests on: the terms the current user acknowledged (UserConsentManager).
+        /// </summary>
+        public bool IsExternalServicePrivacyUserApproved(string i_ServiceName)
+        {
+            return LoginSession.Instance.UserConsentManager?.IsCurrentUserAcknowledged() ?? false;
+        }
+
+        public bool IsExternalServicePrivacyUserApproved(IAccountService i_Service)
+        {
+            return IsExternalServicePrivacyUserApproved(i_Service?.ServiceName);
+        }
+
+        /// <summary>The plain mood text last set on the service, kept in the account settings.</summary>
+        public static string GetIMServiceStatusLine(string i_ServiceName)
+        {
+            var prop = SettingsBL.StaticAccounts.GetProperty<string>("StatusLine_" + i_ServiceName);
+            return prop?.Value ?? string.Empty;
+        }
+
+        public static void SetIMServiceStatusLine(string i_ServiceName, string i_StatusLine)
+        {
+            var prop = SettingsBL.StaticAccounts.GetProperty<string>("StatusLine_" + i_ServiceName);
+            if (prop != null)
+            {
+                prop.Value = i_StatusLine;
+                SettingsBL.StaticAccounts.SaveAsync();
+            }
+        }
+
+        /// <summary>
+        /// Sets each chat service's saved mood text again, so that the "using" promotion the user
+        /// chose per service is added or removed.
+        /// </summary>
+        public void SyncMoodTextUsingIxneviaInServices()
+        {
+            foreach (PurplizerServiceBase service in AccountServices.Values.OfType<PurplizerServiceBase>())
+            {
+                service.SetMoodText(GetIMServiceStatusLine(service.ServiceName), false);
             }
         }
 
