@@ -74,6 +74,10 @@ namespace Facebook.Rest
                 {
                     callback(null, state, e);
                 }
+                catch (WebException e)
+                {
+                    callback(null, state, new FacebookException(e.Message, 0));
+                }
             });
         }
     }
