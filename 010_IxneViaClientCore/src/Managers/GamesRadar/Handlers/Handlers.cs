@@ -11,11 +11,6 @@ using System.Diagnostics;
 
 namespace IxneVia.Client.Core.Managers.GamesRadar.Handlers
 {
-    interface IGamesRadarProcessHandler
-    {
-        int ScoreProcess(OWProcessInfo info, GamesRadarConfig config, ILogger logger);
-    }
-
     sealed class SteamFolderHandler : IGamesRadarProcessHandler
     {
         private List<string> _steamFolders;
