@@ -7,6 +7,7 @@ using Google.GData.Extensions.MediaRss;
 using Google.GData.YouTube;
 using IxneVia.BL.Interfaces;
 using IxneVia.BL.Interfaces.Enums;
+using IxneVia.BL.Interfaces.Games;
 using IxneVia.BL.Interfaces.ObjectModel;
 using IxneVia.BL.Interfaces.Synchronization;
 using IxneVia.Client.BL.BaseAdapters;

@@ -2,8 +2,7 @@ using System.Security.Policy;
 using Newtonsoft.Json;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.CommonUtils;
-using IxneVia.Client.Logger;
-using SharedFramework.Logging;
+using IxneVia.BL.Interfaces.Games;
 
 namespace IxneVia.Client.BL.IxneviaAdapter
 {

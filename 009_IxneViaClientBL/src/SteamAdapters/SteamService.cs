@@ -1131,6 +1131,34 @@ namespace IxneVia.Client.BL.SteamAdapters
 
             return chatRoom;
         }
+
+        public override IChatMessage CreateChatMessage(string i_Message, IChatRoom i_ChatRoom, IChattable i_Buddy, eTypingState i_TypingState)
+        {
+            return new SteamChatMessage(i_Buddy as SteamAccount, i_Message, i_ChatRoom) { TypingState = i_TypingState };
+        }
+
+        public override void PopulateBuddiesAsync(AsyncCallback i_AsyncCallback)
+        {
+            // The friends list arrives on its own after logon (FriendsListCallback).
+        }
+
+        public override ICSAccount GetAccount(string i_AccountID)
+        {
+            CheckSync();
+            return Buddies[i_AccountID];
+        }
+
+        public override void AuthorizeBuddy(ICSAccount i_Account)
+        {
+            CheckSync();
+            onNotification_FriendRequestHandeledEvent(new AccountEventArgs() { Account = i_Account });
+        }
+
+        public override void DenyBuddy(ICSAccount i_Account)
+        {
+            CheckSync();
+            onNotification_FriendRequestHandeledEvent(new AccountEventArgs() { Account = i_Account });
+        }
         #endregion
     }
 }

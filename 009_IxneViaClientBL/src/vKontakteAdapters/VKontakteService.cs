@@ -8,6 +8,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using IxneVia.BL.Interfaces;
 using IxneVia.BL.Interfaces.Enums;
+using IxneVia.BL.Interfaces.Games;
 using IxneVia.BL.Interfaces.EventArgs;
 using IxneVia.BL.Interfaces.ObjectModel;
 using IxneVia.BL.Interfaces.Synchronization;
