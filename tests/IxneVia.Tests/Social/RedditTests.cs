@@ -1,0 +1,69 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Ixnevia.Social.Common;
+using Ixnevia.Social.Reddit;
+using Ixnevia.Social.Reddit.Api;
+using Ixnevia.Social.Reddit.ShareHandlers;
+using Xunit;
+
+namespace IxneVia.Tests.Social
+{
+    // J38: Reddit account and posts through RedditApi, against a local listener.
+    [Collection("Social web APIs")]
+    public class RedditTests
+    {
+        private class Delegate : IRedditApiDelegate
+        {
+            public readonly TaskCompletionSource<RedditUser> LoggedIn = new TaskCompletionSource<RedditUser>();
+            public void OnLoggedIn(RedditUser userInfo) { LoggedIn.TrySetResult(userInfo); }
+            public void OnLoggedOut() { }
+            public void OnLoggingIn() { }
+        }
+
+        [Fact]
+        public async Task ALinkPostGoesToTheSubredditAndARejectedPostFails()
+        {
+            bool reject = false;
+            using (var server = new LocalHttpServer(r =>
+            {
+                if (r.PathAndQuery == "/api/v1/me")
+                    return Tuple.Create(200, "{\"name\":\"gamer\"}");
+                if (r.PathAndQuery.StartsWith("/api/submit"))
+                    return reject
+                        ? Tuple.Create(200, "{\"json\":{\"errors\":[[\"SUBREDDIT_NOTALLOWED\",\"not allowed\",\"sr\"]]}}")
+                        : Tuple.Create(200, "{\"json\":{\"errors\":[],\"data\":{\"url\":\"https://reddit.example.test/r/gaming/1\"}}}");
+                return Tuple.Create(404, "");
+            }))
+            {
+                RestApiRequest.BaseAddress = server.BaseAddress;
+                try
+                {
+                    var callbacks = new Delegate();
+                    var api = new RedditApi(callbacks, null);
+                    api.SetToken("tok");
+                    var user = await callbacks.LoggedIn.Task;
+                    Assert.Equal("u/gamer", user.Info.DisplayName);
+                    Assert.Equal("Bearer tok", server.Requests.First().Authorization);
+
+                    var share = new RedditShareHandler(api, new RedditShareParams(null, "gaming", "my clip", "f1") { Content = "https://pages.example.test/v/1" });
+                    Assert.True(await share.Perform());
+                    Assert.Equal(new Uri("https://reddit.example.test/r/gaming/1"), share.SuccessfulRedditShareUri);
+                    var post = server.Requests.Last();
+                    Assert.Contains("sr=gaming&", post.Body);
+                    Assert.Contains("kind=link&", post.Body);
+                    Assert.Contains("url=https%3a%2f%2fpages.example.test%2fv%2f1", post.Body.ToLowerInvariant());
+
+                    reject = true;
+                    var second = new RedditShareHandler(api, new RedditShareParams(null, "gaming", "again", "f1") { Content = "hello" });
+                    Assert.False(await second.Perform());
+                    Assert.NotEqual(ApiStatus.Error.Ok, second.LastError);
+                }
+                finally
+                {
+                    RestApiRequest.BaseAddress = null;
+                }
+            }
+        }
+    }
+}
