@@ -19,7 +19,7 @@ namespace LorriFen
     public interface TSClientInfo
     {
         ulong serverId { get; }
-        ulong Id { get; }
+        uint Id { get; }
         string Name { get; }
         uint TalkPower { get; }
         bool IsAway { get; }

@@ -15,6 +15,7 @@ using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using IxneVia.Client.CommonUtils.Utils;
+using IxneVia.BL.Interfaces.Services;
 
 namespace IxneVia.Client.BL.BaseAdapters
 {

@@ -7,6 +7,7 @@ using IxneVia.Client.BL.ODKv2.Managers.DataManager;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Features;
 using IxneVia.Client.CommonUtils.Logging;
+using IxneVia.Client.BL.Utils;
 
 namespace IxneVia.Client.BL.Features
 {

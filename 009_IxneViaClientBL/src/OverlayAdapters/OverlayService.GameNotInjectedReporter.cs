@@ -16,6 +16,7 @@ using IxneVia.Client.CommonUtils.IxneviaAPI.Privacy;
 using IxneVia.Kernel32;
 
 using OWServerCLIWrapper;
+using IxneVia.Client.CommonUtils.Utils.Privacy;
 
 namespace IxneVia.Client.BL.OverlayAdapters
 {

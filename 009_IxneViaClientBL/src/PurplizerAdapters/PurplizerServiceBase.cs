@@ -15,6 +15,7 @@ using IxneVia.Client.BL.ObjectModel;
 using IxneVia.Client.BL.Utils;
 using System.ComponentModel;
 using IxneVia.Client.CommonUtils.SharedFramework;
+using IxneVia.BL.Interfaces.Enums;
 
 
 namespace IxneVia.Client.BL.PurplizerAdapters

@@ -10,6 +10,7 @@ using System.Drawing;
 using SteamKit2.Internal;
 using System.IO;
 using IxneVia.Client.CommonUtils.Logging;
+using IxneVia.Client.CommonUtils.SharedFramework;
 using IxneVia.BL.Interfaces.ObjectModel;
 using IxneVia.Client.BL.OverlayAdapters;
 using IxneVia.Client.BL.Framework.Settings;
@@ -273,7 +274,7 @@ namespace IxneVia.Client.BL.SteamAdapters
         private void handlePersonaStateCallback(SteamFriends.PersonaStateCallback i_response, SteamAccount i_Account)
         {                                    
             SteamAccount personaAccount = i_Account; 
-            SteamAccount existingAccount = SteamModel.Buddies[personaAccount.Key] as SteamAccount;
+            SteamAccount existingAccount = SteamModel.Buddies[(string)personaAccount.Key] as SteamAccount;
 
             LogVerbose("Received persona: {0}, Name: {1}, Mood: {2}, Status: {3}. Mathcing {4}, {5}, {6}. Flags: {7} ",
                 personaAccount.AccountID, 
