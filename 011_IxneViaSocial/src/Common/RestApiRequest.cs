@@ -284,7 +284,7 @@ namespace Ixnevia.Social.Common
             // The token becomes the whole Authorization value with no scheme, the same as in
             // CreateWebRequest.
             if (includeAuthorizationHeader && !string.IsNullOrEmpty(social_token))
-                headers.Authorization = new AuthenticationHeaderValue(social_token);
+                headers.TryAddWithoutValidation("Authorization", social_token);
 
             headers.Add(kHeaderUserAgent, UserAgents.IxneviaClientUserAgent);
 

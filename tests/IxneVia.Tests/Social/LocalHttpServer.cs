@@ -29,6 +29,9 @@ namespace IxneVia.Tests.Social
 
         public string BaseAddress { get; }
 
+        /// <summary>Where set and not null for a request, the answer carries it as its Location header.</summary>
+        public Func<Received, string> Location { get; set; }
+
         public LocalHttpServer(Func<Received, Tuple<int, string>> handler)
         {
             m_Handler = handler;
@@ -66,6 +69,11 @@ namespace IxneVia.Tests.Social
                 var answer = m_Handler(received);
                 byte[] bytes = Encoding.UTF8.GetBytes(answer.Item2 ?? string.Empty);
                 context.Response.StatusCode = answer.Item1;
+                string location = Location?.Invoke(received);
+                if (location != null)
+                {
+                    context.Response.AddHeader("Location", location);
+                }
                 context.Response.ContentLength64 = bytes.Length;
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 context.Response.Close();

@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Ixnevia.Social.Common;
+using Ixnevia.Social.YouTube;
+using Ixnevia.Social.YouTube.Api;
+using Ixnevia.Social.YouTube.ShareHandlers;
+using IxneVia.Client.BL.YouTubeAdapters.Api;
+using Xunit;
+
+namespace IxneVia.Tests.Social
+{
+    // J36: YouTube sign-in and a resumable video upload, against a local listener.
+    [Collection("Social web APIs")]
+    public class YouTubeTests
+    {
+        private class Delegate : IYouTubeApiDelegate
+        {
+            public readonly TaskCompletionSource<YouTubeUser> LoggedIn = new TaskCompletionSource<YouTubeUser>();
+            public void OnLoggedIn(YouTubeUser userInfo) { LoggedIn.TrySetResult(userInfo); }
+            public void OnLoggedOut() { }
+            public void OnLoggingIn() { }
+        }
+
+        [Fact]
+        public async Task AVideoGoesUpThroughItsUploadSessionAndARefusedSessionFailsTheShare()
+        {
+            bool refuseSession = false;
+            using (var server = new LocalHttpServer(r =>
+            {
+                if (r.PathAndQuery == "/oauth2/v1/userinfo?alt=json") return Tuple.Create(200, "{\"name\":\"gamer\",\"id\":\"42\"}");
+                if (r.PathAndQuery.StartsWith("/upload/youtube/v3/videos?uploadType=resumable")) return Tuple.Create(refuseSession ? 500 : 200, "");
+                if (r.PathAndQuery == "/upload/session/1" && r.Method == "PUT") return Tuple.Create(200, "{\"id\":\"vid1\"}");
+                return Tuple.Create(404, "");
+            }))
+            {
+                server.Location = r => r.PathAndQuery.StartsWith("/upload/youtube/") ? "https://www.googleapis.com/upload/session/1" : null;
+                RestApiRequest.BaseAddress = server.BaseAddress;
+                string video = Path.GetTempFileName();
+                File.WriteAllBytes(video, new byte[2048]);
+                try
+                {
+                    var callbacks = new Delegate();
+                    var api = new YouTubeApi(callbacks, null);
+                    api.SetToken("tok");
+                    Assert.Equal("gamer", (await callbacks.LoggedIn.Task).Name);
+
+                    var share = new YouTubeShareHandlerVideo(api, new YouTubeShareParams(new FileInfo(video), "my clip", "gg", Privacy.Unlisted));
+                    Assert.True(await share.Perform());
+                    Assert.Equal(new Uri("https://youtube.com/watch?v=vid1"), share.SuccessfulYouTubeShareUri);
+                    var init = server.Requests.Single(r => r.Method == "POST");
+                    Assert.Contains("my clip", init.Body);
+                    Assert.Contains("unlisted", init.Body.ToLowerInvariant());
+                    Assert.Equal(2048, server.Requests.Single(r => r.Method == "PUT").Body.Length);
+
+                    refuseSession = true;
+                    Assert.False(await share.Perform());
+                    Assert.Single(server.Requests, r => r.Method == "PUT");
+                }
+                finally
+                {
+                    RestApiRequest.BaseAddress = null;
+                    File.Delete(video);
+                }
+            }
+        }
+    }
+}
