@@ -3,7 +3,6 @@ using IxneVia.Client.CommonUtils;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using IxneVia.Client.CommonUtils.ReferenceCounting;
 
 namespace Ixnevia.Extensions
 {

@@ -12,5 +12,6 @@ namespace Ixnevia.Extensions
         public static readonly Feature kGepExtensionValidation = new Feature("gep-validation");
         public static readonly Feature kTrackExtensionValidation = new Feature("track-extension-validation");
         public static readonly Feature kForceExtensionValidationReportOnly = new Feature("force-validation-report-only");
+        public static readonly Feature kReadOPKFromMemory = new Feature("read-opk-from-memory");
     }
 }

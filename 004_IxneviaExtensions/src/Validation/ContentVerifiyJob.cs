@@ -9,7 +9,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using IxneVia.Client.CommonUtils.Utils;
-using IxneVia.Client.CommonUtils.Objects;
 using IxneVia.Client.CommonUtils.Logging;
 
 namespace Ixnevia.Extensions.Validation

@@ -7,5 +7,6 @@ namespace Ixnevia.Extensions.Validation
         public string UID { get; set; }
         public string PathOnDisk { get; set; }
         public Version Version { get; set; }
+        public bool Unpacked { get; set; }
     }
 }

@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using Ixnevia.Extensions;
+using Ixnevia.Extensions.ResourceProvider;
 using Ixnevia.Extensions.Validation;
 using IxneVia.Client.CommonUtils.Features;
 using Xunit;
@@ -40,6 +42,54 @@ namespace IxneVia.Tests.Parts002to007
             Assert.Throws<ArgumentException>(() => URLProtocolRegistration.RegisterExtension(new URLProtocolRegistration.ProtocolInfo { Scheme = "myapp" }));
             Assert.Throws<ArgumentException>(() => URLProtocolRegistration.RegisterExtension(new URLProtocolRegistration.ProtocolInfo { UID = "uid" }));
             Assert.Throws<ArgumentException>(() => URLProtocolRegistration.RegisterExtension(new URLProtocolRegistration.ProtocolInfo { UID = "uid", Scheme = "my app" }));
+        }
+        // J26: whitelisted app files come from the package zip in memory, the rest from the app folder.
+        [Fact]
+        public void PackageFilesAreReadFromTheZipAndOthersFromTheFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "index.html"), "disk");
+            File.WriteAllText(Path.Combine(folder, "logo.png"), "disk-png");
+            string opk = Path.Combine(folder, "app.opk");
+            using (var zip = new Ionic.Zip.ZipFile())
+            {
+                zip.AddEntry("index.html", System.Text.Encoding.ASCII.GetBytes("zip"));
+                zip.AddEntry("logo.png", System.Text.Encoding.ASCII.GetBytes("zip-png"));
+                zip.Save(opk);
+            }
+            var info = new ExtensionInfo { UID = "app", PathOnDisk = folder, Version = new Version(1, 0) };
+            FeatureList.Instance.InitializeFromRemote(new[] { "read-opk-from-memory" }, new string[0]);
+            try
+            {
+                using (var provider = new ExtensionResourceProvider(info, opk))
+                {
+                    Assert.Equal("zip", Read(provider.GetEntry("index.html")));
+                    Assert.Equal("disk-png", Read(provider.GetEntry("logo.png")));
+                    byte[] buffer = null;
+                    provider.ReadEntry("index.html", ref buffer, out long read);
+                    Assert.Equal(3, read);
+                    Assert.Throws<UnauthorizedAccessException>(() => provider.GetEntry("../outside.png"));
+                }
+                info.Unpacked = true;
+                using (var provider = new ExtensionResourceProvider(info, opk))
+                {
+                    Assert.Equal("disk", Read(provider.GetEntry("index.html")));
+                }
+            }
+            finally
+            {
+                FeatureList.Instance.ClearOverrides(FeatureOverrideType.REMOTE);
+                Directory.Delete(folder, true);
+            }
+        }
+
+        private static string Read(Stream stream)
+        {
+            using (var reader = new StreamReader(stream))
+            {
+                return reader.ReadToEnd();
+            }
         }
     }
 }
