@@ -8,6 +8,8 @@ using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Windows.Input;
+// Setting.Key (the setting's name) hides the WPF Key enum inside this class.
+using WpfKey = System.Windows.Input.Key;
 
 namespace IxneVia.BL.Interfaces.Settings
 {
@@ -99,52 +101,52 @@ namespace IxneVia.BL.Interfaces.Settings
         /// </summary>
         private static readonly ReadOnlyDictionary<int, string> PrettyKeyNames = new ReadOnlyDictionary<int, string>(new Dictionary<int, string>
         {
-            [(int)Key.None] = "Unassigned",
+            [(int)WpfKey.None] = "Unassigned",
             [(int)IxneVia.Kernel32.VirtualKeyCode.VK_MBUTTON] = "MButton",
             [(int)IxneVia.Kernel32.VirtualKeyCode.VK_XBUTTON1] = "XButton1",
             [(int)IxneVia.Kernel32.VirtualKeyCode.VK_XBUTTON2] = "XButton2",
-            [(int)Key.CapsLock] = "CapsLock",
-            [(int)Key.Escape] = "Esc",
-            [(int)Key.PrintScreen] = "PrintScreen",
-            [(int)Key.D0] = "0",
-            [(int)Key.D1] = "1",
-            [(int)Key.D2] = "2",
-            [(int)Key.D3] = "3",
-            [(int)Key.D4] = "4",
-            [(int)Key.D5] = "5",
-            [(int)Key.D6] = "6",
-            [(int)Key.D7] = "7",
-            [(int)Key.D8] = "8",
-            [(int)Key.D9] = "9",
-            [(int)Key.LWin] = "LeftWindows",
-            [(int)Key.RWin] = "RightWindows",
-            [(int)Key.NumPad0] = "Num 0",
-            [(int)Key.NumPad1] = "Num 1",
-            [(int)Key.NumPad2] = "Num 2",
-            [(int)Key.NumPad3] = "Num 3",
-            [(int)Key.NumPad4] = "Num 4",
-            [(int)Key.NumPad5] = "Num 5",
-            [(int)Key.NumPad6] = "Num 6",
-            [(int)Key.NumPad7] = "Num 7",
-            [(int)Key.NumPad8] = "Num 8",
-            [(int)Key.NumPad9] = "Num 9",
-            [(int)Key.Multiply] = "Num *",
-            [(int)Key.Add] = "Num +",
-            [(int)Key.Subtract] = "Num -",
-            [(int)Key.Decimal] = "Num .",
-            [(int)Key.Divide] = "Num /",
-            [(int)Key.Oem1] = ";",
-            [(int)Key.OemPlus] = "=",
-            [(int)Key.OemComma] = ",",
-            [(int)Key.OemMinus] = "-",
-            [(int)Key.OemPeriod] = ".",
-            [(int)Key.Oem2] = "/",
-            [(int)Key.Oem3] = "`",
-            [(int)Key.Oem4] = "[",
-            [(int)Key.Oem5] = "RightBackSlash",
-            [(int)Key.Oem6] = "]",
-            [(int)Key.Oem7] = "'",
-            [(int)Key.Oem102] = "LeftBackSlash",
+            [(int)WpfKey.CapsLock] = "CapsLock",
+            [(int)WpfKey.Escape] = "Esc",
+            [(int)WpfKey.PrintScreen] = "PrintScreen",
+            [(int)WpfKey.D0] = "0",
+            [(int)WpfKey.D1] = "1",
+            [(int)WpfKey.D2] = "2",
+            [(int)WpfKey.D3] = "3",
+            [(int)WpfKey.D4] = "4",
+            [(int)WpfKey.D5] = "5",
+            [(int)WpfKey.D6] = "6",
+            [(int)WpfKey.D7] = "7",
+            [(int)WpfKey.D8] = "8",
+            [(int)WpfKey.D9] = "9",
+            [(int)WpfKey.LWin] = "LeftWindows",
+            [(int)WpfKey.RWin] = "RightWindows",
+            [(int)WpfKey.NumPad0] = "Num 0",
+            [(int)WpfKey.NumPad1] = "Num 1",
+            [(int)WpfKey.NumPad2] = "Num 2",
+            [(int)WpfKey.NumPad3] = "Num 3",
+            [(int)WpfKey.NumPad4] = "Num 4",
+            [(int)WpfKey.NumPad5] = "Num 5",
+            [(int)WpfKey.NumPad6] = "Num 6",
+            [(int)WpfKey.NumPad7] = "Num 7",
+            [(int)WpfKey.NumPad8] = "Num 8",
+            [(int)WpfKey.NumPad9] = "Num 9",
+            [(int)WpfKey.Multiply] = "Num *",
+            [(int)WpfKey.Add] = "Num +",
+            [(int)WpfKey.Subtract] = "Num -",
+            [(int)WpfKey.Decimal] = "Num .",
+            [(int)WpfKey.Divide] = "Num /",
+            [(int)WpfKey.Oem1] = ";",
+            [(int)WpfKey.OemPlus] = "=",
+            [(int)WpfKey.OemComma] = ",",
+            [(int)WpfKey.OemMinus] = "-",
+            [(int)WpfKey.OemPeriod] = ".",
+            [(int)WpfKey.Oem2] = "/",
+            [(int)WpfKey.Oem3] = "`",
+            [(int)WpfKey.Oem4] = "[",
+            [(int)WpfKey.Oem5] = "RightBackSlash",
+            [(int)WpfKey.Oem6] = "]",
+            [(int)WpfKey.Oem7] = "'",
+            [(int)WpfKey.Oem102] = "LeftBackSlash",
         });
 
         public Hotkey Clone()
@@ -183,7 +185,7 @@ namespace IxneVia.BL.Interfaces.Settings
         /// </summary>
         private string GetPrettyKeyName()
         {
-            Key key = Key.None;
+            WpfKey key = WpfKey.None;
 
             if (VirtualKeyCode.HasValue == false)
             {
@@ -308,12 +310,12 @@ namespace IxneVia.BL.Interfaces.Settings
                 Errors.Add("Modifier(s) without key not allowed");
             }
 
-            if (key == Key.None && ModifierKeys != System.Windows.Input.ModifierKeys.None)
+            if (key == WpfKey.None && ModifierKeys != System.Windows.Input.ModifierKeys.None)
             {
                 Errors.Add("Key can be none only if modifier is none");
             }
 
-            if (ModifierKeys == System.Windows.Input.ModifierKeys.None && key == Key.Escape)
+            if (ModifierKeys == System.Windows.Input.ModifierKeys.None && key == WpfKey.Escape)
             {
                 Errors.Add("Escape is not a valid key");
             }
@@ -326,14 +328,14 @@ namespace IxneVia.BL.Interfaces.Settings
         }
 
 
-        private static bool IsKeyPureModifer(Key key) => new[] { Key.LeftAlt, Key.RightAlt, Key.LeftCtrl, Key.RightCtrl, Key.LeftShift, Key.RightShift, Key.LWin, Key.RWin, Key.Apps }.Contains(key);
+        private static bool IsKeyPureModifer(WpfKey key) => new[] { WpfKey.LeftAlt, WpfKey.RightAlt, WpfKey.LeftCtrl, WpfKey.RightCtrl, WpfKey.LeftShift, WpfKey.RightShift, WpfKey.LWin, WpfKey.RWin, WpfKey.Apps }.Contains(key);
 
-        private static bool IsKeyTextRelated(Key key)
+        private static bool IsKeyTextRelated(WpfKey key)
         {
             // Oem7 is listed twice; this has no effect on Contains.
-            Key[] textKeys = { Key.Oem2, Key.Oem7, Key.Oem4, Key.OemPlus, Key.Oem6, Key.OemMinus, Key.Oem102, Key.DeadCharProcessed, Key.Decimal, Key.Oem1, Key.Oem3, Key.OemPeriod, Key.OemComma, Key.Oem5, Key.Oem7, Key.Divide, Key.Multiply, Key.Add, Key.Subtract };
+            WpfKey[] textKeys = { WpfKey.Oem2, WpfKey.Oem7, WpfKey.Oem4, WpfKey.OemPlus, WpfKey.Oem6, WpfKey.OemMinus, WpfKey.Oem102, WpfKey.DeadCharProcessed, WpfKey.Decimal, WpfKey.Oem1, WpfKey.Oem3, WpfKey.OemPeriod, WpfKey.OemComma, WpfKey.Oem5, WpfKey.Oem7, WpfKey.Divide, WpfKey.Multiply, WpfKey.Add, WpfKey.Subtract };
 
-            if ((key >= Key.A && key <= Key.Z) || (key >= Key.D0 && key <= Key.D9) || (key >= Key.NumPad0 && key <= Key.NumPad9))
+            if ((key >= WpfKey.A && key <= WpfKey.Z) || (key >= WpfKey.D0 && key <= WpfKey.D9) || (key >= WpfKey.NumPad0 && key <= WpfKey.NumPad9))
             {
                 return true;
             }
