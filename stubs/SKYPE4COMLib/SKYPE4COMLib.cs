@@ -86,6 +86,7 @@ namespace SKYPE4COMLib
         TChatMessageType Type { get; }
         TChatMessageStatus Status { get; }
         Chat Chat { get; }
+        User Sender { get; }
         bool Seen { get; set; }
     }
 
@@ -151,6 +152,7 @@ namespace SKYPE4COMLib
     {
         string ChatMessageTypeToText(TChatMessageType type);
         string ChatMessageStatusToText(TChatMessageStatus status);
+        string AttachmentStatusToText(TAttachmentStatus status);
     }
 
     public interface IProfile

@@ -2324,7 +2324,7 @@ namespace IxneVia.Client.BL.SkypeAdapters
                                              {
                                                  IChatMessage message = new SkypeChatMessage(chatMessageID, commonRoom, chattable);
                                                  (message as SkypeChatMessage).SetText(i_ChatMessage.Body);
-                                                 (message as SkypeChatMessage).Status = i_ChatMessage.Status;
+                                                 (message as SkypeChatMessage).Status = (eChatMessageStatus)i_ChatMessage.Status;
                                                  (message as SkypeChatMessage).SetTimestamp(i_ChatMessage.Timestamp);
 
                                                  if (!lastHandeledSkypeMessagesIds.Contains(chatMessageID))
