@@ -10,6 +10,7 @@ using System.Drawing;
 using SteamKit2.Internal;
 using System.IO;
 using IxneVia.Client.CommonUtils.Logging;
+using IxneVia.Client.CommonUtils.SharedFramework;
 using IxneVia.BL.Interfaces.ObjectModel;
 using IxneVia.Client.BL.OverlayAdapters;
 using IxneVia.Client.BL.Framework.Settings;
@@ -273,7 +274,7 @@ namespace IxneVia.Client.BL.SteamAdapters
         private void handlePersonaStateCallback(SteamFriends.PersonaStateCallback i_response, SteamAccount i_Account)
         {                                    
             SteamAccount personaAccount = i_Account; 
-            SteamAccount existingAccount = SteamModel.Buddies[personaAccount.Key] as SteamAccount;
+            SteamAccount existingAccount = SteamModel.Buddies[(string)personaAccount.Key] as SteamAccount;
 
             LogVerbose("Received persona: {0}, Name: {1}, Mood: {2}, Status: {3}. Mathcing {4}, {5}, {6}. Flags: {7} ",
                 personaAccount.AccountID, 
@@ -1130,6 +1131,34 @@ namespace IxneVia.Client.BL.SteamAdapters
             }
 
             return chatRoom;
+        }
+
+        public override IChatMessage CreateChatMessage(string i_Message, IChatRoom i_ChatRoom, IChattable i_Buddy, eTypingState i_TypingState)
+        {
+            return new SteamChatMessage(i_Buddy as SteamAccount, i_Message, i_ChatRoom) { TypingState = i_TypingState };
+        }
+
+        public override void PopulateBuddiesAsync(AsyncCallback i_AsyncCallback)
+        {
+            // The friends list arrives on its own after logon (FriendsListCallback).
+        }
+
+        public override ICSAccount GetAccount(string i_AccountID)
+        {
+            CheckSync();
+            return Buddies[i_AccountID];
+        }
+
+        public override void AuthorizeBuddy(ICSAccount i_Account)
+        {
+            CheckSync();
+            onNotification_FriendRequestHandeledEvent(new AccountEventArgs() { Account = i_Account });
+        }
+
+        public override void DenyBuddy(ICSAccount i_Account)
+        {
+            CheckSync();
+            onNotification_FriendRequestHandeledEvent(new AccountEventArgs() { Account = i_Account });
         }
         #endregion
     }
