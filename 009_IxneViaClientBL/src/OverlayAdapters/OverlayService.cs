@@ -395,7 +395,7 @@ namespace IxneVia.Client.BL.OverlayAdapters
         }
 
         /// <summary>The result comes with CaptureImageReadyEvent; a request the engine did not take fails at once.</summary>
-        public void CaptureGameScreen(string i_FileUri, int i_Width, int i_Height, bool i_FlashScreen)
+        public void CaptureGameScreen(string i_FileUri, int i_Width, int i_Height, bool i_FlashScreen = false)
         {
             var sent = sendCommand(kClassCapture, "Screenshot", new JObject
             {
