@@ -3,6 +3,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
+using Ixnevia.Cef;
 using IxneVia.BL.Interfaces.OWCommandLine;
 using IxneVia.Client.BL;
 using IxneVia.Client.CommonUtils;
@@ -45,6 +46,13 @@ namespace IxneVia.App
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
+            // A process started as CEF's crash handler does not start the client.
+            if (CefInit.IsCefCrashHandler(e.Args))
+            {
+                Shutdown(0);
+                return;
+            }
+
             try
             {
                 bool createdNew;
