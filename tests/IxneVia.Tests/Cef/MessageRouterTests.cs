@@ -12,6 +12,7 @@ namespace IxneVia.Tests.Cef
 {
     // J32: a page's call to a native function comes in from the renderer, is decoded and queued,
     // reaches the view's listeners, and the callback's result goes back to the renderer.
+    [Collection("CefRuntime")]
     public class MessageRouterTests
     {
         private static CefProcessMessage FunctionCall(string url, string objectName, string function, CefListValue args, string callbackId = "")

@@ -10,6 +10,7 @@ using Xunit;
 namespace IxneVia.Tests.Cef
 {
     // J34: custom-scheme responses, driven the way the renderer drives a resource handler.
+    [Collection("CefRuntime")]
     public class ResourceHandlerTests
     {
         private class StreamHandler : CefResourceHandlerBase

@@ -4,6 +4,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Core.Web
 {
+    [Collection("CefRuntime")]
     public class GlobalResourceRulesTests
     {
         private sealed class Rule : IGlobalResourceRule
