@@ -17,7 +17,7 @@ namespace IxneVia.Client.CommonUtils.Utils
         /// Bad JSON throws, unless i_ThrowOnError is false: then it gives default(T) (logged when
         /// i_LogError).
         /// </summary>
-        public static T Deserialize<T>(string i_Json, bool i_ThrowOnError = true, bool i_LogError = true)
+        public static T Deserialize<T>(this string i_Json, bool i_ThrowOnError = true, bool i_LogError = true)
         {
             try
             {
