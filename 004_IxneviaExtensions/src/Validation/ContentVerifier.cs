@@ -10,7 +10,7 @@ using IxneVia.Client.CommonUtils.Utils;
 
 namespace Ixnevia.Extensions.Validation
 {
-    public class ContentVerifier
+    public class ContentVerifier : IDisposable
     {
         /// <remarks>These values are written to logs. Don't change their
         /// numeric values, and don't rename them.</remarks>
@@ -25,7 +25,9 @@ namespace Ixnevia.Extensions.Validation
             GlobalHashMismatch,
             HashMismatch,
             InternalExcption,
-            LastReason
+            LastReason,
+            NoFailure = Success,
+            NoSignatureFile = MissingVerifiedContentsFile
         }
 
         private static readonly ILogger _logger = LogHelper.GetLogger(false);
@@ -47,6 +49,7 @@ namespace Ixnevia.Extensions.Validation
         private readonly string _publickKey;
 
         private readonly ExtensionInfo _extensionData;
+        private IExtensionResourceProvider _resourceProvider;
 
         public string ContentFileVerificationError { get; private set; }
         private eFailureReason _contentFileError = eFailureReason.LastReason;
@@ -57,10 +60,15 @@ namespace Ixnevia.Extensions.Validation
         private Task _LoadVerifyContentTask;
         private long _totalByteRead = 0;
 
-        public ContentVerifier(ExtensionInfo data, string publicKey = null, bool sync = false)
+        /// <summary>
+        /// A resource provider handed in is the verifier's own: resources are read through it, and
+        /// Dispose releases it.
+        /// </summary>
+        public ContentVerifier(ExtensionInfo data, string publicKey = null, bool sync = false, IExtensionResourceProvider resourceProvider = null)
         {
             _extensionData = data;
             _publickKey = publicKey;
+            _resourceProvider = resourceProvider;
             if (sync)
             {
                 LoadContents();
@@ -163,8 +171,21 @@ namespace Ixnevia.Extensions.Validation
             if (!hashes.TryGetValue(relativePath, out string hash))
                 return eFailureReason.NoHashesForFile;
 
+            if (_resourceProvider != null)
+            {
+                byte[] buffer = null;
+                long bufferRead = 0;
+                return new ContentVerifiyJob(this._extensionData, _resourceProvider).VerifyFileSync(relativePath, hash, ref buffer, ref bufferRead);
+            }
+
             var job = new ConentVerifiyJob(this._extensionData);
             return await job.VerifyFile(relativePath, hash);
+        }
+
+        public void Dispose()
+        {
+            _resourceProvider?.Dispose();
+            _resourceProvider = null;
         }
 
         private async Task<eFailureReason> VerifyGlobal()
