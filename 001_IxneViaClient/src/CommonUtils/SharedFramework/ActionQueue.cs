@@ -30,7 +30,7 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
         private readonly ISynchronizationContext m_SyncContext;
         private readonly string m_Name;
         private readonly object m_Sync = new object();
-        private readonly LinkedList<Action> m_AsyncActions = new LinkedList<Action>();
+        private readonly LinkedList<KeyValuePair<Action, bool>> m_AsyncActions = new LinkedList<KeyValuePair<Action, bool>>();
         private readonly List<Action> m_BlockedSyncActions = new List<Action>();
         private readonly AutoResetEvent m_AsyncPending;
         private int m_SyncThreadId;
@@ -83,11 +83,12 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
         }
 
         /// <summary>
-        /// Queues the action for the worker; i_RunFirst puts it ahead of the waiting ones.
+        /// Queues the action for the worker; i_RunFirst puts it ahead of the waiting ones. Without
+        /// ignoreExceptions, an exception of the action is reported and then thrown on.
         /// </summary>
-        public void RegisterAsyncAction(Action i_Action, bool i_RunFirst = false)
+        public void RegisterAsyncAction(Action i_Action, bool i_RunFirst = false, bool ignoreExceptions = true)
         {
-            enqueueAsync(i_Action, i_RunFirst);
+            enqueueAsync(i_Action, i_RunFirst, ignoreExceptions);
         }
 
         /// <summary>
@@ -209,7 +210,7 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
             }
         }
 
-        private void enqueueAsync(Action i_Action, bool i_RunFirst)
+        private void enqueueAsync(Action i_Action, bool i_RunFirst, bool i_IgnoreExceptions = true)
         {
             if (i_Action == null)
             {
@@ -228,11 +229,11 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
                 };
                 if (i_RunFirst)
                 {
-                    m_AsyncActions.AddFirst(action);
+                    m_AsyncActions.AddFirst(new KeyValuePair<Action, bool>(action, i_IgnoreExceptions));
                 }
                 else
                 {
-                    m_AsyncActions.AddLast(action);
+                    m_AsyncActions.AddLast(new KeyValuePair<Action, bool>(action, i_IgnoreExceptions));
                 }
 
                 if (m_AsyncPending != null)
@@ -261,7 +262,7 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
             m_AsyncThreadId = Thread.CurrentThread.ManagedThreadId;
             while (true)
             {
-                Action next;
+                KeyValuePair<Action, bool> next;
                 lock (m_Sync)
                 {
                     if (m_AsyncActions.First == null)
@@ -276,11 +277,11 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
                     next = m_AsyncActions.First.Value;
                     m_AsyncActions.RemoveFirst();
                 }
-                run(next);
+                run(next.Key, !next.Value);
             }
         }
 
-        private void run(Action i_Action)
+        private void run(Action i_Action, bool i_Rethrow = false)
         {
             try
             {
@@ -297,7 +298,7 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
                 {
                     handler(this, new ActionQueueUnhandledExceptionEventArgs(ex));
                 }
-                if (m_ErrorsAreFatal)
+                if (m_ErrorsAreFatal || i_Rethrow)
                 {
                     throw;
                 }

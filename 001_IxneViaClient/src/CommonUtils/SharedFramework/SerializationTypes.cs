@@ -14,7 +14,10 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
         UnknownTypeAsString = 4,
         RaiseExceptionWhenMissingField = 8,
         AllowMultipleAddType = 16,
-        RemoveComments = 32
+        RemoveComments = 32,
+        EventsDisabled = 64,
+        /// <summary>DeserializeList hands back the parsed document; without it, null.</summary>
+        KeepXmlDocument = 128
     }
 
     /// <summary>

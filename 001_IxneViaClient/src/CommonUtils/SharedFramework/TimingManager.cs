@@ -16,6 +16,9 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
 
         public long StopwatchTicks { get; }
 
+        /// <summary>The token itself, for callers that hold it as <c>TimingToken?</c>.</summary>
+        public TimingToken Value => this;
+
         public static TimeSpan operator -(TimingToken i_Later, TimingToken i_Earlier)
         {
             return TimeSpan.FromSeconds((i_Later.StopwatchTicks - i_Earlier.StopwatchTicks) / (double)Stopwatch.Frequency);

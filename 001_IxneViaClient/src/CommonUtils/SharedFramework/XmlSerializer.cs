@@ -673,6 +673,8 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
 
 			if (disposeOfReader)
 				reader.Dispose();
+			if ((Flags & XmlSerializerFlags.KeepXmlDocument) == 0)
+				doc = null;
 		}
 
 		public void DeserializeList(Stream i_Stream, System.Collections.IList i_List, out XmlDocument doc)
