@@ -64,7 +64,7 @@ namespace IxneVia.Client.CommonUtils.JWT
         /// SubjectPublicKeyInfo (DER): SEQUENCE { SEQUENCE { OID, NULL }, BIT STRING { SEQUENCE {
         /// INTEGER modulus, INTEGER exponent } } }.
         /// </summary>
-        private static RSAParameters ReadPublicKey(string i_Pem)
+        internal static RSAParameters ReadPublicKey(string i_Pem)
         {
             var base64 = i_Pem.Replace("-----BEGIN PUBLIC KEY-----", "").Replace("-----END PUBLIC KEY-----", "");
             using (var reader = new BinaryReader(new MemoryStream(Convert.FromBase64String(base64))))

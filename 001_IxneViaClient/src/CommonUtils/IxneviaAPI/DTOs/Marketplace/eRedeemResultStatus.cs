@@ -9,6 +9,15 @@ namespace IxneVia.Client.CommonUtils.IxneviaAPI.DTOs.Marketplace
         MaximumRedeemesExceeded,
         WrongRedeemCode,
         RedeemedByOtherUser,
-        GeneralError
+        GeneralError,
+        /// <summary>The code names an app the client does not know.</summary>
+        CodeNotFound,
+
+        SUCCESS = RedeemedSuccefully,
+        Valid = RedeemedSuccefully,
+        EverythingIsOK = RedeemedSuccefully,
+        MaxUseExceeded = MaximumRedeemesExceeded,
+        InvalidCode = WrongRedeemCode,
+        AlreadyRedeemed = RedeemedByOtherUser
     }
 }
