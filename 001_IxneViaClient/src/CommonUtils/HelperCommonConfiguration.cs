@@ -24,6 +24,12 @@ namespace IxneVia.Client.CommonUtils
 
         public static string AppsWindowsCrashDumpFolder => Path.Combine(LogsFolder, "CrashDumps");
 
+        /// <summary>The apps' own logs, a folder per app.</summary>
+        public static string AppsLogsFolder => Path.Combine(LogsFolder, "Apps");
+
+        /// <summary>The browser crash handler's reports: a "pid.json" per crash naming its dump.</summary>
+        public static string CrashPadFolder => Path.Combine(LogsFolder, "CrashPad");
+
         public static string PackagesCacheFolder => Path.Combine(IxneviaAppDataFolder, "Extensions");
 
         public static string IxneviaStoreVersionsFolder => Path.Combine(IxneviaAppDataFolder, "Store");

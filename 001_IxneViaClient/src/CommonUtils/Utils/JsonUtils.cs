@@ -43,6 +43,17 @@ namespace IxneVia.Client.CommonUtils.Utils
         }
 
         /// <summary>
+        /// The object's JSON form with the property added (replaced when it is there); the object
+        /// itself is left as it was.
+        /// </summary>
+        public static JObject AddProperty(this object i_Object, string i_Name, object i_Value)
+        {
+            JObject result = JObject.FromObject(i_Object);
+            result[i_Name] = i_Value == null ? JValue.CreateNull() : JToken.FromObject(i_Value);
+            return result;
+        }
+
+        /// <summary>
         /// Null when the object cannot be serialized.
         /// </summary>
         public static string TrySerializing(object i_Object)
