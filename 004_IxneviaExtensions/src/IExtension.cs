@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using IxneVia.Client.CommonUtils.Helper;
 
 namespace Ixnevia.Extensions
 {
@@ -20,6 +21,9 @@ namespace Ixnevia.Extensions
         IExtensionData Data { get; }
 
         bool IsRunning { get; }
+
+        /// <summary>The queue the app's events are raised on, one after another.</summary>
+        ProcessQueue<Action> InvokeEventsThread { get; }
         #endregion
 
         #region Events
