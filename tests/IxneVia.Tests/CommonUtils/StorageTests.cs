@@ -70,6 +70,13 @@ namespace IxneVia.Tests.CommonUtils
             Assert.Equal(order.When, read[0].When.ToUniversalTime());
             Assert.Equal(new[] { "x", "y" }, read[0].Tags);
             Assert.True(XmlSerializer.SerializewiseEquals(order, read[0], null));
+
+            // The parsed document is handed back only when KeepXmlDocument asks for it.
+            serializer.DeserializeList(new MemoryStream(stream.ToArray()), read, out System.Xml.XmlDocument document);
+            Assert.Null(document);
+            serializer.Flags |= XmlSerializerFlags.KeepXmlDocument;
+            serializer.DeserializeList(new MemoryStream(stream.ToArray()), read, out document);
+            Assert.StartsWith("Array", document.DocumentElement.Name);
         }
 
         [Fact]
