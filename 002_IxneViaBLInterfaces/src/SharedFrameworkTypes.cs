@@ -12,7 +12,10 @@ namespace IxneVia.Client.BL
         IntrusiveAdsLevel,
         FlashInstallURL,
         StoreApiServerBase,
-        ExtensionsUpdateURL
+        ExtensionsUpdateURL,
+        PackagesUpdateBaseUrlGzip,
+        PromoLayer_GeneralOption,
+        FlashPlayerDownloadURL = FlashInstallURL
     }
 
     public enum eSystemParamTypeBool
@@ -31,7 +34,9 @@ namespace IxneVia.Client.BL
         
         SendOverlayHookingError,
 
-        HookRebootMessageEnabled
+        HookRebootMessageEnabled,
+        AutoLaunchEnabled,
+        kSP_LogsUploadDisabled
 
     }
 
@@ -50,6 +55,17 @@ namespace IxneVia.Client.BL
         PromoLayerMessageAfterGameTerminationInSecond,
         PromoLayerMessageIntervalHour,
         AdsFrequency,
-        PromoLayerWindowEachXGames
+        PromoLayerWindowEachXGames,
+        PromoLayer_MinimumGamesTOShowWindow,
+        PackagesUpdateNumberOfRetries = PackageUpdateRetries,
+        PackagesUpdateInitialTimeoutInSeconds = PackageUpdateInitialTimeout,
+        PackagesUpdateInitialSilentTimeoutInSeconds = PackageUpdateInitialSilentTimeout,
+        PackagesUpdateCoolDownDelayInSeconds = PackageUpdateCoolDownDelay,
+        PackagesUpdateNextCheckDelayInSeconds = PackageUpdateNextCheckDelay,
+        SessionXforPromotionLayer = PromoLayerMessageEachXSession,
+        PromoLayer_UserSessionsNumBeforePromo = PromoLayerMessageEachXSession,
+        PromoLayer_PromoLayerMessageAfterGameTerminationInSecond = PromoLayerMessageAfterGameTerminationInSecond,
+        PromoLayer_MessagesIntervalInHours = PromoLayerMessageIntervalHour,
+        PromoLayer_WindowFrequency = PromoLayerWindowEachXGames
     }
 }

@@ -18,6 +18,10 @@ namespace Ixnevia.Extensions
         string DisplayName { get; }
         string Name { get; }
         Version Version { get; }
+        string Author { get; }
+        string Description { get; }
+        string DockButtonTitle { get; }
+        int Permissions { get; }
         #endregion
 
     }

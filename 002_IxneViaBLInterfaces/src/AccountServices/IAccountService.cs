@@ -16,5 +16,9 @@ namespace IxneVia.BL.Interfaces.AccountServices
         event EventHandler AccountSignedOut;
         void SignOut();
         void SignIn();
+        /// <summary>
+        /// Throws unless called on the service's sync thread.
+        /// </summary>
+        void CheckSync();
     }
 }

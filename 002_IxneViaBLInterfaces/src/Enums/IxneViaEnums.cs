@@ -15,7 +15,8 @@ namespace IxneVia.BL.Interfaces.Enums
 		NeverBeenFriend,
 		DeletedFriend,
 		PendingAuthorization,
-		Friend
+		Friend,
+		Accepted = Friend
 	}
 
 	/// <summary>
@@ -27,7 +28,12 @@ namespace IxneVia.BL.Interfaces.Enums
 		Sending,
 		Sent,
 		Received,
-		Read
+		Read,
+		Typing = 4,
+		Pending = Sending,
+		Succeeded = Sent,
+		ReceivedAndRead = Read,
+		cmsSeen = Read
 	}
 
 	/// <summary>
@@ -65,7 +71,26 @@ namespace IxneVia.BL.Interfaces.Enums
 		AllowLogout = 64,
 		SupportsShareOnFinish = 128,
 		SupportsIxneviaReplays = 256,
-		HasCredentials = 512
+		HasCredentials = 512,
+		AllowAuditing = 1024,
+		ChatRooms = 2048,
+		Connectable = 4096,
+		IsUsingBackupQueue = 8192,
+		IsUsingShareQueue = 16384,
+		Postable = 32768,
+		Publisher = 65536,
+		SelfAuthentication = 131072,
+		Share = 262144,
+		StoreCredentials = 524288,
+		SupportMood = 1048576,
+		ViewBuddies = 2097152,
+		allowBuddylistManagement = 4194304,
+		supportsPassword = 8388608,
+		HashPassword = HashedPassword,
+		Login = AllowLogin,
+		PostingAllowed = Postable,
+		SupportAutoLogin = AutoLogin,
+		SupportLogin = AllowLogin
 	}
 
 	/// <summary>
@@ -81,7 +106,24 @@ namespace IxneVia.BL.Interfaces.Enums
 		MoodTextPromo = 8,
 		GroupChat = 16,
 		OnlineStatus = 32,
-		CurrentyPlaying = 64
+		CurrentyPlaying = 64,
+		AddContacts = 128,
+		ChatHistory = 256,
+		ChatMiniConversationWindow = 512,
+		ChatNotifications = 1024,
+		ChatSignIn = 2048,
+		PromoteIxnevia = 4096,
+		SetMessage = 8192,
+		ShowOnlineStatusWhileInTitleOnlyMode = 16384,
+		autoLogin = 32768,
+		proposeNewAccountCreation = 65536,
+		BuddyIcons = Avatar,
+		SupportsBuddiesAvatars = Avatar,
+		SetStatus = OnlineStatus,
+		SetStatusMessage = MoodText,
+		moodText = MoodText,
+		SupportsGroupChat = GroupChat,
+		SupportsGroupChats = GroupChat
 	}
 
 	/// <summary>
@@ -112,7 +154,17 @@ namespace IxneVia.BL.Interfaces.Enums
 		Away,
 		DepractedNotAvailable,
 		DoNotDisturb,
-		InGame
+		InGame,
+		Busy = 7,
+		Mobile = 8,
+		Available = Online,
+		AvailableMobile = Mobile,
+		ONLINE = Online,
+		OFFLINE = Offline,
+		SkypeOffline = Offline,
+		SteamOffline = Offline,
+		Playing = InGame,
+		SteamIamInGame = InGame
 	}
 
 	public enum ePurplizerServiceState
@@ -124,7 +176,25 @@ namespace IxneVia.BL.Interfaces.Enums
 		ConnectionException,
 		Disconnecting,
 		Disconnected,
-		Error
+		Error,
+		LoggedIn = 8,
+		LoggedOut,
+		LoggedOutNormally,
+		Registered,
+		BillboardsAndStatsConnectedOnly,
+		CredentialsAreInvalid,
+		FirstConnectionAttempt,
+		IdleNotLoggedIn,
+		NoConnection,
+		Offline,
+		PurplizerDisconnected,
+		PurplizerReady,
+		ServerConnectionLost,
+		UnstableConnection,
+		UserNameRequired,
+		UNDEFINED = None,
+		AuthenticationFailed = FailedLogin,
+		LoginFailed = FailedLogin
 	}
 
 	/// <summary>
@@ -234,7 +304,11 @@ namespace IxneVia.BL.Interfaces.Enums
 		NoImage,
 		CapturingImage,
 		ImageCaptured,
-		CaptureFailed
+		CaptureFailed,
+		CapturingOriginalOverlay = 4,
+		Idle = NoImage,
+		Capturing = CapturingImage,
+		CaptureReady = ImageCaptured
 	}
 
 	/// <summary>
@@ -392,7 +466,10 @@ namespace IxneVia.BL.Interfaces.Enums
 		Busy,
 		Cancelled,
 		LocalHold,
-		RemoteHold
+		RemoteHold,
+		Calling = 14,
+		Connecting = 15,
+		CallSent = 16
 	}
 
 	public enum eCallEventType
@@ -409,7 +486,46 @@ namespace IxneVia.BL.Interfaces.Enums
 		CallFailed = 9,
 		CallConnecting = 10,
 		CallInProgress = 11,
-		CallInProgressTerminated = 12
+		CallInProgressTerminated = 12,
+		Added = 13,
+		CallHangUp = 14,
+		Ended = 15,
+		Incoming = 16,
+		IncomingCallDeclined = 17,
+		IncomingP2P = 18,
+		JoinedConference = 19,
+		JoinedP2P = 20,
+		MissedConference = 21,
+		MissedP2P = 22,
+		OutgoingStarted = 23,
+		Removed = 24,
+		AudioStatus = 25,
+		CallEndedByLocal = 26,
+		CallEndedByRemote = 27,
+		CallNotEstablishedByRemote = 28,
+		CallQualityChanged = 29,
+		CallStarted = 30,
+		CallStatus = 31,
+		CapturingJoined = 32,
+		CapturingLeaved = 33,
+		GameCrushJoined = 34,
+		GameCrushLeaved = 35,
+		LocalScreenshareReady = 36,
+		MemberChanged = 37,
+		MemberVideoChanged = 38,
+		Members = 39,
+		MissedCall = 40,
+		NumMembers = 41,
+		ParticipantJoinedCallFromAnotherEndpoint = 42,
+		QualityStat = 43,
+		RingTone = 44,
+		ScreenShare = 45,
+		ShareVideoQualityChanged = 46,
+		TransferTarget = 47,
+		Default = Unkonwn,
+		Connecting = CallConnecting,
+		CanceledIncomingCall = IncomingCallCancelled,
+		IncomingCallGroupAnswered = IncomingGroupCallAnswered
 	}
 
 	public enum eInstallState
@@ -608,7 +724,25 @@ namespace IxneVia.BL.Interfaces.Enums
 		AlreadyLoggedInElseWhere,
 		Disconnecting,
 		Disconnected,
-		Error
+		Error,
+		LoggedIn = 13,
+		LoggingIn = 14,
+		Failed = 15,
+		WaitingForIMLogin = 16,
+		InvalidSmsCode = 17,
+		SteamIsRunning = 18,
+		ReconnectingFromInternetLoss = 19,
+		ConnectionToNetworkLost = 20,
+		InvalidUsernameOrPassword = FailedLogin,
+		FaultyUserNameOrPassword = FailedLogin,
+		InvalidAuthorization = AuthorizationFailed,
+		InvalidAuthorizationCode = AuthorizationFailed,
+		Unauthorized = AuthorizationRequired,
+		UsedFromOtherLocation = AlreadyLoggedInElseWhere,
+		LoginStarted = Connecting,
+		LoginInProgress = LoggingIn,
+		LoggingOff = Disconnecting,
+		Offline = Disconnected
 	}
 
 	public enum eGoogleServiceState
@@ -620,7 +754,18 @@ namespace IxneVia.BL.Interfaces.Enums
 		ConnectingError_InvalidCredentials,
 		Disconnecting,
 		Disconnected,
-		Error
+		Error,
+		NetworkError = 8,
+		Authorizing = 9,
+		NotAuthorized = 10,
+		PartialPrivacyPolicyApproval = 11,
+		Init = None,
+		NotBeenTried = None,
+		ConnectionEstablished = Connected,
+		AccountAuthorized = Connected,
+		ConnectionFailed = ConnectingError,
+		InvalidCreditianls = ConnectingError_InvalidCredentials,
+		InvalidUserNameOrPassword = ConnectingError_InvalidCredentials
 	}
 
 	public enum eTwitterServiceState
@@ -666,7 +811,9 @@ namespace IxneVia.BL.Interfaces.Enums
 	{
 		Idle = 0,
 		Talking = 1,
-		Muted = 2
+		Muted = 2,
+		Hearing = 4,
+		TalkingPTT = 8
 	}
 
 	/// <summary>
@@ -677,7 +824,8 @@ namespace IxneVia.BL.Interfaces.Enums
 	{
 		NotAvailable = 0,
 		Available = 1,
-		Transmitting = 2
+		Transmitting = 2,
+		None = NotAvailable
 	}
 
 	/// <summary>
@@ -698,7 +846,22 @@ namespace IxneVia.BL.Interfaces.Enums
 		ClientNotRunning = 12,
 		ClientLoading = 13,
 		ClientRunning = 14,
-		ClientVersionTooOld = 15
+		ClientVersionTooOld = 15,
+		Attaching = 16,
+		NOT_AVAILABLE = 17,
+		Not_Attached = 18,
+		Reattach = 19,
+		Disable = 20,
+		NONE = AttachUnknown,
+		Unknown = AttachUnknown,
+		Attached = AttachSuccess,
+		Detached = AttachDisconnected,
+		Attach_Not_Available = AttachNotAvailable,
+		AttachUnavailable = AttachNotAvailable,
+		Not_Running = ClientNotRunning,
+		AttachLoading = ClientLoading,
+		VERSION_MISMATCH = ClientVersionTooOld,
+		SkypeVersionTooOld = ClientVersionTooOld
 	}
 
 	public enum eTeamSpeakAccountChannelStatus
@@ -711,7 +874,10 @@ namespace IxneVia.BL.Interfaces.Enums
 	{
 		None = 0,
 		QuestionMark = 1,
-		ExclamationMark = 2
+		ExclamationMark = 2,
+		Error = 3,
+		ERROR = Error,
+		Question = QuestionMark
 	}
 
 	public enum eMessegeBoxLogoIcon
@@ -783,7 +949,10 @@ namespace IxneVia.BL.Interfaces.Enums
 	{
 		Overlay,
 		All,
-		None
+		None,
+		Localizing = 3,
+		InGame = Overlay,
+		General = All
 	}
 
 	/// <summary>
@@ -1004,7 +1173,28 @@ namespace IxneVia.BL.Interfaces.Enums
 		SelectedToBeShared = 2,
 		Uploading = 4,
 		LastUploadFailed = 8,
-		SharedSuccessfully = 16
+		SharedSuccessfully = 16,
+		AlreadySharedByUser = 32,
+		CanShareNow = 64,
+		CronsoleTimedout = 128,
+		DownloadFailed = 256,
+		ProcessFailed = 512,
+		ProcessSucceeded = 1024,
+		UploadCanceled = 2048,
+		UploadFailed = 4096,
+		Inactive = Idle,
+		InProgress = Uploading,
+		Started = Uploading,
+		Publish = Uploading,
+		Failed = LastUploadFailed,
+		FailedToShare = LastUploadFailed,
+		Error = LastUploadFailed,
+		Success = SharedSuccessfully,
+		Succesfull = SharedSuccessfully,
+		Completed = SharedSuccessfully,
+		Published = SharedSuccessfully,
+		Done = SharedSuccessfully,
+		Finished = SharedSuccessfully
 	}
 
 	public enum eWindowCheckInsState

@@ -42,6 +42,14 @@ namespace IxneVia.Client.CommonUtils.IxneviaAPI.Enums
 		WelcomeResponse = 1030,
 		SeeWelcomeMessage = 1031,
 		TCUsage = 1032,
-		Persist_FirstPersistentStat = 2000
+		Persist_FirstPersistentStat = 2000,
+		Application_StartStreaming_Compatibility_Mode = 1033,
+		PackageUpdateDiffApplied = 1034,
+		PackageUpdateDiffDownloadError = 1035,
+		PackageUpdateDiffDownloadStart = 1036,
+		TimCounter = 1037,
+		UserApp_Crashed = 1038,
+		WC_DownloadID = 1039,
+		promo_analytics_event = 1040
 	}
 }

@@ -49,7 +49,14 @@ namespace IxneVia.BL.Interfaces.Enums
         AuthWindow                                              = 40,
         eGfycatLogin                                            = 41,
         Discord_Auth_Window                                     = 42,
-        YouTubeConnect                                          = 43
+        YouTubeConnect                                          = 43,
+        AppStoreNotificationWindow                              = 44,
+        VKontakteAuthorization                                  = 45,
+        GfycatLogin                                             = 46,
+        MessageWindow                                           = 47,
+        MessageWindowWithCapability                             = 48,
+        scxAMS                                                  = 49,
+        scxIxneviaTips                                          = 50
     }
 
 

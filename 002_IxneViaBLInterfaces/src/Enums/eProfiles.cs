@@ -12,6 +12,7 @@ namespace IxneVia.BL.Interfaces.Enums
         [EnumMember(Value = "main")]
         MAIN,
         [EnumMember(Value = "high")]
-        HIGH
+        HIGH,
+        FILL
     }
 }

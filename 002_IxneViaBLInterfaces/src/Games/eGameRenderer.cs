@@ -17,6 +17,8 @@ namespace IxneVia.BL.Interfaces.Games
         Ddraw   = 1 << 5,
         OGL     = 1 << 6,
         D3D12   = 1 << 7,
-        Vulkan  = 1 << 8
+        Vulkan  = 1 << 8,
+        DirectX13 = 1 << 9,
+        e_None = Unknown
     }
 }

@@ -7,6 +7,9 @@ namespace IxneVia.BL.Interfaces.Games
     {
         NotSupported = -1,
         None,
-        Supported
+        Supported,
+        Tracked,
+        e_InWhitelist = Supported,
+        Injectable = Supported
     }
 }

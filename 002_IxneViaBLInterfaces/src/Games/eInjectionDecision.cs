@@ -7,6 +7,7 @@ namespace IxneVia.BL.Interfaces.Games
     {
         DontInject = -1,
         None,
-        Inject
+        Inject,
+        NonInjectable = DontInject
     }
 }

@@ -11,5 +11,7 @@ namespace IxneVia.BL.Interfaces.Games
         Game        = 0x0,
         Launcher    = 0x1,
         Application = 0x2,
+        HackGame    = 0x4,
+        GameProcess = Game,
     }
 }

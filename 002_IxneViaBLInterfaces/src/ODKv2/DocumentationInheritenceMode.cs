@@ -6,6 +6,7 @@ namespace IxneVia.BL.Interfaces.ODKv2
     public enum DocumentationInheritenceMode
     {
         ParentOnly = 0,
-        FlattenHierarchy
+        FlattenHierarchy,
+        Inherit
     }
 }

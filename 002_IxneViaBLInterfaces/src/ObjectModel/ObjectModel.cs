@@ -141,12 +141,19 @@ namespace IxneVia.BL.Interfaces.ObjectModel
     {
         Idle,
         Typing,
-        Typed
+        Typed,
+        NotTyping = Idle,
+        EndedMessage = Idle,
+        STOPPED_TYPING = Idle,
+        STARTED_TYPING = Typing,
+        Stopped = Typed
     }
 
     public enum eChatMessageDisplayFormat
     {
         MessageWithHeader,
-        MessageWithoutHeader
+        MessageWithoutHeader,
+        DefaultFormat = MessageWithHeader,
+        Message = MessageWithHeader
     }
 }

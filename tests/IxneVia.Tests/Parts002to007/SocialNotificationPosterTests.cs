@@ -22,6 +22,7 @@ namespace IxneVia.Tests.Parts002to007
             public event EventHandler AccountSignedOut { add { } remove { } }
             public void SignOut() { }
             public void SignIn() { }
+            public void CheckSync() { }
             public void ShareRetry(object context) { }
             public void ShareSuccessAction(object context) { }
         }

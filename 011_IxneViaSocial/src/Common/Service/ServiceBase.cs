@@ -63,6 +63,11 @@ namespace Ixnevia.Social.Common.Service
 
         public virtual eSocialNetwork SocialNetwork => eSocialNetwork.None;
 
+        public void CheckSync()
+        {
+            m_Actions.CheckSync();
+        }
+
         public bool IsDisabled
         {
             get => _isDisabled;
