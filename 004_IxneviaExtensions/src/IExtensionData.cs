@@ -22,6 +22,7 @@ namespace Ixnevia.Extensions
         string Description { get; }
         string DockButtonTitle { get; }
         int Permissions { get; }
+        object Data { get; }
         #endregion
 
     }

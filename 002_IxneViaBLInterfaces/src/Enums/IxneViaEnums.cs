@@ -140,7 +140,13 @@ namespace IxneVia.BL.Interfaces.Enums
 		RaptrChat,
 		YahooMessenger,
 		Enjin,
-		IxneviaChat
+		IxneviaChat,
+		MultiIMService = 9,
+		Ixnevia = IxneviaChat,
+		ImIxnevia = IxneviaChat,
+		Raptr = RaptrChat,
+		Xfire = XFire,
+		Yahoo = YahooMessenger
 	}
 
 	/// <summary>
@@ -290,13 +296,27 @@ namespace IxneVia.BL.Interfaces.Enums
 		/// </summary>
 		NewsletterMessages_WoT,
 		NewsletterMessages_Webzen,
-		NewsletterMessages_Aeria
+		NewsletterMessages_Aeria,
+		Contacts = 19,
+		ImIxnevia,
+		IxneviaSignupGuidanceLayer,
+		Level,
+		MMORPGFreeGamesBubblicon,
+		Mail,
+		ROMBuyCashPromotion,
+		VentriloChats,
+		VideoOffers,
+		VoiceMessages,
+		Xp,
+		FriendRequests,
+		SkypeChats
 	}
 
 	public enum eMediaType
 	{
 		Video,
-		Screenshot
+		Screenshot,
+		Image = Screenshot
 	}
 
 	public enum eCaptureState
@@ -413,6 +433,8 @@ namespace IxneVia.BL.Interfaces.Enums
 		DockRegularTop = 3,
 		DockExpanded = 4,
 		WidgetsBank = 5,
+		CasualLeftVertical = 6,
+		Top = 7
 	}
 
 	/// <summary>
@@ -425,6 +447,8 @@ namespace IxneVia.BL.Interfaces.Enums
 		Center = 3,
 		Lower = 4,
 		Bottom = 5,
+		BottomLeft = 6,
+		BottomRight = 7
 	}
 
 	public enum eDockDockingState
@@ -535,13 +559,26 @@ namespace IxneVia.BL.Interfaces.Enums
 		Installed,
 		Removing,
 		Removed,
-		Updating
+		Updating,
+		Hidden = 6,
+		InIdleTimeInstall = 7,
+		UpdateAvailable = 8,
+		AboutToBeRemoved = 9,
+		Uninstalled = Removed,
+		Uninstalling = Removing,
+		eInstallState_Installed = Installed,
+		eInstallState_NotInstalled = NotInstalled,
+		eInstallState_ProcessingInstall = Installing,
+		eInstallState_ProcessingUninstall = Removing,
+		eInstallState_Uninstalled = Removed
 	}
 
 	public enum ePromoLayerDisplayTriggerType
 	{
 		None,
-		InGame
+		InGame,
+		Const_WhenNoGameIsPlaying = 2,
+		Const_WhenGameIsPlaying = InGame
 	}
 
 	public enum eGuidanceLayerHintID
@@ -578,7 +615,11 @@ namespace IxneVia.BL.Interfaces.Enums
 		ReadyToDisplayBubblicon,
 		ReadyForDisplay,
 		CurrentlyDisplayed,
-		Obsolete
+		Obsolete,
+		Closed = 5,
+		PendingPreCache = DownloadingRelatedContent,
+		ReadyForDisplayWithBubbliconPendingDisplay = ReadyToDisplayBubblicon,
+		Displayed = CurrentlyDisplayed
 	}
 
 	public enum ePromoLayerPromoType
@@ -613,7 +654,37 @@ namespace IxneVia.BL.Interfaces.Enums
 		Steam_AuthorizationFailed,
 		Steam_AlreadyLoggedInElsewhere,
 		Steam_ServiceUnavailable,
-		Google_WrongCredentilsOrNoYouTubeAccount
+		Google_WrongCredentilsOrNoYouTubeAccount,
+		AccountAuthorized,
+		Authorizing,
+		ConnectingToIxneviaChat,
+		ConnectionError,
+		ConnectionToNetworkLost,
+		EnteringLoginCredentials,
+		FaultyUserNameOrPassword,
+		FeedsList,
+		FirstView,
+		InLoggingProcess,
+		InvalidCMSUserCode,
+		InvalidLogin,
+		InvalidSteamAuthorizationCode,
+		InvalidUserNameOrPassword,
+		InvalidUsernameOrPasswordMessage,
+		LoggedIn,
+		LoggedOut,
+		LogoutSuccesful,
+		NoIxneviaConnectionMessage,
+		NotLoggedIn,
+		PreloaderOrNoPosts,
+		ReadyForNewInput,
+		ServiceDown,
+		ServiceUp,
+		StartLogin,
+		SteamIsRunning,
+		TryingFirstConnection,
+		TryingReconnect,
+		UnexpectedIxneviaChatErrorMessage,
+		UserNotAuthorized
 	}
 
 	public enum eViewStates
@@ -623,7 +694,20 @@ namespace IxneVia.BL.Interfaces.Enums
 		Loading,
 		Operational,
 		UsingIxneviaPromo,
-		Other
+		Other,
+		AccountLogIn,
+		AttachingToService,
+		BuddyList,
+		Connected,
+		Disconnected,
+		EditOrDisplay,
+		IMView,
+		LoginViewState,
+		NormalView,
+		OnlyDisplay,
+		PromoSwitching,
+		PromoView,
+		ViewingState
 	}
 
 	/// <summary>
@@ -657,7 +741,13 @@ namespace IxneVia.BL.Interfaces.Enums
 		Idle = 0,
 		InProgress = 1,
 		CompletedSuccesfully = 2,
-		Failed = 3
+		Failed = 3,
+		Preparing = 4,
+		New = Idle,
+		Downloading = InProgress,
+		OnProgress = InProgress,
+		Complete = CompletedSuccesfully,
+		Completed = CompletedSuccesfully
 	}
 
 	public enum eCSConnectionStatus
@@ -681,7 +771,14 @@ namespace IxneVia.BL.Interfaces.Enums
 		disconnecting = Disconnecting,
 		CONNECTED = Online,
 		DISCONNECTED = Offline,
-		DISCONNECTING = Disconnecting
+		DISCONNECTING = Disconnecting,
+		ConnectedAsGuest = 6,
+		Connection = 7,
+		ConnectionError = 8,
+		Reconnecting = 9,
+		Loading = 10,
+		CONNECTION_STATUS_CONNECTED = Online,
+		NoConnection = Offline
 	}
 
 	public enum eGroupType
@@ -707,7 +804,9 @@ namespace IxneVia.BL.Interfaces.Enums
 	{
 		Idle,
 		UploadingPicture,
-		ConnectionLost
+		ConnectionLost,
+		None = Idle,
+		Uploading = UploadingPicture
 	}
 
 	public enum eSteamServiceState
@@ -787,7 +886,15 @@ namespace IxneVia.BL.Interfaces.Enums
 		NoOneLikeThisFeed = 0,
 		LoggedInUserLike = 2,
 		CloseFriendLikesIt = 4,
-		MultipleFriendsLikesIt = 8
+		MultipleFriendsLikesIt = 8,
+		PeopleYouDontKnowLike = 16,
+		Default = NoOneLikeThisFeed,
+		YouLike = LoggedInUserLike,
+		FriendLike = CloseFriendLikesIt,
+		YouAndFriendLike = LoggedInUserLike | CloseFriendLikesIt,
+		YouAndPeopleYouDontKnowLike = LoggedInUserLike | PeopleYouDontKnowLike,
+		FriendAndPeopleYouDontKnowLike = CloseFriendLikesIt | PeopleYouDontKnowLike,
+		YouAndFriendAndPeopleYouDontKnowLike = LoggedInUserLike | CloseFriendLikesIt | PeopleYouDontKnowLike
 	}
 
 	public enum eUserStatus
@@ -867,7 +974,9 @@ namespace IxneVia.BL.Interfaces.Enums
 	public enum eTeamSpeakAccountChannelStatus
 	{
 		EnteredChannel = 0,
-		LeftChannel = 1
+		LeftChannel = 1,
+		Entered = EnteredChannel,
+		Left = LeftChannel
 	}
 
 	public enum eMessegeBoxIcon
@@ -890,7 +999,8 @@ namespace IxneVia.BL.Interfaces.Enums
 	public enum eMessageBoxMessageContainerType
 	{
 		SpeechBubbleAndLogo,
-		Simple
+		Simple,
+		DefaultBorder = 2
 	}
 
 	public enum eAccountSex
@@ -942,7 +1052,8 @@ namespace IxneVia.BL.Interfaces.Enums
 		PartnersWebapps,
 		UploadManager,
 		FacebookService,
-		PromoLayerManager
+		PromoLayerManager,
+		PromoLayer = PromoLayerManager
 	}
 
 	public enum eHotKeyBindingScope
@@ -991,13 +1102,19 @@ namespace IxneVia.BL.Interfaces.Enums
 		DownloadInProgress,
 		NewerVersionInstalled,
 		Error_CheckingForUpdatesFailed,
-		Error_DownloadFailed
+		Error_DownloadFailed,
+		None = 8,
+		UpdateAvilable = UpdateAvailableForDownload,
+		UpdateIsBeingDownloaded = DownloadInProgress,
+		ReadyForInstallation = UpdateAvailableForInstall,
+		InstalledNewVersion = NewerVersionInstalled
 	}
 
 	public enum eMessegeBoxWindowStartupLocation
 	{
 		Manual,
-		CenterScreen
+		CenterScreen,
+		CenterSelectedWindow = 2
 	}
 
 	public enum eMessegeBoxWindowStyle
@@ -1057,7 +1174,10 @@ namespace IxneVia.BL.Interfaces.Enums
 		NormalState,
 		InternetConnectionError,
 		Login,
-		GeneralError
+		GeneralError,
+		Error = GeneralError,
+		Main = NormalState,
+		SignIn = Login
 	}
 
 	public enum eRectangleEdge
@@ -1103,7 +1223,9 @@ namespace IxneVia.BL.Interfaces.Enums
 		Idle,
 		Uploading,
 		Finished,
-		Error
+		Error,
+		Faild = Error,
+		Success = Finished
 	}
 
 	public enum eCodec
@@ -1133,7 +1255,11 @@ namespace IxneVia.BL.Interfaces.Enums
 		Original,
 		R1080p,
 		R720p,
-		R480p
+		R480p,
+		ERR_SOURCE = Original,
+		ERR_1080P = R1080p,
+		ERR_720P = R720p,
+		ERR_480P = R480p
 	}
 
 	public enum eTeamSpeakState
@@ -1145,7 +1271,12 @@ namespace IxneVia.BL.Interfaces.Enums
 		Disconnected,
 		GeneralError,
 		InvalidVersionConnectionError,
-		PluginConnectionError
+		PluginConnectionError,
+		Connected = ConnectedToTeamSpeak,
+		Connected_NoGameChat = ConnectedToTeamSpeak,
+		Connected_WithGameChat = ConnectedToChannel,
+		ConnectionError = GeneralError,
+		ConnectionPluginError = PluginConnectionError
 	}
 
 	public enum eWindowExpansionState
@@ -1200,7 +1331,10 @@ namespace IxneVia.BL.Interfaces.Enums
 	public enum eWindowCheckInsState
 	{
 		Full,
-		Completed
+		Completed,
+		Closed = 2,
+		WantToCheckIn = Full,
+		CheckinDone = Completed
 	}
 
 	public enum eColorSkinID

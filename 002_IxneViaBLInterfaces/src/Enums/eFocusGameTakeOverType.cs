@@ -10,6 +10,8 @@ namespace IxneVia.BL.Interfaces.Enums
     {
         None = 0x0,
         ReleaseOnHidden = 0x1,
-        ReleaseOnLostFocus = 0x2
+        ReleaseOnLostFocus = 0x2,
+        Foreground = 0x4,
+        FullDeviceTakeover = 0x8
     }
 }

@@ -9,6 +9,7 @@ namespace IxneVia.BL.Interfaces.Enums
         TopLeftCorner,
         TopRightCorner,
         BottomLeftCorner,
-        BottomRightCorner
+        BottomRightCorner,
+        Disabled = None
     }
 }

@@ -6,6 +6,7 @@ namespace IxneVia.BL.Interfaces.Enums
     public enum eMediaPlayerMediaType
     {
         Video = 0,
-        Screenshot = 1
+        Screenshot = 1,
+        Picture = Screenshot
     }
 }

@@ -38,7 +38,11 @@ namespace IxneVia.BL.Interfaces.ODKv2
         DEFAULT,
         BASELINE,
         MAIN,
-        HIGH
+        HIGH,
+        Auto = DEFAULT,
+        Baseline = BASELINE,
+        Main = MAIN,
+        High = HIGH
     }
 
     [InjectedName("StreamEncoderRateControl_Intel")]

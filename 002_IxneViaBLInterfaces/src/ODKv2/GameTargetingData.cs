@@ -15,7 +15,10 @@ namespace IxneVia.BL.Interfaces.ODKv2
 		{
 			all,
 			none,
-			dedicated
+			dedicated,
+			DedicatedApp = 3,
+			GenericApp = 4,
+			Dedicated = dedicated
 		}
 
 		[JsonProperty("type")]

@@ -15,7 +15,8 @@ namespace IxneVia.BL.Interfaces.ODKv2
         INTEL, // Get it from OSR session property "SUPPORTED_ENCODERS"
         X264,
         NVIDIA_NVENC,
-        AMD_AMF
+        AMD_AMF,
+        AUTO = 4
     }
 
     /// <summary>

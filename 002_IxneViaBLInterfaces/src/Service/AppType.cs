@@ -7,6 +7,13 @@ namespace IxneVia.BL.Interfaces.Service
     {
         All,
         App,
-        Skin
+        Skin,
+        RS = 3,
+        ODK_V1 = 4,
+        Desktop = 5,
+        StoreApp = 6,
+        None = All,
+        Extension = App,
+        CustomSkin = Skin
     }
 }

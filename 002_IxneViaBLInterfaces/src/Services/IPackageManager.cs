@@ -16,13 +16,15 @@ namespace IxneVia.BL.Interfaces.Services
         /// The name marks this as a value still open to decision, so take care before relying on
         /// it.
         /// </summary>
-        ODK_TODO_CONSIDER_ABOUT_UPDATES
+        ODK_TODO_CONSIDER_ABOUT_UPDATES,
+        FromWeb = 5
     }
 
     public enum eInstallPackageOperation
     {
         Installed = 0,
-        Removed
+        Removed,
+        Uninstall = Removed
     }
 
     public interface IPackageManager

@@ -33,6 +33,7 @@ namespace IxneVia.BL.Interfaces.Settings
     public enum HotKeyActionType
     {
         toggle,
-        custom
+        custom,
+        Custom = custom
     }
 }
