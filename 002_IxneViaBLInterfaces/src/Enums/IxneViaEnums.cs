@@ -566,11 +566,11 @@ namespace IxneVia.BL.Interfaces.Enums
 		AboutToBeRemoved = 9,
 		Uninstalled = Removed,
 		Uninstalling = Removing,
-		eInstallState_Installed = Installed,
-		eInstallState_NotInstalled = NotInstalled,
-		eInstallState_ProcessingInstall = Installing,
-		eInstallState_ProcessingUninstall = Removing,
-		eInstallState_Uninstalled = Removed
+		eInstallState_Installed = 10,
+		eInstallState_NotInstalled = 11,
+		eInstallState_ProcessingInstall = 12,
+		eInstallState_ProcessingUninstall = 13,
+		eInstallState_Uninstalled = 14
 	}
 
 	public enum ePromoLayerDisplayTriggerType

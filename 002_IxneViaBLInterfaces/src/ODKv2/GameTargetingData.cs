@@ -16,8 +16,8 @@ namespace IxneVia.BL.Interfaces.ODKv2
 			all,
 			none,
 			dedicated,
-			DedicatedApp = 3,
-			GenericApp = 4,
+			GenericApp = all,
+			DedicatedApp = dedicated,
 			Dedicated = dedicated
 		}
 

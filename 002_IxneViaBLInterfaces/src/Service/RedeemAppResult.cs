@@ -1,6 +1,7 @@
 using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using IxneVia.Client.CommonUtils.IxneviaAPI.DTOs.Marketplace;
 
 namespace IxneVia.BL.Interfaces.Service
 {
