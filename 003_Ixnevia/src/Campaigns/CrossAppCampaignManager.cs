@@ -52,7 +52,7 @@ namespace Ixnevia.Campaigns
                 {
                     var allCampaignsStr = _settings.Get(kCrossAppCampaignsKey);
 
-                    campaigns = allCampaignsStr.Deserialize<IEnumerable<CrossApp.CrossAppCampaign>>();
+                    campaigns = allCampaignsStr?.Deserialize<IEnumerable<CrossApp.CrossAppCampaign>>();
 
                 }
                 catch (Exception e)
