@@ -7,7 +7,7 @@ namespace IxneVia.Tests.Parts002to007
 {
     // J21: hotkey settings as an app sends them (JSON read the way 009's settings JsonHelper reads
     // them), each binding validated and its errors gathered under the category's stored key.
-    public class HotkeySettingsTests
+    public class SettingsTests
     {
         [Fact]
         public void EachBindingIsValidatedAndTheErrorsGathered()
@@ -49,6 +49,20 @@ namespace IxneVia.Tests.Parts002to007
             Assert.False(a.BindingEqual(b));
             Assert.True(a.Equals(b));
             Assert.False(a.IsBuiltin);
+        }
+
+        [Fact]
+        public void LanguageAndSoundSettingsKeepToTheirRanges()
+        {
+            var language = JsonConvert.DeserializeObject<LanguageSettings>("{ clientLanguage: 'zh-tw' }");
+            Assert.Equal("language", language.Key);
+            Assert.True(language.Validate());
+            language = JsonConvert.DeserializeObject<LanguageSettings>("{ clientLanguage: 'xx' }");
+            Assert.False(language.Validate());
+            Assert.Equal("Language is not supported.", language.Errors.Single());
+
+            Assert.True(JsonConvert.DeserializeObject<SoundsSettings>("{ volume: 100 }").Validate());
+            Assert.False(JsonConvert.DeserializeObject<SoundsSettings>("{ volume: 101 }").Validate());
         }
     }
 }
