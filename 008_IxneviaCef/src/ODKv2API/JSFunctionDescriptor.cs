@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using IxneVia.Client.CommonUtils.Logging;
+using Newtonsoft.Json.Linq;
 
 namespace ODKv2API
 {
@@ -51,14 +52,24 @@ namespace ODKv2API
         }
     }
 
-    /// <summary>A callback that takes one typed result.</summary>
-    public abstract class JSFunctionDescriptor<T> : JSFunctionDescriptorBase where T : JSFunctionBaseResult
+    /// <summary>
+    /// A callback that takes one typed result. It stands wherever an untyped callback is taken;
+    /// called untyped, its first argument is the result, as the object itself when it is a T
+    /// (e.g. handed on through an interface it implements), else read into a T.
+    /// </summary>
+    public abstract class JSFunctionDescriptor<T> : JSFunctionDescriptor where T : JSFunctionBaseResult
     {
         protected JSFunctionDescriptor(int id) : base(id)
         {
         }
 
         public abstract void Invoke(T result);
+
+        public override void Invoke(params object[] i_Args)
+        {
+            object arg = i_Args != null && i_Args.Length > 0 ? i_Args[0] : null;
+            Invoke(arg as T ?? (arg == null ? null : JObject.FromObject(arg).ToObject<T>()));
+        }
     }
 
     public static class Constants
