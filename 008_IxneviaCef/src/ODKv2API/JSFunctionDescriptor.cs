@@ -77,4 +77,27 @@ namespace ODKv2API
         public const string kStatusSuccess = "success";
         public const string kStatusError = "error";
     }
+
+    public static class CallbackUtils
+    {
+        private static readonly ILogger s_Logger = LogHelper.GetLogger(false);
+
+        /// <summary>Answers a page callback when there is one; a failure to answer is logged, not thrown.</summary>
+        public static void SafeInvokeCallback(JSFunctionDescriptor callback, params object[] args)
+        {
+            if (callback == null)
+            {
+                return;
+            }
+
+            try
+            {
+                callback.Invoke(args);
+            }
+            catch (Exception ex)
+            {
+                s_Logger.LogErrorEx("Failed to answer a page callback", ex);
+            }
+        }
+    }
 }
