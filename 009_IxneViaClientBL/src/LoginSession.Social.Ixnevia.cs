@@ -1,4 +1,3 @@
-using System;
 using IxneVia.Client.BL.IxneviaAdapter;
 
 namespace IxneVia.Client.BL
@@ -7,15 +6,9 @@ namespace IxneVia.Client.BL
     {
         public IxneviaService IxneviaService { get; private set; }
 
-        public IxneviaTracking IxneviaTracking { get; private set; }
-
         partial void createIxneviaServices()
         {
             IxneviaService = new IxneviaService();
-            IxneviaTracking = new IxneviaTracking(IxneviaService);
-
-            // Tracking follows the games manager, which exists once every manager has been created.
-            LoginSessionInitialized += (sender, e) => IxneviaTracking.Initialize();
         }
     }
 }

@@ -5,7 +5,7 @@ namespace IxneVia.Client.BL
 {
     /// <summary>
     /// The social-network and framework services of the session. Each group is created in its own
-    /// file (LoginSession.Social.*.cs): the product's web service with tracking and the store app,
+    /// file (LoginSession.Social.*.cs): the product's web service, its tracking and the store app,
     /// the local settings database, the skins, the browser places, and the older social networks.
     /// </summary>
     public partial class LoginSession
@@ -19,6 +19,7 @@ namespace IxneVia.Client.BL
 
             // The web service first: the others report to it.
             createIxneviaServices();
+            createTracking();
             createStoreAdapter();
             createLocalSettingsDatabase();
             createSkinManagers();
@@ -31,6 +32,7 @@ namespace IxneVia.Client.BL
         }
 
         partial void createIxneviaServices();
+        partial void createTracking();
         partial void createStoreAdapter();
         partial void createLocalSettingsDatabase();
         partial void createSkinManagers();
