@@ -6,12 +6,9 @@ namespace IxneVia.Client.BL
     {
         public IxneviaSkinManager IxneviaSkinsManager { get; private set; }
 
-        public TeamSpeakSkinManager TeamSpeakSkinManager { get; private set; }
-
         partial void createSkinManagers()
         {
             IxneviaSkinsManager = new IxneviaSkinManager(m_SocialSyncContext, ExtensionDataManager);
-            TeamSpeakSkinManager = new TeamSpeakSkinManager(m_SocialSyncContext);
         }
     }
 }

@@ -23,6 +23,7 @@ namespace IxneVia.Client.BL
             createStoreAdapter();
             createLocalSettingsDatabase();
             createSkinManagers();
+            createTeamSpeakSkinManager();
             createBrowserPlaces();
             createFacebookService();
             createGoogleService();
@@ -36,6 +37,7 @@ namespace IxneVia.Client.BL
         partial void createStoreAdapter();
         partial void createLocalSettingsDatabase();
         partial void createSkinManagers();
+        partial void createTeamSpeakSkinManager();
         partial void createBrowserPlaces();
         partial void createFacebookService();
         partial void createGoogleService();

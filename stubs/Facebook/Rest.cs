@@ -1,6 +1,8 @@
 // Stand-in for the Facebook Developer Toolkit's REST client (Facebook.Rest): the Api object with its
-// sub-APIs and session, and users.getInfo, posted to "{FacebookRestUrl}" (an application setting;
-// Facebook's REST server when unset). Written from the callers; not the real library.
+// sub-APIs and session, and the calls the client makes (users.getInfo, stream.get/addLike/removeLike/
+// addComment/getComments/publish, status.set, photos.getAlbums/createAlbum/upload, fql.query), posted to
+// "{FacebookRestUrl}" (an application setting; Facebook's REST server when unset). Written from the
+// callers; not the real library.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -52,6 +54,47 @@ namespace Facebook.Rest
             }
             return json;
         }
+
+        /// <summary>Like CallMethod, with one file sent as multipart form data.</summary>
+        protected string CallMethodWithFile(string method, NameValueCollection parameters, string fileName, byte[] data)
+        {
+            parameters["method"] = method;
+            parameters["format"] = "json";
+            parameters["api_key"] = Session.ApplicationKey;
+            if (!string.IsNullOrEmpty(Session.AccessToken)) parameters["access_token"] = Session.AccessToken;
+            if (!string.IsNullOrEmpty(Session.SessionKey)) parameters["session_key"] = Session.SessionKey;
+
+            string boundary = "----" + Guid.NewGuid().ToString("N");
+            var body = new System.IO.MemoryStream();
+            Action<string> write = text => { byte[] bytes = Encoding.UTF8.GetBytes(text); body.Write(bytes, 0, bytes.Length); };
+            foreach (string key in parameters)
+            {
+                write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + key + "\"\r\n\r\n" + parameters[key] + "\r\n");
+            }
+            write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"file\"; filename=\"" + fileName + "\"\r\nContent-Type: image/jpeg\r\n\r\n");
+            body.Write(data, 0, data.Length);
+            write("\r\n--" + boundary + "--\r\n");
+
+            string json;
+            using (var client = new WebClient())
+            {
+                client.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" + boundary;
+                json = Encoding.UTF8.GetString(client.UploadData(RestUrl, body.ToArray()));
+            }
+            var error = new JavaScriptSerializer().DeserializeObject(json) as Dictionary<string, object>;
+            if (error != null && error.ContainsKey("error_code"))
+            {
+                throw new FacebookException(Convert.ToString(error["error_msg"]), Convert.ToInt32(error["error_code"]));
+            }
+            return json;
+        }
+
+        private static readonly DateTime s_UnixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+
+        protected static string ToUnixTime(DateTime time)
+        {
+            return ((long)(time.ToUniversalTime() - s_UnixEpoch).TotalSeconds).ToString();
+        }
     }
 
     public class Users : RestBase
@@ -95,11 +138,69 @@ namespace Facebook.Rest
     public class Stream : RestBase
     {
         public Stream(FacebookSession session) : base(session) { }
+
+        private class stream_data
+        {
+            public List<stream_post> posts { get; set; }
+        }
+
+        /// <summary>The posts of the viewer's stream, newest first, optionally within a time window.</summary>
+        public IList<stream_post> Get(long viewerId, DateTime? startTime, DateTime? endTime, int limit)
+        {
+            var parameters = new NameValueCollection { { "viewer_id", viewerId.ToString() }, { "limit", limit.ToString() } };
+            if (startTime.HasValue) parameters["start_time"] = ToUnixTime(startTime.Value);
+            if (endTime.HasValue) parameters["end_time"] = ToUnixTime(endTime.Value);
+            var data = new JavaScriptSerializer().Deserialize<stream_data>(CallMethod("stream.get", parameters));
+            return (data != null ? data.posts : null) ?? new List<stream_post>();
+        }
+
+        public IList<comment> GetComments(string postId)
+        {
+            return new JavaScriptSerializer().Deserialize<List<comment>>(CallMethod("stream.getComments", new NameValueCollection { { "post_id", postId } })) ?? new List<comment>();
+        }
+
+        public void AddLike(string postId)
+        {
+            CallMethod("stream.addLike", new NameValueCollection { { "post_id", postId } });
+        }
+
+        public void RemoveLike(string postId)
+        {
+            CallMethod("stream.removeLike", new NameValueCollection { { "post_id", postId } });
+        }
+
+        public void AddComment(string postId, string comment)
+        {
+            CallMethod("stream.addComment", new NameValueCollection { { "post_id", postId }, { "comment", comment } });
+        }
+
+        /// <summary>Posts a message with a link attached to the user's wall.</summary>
+        public void Publish(string message, string link)
+        {
+            var attachment = new JavaScriptSerializer().Serialize(new Dictionary<string, string> { { "href", link } });
+            CallMethod("stream.publish", new NameValueCollection { { "message", message ?? string.Empty }, { "attachment", attachment } });
+        }
     }
 
     public class Photos : RestBase
     {
         public Photos(FacebookSession session) : base(session) { }
+
+        public IList<album> GetAlbums(long uid)
+        {
+            return new JavaScriptSerializer().Deserialize<List<album>>(CallMethod("photos.getAlbums", new NameValueCollection { { "uid", uid.ToString() } })) ?? new List<album>();
+        }
+
+        public album CreateAlbum(string name)
+        {
+            return new JavaScriptSerializer().Deserialize<album>(CallMethod("photos.createAlbum", new NameValueCollection { { "name", name } }));
+        }
+
+        public photo Upload(string aid, string caption, byte[] data)
+        {
+            var parameters = new NameValueCollection { { "aid", aid }, { "caption", caption ?? string.Empty } };
+            return new JavaScriptSerializer().Deserialize<photo>(CallMethodWithFile("photos.upload", parameters, "photo.jpg", data));
+        }
     }
 
     public class Comments : RestBase
@@ -115,6 +216,11 @@ namespace Facebook.Rest
     public class Status : RestBase
     {
         public Status(FacebookSession session) : base(session) { }
+
+        public void Set(string status)
+        {
+            CallMethod("status.set", new NameValueCollection { { "status", status } });
+        }
     }
 
     public class Links : RestBase
@@ -180,6 +286,12 @@ namespace Facebook.Rest
     public class Fql : RestBase
     {
         public Fql(FacebookSession session) : base(session) { }
+
+        /// <summary>Runs one FQL query and returns the JSON answer as it came.</summary>
+        public string Query(string query)
+        {
+            return CallMethod("fql.query", new NameValueCollection { { "query", query } });
+        }
     }
 
     public class LiveMessage : RestBase

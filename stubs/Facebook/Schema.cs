@@ -1,5 +1,5 @@
 // Stand-in for the Facebook Developer Toolkit's data types (Facebook.Schema): the fields the client
-// reads from users, stream posts, comments and media. Written from the callers; not the real library.
+// reads from users, stream posts, comments, media, albums and photos. Written from the callers; not the real library.
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
@@ -100,6 +100,19 @@ namespace Facebook.Schema
     {
         public string icon { get; set; }
         public attachment_media media { get; set; }
+    }
+
+    public class album
+    {
+        public string aid { get; set; }
+        public string name { get; set; }
+    }
+
+    public class photo
+    {
+        public string pid { get; set; }
+        public string aid { get; set; }
+        public string link { get; set; }
     }
 
     public class stream_post

@@ -101,6 +101,12 @@ namespace IxneVia.Client.BL.BaseAdapters
             }
         }
 
+        /// <summary>Raises ConnectionStatusChanged again, for services that announce the status themselves.</summary>
+        public void onConnectionStatusChanged(EventArgs i_Args)
+        {
+            ConnectionStatusChanged?.Invoke(this, i_Args);
+        }
+
         /// <summary>
         /// Tells the listeners that the logged-in user, or its details, changed.
         /// </summary>

@@ -1,7 +1,5 @@
 using IxneVia.BL.Interfaces.AccountServices;
-using IxneVia.Client.BL.AccountServices;
-using IxneVia.Client.BL.BaseAdapters.Accounts;
-using IxneVia.Client.BL.TwitterAdapters.Api;
+using Ixnevia.Social.Twitter.Api;
 
 namespace IxneVia.Client.BL.TwitterAdapters
 {

@@ -8,7 +8,7 @@ namespace IxneVia.Client.BL.Framework.Settings
     /// The client's settings pages, one XML file each in the settings folder. Created and loaded on
     /// first use; the thread of that first use is the pages' binding dispatcher.
     /// </summary>
-    public class SettingsBL : AppSettingsBase
+    public partial class SettingsBL : AppSettingsBase
     {
         private static readonly object s_Lock = new object();
         private static SettingsBL s_Instance;
@@ -31,9 +31,7 @@ namespace IxneVia.Client.BL.Framework.Settings
         public static SettingsPageGeneral StaticGeneral { get { return Instance.General; } }
         public static SettingsPageAccounts StaticAccounts { get { return Instance.Accounts; } }
         public static SettingsPageBasic StaticBasic { get { return Instance.Basic; } }
-        public static SettingsPageCache StaticCache { get { return Instance.Cache; } }
         public static SettingsPageGuidanceLayer StaticGuidanceLayer { get { return Instance.GuidanceLayer; } }
-        public static SettingsPageHotKeys StaticHotKeys { get { return Instance.HotKeys; } }
         public static SettingsPageMedia StaticMedia { get { return Instance.Media; } }
         public static SettingsPageODK StaticODK { get { return Instance.ODK; } }
         public static SettingsPageStats StaticStats { get { return Instance.Stats; } }
@@ -45,9 +43,7 @@ namespace IxneVia.Client.BL.Framework.Settings
         public SettingsPageGeneral General { get; private set; }
         public SettingsPageAccounts Accounts { get; private set; }
         public SettingsPageBasic Basic { get; private set; }
-        public SettingsPageCache Cache { get; private set; }
         public SettingsPageGuidanceLayer GuidanceLayer { get; private set; }
-        public SettingsPageHotKeys HotKeys { get; private set; }
         public SettingsPageMedia Media { get; private set; }
         public SettingsPageODK ODK { get; private set; }
         public SettingsPageStats Stats { get; private set; }
@@ -62,9 +58,9 @@ namespace IxneVia.Client.BL.Framework.Settings
             General = load(new SettingsPageGeneral(i_Dispatcher, this));
             Accounts = load(new SettingsPageAccounts(i_Dispatcher, this));
             Basic = load(new SettingsPageBasic(i_Dispatcher, this));
-            Cache = load(new SettingsPageCache(i_Dispatcher, this));
+            loadCache(i_Dispatcher);
             GuidanceLayer = load(new SettingsPageGuidanceLayer(i_Dispatcher, this));
-            HotKeys = load(new SettingsPageHotKeys(i_Dispatcher, this));
+            loadHotKeys(i_Dispatcher);
             Media = load(new SettingsPageMedia(i_Dispatcher, this));
             ODK = load(new SettingsPageODK(i_Dispatcher, this));
             Stats = load(new SettingsPageStats(i_Dispatcher, this));
@@ -73,6 +69,11 @@ namespace IxneVia.Client.BL.Framework.Settings
             BrowserHistory = load(new SettingsPageBrowserHistory(i_Dispatcher, this));
             BrowserPlaces = load(new SettingsPageBrowserPlaces(i_Dispatcher, this));
         }
+
+        // The cache page (SettingsBL.Cache.cs) and the hot-keys page (SettingsBL.HotKeys.cs) stand
+        // in their own files.
+        partial void loadCache(Dispatcher i_Dispatcher);
+        partial void loadHotKeys(Dispatcher i_Dispatcher);
 
         private T load<T>(T i_Page) where T : SettingsPageBase
         {

@@ -154,6 +154,30 @@ public class SettingsPageAccounts : SettingsPage
 
 	public NotifiableSettingsProperty<string> LoginUser_ClientToken => m_LoginUser_ClientToken;
 
+	/// <summary>
+	/// The saved passwords and sign-in state of the chat networks and of the MMORPG site, stored
+	/// like those above.
+	/// </summary>
+	public NotifiableSettingsProperty<string> Credentials_MMORPGEncyptedPassword { get; } = new NotifiableSettingsProperty<string>("");
+
+	public NotifiableSettingsProperty<string> Credentials_GTalkEncryptedPassword { get; } = new NotifiableSettingsProperty<string>("");
+
+	public NotifiableSettingsProperty<string> Credentials_RaptrChatEncryptedPassword { get; } = new NotifiableSettingsProperty<string>("");
+
+	public NotifiableSettingsProperty<string> Credentials_XFireEncryptedPassword { get; } = new NotifiableSettingsProperty<string>("");
+
+	public NotifiableSettingsProperty<string> Credentials_YahooMessengerEncryptedPassword { get; } = new NotifiableSettingsProperty<string>("");
+
+	public NotifiableSettingsProperty<string> Credentials_IxneviaChatEncryptedPassword { get; } = new NotifiableSettingsProperty<string>("");
+
+	public NotifiableSettingsProperty<bool> AutoLogin_IxneviaChatService { get; } = new NotifiableSettingsProperty<bool>(defaultValue: false);
+
+	public NotifiableSettingsProperty<bool> DidSignOut_IxneviaChatService { get; } = new NotifiableSettingsProperty<bool>(defaultValue: false);
+
+	public NotifiableSettingsProperty<string> LoginUser_IxneviaChatService { get; } = new NotifiableSettingsProperty<string>("");
+
+	public NotifiableSettingsProperty<string> LoginUsernameOrEmail_IxneviaChatService { get; } = new NotifiableSettingsProperty<string>("");
+
 	public SettingsPageAccounts(Dispatcher i_Dispatcher, AppSettingsBase i_AppSettingsBase)
 		: base(i_Dispatcher, i_AppSettingsBase)
 	{

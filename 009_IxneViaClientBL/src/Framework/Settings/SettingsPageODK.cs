@@ -66,6 +66,22 @@ namespace IxneVia.Client.BL.Framework.Settings
             new IxneVia.BL.Interfaces.Framework.Settings.NotifiableSettingsProperty<bool>(false);
 
 
+        /// <summary>
+        /// Add-ins installed by the older package format; empty when there are none.
+        /// </summary>
+        public IxneVia.BL.Interfaces.Framework.Settings.NotifiableSettingsProperty<List<ODKAddInSettings>>
+            InstalledAddIns { get; } =
+            new IxneVia.BL.Interfaces.Framework.Settings.NotifiableSettingsProperty<List<ODKAddInSettings>>(
+                new List<ODKAddInSettings>());
+
+        /// <summary>
+        /// The apps the users of this machine redeemed; starts as an empty list.
+        /// </summary>
+        public IxneVia.BL.Interfaces.Framework.Settings.NotifiableSettingsProperty<List<ODKRedeemedSettings>>
+            RedeemedApps { get; } =
+            new IxneVia.BL.Interfaces.Framework.Settings.NotifiableSettingsProperty<List<ODKRedeemedSettings>>(
+                new List<ODKRedeemedSettings>());
+
         #endregion
 
         #region Constructors

@@ -138,6 +138,23 @@ public class SettingsPageStats : SettingsPage
 	/// The page adds no logic of its own; the base class receives the dispatcher and the settings
 	/// store.
 	/// </summary>
+	/// <summary>
+	/// The unique-user markers of the chat networks, the browser search and the app store.
+	/// </summary>
+	public NotifiableSettingsProperty<UniqueStatsInfo> UniqueChatSessionGTalk { get; } = new NotifiableSettingsProperty<UniqueStatsInfo>(new UniqueStatsInfo());
+
+	public NotifiableSettingsProperty<UniqueStatsInfo> UniqueChatSessionIWolf { get; } = new NotifiableSettingsProperty<UniqueStatsInfo>(new UniqueStatsInfo());
+
+	public NotifiableSettingsProperty<UniqueStatsInfo> UniqueChatSessionRaptr { get; } = new NotifiableSettingsProperty<UniqueStatsInfo>(new UniqueStatsInfo());
+
+	public NotifiableSettingsProperty<UniqueStatsInfo> UniqueChatSessionSteam { get; } = new NotifiableSettingsProperty<UniqueStatsInfo>(new UniqueStatsInfo());
+
+	public NotifiableSettingsProperty<UniqueStatsInfo> UniqueChatSessionXFire { get; } = new NotifiableSettingsProperty<UniqueStatsInfo>(new UniqueStatsInfo());
+
+	public NotifiableSettingsProperty<UniqueStatsInfo> UniqueBrowserSearch { get; } = new NotifiableSettingsProperty<UniqueStatsInfo>(new UniqueStatsInfo());
+
+	public NotifiableSettingsProperty<UniqueStatsInfo> UniqueOpenAppStore { get; } = new NotifiableSettingsProperty<UniqueStatsInfo>(new UniqueStatsInfo());
+
 	public SettingsPageStats(Dispatcher i_Dispatcher, AppSettingsBase i_AppSettingsBase)
 		: base(i_Dispatcher, i_AppSettingsBase)
 	{

@@ -19,7 +19,7 @@ namespace IxneVia.Client.CommonUtils
 
 
 
-		public static string GetExtensionVideosFolder( string extensionName)
+		public static string GetExtensionVideosFolder(this string extensionName)
 
 		{
 
