@@ -2,7 +2,6 @@ using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using Newtonsoft.Json;
 using System.Collections.Generic;
-using OwSize = IxneVia.BL.Interfaces.ODKv2.AppSettings.Size;
 
 namespace IxneVia.Client.BL.ODKAdapters
 {

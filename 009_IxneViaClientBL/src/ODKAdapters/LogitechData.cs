@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using IxneVia.BL.Interfaces.ODKv2;
 using IxneVia.Client.CommonUtils.Utils;
+using IxneVia.BL.Interfaces.Enums.Converters;
 
 namespace IxneVia.Client.BL.ODKAdapters
 {

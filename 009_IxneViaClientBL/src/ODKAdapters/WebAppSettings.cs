@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.Serialization;
-using OwSize = IxneVia.BL.Interfaces.ODKv2.AppSettings.Size;
 namespace IxneVia.Client.BL.ODKAdapters
 {
     /// <summary>
