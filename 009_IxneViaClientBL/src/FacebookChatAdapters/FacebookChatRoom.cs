@@ -6,6 +6,7 @@ using IxneVia.Client.BL.Framework;
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.CommonUtils.SharedFramework;
+using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 
 namespace IxneVia.Client.BL.FacebookChatAdapters
 {

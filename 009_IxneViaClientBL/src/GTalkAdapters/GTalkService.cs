@@ -6,6 +6,7 @@ using IxneVia.Client.BL.Utils;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.BL.Framework.Settings;
+using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 
 namespace IxneVia.Client.BL.GTalkAdapters
 {

@@ -4,6 +4,7 @@ using IxneVia.Client.CommonUtils.SharedFramework;
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.BL.Framework.Settings;
+using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 
 namespace IxneVia.Client.BL.IxneviaChatAdapters
 {

@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using IxneVia.BL.Interfaces.Services;
 using IxneVia.Client.API;
+using IxneVia.Client.BL.Framework;
 using IxneVia.Client.BL.Framework.Logging;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.Managers;
@@ -16,6 +17,7 @@ using IxneVia.Client.CommonUtils.IxneviaAPI.DTOs;
 using IxneVia.Client.CommonUtils.IxneviaAPI.DTOs.Analytics;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 using IxneVia.Client.CommonUtils.SharedFramework;
+using IxneVia.Client.CommonUtils.GAuditing;
 using IxneVia.Client.CommonUtils.Utils;
 using System;
 using System.Collections.Generic;
@@ -50,6 +52,12 @@ namespace IxneVia.Client.BL.ODKAdapters
         public static void LogVerbose(string i_Message, params object[] i_Args)
         {
             s_Logger.LogVerbose(i_Message, i_Args);
+        }
+
+        /// <summary>Throws unless called on the service's sync context.</summary>
+        public void CheckSync()
+        {
+            m_Actions.CheckSync();
         }
 
         public MarketplaceService(ISynchronizationContext i_SyncContext)
@@ -702,7 +710,7 @@ namespace IxneVia.Client.BL.ODKAdapters
 
             //  2
             List<PackageInfo> selectedPackages = new List<PackageInfo>();
-            packagesInfo.Extensions.ForEach(poop =>
+            Array.ForEach(packagesInfo.Extensions, poop =>
             {
                 if (poop.UID == uid)
                 {

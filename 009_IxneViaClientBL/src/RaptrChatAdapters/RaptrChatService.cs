@@ -5,6 +5,7 @@ using IxneVia.Client.CommonUtils.SharedFramework;
 using System.Collections.Generic;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.BL.Framework.Settings;
+using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 
 namespace IxneVia.Client.BL.RaptrChatAdapters
 {

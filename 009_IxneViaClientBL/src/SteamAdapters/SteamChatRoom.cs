@@ -8,6 +8,7 @@ using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using SteamKit2;
 using IxneVia.Client.BL.Framework;
+using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 
 namespace IxneVia.Client.BL.SteamAdapters
 {

@@ -709,25 +709,25 @@ namespace IxneVia.Client.BL.SteamAdapters
 
         #region AdaptersOwnedMethods
 
-        void ProcessManager_ProcessStateChanged(ProcessInfo i_ProcessInfo, eProcessStateValue i_ProcessState)
+        void ProcessManager_ProcessStateChanged(OWProcessInfo i_ProcessInfo, eProcessStateValue i_ProcessState)
         {
             CheckSync();
 
             if (i_ProcessState == eProcessStateValue.Entered)
             {
-                string name = Path.GetFileName(i_ProcessInfo.ProcessName);
+                string name = Path.GetFileName(i_ProcessInfo.Name);
                 // Matching is by file name, compared in lower case, so any path to steam.exe
                 // counts. Several instances are tracked by full process name until the last one
                 // quits.
                 if (k_SteamProcessName.Equals(name.ToLower()))
-                    addSteamProcess(i_ProcessInfo.ProcessName);
+                    addSteamProcess(i_ProcessInfo.Name);
 
-                if (m_ProcessedAsSteamGames.ContainsKey(i_ProcessInfo.ProcessName))
+                if (m_ProcessedAsSteamGames.ContainsKey(i_ProcessInfo.Name))
                 {
-                    if (!m_SteamGamesRunning.ContainsKey(i_ProcessInfo.ProcessName))
+                    if (!m_SteamGamesRunning.ContainsKey(i_ProcessInfo.Name))
                     {
-                        LogInfo("Adding a possible steam game: {0}", i_ProcessInfo.ProcessName);
-                        m_SteamGamesRunning.Add(i_ProcessInfo.ProcessName, null);
+                        LogInfo("Adding a possible steam game: {0}", i_ProcessInfo.Name);
+                        m_SteamGamesRunning.Add(i_ProcessInfo.Name, null);
                     }
 
                     this.checkSteamGameRunningList();
@@ -735,17 +735,17 @@ namespace IxneVia.Client.BL.SteamAdapters
             }
             else if (i_ProcessState == eProcessStateValue.Quit)
             {                                
-                this.removeSteamProcess(i_ProcessInfo.ProcessName);
-                this.removePossibleSteamGame(i_ProcessInfo.ProcessName);
+                this.removeSteamProcess(i_ProcessInfo.Name);
+                this.removePossibleSteamGame(i_ProcessInfo.Name);
             }
 
             
         }
 
-        eProcessUsageValue ProcessManager_DecideUnknownProcess(string i_ProcessName, UInt32 i_ProcessId, string i_ProcessCommandLine, bool i_CommandLineContainsProcessName)
+        eProcessUsageValue ProcessManager_DecideUnknownProcess(OWProcessInfo i_ProcessInfo)
         {
             CheckSync();
-            string name = Path.GetFileName(i_ProcessName);
+            string name = Path.GetFileName(i_ProcessInfo.Name);
 
             if (string.Equals(k_SteamProcessName, name, StringComparison.OrdinalIgnoreCase))
             {

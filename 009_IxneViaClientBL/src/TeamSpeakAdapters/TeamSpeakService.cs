@@ -35,6 +35,7 @@ using IxneVia.Client.BL.Utils;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.SharedFramework;
+using IxneVia.Client.CommonUtils.Utils;
 using IxneVia.BL.Interfaces.EventArgs;
 using IxneVia.Client.BL.ODKv2.Managers;
 
@@ -273,7 +274,7 @@ namespace IxneVia.Client.BL.TeamSpeakAdapters
                     Message = e.Message,
                     Channel = new TeamSpeakChannel((Int32)e.ChannelId, e.ChannelName),
                     Server = new TeamSpeakServer((Int32)e.ServerId, e.ServerName),
-                    TargetMode = e.TargetMode
+                    TargetMode = (TeamSpeakTextMessageTargetMode)e.TargetMode
                 });
             }
         }
@@ -526,7 +527,7 @@ namespace IxneVia.Client.BL.TeamSpeakAdapters
                 if (ShouldConnectToTeamspeak())
                 {
                     //Connect to the TS3 Client.
-                    TS3ClientAPI.ConnectToClient();
+                    TS3ClientAPI.ConnectToClient(true);
                 }
             }
             else

@@ -5,6 +5,7 @@ using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.BL.Interfaces.ObjectModel;
+using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 
 namespace IxneVia.Client.BL.XFireAdapters
 {

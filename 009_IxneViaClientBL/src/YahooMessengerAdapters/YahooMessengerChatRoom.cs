@@ -5,6 +5,7 @@ using IxneVia.Client.BL.ObjectModel;
 using IxneVia.Client.BL.PurplizerAdapters;
 using IxneVia.Client.CommonUtils;
 using IxneVia.BL.Interfaces.DataStructures;
+using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 
 namespace IxneVia.Client.BL.YahooMessengerAdapters
 {
