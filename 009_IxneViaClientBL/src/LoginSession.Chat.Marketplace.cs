@@ -7,6 +7,9 @@ namespace IxneVia.Client.BL
         /// <summary>The app store catalogue.</summary>
         public MarketplaceService MarketplaceService { get; private set; }
 
+        /// <summary>The campaign parameters of the -urlparams switch, stored for the app the command line installs.</summary>
+        public static URLParams CommandLineArgumentUrlParams { get; set; }
+
         partial void createMarketplaceService()
         {
             MarketplaceService = new MarketplaceService(SyncContext);

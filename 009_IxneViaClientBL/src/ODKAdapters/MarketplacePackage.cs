@@ -3,6 +3,7 @@ using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.API;
 using IxneVia.Client.BL.Framework;
 using IxneVia.Client.BL.ODKv2.Managers;
+using IxneVia.Client.BL.Managers;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using System;

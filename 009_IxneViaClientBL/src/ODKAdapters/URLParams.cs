@@ -1,0 +1,57 @@
+using System.Collections.Specialized;
+using System.Web;
+using Newtonsoft.Json;
+
+namespace IxneVia.Client.BL.ODKAdapters
+{
+    /// <summary>
+    /// The campaign parameters (UTM fields and referrer) that came with an app's install link or
+    /// the -urlparams command-line switch. They are kept per app in the generic settings and sent
+    /// with the app's install event.
+    /// </summary>
+    public class URLParams
+    {
+        [JsonProperty("utm_source")]
+        public string Source { get; set; }
+
+        [JsonProperty("utm_medium")]
+        public string Medium { get; set; }
+
+        [JsonProperty("utm_campaign")]
+        public string Campaign { get; set; }
+
+        [JsonProperty("utm_term")]
+        public string Term { get; set; }
+
+        [JsonProperty("utm_content")]
+        public string Content { get; set; }
+
+        [JsonProperty("referrer")]
+        public string Referrer { get; set; }
+
+        /// <summary>True when no field holds a value.</summary>
+        public bool IsEmpty()
+        {
+            return string.IsNullOrEmpty(Source) && string.IsNullOrEmpty(Medium) && string.IsNullOrEmpty(Campaign) &&
+                   string.IsNullOrEmpty(Term) && string.IsNullOrEmpty(Content) && string.IsNullOrEmpty(Referrer);
+        }
+
+        /// <summary>
+        /// Reads the fields from a query string ("utm_source=a&amp;utm_medium=b", with or without
+        /// a leading '?'); the names are matched without regard to case, unknown ones are ignored.
+        /// </summary>
+        public static URLParams GetParamsFromQueryString(string i_QueryString)
+        {
+            NameValueCollection query = HttpUtility.ParseQueryString((i_QueryString ?? string.Empty).TrimStart('?'));
+            return new URLParams
+            {
+                Source = query["utm_source"],
+                Medium = query["utm_medium"],
+                Campaign = query["utm_campaign"],
+                Term = query["utm_term"],
+                Content = query["utm_content"],
+                Referrer = query["referrer"],
+            };
+        }
+    }
+}
