@@ -31,8 +31,8 @@ namespace IxneVia.Client.BL
 
         IWindowOcclusionTrackerService ICoreServicesProvider.WindowOcclusionService => OcclusionTrackerService;
 
-        /// <summary>Nothing in the client implements this settings contract yet.</summary>
-        Managers.Core.ISettingsService ICoreServicesProvider.SettingsService => null;
+        /// <summary>The client's settings service (its generic settings).</summary>
+        IxneVia.BL.Interfaces.Services.ISettingsService ICoreServicesProvider.SettingsService => SettingsManager;
 
         /// <summary>Raised once the client has handed in its core services.</summary>
         public event Action OnServicesReady;

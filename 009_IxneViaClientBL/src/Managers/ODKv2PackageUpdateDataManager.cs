@@ -8,6 +8,7 @@ namespace IxneVia.Client.BL.Managers
     using Ionic.Zip;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
+    using IxneVia.BL.Interfaces.Games;
     using IxneVia.Client.API;
     using IxneVia.Client.BL;
     using IxneVia.Client.BL.Managers;

@@ -1,4 +1,5 @@
 using System;
+using IxneVia.BL.Interfaces.Games;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

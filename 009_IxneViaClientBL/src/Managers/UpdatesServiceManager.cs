@@ -4,6 +4,7 @@ namespace IxneVia.Client.BL.Managers
 using System.Threading;
 using IxneVia.BL.Interfaces;
 using IxneVia.BL.Interfaces.Services;
+using IxneVia.BL.Interfaces.Synchronization;
 using IxneVia.Client.BL.Managers.Settings.Client.InstallInfo;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;

@@ -1,4 +1,5 @@
 using System;
+using IxneVia.BL.Interfaces.Games;
 
 namespace IxneVia.Client.BL.Managers.Games
 {

@@ -5,10 +5,10 @@ namespace IxneVia.Client.BL.Managers.Login
 {
     public class IxneviaUserProfile
     {
-        private Ixnevia.Login.Model.UserProfile _nativeProfile;
+        private global::Ixnevia.Login.Model.UserProfile _nativeProfile;
         private bool _developer;
         
-        public event EventHandler<Ixnevia.Login.DeveloperUserModeEventArgs> DevUserModeChanged;
+        public event EventHandler<global::Ixnevia.Login.DeveloperUserModeEventArgs> DevUserModeChanged;
 
         internal IxneviaUserProfile(IxneviaToken token = null, bool dev = false)
         {
@@ -17,7 +17,7 @@ namespace IxneVia.Client.BL.Managers.Login
             LoginSettings.SetDeveloper(Developer);
         }
 
-        internal void UpdateTokenAndProfile(IxneviaToken token, Ixnevia.Login.Model.UserProfile profile)
+        internal void UpdateTokenAndProfile(IxneviaToken token, global::Ixnevia.Login.Model.UserProfile profile)
         {
             UpdateToken(token);
             
@@ -42,7 +42,7 @@ namespace IxneVia.Client.BL.Managers.Login
             }
         }
 
-        internal void UpdateNativeProfile(Ixnevia.Login.Model.UserProfile profile)
+        internal void UpdateNativeProfile(global::Ixnevia.Login.Model.UserProfile profile)
         {
             _nativeProfile = profile;
             if (profile != null)
@@ -60,7 +60,7 @@ namespace IxneVia.Client.BL.Managers.Login
 
         public IxneviaToken Token { get; private set; }
 
-        public Ixnevia.Login.Model.UserProfile Native => _nativeProfile;
+        public global::Ixnevia.Login.Model.UserProfile Native => _nativeProfile;
 
         public string EncodedToken => Token?.EncodedToken;
 
@@ -102,7 +102,7 @@ namespace IxneVia.Client.BL.Managers.Login
                 }
                 _developer = value;
                 LoginSettings.SetDeveloper(_developer);
-                DevUserModeChanged?.Invoke(this, new Ixnevia.Login.DeveloperUserModeEventArgs(_developer));
+                DevUserModeChanged?.Invoke(this, new global::Ixnevia.Login.DeveloperUserModeEventArgs(_developer));
             }
         }
 

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Ixnevia.Login;
 using IxneVia.BL.Interfaces.Enums;
+using IxneVia.BL.Interfaces.Synchronization;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.Managers.Login.Ixnevia;
 using IxneVia.Client.BL.Managers.Login.Social;

@@ -20,12 +20,12 @@ namespace IxneVia.Client.BL.Managers.Login
         private const string kFetchUserAppsPath = "users/apps";
         private const string kStoreApiServerBaseFallback = "https://api.appstore.example/";
         private static readonly TimeSpan kSyncInterval = TimeSpan.FromHours(24);
-        private readonly Ixnevia.Login.ILoginService _loginService;
+        private readonly global::Ixnevia.Login.ILoginService _loginService;
         private SleepAwareTimer _syncTimer;
         private int _running;
         private int _pendingSync;
 
-        public ProfileExtensionsSyncer(Ixnevia.Login.ILoginService loginService)
+        public ProfileExtensionsSyncer(global::Ixnevia.Login.ILoginService loginService)
         {
             _loginService = loginService;
         }

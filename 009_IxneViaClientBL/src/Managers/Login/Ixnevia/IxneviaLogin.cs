@@ -1,5 +1,3 @@
-using Ixnevia.Login.Client.Enums;
-using IxneVia.Client.CommonUtils.ExtensionMethods;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using IxneVia.Client.CommonUtils.Utils;

@@ -1,7 +1,5 @@
-using Ixnevia.Login.Client.Enums;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.Managers.Login.Logic.Social;
-using IxneVia.Client.CommonUtils.ExtensionMethods;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 using IxneVia.Client.CommonUtils.SharedFramework;
