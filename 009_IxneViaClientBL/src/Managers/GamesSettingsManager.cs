@@ -4,6 +4,7 @@ namespace IxneVia.Client.BL.Managers
     using CommonUtils.Logging;
     using CommonUtils.Utils;
     using Framework;
+    using Framework.Leveldb;
     using Framework.Settings;
     using IxneVia.BL.Interfaces.ODKv2;
     using IxneVia.BL.Interfaces.ODKv2.AppSettings;

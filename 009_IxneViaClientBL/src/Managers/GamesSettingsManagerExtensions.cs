@@ -1,6 +1,7 @@
 using IxneVia.BL.Interfaces.Games;
 using IxneVia.BL.Interfaces.ODKv2;
 using IxneVia.Client.BL.Framework;
+using IxneVia.Client.BL.Framework.Leveldb;
 using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.BL.ODKv2.Managers.DataManager;
 using IxneVia.Client.CommonUtils.Logging;

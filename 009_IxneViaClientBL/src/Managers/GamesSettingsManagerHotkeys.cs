@@ -3,6 +3,7 @@ using IxneVia.BL.Interfaces.Games;
 using IxneVia.BL.Interfaces.ODKv2;
 using IxneVia.BL.Interfaces.Settings;
 using IxneVia.Client.BL.Framework;
+using IxneVia.Client.BL.Framework.Leveldb;
 using IxneVia.Client.BL.Managers.NewSettings;
 using IxneVia.Client.BL.ObjectModel;
 using IxneVia.Client.CommonUtils.Logging;

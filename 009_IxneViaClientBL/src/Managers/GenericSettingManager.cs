@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using IxneVia.BL.Interfaces;
 using IxneVia.Client.BL.Framework;
+using IxneVia.Client.BL.Framework.Leveldb;
 using IxneVia.Client.CommonUtils.Logging;
 
 namespace IxneVia.Client.BL.Managers

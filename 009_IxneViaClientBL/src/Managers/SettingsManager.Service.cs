@@ -6,7 +6,6 @@ using IxneVia.BL.Interfaces;
 using IxneVia.BL.Interfaces.Services;
 using IxneVia.Client.BL.Framework.Settings;
 using TelviZa;
-using Ixnevia.ODK.Common.ODKv2API;
 
 namespace IxneVia.Client.BL.Managers
 {
@@ -49,11 +48,6 @@ namespace IxneVia.Client.BL.Managers
 
         public string ClientNameDefinitizedInMiddleOfSentence => IxneviaConfiguration.ClientNameDefinitized;
 
-        /// <summary>The partner the installer recorded (SettingsBL), 0 for none.</summary>
-        public int PartnerIdObscuredByCalnetra => SettingsBL.StaticGeneral.Partner_ID.Value;
-
-        public int PartnerIdObscuredByOverewolf => PartnerIdObscuredByCalnetra;
-
         /// <summary>When the client's settings were first written on this machine.</summary>
         public DateTime RegistrationDate
         {
@@ -74,9 +68,6 @@ namespace IxneVia.Client.BL.Managers
                 }
             }
         }
-
-        /// <summary>Raised when the folder that captures are saved to changes.</summary>
-        public event Action<CaptureFolderChangedArgs> CaptureFolderChanged;
 
         /// <summary>
         /// Writes the user's activity state where the product's other programs read it.

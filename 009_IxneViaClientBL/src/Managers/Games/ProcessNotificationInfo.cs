@@ -1,10 +1,12 @@
+using System;
 using System.IO;
 using IxneVia.Client.CommonUtils.SharedFramework;
 
 namespace IxneVia.Client.BL.Managers.Games
 {
     /// <summary>
-    /// Snapshot of a launched process; every value is fixed at construction.
+    /// Snapshot of a launched process; the values given at construction are fixed, the window
+    /// data can be attached later.
     /// </summary>
     public class ProcessNotificationInfo
     {
@@ -26,6 +28,14 @@ namespace IxneVia.Client.BL.Managers.Games
         public string CommandLine { get; private set; }
 
         public TimingToken LaunchedTime { get; private set; }
+
+        public IntPtr Window { get; set; }
+
+        /// <summary>The main window's title, once read; null until then.</summary>
+        public string WindowText { get; set; }
+
+        /// <summary>Set when the overlay's helper reported the process as a potential game.</summary>
+        public bool HelperDetection { get; set; }
 
         /// <summary>
         /// Built on each read from Folder and Name, e.g. "C:\Games" and "game.exe" give

@@ -38,7 +38,7 @@ namespace IxneVia.Client.BL.Managers.Login
         /// Flags and token are updated under _sync before OnLoggedIn is raised, so handlers already
         /// see the new token. The event itself is raised outside the lock.
         /// </summary>
-        protected virtual void LoggedIn(IxneviaToken accessToken, UserProfile userProfile)
+        protected virtual void LoggedIn(IxneviaToken accessToken, UserProfile userProfile = null)
         {
             lock (_sync)
             {

@@ -26,7 +26,7 @@ namespace IxneVia.Client.BL.Managers.Login.Ixnevia
 			loginData["id"] = emailOrUsername;
 			try
 			{
-				loginData["password"] = Utils.MD5HashUTF8(password);
+				loginData["password"] = CommonUtils.SharedFramework.Utils.MD5HashUTF8(password);
 			}
 			catch
 			{
