@@ -177,6 +177,7 @@ namespace IxneVia.Client.BL
             SyncContext = new SyncContextWrapper(SynchronizationContext.Current ?? new SynchronizationContext());
             SettingsManager = new SettingsManager();
             ActionsManager = new ActionsManager();
+            CreateCoreServices();
             CreateGamesManager();
             CreateSessionManagers();
             CreateAppsManager();

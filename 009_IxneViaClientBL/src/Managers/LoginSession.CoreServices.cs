@@ -1,0 +1,73 @@
+using System;
+using Ixnevia.Extensions;
+using Ixnevia.Notifications;
+using IxneVia.BL.Interfaces.Services;
+using IxneVia.Client.BL.Managers.Core;
+
+namespace IxneVia.Client.BL
+{
+    /// <summary>
+    /// The core services: the session's own (the social toasts), and those that live in the client
+    /// core (the apps, the window occlusion tracking), which the client hands in with
+    /// SetCoreServices.
+    /// </summary>
+    public partial class LoginSession
+    {
+        /// <summary>The application id the client's own toasts carry.</summary>
+        private const string k_ClientToastAppId = "Ixnevia.Client";
+
+        public ISocialNotificationPoster SocialNotificationPoster { get; private set; }
+
+        public IExtensionsService ExtensionsService { get; private set; }
+
+        public IWindowOcclusionTrackerService OcclusionTrackerService { get; private set; }
+
+        /// <summary>Raised once the client has handed in its core services.</summary>
+        public event Action OnServicesReady;
+
+        /// <summary>
+        /// Takes the services of the client core: the apps service and the tracking of which
+        /// windows are covered.
+        /// </summary>
+        public void SetCoreServices(IExtensionsService i_ExtensionsService, IWindowOcclusionTrackerService i_OcclusionTrackerService)
+        {
+            ExtensionsService = i_ExtensionsService;
+            OcclusionTrackerService = i_OcclusionTrackerService;
+            OnServicesReady?.Invoke();
+        }
+
+        private void CreateCoreServices()
+        {
+            SocialNotificationPoster = new SocialNotificationPoster(k_ClientToastAppId);
+        }
+    }
+}
+
+namespace IxneVia.Client.BL.Managers.Core
+{
+    /// <summary>
+    /// The core services as the account services take them. It sits in this namespace so that
+    /// its settings service is of the type the contract names.
+    /// </summary>
+    internal sealed class SessionCoreServices : ICoreServicesProvider
+    {
+        private readonly LoginSession m_Session;
+
+        public SessionCoreServices(LoginSession i_Session)
+        {
+            m_Session = i_Session;
+            m_Session.OnServicesReady += () => OnServicesReady?.Invoke();
+        }
+
+        public event Action OnServicesReady;
+
+        public IExtensionsService ExtensionsService => m_Session.ExtensionsService;
+
+        public ISocialNotificationPoster SocialNotificationPoster => m_Session.SocialNotificationPoster;
+
+        /// <summary>The client's settings service, where it fulfils the contract.</summary>
+        public ISettingsService SettingsService => m_Session.SettingsManager as ISettingsService;
+
+        public IWindowOcclusionTrackerService WindowOcclusionService => m_Session.OcclusionTrackerService;
+    }
+}
