@@ -15,7 +15,8 @@ namespace IxneVia.BL.Interfaces.Enums
 		NeverBeenFriend,
 		DeletedFriend,
 		PendingAuthorization,
-		Friend
+		Friend,
+		Accepted = Friend
 	}
 
 	/// <summary>
@@ -27,7 +28,12 @@ namespace IxneVia.BL.Interfaces.Enums
 		Sending,
 		Sent,
 		Received,
-		Read
+		Read,
+		Typing = 4,
+		Pending = Sending,
+		Succeeded = Sent,
+		ReceivedAndRead = Read,
+		cmsSeen = Read
 	}
 
 	/// <summary>
@@ -65,7 +71,26 @@ namespace IxneVia.BL.Interfaces.Enums
 		AllowLogout = 64,
 		SupportsShareOnFinish = 128,
 		SupportsIxneviaReplays = 256,
-		HasCredentials = 512
+		HasCredentials = 512,
+		AllowAuditing = 1024,
+		ChatRooms = 2048,
+		Connectable = 4096,
+		IsUsingBackupQueue = 8192,
+		IsUsingShareQueue = 16384,
+		Postable = 32768,
+		Publisher = 65536,
+		SelfAuthentication = 131072,
+		Share = 262144,
+		StoreCredentials = 524288,
+		SupportMood = 1048576,
+		ViewBuddies = 2097152,
+		allowBuddylistManagement = 4194304,
+		supportsPassword = 8388608,
+		HashPassword = HashedPassword,
+		Login = AllowLogin,
+		PostingAllowed = Postable,
+		SupportAutoLogin = AutoLogin,
+		SupportLogin = AllowLogin
 	}
 
 	/// <summary>
@@ -81,7 +106,24 @@ namespace IxneVia.BL.Interfaces.Enums
 		MoodTextPromo = 8,
 		GroupChat = 16,
 		OnlineStatus = 32,
-		CurrentyPlaying = 64
+		CurrentyPlaying = 64,
+		AddContacts = 128,
+		ChatHistory = 256,
+		ChatMiniConversationWindow = 512,
+		ChatNotifications = 1024,
+		ChatSignIn = 2048,
+		PromoteIxnevia = 4096,
+		SetMessage = 8192,
+		ShowOnlineStatusWhileInTitleOnlyMode = 16384,
+		autoLogin = 32768,
+		proposeNewAccountCreation = 65536,
+		BuddyIcons = Avatar,
+		SupportsBuddiesAvatars = Avatar,
+		SetStatus = OnlineStatus,
+		SetStatusMessage = MoodText,
+		moodText = MoodText,
+		SupportsGroupChat = GroupChat,
+		SupportsGroupChats = GroupChat
 	}
 
 	/// <summary>
@@ -98,7 +140,13 @@ namespace IxneVia.BL.Interfaces.Enums
 		RaptrChat,
 		YahooMessenger,
 		Enjin,
-		IxneviaChat
+		IxneviaChat,
+		MultiIMService = 9,
+		Ixnevia = IxneviaChat,
+		ImIxnevia = IxneviaChat,
+		Raptr = RaptrChat,
+		Xfire = XFire,
+		Yahoo = YahooMessenger
 	}
 
 	/// <summary>
@@ -112,7 +160,17 @@ namespace IxneVia.BL.Interfaces.Enums
 		Away,
 		DepractedNotAvailable,
 		DoNotDisturb,
-		InGame
+		InGame,
+		Busy = 7,
+		Mobile = 8,
+		Available = Online,
+		AvailableMobile = Mobile,
+		ONLINE = Online,
+		OFFLINE = Offline,
+		SkypeOffline = Offline,
+		SteamOffline = Offline,
+		Playing = InGame,
+		SteamIamInGame = InGame
 	}
 
 	public enum ePurplizerServiceState
@@ -124,7 +182,25 @@ namespace IxneVia.BL.Interfaces.Enums
 		ConnectionException,
 		Disconnecting,
 		Disconnected,
-		Error
+		Error,
+		LoggedIn = 8,
+		LoggedOut,
+		LoggedOutNormally,
+		Registered,
+		BillboardsAndStatsConnectedOnly,
+		CredentialsAreInvalid,
+		FirstConnectionAttempt,
+		IdleNotLoggedIn,
+		NoConnection,
+		Offline,
+		PurplizerDisconnected,
+		PurplizerReady,
+		ServerConnectionLost,
+		UnstableConnection,
+		UserNameRequired,
+		UNDEFINED = None,
+		AuthenticationFailed = FailedLogin,
+		LoginFailed = FailedLogin
 	}
 
 	/// <summary>
@@ -220,13 +296,27 @@ namespace IxneVia.BL.Interfaces.Enums
 		/// </summary>
 		NewsletterMessages_WoT,
 		NewsletterMessages_Webzen,
-		NewsletterMessages_Aeria
+		NewsletterMessages_Aeria,
+		Contacts = 19,
+		ImIxnevia,
+		IxneviaSignupGuidanceLayer,
+		Level,
+		MMORPGFreeGamesBubblicon,
+		Mail,
+		ROMBuyCashPromotion,
+		VentriloChats,
+		VideoOffers,
+		VoiceMessages,
+		Xp,
+		FriendRequests,
+		SkypeChats
 	}
 
 	public enum eMediaType
 	{
 		Video,
-		Screenshot
+		Screenshot,
+		Image = Screenshot
 	}
 
 	public enum eCaptureState
@@ -234,7 +324,11 @@ namespace IxneVia.BL.Interfaces.Enums
 		NoImage,
 		CapturingImage,
 		ImageCaptured,
-		CaptureFailed
+		CaptureFailed,
+		CapturingOriginalOverlay = 4,
+		Idle = NoImage,
+		Capturing = CapturingImage,
+		CaptureReady = ImageCaptured
 	}
 
 	/// <summary>
@@ -339,6 +433,8 @@ namespace IxneVia.BL.Interfaces.Enums
 		DockRegularTop = 3,
 		DockExpanded = 4,
 		WidgetsBank = 5,
+		CasualLeftVertical = 6,
+		Top = 7
 	}
 
 	/// <summary>
@@ -351,6 +447,8 @@ namespace IxneVia.BL.Interfaces.Enums
 		Center = 3,
 		Lower = 4,
 		Bottom = 5,
+		BottomLeft = 6,
+		BottomRight = 7
 	}
 
 	public enum eDockDockingState
@@ -392,7 +490,10 @@ namespace IxneVia.BL.Interfaces.Enums
 		Busy,
 		Cancelled,
 		LocalHold,
-		RemoteHold
+		RemoteHold,
+		Calling = 14,
+		Connecting = 15,
+		CallSent = 16
 	}
 
 	public enum eCallEventType
@@ -409,7 +510,46 @@ namespace IxneVia.BL.Interfaces.Enums
 		CallFailed = 9,
 		CallConnecting = 10,
 		CallInProgress = 11,
-		CallInProgressTerminated = 12
+		CallInProgressTerminated = 12,
+		Added = 13,
+		CallHangUp = 14,
+		Ended = 15,
+		Incoming = 16,
+		IncomingCallDeclined = 17,
+		IncomingP2P = 18,
+		JoinedConference = 19,
+		JoinedP2P = 20,
+		MissedConference = 21,
+		MissedP2P = 22,
+		OutgoingStarted = 23,
+		Removed = 24,
+		AudioStatus = 25,
+		CallEndedByLocal = 26,
+		CallEndedByRemote = 27,
+		CallNotEstablishedByRemote = 28,
+		CallQualityChanged = 29,
+		CallStarted = 30,
+		CallStatus = 31,
+		CapturingJoined = 32,
+		CapturingLeaved = 33,
+		GameCrushJoined = 34,
+		GameCrushLeaved = 35,
+		LocalScreenshareReady = 36,
+		MemberChanged = 37,
+		MemberVideoChanged = 38,
+		Members = 39,
+		MissedCall = 40,
+		NumMembers = 41,
+		ParticipantJoinedCallFromAnotherEndpoint = 42,
+		QualityStat = 43,
+		RingTone = 44,
+		ScreenShare = 45,
+		ShareVideoQualityChanged = 46,
+		TransferTarget = 47,
+		Default = Unkonwn,
+		Connecting = CallConnecting,
+		CanceledIncomingCall = IncomingCallCancelled,
+		IncomingCallGroupAnswered = IncomingGroupCallAnswered
 	}
 
 	public enum eInstallState
@@ -419,13 +559,26 @@ namespace IxneVia.BL.Interfaces.Enums
 		Installed,
 		Removing,
 		Removed,
-		Updating
+		Updating,
+		Hidden = 6,
+		InIdleTimeInstall = 7,
+		UpdateAvailable = 8,
+		AboutToBeRemoved = 9,
+		Uninstalled = Removed,
+		Uninstalling = Removing,
+		eInstallState_Installed = 10,
+		eInstallState_NotInstalled = 11,
+		eInstallState_ProcessingInstall = 12,
+		eInstallState_ProcessingUninstall = 13,
+		eInstallState_Uninstalled = 14
 	}
 
 	public enum ePromoLayerDisplayTriggerType
 	{
 		None,
-		InGame
+		InGame,
+		Const_WhenNoGameIsPlaying = 2,
+		Const_WhenGameIsPlaying = InGame
 	}
 
 	public enum eGuidanceLayerHintID
@@ -462,7 +615,11 @@ namespace IxneVia.BL.Interfaces.Enums
 		ReadyToDisplayBubblicon,
 		ReadyForDisplay,
 		CurrentlyDisplayed,
-		Obsolete
+		Obsolete,
+		Closed = 5,
+		PendingPreCache = DownloadingRelatedContent,
+		ReadyForDisplayWithBubbliconPendingDisplay = ReadyToDisplayBubblicon,
+		Displayed = CurrentlyDisplayed
 	}
 
 	public enum ePromoLayerPromoType
@@ -497,7 +654,37 @@ namespace IxneVia.BL.Interfaces.Enums
 		Steam_AuthorizationFailed,
 		Steam_AlreadyLoggedInElsewhere,
 		Steam_ServiceUnavailable,
-		Google_WrongCredentilsOrNoYouTubeAccount
+		Google_WrongCredentilsOrNoYouTubeAccount,
+		AccountAuthorized,
+		Authorizing,
+		ConnectingToIxneviaChat,
+		ConnectionError,
+		ConnectionToNetworkLost,
+		EnteringLoginCredentials,
+		FaultyUserNameOrPassword,
+		FeedsList,
+		FirstView,
+		InLoggingProcess,
+		InvalidCMSUserCode,
+		InvalidLogin,
+		InvalidSteamAuthorizationCode,
+		InvalidUserNameOrPassword,
+		InvalidUsernameOrPasswordMessage,
+		LoggedIn,
+		LoggedOut,
+		LogoutSuccesful,
+		NoIxneviaConnectionMessage,
+		NotLoggedIn,
+		PreloaderOrNoPosts,
+		ReadyForNewInput,
+		ServiceDown,
+		ServiceUp,
+		StartLogin,
+		SteamIsRunning,
+		TryingFirstConnection,
+		TryingReconnect,
+		UnexpectedIxneviaChatErrorMessage,
+		UserNotAuthorized
 	}
 
 	public enum eViewStates
@@ -507,7 +694,20 @@ namespace IxneVia.BL.Interfaces.Enums
 		Loading,
 		Operational,
 		UsingIxneviaPromo,
-		Other
+		Other,
+		AccountLogIn,
+		AttachingToService,
+		BuddyList,
+		Connected,
+		Disconnected,
+		EditOrDisplay,
+		IMView,
+		LoginViewState,
+		NormalView,
+		OnlyDisplay,
+		PromoSwitching,
+		PromoView,
+		ViewingState
 	}
 
 	/// <summary>
@@ -541,7 +741,13 @@ namespace IxneVia.BL.Interfaces.Enums
 		Idle = 0,
 		InProgress = 1,
 		CompletedSuccesfully = 2,
-		Failed = 3
+		Failed = 3,
+		Preparing = 4,
+		New = Idle,
+		Downloading = InProgress,
+		OnProgress = InProgress,
+		Complete = CompletedSuccesfully,
+		Completed = CompletedSuccesfully
 	}
 
 	public enum eCSConnectionStatus
@@ -565,7 +771,14 @@ namespace IxneVia.BL.Interfaces.Enums
 		disconnecting = Disconnecting,
 		CONNECTED = Online,
 		DISCONNECTED = Offline,
-		DISCONNECTING = Disconnecting
+		DISCONNECTING = Disconnecting,
+		ConnectedAsGuest = 6,
+		Connection = 7,
+		ConnectionError = 8,
+		Reconnecting = 9,
+		Loading = 10,
+		CONNECTION_STATUS_CONNECTED = Online,
+		NoConnection = Offline
 	}
 
 	public enum eGroupType
@@ -591,7 +804,9 @@ namespace IxneVia.BL.Interfaces.Enums
 	{
 		Idle,
 		UploadingPicture,
-		ConnectionLost
+		ConnectionLost,
+		None = Idle,
+		Uploading = UploadingPicture
 	}
 
 	public enum eSteamServiceState
@@ -608,7 +823,25 @@ namespace IxneVia.BL.Interfaces.Enums
 		AlreadyLoggedInElseWhere,
 		Disconnecting,
 		Disconnected,
-		Error
+		Error,
+		LoggedIn = 13,
+		LoggingIn = 14,
+		Failed = 15,
+		WaitingForIMLogin = 16,
+		InvalidSmsCode = 17,
+		SteamIsRunning = 18,
+		ReconnectingFromInternetLoss = 19,
+		ConnectionToNetworkLost = 20,
+		InvalidUsernameOrPassword = FailedLogin,
+		FaultyUserNameOrPassword = FailedLogin,
+		InvalidAuthorization = AuthorizationFailed,
+		InvalidAuthorizationCode = AuthorizationFailed,
+		Unauthorized = AuthorizationRequired,
+		UsedFromOtherLocation = AlreadyLoggedInElseWhere,
+		LoginStarted = Connecting,
+		LoginInProgress = LoggingIn,
+		LoggingOff = Disconnecting,
+		Offline = Disconnected
 	}
 
 	public enum eGoogleServiceState
@@ -620,7 +853,18 @@ namespace IxneVia.BL.Interfaces.Enums
 		ConnectingError_InvalidCredentials,
 		Disconnecting,
 		Disconnected,
-		Error
+		Error,
+		NetworkError = 8,
+		Authorizing = 9,
+		NotAuthorized = 10,
+		PartialPrivacyPolicyApproval = 11,
+		Init = None,
+		NotBeenTried = None,
+		ConnectionEstablished = Connected,
+		AccountAuthorized = Connected,
+		ConnectionFailed = ConnectingError,
+		InvalidCreditianls = ConnectingError_InvalidCredentials,
+		InvalidUserNameOrPassword = ConnectingError_InvalidCredentials
 	}
 
 	public enum eTwitterServiceState
@@ -642,7 +886,15 @@ namespace IxneVia.BL.Interfaces.Enums
 		NoOneLikeThisFeed = 0,
 		LoggedInUserLike = 2,
 		CloseFriendLikesIt = 4,
-		MultipleFriendsLikesIt = 8
+		MultipleFriendsLikesIt = 8,
+		PeopleYouDontKnowLike = 16,
+		Default = NoOneLikeThisFeed,
+		YouLike = LoggedInUserLike,
+		FriendLike = CloseFriendLikesIt,
+		YouAndFriendLike = LoggedInUserLike | CloseFriendLikesIt,
+		YouAndPeopleYouDontKnowLike = LoggedInUserLike | PeopleYouDontKnowLike,
+		FriendAndPeopleYouDontKnowLike = CloseFriendLikesIt | PeopleYouDontKnowLike,
+		YouAndFriendAndPeopleYouDontKnowLike = LoggedInUserLike | CloseFriendLikesIt | PeopleYouDontKnowLike
 	}
 
 	public enum eUserStatus
@@ -666,7 +918,9 @@ namespace IxneVia.BL.Interfaces.Enums
 	{
 		Idle = 0,
 		Talking = 1,
-		Muted = 2
+		Muted = 2,
+		Hearing = 4,
+		TalkingPTT = 8
 	}
 
 	/// <summary>
@@ -677,7 +931,8 @@ namespace IxneVia.BL.Interfaces.Enums
 	{
 		NotAvailable = 0,
 		Available = 1,
-		Transmitting = 2
+		Transmitting = 2,
+		None = NotAvailable
 	}
 
 	/// <summary>
@@ -698,20 +953,40 @@ namespace IxneVia.BL.Interfaces.Enums
 		ClientNotRunning = 12,
 		ClientLoading = 13,
 		ClientRunning = 14,
-		ClientVersionTooOld = 15
+		ClientVersionTooOld = 15,
+		Attaching = 16,
+		NOT_AVAILABLE = 17,
+		Not_Attached = 18,
+		Reattach = 19,
+		Disable = 20,
+		NONE = AttachUnknown,
+		Unknown = AttachUnknown,
+		Attached = AttachSuccess,
+		Detached = AttachDisconnected,
+		Attach_Not_Available = AttachNotAvailable,
+		AttachUnavailable = AttachNotAvailable,
+		Not_Running = ClientNotRunning,
+		AttachLoading = ClientLoading,
+		VERSION_MISMATCH = ClientVersionTooOld,
+		SkypeVersionTooOld = ClientVersionTooOld
 	}
 
 	public enum eTeamSpeakAccountChannelStatus
 	{
 		EnteredChannel = 0,
-		LeftChannel = 1
+		LeftChannel = 1,
+		Entered = EnteredChannel,
+		Left = LeftChannel
 	}
 
 	public enum eMessegeBoxIcon
 	{
 		None = 0,
 		QuestionMark = 1,
-		ExclamationMark = 2
+		ExclamationMark = 2,
+		Error = 3,
+		ERROR = Error,
+		Question = QuestionMark
 	}
 
 	public enum eMessegeBoxLogoIcon
@@ -724,7 +999,8 @@ namespace IxneVia.BL.Interfaces.Enums
 	public enum eMessageBoxMessageContainerType
 	{
 		SpeechBubbleAndLogo,
-		Simple
+		Simple,
+		DefaultBorder = 2
 	}
 
 	public enum eAccountSex
@@ -776,14 +1052,18 @@ namespace IxneVia.BL.Interfaces.Enums
 		PartnersWebapps,
 		UploadManager,
 		FacebookService,
-		PromoLayerManager
+		PromoLayerManager,
+		PromoLayer = PromoLayerManager
 	}
 
 	public enum eHotKeyBindingScope
 	{
 		Overlay,
 		All,
-		None
+		None,
+		Localizing = 3,
+		InGame = Overlay,
+		General = All
 	}
 
 	/// <summary>
@@ -822,13 +1102,19 @@ namespace IxneVia.BL.Interfaces.Enums
 		DownloadInProgress,
 		NewerVersionInstalled,
 		Error_CheckingForUpdatesFailed,
-		Error_DownloadFailed
+		Error_DownloadFailed,
+		None = 8,
+		UpdateAvilable = UpdateAvailableForDownload,
+		UpdateIsBeingDownloaded = DownloadInProgress,
+		ReadyForInstallation = UpdateAvailableForInstall,
+		InstalledNewVersion = NewerVersionInstalled
 	}
 
 	public enum eMessegeBoxWindowStartupLocation
 	{
 		Manual,
-		CenterScreen
+		CenterScreen,
+		CenterSelectedWindow = 2
 	}
 
 	public enum eMessegeBoxWindowStyle
@@ -888,7 +1174,10 @@ namespace IxneVia.BL.Interfaces.Enums
 		NormalState,
 		InternetConnectionError,
 		Login,
-		GeneralError
+		GeneralError,
+		Error = GeneralError,
+		Main = NormalState,
+		SignIn = Login
 	}
 
 	public enum eRectangleEdge
@@ -934,7 +1223,9 @@ namespace IxneVia.BL.Interfaces.Enums
 		Idle,
 		Uploading,
 		Finished,
-		Error
+		Error,
+		Faild = Error,
+		Success = Finished
 	}
 
 	public enum eCodec
@@ -964,7 +1255,11 @@ namespace IxneVia.BL.Interfaces.Enums
 		Original,
 		R1080p,
 		R720p,
-		R480p
+		R480p,
+		ERR_SOURCE = Original,
+		ERR_1080P = R1080p,
+		ERR_720P = R720p,
+		ERR_480P = R480p
 	}
 
 	public enum eTeamSpeakState
@@ -976,7 +1271,12 @@ namespace IxneVia.BL.Interfaces.Enums
 		Disconnected,
 		GeneralError,
 		InvalidVersionConnectionError,
-		PluginConnectionError
+		PluginConnectionError,
+		Connected = ConnectedToTeamSpeak,
+		Connected_NoGameChat = ConnectedToTeamSpeak,
+		Connected_WithGameChat = ConnectedToChannel,
+		ConnectionError = GeneralError,
+		ConnectionPluginError = PluginConnectionError
 	}
 
 	public enum eWindowExpansionState
@@ -1004,13 +1304,37 @@ namespace IxneVia.BL.Interfaces.Enums
 		SelectedToBeShared = 2,
 		Uploading = 4,
 		LastUploadFailed = 8,
-		SharedSuccessfully = 16
+		SharedSuccessfully = 16,
+		AlreadySharedByUser = 32,
+		CanShareNow = 64,
+		CronsoleTimedout = 128,
+		DownloadFailed = 256,
+		ProcessFailed = 512,
+		ProcessSucceeded = 1024,
+		UploadCanceled = 2048,
+		UploadFailed = 4096,
+		Inactive = Idle,
+		InProgress = Uploading,
+		Started = Uploading,
+		Publish = Uploading,
+		Failed = LastUploadFailed,
+		FailedToShare = LastUploadFailed,
+		Error = LastUploadFailed,
+		Success = SharedSuccessfully,
+		Succesfull = SharedSuccessfully,
+		Completed = SharedSuccessfully,
+		Published = SharedSuccessfully,
+		Done = SharedSuccessfully,
+		Finished = SharedSuccessfully
 	}
 
 	public enum eWindowCheckInsState
 	{
 		Full,
-		Completed
+		Completed,
+		Closed = 2,
+		WantToCheckIn = Full,
+		CheckinDone = Completed
 	}
 
 	public enum eColorSkinID
