@@ -1,5 +1,6 @@
 using IxneVia.BL.Interfaces.Games;
 using IxneVia.BL.Interfaces.ODKv2;
+using AppSettings = IxneVia.BL.Interfaces.ODKv2.AppSettings;
 using IxneVia.Client.BL.Framework;
 using IxneVia.Client.BL.Framework.Leveldb;
 using IxneVia.Client.BL.ODKAdapters;
@@ -158,9 +159,9 @@ namespace IxneVia.Client.BL.Managers
             switch (type)
             {
                 // An all-games app targets every game id.
-                case AppSettings.GameTargetingData.eGameTargetingType.GenericApp:
+                case GameTargetingData.eGameTargetingType.GenericApp:
                     return true;
-                case AppSettings.GameTargetingData.eGameTargetingType.DedicatedApp:
+                case GameTargetingData.eGameTargetingType.DedicatedApp:
                     if (adapter.GameTargeting.GameIDs == null) return false;
                     if (adapter.GameTargeting.GameIDs.Contains(gameClassId)) return true;
                     break;
@@ -196,10 +197,10 @@ namespace IxneVia.Client.BL.Managers
             var type = target.GameTargeting.Type;
             switch (type)
             {
-                case AppSettings.GameTargetingData.eGameTargetingType.DedicatedApp:
+                case GameTargetingData.eGameTargetingType.DedicatedApp:
                     EnableOverlayForMultiDedicatedApp(extension.UID,target.GameTargeting,notify); // Dedicated app sometimes have more than 1 game target
                     break;
-                case AppSettings.GameTargetingData.eGameTargetingType.GenericApp:
+                case GameTargetingData.eGameTargetingType.GenericApp:
                     EnableOverlayForGlobalApp(extension.UID, target.GameTargeting, notify);
                     break;
             }
@@ -265,7 +266,7 @@ namespace IxneVia.Client.BL.Managers
             if (IgnoreExtensionHandling(data)) return;
 
             if (!(data.Data is IGameLaunchDataProvider adapter) || adapter.GameTargeting == null) return;
-            if (adapter.GameTargeting.Type != AppSettings.GameTargetingData.eGameTargetingType.DedicatedApp) return;
+            if (adapter.GameTargeting.Type != GameTargetingData.eGameTargetingType.DedicatedApp) return;
 
             // Registers each targeted game as undetected without creating settings.
             foreach (var gameId in adapter.GameTargeting.GameIDs)
@@ -296,10 +297,10 @@ namespace IxneVia.Client.BL.Managers
 
             if (!(data.Data is IGameLaunchDataProvider adapter) || adapter.GameTargeting == null) return;
 
-            AppSettings.GameTargetingData.eGameTargetingType type = adapter.GameTargeting.Type;
+            GameTargetingData.eGameTargetingType type = adapter.GameTargeting.Type;
             switch (type)
             {
-                case AppSettings.GameTargetingData.eGameTargetingType.DedicatedApp:
+                case GameTargetingData.eGameTargetingType.DedicatedApp:
                     // Exactly one target uses the prompt that names that game; zero or several
                     // targets go to the multi-game prompt.
                     if(adapter.GameTargeting.GameIDs.Length == 1) // when installing dedicated app for just one game
@@ -310,7 +311,7 @@ namespace IxneVia.Client.BL.Managers
                         HandleMultiGameDedicatedAppInstalled(data, adapter.GameTargeting);
                     }
                     break;
-                case AppSettings.GameTargetingData.eGameTargetingType.GenericApp:
+                case GameTargetingData.eGameTargetingType.GenericApp:
                     HandleGlobalAppInstalled(data, adapter.GameTargeting);
                     break;
             }
@@ -326,7 +327,7 @@ namespace IxneVia.Client.BL.Managers
             var oldAdapter = oldExtData.Data as IGameLaunchDataProvider;
 
             if (newAdapter == null || newAdapter.GameTargeting == null) return;
-            if (newAdapter.GameTargeting.Type != AppSettings.GameTargetingData.eGameTargetingType.DedicatedApp) return;
+            if (newAdapter.GameTargeting.Type != GameTargetingData.eGameTargetingType.DedicatedApp) return;
 
             // A null old targeting counts as changed, and any exception during the comparison (for
             // example null GameIDs) counts as unchanged, so only a clean difference in the id
@@ -338,7 +339,7 @@ namespace IxneVia.Client.BL.Managers
             ApplyGameOverlayIfShould(newAdapter.GameTargeting.GameIDs);
         }
 
-        private bool GameTargetingChanged(AppSettings.GameTargetingData newGameTargeting, AppSettings.GameTargetingData oldGameTargeting)
+        private bool GameTargetingChanged(GameTargetingData newGameTargeting, GameTargetingData oldGameTargeting)
         {
             try
             {
@@ -367,7 +368,7 @@ namespace IxneVia.Client.BL.Managers
             }
         }
 
-        private void HandleSingleGameDedicatedAppInstalled(ExtensionData extensionData, AppSettings.GameTargetingData targetingData)
+        private void HandleSingleGameDedicatedAppInstalled(ExtensionData extensionData, GameTargetingData targetingData)
         {
             if (targetingData.GameIDs.Length < 1) return;
             // The game must be known to the games list; otherwise only a warning is logged and no
@@ -391,7 +392,7 @@ namespace IxneVia.Client.BL.Managers
             }
         }
 
-        private void HandleMultiGameDedicatedAppInstalled(ExtensionData extensionData, AppSettings.GameTargetingData targetingData)
+        private void HandleMultiGameDedicatedAppInstalled(ExtensionData extensionData, GameTargetingData targetingData)
         {
             bool shouldTrigger = false;
             foreach (var gameClassId in targetingData.GameIDs)
@@ -413,7 +414,7 @@ namespace IxneVia.Client.BL.Managers
             _gamesSettingsManager.TriggerOverlayEnabledRequiredByExtension(extensionData, targetingData);
         }
 
-        private void HandleGlobalAppInstalled(ExtensionData extensionData, AppSettings.GameTargetingData gameTargetingData)
+        private void HandleGlobalAppInstalled(ExtensionData extensionData, GameTargetingData gameTargetingData)
         {
             // All-games apps are asked about only once per id: the id is recorded before any
             // prompt, so a reinstall, or an install while no game has the overlay disabled, never
@@ -455,7 +456,7 @@ namespace IxneVia.Client.BL.Managers
             return false;
         }
 
-        private void EnableOverlayForMultiDedicatedApp(string extensionId, AppSettings.GameTargetingData targets, bool notify)
+        private void EnableOverlayForMultiDedicatedApp(string extensionId, GameTargetingData targets, bool notify)
         {
             foreach (var gameClassId in targets.GameIDs)
             {
@@ -474,7 +475,7 @@ namespace IxneVia.Client.BL.Managers
             }
         }
 
-        private void EnableOverlayForGlobalApp(string extensionId, AppSettings.GameTargetingData gameTargetingData, bool notify)
+        private void EnableOverlayForGlobalApp(string extensionId, GameTargetingData gameTargetingData, bool notify)
         {
             var overlayDisabledSettings = GetOverlayDisabledGameSettings();
 

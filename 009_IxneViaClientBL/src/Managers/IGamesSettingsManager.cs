@@ -8,7 +8,6 @@ using IxneVia.Client.BL.Managers.EventArguments;
 using IxneVia.Client.BL.Managers.NewSettings;
 using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.BL.ObjectModel;
-using IxneVia.Client.CommonUtils.ExtensionMethods;
 using System;
 using System.Collections.Generic;
 
