@@ -23,6 +23,8 @@ namespace IxneVia.Client.Core.Managers
                 addDockButton(extensionData);
             }
 
+            ApplicationDataManager.Instance.ApplicationModel.GameShortcutsManager.AddDockedGamesButtons();
+
             dataManager.ExtensionInstalled += (sender, e) =>
                 Application.Current.Dispatcher.BeginInvoke(new System.Action(() => addDockButton(e.ExtensionData)));
         }

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
+using IxneVia.BL.Interfaces.Games;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.Core.Commands;

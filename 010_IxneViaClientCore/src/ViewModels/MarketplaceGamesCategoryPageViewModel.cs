@@ -1,4 +1,5 @@
 using IxneVia.Client.BL;
+using ODKAdapters = IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.SharedFramework;

@@ -22,7 +22,7 @@ namespace IxneVia.Client.Core.ViewModels
     using IxneVia.Client.Core.Locales;
     using IxneVia.Client.CommonUtils.SharedFramework;
     using IxneVia.BL.Interfaces.Enums;
-    using CFILoggerManager = BL.Interfaces.ILoggerManager.LoggerManager;
+    using IxneVia.BL.Interfaces.Games;
 
     /// <summary>
     /// Window checkins view model.

@@ -16,6 +16,7 @@ using IxneVia.BL.Interfaces.EventArgs;
 using IxneVia.Client.BL.IxneviaChatAdapters;
 using IxneVia.Client.BL.Managers;
 using IxneVia.BL.Interfaces.ObjectModel;
+using IxneVia.BL.Interfaces.Services;
 
 namespace IxneVia.Client.Core.ViewModels
 {

@@ -1,0 +1,14 @@
+namespace IxneVia.Client.Core.ViewModels.WindowMarketplaceViewModels.Enums
+{
+    /// <summary>
+    /// What made the game-stats button change its state.
+    /// </summary>
+    public enum eGameStatsButtonStateChangeTrigger
+    {
+        SelectedCategoryChanged,
+        StatsNotRelevantInSelectedView,
+        LoadingIndicationChanged,
+        LogeedInOrConnectionRestored,
+        LoggedOutOrConnectionLost,
+    }
+}
