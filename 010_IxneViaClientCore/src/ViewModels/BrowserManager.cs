@@ -1,6 +1,8 @@
 using System;
 using System.Windows;
 using IxneVia.BL.Interfaces.Enums;
+using IxneVia.Client.CommonUtils.Web;
+using IxneVia.Client.Core.Browser;
 
 namespace IxneVia.Client.Core.ViewModels
 {
@@ -36,6 +38,17 @@ namespace IxneVia.Client.Core.ViewModels
         {
             RequireOnMainThread();
             return m_WindowsManager.OpenWindow(i_WindowType, true, i_WindowID);
+        }
+
+        /// <summary>
+        /// Opens a URL for the user, in the tab of the given name or a new tab. The client's own
+        /// browser window is not in the build, so the page opens in the default browser of the
+        /// system.
+        /// </summary>
+        public void OpenUrl_OMT(string i_Url, string i_TabName, bool i_SupressPromotions, bool i_IsDevTools, string i_DevToolsUrl, bool i_InNewTab, BrowserTabExtraData? i_ExtraData)
+        {
+            RequireOnMainThread();
+            WebUtils.OpenUrlInDefaultBrowser(i_Url);
         }
 
         /// <summary>

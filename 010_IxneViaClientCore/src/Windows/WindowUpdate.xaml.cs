@@ -64,7 +64,7 @@ namespace IxneVia.Client.Core.Windows
 				// parameter 100, e.g. 45 becomes 0.45.
 				System.Windows.Data.Binding binding = new System.Windows.Data.Binding("DownloadProgressInfo_ProgressPercentange") { Converter = new ConverterDoubleToDivideByParameterDouble(), ConverterParameter = "100" };
 				System.Windows.Data.BindingOperations.SetBinding(taskbarInfo, TaskbarItemInfo.ProgressValueProperty, binding);
-				TaskbarItemInfo.SetTaskbarItemInfo(this, taskbarInfo);
+				TaskbarItemInfo = taskbarInfo;
 			}
 			catch (Exception exc)
 			{
