@@ -58,7 +58,7 @@ namespace IxneVia.Client.Core.ViewModels
         /// <summary>
         /// Position, size, opacity and visibility of the window.
         /// </summary>
-        public WindowProperties WindowProperties { get; } = new WindowProperties();
+        public WindowProperties WindowProperties { get; protected set; } = new WindowProperties();
 
         /// <summary>
         /// Asks the window to end, as its close command does.

@@ -45,6 +45,11 @@ namespace IxneVia.Client.Core.ViewModels
         /// <summary>
         /// The link to the window itself, set while a window is connected.
         /// </summary>
+        /// <summary>
+        /// The user's choice that the window stays on the desktop and is never shown in a game.
+        /// </summary>
+        public bool IsAlwaysDesktopOnly { get; set; }
+
         public WindowRectConnection WindowRectConnection { get; } = new WindowRectConnection();
 
         /// <summary>

@@ -12,7 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Forms;
 using System.Windows.Media;
-using ODKv2API = Ixnevia.ODK.Common.ODKv2API;
 
 namespace IxneVia.Client.Core.Windows
 {
@@ -34,7 +33,7 @@ namespace IxneVia.Client.Core.Windows
         , IWebBrowserControlContainer
         , IBrowserViewContainer
     {
-        ODKv2API.WindowType WindowType { get; }
+        Ixnevia.ODK.Common.ODKv2API.WindowType WindowType { get; }
         Extension Extension { get; set; }
         IntPtr Handle { get; }
         /// <summary>

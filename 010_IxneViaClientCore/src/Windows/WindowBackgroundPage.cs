@@ -18,7 +18,6 @@ using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Threading;
-using ODKv2API = Ixnevia.ODK.Common.ODKv2API;
 
 namespace IxneVia.Client.Core.Windows
 {
@@ -255,7 +254,7 @@ namespace IxneVia.Client.Core.Windows
         public event EventHandler<MonitorPropertyChangedEventsArgs> MonitorPropertyChanged;
         public Ixnevia.ODK.Common.ODKv2API.WindowType WindowType
         {
-            get { return ODKv2API.WindowType.background; }
+            get { return Ixnevia.ODK.Common.ODKv2API.WindowType.background; }
         }
 
 

@@ -15,7 +15,7 @@ namespace IxneVia.Client.Core.Windows
     /// BaseWindowViewModel (the view model's close command hides or closes the window), the
     /// clean-up when it closes, and the view audit when it is shown.
     /// </summary>
-    public class WindowBase : Window
+    public partial class WindowBase : Window
     {
         private BaseWindowViewModel m_ViewModel;
 
@@ -23,6 +23,7 @@ namespace IxneVia.Client.Core.Windows
         {
             DataContextChanged += WindowBase_DataContextChanged;
             IsVisibleChanged += WindowBase_IsVisibleChanged;
+            Loaded += (sender, e) => OnLoaded();
         }
 
         /// <summary>
@@ -146,6 +147,7 @@ namespace IxneVia.Client.Core.Windows
         protected override void OnSourceInitialized(EventArgs e)
         {
             base.OnSourceInitialized(e);
+            hookWindowMessages();
             TaskbarWindowOptions options = GetWindowTaskbarOptions();
             if (options == null)
             {
@@ -196,20 +198,38 @@ namespace IxneVia.Client.Core.Windows
         /// </summary>
         public bool StartDragWindow()
         {
-            double startLeft = Left;
-            double startTop = Top;
+            m_InitialWindowLeft = Left;
+            m_InitialWindowTop = Top;
+            IsDragging = true;
+            DragStarted?.Invoke(this, new System.Windows.Controls.Primitives.DragStartedEventArgs(0, 0));
             try
             {
                 DragMove();
             }
             catch (InvalidOperationException)
             {
+                IsDragging = false;
                 return false;
             }
 
-            OnDragCompleted();
-            DragCompleted?.Invoke(this, new System.Windows.Controls.Primitives.DragCompletedEventArgs(Left - startLeft, Top - startTop, false));
+            CompleteDrag();
             return true;
+        }
+
+        /// <summary>
+        /// Ends a drag in progress: OnDragCompleted runs and DragCompleted is raised with how far
+        /// the window moved.
+        /// </summary>
+        public void CompleteDrag()
+        {
+            if (!IsDragging)
+            {
+                return;
+            }
+
+            IsDragging = false;
+            OnDragCompleted();
+            DragCompleted?.Invoke(this, new System.Windows.Controls.Primitives.DragCompletedEventArgs(Left - m_InitialWindowLeft, Top - m_InitialWindowTop, false));
         }
 
         /// <summary>
@@ -248,6 +268,8 @@ namespace IxneVia.Client.Core.Windows
                 return;
             }
 
+            IsClosing = true;
+
             m_ViewModel?.OnWindowClosing();
         }
 
@@ -270,6 +292,7 @@ namespace IxneVia.Client.Core.Windows
             }
 
             m_ViewModel = e.NewValue as BaseWindowViewModel;
+            followODKViewModel(e.OldValue, e.NewValue);
             if (m_ViewModel != null)
             {
                 m_ViewModel.CloseRequested += ViewModel_CloseRequested;
@@ -282,6 +305,11 @@ namespace IxneVia.Client.Core.Windows
                 }
             }
         }
+
+        /// <summary>
+        /// An app's window follows its view model's state (WindowBase.ODKViewModel.cs).
+        /// </summary>
+        partial void followODKViewModel(object i_OldDataContext, object i_NewDataContext);
 
         private void ViewModel_CloseRequested()
         {
