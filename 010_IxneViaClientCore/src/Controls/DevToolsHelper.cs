@@ -8,7 +8,6 @@ using IxneVia.Client.Core.ViewModels;
 using IxneVia.Client.Core.Windows;
 using Ixnevia.Cef.Browser.Views;
 using Ixnevia.Cef.Browser.Views.Controls.WPF;
-using Ixnevia.Cef.Browser.Views.Utils;
 using System;
 using System.Collections.Generic;
 using System.IO;

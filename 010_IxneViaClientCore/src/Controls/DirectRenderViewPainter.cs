@@ -8,7 +8,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using IxneVia.Client.CommonUtils.Logging;
 using Xilium.CefGlue;
-using Ixnevia.Cef.Browser.Views.Utils;
 using TelviZa;
 
 namespace IxneVia.Client.Core.Controls

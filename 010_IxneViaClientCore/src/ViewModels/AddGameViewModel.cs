@@ -11,6 +11,7 @@ using IxneVia.Client.Core.Locales;
 using IxneVia.Client.Core.Managers;
 using IxneVia.Client.Core.Utils;
 using IxneVia.Client.Core.Windows;
+using IxneVia.Client.Core.ViewModels.WindowMarketplaceViewModels.Enums;
 
 namespace IxneVia.Client.Core.ViewModels
 {

@@ -61,6 +61,15 @@ namespace IxneVia.Client.Core.ViewModels
         public WindowProperties WindowProperties { get; protected set; } = new WindowProperties();
 
         /// <summary>
+        /// Sees the messages of a window that hosts a third-party program; a view model that
+        /// handles them overrides it.
+        /// </summary>
+        public virtual IntPtr WndProc3rdPartyApp(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        {
+            return IntPtr.Zero;
+        }
+
+        /// <summary>
         /// Asks the window to end, as its close command does.
         /// </summary>
         public void Close()
