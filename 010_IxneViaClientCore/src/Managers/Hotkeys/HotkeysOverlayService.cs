@@ -17,7 +17,6 @@ using Hotkey = IxneVia.BL.Interfaces.Settings.Hotkey;
 using HotKeyActionType = IxneVia.BL.Interfaces.Settings.HotKeyActionType;
 using IxneVia.Kernel32;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
-using IxneVia.Client.CommonUtils.Helpers;
 using Ixnevia.Extensions;
 using IxneVia.BL.Interfaces.Enums;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IxneVia.Client.CommonUtils.Helpers;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.OverlayAdapters;
