@@ -1,5 +1,9 @@
 using Ixnevia.Extensions;
+using IxneVia.Client.BL;
+using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.Core.ODKv2;
+using IxneVia.Client.Core.Remote;
+using IxneVia.Client.Core.Remote.Commands;
 
 namespace IxneVia.Client.Core.Managers
 {
@@ -18,9 +22,27 @@ namespace IxneVia.Client.Core.Managers
         /// </summary>
         public IExtensionsService ExtensionsService => ExtensionManager;
 
+        /// <summary>
+        /// The remote-control commands: the client's own, the video recorder's and those the apps
+        /// declare.
+        /// </summary>
+        public Controller RemoteController { get; private set; }
+
         partial void createExtensionManager()
         {
             ExtensionManager = new ODKv2ExtensionManager();
+
+            RemoteController = new Controller();
+            IxneviaCommands.Add(RemoteController);
+            RemoteController.AddCommand(new VideoRecorderCommand());
+            foreach (ExtensionData data in LoginSession.Instance.ExtensionDataManager.GetExtensions())
+            {
+                var commands = (data.Data as WebAppSettings)?.Remote?.Commands;
+                if (commands == null)
+                    continue;
+                foreach (RemoteCommandData command in commands)
+                    RemoteController.AddCommand(new ExtensionCommand(data.UID, command.Id, command.Description));
+            }
         }
     }
 }
