@@ -31,6 +31,8 @@ namespace IxneVia.Client.Core.Managers
         partial void createExtensionManager()
         {
             ExtensionManager = new ODKv2ExtensionManager();
+            // The session's account services and the app-facing APIs reach the apps through it.
+            LoginSession.Instance.SetCoreServices(ExtensionManager, null);
 
             RemoteController = new Controller();
             IxneviaCommands.Add(RemoteController);
