@@ -8,6 +8,9 @@ namespace IxneVia.Client.Core.ODKv2.Extensions.ExtensionSharedData
         public const string kSharedDataNamespace = "sharedData";
         public sealed class Key
         {
+            public const string kPrefix = kSharedDataNamespace;
+            public const char kSeparator = '.';
+
             private readonly string _keyNameSpace;
             /// <summary>
             /// Example: origin "a" and target "b" give "sharedData.a.b"; swapping them gives a
@@ -15,7 +18,7 @@ namespace IxneVia.Client.Core.ODKv2.Extensions.ExtensionSharedData
             /// </summary>
             internal Key(string originUID, string tragetUID)
             {
-                _keyNameSpace = $"{kSharedDataNamespace}.{originUID}.{tragetUID}";
+                _keyNameSpace = $"{kPrefix}{kSeparator}{originUID}{kSeparator}{tragetUID}";
             }
 
             /// <summary>
