@@ -23,6 +23,7 @@ namespace IxneVia.Client.Core.ODKv2
             m_Benchmarking = new IxneviaBenchmarking(i_BrowserView, i_Extension, this);
             m_Campaigns = new IxneviaCampaigns(i_BrowserView, i_Extension, this);
             profile = new IxneviaProfile(i_BrowserView, i_Extension, this);
+            m_Utils = new IxneviaUtils(i_BrowserView, i_Extension, this);
         }
 
         protected override string Name => "ixnevia";
@@ -31,6 +32,7 @@ namespace IxneVia.Client.Core.ODKv2
         private readonly IxneviaExtensions m_Extensions;
         private readonly IxneviaBenchmarking m_Benchmarking;
         private readonly IxneviaCampaigns m_Campaigns;
+        private readonly IxneviaUtils m_Utils;
 
         public ODKv2API.IIxneviaWindows windows => m_Windows;
         public ODKv2API.IIxneviaExtensions extensions => m_Extensions;
@@ -38,6 +40,7 @@ namespace IxneVia.Client.Core.ODKv2
         public ODKv2API.IIxneviaBenchmarking benchmarking => m_Benchmarking;
         public ODKv2API.IIxneviaCampaigns campaigns => m_Campaigns;
         public IxneviaProfile profile { get; }
+        public ODKv2API.IIxneviaUtils utils => m_Utils;
 
         public string UID => Extension?.UID;
 
@@ -56,13 +59,7 @@ namespace IxneVia.Client.Core.ODKv2
             games.Dispose();
             m_Benchmarking.Dispose();
             m_Campaigns.Dispose();
-            profile.Dispose();
-            base.Dispose();
-        }
-    }
-
-    /// <summary>
-    /// "ixnevia.windows": the window the page is in.
+XX: the window the page is in.
     /// </summary>
     public class IxneviaWindows : ODKv2APILocalHelper, ODKv2API.IIxneviaWindows
     {
@@ -78,6 +75,24 @@ namespace IxneVia.Client.Core.ODKv2
         public void bringToFront()
         {
             ParentWindow?.Dispatcher.BeginInvoke(new System.Action(() => ParentWindow?.BringToFront()));
+        }
+    }
+
+    /// <summary>
+    /// "ixnevia.utils": opening pages in the user's browser.
+    /// </summary>
+    public class IxneviaUtils : ODKv2APILocalHelper, ODKv2API.IIxneviaUtils
+    {
+        public IxneviaUtils(IWebBrowser i_BrowserView, IExtension i_Extension, ODKv2APILocalHelper parent)
+            : base(i_BrowserView, i_Extension, parent)
+        {
+        }
+
+        protected override string Name => "utils";
+
+        public void openUrlInDefaultBrowser(string url)
+        {
+            IxneVia.Client.CommonUtils.Web.WebUtils.OpenUrlInDefaultBrowser(url);
         }
     }
 

@@ -1,0 +1,85 @@
+using Ixnevia.Cef.Browser.Views;
+using Ixnevia.Extensions;
+
+namespace IxneVia.Client.Core.ODKv2.Store
+{
+    /// <summary>
+    /// "IxneviaStore.window": the store's own window.
+    /// </summary>
+    public class ZenvinoStoreWindowApi : ODKv2APILocalHelper, ODKv2API.IStoreWindowApi
+    {
+        private readonly ODKv2API.IIxneviaWindows m_Windows;
+
+        public ZenvinoStoreWindowApi(IWebBrowser i_BrowserView, IExtension i_Extension, ODKv2APILocalHelper parent, ODKv2API.IIxneviaWindows i_Windows)
+            : base(i_BrowserView, i_Extension, parent)
+        {
+            m_Windows = i_Windows;
+        }
+
+        protected override string Name => "window";
+
+        /// <summary>
+        /// Closes the store window.
+        /// </summary>
+        public void close()
+        {
+            Windows.IODKWindow window = (m_Windows as IxneviaWindows)?.GetCurrentWindow();
+            window?.Dispatcher.BeginInvoke(new System.Action(window.CloseWindow));
+        }
+    }
+
+    /// <summary>
+    /// "IxneviaStore.apps".
+    /// </summary>
+    public class IxneviaStoreAppsApi : ODKv2APILocalHelper, ODKv2API.IStoreAppsApi
+    {
+        public IxneviaStoreAppsApi(IWebBrowser i_BrowserView, IExtension i_Extension, ODKv2APILocalHelper parent)
+            : base(i_BrowserView, i_Extension, parent)
+        {
+        }
+
+        protected override string Name => "apps";
+    }
+
+    /// <summary>
+    /// "IxneviaStore.skins": skins are apps, handled through the apps API.
+    /// </summary>
+    public class IxneviaStoreSkinsApi : ODKv2APILocalHelper, ODKv2API.IStoreSkinsApi
+    {
+        private readonly IxneviaStoreAppsApi m_Apps;
+
+        public IxneviaStoreSkinsApi(IWebBrowser i_BrowserView, IExtension i_Extension, IxneviaStoreAppsApi i_Apps, ODKv2APILocalHelper parent)
+            : base(i_BrowserView, i_Extension, parent)
+        {
+            m_Apps = i_Apps;
+        }
+
+        protected override string Name => "skins";
+    }
+
+    /// <summary>
+    /// "IxneviaStore.login".
+    /// </summary>
+    public class IxneviaStoreLoginApi : ODKv2APILocalHelper, ODKv2API.IStoreLoginApi
+    {
+        public IxneviaStoreLoginApi(IWebBrowser i_BrowserView, IExtension i_Extension, ODKv2APILocalHelper parent)
+            : base(i_BrowserView, i_Extension, parent)
+        {
+        }
+
+        protected override string Name => "login";
+    }
+
+    /// <summary>
+    /// "IxneviaStore.subscriptions".
+    /// </summary>
+    public class IxneviaStoreSubscriptionsApi : ODKv2APILocalHelper, ODKv2API.IStoreSubscriptionsApi
+    {
+        public IxneviaStoreSubscriptionsApi(IWebBrowser i_BrowserView, IExtension i_Extension, ODKv2APILocalHelper parent)
+            : base(i_BrowserView, i_Extension, parent)
+        {
+        }
+
+        protected override string Name => "subscriptions";
+    }
+}
