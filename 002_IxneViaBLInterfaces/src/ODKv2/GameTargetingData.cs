@@ -15,7 +15,10 @@ namespace IxneVia.BL.Interfaces.ODKv2
 		{
 			all,
 			none,
-			dedicated
+			dedicated,
+			GenericApp = all,
+			DedicatedApp = dedicated,
+			Dedicated = dedicated
 		}
 
 		[JsonProperty("type")]

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
+using IxneVia.BL.Interfaces.Games;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.Core.Commands;
@@ -10,6 +11,7 @@ using IxneVia.Client.Core.Locales;
 using IxneVia.Client.Core.Managers;
 using IxneVia.Client.Core.Utils;
 using IxneVia.Client.Core.Windows;
+using IxneVia.Client.Core.ViewModels.WindowMarketplaceViewModels.Enums;
 
 namespace IxneVia.Client.Core.ViewModels
 {

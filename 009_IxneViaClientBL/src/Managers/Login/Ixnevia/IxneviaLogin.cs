@@ -1,5 +1,3 @@
-using Ixnevia.Login.Client.Enums;
-using IxneVia.Client.CommonUtils.ExtensionMethods;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using IxneVia.Client.CommonUtils.Utils;
@@ -28,7 +26,7 @@ namespace IxneVia.Client.BL.Managers.Login.Ixnevia
 			loginData["id"] = emailOrUsername;
 			try
 			{
-				loginData["password"] = Utils.MD5HashUTF8(password);
+				loginData["password"] = CommonUtils.SharedFramework.Utils.MD5HashUTF8(password);
 			}
 			catch
 			{
