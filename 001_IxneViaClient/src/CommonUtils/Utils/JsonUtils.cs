@@ -15,15 +15,10 @@ namespace IxneVia.Client.CommonUtils.Utils
 
         /// <summary>
         /// Bad JSON throws, unless i_ThrowOnError is false: then it gives default(T) (logged when
-        /// i_LogError). No text (null) is nothing stored: default(T).
+        /// i_LogError).
         /// </summary>
         public static T Deserialize<T>(this string i_Json, bool i_ThrowOnError = true, bool i_LogError = true)
         {
-            if (i_Json == null)
-            {
-                return default(T);
-            }
-
             try
             {
                 return JsonConvert.DeserializeObject<T>(i_Json);
