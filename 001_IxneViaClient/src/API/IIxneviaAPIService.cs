@@ -15,6 +15,9 @@ namespace IxneVia.Client.API
         /// <summary>Base address of the store's API.</summary>
         string StoreAPIServerBaseURL { get; }
 
+        /// <summary>The update server's install calls.</summary>
+        InstallInfo InstallInfo { get; }
+
         /// <summary>
         /// Sends one request and returns the JSON answer (null when there is none).
         /// </summary>

@@ -32,6 +32,8 @@ namespace IxneVia.Client.API
 
         public string StoreAPIServerBaseURL { get; }
 
+        public InstallInfo InstallInfo => new InstallInfo(this);
+
         /// <summary>The signed-in user's token, sent as a bearer token when a call asks for it.</summary>
         public string SessionToken { get; set; }
 
