@@ -4,7 +4,6 @@ using System.IO;
 using System.Net;
 using System.Text;
 using IxneVia.Client.CommonUtils.Logging;
-using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -37,43 +36,8 @@ namespace IxneVia.Client.API
         /// <summary>The signed-in user's token, sent as a bearer token when a call asks for it.</summary>
         public string SessionToken { get; set; }
 
-        /// <summary>
-        /// The machine's id as Windows keeps it (Cryptography\MachineGuid); where there is none, an
-        /// id made once and kept under the product's registry key.
-        /// </summary>
-        public string MachineGuid
-        {
-            get
-            {
-                try
-                {
-                    using (var machine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
-                    using (var key = machine.OpenSubKey(@"SOFTWARE\Microsoft\Cryptography"))
-                    {
-                        string id = key?.GetValue("MachineGuid") as string;
-                        if (!string.IsNullOrEmpty(id))
-                        {
-                            return id;
-                        }
-                    }
-                }
-                catch (Exception ex)
-                {
-                    s_Logger.LogWarningEx("machine id not readable", ex);
-                }
-
-                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(CommonUtils.IxneviaInfoBase.kRegistryKey))
-                {
-                    string id = key.GetValue("MachineGuid") as string;
-                    if (string.IsNullOrEmpty(id))
-                    {
-                        id = Guid.NewGuid().ToString();
-                        key.SetValue("MachineGuid", id);
-                    }
-                    return id;
-                }
-            }
-        }
+        /// <summary>The machine's id (see MuidHelper.MachineGuid).</summary>
+        public string MachineGuid => CommonUtils.MuidHelper.MachineGuid;
 
         /// <summary>
         /// A GET sends no body; other methods send i_Data as the body. The answer is read as a JSON

@@ -4,7 +4,6 @@ using System.IO.Pipes;
 using System.ServiceProcess;
 using System.Threading;
 using IxneVia.Client.CommonUtils.Logging;
-using Microsoft.Win32;
 using Newtonsoft.Json;
 
 namespace IxneVia.Client.CommonUtils
@@ -81,30 +80,6 @@ namespace IxneVia.Client.CommonUtils
             catch (Exception)
             {
                 return false;
-            }
-        }
-    }
-
-    public static class CommonUpdaterMethods
-    {
-        public const string kUpdaterServiceName = "IxneviaUpdater";
-
-        /// <summary>
-        /// The updater's executable as its service is registered with Windows; null when the
-        /// service is not installed.
-        /// </summary>
-        public static string GetUpdaterLocation()
-        {
-            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\" + kUpdaterServiceName))
-            {
-                string imagePath = key?.GetValue("ImagePath") as string;
-                if (string.IsNullOrEmpty(imagePath))
-                {
-                    return null;
-                }
-                // "C:\x\IxneviaUpdater.exe" /service -> C:\x\IxneviaUpdater.exe
-                imagePath = Environment.ExpandEnvironmentVariables(imagePath.Trim());
-                return imagePath.StartsWith("\"") ? imagePath.Substring(1, imagePath.IndexOf('"', 1) - 1) : imagePath.Split(' ')[0];
             }
         }
     }

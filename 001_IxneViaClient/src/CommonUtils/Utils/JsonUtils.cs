@@ -37,7 +37,7 @@ namespace IxneVia.Client.CommonUtils.Utils
             }
         }
 
-        public static string Serialize(object i_Object)
+        public static string Serialize(this object i_Object)
         {
             return JsonConvert.SerializeObject(i_Object);
         }
