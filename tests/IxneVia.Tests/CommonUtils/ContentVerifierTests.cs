@@ -45,6 +45,14 @@ namespace IxneVia.Tests.CommonUtils
             {
                 Assert.Equal(ContentVerifier.eFailureReason.HashMismatch, verifier.VerifyResource("config.json").Result);
             }
+            // Read through the app's resource provider when the verifier is handed one.
+            var app = NewApp("{\"a\":1}", contents);
+            using (var verifier = new ContentVerifier(app, null, true, new Ixnevia.Extensions.ResourceProvider.ExtensionResourceProvider(app)))
+            {
+                Assert.Equal(ContentVerifier.eFailureReason.NoFailure, verifier.VerifyResource("config.json").Result);
+                File.WriteAllText(Path.Combine(app.PathOnDisk, "config.json"), "{\"a\":3}");
+                Assert.Equal(ContentVerifier.eFailureReason.HashMismatch, verifier.VerifyResource("config.json").Result);
+            }
             using (var verifier = new ContentVerifier(NewApp("{\"a\":1}", null), null, true, null))
             {
                 Assert.Equal(ContentVerifier.eFailureReason.NoSignatureFile, verifier.VerifyResource("config.json").Result);
