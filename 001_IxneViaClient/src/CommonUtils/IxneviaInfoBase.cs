@@ -6,13 +6,14 @@ namespace IxneVia.Client.CommonUtils
 {
     /// <summary>
     /// The install's shared record, kept by the installer, the updater and the client as values
-    /// of the product's registry key (Software\Ixnevia) under the current user; ChannelLM is the
-    /// channel the machine-wide install was made with. A value read before it was ever written is
-    /// null (false, DateTime.MinValue).
+    /// of the product's registry key of the current user (Software\Ixnevia\Ixnevia); ChannelLM is
+    /// the channel of the machine-wide key (Software\Ixnevia). A value read before it was ever
+    /// written is null (false, DateTime.MinValue).
     /// </summary>
     public class IxneviaInfoBase
     {
-        public const string kRegistryKey = @"Software\Ixnevia";
+        public const string kRegistryKey = @"Software\Ixnevia\Ixnevia";
+        public const string kLocalMachineRegistryKey = @"Software\Ixnevia";
 
         /// <summary>The versions the update request reports as installed.</summary>
         public List<Version> InstalledVersions { get; } = new List<Version>();
@@ -49,7 +50,7 @@ namespace IxneVia.Client.CommonUtils
 
         protected static string Get(string i_Name, RegistryKey i_Hive = null)
         {
-            using (RegistryKey key = (i_Hive ?? Registry.CurrentUser).OpenSubKey(kRegistryKey))
+            using (RegistryKey key = i_Hive == null ? Registry.CurrentUser.OpenSubKey(kRegistryKey) : i_Hive.OpenSubKey(kLocalMachineRegistryKey))
             {
                 return key?.GetValue(i_Name)?.ToString();
             }

@@ -69,7 +69,7 @@ namespace IxneVia.Client.CommonUtils
             try
             {
                 using (var machine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
-                using (var key = machine.OpenSubKey(IxneviaInfoBase.kRegistryKey))
+                using (var key = machine.OpenSubKey(IxneviaInfoBase.kLocalMachineRegistryKey))
                 {
                     return key?.GetValue(i_Name)?.ToString() ?? string.Empty;
                 }
