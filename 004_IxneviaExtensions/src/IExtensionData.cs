@@ -12,6 +12,7 @@ namespace Ixnevia.Extensions
         bool IsEnabled { get; set; }
         bool IsUnpacked { get; set; }
         bool HasLauncherIcon { get; }
+        bool IsWebApp { get; }
         #endregion
 
         #region Read-only properties

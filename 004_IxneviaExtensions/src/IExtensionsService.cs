@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows.Threading;
 
 namespace Ixnevia.Extensions
@@ -10,6 +11,10 @@ namespace Ixnevia.Extensions
         void CloseExtension(string uid);
 
         IExtension GetExtension(string uid);
+        /// <summary>
+        /// The apps running now.
+        /// </summary>
+        IEnumerable<IExtension> GetRunningExtensions();
         void LaunchErrorMessage(string i_UID, IExtensionData i_Data, Exception i_Exception);
         void OnExtensionLaunched(IExtension i_Extension);
         #endregion

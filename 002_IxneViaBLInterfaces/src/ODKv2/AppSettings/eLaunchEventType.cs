@@ -9,6 +9,8 @@ namespace IxneVia.BL.Interfaces.ODKv2.AppSettings
         GameLaunch,
         AllGamesLaunch,
         LaunchWithIxnevia,
-        Unknown
+        Unknown,
+        LaunchOnGameLaunch = GameLaunch,
+        AppLaunchTrigger = AllGamesLaunch
     }
 }
