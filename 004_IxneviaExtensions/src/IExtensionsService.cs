@@ -15,8 +15,14 @@ namespace Ixnevia.Extensions
         /// The apps running now.
         /// </summary>
         IEnumerable<IExtension> GetRunningExtensions();
+        bool IsRunning(string uid);
         void LaunchErrorMessage(string i_UID, IExtensionData i_Data, Exception i_Exception);
         void OnExtensionLaunched(IExtension i_Extension);
+        #endregion
+
+        #region Events
+        event EventHandler<ExtensionEventArgs> WebAppLaunched;
+        event EventHandler<ExtensionWebAppClosedEventArgs> WebAppClosed;
         #endregion
 
         /// <summary>
