@@ -6,6 +6,8 @@ namespace IxneVia.BL.Interfaces.Enums
     public enum WindowStyle
     {
         InputPassThrough = 0,
-        BottomMost       = 1
+        BottomMost       = 1,
+        TOP_MOST         = 2,
+        BOTTOM_MOST      = BottomMost
     }
 }

@@ -83,5 +83,46 @@ namespace IxneVia.BL.Interfaces.ODKv2
         /// and maxSize start as zero-size structs, and a maxSize of 0 by 0 means unlimited.
         /// </summary>
         public string windowId;
+
+        // The window options of the app's manifest (or of the window a page opens) as the window
+        // factory reads them.
+        public string internalWindowId;
+        public bool forceCapture;
+        public bool showOnlyOnStream;
+        public bool showMaximize;
+        public bool disableRightClick;
+        public bool blockTopWindowNavigation;
+        public bool blockPopups;
+        public bool grabsFocusOnDesktop;
+        public bool isTopmost;
+        public bool isBottomMost;
+        public bool IsDpiUnaware;
+        public bool DesktopOnly;
+        public bool DisableAnimations;
+        public bool KeepWindowLocation;
+        public bool IsMuted;
+        public string[] MuteExcludedHosts;
+        public Enums.eFocusGameTakeOverType TakeOverAction;
+        public string TakeOverReleaseHotkey;
+        public Enums.WindowStyle? Style;
+        public bool BackgroundOptimization;
+        public bool DisableBlur;
+        public bool DesktopAsNativeWindow;
+        public bool DisableAutoDPISizing;
+        public bool AutoDPIZooming;
+        public bool IsBackgroundPage;
+        public bool DisableDirectRendering;
+        public bool? DisableGPUComposition;
+        public bool AllowLocalFileAccess;
+        public bool IsAltF4Blocked;
+        public string OverrideDebugUrl;
+        public bool OptimizeAcceleration;
+        public bool DevToolsAsWindow;
+        public bool RestrictToGameBounds;
+        public bool OpenDevTools;
+        public bool ShowBackgroundLayer;
+        public bool OverrideWindowSize;
+        public bool OverrideWindowPosition;
+        public bool UseDefaultSizeAndLocation;
     }
 }
