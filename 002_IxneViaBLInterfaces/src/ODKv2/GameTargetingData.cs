@@ -8,8 +8,9 @@ namespace IxneVia.BL.Interfaces.ODKv2
 	public class GameTargetingData
 	{
 		/// <summary>
-		/// Written as the lowercase member names "all", "none" and "dedicated", so renaming a
-		/// member changes the JSON text.
+		/// Read from the lowercase names "all", "none" and "dedicated", so renaming a member
+		/// changes the JSON text. GenericApp and DedicatedApp (Dedicated) are the names the game
+		/// settings code uses for all and dedicated; a value may be written under either name.
 		/// </summary>
 		public enum eGameTargetingType
 		{
