@@ -89,6 +89,22 @@ namespace Ixnevia.Extensions
         public static IEnumerable<string> BuiltInAppIds => _builtInApps;
 
         /// <summary>
+        /// Apps that may only be uninstalled by themselves (they approve their own removal). No
+        /// app id is listed here yet, so the set is empty until one is added.
+        /// </summary>
+        private static HashSet<string> _selfUninstallApps = new HashSet<string>();
+
+        public static IEnumerable<string> SelfUninstallAppIds => _selfUninstallApps;
+
+        /// <summary>
+        /// Compared lower-cased like IsComponent; a null or empty id is not self-uninstalling.
+        /// </summary>
+        public static bool IsSelfUninstallOnly(this string extensionId)
+        {
+            return !string.IsNullOrEmpty(extensionId) && _selfUninstallApps.Contains(extensionId.ToLower());
+        }
+
+        /// <summary>
         /// Ids not added here count as neither component nor built-in, even if they have a constant
         /// above.
         /// </summary>

@@ -3,8 +3,8 @@ using IxneVia.Client.CommonUtils.Features;
 namespace Ixnevia.Extensions
 {
     /// <summary>
-    /// Content-check switches; only extension-validation is constructed with a second argument of
-    /// true, the others use the Feature default.
+    /// App switches (content checks, flags passed to app pages); only extension-validation is
+    /// constructed with a second argument of true, the others use the Feature default.
     /// </summary>
     public sealed class Features
     {
@@ -13,5 +13,8 @@ namespace Ixnevia.Extensions
         public static readonly Feature kTrackExtensionValidation = new Feature("track-extension-validation");
         public static readonly Feature kForceExtensionValidationReportOnly = new Feature("force-validation-report-only");
         public static readonly Feature kReadOPKFromMemory = new Feature("read-opk-from-memory");
+        // Passed to an app page in its feature flags.
+        public static readonly Feature kSelfUninstallOnly = new Feature("self-uninstall-only");
+        public static readonly Feature kSimulateCrashApi = new Feature("simulate-crash-api");
     }
 }
