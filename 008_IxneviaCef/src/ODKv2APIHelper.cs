@@ -625,7 +625,9 @@ namespace Ixnevia.Cef
                             for (int index = 0; index < jsInfo.Parameters.Length; ++index)
                             {
                                 var paramType = methodParameterListInfo[index].ParameterType;
-                                if (jsInfo.Parameters[index] is JObject)
+                                // Page objects come in as dictionaries (or JObjects) and are read into the
+                                // parameter's type the same way.
+                                if (jsInfo.Parameters[index] is JObject || jsInfo.Parameters[index] is IDictionary<string, object>)
                                 {
                                     // JObject arguments are round-tripped through JSON, so they
                                     // bind to the declared parameter type. A plain object
@@ -722,7 +724,11 @@ namespace Ixnevia.Cef
                                         }
                                     }
 
-                                    invokeParameters[index] = jsInfo.Parameters[index];
+                                    // A page callback given to a typed callback parameter becomes that typed callback.
+                                    invokeParameters[index] = jsInfo.Parameters[index] is OWCefFunctionDescriptor function
+                                        && paramType.IsGenericType && paramType.GetGenericTypeDefinition() == typeof(JSFunctionDescriptor<>)
+                                        ? function.ToTyped(paramType.GetGenericArguments()[0])
+                                        : jsInfo.Parameters[index];
                                 }
                             }
 

@@ -56,6 +56,12 @@ namespace Ixnevia.Cef.API
             InvokeSpecial(BrowserMessage.FunctionCallbackResult, i_Args);
         }
 
+        /// <summary>The same page callback as a typed one, for a native method that takes a JSFunctionDescriptor of that result.</summary>
+        public JSFunctionDescriptor ToTyped(Type resultType)
+        {
+            return (JSFunctionDescriptor)Activator.CreateInstance(typeof(OWCefFunctionDescriptor<>).MakeGenericType(resultType), m_CefClient, ID, m_BrowserId, m_FrameId);
+        }
+
         public void InvokeServiceCallback(params object[] i_Args)
         {
             InvokeSpecial(BrowserMessage.GetExtraObjectCallback, i_Args);
