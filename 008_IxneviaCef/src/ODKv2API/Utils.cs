@@ -1,5 +1,3 @@
-using Newtonsoft.Json;
-
 namespace ODKv2API
 {
     /// <summary>The user's default web browser, as apps are told.</summary>
@@ -21,27 +19,20 @@ namespace ODKv2API
     /// <summary>How an app asks a url to be opened in the user's browser.</summary>
     public class OpenUrlOptions
     {
-        [JsonProperty("maximize")]
         public bool MaximizeBrowser { get; set; }
 
-        [JsonProperty("monitorId")]
         public int MonitorId { get; set; }
 
-        [JsonProperty("newWindow")]
         public bool NewWindow { get; set; }
 
         /// <summary>Open as an app window (which is always a new window).</summary>
-        [JsonProperty("openAsApp")]
         public bool OpenAsApp { get; set; }
 
-        [JsonProperty("size")]
         public ODKSize Size { get; set; }
 
-        [JsonProperty("position")]
         public ODKPoint Position { get; set; }
 
         /// <summary>Parts of the title by which the new browser window is found.</summary>
-        [JsonProperty("detectionHints")]
         public string[] DetectionHints { get; set; }
     }
 
