@@ -71,6 +71,12 @@ namespace IxneVia.Client.BL.BaseAdapters
 
         public virtual eSocialNetwork SocialNetwork { get { return eSocialNetwork.Unknown; } }
 
+        /// <summary>Throws unless called on the thread of the service's action queue.</summary>
+        public void CheckSync()
+        {
+            m_Actions.CheckSync();
+        }
+
         public bool IsDisabled
         {
             get { return _isDisabled; }
