@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -10,8 +13,10 @@ using IxneVia.Client.CommonUtils.IxneviaAPI.DTOs.Marketplace;
 namespace IxneVia.Client.BL.IxneviaAdapter
 {
     /// <summary>
-    /// The web service's plain calls: a request to a full address, the profiles of users
-    /// ("{ServerUrl}/users/profiles") and the redeeming of an app code ("{ServerUrl}/store/redeem").
+    /// The web service's plain calls: a request to a full address, and, under "{ServerUrl}", the
+    /// profiles of users, friendships and the chat account name (users/...), the chat server's
+    /// parameters and last logins (xmpp/...), app code redeems (store/redeem) and crash report
+    /// uploads (crashes/upload).
     /// </summary>
     public partial class IxneviaService
     {
@@ -57,7 +62,51 @@ namespace IxneVia.Client.BL.IxneviaAdapter
             return result ?? new dtoRedeemAppResult { Result = eAPIResult.Unsuccessful };
         }
 
-        /// <summary>Posts the data as JSON to the service and reads the answer; null when it failed.</summary>
+        /// <summary>The chat server's parameters as a JSON object; null when the service did not answer.</summary>
+        public JavaScriptObject GetXMPPParamsBlocking()
+        {
+            string answer = sendToServer<string>("/xmpp/params", new { user = IxneviaUserName });
+            return answer == null ? null : JavaScriptConvert.DeserializeObject(answer) as JavaScriptObject;
+        }
+
+        /// <summary>The names of the last users who signed in to the chat server.</summary>
+        public string[] GetXMPPFriendListBlocking()
+        {
+            string answer = sendToServer<string>("/xmpp/lastlogins", new { user = IxneviaUserName });
+            return answer == null ? null : JsonConvert.DeserializeObject<string[]>(answer);
+        }
+
+        /// <summary>Records on the service that the user accepted the other account as a friend.</summary>
+        public bool SetFriendship(string i_UserName, string i_PasswordHash, string i_FriendAccountID)
+        {
+            return sendToServer<string>("/users/friendship", new { user = i_UserName, password = i_PasswordHash, friend = i_FriendAccountID }) != null;
+        }
+
+        /// <summary>Ties the chat account to the user's display name on the service, in the background.</summary>
+        public void AssosiateUserNameToIWolfAsync(string i_UserName, string i_PasswordHash, string i_Name)
+        {
+            Task.Run(() => sendToServer<string>("/users/associate", new { user = i_UserName, password = i_PasswordHash, name = i_Name }));
+        }
+
+        /// <summary>
+        /// Uploads the files of a crash report, in the background, into the given folder of the
+        /// crash system, each with the report's text beside it.
+        /// </summary>
+        public void UploadFileToCrashSystemAsync(string i_Folder, IList<string> i_Files, string i_Info)
+        {
+            Task.Run(() =>
+            {
+                foreach (string file in i_Files.Where(File.Exists))
+                {
+                    sendToServer<string>("/crashes/upload", new { folder = i_Folder, name = Path.GetFileName(file), info = i_Info, content = Convert.ToBase64String(File.ReadAllBytes(file)) });
+                }
+            });
+        }
+
+        /// <summary>
+        /// Posts the data as JSON to the service and reads the answer (as text when T is string);
+        /// null when it failed.
+        /// </summary>
         private T sendToServer<T>(string i_Path, object i_Data) where T : class
         {
             if (string.IsNullOrEmpty(ServerUrl))
@@ -67,7 +116,8 @@ namespace IxneVia.Client.BL.IxneviaAdapter
             }
             try
             {
-                return JsonConvert.DeserializeObject<T>(ActualSend(ServerUrl.TrimEnd('/') + i_Path, JsonConvert.SerializeObject(i_Data), APIMethod.Post));
+                string answer = ActualSend(ServerUrl.TrimEnd('/') + i_Path, JsonConvert.SerializeObject(i_Data), APIMethod.Post);
+                return typeof(T) == typeof(string) ? (T)(object)answer : JsonConvert.DeserializeObject<T>(answer);
             }
             catch (Exception ex)
             {
