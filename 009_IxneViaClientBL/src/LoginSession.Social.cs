@@ -25,6 +25,7 @@ namespace IxneVia.Client.BL
             createSkinManagers();
             createTeamSpeakSkinManager();
             createBrowserPlaces();
+            createUploadManager();
             createFacebookService();
             createGoogleService();
             createVKontakteService();
@@ -39,6 +40,7 @@ namespace IxneVia.Client.BL
         partial void createSkinManagers();
         partial void createTeamSpeakSkinManager();
         partial void createBrowserPlaces();
+        partial void createUploadManager();
         partial void createFacebookService();
         partial void createGoogleService();
         partial void createVKontakteService();

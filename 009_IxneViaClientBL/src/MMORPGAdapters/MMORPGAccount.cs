@@ -330,7 +330,7 @@ namespace IxneVia.Client.BL.MMORPGAdapters
             GAnalyticsAuditerHelper.AuditMediaUpload(i_MediaElement, eSocialNetwork.MMORPG);
 
             LoginSession.Instance.UploadManager.UploadImageAsync(i_MediaElement, k_MMORPGServiceUrl, collection,
-                                                   uploadCallback, eSocialNetwork.MMORPG, "Screenshot", k_MMORPGServiceUsername, k_MMORPGServicePassword);
+                                                   uploadCallback, eSocialNetwork.MMORPG, "Screenshot", k_MMORPGServiceUsername, k_MMORPGServicePassword, null);
         }
 
         void uploadCallback(string i_Responce, object i_State, eSocialNetwork i_SocialNetwork)
