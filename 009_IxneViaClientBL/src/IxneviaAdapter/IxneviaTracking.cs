@@ -41,7 +41,7 @@ namespace IxneVia.Client.BL.IxneviaAdapter
             m_Service = i_Service;
         }
 
-        public event Action<eIxneviaTracking, double, string> TrackEventOccurred;
+        public event Action<eIxneviaTracking, double, string> TrackEventAccured;
         
         public List<GameInfo> GetTrackGames()
         {
@@ -278,7 +278,7 @@ namespace IxneVia.Client.BL.IxneviaAdapter
 
             // Copied to a local first so an unsubscribe between the check and the call cannot
             // leave a null delegate.
-            var e = TrackEventOccurred;
+            var e = TrackEventAccured;
             if (e != null)
             {
                 e(i_FeatureType, i_Value, i_Extra);
