@@ -102,7 +102,12 @@ namespace IxneVia.Client.BL.FacebookAdapters
                 return;
             }
 
-            LoginSession.Instance.WindowsManagerBL.OpenAuthWindow(loginUrl, null, browserWindowUrlChangedCallback, false, eWindowID.WindowAuthorization_Facebook);
+            LoginSession.Instance.WindowsManagerBL.OpenAuthWindow(new OpenBrowserWindowEventArgs
+            {
+                Url = loginUrl,
+                BrowserWindowUrlChangedCallback = browserWindowUrlChangedCallback,
+                WindowID = eWindowID.WindowAuthorization_Facebook.ToString()
+            });
         }
 
         private void browserWindowUrlChangedCallback(Uri i_Url)
