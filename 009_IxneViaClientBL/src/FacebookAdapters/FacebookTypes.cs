@@ -59,5 +59,8 @@ namespace IxneVia.Client.BL.FacebookAdapters
         Idle,
         RetreivingFeeds,
         ConnectionLost,
+        // The names the Facebook window's view model uses for the same states.
+        RetreivingFacebookFeeds = RetreivingFeeds,
+        Failed = ConnectionLost,
     }
 }
