@@ -22,6 +22,11 @@ namespace IxneVia.Client.BL.MMORPGAdapters
         /// <summary>
         /// When GoalReached / ReachGoal or Shutdown is called
         /// </summary>
-        Disconnected
+        Disconnected,
+        // The names the MMORPG sign-in view model reads for the same states: authorizing, signed
+        // in, and refused (a failed sign-in ends Disconnected).
+        AuthorizingAccount = Connecting,
+        AccountAuthorized = Connected,
+        InvalidUserNameOrPassword = Disconnected
     }
 }

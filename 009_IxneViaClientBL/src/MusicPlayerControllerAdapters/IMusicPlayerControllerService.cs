@@ -132,7 +132,9 @@ namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
         /// != 0, since a single reason such as NotRunning (8) never equals 79. A new reason must be
         /// added here too.
         /// </summary>
-        Disconnected = Disconnected_AIMPDisconnected | Disconnected_NotRunning | Disconnected_NotInstalled | Disconnected_VLCDisconnected | Disconnected_OtherReason
+        Disconnected = Disconnected_AIMPDisconnected | Disconnected_NotRunning | Disconnected_NotInstalled | Disconnected_VLCDisconnected | Disconnected_OtherReason,
+        // The name the music player window tests the same union by.
+        ConnectionErrorFlags = Disconnected
     }
 
     /// <summary>

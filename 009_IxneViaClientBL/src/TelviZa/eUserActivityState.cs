@@ -10,5 +10,7 @@ namespace TelviZa
         WeeklyActive,
         MonthlyActive,
         ZombiePastActive,
+        // The name the active-user manager reads for the initial state, the settings' default.
+        None = Zombie,
     }
 }
