@@ -180,6 +180,7 @@ namespace IxneVia.Client.BL
             CreateCoreServices();
             CreateGamesManager();
             CreateSessionManagers();
+            CreateExtensionManagers();
             CreateAppsManager();
             CreateLoginServices();
             CreateSocialAndFrameworkServices();
@@ -192,11 +193,18 @@ namespace IxneVia.Client.BL
         /// <summary>Sets going the managers that work in the background, once all exist.</summary>
         private void StartManagers()
         {
+            StartExtensionManagers();
             OnExtensionDataManagerReady?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>Creates the games manager, which later managers subscribe to (Managers/LoginSession.Games.cs).</summary>
         partial void CreateGamesManager();
+
+        /// <summary>Creates the store's package data and the installed apps (Managers/LoginSession.Extensions.cs).</summary>
+        partial void CreateExtensionManagers();
+
+        /// <summary>Loads the installed apps and starts the package data updates (Managers/LoginSession.Extensions.cs).</summary>
+        partial void StartExtensionManagers();
 
         /// <summary>Creates the managers of the whole session (Managers/LoginSession.Managers.cs).</summary>
         partial void CreateSessionManagers();

@@ -20,9 +20,6 @@ namespace IxneVia.Client.BL.Managers
     using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
     using IxneVia.Client.CommonUtils.SharedFramework;
     using IxneVia.Client.CommonUtils.Utils;
-    using IxneVia.Client.Integration.System;
-    using PackageDataFile;
-    using PackageDataFile.Contract;
     
     public class ODKv2PackageUpdateDataManager : IODKv2PackageUpdateDataManager
     {
@@ -331,6 +328,8 @@ namespace IxneVia.Client.BL.Managers
         }
 
         public PackagesInfo PackagesInfo { get; private set; }
+
+        public ODKv2PackageDownloadHelper PackageDownloadHelper => ODKv2PackageDownloadHelper.Instance;
 
         public bool UpdateSync(bool onlyCheck = false)
         {

@@ -13,6 +13,7 @@ using IxneVia.Client.BL.IxneviaAdapter;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.SharedFramework;
+using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 
 using IxneVia.BL.Interfaces.Enums;
 
@@ -40,7 +41,7 @@ namespace IxneVia.Client.BL.Managers
 		readonly IxneviaService m_Service;
 		List<PromotionsMessage> m_Messages = new List<PromotionsMessage>();
 		PromotionsCachingManager m_Cache;
-		Framework.ActionQueue m_Actions;
+		ActionQueue m_Actions;
 		ExtendedTimer m_PollingTimer;
 
 		#endregion Members
@@ -52,7 +53,7 @@ namespace IxneVia.Client.BL.Managers
 			m_Service = i_Service;
 
 			m_Cache = new PromotionsCachingManager();
-			m_Actions = new Framework.ActionQueue(i_SyncContext, typeof(PromotionsManager).Name, false);
+			m_Actions = new ActionQueue(i_SyncContext, typeof(PromotionsManager).Name, false);
 			m_Actions.ThreadDispatcherUnhandledException += m_Actions_ThreadDispatcherUnhandledException;
 
 			int seconds = LoginSession.Instance.GetSystemParam(
@@ -558,7 +559,7 @@ namespace IxneVia.Client.BL.Managers
 
 		private static readonly ILogger s_Logger = LogHelper.GetLogger(false);
 
-		void m_Actions_ThreadDispatcherUnhandledException(object sender, Framework.ActionQueueUnhandledExceptionEventArgs e)
+		void m_Actions_ThreadDispatcherUnhandledException(object sender, ActionQueueUnhandledExceptionEventArgs e)
 		{
 			LogInfo("Error occured: " + e.Exception.ToLongString(), new object[0]);
 		}

@@ -13,6 +13,7 @@ using IxneVia.Client.BL.OverlayAdapters;
 using IxneVia.Client.BL.PurplizerAdapters;
 using IxneVia.Client.BL.Utils;
 using IxneVia.Client.CommonUtils.Logging;
+using IxneVia.Client.CommonUtils.SharedFramework;
 using IxneVia.Client.BL.ODKAdapters;
 
 namespace IxneVia.Client.BL.Managers

@@ -10,6 +10,7 @@ using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.BL.MusicPlayerControllerAdapters;
 using IxneVia.Client.CommonUtils.SharedFramework;
+using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 
 namespace IxneVia.Client.BL.Managers
 {

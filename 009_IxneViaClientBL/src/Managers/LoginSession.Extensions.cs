@@ -1,0 +1,28 @@
+using IxneVia.Client.BL.Managers;
+
+namespace IxneVia.Client.BL
+{
+    /// <summary>
+    /// The session's apps: the store's package data and the installed apps, which are loaded at
+    /// start-up before OnExtensionDataManagerReady is raised.
+    /// </summary>
+    public partial class LoginSession
+    {
+        public ODKv2PackageUpdateDataManager PackageUpdateDataManager { get; private set; }
+
+        public ODKv2ExtensionDataManager ExtensionDataManager { get; private set; }
+
+        partial void CreateExtensionManagers()
+        {
+            PackageUpdateDataManager = new ODKv2PackageUpdateDataManager();
+            ExtensionDataManager = new ODKv2ExtensionDataManager();
+        }
+
+        partial void StartExtensionManagers()
+        {
+            ExtensionDataManager.Initialize();
+            ExtensionDataManager.LoadExtensions();
+            PackageUpdateDataManager.Run();
+        }
+    }
+}
