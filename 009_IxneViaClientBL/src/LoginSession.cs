@@ -181,6 +181,7 @@ namespace IxneVia.Client.BL
             CreateGamesManager();
             CreateSessionManagers();
             CreateExtensionManagers();
+            CreateKeyBindingManager();
             CreateAppsManager();
             CreateLoginServices();
             CreateSocialAndFrameworkServices();
@@ -205,6 +206,9 @@ namespace IxneVia.Client.BL
 
         /// <summary>Loads the installed apps and starts the package data updates (Managers/LoginSession.Extensions.cs).</summary>
         partial void StartExtensionManagers();
+
+        /// <summary>Creates the hot-key bindings (Managers/LoginSession.Hotkeys.cs).</summary>
+        partial void CreateKeyBindingManager();
 
         /// <summary>Creates the managers of the whole session (Managers/LoginSession.Managers.cs).</summary>
         partial void CreateSessionManagers();

@@ -467,7 +467,7 @@ namespace IxneVia.Client.BL.Managers
 
             if (ext.Data is ODKAdapters.IGameLaunchDataProvider data &&
                 data.GameTargeting != null &&
-                data.GameTargeting.Type == AppSettings.GameTargetingData.eGameTargetingType.Dedicated)
+                data.GameTargeting.Type == GameTargetingData.eGameTargetingType.Dedicated)
             {
                 targetedGameIDs = data.GameTargeting.GameIDs;
             }

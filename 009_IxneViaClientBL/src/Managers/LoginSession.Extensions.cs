@@ -1,4 +1,5 @@
 using IxneVia.Client.BL.Managers;
+using IxneVia.Client.BL.ODKv2.Managers.DataManager;
 
 namespace IxneVia.Client.BL
 {
@@ -10,12 +11,12 @@ namespace IxneVia.Client.BL
     {
         public ODKv2PackageUpdateDataManager PackageUpdateDataManager { get; private set; }
 
-        public ODKv2ExtensionDataManager ExtensionDataManager { get; private set; }
+        public ExtensionDataManager ExtensionDataManager { get; private set; }
 
         partial void CreateExtensionManagers()
         {
             PackageUpdateDataManager = new ODKv2PackageUpdateDataManager();
-            ExtensionDataManager = new ODKv2ExtensionDataManager();
+            ExtensionDataManager = new ExtensionDataManager();
         }
 
         partial void StartExtensionManagers()

@@ -20,6 +20,7 @@ using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneviaUpdater;
+using Ixnevia.Extensions;
 
 
 namespace IxneVia.Client.BL.Managers
@@ -1014,17 +1015,17 @@ namespace IxneVia.Client.BL.Managers
                 // kept.
                 if (newExtension.Metadata.IconPath != null)
                 {
-                    newExtension.Metadata.IconPath = new Pair<string, string> { A = destPath, B = newExtension.Metadata.IconPath.B };
+                    newExtension.Metadata.IconPath = new IxneVia.BL.Interfaces.DataStructures.Pair<string, string> { A = destPath, B = newExtension.Metadata.IconPath.B };
                 }
 
                 if (newExtension.Metadata.IconGrayPath != null)
                 {
-                    newExtension.Metadata.IconGrayPath = new Pair<string, string> { A = destPath, B = newExtension.Metadata.IconGrayPath.B };
+                    newExtension.Metadata.IconGrayPath = new IxneVia.BL.Interfaces.DataStructures.Pair<string, string> { A = destPath, B = newExtension.Metadata.IconGrayPath.B };
                 }
 
                 if (newExtension.Metadata.StoreIconPath != null)
                 {
-                    newExtension.Metadata.StoreIconPath = new Pair<string, string> { A = destPath, B = newExtension.Metadata.StoreIconPath.B };
+                    newExtension.Metadata.StoreIconPath = new IxneVia.BL.Interfaces.DataStructures.Pair<string, string> { A = destPath, B = newExtension.Metadata.StoreIconPath.B };
                 }
             }
 

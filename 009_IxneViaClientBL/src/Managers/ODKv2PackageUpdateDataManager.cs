@@ -20,6 +20,7 @@ namespace IxneVia.Client.BL.Managers
     using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
     using IxneVia.Client.CommonUtils.SharedFramework;
     using IxneVia.Client.CommonUtils.Utils;
+    using Ixnevia.Extensions;
     
     public class ODKv2PackageUpdateDataManager : IODKv2PackageUpdateDataManager
     {

@@ -2,7 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using IxneVia.Client.CommonUtils.Logging;
-using IxneVia.Client.CommonUtils.Utils;
+using IxneVia.Client.CommonUtils.SharedFramework;
+using SharpCompress.Archives;
 using SharpCompress.Archives.SevenZip;
 using SharpCompress.Common;
 

@@ -4,6 +4,7 @@ using System;
 using System.Windows;
 using System.Windows.Threading;
 using IxneVia.BL.Interfaces.DataStructures;
+using IxneVia.BL.Interfaces.Enums;
 using IxneVia.BL.Interfaces.EventArgs;
 using IxneVia.BL.Interfaces.Games;
 using IxneVia.BL.Interfaces.Services;
@@ -72,6 +73,11 @@ using Microsoft.Win32;
 
         public void DoOpenNotificationWindow(MessageBoxWindowProperties i_MessageBoxWindowProperties, string i_WindowID)
         {
+            DoOpenNotificationWindow(i_MessageBoxWindowProperties, WindowIdFromName(i_WindowID));
+        }
+
+        public void DoOpenNotificationWindow(MessageBoxWindowProperties i_MessageBoxWindowProperties, eWindowID i_WindowID)
+        {
             onOpenNotificationWindow(
                 new OpenMessageBoxWindowEventArgs()
                 {
@@ -80,12 +86,19 @@ using Microsoft.Win32;
                 });
         }
 
+        /// <summary>The window id of that name; None for a name that is no window id.</summary>
+        private static eWindowID WindowIdFromName(string i_WindowID)
+        {
+            Enum.TryParse(i_WindowID, out eWindowID windowId);
+            return windowId;
+        }
+
         public void DoOpenGenericWebAppWindow(string i_WindowID, string i_Url, bool i_NewInstance)
         {
             onOpenGenericWebAppWindow(
                 new OpenGenericWebappWindowEventArgs()
                 {
-                    WindowID = i_WindowID,
+                    WindowID = WindowIdFromName(i_WindowID),
                     Url = i_Url,
                     NewInstance = i_NewInstance
                 });

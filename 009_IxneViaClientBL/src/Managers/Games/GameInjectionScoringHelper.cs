@@ -222,7 +222,7 @@ namespace IxneVia.Client.BL.Managers.Games
                 }
                 else
                 {
-                    result = matchedGame.InjectionDecision;
+                    result = (eInjectionDecision)matchedGame.InjectionDecision;
                 }
             }
             else if (potentialGamesFound.Count > 1)
@@ -242,7 +242,7 @@ namespace IxneVia.Client.BL.Managers.Games
                         matchedGame = pair.Key;
                         if (currentOSSupportsMatchedGame(pair.Key) && IsGameSupportedOnCurrentVersion(matchedGame))
                         {
-                            result = matchedGame.InjectionDecision;
+                            result = (eInjectionDecision)matchedGame.InjectionDecision;
                         }
                         else
                         {
