@@ -138,10 +138,11 @@ namespace IxneVia.Client.BL.Managers
                 }
             }
 
-            // Campaigns new to the cache start with an empty message array.
+            // Campaigns new to the cache start with an empty message array; a closed one is not
+            // taken in.
             foreach (String id in updateCampaignsById.Keys)
             {
-                if (!m_Campaigns.ContainsKey(id))
+                if (!m_Campaigns.ContainsKey(id) && updateCampaignsById[id].CampaignStatus != ePromotionsCampaignStatus.Closed)
                 {
                     m_Campaigns.Add(id, new PromotionsCampaignCacheData() { Campaign = updateCampaignsById[id] });
                 }
