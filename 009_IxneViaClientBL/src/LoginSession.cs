@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using System.Windows;
 using IxneVia.BL.Interfaces.Synchronization;
 using IxneVia.Client.BL.Actions;
 using IxneVia.Client.BL.Managers;
+using IxneVia.Client.CommonUtils.Logging;
+using IxneVia.BL.Interfaces.Enums;
 
 namespace IxneVia.Client.BL
 {
@@ -272,6 +275,18 @@ namespace IxneVia.Client.BL
         public string GetSystemParam(eSystemParamTypeString i_SystemParam, string i_DefaultValue)
         {
             return i_DefaultValue;
+        }
+
+        /// <summary>The apps allowed the internal API, as the server tunes them; null: the caller's own list applies.</summary>
+        public List<string> GetInternalWhitelist()
+        {
+            return null;
+        }
+
+        /// <summary>Records an exception that is handled but worth a report, with its category.</summary>
+        public void AuditException(Exception i_Exception, eLogCategories i_Category, string i_Message)
+        {
+            LogHelper.GetLogger().LogErrorEx($"[{i_Category}] {i_Message}", i_Exception);
         }
 
         #endregion

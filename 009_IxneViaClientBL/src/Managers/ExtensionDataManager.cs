@@ -1,18 +1,87 @@
+using System;
+using System.IO;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.ODKAdapters;
+using IxneVia.Client.CommonUtils.Logging;
 
 namespace IxneVia.Client.BL.ODKv2.Managers.DataManager
 {
     /// <summary>
     /// The installed apps' data manager (ODKv2ExtensionDataManager) under the name its older
-    /// callers use; it is the one the session holds.
+    /// callers use; it is the one the session holds. It adds what the client core asks of it:
+    /// an app's files, installing a package file, and installing a default app from the store.
     /// </summary>
     public class ExtensionDataManager : ODKv2ExtensionDataManager
     {
+        private static readonly ILogger s_Log = LogHelper.GetLogger();
+
         /// <summary>The folder the apps are installed to.</summary>
         public static string GetLocalExtensionPath()
         {
             return ODKv2Manager.GetLocalExtensionPath();
+        }
+
+        /// <summary>
+        /// The full path of a file of an installed app, given relative to the app's folder; null
+        /// when the app is not installed, or the file is not there or lies outside the app's folder.
+        /// </summary>
+        public string GetExtensionResourcePath(string i_UID, string i_Path)
+        {
+            string folder = GetExtension(i_UID)?.PathOnDisk;
+            if (string.IsNullOrEmpty(folder) || i_Path == null)
+            {
+                return null;
+            }
+
+            string root = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            string filePath = Path.GetFullPath(Path.Combine(root, i_Path.TrimStart('/', '\\')));
+            if (!filePath.StartsWith(root, StringComparison.OrdinalIgnoreCase) || !File.Exists(filePath))
+            {
+                return null;
+            }
+            return filePath;
+        }
+
+        /// <summary>Installs the app package file (OPK) at the path and registers the app; its id on success.</summary>
+        public bool InstallAndRegisterExtension(string i_PackagePath, bool i_SkipUIDTest, out string o_UID)
+        {
+            o_UID = null;
+            ExtensionData extension = InstallExtensionFromPath(i_PackagePath, i_SkipUIDTest);
+            if (extension == null || !RegisterExtension(extension))
+            {
+                return false;
+            }
+            o_UID = extension.UID;
+            return true;
+        }
+
+        /// <summary>
+        /// Installs the app from the store's packages when it is not installed. Returns whether
+        /// the app is installed now.
+        /// </summary>
+        public bool EnsureDefaultExtensionInstalled(string i_UID)
+        {
+            if (GetExtension(i_UID) != null)
+            {
+                return true;
+            }
+
+            PackageInfo package = LoginSession.Instance.PackageUpdateDataManager.GetPackageInfo(i_UID);
+            string folder = package == null ? null : LoginSession.Instance.PackageUpdateDataManager.UpdatePackage(package);
+            if (folder == null)
+            {
+                s_Log.LogError("Default app " + i_UID + " could not be downloaded");
+                return false;
+            }
+
+            foreach (string packageFile in Directory.GetFiles(folder))
+            {
+                if (InstallAndRegisterExtension(packageFile, false, out string uid) && uid == i_UID)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
     }
 }

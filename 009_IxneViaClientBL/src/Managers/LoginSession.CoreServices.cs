@@ -1,4 +1,5 @@
 using System;
+using Ixnevia.Campaigns;
 using Ixnevia.Extensions;
 using Ixnevia.Notifications;
 using IxneVia.BL.Interfaces.Services;
@@ -22,17 +23,21 @@ namespace IxneVia.Client.BL
 
         public IWindowOcclusionTrackerService OcclusionTrackerService { get; private set; }
 
+        /// <summary>The apps' cross-app campaigns; there once the client has handed in the apps service.</summary>
+        public CrossAppCampaignManager CrossAppCampaignManager { get; private set; }
+
         /// <summary>Raised once the client has handed in its core services.</summary>
         public event Action OnServicesReady;
 
         /// <summary>
         /// Takes the services of the client core: the apps service and the tracking of which
-        /// windows are covered.
+        /// windows are covered; the cross-app campaigns start on the apps service.
         /// </summary>
         public void SetCoreServices(IExtensionsService i_ExtensionsService, IWindowOcclusionTrackerService i_OcclusionTrackerService)
         {
             ExtensionsService = i_ExtensionsService;
             OcclusionTrackerService = i_OcclusionTrackerService;
+            CrossAppCampaignManager = new CrossAppCampaignManager(i_ExtensionsService, SettingsManager.GenericSettings);
             OnServicesReady?.Invoke();
         }
 

@@ -5,7 +5,7 @@ namespace IxneVia.Client.BL
 {
     /// <summary>
     /// The managers that serve the whole session: the session's clock, buddies from other
-    /// networks, the internet connection.
+    /// networks, the internet connection, the uploads to the social networks.
     /// </summary>
     public partial class LoginSession
     {
@@ -15,11 +15,14 @@ namespace IxneVia.Client.BL
 
         public InternetConnectionManager InternetConnectionManager { get; private set; }
 
+        public UploadManager UploadManager { get; private set; }
+
         partial void CreateSessionManagers()
         {
             TimingManager = new TimingManager();
             BuddiesManager = new BuddiesManager();
             InternetConnectionManager = new InternetConnectionManager(SyncContext);
+            UploadManager = new UploadManager();
         }
 
         partial void ShutdownSessionManagers()
