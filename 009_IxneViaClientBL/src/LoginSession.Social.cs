@@ -25,7 +25,6 @@ namespace IxneVia.Client.BL
             createSkinManagers();
             createTeamSpeakSkinManager();
             createBrowserPlaces();
-            createUploadManager();
             createFacebookService();
             createGoogleService();
             createVKontakteService();
@@ -40,7 +39,6 @@ namespace IxneVia.Client.BL
         partial void createSkinManagers();
         partial void createTeamSpeakSkinManager();
         partial void createBrowserPlaces();
-        partial void createUploadManager();
         partial void createFacebookService();
         partial void createGoogleService();
         partial void createVKontakteService();
