@@ -18,7 +18,7 @@ namespace IxneVia.Client.BL.Skins
 	/// </summary>
 	public class IxneviaSkinManager : SkinManager<IxneviaSkinParameters>
 	{
-		public IxneviaSkinManager(ISynchronizationContext i_SyncContext, IxneVia.Client.BL.Managers.ODKv2ExtensionDataManager i_ExtensionDataManager)
+		public IxneviaSkinManager(ISynchronizationContext i_SyncContext, ExtensionDataManager i_ExtensionDataManager)
 			: base(i_SyncContext)
 		{
 			i_ExtensionDataManager.ExtensionRemoved += ExtensionDataManager_ExtensionRemoved;
