@@ -13,8 +13,8 @@ namespace IxneVia.Client.BL.Utils
         private const int k_MaxIconSize = 256;
 
         /// <summary>
-        /// Makes a one-image icon from the bitmap, scaled down to fit 256x256 when larger; the image
-        /// is stored as PNG inside the icon.
+        /// Makes a one-image icon from the bitmap, scaled down to fit 256x256 when larger: a 32-bit
+        /// image with its alpha, as icon files hold it (rows bottom-up, then an empty AND mask).
         /// </summary>
         public static IcoFormat CreateIcon(Bitmap i_Bitmap)
         {
@@ -30,27 +30,53 @@ namespace IxneVia.Client.BL.Utils
                     graphics.DrawImage(i_Bitmap, 0, 0, width, height);
                 }
 
-                using (var png = new MemoryStream())
+                int rowBytes = width * 4;
+                int maskRowBytes = (width + 31) / 32 * 4;
+                var dib = new MemoryStream();
+                var writer = new BinaryWriter(dib);
+                writer.Write(40);                // BITMAPINFOHEADER size
+                writer.Write(width);
+                writer.Write(height * 2);        // the image and its mask
+                writer.Write((short)1);          // planes
+                writer.Write((short)32);         // bits per pixel
+                writer.Write(0);                 // no compression
+                writer.Write((rowBytes + maskRowBytes) * height);
+                writer.Write(0L);                // resolution
+                writer.Write(0L);                // colours
+
+                BitmapData data = image.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+                try
                 {
-                    image.Save(png, ImageFormat.Png);
-                    return new IcoFormat(width, height, png.ToArray());
+                    var row = new byte[rowBytes];
+                    for (int y = height - 1; y >= 0; y--)
+                    {
+                        System.Runtime.InteropServices.Marshal.Copy(data.Scan0 + y * data.Stride, row, 0, rowBytes);
+                        writer.Write(row);
+                    }
                 }
+                finally
+                {
+                    image.UnlockBits(data);
+                }
+                writer.Write(new byte[maskRowBytes * height]);
+                writer.Flush();
+                return new IcoFormat(width, height, dib.ToArray());
             }
         }
     }
 
-    /// <summary>An icon file of one PNG image, written out by Save.</summary>
+    /// <summary>An icon file of one image, written out by Save.</summary>
     public sealed class IcoFormat : IDisposable
     {
         private readonly int m_Width;
         private readonly int m_Height;
-        private byte[] m_PngData;
+        private byte[] m_ImageData;
 
-        internal IcoFormat(int i_Width, int i_Height, byte[] i_PngData)
+        internal IcoFormat(int i_Width, int i_Height, byte[] i_ImageData)
         {
             m_Width = i_Width;
             m_Height = i_Height;
-            m_PngData = i_PngData;
+            m_ImageData = i_ImageData;
         }
 
         /// <summary>Writes the icon header, its one directory entry and the image.</summary>
@@ -66,15 +92,15 @@ namespace IxneVia.Client.BL.Utils
             writer.Write((byte)0);           // reserved
             writer.Write((short)1);          // colour planes
             writer.Write((short)32);         // bits per pixel
-            writer.Write(m_PngData.Length);  // image size
+            writer.Write(m_ImageData.Length);  // image size
             writer.Write(6 + 16);            // image offset: after the header and the one entry
-            writer.Write(m_PngData);
+            writer.Write(m_ImageData);
             writer.Flush();
         }
 
         public void Dispose()
         {
-            m_PngData = null;
+            m_ImageData = null;
         }
     }
 }
