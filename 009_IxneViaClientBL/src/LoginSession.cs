@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using System.Windows;
 using IxneVia.BL.Interfaces.Synchronization;
 using IxneVia.Client.BL.Actions;
 using IxneVia.Client.BL.Managers;
+using IxneVia.Client.CommonUtils.Logging;
+using IxneVia.BL.Interfaces.Enums;
 
 namespace IxneVia.Client.BL
 {
@@ -180,6 +183,8 @@ namespace IxneVia.Client.BL
             CreateCoreServices();
             CreateGamesManager();
             CreateSessionManagers();
+            CreateExtensionManagers();
+            CreateKeyBindingManager();
             CreateAppsManager();
             CreateLoginServices();
             CreateSocialAndFrameworkServices();
@@ -192,11 +197,21 @@ namespace IxneVia.Client.BL
         /// <summary>Sets going the managers that work in the background, once all exist.</summary>
         private void StartManagers()
         {
+            StartExtensionManagers();
             OnExtensionDataManagerReady?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>Creates the games manager, which later managers subscribe to (Managers/LoginSession.Games.cs).</summary>
         partial void CreateGamesManager();
+
+        /// <summary>Creates the store's package data and the installed apps (Managers/LoginSession.Extensions.cs).</summary>
+        partial void CreateExtensionManagers();
+
+        /// <summary>Loads the installed apps and starts the package data updates (Managers/LoginSession.Extensions.cs).</summary>
+        partial void StartExtensionManagers();
+
+        /// <summary>Creates the hot-key bindings (Managers/LoginSession.Hotkeys.cs).</summary>
+        partial void CreateKeyBindingManager();
 
         /// <summary>Creates the managers of the whole session (Managers/LoginSession.Managers.cs).</summary>
         partial void CreateSessionManagers();
@@ -260,6 +275,18 @@ namespace IxneVia.Client.BL
         public string GetSystemParam(eSystemParamTypeString i_SystemParam, string i_DefaultValue)
         {
             return i_DefaultValue;
+        }
+
+        /// <summary>The apps allowed the internal API, as the server tunes them; null: the caller's own list applies.</summary>
+        public List<string> GetInternalWhitelist()
+        {
+            return null;
+        }
+
+        /// <summary>Records an exception that is handled but worth a report, with its category.</summary>
+        public void AuditException(Exception i_Exception, eLogCategories i_Category, string i_Message)
+        {
+            LogHelper.GetLogger().LogErrorEx($"[{i_Category}] {i_Message}", i_Exception);
         }
 
         #endregion
