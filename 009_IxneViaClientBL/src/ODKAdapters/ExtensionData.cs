@@ -8,6 +8,7 @@ using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.BL.Interfaces.Enums.Converters;
 using IxneVia.BL.Interfaces.ODKv2;
+using IxneVia.BL.Interfaces.Service;
 using Ixnevia.Extensions;
 using IxneVia.Client.BL.Utils;
 using IxneVia.Client.CommonUtils;
@@ -443,12 +444,42 @@ namespace IxneVia.Client.BL.ODKAdapters
         }
 
         [JsonIgnore]
-        Version IExtensionData.Version => BasicMetadata?.Version;
+        public Version Version => BasicMetadata?.Version;
         [JsonIgnore]
         string IExtensionData.Author => BasicMetadata?.Author;
         [JsonIgnore]
         string IExtensionData.Description => Metadata?.Description;
-        string IExtensionData.DockButtonTitle => Metadata?.DockButtonTitle;
+        [JsonIgnore]
+        public string DockButtonTitle => Metadata?.DockButtonTitle;
         int IExtensionData.Permissions => (int) Permissions;
+
+        /// <summary>
+        /// The app as the store and the dock read it: a skin comes with its components, and the
+        /// icon is the store icon, else the app icon.
+        /// </summary>
+        public static LocalAppData ToLocalAppData(ExtensionData i_ExtensionData)
+        {
+            LocalAppData localAppData = i_ExtensionData.Type == ExtensionType.Skin
+                ? new LocalSkinData { Components = (i_ExtensionData.Data as SkinSettings)?.Components }
+                : new LocalAppData();
+
+            localAppData.UID = i_ExtensionData.UID;
+            localAppData.Version = i_ExtensionData.BasicMetadata?.Version;
+            localAppData.Name = i_ExtensionData.BasicMetadata?.Name;
+            localAppData.Author = i_ExtensionData.BasicMetadata?.Author;
+            localAppData.InstallState = i_ExtensionData.InstallState;
+            localAppData.PathOnDisk = i_ExtensionData.PathOnDisk;
+            localAppData.IsUnpacked = i_ExtensionData.IsUnpacked;
+            localAppData.AppType = i_ExtensionData.Type == ExtensionType.Skin ? AppType.CustomSkin : AppType.Extension;
+            localAppData.IsCurrentlyInDock = i_ExtensionData.HasDockButton;
+
+            Pair<string, string> icon = i_ExtensionData.Metadata?.StoreIconPath ?? i_ExtensionData.Metadata?.IconPath;
+            if (icon != null)
+            {
+                localAppData.IconPathOnDisk = Path.Combine(icon.A, icon.B);
+            }
+
+            return localAppData;
+        }
     }
 }

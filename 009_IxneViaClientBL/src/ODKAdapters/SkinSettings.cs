@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using IxneVia.BL.Interfaces.Service.Store;
+using IxneVia.BL.Interfaces.Service;
 using IxneVia.Client.BL.Skins.Framework;
 using Newtonsoft.Json;
 using System.Runtime.Serialization;

@@ -116,7 +116,7 @@ namespace IxneVia.Client.BL.OverlayAdapters
         event EventHandler<StreamingEventArgs> StreamingStoppedEvent;
         event EventHandler<StreamingSourceImageChangedEventArgs> StreamingSourceImageChangedEvent;
         event EventHandler<TouchControlEventArgs> TouchControlEvent;
-        event EventHandler<EventArgs> OverlayClientConnectd;
+        event EventHandler<EventArgs> OverlayClientConnected;
         bool TryApplyKeystroke( string i_Keystring );
         bool FirstForegroundChange { get; set; }
         EncoderConfig.eEncoderName[] StreamingGetSupportedEncoders();

@@ -114,7 +114,7 @@ namespace IxneVia.Client.BL.OverlayAdapters
         public event EventHandler<StreamingEventArgs> StreamingStoppedEvent;
         public event EventHandler<StreamingSourceImageChangedEventArgs> StreamingSourceImageChangedEvent;
         public event EventHandler<TouchControlEventArgs> TouchControlEvent;
-        public event EventHandler<EventArgs> OverlayClientConnectd;
+        public event EventHandler<EventArgs> OverlayClientConnected;
 
         #endregion
 
@@ -122,7 +122,7 @@ namespace IxneVia.Client.BL.OverlayAdapters
 
         /// <summary>
         /// Starts the engine unless the overlay must not connect. OverlayStarted and OverlayFailed
-        /// tell the outcome; a started overlay raises OverlayClientConnectd.
+        /// tell the outcome; a started overlay raises OverlayClientConnected.
         /// </summary>
         public void Connect()
         {
@@ -139,7 +139,7 @@ namespace IxneVia.Client.BL.OverlayAdapters
                 return;
             }
 
-            OverlayClientConnectd?.Invoke(this, EventArgs.Empty);
+            OverlayClientConnected?.Invoke(this, EventArgs.Empty);
             LoginSession.Instance.NotifyOverlayReady();
         }
 
