@@ -63,6 +63,7 @@ namespace SKYPE4COMLib
         string PartnerHandle { get; }
         string PartnerDisplayName { get; }
         ParticipantCollection Participants { get; }
+        void Answer();
         void Hold();
         void Resume();
         void Finish();
