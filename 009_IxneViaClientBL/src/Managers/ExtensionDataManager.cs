@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using Ixnevia.Extensions;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.CommonUtils.Logging;
@@ -14,6 +17,31 @@ namespace IxneVia.Client.BL.ODKv2.Managers.DataManager
     public class ExtensionDataManager : ODKv2ExtensionDataManager
     {
         private static readonly ILogger s_Log = LogHelper.GetLogger();
+
+        /// <summary>True once the installed apps have been loaded at start-up.</summary>
+        public bool IsLoaded { get; private set; }
+
+        /// <summary>Raised once the installed apps have been loaded at start-up.</summary>
+        public event EventHandler Loaded;
+
+        /// <summary>Loads the installed apps, then marks them loaded and raises Loaded.</summary>
+        public void LoadInstalledExtensions()
+        {
+            LoadExtensions();
+            IsLoaded = true;
+            Loaded?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>The installed apps the user installed: not the built-in ones nor the store.</summary>
+        public IEnumerable<ExtensionData> GetUserInstalledExtensions()
+        {
+            return GetExtensions().Where(ext => ext.IsInstalled && ext.Type != ExtensionType.BuiltIn && ext.Type != ExtensionType.Store).ToList();
+        }
+
+        public bool IsExtensionInstalled(string i_UID)
+        {
+            return GetExtension(i_UID)?.IsInstalled == true;
+        }
 
         /// <summary>The folder the apps are installed to.</summary>
         public static string GetLocalExtensionPath()

@@ -22,7 +22,7 @@ namespace IxneVia.Client.BL
         partial void StartExtensionManagers()
         {
             ExtensionDataManager.Initialize();
-            ExtensionDataManager.LoadExtensions();
+            ExtensionDataManager.LoadInstalledExtensions();
             PackageUpdateDataManager.Run();
         }
     }
