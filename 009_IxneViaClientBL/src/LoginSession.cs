@@ -185,6 +185,7 @@ namespace IxneVia.Client.BL
             CreateSessionManagers();
             CreateExtensionManagers();
             CreateKeyBindingManager();
+            CreateUpdatesManager();
             CreateAppsManager();
             CreateLoginServices();
             CreateSocialAndFrameworkServices();
@@ -209,6 +210,9 @@ namespace IxneVia.Client.BL
 
         /// <summary>Loads the installed apps and starts the package data updates (Managers/LoginSession.Extensions.cs).</summary>
         partial void StartExtensionManagers();
+
+        /// <summary>Creates the client's self-update (Managers/LoginSession.Updates.cs).</summary>
+        partial void CreateUpdatesManager();
 
         /// <summary>Creates the hot-key bindings (Managers/LoginSession.Hotkeys.cs).</summary>
         partial void CreateKeyBindingManager();

@@ -1,5 +1,6 @@
 using IxneVia.BL.Interfaces;
 using IxneVia.BL.Interfaces.AccountServices;
+using IxneVia.BL.Interfaces.Enums;
 using IxneVia.BL.Interfaces.Services;
 using IxneVia.BL.Interfaces.Services.Settings;
 using IxneVia.Client.BL.Framework;
@@ -217,7 +218,7 @@ namespace IxneVia.Client.BL.Managers
                 // A service signs in automatically only when settings enable it and its flags mark
                 // it Connectable; unregistered names give false.
                 isService = ServiceHasAutoLoginInSettings(serviceName) &&
-                            (AccountServices[serviceName].Flags & eServiceFlags.Connectable) != 0;
+                            (AccountServices[serviceName].Flags & eAccountServiceFlags.Connectable) != 0;
             }
 
             return isService;

@@ -13,6 +13,7 @@ using IxneVia.Client.CommonUtils.SharedFramework;
 using System.Diagnostics;
 using System.IO;
 using System.ServiceProcess;
+using IxneVia.Client.BL.Framework;
 using IxneVia.Client.BL.Framework.Settings;
 using TelviZa;
 using Timer = System.Threading.Timer;

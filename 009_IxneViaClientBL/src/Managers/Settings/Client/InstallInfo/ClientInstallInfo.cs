@@ -1,6 +1,7 @@
 using IxneviaUpdater.dto;
 using IxneVia.Client.API;
 using IxneVia.Client.CommonUtils;
+using IxneVia.Client.BL.Utils;
 using IxneVia.Client.CommonUtils.Logging;
 using System;
 
