@@ -15,8 +15,8 @@ namespace IxneVia.App
 {
     /// <summary>
     /// The start of the client: one instance per user (a second one hands its command line to the
-    /// first and ends), then the command line, the logger, the business layer (LoginSession) and the application
-    /// center, which shows the dock. A failure on the way is shown by
+    /// first and ends), then the command line, the logger, the browser engine (CEF), the business layer
+    /// (LoginSession) and the application center, which shows the dock. A failure on the way is shown by
     /// StartApplicationErrorMessageBox and ends the program.
     /// </summary>
     public partial class App : Application
@@ -87,6 +87,7 @@ namespace IxneVia.App
             LogHelper.InitLogger(HelperCommonConfiguration.LogsFolder, k_LogPrefix, new AdditionalInfoDummy(), false);
             m_Logger = LogHelper.GetLogger();
             m_Logger.LogInfo("Starting, version " + LoginSession.CurrentVersion);
+            AppCenter.InitializeBrowser();
 
             if (!LoginSession.Instance.Initialize())
             {

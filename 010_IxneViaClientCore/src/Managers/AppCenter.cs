@@ -103,6 +103,17 @@ namespace IxneVia.Client.Core.Managers
         static partial void applyCommandLine(string[] i_Args);
 
         /// <summary>
+        /// Starts the browser engine (CEF) with the client's browser application; the start calls
+        /// it once, after the logger. A failure is thrown as a CEFInitException.
+        /// </summary>
+        public static void InitializeBrowser()
+        {
+            initializeBrowser();
+        }
+
+        static partial void initializeBrowser();
+
+        /// <summary>
         /// Starts a new instance of the client with the given arguments and shuts this one down.
         /// </summary>
         public static void ApplicationRestart(string[] i_Args)
