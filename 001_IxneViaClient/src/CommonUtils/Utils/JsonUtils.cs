@@ -17,7 +17,7 @@ namespace IxneVia.Client.CommonUtils.Utils
         /// Bad JSON throws, unless i_ThrowOnError is false: then it gives default(T) (logged when
         /// i_LogError).
         /// </summary>
-        public static T Deserialize<T>(string i_Json, bool i_ThrowOnError = true, bool i_LogError = true)
+        public static T Deserialize<T>(this string i_Json, bool i_ThrowOnError = true, bool i_LogError = true)
         {
             try
             {
@@ -40,6 +40,17 @@ namespace IxneVia.Client.CommonUtils.Utils
         public static string Serialize(object i_Object)
         {
             return JsonConvert.SerializeObject(i_Object);
+        }
+
+        /// <summary>
+        /// The object's JSON form with the property added (replaced when it is there); the object
+        /// itself is left as it was.
+        /// </summary>
+        public static JObject AddProperty(this object i_Object, string i_Name, object i_Value)
+        {
+            JObject result = JObject.FromObject(i_Object);
+            result[i_Name] = i_Value == null ? JValue.CreateNull() : JToken.FromObject(i_Value);
+            return result;
         }
 
         /// <summary>
