@@ -17,6 +17,19 @@ namespace IxneVia.Client.Core.Commands
         {
         }
 
+        /// <summary>
+        /// A command whose delegates take no parameter.
+        /// </summary>
+        public RelayCommand(Action execute)
+            : this(execute, null)
+        {
+        }
+
+        public RelayCommand(Action execute, Func<bool> canExecute)
+            : this(execute == null ? null : new Action<object>(parameter => execute()), canExecute == null ? null : new Predicate<object>(parameter => canExecute()))
+        {
+        }
+
         public RelayCommand(Action<object> execute, Predicate<object> canExecute)
         {
             if (execute == null)
