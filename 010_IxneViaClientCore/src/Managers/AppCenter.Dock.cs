@@ -60,17 +60,6 @@ namespace IxneVia.Client.Core.Managers
         }
 
         /// <summary>
-        /// Shows the dock and opens the app store (the marketplace window); i_Origin says what
-        /// asked for it.
-        /// </summary>
-        public void LaunchIxneviaDockAndAppstore(string i_Origin)
-        {
-            s_Logger.LogInfo("Launching dock and app store from " + i_Origin);
-            StartShowDock(true);
-            WindowsManager.Instance.OpenWindow<WindowMarketplace>();
-        }
-
-        /// <summary>
         /// Opens the TeamSpeak launcher window, which installs TeamSpeak when it is missing.
         /// </summary>
         public void InstallAndOrShowTeamSpeak()

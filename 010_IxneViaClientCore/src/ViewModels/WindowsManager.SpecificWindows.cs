@@ -11,10 +11,5 @@ namespace IxneVia.Client.Core.ViewModels
         {
             OpenWindow<WindowTeamSpeakLauncher>();
         }
-
-        public void OpenFlashDownloadWindow()
-        {
-            OpenWindow<WindowFlashDownload>();
-        }
     }
 }
