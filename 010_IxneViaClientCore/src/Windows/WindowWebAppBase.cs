@@ -4,8 +4,8 @@ namespace IxneVia.Client.Core.Windows
 {
     /// <summary>
     /// Base of the web-app windows: a window around a browser that starts at BrowserHomePage;
-    /// GotoHomepage navigates the browser there again. The browser itself is in
-    /// WindowWebAppBase.Browser.cs.
+    /// GotoHomepage navigates the browser there again (navigateBrowser, implemented where the
+    /// window's browser is).
     /// </summary>
     public partial class WindowWebAppBase : WindowBase
     {
@@ -17,6 +17,11 @@ namespace IxneVia.Client.Core.Windows
             get { return (string)GetValue(BrowserHomePageProperty); }
             set { SetValue(BrowserHomePageProperty, value); }
         }
+
+        /// <summary>
+        /// Whether the window is shown as a pop-up (it closes when it loses the focus).
+        /// </summary>
+        protected bool _IsPopup;
 
         /// <summary>
         /// Navigates the window's browser to BrowserHomePage.
