@@ -45,6 +45,7 @@ namespace IxneVia.Client.Core.Managers
             s_Instance = appCenter;
             appCenter.createNotificationsManager();
             appCenter.createExtensionManager();
+            WindowsManager.Instance.ListenToBusinessLayerWindowRequests();
             // An error of GUI work that asked to be shown is shown as an unexpected error.
             RunOnGUI.ErrorOccurred += ex => WindowsManager.Instance.MessageAndErrorWindowsManagerObj.ShowUnexpectedError(null, ex, "GUI task");
             LoginSession.Instance.IxneviaShutsDown += (sender, e) => Application.Current?.Dispatcher.BeginInvoke(new Action(() => Application.Current.Shutdown()));

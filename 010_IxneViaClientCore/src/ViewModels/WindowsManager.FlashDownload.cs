@@ -1,3 +1,5 @@
+using IxneVia.Client.BL;
+using IxneVia.Client.BL.Framework;
 using IxneVia.Client.Core.Windows;
 
 namespace IxneVia.Client.Core.ViewModels
@@ -7,6 +9,11 @@ namespace IxneVia.Client.Core.ViewModels
         public void OpenFlashDownloadWindow()
         {
             OpenWindow<WindowFlashDownload>();
+        }
+
+        partial void listenToFlashDownloadRequests()
+        {
+            LoginSession.Instance.WindowsManagerBL.OpenFlashDownloadWindow += (sender, e) => RunOnGUI.RunGUIAsync(OpenFlashDownloadWindow);
         }
     }
 }

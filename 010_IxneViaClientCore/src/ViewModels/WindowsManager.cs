@@ -28,6 +28,27 @@ namespace IxneVia.Client.Core.ViewModels
             WindowVisibilityStateManager = new WindowVisibilityStateManager();
         }
 
+        /// <summary>
+        /// Opens the windows the business layer asks for (WindowsManagerBL's requests: message
+        /// boxes, sign-in pages, web-app windows, the Flash download); the application center calls
+        /// it once. Each kind joins as its window compiles.
+        /// </summary>
+        public void ListenToBusinessLayerWindowRequests()
+        {
+            listenToNotificationWindowRequests();
+            listenToAuthorizationWindowRequests();
+            listenToWebAppWindowRequests();
+            listenToFlashDownloadRequests();
+        }
+
+        partial void listenToNotificationWindowRequests();
+
+        partial void listenToAuthorizationWindowRequests();
+
+        partial void listenToWebAppWindowRequests();
+
+        partial void listenToFlashDownloadRequests();
+
         public MessageAndErrorWindowsManager MessageAndErrorWindowsManagerObj { get; private set; }
 
         public BrowserManager BrowserManagerObj { get; private set; }

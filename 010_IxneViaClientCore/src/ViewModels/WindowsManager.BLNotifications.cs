@@ -1,0 +1,17 @@
+using IxneVia.Client.BL;
+using IxneVia.Client.BL.Framework;
+
+namespace IxneVia.Client.Core.ViewModels
+{
+    public partial class WindowsManager
+    {
+        /// <summary>
+        /// A message box the business layer asks for is shown by the message box manager.
+        /// </summary>
+        partial void listenToNotificationWindowRequests()
+        {
+            LoginSession.Instance.WindowsManagerBL.OpenNotificationWindow += (sender, e) =>
+                RunOnGUI.RunGUIAsync(() => MessageAndErrorWindowsManagerObj.OpenMessageBoxWindow(e.MessageBoxWindowProperties, e.WindowID));
+        }
+    }
+}
