@@ -62,7 +62,7 @@ namespace IxneVia.Client.Core.Actions
             }
             catch (System.Exception ex)
             {
-                Core.ViewModels.WindowErrorMsg.ShowUnexpectedError(null, ex, "Send Message");
+                Core.WindowErrorMsg.ShowUnexpectedError(null, ex, "Send Message");
             }
         }
     }
