@@ -45,6 +45,7 @@ namespace IxneVia.Client.Core.Managers
             s_Instance = appCenter;
             appCenter.createNotificationsManager();
             appCenter.createExtensionManager();
+            WindowsManager.Instance.ListenToBusinessLayerWindowRequests();
             // An error of GUI work that asked to be shown is shown as an unexpected error.
             RunOnGUI.ErrorOccurred += ex => WindowsManager.Instance.MessageAndErrorWindowsManagerObj.ShowUnexpectedError(null, ex, "GUI task");
             LoginSession.Instance.IxneviaShutsDown += (sender, e) => Application.Current?.Dispatcher.BeginInvoke(new Action(() => Application.Current.Shutdown()));
@@ -101,6 +102,17 @@ namespace IxneVia.Client.Core.Managers
         }
 
         static partial void applyCommandLine(string[] i_Args);
+
+        /// <summary>
+        /// Starts the browser engine (CEF) with the client's browser application; the start calls
+        /// it once, after the logger. A failure is thrown as a CEFInitException.
+        /// </summary>
+        public static void InitializeBrowser()
+        {
+            initializeBrowser();
+        }
+
+        static partial void initializeBrowser();
 
         /// <summary>
         /// Starts a new instance of the client with the given arguments and shuts this one down.
