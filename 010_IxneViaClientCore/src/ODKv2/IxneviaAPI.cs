@@ -59,7 +59,14 @@ namespace IxneVia.Client.Core.ODKv2
             games.Dispose();
             m_Benchmarking.Dispose();
             m_Campaigns.Dispose();
-XX: the window the page is in.
+            profile.Dispose();
+            m_Utils.Dispose();
+            base.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// "ixnevia.windows": the window the page is in.
     /// </summary>
     public class IxneviaWindows : ODKv2APILocalHelper, ODKv2API.IIxneviaWindows
     {
