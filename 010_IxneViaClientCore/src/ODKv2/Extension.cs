@@ -226,13 +226,13 @@ namespace IxneVia.Client.Core.ODKv2
         /// </summary>
         public abstract bool IsRunning { get; }
 
-        protected virtual void Show() { }
-        protected virtual void Hide() { }
+        internal virtual void Show() { }
+        internal virtual void Hide() { }
 
         /// <summary>
         /// is the extension UI visible
         /// </summary>
-        protected abstract bool IsVisible { get; }
+        internal abstract bool IsVisible { get; }
 
         /// <summary>
         /// disposing the object as it is no longer required

@@ -29,6 +29,13 @@ namespace IxneVia.Client.Core.ODKv2
 			base.DoLaunch(i_Parameter);
 		}
 
+		/// <summary>
+		/// A built-in app opens a window or another app of its own, so it keeps no running state.
+		/// </summary>
+		public override bool IsRunning => false;
+
+		internal override bool IsVisible => false;
+
 		/// <inheritdoc/>
 		public override void Close()
 		{

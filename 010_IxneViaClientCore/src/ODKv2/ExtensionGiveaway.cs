@@ -136,7 +136,7 @@ namespace IxneVia.Client.Core.ODKv2
                        });
         }
 
-        protected override void DoLaunch(object i_Parameter)
+        protected override void DoLaunch(object i_Parameter, bool silent = true)
         {
             ParameterWithCallerName parameterWithCallerName = i_Parameter as ParameterWithCallerName;
             bool showWindow;

@@ -14,7 +14,7 @@ namespace IxneVia.Client.Core.ODKv2
         {
         }
 
-        protected override void DoLaunch(object i_Parameter)
+        protected override void DoLaunch(object i_Parameter, bool silent = true)
         {
             // One does not simply launch a service
         }

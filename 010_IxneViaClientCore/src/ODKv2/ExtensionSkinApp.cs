@@ -31,7 +31,7 @@ namespace IxneVia.Client.Core.ODKv2
 		public override bool IsRunning => false;
 
 		/// <inheritdoc/>
-		protected override bool IsVisible => false;
+		internal override bool IsVisible => false;
 
 		/// <inheritdoc/>
 		public override void Close()

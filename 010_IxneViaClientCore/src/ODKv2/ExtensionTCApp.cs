@@ -23,7 +23,7 @@ namespace IxneVia.Client.Core.ODKv2
 
         #region Private Methods
 
-        protected override void DoLaunch(object i_Parameter)
+        protected override void DoLaunch(object i_Parameter, bool silent = true)
         {
             // An existing window is reused when present. Otherwise a new one is created and
             // initialised before it is opened.

@@ -29,7 +29,7 @@ namespace IxneVia.Client.Core.ODKv2
             get { return false; }
         }
 
-        protected override bool IsVisible
+        internal override bool IsVisible
         {
             get { return false; }
         }

@@ -81,7 +81,7 @@ namespace IxneVia.Client.Core.ODKv2
 
         public override bool IsRunning => MainWindow != null;
 
-        protected override bool IsVisible => WindowHost.Snapshot().Any(x => x.IsVisible);
+        internal override bool IsVisible => WindowHost.Snapshot().Any(x => x.IsVisible);
 
         protected bool WillRelaunchAfterCrash => !_disposed && Settings?.AutoRelaunchOnCrash == true;
 

@@ -171,7 +171,7 @@ namespace IxneVia.Client.Core.ODKv2
         public override IxneVia.Client.CommonUtils.Helper.ProcessQueue<Action> InvokeEventsThread => invokeEventsThread;
         public override bool IsRunning => true;
 
-        protected override bool IsVisible => true;
+        internal override bool IsVisible => true;
 
         public static void OpenPackagesPage(bool inWindow = false, string url = null)
         {
