@@ -7,6 +7,7 @@ using IxneVia.BL.Interfaces.ODKv2;
 using IxneVia.Client.BL;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
+using Ixnevia.ODK.Common.ODKv2API;
 using System;
 using System.Collections.Generic;
 
