@@ -28,7 +28,7 @@ namespace IxneVia.Client.Core.ServerActions
 		public bool DownloadMissing { get; set; }
 		public object Parameter { get; set; }
 		public string CallerName { get; set; }
-		[JsonConverter(typeof(Utils.MyVersionJsonConverter))]
+		[JsonConverter(typeof(IxneVia.Client.BL.Utils.MyVersionJsonConverter))]
 		public Version Version { get; set; }
 
 		Action<object> Callback;

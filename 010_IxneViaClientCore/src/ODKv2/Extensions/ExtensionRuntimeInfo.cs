@@ -4,6 +4,7 @@ using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.Utils;
 using IxneVia.BL.Interfaces.Enums;
+using IxneVia.BL.Interfaces.Enums.Converters;
 using IxneVia.BL.Interfaces.Games;
 using System;
 using System.Linq;
