@@ -80,7 +80,7 @@ namespace IxneVia.Client.Core.ODKv2
         private readonly Ixnevia.Cef.Browser.Views.IWebBrowser           webBrowser;         
 
         private Windows.IODKWindow                                        window          = null;
-        private Windows.IxneviaApiContainer                              apiContiner     = null;
+        private IxneviaApiContainer                              apiContiner     = null;
         private IxneVia.Client.CommonUtils.Helper.ProcessQueue<Action>   invokeEventsThread;
         private IxneviaExtensions    ixneviaExtensions;
         private bool                  init;
@@ -94,7 +94,7 @@ namespace IxneVia.Client.Core.ODKv2
         {
         }
 
-        internal void Init(Windows.IODKWindow window, Windows.IxneviaApiContainer apiContiner)
+        internal void Init(Windows.IODKWindow window, IxneviaApiContainer apiContiner)
         {
             if (init || WebBrowser != null) return;
             this.window      = window;
@@ -103,7 +103,7 @@ namespace IxneVia.Client.Core.ODKv2
         }
 
 
-        internal PackagesPageHostDummy(Ixnevia.Cef.Browser.Views.IWebBrowser webBrowser, Windows.IxneviaApiContainer apiContiner)
+        internal PackagesPageHostDummy(Ixnevia.Cef.Browser.Views.IWebBrowser webBrowser, IxneviaApiContainer apiContiner)
             : base(null,
                              new BL.ODKAdapters.ExtensionData()
                              {
