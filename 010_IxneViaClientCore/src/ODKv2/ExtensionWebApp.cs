@@ -378,7 +378,9 @@ namespace IxneVia.Client.Core.ODKv2
         {
             try
             {
-                ContentVerifier.eFailureReason result = await CreateVerifier().Verify(false);
+                ContentVerifier.eFailureReason result;
+                using (ContentVerifier verifier = CreateVerifier())
+                    result = await verifier.Verify(false);
                 if (!IsContentValid(result))
                     RunOnGUI.RunGUIAsyncWithError(() => OnInvalidExtension(result, silent));
             }
@@ -398,7 +400,9 @@ namespace IxneVia.Client.Core.ODKv2
 
             if (!i_SkipValidation)
             {
-                ContentVerifier.eFailureReason result = await CreateVerifier().VerifyResource(i_RelativePath.Replace('\\', '/'));
+                ContentVerifier.eFailureReason result;
+                using (ContentVerifier verifier = CreateVerifier())
+                    result = await verifier.VerifyResource(i_RelativePath.Replace('\\', '/'));
                 if (!IsContentValid(result))
                 {
                     s_Logger.LogWarning("resource '" + i_RelativePath + "' of '" + UID + "' failed validation: " + result);

@@ -61,7 +61,7 @@ namespace IxneVia.Client.Core.ODKv2
 
         public void launch(string i_UID, object i_Parameter = null)
         {
-            Extension.Launch(i_UID, new LaunchAppParameters { Origin = LaunchAppParameters.OriginCaller.ODK, Parameter = i_Parameter });
+            global::IxneVia.Client.Core.ODKv2.Extension.Launch(i_UID, new LaunchAppParameters { Origin = LaunchAppParameters.OriginCaller.ODK, Parameter = i_Parameter });
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace IxneVia.Client.Core.ODKv2
                 if (args.UID != uid)
                     return;
                 manager.WebAppClosed -= onClosed;
-                RunOnGUI.RunGUIAsyncWithError(() => Extension.Launch(uid, new LaunchAppParameters { Origin = LaunchAppParameters.OriginCaller.Relaunch }));
+                RunOnGUI.RunGUIAsyncWithError(() => global::IxneVia.Client.Core.ODKv2.Extension.Launch(uid, new LaunchAppParameters { Origin = LaunchAppParameters.OriginCaller.Relaunch }));
             };
             manager.WebAppClosed += onClosed;
             RunOnGUI.RunGUIAsyncWithError(() => manager.CloseExtension(uid));
