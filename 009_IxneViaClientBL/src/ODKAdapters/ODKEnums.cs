@@ -14,12 +14,6 @@ namespace IxneVia.Client.BL.ODKAdapters
         Hotkey,
     }
 
-    /// <summary>The permission level an installed app runs with.</summary>
-    public enum ePermissionLevel
-    {
-        None,
-    }
-
     /// <summary>How far the store's categories query has come.</summary>
     public enum eCategoriesQueryDataState
     {
