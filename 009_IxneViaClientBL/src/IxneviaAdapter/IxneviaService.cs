@@ -27,6 +27,7 @@ namespace IxneVia.Client.BL.IxneviaAdapter
         {
             Model = new IxneviaModel(this);
             ServerUrl = ConfigurationManager.AppSettings["IxneviaServerUrl"];
+            API = new IxneVia.Client.API.IxneviaAPI(ServerUrl);
         }
 
         public IxneviaModel Model { get; private set; }
