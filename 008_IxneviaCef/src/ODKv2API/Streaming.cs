@@ -1,4 +1,5 @@
 using IxneVia.BL.Interfaces.Enums;
+using IxneVia.BL.Interfaces.ODKv2;
 using Newtonsoft.Json.Linq;
 
 namespace ODKv2API
@@ -125,7 +126,7 @@ namespace ODKv2API
 
         public bool? fragmented_video_file { get; set; }
 
-        public eVideoColorSpace? color_space { get; set; }
+        public eVideoColorSpec? color_space { get; set; }
 
         public eVideoColorFormat? color_format { get; set; }
 
@@ -164,45 +165,6 @@ namespace ODKv2API
         public bool? enable_when_available { get; set; }
 
         public bool? capture_ixnevia_windows { get; set; }
-    }
-
-    public enum eVideoColorSpace
-    {
-        sRGB,
-        Rec601,
-        Rec709,
-    }
-
-    public enum eVideoColorFormat
-    {
-        NV12,
-        I420,
-        I444,
-        BGRA,
-    }
-
-    public enum eStreamEncoder
-    {
-        AUTO,
-        X264,
-        INTEL,
-        INTEL_HEVC,
-        INTEL_AV1,
-        NVIDIA_NVENC,
-        NVIDIA_NVENC_NEW,
-        NVIDIA_NVENC_HEVC,
-        NVIDIA_NVENC_AV1,
-        AMD_AMF,
-        AMD_AMF_HEVC,
-        AMD_AMF_AV1,
-    }
-
-    public enum eStreamEncoderProfile
-    {
-        Auto,
-        Baseline,
-        Main,
-        High,
     }
 
     /// <summary>The encoder an app asks for, with its settings as the page sent them.</summary>
