@@ -34,9 +34,23 @@ namespace IxneVia.Client.BL.Managers
             ExtensionData = i_ExtensionData;
         }
 
+        /// <summary>For a load that follows an install: whether it updated an app or installed a new one.</summary>
+        public ExtensionLoadedEventArgs(ExtensionData i_ExtensionData, bool isUpate, bool isNew)
+        {
+            ExtensionData = i_ExtensionData;
+            IsUpdate = isUpate;
+            IsNewInstallation = isNew;
+        }
+
         public bool Silently { get; private set; }
 
         public ExtensionData ExtensionData { get; private set; }
+
+        /// <summary>The app replaced an older copy of itself.</summary>
+        public bool IsUpdate { get; set; }
+
+        /// <summary>The app was installed now, not loaded at start-up nor updated.</summary>
+        public bool IsNewInstallation { get; set; }
     }
 
     public class ExtensionRemovedEventArgs : EventArgs
@@ -61,5 +75,8 @@ namespace IxneVia.Client.BL.Managers
         }
 
         public ExtensionData ExtensionData { get; private set; }
+
+        /// <summary>The install replaced an app that was installed already.</summary>
+        public bool IsUpdate { get; set; }
     }
 }

@@ -127,7 +127,7 @@ namespace IxneVia.Client.BL.Managers
             // Nothing is raised for a null extension, so handlers always receive an extension.
             if (ExtensionInstalled != null && i_Extension != null)
             {
-                ExtensionInstalled(this, new ExtensionInstalledEventArgs(i_Extension));
+                ExtensionInstalled(this, new ExtensionInstalledEventArgs(i_Extension) { IsUpdate = GetExtension(i_Extension.UID) != null });
             }
         }
         #endregion
@@ -682,6 +682,7 @@ namespace IxneVia.Client.BL.Managers
                 i_Extension.IsEnabled = false;
             }
 
+            bool isUpdate = false;
             lock (m_Extensions)
             {
                 // Check if app is updated
@@ -690,6 +691,7 @@ namespace IxneVia.Client.BL.Managers
                 if (m_Extensions.ContainsKey(i_Extension.UID))
                 {
                     existingExtension = m_Extensions[i_Extension.UID];
+                    isUpdate = true;
                     // A lower version still replaces the stored entry, but it arrives disabled
                     // with a load error. Passing i_IgnoreVersion accepts a downgrade as a normal
                     // load.
@@ -724,7 +726,7 @@ namespace IxneVia.Client.BL.Managers
 
             if (ExtensionLoaded != null)
             {
-                ExtensionLoaded(this, new ExtensionLoadedEventArgs(i_Extension, i_Silently));
+                ExtensionLoaded(this, new ExtensionLoadedEventArgs(i_Extension, i_Silently) { IsUpdate = isUpdate, IsNewInstallation = !isUpdate && !i_Silently });
             }
 
             // The return value is the enabled state, not whether the load succeeded; a disabled
