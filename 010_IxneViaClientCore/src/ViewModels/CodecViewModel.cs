@@ -1,5 +1,6 @@
 using IxneVia.BL.Interfaces.DataStructures;
 using Ixnevia.ODK.Common.ODKv2API.Streaming;
+using IxneVia.Client.BL.OverlayAdapters;
 
 namespace IxneVia.Client.Core.ViewModels
 {
