@@ -24,6 +24,7 @@ namespace IxneVia.Client.Core.ODKv2
             m_Campaigns = new IxneviaCampaigns(i_BrowserView, i_Extension, this);
             profile = new IxneviaProfile(i_BrowserView, i_Extension, this);
             m_Utils = new IxneviaUtils(i_BrowserView, i_Extension, this);
+            settings = new IxneviaSettings(i_BrowserView, i_Extension, this);
         }
 
         protected override string Name => "ixnevia";
@@ -41,6 +42,7 @@ namespace IxneVia.Client.Core.ODKv2
         public ODKv2API.IIxneviaCampaigns campaigns => m_Campaigns;
         public IxneviaProfile profile { get; }
         public ODKv2API.IIxneviaUtils utils => m_Utils;
+        public IxneviaSettings settings { get; }
 
         public string UID => Extension?.UID;
 
@@ -61,6 +63,7 @@ namespace IxneVia.Client.Core.ODKv2
             m_Campaigns.Dispose();
             profile.Dispose();
             m_Utils.Dispose();
+            settings.Dispose();
             base.Dispose();
         }
     }
@@ -100,6 +103,30 @@ namespace IxneVia.Client.Core.ODKv2
         public void openUrlInDefaultBrowser(string url)
         {
             IxneVia.Client.CommonUtils.Web.WebUtils.OpenUrlInDefaultBrowser(url);
+        }
+    }
+
+    /// <summary>
+    /// "ixnevia.settings": the capture settings (the folder captures go to).
+    /// </summary>
+    public class IxneviaSettings : ODKv2APILocalHelper, ODKv2API.IIxneviaSettings
+    {
+        private readonly IxneviaCaptureSettings m_Capture;
+
+        public IxneviaSettings(IWebBrowser i_BrowserView, IExtension i_Extension, ODKv2APILocalHelper parent)
+            : base(i_BrowserView, i_Extension, parent)
+        {
+            m_Capture = new IxneviaCaptureSettings(i_BrowserView, i_Extension, this);
+        }
+
+        protected override string Name => "settings";
+
+        public global::Ixnevia.ODK.Common.ODKv2API.IIxneviaCaptureSettings capture => m_Capture;
+
+        public override void Dispose()
+        {
+            m_Capture.Dispose();
+            base.Dispose();
         }
     }
 
