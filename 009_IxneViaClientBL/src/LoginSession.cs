@@ -321,6 +321,7 @@ namespace IxneVia.Client.BL
                 }
                 IsShuttingDown = true;
             }
+            IxneVia.Client.API.IxneviaAPI.IsIxneviaShuttingDown = true;
 
             IxneviaShuttingDown?.Invoke(this, new IxneviaShutdownEventArgs(alsoCloseStore, shutdownReason));
             ShutdownManagers();
