@@ -669,7 +669,8 @@ namespace IxneVia.Client.BL.OverlayAdapters
             sendCommand(kClassTouchControl, "Gesture", new JObject { ["type"] = i_Type.ToString(), ["duration"] = i_DurationInMilli });
         }
 
-        public void LoadTouchControlConfiguration(string i_Path, bool i_bAfterSkinChange)
+        /// <summary>ChangeSkin calls it with the path alone: that load follows a skin change.</summary>
+        public void LoadTouchControlConfiguration(string i_Path, bool i_bAfterSkinChange = true)
         {
             sendCommand(kClassTouchControl, "Load", new JObject { ["path"] = i_Path, ["after_skin_change"] = i_bAfterSkinChange });
         }

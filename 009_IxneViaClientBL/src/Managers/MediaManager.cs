@@ -1,0 +1,19 @@
+using IxneVia.BL.Interfaces.Enums;
+
+namespace IxneVia.Client.BL.Managers
+{
+    /// <summary>
+    /// The recorder's shared capture settings. Holds only what its callers read: whether a
+    /// recording includes the client's own windows (eRecordIxneviaWindowsOptions, NoWindows by default).
+    /// </summary>
+    public partial class MediaManager
+    {
+        public static eRecordIxneviaWindowsOptions RecordIxneviaWindows { get; set; }
+
+        /// <summary>Tells the capture engine to keep the client's windows in the picture.</summary>
+        public static bool ShouldRecordIxneviaWindows
+        {
+            get { return RecordIxneviaWindows != eRecordIxneviaWindowsOptions.NoWindows; }
+        }
+    }
+}
