@@ -14,9 +14,9 @@ namespace IxneVia.Client.BL.Managers
         /// <summary>Starts the periodic update of the package data.</summary>
         void Run();
 
-        PackageInfo GetPackageInfo(string i_PackageID, bool onlyCheck = false);
+        PackageInfo GetPackageInfo(string i_PackageID, bool onlyCheck = false, bool i_IncludeBuiltIn = false);
 
-        bool UpdateSync(bool onlyCheck = false);
+        bool UpdateSync(bool onlyCheck = false, bool i_ForceUpdate = true);
 
         void UpdateAsync(Action<bool> i_Callback);
 

@@ -256,7 +256,7 @@ namespace IxneVia.Client.BL.Managers
                 Version = data.Version,
                 Description = data.Description,
                 Icon = data.Icon,
-                StoreIconPath = data.StoreIconPath,
+                StoreIconPath = data.StoreIconPath == null ? null : new IxneVia.BL.Interfaces.DataStructures.Pair<string, string> { A = data.StoreIconPath.A, B = data.StoreIconPath.B },
                 AccessName = data.AccessName
             };
             extData.BasicMetadata = extData.Metadata;

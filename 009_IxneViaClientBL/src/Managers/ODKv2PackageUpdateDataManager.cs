@@ -287,7 +287,7 @@ namespace IxneVia.Client.BL.Managers
         }
 
         private DateTime _lastForceSync = DateTime.MinValue;
-        public PackageInfo GetPackageInfo(string i_PackageID, bool onlyCheck = false)
+        public PackageInfo GetPackageInfo(string i_PackageID, bool onlyCheck = false, bool i_IncludeBuiltIn = false)
         {
             if(i_PackageID == null)
             {
@@ -316,7 +316,7 @@ namespace IxneVia.Client.BL.Managers
 
             if (packageInfo != null)
             {
-                if (packageInfo.Type == ExtensionType.BuiltIn)
+                if (packageInfo.Type == ExtensionType.BuiltIn && !i_IncludeBuiltIn)
                     return null;
             }
 
@@ -332,10 +332,10 @@ namespace IxneVia.Client.BL.Managers
 
         public ODKv2PackageDownloadHelper PackageDownloadHelper => ODKv2PackageDownloadHelper.Instance;
 
-        public bool UpdateSync(bool onlyCheck = false)
+        public bool UpdateSync(bool onlyCheck = false, bool i_ForceUpdate = true)
         {
             s_Logger.LogInfo("Updating packages info synchronously.");
-            return tryUpdate(true, onlyCheck);
+            return tryUpdate(i_ForceUpdate, onlyCheck);
         }
 
         public void UpdateAsync(Action<bool> i_Callback)

@@ -213,6 +213,9 @@ namespace IxneVia.Client.BL.ODKAdapters
         [JsonProperty("hide_from_store")]
         public bool HideFromStore { get; set; }
 
+        [JsonIgnore]
+        public bool IsHidden => HideFromStore;
+
         [JsonProperty("is_bundled")]
         public bool IsBundled { get; set; }
 
