@@ -13,10 +13,13 @@ namespace IxneVia.Client.BL
 
         public ExtensionDataManager ExtensionDataManager { get; private set; }
 
+        public PackageManager PackageManager { get; private set; }
+
         partial void CreateExtensionManagers()
         {
             PackageUpdateDataManager = new ODKv2PackageUpdateDataManager();
             ExtensionDataManager = new ExtensionDataManager();
+            PackageManager = new PackageManager();
         }
 
         partial void StartExtensionManagers()
