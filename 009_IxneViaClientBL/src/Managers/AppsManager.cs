@@ -9,6 +9,7 @@ using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.BL.Interfaces.Synchronization;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using IxneVia.BL.Interfaces.Service;
+using eRedeemResultStatus = IxneVia.Client.CommonUtils.IxneviaAPI.DTOs.Marketplace.eRedeemResultStatus;
 
 namespace IxneVia.Client.BL.Managers
 {
