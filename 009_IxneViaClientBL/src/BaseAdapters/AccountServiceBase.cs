@@ -251,7 +251,7 @@ namespace IxneVia.Client.BL.BaseAdapters
             return null;
         }
 
-        public virtual string TryGetUserNameFromStoredCredentials(bool i_OnlyIfAutoLogin)
+        public virtual string TryGetAutoLoginUserNameFromStoredCredentials(bool i_OnlyIfAutoLogin = true)
         {
             string username = string.Empty;
 
@@ -264,7 +264,7 @@ namespace IxneVia.Client.BL.BaseAdapters
             return username;
         }
 
-        public virtual string TryGetPasswordFromStoredCredentials(bool i_OnlyIfAutoLogin)
+        public virtual string TryGetAutoLoginPasswordFromStoredCredentials(bool i_OnlyIfAutoLogin = true)
         {
             string password = string.Empty;
 

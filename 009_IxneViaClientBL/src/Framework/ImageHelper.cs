@@ -62,6 +62,29 @@ namespace IxneVia.Client.BL.Framework
             return ms;
         }
 
+        /// <summary>
+        /// Loads an image file wholly into memory, so the file is not kept open; null when it
+        /// cannot be read.
+        /// </summary>
+        public static ImageSource LoadImage(string i_Path)
+        {
+            try
+            {
+                var image = new BitmapImage();
+                image.BeginInit();
+                image.CacheOption = BitmapCacheOption.OnLoad;
+                image.UriSource = new Uri(i_Path);
+                image.EndInit();
+                image.Freeze();
+                return image;
+            }
+            catch (Exception e)
+            {
+                s_Logger.LogVerbose("Unable to load image " + i_Path + ": " + e.Message);
+                return null;
+            }
+        }
+
         public static byte[] DownloadData(string i_Url)
         {
             var content = new byte[] {};

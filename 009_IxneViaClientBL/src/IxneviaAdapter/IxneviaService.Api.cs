@@ -69,6 +69,20 @@ namespace IxneVia.Client.BL.IxneviaAdapter
             return answer == null ? null : JavaScriptConvert.DeserializeObject(answer) as JavaScriptObject;
         }
 
+        /// <summary>The chat servers with their load; none when the service did not answer.</summary>
+        public GetXmppServersResult GetXmppServersBlocking()
+        {
+            GetXmppServersResult result = sendToServer<GetXmppServersResult>("/xmpp/servers", new { user = IxneviaUserName });
+            return result ?? new GetXmppServersResult { Servers = new ServerInfo[0], Result = eAPIResult.Unsuccessful };
+        }
+
+        /// <summary>The user name that signs in with the given e-mail address.</summary>
+        public GetUsernameByEmailResult GetUsernameByEmail(string i_Email)
+        {
+            GetUsernameByEmailResult result = sendToServer<GetUsernameByEmailResult>("/users/byemail", new { email = i_Email });
+            return result ?? new GetUsernameByEmailResult { Result = eAPIResult.Unsuccessful };
+        }
+
         /// <summary>The names of the last users who signed in to the chat server.</summary>
         public string[] GetXMPPFriendListBlocking()
         {

@@ -285,6 +285,12 @@ namespace IxneVia.Client.BL.IxneviaAdapter
             }
         }
 
+        /// <summary>Tracks an event whose data goes, as JSON, in the extra.</summary>
+        public void TrackEvent(eIxneviaTracking i_FeatureType, Newtonsoft.Json.Linq.JObject i_Data)
+        {
+            TrackEvent(i_FeatureType, 0, i_Data.ToString(Formatting.None));
+        }
+
         /// <summary>
         /// Counts a check-in to the game; the game's id goes as the extra.
         /// </summary>

@@ -6,6 +6,8 @@ using IxneVia.BL.Interfaces.Services.Settings;
 using IxneVia.Client.BL.Framework;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.BL.Interfaces.Synchronization;
+using IxneVia.BL.Interfaces.Games;
+using IxneVia.Client.BL.BaseAdapters;
 using IxneVia.Client.BL.Managers.Core;
 using IxneVia.Client.BL.PurplizerAdapters;
 using IxneVia.Client.BL.TeamSpeakAdapters;
@@ -263,6 +265,67 @@ namespace IxneVia.Client.BL.Managers
             {
                 prop.Value = i_StatusLine;
                 SettingsBL.StaticAccounts.SaveAsync();
+            }
+        }
+
+        /// <summary>The user last signed in to the service, kept under "LoginUser_" + ServiceName.</summary>
+        public static string GetIMServiceLoginUser(string i_ServiceName)
+        {
+            var prop = SettingsBL.StaticAccounts.GetProperty<string>("LoginUser_" + i_ServiceName);
+            return prop?.Value ?? string.Empty;
+        }
+
+        /// <summary>Stores the signed-in user and turns on auto-login (the flag ServiceHasAutoLoginInSettings reads).</summary>
+        public static void SetIMServiceAutoLoginTrue(string i_ServiceName, string i_Username, bool i_Save)
+        {
+            var userProp = SettingsBL.StaticAccounts.GetProperty<string>("LoginUser_" + i_ServiceName);
+            if (userProp != null)
+            {
+                userProp.Value = i_Username;
+            }
+
+            setIMServiceAutoLogin(i_ServiceName, true, i_Save);
+        }
+
+        /// <summary>Turns auto-login off; the last user stays stored.</summary>
+        public static void SetIMServiceAutoLoginFalse(string i_ServiceName)
+        {
+            setIMServiceAutoLogin(i_ServiceName, false, true);
+        }
+
+        private static void setIMServiceAutoLogin(string i_ServiceName, bool i_AutoLogin, bool i_Save)
+        {
+            var prop = SettingsBL.StaticAccounts.GetProperty<bool>("AutoLogin_" + i_ServiceName);
+            if (prop != null)
+            {
+                prop.Value = i_AutoLogin;
+            }
+
+            if (i_Save)
+            {
+                SettingsBL.StaticAccounts.SaveAsync();
+            }
+        }
+
+        public static void ResetIMServiceStatusLine(string i_ServiceName)
+        {
+            SetIMServiceStatusLine(i_ServiceName, string.Empty);
+        }
+
+        /// <summary>Shows the game being played in the mood text of each chat service.</summary>
+        public void PublishPlayingGameInMoodTexts(GameInfo i_Game)
+        {
+            foreach (BuddiesAndChatServiceBase service in AccountServices.Values.OfType<BuddiesAndChatServiceBase>())
+            {
+                service.SetCurrentlyPlayedGame(i_Game.Label);
+            }
+        }
+
+        public void ResetPlayingGameInMoodTexts()
+        {
+            foreach (BuddiesAndChatServiceBase service in AccountServices.Values.OfType<BuddiesAndChatServiceBase>())
+            {
+                service.ResetCurrentlyPlayedGame();
             }
         }
 

@@ -12,8 +12,6 @@ namespace IxneVia.Client.BL
     {
         public WindowsManagerBL WindowsManagerBL { get; private set; }
 
-        public AccountServiceManager AccountServiceManager { get; private set; }
-
         partial void CreateAccountServices()
         {
             WindowsManagerBL = new WindowsManagerBL();

@@ -174,6 +174,8 @@ public class SettingsPageAccounts : SettingsPage
 
 	public NotifiableSettingsProperty<bool> DidSignOut_IxneviaChatService { get; } = new NotifiableSettingsProperty<bool>(defaultValue: false);
 
+	public NotifiableSettingsProperty<bool> UpdateAllSocialInformation_IxneviaChatService { get; } = new NotifiableSettingsProperty<bool>(defaultValue: false);
+
 	public NotifiableSettingsProperty<string> LoginUser_IxneviaChatService { get; } = new NotifiableSettingsProperty<string>("");
 
 	public NotifiableSettingsProperty<string> LoginUsernameOrEmail_IxneviaChatService { get; } = new NotifiableSettingsProperty<string>("");
