@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interactivity;
 using IxneVia.BL.Interfaces.Enums;
+using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 using IxneVia.BL.Interfaces.Web;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.Framework.Settings;

@@ -1,7 +1,6 @@
 using Microsoft.Win32.SafeHandles;
 using Ixnevia.ODK.Common;
 using Ixnevia.ODK.Common.ODKv2API;
-using Ixnevia.ODK.Common.ODKErrors.ODKv2;
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.BL.OverlayAdapters;

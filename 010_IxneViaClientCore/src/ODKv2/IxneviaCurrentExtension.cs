@@ -13,6 +13,8 @@ using IxneVia.Client.Core.Windows;
 using Ixnevia.Cef.API;
 using Ixnevia.Cef.Browser.Views;
 using Ixnevia.ODK.Common.ODKv2API;
+using ODKv2API;
+using IIxneviaCurrentExtension = Ixnevia.ODK.Common.ODKv2API.IIxneviaCurrentExtension;
 
 namespace IxneVia.Client.Core.ODKv2
 {

@@ -53,7 +53,7 @@ namespace IxneVia.Client.Core.ODKv2
 
         public string commandLine { get; set; }
 
-        public GameInfoType type { get; set; }
+        public eProcessType type { get; set; }
 
         public string typeAsString { get; set; }
 

@@ -3,8 +3,6 @@ using Ixnevia.Cef.Browser.Views;
 using Ixnevia.Cef.Browser.Views.Controls.WPF;
 using Ixnevia.Cef.Common.Protocol;
 using Ixnevia.ODK.Common;
-using Ixnevia.ODK.Common.Attributes;
-using Ixnevia.ODK.Common.DynamicApis.Logitech;
 using IxneVia.BL.Interfaces.ODKv2;
 using IxneVia.Client.API;
 using IxneVia.Client.BL;
@@ -235,10 +233,10 @@ namespace IxneVia.Client.Core.ODKv2
         {
             switch (window.WindowType)
             {
-                case ODKv2API.WindowType.InGame:
-                case ODKv2API.WindowType.Mobile:
+                case global::Ixnevia.ODK.Common.ODKv2API.WindowType.InGame:
+                case global::Ixnevia.ODK.Common.ODKv2API.WindowType.Mobile:
                     return false;
-                case ODKv2API.WindowType.Desktop:
+                case global::Ixnevia.ODK.Common.ODKv2API.WindowType.Desktop:
                 default:
                     return true;
             }
@@ -466,7 +464,7 @@ namespace IxneVia.Client.Core.ODKv2
             }
             catch (Exception exception)
             {
-                if (!IxneviaAPI.IsIxneviaShuttingDown)
+                if (!global::IxneVia.Client.API.IxneviaAPI.IsIxneviaShuttingDown)
                 {
                     s_Logger.LogErrorEx("Error when creating OSR Generic window", exception);
                 }

@@ -13,8 +13,6 @@ using IxneVia.Client.CommonUtils.Utils;
 using IxneVia.Client.Core.Managers;
 using IxneVia.Client.Core.ServerActions;
 using Ixnevia.Extensions;
-using Ixnevia.ExtensionsUpdate.Models;
-using Management = Ixnevia.Extensions.Management;
 
 namespace IxneVia.Client.Core.ServerActions
 {

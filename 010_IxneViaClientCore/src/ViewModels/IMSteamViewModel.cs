@@ -20,7 +20,6 @@ namespace IxneVia.Client.Core.ViewModels
     using IxneVia.Client.Core.Utils;
     using IxneVia.Client.Core.Windows;
 
-    using CFApplicationManager = CommonUtils.SharedFramework.ApplicationManager;
 
     /// <summary>
     /// Steam IM Account Control View.

@@ -7,8 +7,6 @@ using Enums = IxneVia.BL.Interfaces.Enums;
 using InterfacesEvents = IxneVia.BL.Interfaces.EventArgs;
 using IxneVia.Client.BL;
 using MessageBox = System.Windows.MessageBox;
-using globalAsset = IxneVia.Client.CommonUtils.GlobalAsset;
-using ImageHelper = IxneVia.Client.CommonUtils.Utils.ImageHelper;
 using WindowsMessageManager = IxneVia.Client.Core.WindowsControl.WindowsManager.WindowsMessageManager;
 using IxneVia.Client.Core.Utils;
 using IxneVia.Client.BL.Managers;

@@ -1,5 +1,6 @@
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.BL.Interfaces.Enums;
+using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 using IxneVia.Client.API;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.Framework.Settings;

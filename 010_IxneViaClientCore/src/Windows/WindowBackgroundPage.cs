@@ -18,6 +18,7 @@ using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Threading;
+using WindowVisibiltyType = IxneVia.Client.Core.Windows.WindowUtils.WindowVisibiltyType;
 
 namespace IxneVia.Client.Core.Windows
 {

@@ -298,6 +298,7 @@ namespace IxneVia.Client.Core.Managers.Hotkeys
                 {
                     HotkeyReleased?.Invoke(args);
                 }
+                LoginSession.Instance.KeyBindingManager.NotifyHotKey(args);
             });
         }
     }

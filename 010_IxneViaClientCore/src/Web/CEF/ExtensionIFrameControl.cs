@@ -122,7 +122,7 @@ namespace IxneVia.Client.Core.Web.CEF
 
         public event EventHandler<DragableAreaClickEventArgs> DragableAreaMouseDown;
 
-        public ODKv2API.IIxneviaAPI IxneviaApi => _api.IxneviaApi;
+        public global::Ixnevia.ODK.Common.ODKv2API.IIxneviaAPI IxneviaApi => _api.IxneviaApi;
 
         public bool HasInternalApi => _api.IxneviaInternal != null;
         public IxneviaInternalApi IxneviaInternal => _api.IxneviaInternal;

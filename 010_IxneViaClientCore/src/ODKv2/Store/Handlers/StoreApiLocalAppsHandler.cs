@@ -12,6 +12,7 @@ using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.Core.Web.CEF.Handlers.IxneviaResourceHandlers;
+using LocalAppData = IxneVia.BL.Interfaces.Service.LocalAppData;
 
 namespace IxneVia.Client.Core.ODKv2.Store.Handlers
 {
