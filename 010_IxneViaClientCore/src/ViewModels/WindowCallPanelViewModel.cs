@@ -7,7 +7,6 @@ using Enums = IxneVia.BL.Interfaces.Enums;
 using InterfacesEvents = IxneVia.BL.Interfaces.EventArgs;
 using IxneVia.Client.BL;
 using MessageBox = System.Windows.MessageBox;
-using WindowsMessageManager = IxneVia.Client.Core.WindowsControl.WindowsManager.WindowsMessageManager;
 using IxneVia.Client.Core.Utils;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.CommonUtils.Logging;
