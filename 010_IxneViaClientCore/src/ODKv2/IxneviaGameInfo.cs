@@ -16,7 +16,7 @@ namespace IxneVia.Client.Core.ODKv2
     /// Snapshot of a running game sent to apps. Create always sets isRunning to true, and any
     /// handle or size it cannot resolve is left as zero.
     /// </summary>
-    internal class IxneviaGameInfo : IGameInfo
+    public class IxneviaGameInfo : IGameInfo
     {
         public IOverlayGameInfo overlayInfo { get; private set; } 
 
