@@ -3,6 +3,7 @@ using IxneVia.BL.Interfaces.Enums;
 using System;
 using IxneVia.Client.BL.ODKv2.Managers;
 using MarketplacePackageViewModel = IxneVia.Client.Core.ViewModels.AddOnViewModel;
+using IxneVia.Client.Core.ViewModels.WindowMarketplaceViewModels;
 
 namespace IxneVia.Client.Core.MarketPlaceLegacy
 {
