@@ -48,7 +48,7 @@ namespace IxneVia.Tests.CommonUtils
                 using (var socket = new WebSocketIO("localhost", port, "token"))
                 {
                     socket.OnConnected += (s, e) => connected.Set();
-                    socket.OnMessage += (s, e) => received = e.Message;
+                    socket.OnMessage += (s, e) => { if (received == null) received = e.Message; };
                     socket.OnDisconnected += (s, e) => { closing = e; closed.Set(); };
 
                     Assert.True(socket.Connect());
