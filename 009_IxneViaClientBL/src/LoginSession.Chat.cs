@@ -12,7 +12,6 @@ namespace IxneVia.Client.BL
         partial void CreateChatAndOverlayServices()
         {
             createOverlayService();
-            createMarketplaceService();
             createPurplizerServices();
             createSkypeService();
             createSteamService();
@@ -21,7 +20,6 @@ namespace IxneVia.Client.BL
         }
 
         partial void createOverlayService();
-        partial void createMarketplaceService();
         partial void createPurplizerServices();
         partial void createSkypeService();
         partial void createSteamService();

@@ -6,6 +6,9 @@ namespace IxneVia.Client.BL
     {
         public IxneviaService IxneviaService { get; private set; }
 
+        /// <summary>The signed-in account of the service.</summary>
+        public IxneviaAccount CurrentUser => IxneviaService?.Model.LoggedInAccount;
+
         partial void createIxneviaServices()
         {
             IxneviaService = new IxneviaService();

@@ -21,6 +21,17 @@ namespace IxneVia.Client.API
         /// <summary>Set when the client starts shutting down: no new requests or windows are made.</summary>
         public static bool IsIxneviaShuttingDown { get; set; }
 
+        /// <summary>
+        /// The tracking side of the API. Every counter is posted when it is added
+        /// (AddCounterSync), so none is ever held back: a flush has nothing left to send.
+        /// </summary>
+        public static class Tracking
+        {
+            public static void FlushBatchedEvents()
+            {
+            }
+        }
+
         public IxneviaAPI(string i_ServerUrl, string i_StoreAPIServerBaseURL = null)
         {
             ServerUrl = i_ServerUrl;

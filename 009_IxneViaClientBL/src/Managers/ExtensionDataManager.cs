@@ -38,6 +38,12 @@ namespace IxneVia.Client.BL.ODKv2.Managers.DataManager
             return GetExtensions().Where(ext => ext.IsInstalled && ext.Type != ExtensionType.BuiltIn && ext.Type != ExtensionType.Store).ToList();
         }
 
+        /// <summary>The apps that come from the store: all but the built-in ones.</summary>
+        public IEnumerable<ExtensionData> GetStoreExtensions()
+        {
+            return GetExtensions().Where(ext => ext.Type != ExtensionType.BuiltIn).ToList();
+        }
+
         public bool IsExtensionInstalled(string i_UID)
         {
             return GetExtension(i_UID)?.IsInstalled == true;

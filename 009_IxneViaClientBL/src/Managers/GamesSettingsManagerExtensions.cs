@@ -546,4 +546,13 @@ namespace IxneVia.Client.BL.Managers
         #endregion // Owstorage
         #endregion
     }
+
+    /// <summary>DoesExtensionTargetGame as it is called on an app's data.</summary>
+    public static class ExtensionDataTargetingExtensions
+    {
+        public static bool DoesExtensionTargetGame(this IExtensionData extension, int gameClassId)
+        {
+            return GamesSettingsManagerExtensions.DoesExtensionTargetGame(extension, gameClassId);
+        }
+    }
 }

@@ -5,6 +5,7 @@ using IxneVia.BL.Interfaces.Settings;
 using IxneVia.Client.BL.Framework;
 using IxneVia.Client.BL.Framework.Leveldb;
 using IxneVia.Client.BL.Managers.NewSettings;
+using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.BL.ObjectModel;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
@@ -239,7 +240,7 @@ namespace IxneVia.Client.BL.Managers
                 Title = settings.Title,
                 IsPassThrough = settings.IsPassthrough,
                 IsHold = settings.IsHold,
-                ActionType = settings.ActionType,
+                ActionType = settings.ActionType == eHotKeyActionType.toggle ? HotKeyActionType.toggle : HotKeyActionType.custom,
                 GameIDs = settings.GameIDs
             };
 

@@ -71,6 +71,29 @@ namespace IxneVia.Client.BL.Managers
             return _storage.GetKeysEnumerator();
         }
         
+        /// <summary>The app's general settings (its install channel), or null when storage isn't ready.</summary>
+        public GeneralExtensionSettings GetExtensionSettings(string extensionId)
+        {
+            if (!_storage.InitializationCheck())
+                return null;
+
+            return Get<GeneralExtensionSettings>(GenericSettingKeys.ExtensionSettingsKey(extensionId)) ?? new GeneralExtensionSettings();
+        }
+
+        public NewSettings.SettingsSetResult SetExtensionSettings(string extensionId, GeneralExtensionSettings settings)
+        {
+            if (Put(GenericSettingKeys.ExtensionSettingsKey(extensionId), JsonConvert.SerializeObject(settings)))
+                return new NewSettings.SettingsSetResult();
+
+            return new NewSettings.SettingsSetResult(false, "Failed to store extension settings");
+        }
+
+        /// <summary>The channel the app was installed from (stored at install time), or null.</summary>
+        public string GetExtensionChannel(string extensionId)
+        {
+            return GetExtensionSettings(extensionId)?.AppChannel;
+        }
+
         internal GenericSettingManager()
         {
             // Database file lives in the shared settings folder; schemaVersion is passed to
@@ -154,6 +177,11 @@ namespace IxneVia.Client.BL.Managers
         public static Key UrlParamsWithExtensionKey(string uid)
         {
             return new Key(kInstallationGroup, $"{kUrlParams}.{uid}");
+        }
+        /// <summary>Per-extension general settings, e.g. uid "abc" gives "extensions.abc".</summary>
+        public static Key ExtensionSettingsKey(string uid)
+        {
+            return new Key("extensions", uid);
         }
         public static readonly Key CollectionEnabled = new Key(kHardwareGroup, "collection-enabled");
         public static readonly Key HardwareFlags = new Key(kHardwareGroup, "flags");

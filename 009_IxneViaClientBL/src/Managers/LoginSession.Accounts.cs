@@ -5,16 +5,14 @@ using IxneVia.Client.BL.Managers.Core;
 namespace IxneVia.Client.BL
 {
     /// <summary>
-    /// The session's account services and window requests. The account services take the core
-    /// services of the session (SessionCoreServices, LoginSession.CoreServices.cs).
+    /// The session's account services. They take the window requests (WindowsManagerBL,
+    /// LoginSession.Managers.cs) and the core services of the session (SessionCoreServices,
+    /// LoginSession.CoreServices.cs).
     /// </summary>
     public partial class LoginSession
     {
-        public WindowsManagerBL WindowsManagerBL { get; private set; }
-
         partial void CreateAccountServices()
         {
-            WindowsManagerBL = new WindowsManagerBL();
             AccountServiceManager = new AccountServiceManager(SyncContext, IxneviaService, WindowsManagerBL, new SessionCoreServices(this), new VideoService());
         }
     }

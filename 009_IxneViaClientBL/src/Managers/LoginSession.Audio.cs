@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.CommonUtils.Logging;
 
@@ -10,20 +11,28 @@ namespace IxneVia.Client.BL
         public SystemAudioManager SystemAudioManager { get; private set; }
 
         /// <summary>
-        /// A machine without the Windows audio libraries keeps the manager, with no devices,
-        /// rather than failing the whole start-up.
+        /// A machine without the Windows audio libraries keeps the manager, with no devices, and
+        /// one without WPF (which the manager's game icon needs) has none, rather than failing the
+        /// whole start-up.
         /// </summary>
         partial void CreateSystemAudioManager()
         {
-            SystemAudioManager = new SystemAudioManager();
             try
             {
-                SystemAudioManager.InitSystemAudioManager();
+                createSystemAudioManager();
             }
             catch (Exception ex)
             {
                 LogHelper.GetLogger().LogErrorEx("System audio could not be read", ex);
             }
+        }
+
+        // A method of its own, so that a type that cannot load is caught by the caller.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void createSystemAudioManager()
+        {
+            SystemAudioManager = new SystemAudioManager();
+            SystemAudioManager.InitSystemAudioManager();
         }
     }
 }

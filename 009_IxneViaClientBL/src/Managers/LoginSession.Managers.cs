@@ -5,10 +5,15 @@ namespace IxneVia.Client.BL
 {
     /// <summary>
     /// The managers that serve the whole session: the session's clock, buddies from other
-    /// networks, the internet connection, the uploads to the social networks.
+    /// networks, the internet connection, the uploads to the social networks, the window
+    /// requests, the game session's activity.
     /// </summary>
     public partial class LoginSession
     {
+        public WindowsManagerBL WindowsManagerBL { get; private set; }
+
+        public InGameActivityManager InGameActivityManager { get; private set; }
+
         public TimingManager TimingManager { get; private set; }
 
         public BuddiesManager BuddiesManager { get; private set; }
@@ -23,6 +28,8 @@ namespace IxneVia.Client.BL
             BuddiesManager = new BuddiesManager();
             InternetConnectionManager = new InternetConnectionManager(SyncContext);
             UploadManager = new UploadManager();
+            WindowsManagerBL = new WindowsManagerBL();
+            InGameActivityManager = new InGameActivityManager(GamesManager);
         }
 
         partial void ShutdownSessionManagers()

@@ -3,9 +3,7 @@ using IxneVia.Client.CommonUtils.CommonTypes;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.BL.Utils;
 using IxneVia.Client.CommonUtils.Utils;
-using IxneVia.Client.BL.ODKService;
 
-using ODK;
 
 namespace IxneVia.Client.BL.ObjectModel
 {

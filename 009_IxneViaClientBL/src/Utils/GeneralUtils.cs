@@ -62,5 +62,18 @@ namespace IxneVia.Client.BL.Utils
         {
             return i_IgnoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
         }
+
+        /// <summary>
+        /// The name of an app's dock button: a built-in app's own name, any other "Extension_"
+        /// plus its id.
+        /// </summary>
+        public static string GetButtonNameByButtonType(ODKAdapters.ExtensionData i_Extension)
+        {
+            if (i_Extension.Type == global::Ixnevia.Extensions.ExtensionType.BuiltIn)
+            {
+                return i_Extension.BasicMetadata.Name;
+            }
+            return "Extension_" + i_Extension.UID;
+        }
     }
 }

@@ -8,7 +8,7 @@ namespace IxneVia.Client.BL.Framework.Leveldb
 	/// One LevelDB database in a folder: opened on the first InitializationCheck, string keys and
 	/// values. A database written under another schema version is dropped and started afresh.
 	/// </summary>
-	public class LevelDBStorage
+	public class LevelDBStorage : IEnumerable<KeyValuePair<string, string>>
 	{
 		public class Options
 		{
@@ -111,6 +111,17 @@ namespace IxneVia.Client.BL.Framework.Leveldb
 				if (key != kSchemaKey)
 					yield return key;
 			}
+		}
+
+		public IEnumerator<KeyValuePair<string, string>> GetEnumerator()
+		{
+			foreach (string key in GetKeysEnumerator())
+				yield return new KeyValuePair<string, string>(key, _db.Get(key));
+		}
+
+		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+		{
+			return GetEnumerator();
 		}
 
 		/// <summary>With writeOnDispose the batch is written to this storage when it is disposed.</summary>

@@ -14,7 +14,9 @@ namespace IxneVia.Tests.BL.Managers
 {
     /// <summary>
     /// The session is one per process, so its start-up stages are recorded from the moment the
-    /// test assembly loads, before any test can initialize it.
+    /// test assembly loads, before any test can initialize it. The test host has no entry
+    /// assembly to find the store beside, so the store's file is put where an installed client
+    /// keeps it.
     /// </summary>
     internal static class SessionStages
     {
@@ -23,6 +25,11 @@ namespace IxneVia.Tests.BL.Managers
         [ModuleInitializer]
         internal static void Record()
         {
+            string store = IxneVia.Client.CommonUtils.HelperCommonConfiguration.IxneviaStoreVersionsFolder;
+            System.IO.Directory.CreateDirectory(store);
+            if (!System.IO.File.Exists(System.IO.Path.Combine(store, "appstore.json")))
+                System.IO.File.WriteAllText(System.IO.Path.Combine(store, "appstore.json"), "{}");
+
             var session = LoginSession.Instance;
             session.LoginSessionInitialized += (s, e) => Raised.Add("initialized");
             session.OnExtensionDataManagerReady += (s, e) => Raised.Add("extensions");
