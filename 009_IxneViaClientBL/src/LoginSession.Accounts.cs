@@ -1,4 +1,6 @@
+using System.Linq;
 using IxneVia.Client.BL.Managers;
+using IxneVia.Client.BL.TeamSpeakAdapters;
 
 namespace IxneVia.Client.BL
 {
@@ -9,5 +11,8 @@ namespace IxneVia.Client.BL
     public partial class LoginSession
     {
         public AccountServiceManager AccountServiceManager { get; private set; }
+
+        /// <summary>TeamSpeak 3 in games; the account services create it.</summary>
+        public TeamSpeakService TeamSpeakService => AccountServiceManager?.Services.Values.OfType<TeamSpeakService>().FirstOrDefault();
     }
 }

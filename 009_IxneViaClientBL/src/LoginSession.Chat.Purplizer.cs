@@ -10,9 +10,6 @@ namespace IxneVia.Client.BL
 {
     public partial class LoginSession
     {
-        /// <summary>The IM helper process that the multi-network chat services talk through.</summary>
-        public PurplizerIOService PurplizerService { get; private set; }
-
         public IxneviaChatService IxneviaChatService { get; private set; }
         public FacebookChatService FacebookChatService { get; private set; }
         public GTalkService GTalkService { get; private set; }
@@ -22,8 +19,6 @@ namespace IxneVia.Client.BL
 
         partial void createPurplizerServices()
         {
-            PurplizerService = new PurplizerIOService(SyncContext);
-
             IxneviaChatService = new IxneviaChatService(SyncContext, PurplizerService);
             FacebookChatService = new FacebookChatService(SyncContext, PurplizerService);
             GTalkService = new GTalkService(SyncContext, PurplizerService);

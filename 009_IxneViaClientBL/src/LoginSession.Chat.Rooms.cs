@@ -1,7 +1,5 @@
-using System.Linq;
 using IxneVia.BL.Interfaces.AccountServices;
 using IxneVia.Client.BL.Managers;
-using IxneVia.Client.BL.TeamSpeakAdapters;
 
 namespace IxneVia.Client.BL
 {
@@ -12,9 +10,6 @@ namespace IxneVia.Client.BL
 
         /// <summary>The calls of all voice services, and push-to-talk.</summary>
         public VoiceCallManager VoiceCallManager { get; private set; }
-
-        /// <summary>TeamSpeak 3 in games; the account services create it.</summary>
-        public TeamSpeakService TeamSpeakService => AccountServiceManager?.Services.Values.OfType<TeamSpeakService>().FirstOrDefault();
 
         partial void registerChatService(IAccountService service)
         {

@@ -1,6 +1,8 @@
 using Ixnevia.Video;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.Managers.Core;
+using IxneVia.Client.BL.Managers.Login;
+using IxneVia.Client.BL.PurplizerAdapters;
 
 namespace IxneVia.Client.BL
 {
@@ -11,8 +13,19 @@ namespace IxneVia.Client.BL
     /// </summary>
     public partial class LoginSession
     {
+        /// <summary>The privacy terms the user acknowledged, which signing in to an outside service rests on.</summary>
+        public UserPolicyConsentManager UserConsentManager { get; private set; }
+
+        /// <summary>
+        /// The IM helper process that TeamSpeak (an account service) and the multi-network chat
+        /// services talk through.
+        /// </summary>
+        public PurplizerIOService PurplizerService { get; private set; }
+
         partial void CreateAccountServices()
         {
+            UserConsentManager = new UserPolicyConsentManager();
+            PurplizerService = new PurplizerIOService(SyncContext);
             AccountServiceManager = new AccountServiceManager(SyncContext, IxneviaService, WindowsManagerBL, new SessionCoreServices(this), new VideoService());
         }
     }

@@ -4,8 +4,8 @@ using IxneVia.Client.BL.Managers.Login;
 namespace IxneVia.Client.BL
 {
     /// <summary>
-    /// The session's login services: the client's login service, the older login contract on
-    /// it, and the consent to the user policy.
+    /// The session's login services: the client's login service and the older login contract on
+    /// it.
     /// </summary>
     public partial class LoginSession
     {
@@ -13,13 +13,10 @@ namespace IxneVia.Client.BL
 
         public ILoginService LoginService { get; private set; }
 
-        public UserPolicyConsentManager UserConsentManager { get; private set; }
-
         partial void CreateLoginServices()
         {
             NewLoginService = new Managers.Login.LoginService(SyncContext);
             LoginService = new IxneviaChatLoginService(NewLoginService);
-            UserConsentManager = new UserPolicyConsentManager();
         }
     }
 }

@@ -650,7 +650,7 @@ namespace IxneVia.Client.BL.Managers.Login
             {
                 // This is true for a social-scoped token, or while the active login object is a
                 // social one.
-                return (_token != null && _token.Scope == eUserTokenScope.social) 
+                return (_token != null && _token.Scope == IxneviaToken.eScope.SocialLogin) 
                     || _login is SocialLogin;
             }
         }
