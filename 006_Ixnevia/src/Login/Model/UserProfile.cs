@@ -11,6 +11,9 @@ namespace Ixnevia.Login.Model
         [JsonProperty("email")]
         public string Email { get; set; }
 
+        [JsonProperty("uuid")]
+        public string Uuid { get; set; }
+
         [JsonProperty("avatar")]
         public string Avatar { get; set; }
 
