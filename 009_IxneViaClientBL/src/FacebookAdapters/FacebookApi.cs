@@ -305,7 +305,7 @@ namespace IxneVia.Client.BL.FacebookAdapters
             // The access token fills the {0} slot of FacebookLogoutUrl; an empty token yields a
             // URL with no token.
             string logoutUrl = string.Format(FacebookLogoutUrl, AccessToken);
-            LoginSession.Instance.WindowsManagerBL.OpenAuthWindow(logoutUrl, null, null, false, eWindowID.FacebookBrowser);
+            LoginSession.Instance.WindowsManagerBL.OpenAuthWindow(logoutUrl, null, null, false, eWindowID.FacebookBrowser.ToString());
         }
 
         /// <summary>

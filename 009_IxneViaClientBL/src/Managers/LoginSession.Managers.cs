@@ -22,12 +22,15 @@ namespace IxneVia.Client.BL
 
         public UploadManager UploadManager { get; private set; }
 
+        public MediaManager MediaManager { get; private set; }
+
         partial void CreateSessionManagers()
         {
             TimingManager = new TimingManager();
             BuddiesManager = new BuddiesManager();
             InternetConnectionManager = new InternetConnectionManager(SyncContext);
             UploadManager = new UploadManager();
+            MediaManager = new MediaManager();
             WindowsManagerBL = new WindowsManagerBL();
             InGameActivityManager = new InGameActivityManager(GamesManager);
         }

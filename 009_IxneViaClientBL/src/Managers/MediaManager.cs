@@ -1,3 +1,4 @@
+using System.Threading;
 using IxneVia.BL.Interfaces.Enums;
 
 namespace IxneVia.Client.BL.Managers
@@ -14,6 +15,14 @@ namespace IxneVia.Client.BL.Managers
         public static bool ShouldRecordIxneviaWindows
         {
             get { return RecordIxneviaWindows != eRecordIxneviaWindowsOptions.NoWindows; }
+        }
+
+        private int m_TemporaryVideoThumbnails;
+
+        /// <summary>Numbers a video's temporary thumbnail file (TempVideoThumbnail_{n}.bmp): a new number each read, so videos don't share one file.</summary>
+        public int CurrentTemporaryVideoThumbnail
+        {
+            get { return Interlocked.Increment(ref m_TemporaryVideoThumbnails); }
         }
     }
 }
