@@ -1,4 +1,5 @@
 using IxneVia.Client.BL.Managers;
+using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.CommonUtils.SharedFramework;
 
 namespace IxneVia.Client.BL
@@ -24,6 +25,8 @@ namespace IxneVia.Client.BL
 
         public MediaManager MediaManager { get; private set; }
 
+        public ODKv2Manager ODKv2Manager { get; private set; }
+
         partial void CreateSessionManagers()
         {
             TimingManager = new TimingManager();
@@ -31,6 +34,7 @@ namespace IxneVia.Client.BL
             InternetConnectionManager = new InternetConnectionManager(SyncContext);
             UploadManager = new UploadManager();
             MediaManager = new MediaManager();
+            ODKv2Manager = new ODKv2Manager();
             WindowsManagerBL = new WindowsManagerBL();
             InGameActivityManager = new InGameActivityManager(GamesManager);
         }
