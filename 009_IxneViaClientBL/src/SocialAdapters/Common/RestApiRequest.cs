@@ -6,6 +6,7 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
+using IxneVia.Client.CommonUtils.Web.RestApi;
 
 namespace IxneVia.Client.BL.SocialAdapters.Common
 {
