@@ -7,6 +7,7 @@ using IxneVia.BL.Interfaces.Service;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.ODKAdapters;
+using IxneVia.Client.BL.ODKv2.Managers.DataManager;
 using IxneVia.Client.CommonUtils.Logging;
 using Ixnevia.Extensions;
 
@@ -34,6 +35,7 @@ namespace IxneVia.Client.Core.ODKv2
         public Dispatcher AppDispatcher => Application.Current?.Dispatcher ?? Dispatcher.CurrentDispatcher;
 
         public event EventHandler<ExtensionWebAppClosedEventArgs> WebAppClosed;
+        public event EventHandler<ExtensionEventArgs> WebAppLaunched;
 
         #region Lookup
 
@@ -78,6 +80,10 @@ namespace IxneVia.Client.Core.ODKv2
             return GetExtensionWebApps().Where(x => x.IsRunning).ToList();
         }
 
+        IEnumerable<IExtension> IExtensionsService.GetRunningExtensions() => GetRunningExtensions();
+
+        public bool IsRunning(string uid) => GetExtension(uid)?.IsRunning == true;
+
         #endregion
 
         #region Launch and close
@@ -121,6 +127,8 @@ namespace IxneVia.Client.Core.ODKv2
         public void OnExtensionLaunched(IExtension i_Extension)
         {
             s_Logger.LogInfo("app launched: " + i_Extension?.UID);
+            if (i_Extension != null)
+                WebAppLaunched?.Invoke(this, new ExtensionEventArgs(i_Extension));
         }
 
         /// <summary>

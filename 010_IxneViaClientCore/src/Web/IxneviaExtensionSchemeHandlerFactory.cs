@@ -1,5 +1,6 @@
 using Ixnevia.Cef.Browser.Handlers;
 using Xilium.CefGlue;
+using IxneVia.Client.Core.Web.CEF;
 
 namespace IxneVia.Client.Core.Web
 {
