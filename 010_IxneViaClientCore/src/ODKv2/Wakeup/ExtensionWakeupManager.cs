@@ -1,4 +1,5 @@
 using IxneVia.Client.BL;
+using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.ODKv2.Managers.DataManager;
 using IxneVia.Client.CommonUtils.Logging;
 using System;
