@@ -1,7 +1,4 @@
-using System;
-using System.Runtime.CompilerServices;
 using IxneVia.Client.BL.FacebookAdapters;
-using IxneVia.Client.CommonUtils.Logging;
 
 namespace IxneVia.Client.BL
 {
@@ -15,21 +12,7 @@ namespace IxneVia.Client.BL
         /// </summary>
         partial void createFacebookService()
         {
-            try
-            {
-                newFacebookService();
-            }
-            catch (Exception ex)
-            {
-                LogHelper.GetLogger().LogErrorEx("The Facebook service could not be created", ex);
-            }
-        }
-
-        // A method of its own, so that a type that cannot load is caught by the caller.
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private void newFacebookService()
-        {
-            FacebookService = new FacebookService(m_SocialSyncContext);
+            createOrLog(() => FacebookService = new FacebookService(m_SocialSyncContext), "The Facebook service could not be created");
         }
     }
 }

@@ -328,6 +328,23 @@ namespace IxneVia.Client.BL
             IxneviaShutsDown?.Invoke(this, EventArgs.Empty);
         }
 
+        /// <summary>
+        /// Creates a manager that a machine may lack the libraries for (WPF, the Windows audio API):
+        /// the creation runs in the lambda's own method, so a type that cannot load is caught and
+        /// logged here and the session starts without that manager.
+        /// </summary>
+        private static void createOrLog(Action i_Create, string i_Failure)
+        {
+            try
+            {
+                i_Create();
+            }
+            catch (Exception ex)
+            {
+                LogHelper.GetLogger().LogErrorEx(i_Failure, ex);
+            }
+        }
+
         private void ShutdownManagers()
         {
             ShutdownSessionManagers();

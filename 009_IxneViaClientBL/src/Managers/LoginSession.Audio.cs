@@ -1,7 +1,4 @@
-using System;
-using System.Runtime.CompilerServices;
 using IxneVia.Client.BL.Managers;
-using IxneVia.Client.CommonUtils.Logging;
 
 namespace IxneVia.Client.BL
 {
@@ -17,22 +14,11 @@ namespace IxneVia.Client.BL
         /// </summary>
         partial void CreateSystemAudioManager()
         {
-            try
+            createOrLog(() =>
             {
-                createSystemAudioManager();
-            }
-            catch (Exception ex)
-            {
-                LogHelper.GetLogger().LogErrorEx("System audio could not be read", ex);
-            }
-        }
-
-        // A method of its own, so that a type that cannot load is caught by the caller.
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private void createSystemAudioManager()
-        {
-            SystemAudioManager = new SystemAudioManager();
-            SystemAudioManager.InitSystemAudioManager();
+                SystemAudioManager = new SystemAudioManager();
+                SystemAudioManager.InitSystemAudioManager();
+            }, "System audio could not be read");
         }
     }
 }
