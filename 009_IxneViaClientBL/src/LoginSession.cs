@@ -189,8 +189,10 @@ namespace IxneVia.Client.BL
             CreateAppsManager();
             CreateLoginServices();
             CreateSocialAndFrameworkServices();
+            CreatePromotionsManager();
             CreateAccountServices();
             CreateChatAndOverlayServices();
+            CreateTCManager();
             CreateProcessManager();
             CreateSystemAudioManager();
         }
@@ -246,6 +248,12 @@ namespace IxneVia.Client.BL
 
         /// <summary>Creates the social-network and framework services (LoginSession.Social.cs).</summary>
         partial void CreateSocialAndFrameworkServices();
+
+        /// <summary>Creates the promotions, on the web service (Managers/LoginSession.Promotions.cs).</summary>
+        partial void CreatePromotionsManager();
+
+        /// <summary>Creates the touch controls once the overlay and chat exist (Managers/LoginSession.TouchControl.cs).</summary>
+        partial void CreateTCManager();
 
         /// <summary>Called by the overlay service once it is up.</summary>
         internal void NotifyOverlayReady()

@@ -18,6 +18,7 @@ using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 using IxneVia.BL.Interfaces.Enums;
 
 using Framework = IxneVia.Client.BL.Framework;
+using GAuditing = IxneVia.Client.CommonUtils.GAuditing;
 
 using Newtonsoft.Json;
 using IxneVia.Client.BL.Framework.Logging;

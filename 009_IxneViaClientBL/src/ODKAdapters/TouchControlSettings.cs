@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Drawing;
 using Newtonsoft.Json;
 
 namespace IxneVia.Client.BL.ODKAdapters
@@ -13,10 +15,36 @@ namespace IxneVia.Client.BL.ODKAdapters
 
         [JsonProperty("desktop_icon_path")]
         public string DesktopIconPath { get; set; }
+
+        /// <summary>The app's skins by name (TCManager, the settings window).</summary>
+        [JsonProperty("skins")]
+        public Dictionary<string, TouchControlSkinSettings> Skins { get; set; } = new Dictionary<string, TouchControlSkinSettings>();
+
+        [JsonProperty("default_skin")]
+        public string DefaultSkinName { get; set; }
+
+        /// <summary>Images of the settings window, loaded from the app's folder.</summary>
+        [JsonIgnore]
+        public Bitmap SettingsBackgroundImage { get; set; }
+
+        [JsonIgnore]
+        public Bitmap SettingsLargeIcon { get; set; }
+
+        [JsonIgnore]
+        public Bitmap SettingsScreenshotImage { get; set; }
     }
 
     /// <summary>The data of a touch-control skin app; validated like a touch-control app.</summary>
     public class TouchControlSkinSettings
     {
+        /// <summary>The skin's configuration file, relative to the app's folder.</summary>
+        [JsonProperty("config_file")]
+        public string ConfigFilePath { get; set; }
+
+        [JsonIgnore]
+        public Bitmap PreviewImagePath { get; set; }
+
+        [JsonIgnore]
+        public Bitmap IconPath { get; set; }
     }
 }
