@@ -194,6 +194,7 @@ namespace IxneVia.Client.BL
             CreateChatAndOverlayServices();
             CreateTCManager();
             CreateProcessManager();
+            CreateSkinsManager();
             CreateSystemAudioManager();
         }
 
@@ -245,6 +246,9 @@ namespace IxneVia.Client.BL
         /// (Managers/LoginSession.Processes.cs).
         /// </summary>
         partial void CreateProcessManager();
+
+        /// <summary>Creates the client's skin once the apps and the injected games are known (Managers/LoginSession.Skins.cs).</summary>
+        partial void CreateSkinsManager();
 
         /// <summary>Creates the social-network and framework services (LoginSession.Social.cs).</summary>
         partial void CreateSocialAndFrameworkServices();

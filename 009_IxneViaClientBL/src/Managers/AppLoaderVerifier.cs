@@ -55,7 +55,7 @@ namespace IxneVia.Client.BL.Managers
             {
                 // A missing login service or profile counts as developer, so every app loads until
                 // a profile says otherwise.
-                if (Managers.LoginSession.Instance.NewLoginService?.UserProfile?.Developer ?? true)
+                if (LoginSession.Instance.NewLoginService?.UserProfile?.Developer ?? true)
                 {
                     return true;
                 }
@@ -74,7 +74,7 @@ namespace IxneVia.Client.BL.Managers
 
                 // Fetched before the whitelist check, so a whitelisted app still triggers this
                 // lookup.
-                Ixnevia.ExtensionsUpdate.Models.PackageInfo packageInfo =
+                PackageInfo packageInfo =
                     LoginSession.Instance.PackageUpdateDataManager.GetPackageInfo(extentionData.UID, false, true);
 
                 // White-listed extension must be loaded

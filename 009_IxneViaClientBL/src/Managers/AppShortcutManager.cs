@@ -119,7 +119,7 @@ namespace IxneVia.Client.BL.Managers
 
             // Renames the existing shortcut in its own folder to the current display name and
             // keeps its extension. For example, Desktop\Old.lnk becomes Desktop\New.lnk.
-            string exsistingShortcutPath = ApplicationDesktopShortcutAddRemoveHelper.GetApplicationShortcutPath(i_AppId);
+            string exsistingShortcutPath = ApplicationShortcutAddRemoveHelper.GetApplicationShortCutPath(i_AppId);
             try
             {
                 string fileDirectory = Path.GetDirectoryName(exsistingShortcutPath);
@@ -127,7 +127,7 @@ namespace IxneVia.Client.BL.Managers
                 File.Move(exsistingShortcutPath, fileDirectory);
                 // Reached only if the move succeeded. On any failure the stored location stays as
                 // it was.
-                ApplicationDesktopShortcutAddRemoveHelper.AddOrUpdateApplicationShortcutLocation(i_AppId, fileDirectory);
+                ApplicationShortcutAddRemoveHelper.AddOrUpdateApplicationShortcutLocation(i_AppId, fileDirectory);
             }
             catch
             {
@@ -193,7 +193,7 @@ namespace IxneVia.Client.BL.Managers
                 }
 
                 string path = AppShortcutHelper.GenerateAppShortcutPath(i_AppName, IxneviaUpdater.IxneviaInfo.IxneviaStartMenuFolder);
-                AppShortcutHelper.CreateShortcutForApp(path, i_AppId, i_AppIconPath);
+                AppShortcutHelper.CreateLaunchShortcutForApp(path, i_AppId, i_AppIconPath);
                 return true;
             }
             catch (Exception exception)

@@ -24,6 +24,15 @@ namespace IxneVia.Client.BL.ODKv2.Managers.DataManager
         /// <summary>Raised once the installed apps have been loaded at start-up.</summary>
         public event EventHandler Loaded;
 
+        /// <summary>Raised when the user enabled or disabled an app.</summary>
+        public event EventHandler<ExtensionEnbaledEventArgs> ExtensionEnabled;
+
+        /// <summary>Tells the listeners that the app was enabled or disabled (its IsEnabled already set).</summary>
+        public void NotifyExtensionEnabled(ExtensionData i_ExtensionData, bool i_Enabled)
+        {
+            ExtensionEnabled?.Invoke(this, new ExtensionEnbaledEventArgs(i_ExtensionData, i_Enabled));
+        }
+
         /// <summary>Loads the installed apps, then marks them loaded and raises Loaded.</summary>
         public void LoadInstalledExtensions()
         {

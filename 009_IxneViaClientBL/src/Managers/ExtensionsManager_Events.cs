@@ -53,6 +53,20 @@ namespace IxneVia.Client.BL.Managers
         public bool IsNewInstallation { get; set; }
     }
 
+    /// <summary>An app was enabled (Enabled true) or disabled by the user.</summary>
+    public class ExtensionEnbaledEventArgs : EventArgs
+    {
+        public ExtensionEnbaledEventArgs(ExtensionData i_ExtensionData, bool i_Enabled)
+        {
+            ExtensionData = i_ExtensionData;
+            Enabled = i_Enabled;
+        }
+
+        public ExtensionData ExtensionData { get; private set; }
+
+        public bool Enabled { get; private set; }
+    }
+
     public class ExtensionRemovedEventArgs : EventArgs
     {
         public ExtensionRemovedEventArgs(ExtensionData i_ExtensionData)

@@ -3,6 +3,7 @@ using Ixnevia.Campaigns;
 using Ixnevia.Extensions;
 using Ixnevia.Notifications;
 using IxneVia.BL.Interfaces.Services;
+using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.Managers.Core;
 
 namespace IxneVia.Client.BL
@@ -10,7 +11,7 @@ namespace IxneVia.Client.BL
     /// <summary>
     /// The core services: the session's own (the social toasts), and those that live in the client
     /// core (the apps, the window occlusion tracking), which the client hands in with
-    /// SetCoreServices.
+    /// SetCoreServices, and what rests on them (the cross-app campaigns, the apps' tray icons).
     /// </summary>
     public partial class LoginSession
     {
@@ -26,6 +27,9 @@ namespace IxneVia.Client.BL
         /// <summary>The apps' cross-app campaigns; there once the client has handed in the apps service.</summary>
         public CrossAppCampaignManager CrossAppCampaignManager { get; private set; }
 
+        /// <summary>The apps' tray icons; there once the client has handed in the apps service, whose closed apps lose theirs.</summary>
+        public ExtensionsTrayManager ExtensionsTrayManager { get; private set; }
+
         /// <summary>Raised once the client has handed in its core services.</summary>
         public event Action OnServicesReady;
 
@@ -38,6 +42,7 @@ namespace IxneVia.Client.BL
             ExtensionsService = i_ExtensionsService;
             OcclusionTrackerService = i_OcclusionTrackerService;
             CrossAppCampaignManager = new CrossAppCampaignManager(i_ExtensionsService, SettingsManager.GenericSettings);
+            ExtensionsTrayManager = new ExtensionsTrayManager(i_ExtensionsService);
             OnServicesReady?.Invoke();
         }
 

@@ -15,6 +15,7 @@ using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.BL.Interfaces.Synchronization;
 using IxneVia.Client.CommonUtils.SharedFramework;
+using Ixnevia.Extensions;
 
 namespace IxneVia.Client.BL.Managers
 {

@@ -51,6 +51,20 @@ namespace IxneVia.Client.BL.Utils
                 }
             }
         }
+        /// <summary>The ids of the apps with a recorded shortcut.</summary>
+        public static string[] GetApplicationIds()
+        {
+            RegistryKey regKey = GetOrCreateShortcutsRegistry();
+            try
+            {
+                return regKey.GetValueNames();
+            }
+            finally
+            {
+                regKey?.Close();
+            }
+        }
+
         public static void DeleteApplicationShortCut(string i_AppliactionId)
         {
             s_Logger.LogInfo("Attempting to delete application shortcut for app id {0}", i_AppliactionId);
