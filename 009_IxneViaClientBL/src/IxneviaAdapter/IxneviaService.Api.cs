@@ -15,8 +15,8 @@ namespace IxneVia.Client.BL.IxneviaAdapter
     /// <summary>
     /// The web service's plain calls: a request to a full address, and, under "{ServerUrl}", the
     /// profiles of users, friendships and the chat account name (users/...), the chat server's
-    /// parameters and last logins (xmpp/...), app code redeems (store/redeem) and crash report
-    /// uploads (crashes/upload).
+    /// parameters and last logins (xmpp/...), app code redeems (store/redeem), the game list's
+    /// version (games/list) and crash report uploads (crashes/upload).
     /// </summary>
     public partial class IxneviaService
     {
@@ -60,6 +60,13 @@ namespace IxneVia.Client.BL.IxneviaAdapter
         {
             dtoRedeemAppResult result = sendToServer<dtoRedeemAppResult>("/store/redeem", new { code = i_Code, user = IxneviaUserName });
             return result ?? new dtoRedeemAppResult { Result = eAPIResult.Unsuccessful };
+        }
+
+        /// <summary>Whether the server's game list is newer than the given version, and where to get it; unchanged when the service did not answer.</summary>
+        public GameListResult CheckGameListBlocking(int i_CurrentVersion)
+        {
+            GameListResult result = sendToServer<GameListResult>("/games/list", new { version = i_CurrentVersion });
+            return result ?? new GameListResult { GameListStatus = eGameListStatus.UnChanged, GameListVersion = i_CurrentVersion };
         }
 
         /// <summary>The chat server's parameters as a JSON object; null when the service did not answer.</summary>

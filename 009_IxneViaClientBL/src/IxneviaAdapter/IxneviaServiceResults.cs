@@ -25,3 +25,28 @@ namespace IxneVia.Client.API
 		public eAPIResult Result;
 	}
 }
+
+namespace IxneVia.Client.API
+{
+	/// <summary>Whether the server holds a newer game list than the client's.</summary>
+	public enum eGameListStatus
+	{
+		UnChanged,
+		Changed
+	}
+
+	/// <summary>
+	/// The server's game list: its version and where to download it gzipped, whole and, when the
+	/// server has one, as a diff from the client's version.
+	/// </summary>
+	public class GameListResult
+	{
+		public eGameListStatus GameListStatus;
+
+		public int GameListVersion;
+
+		public string GameListGzipURL;
+
+		public string GameListGzipDiffURL;
+	}
+}

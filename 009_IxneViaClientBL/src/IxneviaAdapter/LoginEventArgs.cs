@@ -1,5 +1,6 @@
 using IxneVia.Client.API;
 using System;
+using LoginResult = IxneVia.Client.BL.Managers.Login.Ixnevia.IxneviaLoginResult;
 
 namespace IxneVia.Client.BL.IxneviaAdapter
 {

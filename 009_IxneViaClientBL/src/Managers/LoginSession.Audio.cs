@@ -2,10 +2,16 @@ using IxneVia.Client.BL.Managers;
 
 namespace IxneVia.Client.BL
 {
-    /// <summary>The session's control of the game's and the call's volume, which follows the overlay.</summary>
+    /// <summary>
+    /// The session's control of the game's and the call's volume, which follows the overlay, and
+    /// the music player the music window drives.
+    /// </summary>
     public partial class LoginSession
     {
         public SystemAudioManager SystemAudioManager { get; private set; }
+
+        /// <summary>The one music player controller at a time (the built-in player, iTunes, ...), made when the music window asks.</summary>
+        public MusicPlayersManager MusicPlayersManager { get; private set; }
 
         /// <summary>
         /// A machine without the Windows audio libraries keeps the manager, with no devices, and
@@ -14,6 +20,7 @@ namespace IxneVia.Client.BL
         /// </summary>
         partial void CreateSystemAudioManager()
         {
+            MusicPlayersManager = new MusicPlayersManager(SyncContext);
             createOrLog(() =>
             {
                 SystemAudioManager = new SystemAudioManager();

@@ -47,6 +47,12 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
             return HashAlgorithmHelper.ComputeMD5Hash(i_Text, false);
         }
 
+        /// <summary>Copies the rest of the input to the output.</summary>
+        public static void CopyStream(System.IO.Stream i_Input, System.IO.Stream i_Output)
+        {
+            i_Input.CopyTo(i_Output);
+        }
+
         /// <summary>
         /// An app's id, fixed by its author and name: the same pair always gives the same id.
         /// </summary>

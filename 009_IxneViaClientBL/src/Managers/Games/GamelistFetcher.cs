@@ -251,7 +251,7 @@ namespace IxneVia.Client.BL.Managers.Games
                     Ionic.Zlib.GZipStream zipStream = new Ionic.Zlib.GZipStream(client.OpenRead(url), Ionic.Zlib.CompressionMode.Decompress);
                     using (FileStream filestream = new FileStream(tempFile, FileMode.CreateNew))
                     {
-                        Utils.CopyStream(zipStream, filestream);
+                        CommonUtils.SharedFramework.Utils.CopyStream(zipStream, filestream);
                     }
                 }
             }
