@@ -75,7 +75,7 @@ namespace IxneVia.Client.BL.ObjectModel
             if (LoginSession.Instance.OverlayService.Model.InForeground)
             {
                 LoginSession.Instance.OverlayService.CaptureImageReadyEvent += OverlayService_CaptureImageReadyEvent;
-                LoginSession.Instance.OverlayService.CaptureGameScreen(m_TemporaryFileName, false, null, false);
+                LoginSession.Instance.OverlayService.CaptureGameScreen(m_TemporaryFileName, false);
             }
             else
             {
