@@ -182,6 +182,7 @@ namespace IxneVia.Client.BL
             ActionsManager = new ActionsManager();
             CreateCoreServices();
             CreateGamesManager();
+            CreateAchievementsManager();
             CreateSessionManagers();
             CreateExtensionManagers();
             CreateKeyBindingManager();
@@ -207,6 +208,9 @@ namespace IxneVia.Client.BL
 
         /// <summary>Creates the games manager, which later managers subscribe to (Managers/LoginSession.Games.cs).</summary>
         partial void CreateGamesManager();
+
+        /// <summary>Creates the apps' achievements on the games manager (Managers/LoginSession.Achievements.cs).</summary>
+        partial void CreateAchievementsManager();
 
         /// <summary>Creates the store's package data and the installed apps (Managers/LoginSession.Extensions.cs).</summary>
         partial void CreateExtensionManagers();

@@ -1,10 +1,8 @@
 using IxneVia.Client.BL.Achievements;
-using IxneVia.Client.BL.Achievements.CoreDataAccessProviders;
 using IxneVia.Client.BL.Achievements.Rules;
 using System;
 using Ixnevia.ODK.Common;
 using IxneVia.Client.BL.ObjectModel;
-using IxneVia.Client.CommonUtils.ExtensionMethods;
 
 namespace IxneVia.Client.BL.Achievements
 {

@@ -16,7 +16,8 @@ namespace IxneVia.Client.BL.IxneviaAdapter
     /// The web service's plain calls: a request to a full address, and, under "{ServerUrl}", the
     /// profiles of users, friendships and the chat account name (users/...), the chat server's
     /// parameters and last logins (xmpp/...), app code redeems (store/redeem), the game list's
-    /// version (games/list) and crash report uploads (crashes/upload).
+    /// version (games/list), the apps' stored data (extensions/storage) and crash report uploads
+    /// (crashes/upload).
     /// </summary>
     public partial class IxneviaService
     {
@@ -67,6 +68,12 @@ namespace IxneVia.Client.BL.IxneviaAdapter
         {
             GameListResult result = sendToServer<GameListResult>("/games/list", new { version = i_CurrentVersion });
             return result ?? new GameListResult { GameListStatus = eGameListStatus.UnChanged, GameListVersion = i_CurrentVersion };
+        }
+
+        /// <summary>Stores an app's data for the signed-in user, in the background; the callback gets whether the service took it.</summary>
+        public void SetExtensionStorageAsync(string i_UID, object i_Data, Action<bool> i_Callback)
+        {
+            Task.Run(() => i_Callback(sendToServer<string>("/extensions/storage", new { user = IxneviaUserName, uid = i_UID, data = i_Data }) != null));
         }
 
         /// <summary>The chat server's parameters as a JSON object; null when the service did not answer.</summary>

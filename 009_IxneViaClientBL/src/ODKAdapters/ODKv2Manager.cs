@@ -46,6 +46,41 @@ namespace IxneVia.Client.BL.ODKAdapters
             waiting.ForEach(action => action());
         }
 
+        /// <summary>The app's stored data; null when it has none.</summary>
+        public object GetExtensionStorage(string i_UID)
+        {
+            lock (m_ExtensionStorage)
+            {
+                m_ExtensionStorage.TryGetValue(i_UID, out object data);
+                return data;
+            }
+        }
+
+        /// <summary>
+        /// Keeps the app's data and, when asked, stores it on the service as well; the callback
+        /// gets whether it was stored, and once the service took it the achievements hear of it.
+        /// </summary>
+        public void SetExtensionStorage(string i_UID, object i_Data, bool i_SaveToServer, Action<bool> i_Callback)
+        {
+            lock (m_ExtensionStorage)
+            {
+                m_ExtensionStorage[i_UID] = i_Data;
+            }
+            if (!i_SaveToServer)
+            {
+                i_Callback?.Invoke(true);
+                return;
+            }
+            LoginSession.Instance.IxneviaService.SetExtensionStorageAsync(i_UID, i_Data, stored =>
+            {
+                if (stored)
+                {
+                    LoginSession.Instance.AchievementsManager?.ExtensionDataStoredOnServer(i_UID);
+                }
+                i_Callback?.Invoke(stored);
+            });
+        }
+
         /// <summary>Runs the action now if the storage is ready, else once it arrives.</summary>
         public void PerformWhenStorageReady(Action i_Action)
         {
