@@ -14,5 +14,8 @@ namespace IxneVia.Client.BL
 
         /// <summary>TeamSpeak 3 in games; the account services create it.</summary>
         public TeamSpeakService TeamSpeakService => AccountServiceManager?.Services.Values.OfType<TeamSpeakService>().FirstOrDefault();
+
+        /// <summary>Sharing to Twitter and its check-ins; the account services create it.</summary>
+        public Ixnevia.Social.Twitter.TwitterService TwitterService => AccountServiceManager?.Services.Values.OfType<Ixnevia.Social.Twitter.TwitterService>().FirstOrDefault();
     }
 }
