@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using Microsoft.Win32;
 
 namespace IxneVia.Client.BL.Managers
@@ -30,7 +29,7 @@ namespace IxneVia.Client.BL.Managers
 
         public static void CreateOrUpdateAppUninstaller(string i_AppId, string i_DisplayName, Version i_Version, string i_IconPath)
         {
-            string client = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "IxneviaLauncher.exe");
+            string client = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IxneviaLauncher.exe");
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(keyPath(i_AppId)))
             {
                 key.SetValue("DisplayName", i_DisplayName ?? i_AppId);
