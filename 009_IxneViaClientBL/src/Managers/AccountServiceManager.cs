@@ -333,6 +333,12 @@ namespace IxneVia.Client.BL.Managers
         /// Sets each chat service's saved mood text again, so that the "using" promotion the user
         /// chose per service is added or removed.
         /// </summary>
+        /// <summary>The messengers whose mood text can carry the promo: those that take a mood text (the IM helper's networks).</summary>
+        public IEnumerable<IAccountService> GetAllIMServicesSupportingMoodTextPromo()
+        {
+            return AccountServices.Values.OfType<PurplizerServiceBase>().ToList();
+        }
+
         public void SyncMoodTextUsingIxneviaInServices()
         {
             foreach (PurplizerServiceBase service in AccountServices.Values.OfType<PurplizerServiceBase>())

@@ -49,5 +49,11 @@ namespace IxneVia.Client.BL.Managers
         {
             get { return m_BuddiesFromOtherIMs; }
         }
+
+        /// <summary>The Skype contacts, as the session's Skype service lists them; null without that service.</summary>
+        public BOCDictionary<ICSAccount> SkypeBuddies
+        {
+            get { return LoginSession.Instance.SkypeService?.Buddies; }
+        }
     }
 }

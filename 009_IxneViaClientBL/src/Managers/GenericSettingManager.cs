@@ -2,6 +2,8 @@ using Newtonsoft.Json;
 using IxneVia.BL.Interfaces;
 using IxneVia.Client.BL.Framework;
 using IxneVia.Client.BL.Framework.Leveldb;
+using IxneVia.BL.Interfaces.Settings;
+using IxneVia.Client.BL.Managers.Settings.Extensions;
 using IxneVia.Client.CommonUtils.Logging;
 
 namespace IxneVia.Client.BL.Managers
@@ -93,6 +95,14 @@ namespace IxneVia.Client.BL.Managers
         {
             return GetExtensionSettings(extensionId)?.AppChannel;
         }
+
+        /// <summary>The installed apps' settings, in their own settings database.</summary>
+        public IExtensionSettings Extensions => m_Extensions.Value;
+
+        private readonly System.Lazy<IExtensionSettings> m_Extensions =
+            new System.Lazy<IExtensionSettings>(() => new ExtensionSettings(new Storage(kExtensionsDBName)));
+
+        private const string kExtensionsDBName = "extension_settings.db";
 
         internal GenericSettingManager()
         {

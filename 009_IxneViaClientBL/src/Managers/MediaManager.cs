@@ -5,7 +5,8 @@ namespace IxneVia.Client.BL.Managers
 {
     /// <summary>
     /// The recorder's shared capture settings. Holds only what its callers read: whether a
-    /// recording includes the client's own windows (eRecordIxneviaWindowsOptions, NoWindows by default).
+    /// recording includes the client's own windows (eRecordIxneviaWindowsOptions, NoWindows by default),
+    /// and the installed media player's version.
     /// </summary>
     public partial class MediaManager
     {
@@ -15,6 +16,16 @@ namespace IxneVia.Client.BL.Managers
         public static bool ShouldRecordIxneviaWindows
         {
             get { return RecordIxneviaWindows != eRecordIxneviaWindowsOptions.NoWindows; }
+        }
+
+        /// <summary>The major version of the installed Windows Media Player (its wmp.dll); 0 when there is none.</summary>
+        public int MediaPlayerVersion
+        {
+            get
+            {
+                string wmp = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.System), "wmp.dll");
+                return System.IO.File.Exists(wmp) ? System.Diagnostics.FileVersionInfo.GetVersionInfo(wmp).FileMajorPart : 0;
+            }
         }
 
         private int m_TemporaryVideoThumbnails;
