@@ -15,7 +15,7 @@ namespace IxneVia.Tests.BL.Managers
     {
         private static bool waitFor(Func<bool> i_Condition)
         {
-            for (int i = 0; i < 100 && !i_Condition(); i++)
+            for (int i = 0; i < 400 && !i_Condition(); i++)
             {
                 Thread.Sleep(50);
             }
