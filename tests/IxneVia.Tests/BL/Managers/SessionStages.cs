@@ -1,5 +1,8 @@
+using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using IxneVia.Client.BL;
 
 namespace System.Runtime.CompilerServices
@@ -16,7 +19,8 @@ namespace IxneVia.Tests.BL.Managers
     /// The session is one per process, so its start-up stages are recorded from the moment the
     /// test assembly loads, before any test can initialize it. The test host has no entry
     /// assembly to find the store beside, so the store's file is put where an installed client
-    /// keeps it.
+    /// keeps it. The client initializes the session on its one UI thread, whose context the
+    /// managers and services queue their work on; here a thread of its own plays that part.
     /// </summary>
     internal static class SessionStages
     {
@@ -35,6 +39,36 @@ namespace IxneVia.Tests.BL.Managers
             session.OnExtensionDataManagerReady += (s, e) => Raised.Add("extensions");
             session.DoneBLInitialize += (s, e) => Raised.Add("done");
             session.FailedBLInitialize += (s, e) => Raised.Add("failed");
+            new ClientThreadContext().Send(_ => session.Initialize(), null);
+        }
+
+        /// <summary>Test helper: a context that runs the posted work, one item after another, on one thread.</summary>
+        private sealed class ClientThreadContext : SynchronizationContext
+        {
+            private readonly BlockingCollection<Action> m_Work = new BlockingCollection<Action>();
+
+            public ClientThreadContext()
+            {
+                new Thread(() =>
+                {
+                    SetSynchronizationContext(this);
+                    foreach (Action work in m_Work.GetConsumingEnumerable())
+                    {
+                        try { work(); } catch (Exception) { }
+                    }
+                }) { IsBackground = true, Name = "client UI" }.Start();
+            }
+
+            public override void Post(SendOrPostCallback d, object state) => m_Work.Add(() => d(state));
+
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                var done = new ManualResetEventSlim();
+                m_Work.Add(() => { try { d(state); } finally { done.Set(); } });
+                done.Wait();
+            }
+
+            public override SynchronizationContext CreateCopy() => this;
         }
     }
 }
