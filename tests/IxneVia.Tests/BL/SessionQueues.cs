@@ -36,6 +36,14 @@ namespace IxneVia.Tests.BL
             OnSync(i_Queue, () => { i_Work(); return 0; });
         }
 
+        /// <summary>Waits until the client's UI thread has run all it was handed so far.</summary>
+        public static void Drain()
+        {
+            var done = new ManualResetEventSlim();
+            IxneVia.Client.BL.LoginSession.Instance.SyncContext.Post(_ => done.Set(), null);
+            Assert.True(done.Wait(5000));
+        }
+
         public static bool WaitFor(Func<bool> i_Condition)
         {
             var clock = Stopwatch.StartNew();
