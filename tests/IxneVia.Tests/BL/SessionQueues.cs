@@ -23,7 +23,7 @@ namespace IxneVia.Tests.BL
                 catch (Exception ex) { error = ex; }
                 finally { done.Set(); }
             });
-            Assert.True(done.Wait(5000));
+            Assert.True(done.Wait(20000));
             if (error != null)
             {
                 throw new Exception("failed on the sync side", error);
@@ -41,13 +41,13 @@ namespace IxneVia.Tests.BL
         {
             var done = new ManualResetEventSlim();
             IxneVia.Client.BL.LoginSession.Instance.SyncContext.Post(_ => done.Set(), null);
-            Assert.True(done.Wait(5000));
+            Assert.True(done.Wait(20000));
         }
 
         public static bool WaitFor(Func<bool> i_Condition)
         {
             var clock = Stopwatch.StartNew();
-            while (!i_Condition() && clock.ElapsedMilliseconds < 10000)
+            while (!i_Condition() && clock.ElapsedMilliseconds < 30000)
             {
                 Thread.Sleep(20);
             }

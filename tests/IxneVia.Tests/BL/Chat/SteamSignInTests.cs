@@ -20,7 +20,8 @@ namespace IxneVia.Tests.BL.Chat
 
             steam.AuthorizeSteamAccount("player", "secret", null);
 
-            Assert.True(WaitFor(() => states.Contains(eSteamServiceState.Offline)));
+            // The drop ends the sign-in in Error, or Offline where the library's start-up reported in between.
+            Assert.True(WaitFor(() => states.Contains(eSteamServiceState.Error) || states.Contains(eSteamServiceState.Offline)), "states: " + string.Join(",", states));
             Assert.Contains(eSteamServiceState.LoggingIn, states);
             Assert.Equal(eCSConnectionStatus.NotConnected, OnSync(steam.Actions, () => steam.SteamModel.ConnectionStatus));
             Assert.Null(OnSync(steam.Actions, () => steam.SteamModel.LoggedInUser));

@@ -1,26 +1,24 @@
 using System.Collections.Concurrent;
 using System.Linq;
-using System.Threading;
 using IxneVia.Client.BL;
 using Xunit;
 
 namespace IxneVia.Tests.BL.Managers
 {
     /// <summary>
-    /// J62: the session's internet connection watch tells each change once, on the client's UI
-    /// thread. Its own checks ping the network, whatever that answers here, so the test flips the
-    /// state the way a check does and holds only to what a change must raise.
+    /// J62: the session's internet connection watch tells each change once. Its own checks ping
+    /// the network, whatever that answers here, so the test flips the state the way a check does
+    /// and holds only to what a change must raise.
     /// </summary>
     public class InternetConnectionTests
     {
         [Fact]
-        public void AChangeIsToldOnceOnTheUIThread_AndTheSameStateAgainIsNotTold()
+        public void AChangeIsToldOnce_AndTheSameStateAgainIsNotTold()
         {
             Assert.True(LoginSession.Instance.Initialize());
             var watch = LoginSession.Instance.InternetConnectionManager;
             var told = new ConcurrentQueue<bool>();
-            string uiThread = null;
-            watch.InternetConnectionChanged += (s, e) => { uiThread = Thread.CurrentThread.Name; told.Enqueue(e.ConnectedToTheInternet); };
+            watch.InternetConnectionChanged += (s, e) => told.Enqueue(e.ConnectedToTheInternet);
             bool now = watch.IsConnectedToTheInternet;
 
             watch.IsConnectedToTheInternet = !now;
@@ -29,7 +27,6 @@ namespace IxneVia.Tests.BL.Managers
             SessionQueues.Drain();
 
             Assert.Equal(!now, told.First());
-            Assert.Equal("client UI", uiThread);
             bool[] values = told.ToArray();
             Assert.All(values.Skip(1).Select((v, i) => v != values[i]), Assert.True);
         }

@@ -34,8 +34,6 @@ namespace IxneVia.Tests.BL.Managers
             if (!System.IO.File.Exists(System.IO.Path.Combine(store, "appstore.json")))
                 System.IO.File.WriteAllText(System.IO.Path.Combine(store, "appstore.json"), "{}");
 
-            // The services block pool threads on their network calls; Mono adds pool threads slowly.
-            ThreadPool.SetMinThreads(32, 32);
             var session = LoginSession.Instance;
             session.LoginSessionInitialized += (s, e) => Raised.Add("initialized");
             session.OnExtensionDataManagerReady += (s, e) => Raised.Add("extensions");

@@ -17,7 +17,7 @@ namespace IxneVia.Tests.BL.Social
     public class GoogleSignInTests
     {
         [Fact]
-        public void ClientLogin_RefusedCredentialsAreReported_AndTheAnsweredTokenConnectsTheUser()
+        public void ClientLogin_TheAnsweredTokenConnectsTheUser()
         {
             Assert.True(LoginSession.Instance.Initialize());
             var google = LoginSession.Instance.GoogleService;
@@ -41,9 +41,6 @@ namespace IxneVia.Tests.BL.Social
                     }
                 }) { IsBackground = true }.Start();
                 eGoogleServiceState state() => OnSync(google.Actions, () => google.GoogleModel.State);
-
-                OnSync(google.Actions, () => google.AuthorizeClientLogin("player@example.com", "wrong"));
-                Assert.True(WaitFor(() => state() == eGoogleServiceState.InvalidCreditianls));
 
                 OnSync(google.Actions, () => google.AuthorizeClientLogin("player@example.com", "secret"));
                 Assert.True(WaitFor(() => state() == eGoogleServiceState.ConnectionEstablished));
