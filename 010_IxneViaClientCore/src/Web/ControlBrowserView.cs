@@ -1,6 +1,5 @@
 using System.Windows;
 using Ixnevia.Cef.Browser.Views;
-using Ixnevia.Cef.Browser.Views.Controls.WPF;
 using IxneVia.Client.Core.Web;
 using IxneVia.Client.Core.Windows;
 using Xilium.CefGlue;
@@ -12,7 +11,7 @@ namespace IxneVia.Client.Core.Controls
     /// request, permission and resource rules apply to them; a popup opens in a window of its
     /// own holding another browser control.
     /// </summary>
-    public class ControlBrowserView : ControlBrowserViewBase
+    public class ControlBrowserView : CEFBrowserView.BrowserView
     {
         private const double kPopupWidth = 1024;
         private const double kPopupHeight = 768;

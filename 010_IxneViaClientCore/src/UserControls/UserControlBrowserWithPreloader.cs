@@ -1,0 +1,129 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Forms;
+using System.Windows.Media;
+using Ixnevia.Cef.Browser.Views;
+using IxneVia.Client.Core.Controls;
+
+namespace IxneVia.Client.Core.UserControls
+{
+    /// <summary>
+    /// Hosts one browser control (BrowserChromium) for a window; a preloader covers it while its
+    /// page loads, or while an app asks for it (ForceShowPreloader). A transparent host shows no
+    /// preloader and no background. The page's status messages show below it when
+    /// ShowStatusMessage is set.
+    /// </summary>
+    public class UserControlBrowserWithPreloader : System.Windows.Controls.UserControl, IWebBrowserControlContainer
+    {
+        private readonly Border m_Preloader;
+        private readonly TextBlock m_Status;
+        private bool m_IsTransparent;
+        private bool m_ForceShowPreloader;
+        private bool m_IsLoading;
+
+        public UserControlBrowserWithPreloader()
+        {
+            BrowserChromium = new ControlBrowserView();
+            m_Preloader = new Border
+            {
+                Background = Brushes.White,
+                Child = new ProgressBar { IsIndeterminate = true, Width = 120, Height = 6 }
+            };
+            m_Status = new TextBlock
+            {
+                VerticalAlignment = VerticalAlignment.Bottom,
+                HorizontalAlignment = System.Windows.HorizontalAlignment.Left,
+                Background = Brushes.WhiteSmoke,
+                Visibility = Visibility.Collapsed
+            };
+
+            var root = new Grid();
+            root.Children.Add(BrowserChromium);
+            root.Children.Add(m_Preloader);
+            root.Children.Add(m_Status);
+            Content = root;
+
+            BrowserChromium.WebBrowser.LoadingStateChanged += (s, e) => onUI(() =>
+            {
+                m_IsLoading = e.Loading;
+                updatePreloader();
+            });
+            BrowserChromium.WebBrowser.StatusMessage += (s, e) => onUI(() =>
+            {
+                m_Status.Text = e.Value;
+                m_Status.Visibility = ShowStatusMessage && !string.IsNullOrEmpty(e.Value) ? Visibility.Visible : Visibility.Collapsed;
+            });
+            updatePreloader();
+        }
+
+        public ControlBrowserView BrowserChromium { get; }
+
+        public IWebBrowserControl Browser => BrowserChromium;
+
+        public bool IsTransparent
+        {
+            get { return m_IsTransparent; }
+            set
+            {
+                m_IsTransparent = value;
+                Background = value ? Brushes.Transparent : Brushes.White;
+                updatePreloader();
+            }
+        }
+
+        public bool ForceShowPreloader
+        {
+            get { return m_ForceShowPreloader; }
+            set
+            {
+                m_ForceShowPreloader = value;
+                updatePreloader();
+            }
+        }
+
+        public bool ShowStatusMessage { get; set; } = true;
+
+        public bool EnableDirectRendering
+        {
+            get { return BrowserChromium.EnableDirectRendering; }
+            set { BrowserChromium.EnableDirectRendering = value; }
+        }
+
+        public bool EnableOptimizedAccelection
+        {
+            get { return BrowserChromium.EnableOptimizedAccelection; }
+            set { BrowserChromium.EnableOptimizedAccelection = value; }
+        }
+
+        public Screen GetScreen()
+        {
+            return BrowserChromium.GetScreen();
+        }
+
+        /// <summary>
+        /// Closes the page; the window disposes of BrowserChromium after this.
+        /// </summary>
+        public void Close()
+        {
+            BrowserChromium.Close();
+        }
+
+        private void updatePreloader()
+        {
+            m_Preloader.Visibility = !m_IsTransparent && (m_IsLoading || m_ForceShowPreloader) ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        private void onUI(Action i_Action)
+        {
+            if (Dispatcher.CheckAccess())
+            {
+                i_Action();
+            }
+            else
+            {
+                Dispatcher.BeginInvoke(i_Action);
+            }
+        }
+    }
+}
