@@ -24,6 +24,7 @@ namespace Ixnevia.Extensions
         string DockButtonTitle { get; }
         int Permissions { get; }
         object Data { get; }
+        string TaskbarIcon { get; }
         #endregion
 
     }

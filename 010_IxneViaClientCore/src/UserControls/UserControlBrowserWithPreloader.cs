@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Forms;
+using Screen = System.Windows.Forms.Screen;
 using System.Windows.Media;
 using Ixnevia.Cef.Browser.Views;
 using IxneVia.Client.Core.Controls;
@@ -14,7 +14,7 @@ namespace IxneVia.Client.Core.UserControls
     /// preloader and no background. The page's status messages show below it when
     /// ShowStatusMessage is set.
     /// </summary>
-    public class UserControlBrowserWithPreloader : System.Windows.Controls.UserControl, IWebBrowserControlContainer
+    public class UserControlBrowserWithPreloader : UserControl, IWebBrowserControlContainer
     {
         private readonly Border m_Preloader;
         private readonly TextBlock m_Status;
@@ -33,7 +33,7 @@ namespace IxneVia.Client.Core.UserControls
             m_Status = new TextBlock
             {
                 VerticalAlignment = VerticalAlignment.Bottom,
-                HorizontalAlignment = System.Windows.HorizontalAlignment.Left,
+                HorizontalAlignment = HorizontalAlignment.Left,
                 Background = Brushes.WhiteSmoke,
                 Visibility = Visibility.Collapsed
             };

@@ -1,7 +1,5 @@
 using System.Windows;
 using Ixnevia.Cef.Browser.Views;
-using IxneVia.Client.Core.Web;
-using IxneVia.Client.Core.Windows;
 using Xilium.CefGlue;
 
 namespace IxneVia.Client.Core.Controls
@@ -11,20 +9,10 @@ namespace IxneVia.Client.Core.Controls
     /// request, permission and resource rules apply to them; a popup opens in a window of its
     /// own holding another browser control.
     /// </summary>
-    public class ControlBrowserView : CEFBrowserView.BrowserView
+    public partial class ControlBrowserView : CEFBrowserView.BrowserView
     {
         private const double kPopupWidth = 1024;
         private const double kPopupHeight = 768;
-
-        /// <summary>
-        /// The developer tools window opened from a browser control, while it is open.
-        /// </summary>
-        public static WindowODKGeneric DevToolsWindow { get; set; }
-
-        protected override CefClient CreateCefClient(IWebBrowser origin = null)
-        {
-            return new IxneviaCefClient(WebBrowser);
-        }
 
         protected override IWebBrowser CreatePopupWindow(string url, CefPopupFeatures popupFeatures)
         {

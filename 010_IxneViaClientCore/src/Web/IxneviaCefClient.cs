@@ -3,7 +3,6 @@ namespace IxneVia.Client.Core.Web
     using Ixnevia.Cef.Browser;
     using Ixnevia.Cef.Browser.Handlers;
     using Ixnevia.Cef.Browser.Views;
-    using IxneVia.Client.Core.ODKv2;
     using Xilium.CefGlue;
 
     /// <summary>
@@ -11,7 +10,7 @@ namespace IxneVia.Client.Core.Web
     /// drag handlers on top of the basic client's render, display, keyboard and permission
     /// handlers, and routes resource requests through IxneviaResourceRequestHandler.
     /// </summary>
-    public class IxneviaCefClient : IxneviaBasicCefClient
+    public partial class IxneviaCefClient : IxneviaBasicCefClient
     {
         private CefLoadHandler _loadHandler;
         private CefRequestHandler _requestHandler;
@@ -28,11 +27,6 @@ namespace IxneVia.Client.Core.Web
         /// and the unblock rules from it.
         /// </summary>
         public ICefClientExtensionWindowDelegate ExtensionWindowDelegate { get; }
-
-        /// <summary>
-        /// The API container of the control that hosts the main view, or null.
-        /// </summary>
-        public IIxneviaApiContainer APIContriner => MainBrowserView?.Control as IIxneviaApiContainer;
 
         /// <summary>
         /// Finds the view of a native browser among all live clients; client is the client that
