@@ -1,0 +1,50 @@
+using System;
+using System.Drawing;
+using System.Windows.Media;
+using IxneVia.BL.Interfaces.Enums;
+using IxneVia.BL.Interfaces.Web;
+using IxneVia.Client.BL;
+using IxneVia.Client.BL.BrowserPlaces;
+using IxneVia.Client.BL.Utils;
+using IxneVia.Client.Core.Actions;
+
+namespace IxneVia.Client.Core.ViewModels.Browser
+{
+    /// <summary>
+    /// One tab of the browser window: its browser view and the address it goes to. A visit is
+    /// recorded in the browsing history as typed by the user or as followed from a link.
+    /// </summary>
+    public class BrowserTabViewModel
+    {
+        /// <summary>
+        /// The icon of a page that has none (no image).
+        /// </summary>
+        public static readonly ImageSource s_DefaultIcon = null;
+
+        public static ImageSource GenerateFaviconImageSourceFromBitmap(Bitmap i_Favicon)
+        {
+            return i_Favicon == null ? s_DefaultIcon : i_Favicon.ConvertBitmapToImageSourceAndFreeze();
+        }
+
+        public BrowserTabViewModel(IBrowserView i_Browser)
+        {
+            Browser = i_Browser;
+        }
+
+        public IBrowserView Browser { get; }
+
+        /// <summary>
+        /// Goes to the address in i_Text; text that is no address is searched for.
+        /// </summary>
+        public void NavigateByAddressText(string i_Text, bool i_IsTypedByUser)
+        {
+            if (!BrowserHelper.TryGetUriByText(i_Text, out Uri uri, true))
+            {
+                uri = new Uri(ActionSearchBoxToCurrentBrowser.CreateSearchUrl(i_Text));
+            }
+
+            LoginSession.Instance.BrowserPlacesManager.AddHistoryRecord(uri, i_IsTypedByUser ? eVisitUrlType.typedVisit : eVisitUrlType.linkVisit);
+            Browser.NavigateTo(uri.AbsoluteUri);
+        }
+    }
+}
