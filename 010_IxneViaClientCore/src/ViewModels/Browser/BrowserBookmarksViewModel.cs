@@ -39,6 +39,12 @@ namespace IxneVia.Client.Core.ViewModels.Browser
         /// </summary>
         public ObservableCollection<BrowserBookmarkItemViewModel> RootItems { get; }
 
+        /// <summary>
+        /// The folder shown as the browser's bookmarks bar.
+        /// </summary>
+        public BrowserBookmarkFolderViewModel BookmarksBar =>
+            BookmarkItemViewModelsById.TryGetValue(m_Manager.GetBookmarksBarPredefinedFolder()?.Id ?? string.Empty, out var bar) ? bar as BrowserBookmarkFolderViewModel : null;
+
         private BrowserBookmarkItemViewModel create(BrowserBookmarkItem i_Item)
         {
             BrowserBookmarkItemViewModel viewModel;
