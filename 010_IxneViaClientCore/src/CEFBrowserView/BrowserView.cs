@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using Ixnevia.Cef;
 using Ixnevia.Cef.Browser.Views.Controls.WPF;
@@ -7,10 +8,21 @@ namespace CEFBrowserView
 {
     /// <summary>
     /// The browser control under the names the older windows and app APIs use: an IBrowserView
-    /// that browses to an address through the WPF browser view's web browser.
+    /// that browses to an address through the WPF browser view's web browser, and raises that
+    /// browser's finished loads and server errors (500) with the older event arguments.
     /// </summary>
     public abstract class BrowserView : ControlBrowserViewBase, IBrowserView
     {
+        protected BrowserView()
+        {
+            WebBrowser.FinishLoading += (s, e) => FinishLoading?.Invoke(this, toOlderArgs(e));
+            WebBrowser.ReachedError500 += (s, e) => ReachedError500?.Invoke(this, toOlderArgs(e));
+        }
+
+        public event EventHandler<NewLoadingEventArgs> FinishLoading;
+
+        public event EventHandler<NewLoadingEventArgs> ReachedError500;
+
         /// <summary>
         /// The nearest element above i_Child (logical tree first, then the visual tree) that is a T,
         /// or null.
@@ -34,6 +46,19 @@ namespace CEFBrowserView
         public void BrowseToUrl(string i_Url)
         {
             NavigateTo(i_Url);
+        }
+
+        private static NewLoadingEventArgs toOlderArgs(Ixnevia.Cef.Browser.Views.NewLoadingEventArgs i_Args)
+        {
+            long.TryParse(i_Args.FrameId, out long frameId);
+            return new NewLoadingEventArgs
+            {
+                FrameId = frameId,
+                Url = i_Args.Url,
+                IsMainFrame = i_Args.IsMainFrame,
+                ErrorCode = i_Args.ErrorCode,
+                IsErrorPage = i_Args.IsErrorPage
+            };
         }
     }
 }

@@ -59,7 +59,18 @@ namespace IxneVia.Client.Core.UserControls
 
         public ControlBrowserView BrowserChromium { get; }
 
+        public ControlBrowserView BrowserChromiumAlias => BrowserChromium;
+
         public IWebBrowserControl Browser => BrowserChromium;
+
+        /// <summary>
+        /// Loads the browser afresh at i_Url, which becomes its start page.
+        /// </summary>
+        public void RestartBrowser(string i_Url)
+        {
+            BrowserChromium.StartUrl = i_Url;
+            BrowserChromium.NavigateTo(i_Url);
+        }
 
         public bool IsTransparent
         {
