@@ -4,7 +4,6 @@ using System.Windows.Media;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.BL.Interfaces.Web;
 using IxneVia.Client.BL;
-using IxneVia.Client.BL.BrowserPlaces;
 using IxneVia.Client.BL.Utils;
 using IxneVia.Client.Core.Actions;
 
@@ -34,17 +33,18 @@ namespace IxneVia.Client.Core.ViewModels.Browser
         public IBrowserView Browser { get; }
 
         /// <summary>
-        /// Goes to the address in i_Text; text that is no address is searched for.
+        /// Goes to the address in i_Text the way the address bar's action does (text that is no
+        /// address is searched for) and records the visit.
         /// </summary>
         public void NavigateByAddressText(string i_Text, bool i_IsTypedByUser)
         {
-            if (!BrowserHelper.TryGetUriByText(i_Text, out Uri uri, true))
-            {
-                uri = new Uri(ActionSearchBoxToCurrentBrowser.CreateSearchUrl(i_Text));
-            }
+            var navigate = new ActionNavigateToLinkWithAudit { URL = i_Text, SelectedBrowser = Browser };
+            navigate.InvokeManual();
 
-            LoginSession.Instance.BrowserPlacesManager.AddHistoryRecord(uri, i_IsTypedByUser ? eVisitUrlType.typedVisit : eVisitUrlType.linkVisit);
-            Browser.NavigateTo(uri.AbsoluteUri);
+            if (Uri.TryCreate(navigate.URL, UriKind.Absolute, out Uri uri) && uri.Scheme != "about")
+            {
+                LoginSession.Instance.BrowserPlacesManager.AddHistoryRecord(uri, i_IsTypedByUser ? eVisitUrlType.typedVisit : eVisitUrlType.linkVisit);
+            }
         }
     }
 }
