@@ -10,7 +10,6 @@ using IxneVia.Client.Core.ODKv2;
 using IxneVia.Client.Core.Windows;
 using Ixnevia.Extensions;
 using Ixnevia.Extensions.Validation;
-using TelviZa.Providers;
 
 namespace IxneVia.Client.Core.ODKv2
 {

@@ -31,7 +31,6 @@ using IxneVia.BL.Interfaces.Games;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.Core.Utils;
 using IxneVia.Kernel32;
-using TelviZa.Providers;
 using IxneVia.Client.Core.ODKv2.Crash;
 
 namespace IxneVia.Client.Core.ODKv2

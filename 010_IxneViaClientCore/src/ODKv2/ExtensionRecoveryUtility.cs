@@ -8,8 +8,8 @@ using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 using IxneVia.Client.CommonUtils.SharedFramework;
-using Ixnevia.ExtensionsUpdate;
-using Ixnevia.ExtensionsUpdate.Models;
+using IxneVia.Client.BL.Managers;
+using IExtensionsUpdateManager = IxneVia.Client.BL.Managers.IODKv2PackageUpdateDataManager;
 
 
 namespace IxneVia.Client.Core.ODKv2
@@ -121,7 +121,7 @@ namespace IxneVia.Client.Core.ODKv2
             if (packageInfo.PhaseInfo?.Version == extensionData.Version)
             {
                 _logger.LogInfo($"apply phase version for '${extensionData.DisplayName}' {opkPath}");
-                packageInfo.ApplyPhasingIfRelevant(appCurrentVersion: extensionData.Version);
+                packageInfo.ApplyPhasingIfRelevant(extensionData.Version);
             }
 
             // In case server version is different from the current -> skip recovery -> app downgrade
@@ -145,7 +145,7 @@ namespace IxneVia.Client.Core.ODKv2
             packageUpdateDataManager.PackageDownloadHelper.DownloadPackageFileAsync
                         (packageInfo.Files[IxneVia.Client.API.ePackageFileType.opk]
                         , false
-                        , downloadCompleted: (pkgFileInfo, file) =>
+                        , fileReadyCallback: (pkgFileInfo, file) =>
                             {
                                 _logger.LogInfo($"downloaded opk '{extensionData.DisplayName}', trying to extract");
                                 tcs.TrySetResult(ValidateDownloadedAppAndExtract(opkPath) 

@@ -59,7 +59,7 @@ namespace IxneVia.Client.Core.ODKv2
             public ExtensionDataInternal extension { get; private set; }
 
             [JsonIgnore]
-            IExtensionData IExtensionDataContainer.ExtensionData 
+            global::Ixnevia.Extensions.IInternalExtensionData IExtensionDataContainer.ExtensionData 
             {
                 get { return extension; }
             }

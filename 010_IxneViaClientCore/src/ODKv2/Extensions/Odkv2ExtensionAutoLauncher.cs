@@ -9,7 +9,6 @@ using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 using IxneVia.Client.Core.Managers;
-using OW_Service;
 using System;
 using System.Collections.Generic;
 using System.Linq;

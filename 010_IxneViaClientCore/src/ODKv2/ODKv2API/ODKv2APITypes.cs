@@ -57,3 +57,29 @@ namespace ODKv2API
         }
     }
 }
+
+namespace ODKv2API
+{
+    /// <summary>The ids of the plans the user holds for the app.</summary>
+    public class ActivePlansResult : JSFunctionBaseResult
+    {
+        public int[] plans { get; set; }
+    }
+
+    /// <summary>A plan the user holds for the app, with its details.</summary>
+    public class DetailedActivePlan
+    {
+        public int PlanId { get; set; }
+        public Ixnevia.Subscriptions.Model.SubscriptionState State { get; set; }
+        public System.DateTime ExpiryDate { get; set; }
+        public string Title { get; set; }
+        public string Description { get; set; }
+        public double Price { get; set; }
+        public int PeriodMonths { get; set; }
+    }
+
+    public class DetailedActivePlansResult : JSFunctionBaseResult
+    {
+        public DetailedActivePlan[] plans { get; set; }
+    }
+}

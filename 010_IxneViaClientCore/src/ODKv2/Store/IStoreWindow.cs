@@ -38,7 +38,7 @@ namespace IxneVia.Client.Core.ODKv2.Store
         /// <summary>
         /// Starts a resize from the given non-client edge or corner.
         /// </summary>
-        void ResizeWindow(WindowNCHandles handle);
+        void ResizeWindow(Ixnevia.Cef.Browser.Views.Controls.Win32API.WindowNCHandles handle);
         void FocusBrowser();
         /// <summary>
         /// Re-shows the store and passes origin, section and category.

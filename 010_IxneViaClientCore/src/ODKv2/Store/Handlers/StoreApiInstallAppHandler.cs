@@ -4,6 +4,7 @@ using IxneVia.BL.Interfaces.Service;
 using IxneVia.BL.Interfaces.Service.Store;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.Framework.Settings;
+using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.ODKv2.Managers.DataManager;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
