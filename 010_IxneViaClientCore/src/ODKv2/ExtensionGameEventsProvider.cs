@@ -1,3 +1,4 @@
+using eLaunchEventType = IxneVia.BL.Interfaces.ODKv2.AppSettings.eLaunchEventType;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,6 +23,7 @@ using IxneVia.Client.Core.ODKv2;
 using IxneVia.Client.Core.ODKv2.Games;
 using IxneVia.Client.Core.ODKv2.Games.Launchers;
 using IxneVia.Client.Core.Windows;
+using IxneVia.Client.Core.Managers;
 using Ixnevia.Cef;
 using Ixnevia.Cef.Browser;
 using Ixnevia.Cef.Browser.Views;
@@ -750,7 +752,7 @@ namespace IxneVia.Client.Core.ODKv2
 				// class is 0, giving "oopg-0".
 				string name = $"{info.OOPType}-{LoginSession.Instance?.GamesManager?.GetCurrentlyPlayedGame()?.GetGameClassId() ?? 0}";
 
-				ExtensionCrashHandler.Instance.OnExtensionCrash(this, ProcessTerminationStatus.Crashed, name, info.OOPPID);
+				ExtensionCrashHandler.Instance.OnExtensionCrash(this, ProcessTerminationStatus.ProcessCrashed, name, info.OOPPID);
 			}
 			catch (Exception e)
 			{

@@ -20,6 +20,8 @@ using IxneVia.Client.Core.ODKv2.LaunchEvents;
 using IxneVia.Client.Core.ODKv2.Windowing;
 using IxneVia.Client.Core.Windows;
 
+using eLaunchEventType = IxneVia.BL.Interfaces.ODKv2.AppSettings.eLaunchEventType;
+
 namespace IxneVia.Client.Core.ODKv2
 {
     /// <summary>
@@ -75,7 +77,7 @@ namespace IxneVia.Client.Core.ODKv2
         /// <summary>
         /// The renderer process of the main window, as last seen.
         /// </summary>
-        public int LastProcessId { get; private set; }
+        public int LastProcessId { get; protected set; }
 
         public AppLaunchSource LastLaunchSource { get; private set; } = AppLaunchSource.unknown;
 

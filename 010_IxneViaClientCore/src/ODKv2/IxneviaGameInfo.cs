@@ -134,7 +134,7 @@ namespace IxneVia.Client.Core.ODKv2
                 typeAsString = gameInfo.Type.ToString(),
                 windowHandle = windowHandle,
                 monitorHandle = monitorHandle,
-                overlayInputHookError = LoginSession.Instance.OverlayService.OverlayInputHookError,
+                overlayInputHookError = !string.IsNullOrEmpty(LoginSession.Instance.OverlayService.OverlayInputHookError),
                 oopOverlay = gameInfo.RunAsOOPO,
                 isOverlaySupported = gameInfo.OverlaySupported,
                 overlayInfo = OverlayGameInfo.Create(gameInfo, model, rm),

@@ -115,7 +115,7 @@ namespace IxneVia.Client.Core.ODKv2
             {
                 return;
             }
-            Hotkey hotkey = LoginSession.Instance.GamesManager.Settings.Hotkeys.FindHotkey(featureId);
+            Hotkey hotkey = LoginSession.Instance.GamesManager.Settings.Hotkeys.FindHotkey(featureId, null);
             // A missing hotkey is reported through the null result of the conversion rather than
             // through the lookup itself.
             IxneviaHotKey convertedHotkey = HotkeyUtils.ConvertHotkey(hotkey, eHotKeyActionType.none);

@@ -64,7 +64,7 @@ namespace IxneVia.Client.Core.ODKv2
                 if (classId != null && classId.GetValueOrDefault() != 0)
                     crashId = string.Format("{0}-{1}", info.OOPType, classId);
 
-                ExtensionCrashHandler.Instance.OnExtensionCrash(this, ProcessTerminationStatus.UnintentionalCrash, crashId, info.OOPPID);
+                ExtensionCrashHandler.Instance.OnExtensionCrash(this, ProcessTerminationStatus.ProcessCrashed, crashId, info.OOPPID);
             }
             catch (Exception ex)
             {

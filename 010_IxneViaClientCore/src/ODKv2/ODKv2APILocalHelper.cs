@@ -9,7 +9,7 @@ namespace IxneVia.Client.Core.ODKv2
     /// Base of the API objects an app window exposes to its page; the parent window is the app
     /// window (IODKWindow) that hosts the browser view.
     /// </summary>
-    public abstract class ODKv2APILocalHelper : ODKv2APIHelper<IODKWindow>
+    public abstract partial class ODKv2APILocalHelper : ODKv2APIHelper<IODKWindow>
     {
         protected ODKv2APILocalHelper(IWebBrowser i_BrowserView, IExtension i_Extension, ODKv2APILocalHelper parent, string propertyName = null)
             : base(i_BrowserView, i_Extension, parent, propertyName)
@@ -20,5 +20,8 @@ namespace IxneVia.Client.Core.ODKv2
             : base(i_BrowserView, i_Extension)
         {
         }
+
+        /// <summary>The id of the app the page belongs to.</summary>
+        protected string UID => Extension?.UID;
     }
 }

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Threading;
 using IxneVia.BL.Interfaces.Service;
 using IxneVia.Client.BL;
+using IxneVia.Client.BL.Framework;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.BL.ODKv2.Managers.DataManager;

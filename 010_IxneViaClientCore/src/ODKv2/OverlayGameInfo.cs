@@ -58,7 +58,7 @@ namespace IxneVia.Client.Core.ODKv2
             {
                 oopOverlay = gameInfo.RunAsOOPO,
                 coexistingApps = coexistenceApps?.ToArray(),
-                inputFailure = overlayService.OverlayInputHookError,
+                inputFailure = !string.IsNullOrEmpty(overlayService.OverlayInputHookError),
                 hadInGameRender = model?.HadFirstFrame ?? false,
                 exclusiveModeDisabled = exclusiveModeDisabled,
                 overlayRemotelyDisabled = gameInfo.OverlayRemotelyDisabled,

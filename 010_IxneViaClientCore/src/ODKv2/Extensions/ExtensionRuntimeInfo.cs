@@ -178,7 +178,7 @@ namespace IxneVia.Client.Core.ODKv2.Extensions
 
                 // Deserialization errors are not logged here; a null result is logged as malformed
                 // just below.
-                var runtimeInfo = JsonUtils.Deserialize<ExtensionRuntimeInfo>(json, logError: false);
+                var runtimeInfo = JsonUtils.Deserialize<ExtensionRuntimeInfo>(json, i_LogError: false);
 
                 if (runtimeInfo is null)
                 {
@@ -228,7 +228,7 @@ namespace IxneVia.Client.Core.ODKv2.Extensions
                     BackgroundPage = kRuntimeBackgroundPage,
                     // Main and orig uid are specific fields to this type of extension
                     MainScript = main,
-                    OrigUID = Utils.CalculatePackageId(author, name)
+                    OrigUID = IxneVia.Client.CommonUtils.SharedFramework.Utils.CalculatePackageId(author, name)
                 }
             };
         }

@@ -4,6 +4,7 @@ using Ixnevia.Extensions;
 using IxneVia.BL.Interfaces.Games;
 using IxneVia.BL.Interfaces.ODKv2.AppSettings;
 using IxneVia.Client.BL;
+using IxneVia.Client.BL.Framework;
 
 namespace IxneVia.Client.Core.ODKv2.LaunchEvents
 {
