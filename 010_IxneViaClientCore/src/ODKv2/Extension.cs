@@ -67,6 +67,9 @@ namespace IxneVia.Client.Core.ODKv2
         }
 
         #region IExtension
+        /// <summary>For the apps that keep to the service an earlier app was made with.</summary>
+        protected Extension(IExtensionData extensionData) : this(null, extensionData) { }
+
         public Extension(IExtensionsService service, IExtensionData extensionData)
         {
             // The static Launch methods depend on this field, so they throw if no extension has

@@ -4,6 +4,7 @@ using Ixnevia.Extensions;
 using IxneVia.BL.Interfaces.Settings.Extensions;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.Framework;
+using IxneVia.Client.BL.Utils;
 using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;

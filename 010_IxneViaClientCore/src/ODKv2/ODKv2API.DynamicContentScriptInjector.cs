@@ -106,7 +106,7 @@ namespace IxneVia.Client.Core.ODKv2
 
                 using (StreamReader sr = new StreamReader(stream))
                 {
-                    webBrowser?.ExecuteJavaScript(sr.ReadToEnd());                    
+                    webBrowser?.ExecuteJavaScript(sr.ReadToEnd(), string.Empty);                    
                 }
                 stream.Dispose();
             }

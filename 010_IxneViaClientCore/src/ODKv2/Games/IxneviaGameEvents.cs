@@ -303,7 +303,7 @@ namespace IxneVia.Client.Core.ODKv2.Games
             if (gepExtension == null)
             {
                 s_Logger.LogWarning(logPrefix + "getSupportedFeatures - Couldn't find a running provider.");
-                callback?.InvokeBackwardsCompatibleError("Couldn't find a running provider.");
+                callback?.Invoke(ODKv2API.JSFunctionDescriptor.CreateBackwardsCompatibleErrorResponse("Couldn't find a running provider."));
                 return null;
             }
 
@@ -554,7 +554,7 @@ namespace IxneVia.Client.Core.ODKv2.Games
                 }, error =>
                 {
                     s_Logger.LogErrorEx("Error (async) GamesManagerOnGameTerminated ", error);
-                }, DispatcherPriority.Normal, false);
+                }, DispatcherPriority.Normal);
             }
             catch (Exception e)
             {
