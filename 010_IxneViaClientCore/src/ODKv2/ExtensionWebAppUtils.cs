@@ -318,11 +318,12 @@ namespace IxneVia.Client.Core.ODKv2
             UpdateOWOBSPath();
         }
 
-        private void OverlayService_StreamingStoppedEvent(object sender, BL.OverlayAdapters.StreamingStopedEventArgs args)
+        private void OverlayService_StreamingStoppedEvent(object sender, BL.OverlayAdapters.StreamingEventArgs e)
         {
             try
             {
-                if (string.IsNullOrEmpty(args.Reason)) return;
+                var args = e as BL.OverlayAdapters.StreamingStopedEventArgs;
+                if (string.IsNullOrEmpty(args?.Reason)) return;
                 if (!args.ReasonDisconnected) return; //not a crash
 
                 LastProcessId = args.ProcessId;

@@ -131,8 +131,8 @@ namespace IxneVia.Client.Core.ODKv2
             {
                 Name = packageWindow.WindowName,
                 Id = packageWindow.WindowID,
-                NewState = args.State.ConvertToOldState(),
-                PreviousState = args.Prev.ConvertToOldState(),
+                NewState = ExtensionWebAppUtils.ConvertToOldState(args.State),
+                PreviousState = ExtensionWebAppUtils.ConvertToOldState(args.Prev),
 
                 NewStateEx = args.State.ToString().ToLower(),
                 PreviousStateEx = args.Prev.ToString().ToLower(),
