@@ -37,6 +37,10 @@ namespace IxneVia.BL.Interfaces.ODKv2
         /// <summary>
         /// Flags combine by OR; for example Camera | Streaming | Hotkeys gives 2 + 32 + 512 = 546.
         /// </summary>
-        GameControl = 1 << 12 // 4096
+        GameControl = 1 << 12, // 4096
+        Internal = 1 << 13, // 8192
+        LogitechArx = 1 << 14, // 16384
+        LogitechLed = 1 << 15, // 32768
+        SubscriptionContentScript = 1 << 16 // 65536
     }
 }

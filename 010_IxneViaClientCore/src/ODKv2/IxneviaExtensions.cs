@@ -69,8 +69,12 @@ namespace IxneVia.Client.Core.ODKv2
         /// </summary>
         public void relaunch()
         {
+            Relaunch(Extension?.UID);
+        }
+
+        internal static void Relaunch(string uid)
+        {
             ODKv2ExtensionManager manager = AppCenter.Instance?.ExtensionManager;
-            string uid = Extension?.UID;
             if (manager == null || uid == null)
                 return;
 

@@ -799,7 +799,7 @@ namespace IxneVia.Client.Core.ODKv2
             using (var createArgs = MessagesFactory.CreateBrowserMessage(BrowserMessage.CreateWindow))
             using (var arguments = createArgs.Arguments)
             {
-                var hasInternal = (extension.ExtensionData.Permissions & IxneVia.BL.Interfaces.Permissions.Internal) != 0;
+                var hasInternal = (extension.ExtensionData.Permissions & (int)IxneVia.BL.Interfaces.ODKv2.Permissions.Internal) != 0;
                 arguments.SetString((int)ApiProcessArgument.Name, extension.ExtensionData.Name);
                 arguments.SetString((int)ApiProcessArgument.WindowName, windowName);
                 arguments.SetBool((int)ApiProcessArgument.WindowHasInternalAPI, hasInternalApi);
@@ -919,8 +919,8 @@ namespace IxneVia.Client.Core.ODKv2
             try
             {
                 var extData = (ext.ExtensionData as ExtensionData);
-                var arxRelevant = (extData.Permissions & IxneVia.BL.Interfaces.Permissions.LogitechArx) != 0;
-                var ledRelevant = (extData.Permissions & IxneVia.BL.Interfaces.Permissions.LogitechLed) != 0;
+                var arxRelevant = (extData.Permissions & IxneVia.BL.Interfaces.ODKv2.Permissions.LogitechArx) != 0;
+                var ledRelevant = (extData.Permissions & IxneVia.BL.Interfaces.ODKv2.Permissions.LogitechLed) != 0;
 
                 if (!arxRelevant && !ledRelevant)
                 {

@@ -8,6 +8,8 @@ using IxneVia.Client.BL;
 using IxneVia.Client.Core.Managers;
 using IxneVia.Client.CommonUtils.Logging;
 using System.IO;
+using IxneVia.Client.BL.ODKAdapters;
+using ODKPermissions = IxneVia.BL.Interfaces.ODKv2.Permissions;
 
 namespace IxneVia.Client.Core.ODKv2
 {

@@ -25,10 +25,12 @@ namespace IxneVia.Client.Core.ODKv2
     {
         private static readonly ILogger s_Logger = LogHelper.GetLogger(false);
         private ODKv2CurrentExtension m_CurrentExtension;
+        private readonly string m_AppUID;
 
         public ODKv2Extensions(IxneVia.BL.Interfaces.Web.IBrowserView i_BrowserView, string i_AppName, string i_AppUID, Extension i_Extension)
             : base(i_BrowserView, i_AppName)
         {
+            m_AppUID = i_AppUID;
             // The child API object is created before the events are hooked. It is exposed to JS
             // under the "current" name.
             m_CurrentExtension =
@@ -86,6 +88,12 @@ namespace IxneVia.Client.Core.ODKv2
         public ODKv2API.IIxneviaCurrentExtension current
         {
             get { return m_CurrentExtension; }
+        }
+
+        /// <summary>Closes the app and launches it again once all its windows are closed.</summary>
+        public void relaunch()
+        {
+            IxneviaExtensions.Relaunch(m_AppUID);
         }
 
         /// <summary>
