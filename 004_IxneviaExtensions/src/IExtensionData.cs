@@ -13,6 +13,8 @@ namespace Ixnevia.Extensions
         bool IsUnpacked { get; set; }
         bool HasLauncherIcon { get; }
         bool IsWebApp { get; }
+        /// <summary>The manifest asks for the developer tools with each window.</summary>
+        bool OpenDevTools { get; }
         #endregion
 
         #region Read-only properties

@@ -1,3 +1,4 @@
+using Enums = IxneVia.BL.Interfaces.Enums;
 using System;
 using IxneVia.BL.Interfaces;
 using IxneVia.Client.BL.ODKAdapters;

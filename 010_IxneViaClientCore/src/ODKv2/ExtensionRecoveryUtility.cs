@@ -209,7 +209,7 @@ namespace IxneVia.Client.Core.ODKv2
                 };
 
                 IxneVia.Client.BL.LoginSession.Instance.IxneviaService.SendAnalyticsCounterAsync(
-                    eIxneviaAnalytics.ExtensionRecovery, null, data);
+                    eIxneviaAnalytics.ExtensionRecovery, (double?)null, data);
             }
             catch
             {

@@ -771,7 +771,7 @@ namespace IxneVia.Client.Core.ODKv2
             // A native window is always treated as the main view when choosing the browser
             // subprocess.
             browserView.WebBrowser.BrowserSubProcessPath = extension is ExtensionWebApp exWebApp
-                ? ExtensionBrowserProcessCache.GetBrowserProcessPath(exWebApp, isMainView: true)
+                ? ExtensionBrowserProcessCache.GetBrowserProcessPath(exWebApp, mainWindow: true)
                 : null;
 
             InitODKWindow(nativeWindow, extension, data, startUrl);

@@ -4,6 +4,7 @@ using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.API;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.ODKAdapters;
+using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.ODKv2.Managers.DataManager;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
