@@ -440,7 +440,7 @@ namespace IxneVia.Client.Core.ODKv2.Crash
                 {
                     uid = extension.ExtensionData.UID,
                     version = extension.ExtensionData.Version?.ToString(),
-                    ixneviaVersion = IxneViaConfiguration.IxneviaFullVersion,
+                    ixneviaVersion = LoginSession.CurrentVersion,
                     muid = LoginSession.Instance.IxneviaService?.API?.MachineGuid,
                     username = userName,
                     reason = reason ?? string.Empty,
