@@ -10,6 +10,7 @@ using IxneVia.Client.BL.Utils;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.Core.Managers;
 using Ixnevia.ODK.Common.ODKv2API.Streaming;
+using NAudio.CoreAudioApi;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -179,6 +179,60 @@ namespace IxneVia.Client.Core.Locales {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Is calling you.
+        /// </summary>
+        public static string Notification_IncomingCall {
+            get {
+                return ResourceManager.GetString("Notification_IncomingCall", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Is calling you. Add to the conference?.
+        /// </summary>
+        public static string Notification_IncomingCall_AddToConfrence {
+            get {
+                return ResourceManager.GetString("Notification_IncomingCall_AddToConfrence", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add.
+        /// </summary>
+        public static string Notification_IncomingCall_ButtonAdd {
+            get {
+                return ResourceManager.GetString("Notification_IncomingCall_ButtonAdd", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Answer.
+        /// </summary>
+        public static string Notification_IncomingCall_ButtonAnswer {
+            get {
+                return ResourceManager.GetString("Notification_IncomingCall_ButtonAnswer", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Decline.
+        /// </summary>
+        public static string Notification_IncomingCall_ButtonDecline {
+            get {
+                return ResourceManager.GetString("Notification_IncomingCall_ButtonDecline", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Group call.
+        /// </summary>
+        public static string Notification_IncomingCall_GroupCall {
+            get {
+                return ResourceManager.GetString("Notification_IncomingCall_GroupCall", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Be Right Back.
         /// </summary>
         public static string OnlineStatus_Away {

@@ -11,6 +11,8 @@ namespace IxneVia.Client.Core.Notifications
 	/// </summary>
 	public class IncomingGroupCallNotification : IncomingCallNotification
 	{
+		public ICSAccount[] Buddies { get; private set; }
+
 		#region Ctor
 
         public IncomingGroupCallNotification(ICSAccount i_Buddy, ICSAccount[] i_Buddies, string i_ServiceName)

@@ -74,7 +74,7 @@ namespace IxneVia.Client.Core.RemoteConfiguration
             ValidationUtils.SetValidateListWhiteList(_general?.ExtensionValidationWhitelist);
         }
 
-        static void ExtensionDataManager_ExtensionLoaded(object sender, IxneVia.Client.BL.ODKv2.Managers.DataManager.ExtensionLoadedEventArgs e)
+        static void ExtensionDataManager_ExtensionLoaded(object sender, IxneVia.Client.BL.Managers.ExtensionLoadedEventArgs e)
         {
             // Only events for the configuration extension are handled.
             if (e == null || e.ExtensionData.UID != kRemoteConfigurationAppId)
@@ -85,7 +85,7 @@ namespace IxneVia.Client.Core.RemoteConfiguration
             OnRemoteConfigurationExtensionUpdated(e.ExtensionData);
         }
 
-        static void ExtensionDataManager_ExtensionUpdated(object sender, IxneVia.Client.BL.ODKv2.Managers.DataManager.ExtensionUpdatedEventArgs e)
+        static void ExtensionDataManager_ExtensionUpdated(object sender, IxneVia.Client.BL.Managers.ExtensionUpdatedEventArgs e)
         {
             if (e == null || e.UID != kRemoteConfigurationAppId)
             {
