@@ -374,12 +374,11 @@ namespace IxneVia.Client.Core.RunAsAdmin
 
         private void EnsureEncoding(string i_ConfigFile)
         {
-            // The encoding name is taken from the text after the last underscore, so the random
-            // part of the name is ignored. StartOnUpdater builds names as "<random>_<enum name>",
-            // so this parses back to the writer's encoding; Enum.Parse throws if the suffix is not
-            // a member name.
-            var splited = i_ConfigFile.Split(new string[] {"_"}, StringSplitOptions.RemoveEmptyEntries);
-            var encoding = splited[splited.Length - 1];
+            // StartOnUpdater builds names as "<random>_<enum name>" and the random part holds no
+            // underscore, so the encoding is the file name after its first underscore (the enum
+            // names hold underscores themselves); Enum.Parse throws if it is not a member name.
+            var fileName = Path.GetFileName(i_ConfigFile);
+            var encoding = fileName.Substring(fileName.IndexOf('_') + 1);
 
             InternalEncoding = (ODKv2API.eEncoding) Enum.Parse(typeof(ODKv2API.eEncoding), encoding);
 
