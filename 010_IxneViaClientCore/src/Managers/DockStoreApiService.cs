@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using IxneVia.BL.Interfaces.AccountServices;
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.BL.Interfaces.Enums;
+using IxneVia.BL.Interfaces.Games;
 using IxneVia.BL.Interfaces.EventArgs;
 using IxneVia.BL.Interfaces.ObjectModel;
 using IxneVia.BL.Interfaces.Service;

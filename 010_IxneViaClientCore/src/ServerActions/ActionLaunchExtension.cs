@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using IxneVia.Client.API;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.ODKAdapters;
+using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.ODKv2.Managers.DataManager;
 using IxneVia.Client.BL.OverlayAdapters;
 using IxneVia.Client.CommonUtils;
