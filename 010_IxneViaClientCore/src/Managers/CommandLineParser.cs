@@ -180,7 +180,7 @@ namespace IxneVia.Client.Core.Managers
 
             if (LoginSession.LaunchSettingsAppPostUpdate)
             {
-                SettingsAppFacade.OpenAboutTab(origin: LaunchAppParameters.OriginCaller.Tray, tab: "post_update");
+                SettingsAppFacade.OpenAboutTab(origin: LaunchAppParameters.OriginCaller.Tray, anchor: "post_update");
                 // Reset so the About tab is opened only once after an update.
                 LoginSession.LaunchSettingsAppPostUpdate = false;
             }
