@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -679,9 +680,6 @@ namespace IxneVia.Client.Core.Managers
 
                 case "-install-opk":
                     s_Logger.LogVerbose($"Commandline attribute - Install OPK '{argValue}'");
-                    // Reads the next token directly, so "-install-opk" as the last token throws
-                    // IndexOutOfRange before the hasArgument check runs.
-                    argValue = i_Args[i_Index + 1];
                     // Joins all remaining tokens with spaces so an unquoted path containing spaces
                     // survives; as a result any flags placed after "-install-opk" become part of
                     // the path and are never parsed.
