@@ -2,6 +2,7 @@ using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.BL.Interfaces.Enums;
 using System;
 using IxneVia.Client.BL.ODKv2.Managers;
+using DataManager = IxneVia.Client.BL.ODKv2.Managers.DataManager;
 using MarketplacePackageViewModel = IxneVia.Client.Core.ViewModels.AddOnViewModel;
 using IxneVia.Client.Core.ViewModels.WindowMarketplaceViewModels;
 

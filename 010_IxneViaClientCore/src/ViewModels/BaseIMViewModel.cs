@@ -148,7 +148,7 @@ namespace IxneVia.Client.Core.ViewModels
         private void handleShouldShowUsingIxneviaPromo()
         {
             if (AccountServiceBase != null &&
-                (AccountServiceBase.IMServiceFeatures & IMServiceFeatures.UsingIxneviaPromo) == IMServiceFeatures.UsingIxneviaPromo)
+                (AccountServiceBase.IMServiceFeatures & eIMServiceFeatures.PromoteIxnevia) == eIMServiceFeatures.PromoteIxnevia)
             {
                 //This account uses Ixnevia promo, we need to check if we need to show it.
                 if (IMViewState == eViewStates.Connected)
@@ -229,7 +229,7 @@ namespace IxneVia.Client.Core.ViewModels
             set 
             { 
                 m_AccountServiceBase = value;
-                if ((AccountServiceBase.IMServiceFeatures & IMServiceFeatures.UsingIxneviaPromo) == IMServiceFeatures.UsingIxneviaPromo)
+                if ((AccountServiceBase.IMServiceFeatures & eIMServiceFeatures.PromoteIxnevia) == eIMServiceFeatures.PromoteIxnevia)
                 {
                     UsingIxneviaPromoViewModel = new UsingIxneviaPromoViewModel(AccountServiceBase.ServiceName, AccountServiceBase.PrettyServiceName);
                 }

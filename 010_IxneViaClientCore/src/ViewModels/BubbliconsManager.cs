@@ -90,6 +90,49 @@ namespace IxneVia.Client.Core.Managers
         }
 
         /// <summary>
+        /// A snapshot of every registered service's bubblicon, by service key.
+        /// </summary>
+        public IDictionary<string, BubbliconData> BubbliconsData
+        {
+            get
+            {
+                lock (m_Sync)
+                {
+                    return m_Groups.ToDictionary(pair => pair.Key, pair => new BubbliconData(pair.Key, pair.Value, m_Values[pair.Key]));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The newsletter service of a partner's newsletter: its game's CABAL, RoM, WoT, Webzen or
+        /// Aeria newsletter; another partner has no newsletter.
+        /// </summary>
+        public static eBubbliconServiceID ConvertPartnerIDToNewsletterBubbliconService(int i_PartnerID)
+        {
+            switch (i_PartnerID)
+            {
+                case CommonPartnerIDs.CABAL:
+                case CommonPartnerIDs.EGCabal:
+                    return eBubbliconServiceID.NewsletterMessages_CABAL;
+                case CommonPartnerIDs.RunesOfMagicEU:
+                case CommonPartnerIDs.RunesOfMagicUS:
+                case CommonPartnerIDs.RunesOfMagicRU:
+                    return eBubbliconServiceID.NewsletterMessages_RoM;
+                case CommonPartnerIDs.WorldOfTanksEU:
+                case CommonPartnerIDs.WorldOfTanksUS:
+                case CommonPartnerIDs.WorldOfTanksRU:
+                    return eBubbliconServiceID.NewsletterMessages_WoT;
+                case CommonPartnerIDs.Webzen:
+                case CommonPartnerIDs.WebzenAC:
+                    return eBubbliconServiceID.NewsletterMessages_Webzen;
+                case CommonPartnerIDs.Aeria:
+                    return eBubbliconServiceID.NewsletterMessages_Aeria;
+                default:
+                    throw new ArgumentOutOfRangeException("i_PartnerID", i_PartnerID, "no newsletter for this partner");
+            }
+        }
+
+        /// <summary>
         /// The chat-messages service key of a chat service, from its type name: SkypeService gives
         /// "ChatMessages_Skype". Null for a service with no such key.
         /// </summary>
@@ -109,5 +152,22 @@ namespace IxneVia.Client.Core.Managers
             eBubbliconServiceID serviceID;
             return Enum.TryParse("ChatMessages_" + name, out serviceID) ? serviceID.ToString() : null;
         }
+    }
+
+    /// <summary>
+    /// One service's bubblicon: its key, its group and its count.
+    /// </summary>
+    public class BubbliconData
+    {
+        public BubbliconData(string i_ServiceName, eBubbliconGroups i_Group, int i_Value)
+        {
+            ServiceName = i_ServiceName;
+            Group = i_Group;
+            Value = i_Value;
+        }
+
+        public string ServiceName { get; private set; }
+        public eBubbliconGroups Group { get; private set; }
+        public int Value { get; private set; }
     }
 }

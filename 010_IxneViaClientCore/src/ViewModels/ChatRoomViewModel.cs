@@ -241,7 +241,7 @@ namespace IxneVia.Client.Core.ViewModels
 
             BubbliconsManager.AddValue(Managers.BubbliconsManager.ConvertChatServiceToBubbliconService(chatRoom.ChatService), numberOfMessagesChanged);
 
-            bool shouldPlayNotificationSound = (bool)(SharedFramework.SettingsProperty<bool>)Client.BL.Framework.Settings.SettingsBL.StaticGeneral.NotificationsSettingsPage_PlayBubliconSound;
+            bool shouldPlayNotificationSound = (bool)(CommonUtils.SharedFramework.SettingsProperty<bool>)Client.BL.Framework.Settings.SettingsBL.StaticGeneral.NotificationsSettingsPage_PlayBubliconSound;
             // Skype rooms never play the sound; a sound playing returns early and leaves the
             // taskbar state unchanged.
             if (shouldPlayNotificationSound && 

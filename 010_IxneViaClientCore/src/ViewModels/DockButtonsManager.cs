@@ -38,9 +38,10 @@ namespace IxneVia.Client.Core.ViewModels
         }
 
         /// <summary>
-        /// Puts the button in the dock (at the end, or first with i_AsFirst).
+        /// Puts the button in the dock (at the end, or first with i_AsFirst); with i_BringIntoView
+        /// the dock scrolls to it.
         /// </summary>
-        public void AddDockButton(ButtonDock i_Button, bool i_WithAnimation, bool i_AsFirst)
+        public void AddDockButton(ButtonDock i_Button, bool i_WithAnimation, bool i_AsFirst, bool i_BringIntoView = false)
         {
             if (Buttons.Contains(i_Button))
             {
@@ -55,6 +56,11 @@ namespace IxneVia.Client.Core.ViewModels
             else
             {
                 Buttons.Add(i_Button);
+            }
+
+            if (i_BringIntoView)
+            {
+                i_Button.BringIntoView();
             }
         }
 

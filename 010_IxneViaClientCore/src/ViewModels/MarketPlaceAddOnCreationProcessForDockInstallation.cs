@@ -2,6 +2,8 @@ using System;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.ODKAdapters;
+using IxneVia.Client.Core.MarketPlaceLegacy;
+using Ixnevia.Extensions;
 
 namespace IxneVia.Client.Core.ViewModels
 {
@@ -34,7 +36,7 @@ namespace IxneVia.Client.Core.ViewModels
             }
         }
 
-        private void queryResultIsDone(MarketplaceVisibilePackage[] i_Packages)
+        private void queryResultIsDone(MarketplacePackage[] i_Packages)
         {
             if (i_Packages == null || i_Packages.Length == 0)
             {
@@ -47,7 +49,7 @@ namespace IxneVia.Client.Core.ViewModels
             }
 
             // Only the first package is used, and only its widget icons are downloaded.
-            m_AddOnVM = new AddOnViewModel(i_Packages[0], false, true);
+            m_AddOnVM = new AddOnViewModel(new MarketplaceVisibilePackage { Package = i_Packages[0] }, false, true);
             MarketplacePackage package = m_AddOnVM.MarketplaceAddOnObject.Package;
             if (package.ExtraInfo.IsBuiltIn)
             {
@@ -56,7 +58,7 @@ namespace IxneVia.Client.Core.ViewModels
             }
             else
             {
-                PackageInfo packageInfo = LoginSession.Instance.PackageUpdateDataManager.GetPackageInfo(i_Packages[0].Package.PackageId);
+                PackageInfo packageInfo = LoginSession.Instance.PackageUpdateDataManager.GetPackageInfo(i_Packages[0].PackageId);
 
                 // Games always wait for image readiness, as do packages missing either icon. Both
                 // handlers are attached before the test call so a synchronous fire is not missed.

@@ -17,6 +17,7 @@ using System.Linq;
 using System.Net;
 using System.Windows.Threading;
 using IxneVia.BL.Interfaces;
+using IxneVia.BL.Interfaces.Games;
 
 namespace IxneVia.Client.Core.ViewModels
 {
@@ -75,7 +76,7 @@ namespace IxneVia.Client.Core.ViewModels
             m_ManagerMessagesData = new Dictionary<string, PromoLayerManagerMessageData>();
 
             PromotionsManager.MessagesChanged += new EventHandler(PromotionsManager_MessagesChanged);
-            GamesManager.AnyGameIsPlaying += new Action<GameInfo>(GamesManager_AnyGameIsPlaying);
+            GamesManager.AnyGameIsPlaying += (i_GameInfo, i_OverlayDisabled) => GamesManager_AnyGameIsPlaying(i_GameInfo);
             GamesManager.AnyGameTerminated += new Action<GameInfo>(GamesManager_AnyGameTerminated);
         }
 

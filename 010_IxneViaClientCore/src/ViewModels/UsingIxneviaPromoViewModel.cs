@@ -8,6 +8,7 @@ using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.ObjectModel;
 using IxneVia.Client.Core.Locales;
+using IxneVia.Client.CommonUtils.GAuditing;
 using System.Linq;
 using System.Windows.Media.Animation;
 using BitmapImage = System.Windows.Media.Imaging.BitmapImage;

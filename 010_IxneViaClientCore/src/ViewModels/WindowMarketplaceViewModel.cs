@@ -6,6 +6,7 @@ using IxneVia.Client.BL;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.Framework.Logging;
 using IxneVia.Client.BL.ODKAdapters;
+using IxneVia.Client.Core.MarketPlaceLegacy;
 using IxneVia.Client.BL.PurplizerAdapters;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.Core.Actions;

@@ -17,7 +17,6 @@ using IxneVia.Client.Core.Commands;
 using IxneVia.Client.Core.Utils;
 using IxneVia.Client.Core.Windows;
 using IxneVia.Client.CommonUtils.SharedFramework;
-using WindowsManager = IxneVia.Client.BL.Managers.WindowsManager;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.CommonUtils.Logging;

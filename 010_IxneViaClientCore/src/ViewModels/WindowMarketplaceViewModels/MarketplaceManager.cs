@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using IxneVia.Client.BL.ODKAdapters;
+using IxneVia.Client.Core.MarketPlaceLegacy;
+using Ixnevia.Extensions;
 using IxneVia.Client.BL.Framework.Settings;
 using System.ServiceModel;
 using IxneVia.Client.Core.Controls;
