@@ -106,6 +106,18 @@ namespace IxneVia.Client.Core.ViewModels
             ManualGameDetectionViewState = eManualGameDetectionViewState.FolderSelection;
         }
 
+        /// <summary>
+        /// Starts the manual detection over from the choice of the game, as when the marketplace
+        /// opens its manual detection view.
+        /// </summary>
+        public void ResetToInitialState()
+        {
+            SelectedGame = null;
+            SelectedGamePath = null;
+            m_DetectedGame = null;
+            ManualGameDetectionViewState = eManualGameDetectionViewState.GameSelection;
+        }
+
         private void handleSelectedGamePathChanged()
         {
             // Detection needs both a path and the game being added, because the game's class id is

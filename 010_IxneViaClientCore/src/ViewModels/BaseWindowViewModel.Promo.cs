@@ -20,12 +20,28 @@ namespace IxneVia.Client.Core.ViewModels
         }
 
         /// <summary>
+        /// The application's promo layer manager, which decides what shows in the view area.
+        /// </summary>
+        protected PromoLayerManager PromoLayerManager
+        {
+            get { return ApplicationDataManager.Instance.ApplicationModel.PromoLayerManager; }
+        }
+
+        /// <summary>
+        /// Whether a promo message still covers the view area.
+        /// </summary>
+        public bool IsBlockingLayerActive
+        {
+            get { return PromoLayerMessageVM != null; }
+        }
+
+        /// <summary>
         /// The window's view area is ready: the promo layer manager decides whether a message shows
         /// in it.
         /// </summary>
         public virtual void PromoViewAreaReady(ePromoLayerViewTargetType i_ViewTarget, string i_WindowName)
         {
-            PromoLayerMessageVM = ApplicationDataManager.Instance.ApplicationModel.PromoLayerManager.PromoViewAreaReady(i_ViewTarget, i_WindowName, this);
+            PromoLayerMessageVM = PromoLayerManager.PromoViewAreaReady(i_ViewTarget, i_WindowName, this);
         }
 
         public virtual void DismissPromoViewArea()

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using IxneVia.Client.Core.Controls;
@@ -11,6 +12,7 @@ namespace IxneVia.Client.Core.ViewModels
     public class DockButtonsManager
     {
         private readonly ObservableCollection<ButtonDock> m_RemovedButtons = new ObservableCollection<ButtonDock>();
+        private readonly Dictionary<string, string> m_BubbliconServices = new Dictionary<string, string>();
 
         /// <summary>
         /// The buttons shown in the dock.
@@ -62,6 +64,22 @@ namespace IxneVia.Client.Core.ViewModels
             {
                 i_Button.BringIntoView();
             }
+        }
+
+        /// <summary>
+        /// Whether the dock button of the given name shows the count of a bubblicon service.
+        /// </summary>
+        public bool IsDockButtonAssociatedWithBubbliconService(string i_ButtonName)
+        {
+            return m_BubbliconServices.ContainsKey(i_ButtonName);
+        }
+
+        /// <summary>
+        /// The dock button of the given name shows the count of the given bubblicon service.
+        /// </summary>
+        public void AssociateDockButtonWithBubbliconService(string i_ButtonName, string i_ServiceName)
+        {
+            m_BubbliconServices[i_ButtonName] = i_ServiceName;
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace IxneVia.Client.Core.ViewModels
             }
 
             // Only the first package is used, and only its widget icons are downloaded.
-            m_AddOnVM = new AddOnViewModel(new MarketplaceVisibilePackage { Package = i_Packages[0] }, false, true);
+            m_AddOnVM = new AddOnViewModel(new MarketplaceVisibilePackage { Package = i_Packages[0], ViewInfo = new MarketplaceViewInfo() }, false, true);
             MarketplacePackage package = m_AddOnVM.MarketplaceAddOnObject.Package;
             if (package.ExtraInfo.IsBuiltIn)
             {

@@ -6,6 +6,7 @@ using IxneVia.Client.Core.Managers;
 using IxneVia.Client.Core.Utils;
 using IxneVia.Client.Core.ViewModels.WindowMarketplaceViewModels.Enums;
 using System;
+using System.Linq;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Threading;
@@ -180,7 +181,7 @@ namespace IxneVia.Client.Core.ViewModels
 		{
 			if (e.PropertyName == "Packages")
 			{
-				initializeAddOns(PackageQueryResult.Packages);
+				initializeAddOns(PackageQueryResult.Packages.Select(package => new ODKAdapters.MarketplaceVisibilePackage { Package = package, ViewInfo = new ODKAdapters.MarketplaceViewInfo() }).ToArray());
 				// For the first time we might skip this call, but we want to ensure correct state handling :) 
 				windowViewModel.SyncTopIndicationBar(true);
 			}

@@ -8,6 +8,7 @@ using IxneVia.Client.CommonUtils.SharedFramework;
 using IxneVia.Client.Core.Actions;
 using IxneVia.Client.Core.Data;
 using IxneVia.Client.Core.Managers;
+using IxneVia.Client.Core.MarketPlaceLegacy;
 using IxneVia.Client.Core.Utils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -341,7 +342,7 @@ namespace IxneVia.Client.Core.ViewModels
                 {
 
                     SingleFileInfo singleFileInfo = new SingleFileInfo();
-                    if (m_HeavyFileCache.FileExists(preCacheFileInfo.Id, ref singleFileInfo, true) == false)
+                    if (m_HeavyFileCache.FileExists(preCacheFileInfo.Id, out singleFileInfo, true) == false)
                     {
                         // Try to re-download
                         DownloadPreCachedFile(preCacheFileInfo, i_MessageVM);

@@ -1,5 +1,6 @@
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.BL.Interfaces.Enums;
+using IxneVia.BL.Interfaces.Games;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 using IxneVia.Client.API;
 using IxneVia.Client.BL;
@@ -968,7 +969,7 @@ namespace IxneVia.Client.Core.ViewModels
                                 {
                                     CreateAddOnViewModelForDockInstallationAsync(
                                         ODKv2ExtensionDataManager.OldToNewPackageIdMapping[i_result.AppID],
-                                        (i_AddOnViewModel, i_State, i_Failed) =>
+                                        (i_AddOnViewModel, i_State, i_Failed, i_Data) =>
                                         {
                                             RedeemedAppViewModel = i_AddOnViewModel;
                                             RedeemAppFlowState = eRedeemAppFlowState.Redeemed;
@@ -2182,6 +2183,16 @@ namespace IxneVia.Client.Core.ViewModels
         {
             get { return (bool)GetValue(RetryingToConnectToServerProperty); }
             set { SetValue(RetryingToConnectToServerProperty, value); }
+        }
+
+        /// <summary>
+        /// The sign-in state of the chat service, which the store's login-only features follow.
+        /// </summary>
+        public static readonly DependencyProperty LoginStateProperty = DependencyProperty.Register("LoginState", typeof(eViewLoginState), typeof(WindowMarketplaceViewModel));
+        public eViewLoginState LoginState
+        {
+            get { return (eViewLoginState)GetValue(LoginStateProperty); }
+            set { SetValue(LoginStateProperty, value); }
         }
 
         public static readonly DependencyProperty ShowLoginBoxProperty = DependencyProperty.Register("ShowLoginBox", typeof(bool), typeof(WindowMarketplaceViewModel), new PropertyMetadata(ShowLoginBoxChangedCallback));

@@ -238,12 +238,12 @@ namespace IxneVia.Client.Core.ViewModels
 
             // Assigning the toggles and the selected skin here fires their change callbacks, which
             // write the values straight back through the manager.
-            initTCResourcesForExtension(i_Extension.ExtensionData, i_Settings);
+            initTCResourcesForExtension((ExtensionData)i_Extension.ExtensionData, i_Settings);
             
             initTCCommands();
 
             m_TCAppSettings = i_Settings;
-            m_TCAppExtensionData = i_Extension.ExtensionData;
+            m_TCAppExtensionData = (ExtensionData)i_Extension.ExtensionData;
         }
 
         private void initTCCommands()

@@ -1,4 +1,5 @@
 using IxneVia.BL.Interfaces.Enums;
+using IxneVia.BL.Interfaces.Games;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.OverlayAdapters;

@@ -88,7 +88,7 @@ namespace IxneVia.Client.Core.ViewModels.WindowMarketplaceViewModels
                 WindowDock windowDock = WindowsManager.Instance.GetWindowInstance<WindowDock>();
                 // Collapse to Regular, wait 300 ms, expand, wait another 300 ms, then launch, so
                 // the launch lands about 600 ms after the click.
-                if (windowDock.ExpansionState != WindowDock.eDockExpansionState.Expanded)
+                if (windowDock.ExpansionState != eDockExpansionState.Expanded)
                 {
                     DispatcherTimer collpaseToExpandedTimer = new DispatcherTimer()
                     {
@@ -97,7 +97,7 @@ namespace IxneVia.Client.Core.ViewModels.WindowMarketplaceViewModels
                     collpaseToExpandedTimer.Tick += (sender, e) =>
                     {
                         collpaseToExpandedTimer.Stop();
-                        windowDock.ExpansionState = WindowDock.eDockExpansionState.Expanded;
+                        windowDock.ExpansionState = eDockExpansionState.Expanded;
                         DispatcherTimer expandedDispatcherTimer = new DispatcherTimer()
                         {
                             Interval = TimeSpan.FromMilliseconds(300)
@@ -109,7 +109,7 @@ namespace IxneVia.Client.Core.ViewModels.WindowMarketplaceViewModels
                         };
                         expandedDispatcherTimer.Start();
                     };
-                    windowDock.ExpansionState = WindowDock.eDockExpansionState.Regular;
+                    windowDock.ExpansionState = eDockExpansionState.Regular;
                     // Keeps the dock expanded until the mouse next enters, so the forced expansion
                     // is not undone at once.
                     windowDock.ForceExpandedStateUntilNextMouseIn = true;
@@ -218,14 +218,14 @@ namespace IxneVia.Client.Core.ViewModels.WindowMarketplaceViewModels
 
         private void beginInstall3rdPartyAddOn(AddOnViewModel i_AddOnViewModel)
         {
-            AppCenter.Instance.ExtensionManager.DownloadAndInstallExtension(i_AddOnViewModel);
+            AppCenter.Instance.ExtensionManager.DownloadAndInstallExtension(i_AddOnViewModel.MarketplaceAddOnObject.Package.PackageId, IxneVia.BL.Interfaces.Service.AppType.StoreApp, null, installData: i_AddOnViewModel.MarketplaceAddOnObject.Package.InstallData);
         }
 
         private void button_SimulatedPreloaderAnimationCompleted(object i_Sender, EventArgs i_Args)
         {
             ButtonDock button = (ButtonDock)i_Sender;
             MarketplacePackage package = button.MarketplaceAddOnViewModel.MarketplaceAddOnObject.Package;
-            ExtensionData extData = AppCenter.Instance.ExtensionManager.GetExtension(package.Data.PackageId).ExtensionData;
+            ExtensionData extData = (ExtensionData)AppCenter.Instance.ExtensionManager.GetExtension(package.Data.PackageId).ExtensionData;
             // Dock button and install state are brought in line with the extension data before the
             // event reports the new state.
             ODKv2ExtensionManager.updateDockButtonAndInstallState(extData, package, button);
