@@ -2,6 +2,7 @@ using IxneVia.Client.BL;
 using IxneVia.Client.BL.Framework.Logging;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.Core.Managers;
+using IxneVia.Client.CommonUtils.SharedFramework;
 using System;
 using System.Collections.Generic;
 using System.Linq;

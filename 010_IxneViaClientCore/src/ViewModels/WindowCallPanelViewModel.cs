@@ -243,11 +243,11 @@ namespace IxneVia.Client.Core.ViewModels
             bool NeedsToActivatePTTMode = (bool)(e.NewValue);
             if (NeedsToActivatePTTMode)
             {
-                LoginSession.Instance.VoiceCallManager.VoiceStreamMode = IxneVia.Client.BL.Managers.VoiceCallManager.eVoiceStreamMode.PushToTalk;
+                LoginSession.Instance.VoiceCallManager.VoiceStreamMode = IxneVia.Client.BL.Managers.VoiceCallManager.eVoiceStreamMode.PTTMode;
             }
             else
             {
-                LoginSession.Instance.VoiceCallManager.VoiceStreamMode = IxneVia.Client.BL.Managers.VoiceCallManager.eVoiceStreamMode.ConstantStream;
+                LoginSession.Instance.VoiceCallManager.VoiceStreamMode = IxneVia.Client.BL.Managers.VoiceCallManager.eVoiceStreamMode.LiveMode;
             }
         }
 

@@ -134,7 +134,7 @@ namespace IxneVia.Client.Core.ViewModels
 
         private void commandButtonRetryClickedExecuted()
         {
-            updatesManager.checkForUpdates(true);
+            updatesManager.CheckForUpdates(true);
         }
 
         /// <summary>
@@ -170,7 +170,7 @@ namespace IxneVia.Client.Core.ViewModels
             }
             else if (UpdateViewState == eUpdateViewState.UpdateAvilable)
             {
-                updatesManager.checkForUpdates(true);
+                updatesManager.CheckForUpdates(true);
 
             }
         }
@@ -223,7 +223,7 @@ namespace IxneVia.Client.Core.ViewModels
                 return;
             }
 
-            if (updatesManager.IsUpdateAvilable())
+            if (updatesManager.IsUpdateAvailable())
             {
                 UpdateViewState = eUpdateViewState.UpdateAvilable;
                 UpdateVersion = updatesManager.GetUpdateVersion();
@@ -234,7 +234,7 @@ namespace IxneVia.Client.Core.ViewModels
                 // measures from here.
                 LastDownloadRateTime = DateTime.Now;
                 LastDownloadSize = 0;
-                updatesManager.checkForUpdates(true);
+                updatesManager.CheckForUpdates(true);
             }
         }
 
