@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using IxneVia.Client.Core.Controls;
@@ -11,6 +12,7 @@ namespace IxneVia.Client.Core.ViewModels
     public class DockButtonsManager
     {
         private readonly ObservableCollection<ButtonDock> m_RemovedButtons = new ObservableCollection<ButtonDock>();
+        private readonly Dictionary<string, string> m_BubbliconServices = new Dictionary<string, string>();
 
         /// <summary>
         /// The buttons shown in the dock.
@@ -38,9 +40,10 @@ namespace IxneVia.Client.Core.ViewModels
         }
 
         /// <summary>
-        /// Puts the button in the dock (at the end, or first with i_AsFirst).
+        /// Puts the button in the dock (at the end, or first with i_AsFirst); with i_BringIntoView
+        /// the dock scrolls to it.
         /// </summary>
-        public void AddDockButton(ButtonDock i_Button, bool i_WithAnimation, bool i_AsFirst)
+        public void AddDockButton(ButtonDock i_Button, bool i_WithAnimation, bool i_AsFirst, bool i_BringIntoView = false)
         {
             if (Buttons.Contains(i_Button))
             {
@@ -56,6 +59,27 @@ namespace IxneVia.Client.Core.ViewModels
             {
                 Buttons.Add(i_Button);
             }
+
+            if (i_BringIntoView)
+            {
+                i_Button.BringIntoView();
+            }
+        }
+
+        /// <summary>
+        /// Whether the dock button of the given name shows the count of a bubblicon service.
+        /// </summary>
+        public bool IsDockButtonAssociatedWithBubbliconService(string i_ButtonName)
+        {
+            return m_BubbliconServices.ContainsKey(i_ButtonName);
+        }
+
+        /// <summary>
+        /// The dock button of the given name shows the count of the given bubblicon service.
+        /// </summary>
+        public void AssociateDockButtonWithBubbliconService(string i_ButtonName, string i_ServiceName)
+        {
+            m_BubbliconServices[i_ButtonName] = i_ServiceName;
         }
 
         /// <summary>

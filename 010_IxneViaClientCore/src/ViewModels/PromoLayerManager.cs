@@ -8,6 +8,7 @@ using IxneVia.Client.CommonUtils.SharedFramework;
 using IxneVia.Client.Core.Actions;
 using IxneVia.Client.Core.Data;
 using IxneVia.Client.Core.Managers;
+using IxneVia.Client.Core.MarketPlaceLegacy;
 using IxneVia.Client.Core.Utils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -17,6 +18,7 @@ using System.Linq;
 using System.Net;
 using System.Windows.Threading;
 using IxneVia.BL.Interfaces;
+using IxneVia.BL.Interfaces.Games;
 
 namespace IxneVia.Client.Core.ViewModels
 {
@@ -75,7 +77,7 @@ namespace IxneVia.Client.Core.ViewModels
             m_ManagerMessagesData = new Dictionary<string, PromoLayerManagerMessageData>();
 
             PromotionsManager.MessagesChanged += new EventHandler(PromotionsManager_MessagesChanged);
-            GamesManager.AnyGameIsPlaying += new Action<GameInfo>(GamesManager_AnyGameIsPlaying);
+            GamesManager.AnyGameIsPlaying += (i_GameInfo, i_OverlayDisabled) => GamesManager_AnyGameIsPlaying(i_GameInfo);
             GamesManager.AnyGameTerminated += new Action<GameInfo>(GamesManager_AnyGameTerminated);
         }
 
@@ -340,7 +342,7 @@ namespace IxneVia.Client.Core.ViewModels
                 {
 
                     SingleFileInfo singleFileInfo = new SingleFileInfo();
-                    if (m_HeavyFileCache.FileExists(preCacheFileInfo.Id, ref singleFileInfo, true) == false)
+                    if (m_HeavyFileCache.FileExists(preCacheFileInfo.Id, out singleFileInfo, true) == false)
                     {
                         // Try to re-download
                         DownloadPreCachedFile(preCacheFileInfo, i_MessageVM);
