@@ -24,6 +24,8 @@ namespace Ixnevia.Extensions
         string DockButtonTitle { get; }
         int Permissions { get; }
         object Data { get; }
+        /// <summary>The icon file the app's windows show in the taskbar; null when it has none.</summary>
+        string TaskbarIcon { get; }
         #endregion
 
     }

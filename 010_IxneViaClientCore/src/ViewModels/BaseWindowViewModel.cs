@@ -13,6 +13,15 @@ namespace IxneVia.Client.Core.ViewModels
     public partial class BaseWindowViewModel : DependencyObject, INotifyPropertyChanged
     {
         
+        /// <summary>
+        /// The window's name is taken from the view model's type (WindowLoginViewModel: WindowLogin).
+        /// </summary>
+        public BaseWindowViewModel()
+            : this(null)
+        {
+            WindowName = GetType().Name.Replace("ViewModel", string.Empty);
+        }
+
         public BaseWindowViewModel(string i_WindowName)
             : this(i_WindowName, false)
         {

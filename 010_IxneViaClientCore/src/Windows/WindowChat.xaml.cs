@@ -55,7 +55,7 @@ namespace IxneVia.Client.Core.Windows
                 // state.
                 BindingOperations.SetBinding(taskbarItemInfo, TaskbarItemInfo.ProgressStateProperty, notification);
 
-                TaskbarItemInfo.SetTaskbarItemInfo(this, taskbarItemInfo);
+                TaskbarItemInfo = taskbarItemInfo;
             }
             catch (Exception ex)
             {
