@@ -9,7 +9,6 @@ using Ixnevia.Cef.Browser;
 using Ixnevia.Cef.Browser.Views;
 using Ixnevia.Cef.Browser.Views.Controls;
 using Ixnevia.Cef.Browser.Views.Controls.WPF;
-using Ixnevia.Cef.Browser.Windows.Helpers;
 using Ixnevia.ODK.Common;
 using Ixnevia.Utils;
 using System;
