@@ -4,6 +4,7 @@ using System.Windows.Interactivity;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.FacebookAdapters;
 using IxneVia.Client.BL.Framework.Logging;
+using IxneVia.Client.CommonUtils.GAuditing;
 
 namespace IxneVia.Client.Core.Actions
 {

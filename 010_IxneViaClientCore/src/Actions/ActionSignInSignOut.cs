@@ -15,6 +15,7 @@ using IxneVia.Client.BL.vKontakteAdapters;
 using IxneVia.Client.BL.RaptrChatAdapters;
 using IxneVia.Client.BL.SteamAdapters;
 using IxneVia.Client.BL.TwitterAdapters;
+using Ixnevia.Social.Twitter;
 using IxneVia.Client.BL.XFireAdapters;
 using IxneVia.Client.BL.YahooMessengerAdapters;
 using IxneVia.Client.CommonUtils.Logging;

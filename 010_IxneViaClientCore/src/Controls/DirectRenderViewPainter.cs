@@ -113,7 +113,7 @@ namespace IxneVia.Client.Core.Controls
               UiThreadRunAsync2(
                 () =>  
                 {                  
-                  _browserControl?.InvalidatePaint();
+                  _browserControl?.RePaintView();
                 }, DispatcherPriority.DataBind);
             }
             bitmapInfo.FileMappingHandle = fileMappingHandle;
