@@ -1,4 +1,4 @@
-using IxneVia.Client.Core.UserControls;
+using System.Windows.Interop;
 using IxneVia.Client.Core.Windows;
 
 namespace IxneVia.Client.Core.Controls
@@ -6,36 +6,27 @@ namespace IxneVia.Client.Core.Controls
   partial class DevToolsHelper
   {
     /// <summary>
-    /// Shows the developer tools front end of the browser (FullDevToolsUrl) in a window of its own,
-    /// one per helper: a later call brings the open one to the front. The window is tagged with
-    /// this helper, which closes it on Dispose; closing it closes the browser's dev tools.
+    /// The old-style developer tools: the browser's own devtools shown from a window of their own
+    /// (k_DevToolsWindowWidth x k_DevToolsWindowHeight), tagged with this helper; closing that
+    /// window closes the devtools (m_DevToolsWindow_Closed).
     /// </summary>
     private void OpenOldStyleDevToolsWindow()
     {
-      if (DevToolsWindow != null)
+      if (DevToolsWindow == null)
       {
-        DevToolsWindow.Activate();
-        return;
+        DevToolsWindow = new WindowODKGeneric(k_OwDevToolsSuffix)
+        {
+          Title = k_OwDevToolsSuffix,
+          Width = k_DevToolsWindowWidth,
+          Height = k_DevToolsWindowHeight,
+          Tag = this
+        };
+        DevToolsWindow.Closed += m_DevToolsWindow_Closed;
+        DevToolsWindow.Show();
       }
 
-      if (string.IsNullOrEmpty(_devToolsUrl))
-      {
-        return;
-      }
-
-      var content = new UserControlBrowserWithPreloader();
-      content.Browser.StartUrl = FullDevToolsUrl;
-
-      DevToolsWindow = new WindowODKGeneric(k_OwDevToolsSuffix)
-      {
-        Title = k_OwDevToolsSuffix,
-        Width = k_DevToolsWindowWidth,
-        Height = k_DevToolsWindowHeight,
-        Tag = this,
-        RootContent = content
-      };
-      DevToolsWindow.Closed += m_DevToolsWindow_Closed;
-      DevToolsWindow.Show();
+      DevToolsWindow.Activate();
+      _browser.ShowDevtools(_browser.WebBrowser.Host, new WindowInteropHelper(DevToolsWindow).Handle);
     }
   }
 }
