@@ -16,7 +16,7 @@ namespace IxneVia.Client.BL.IxneviaAdapter
     /// The web service's plain calls: a request to a full address, and, under "{ServerUrl}", the
     /// profiles of users, friendships and the chat account name (users/...), the chat server's
     /// parameters and last logins (xmpp/...), app code redeems (store/redeem), the game list's
-    /// version (games/list), the apps' stored data (extensions/storage) and crash report uploads
+    /// version (games/list) and the user's games' statistics (games/mine), the apps' stored data (extensions/storage) and crash report uploads
     /// (crashes/upload).
     /// </summary>
     public partial class IxneviaService
@@ -68,6 +68,13 @@ namespace IxneVia.Client.BL.IxneviaAdapter
         {
             GameListResult result = sendToServer<GameListResult>("/games/list", new { version = i_CurrentVersion });
             return result ?? new GameListResult { GameListStatus = eGameListStatus.UnChanged, GameListVersion = i_CurrentVersion };
+        }
+
+        /// <summary>The play statistics of the user's games, in the background; RequestResult tells whether the service answered.</summary>
+        public void GetMyGamesDataAsync(Action<MyGamesDataResult> i_Callback)
+        {
+            Task.Run(() => i_Callback(sendToServer<MyGamesDataResult>("/games/mine", new { user = IxneviaUserName })
+                ?? new MyGamesDataResult { RequestResult = eAPIResult.Unsuccessful }));
         }
 
         /// <summary>Stores an app's data for the signed-in user, in the background; the callback gets whether the service took it.</summary>
