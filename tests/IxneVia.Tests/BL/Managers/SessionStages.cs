@@ -51,9 +51,10 @@ namespace IxneVia.Tests.BL.Managers
             {
                 new Thread(() =>
                 {
-                    SetSynchronizationContext(this);
                     foreach (Action work in m_Work.GetConsumingEnumerable())
                     {
+                        // Set for each item: Mono may leave the thread another context after a wait.
+                        SetSynchronizationContext(this);
                         try { work(); } catch (Exception) { }
                     }
                 }) { IsBackground = true, Name = "client UI" }.Start();
