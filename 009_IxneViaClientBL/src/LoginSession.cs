@@ -182,6 +182,7 @@ namespace IxneVia.Client.BL
             ActionsManager = new ActionsManager();
             CreateCoreServices();
             CreateGamesManager();
+            CreateAchievementsManager();
             CreateSessionManagers();
             CreateExtensionManagers();
             CreateKeyBindingManager();
@@ -189,9 +190,12 @@ namespace IxneVia.Client.BL
             CreateAppsManager();
             CreateLoginServices();
             CreateSocialAndFrameworkServices();
+            CreatePromotionsManager();
             CreateAccountServices();
             CreateChatAndOverlayServices();
+            CreateTCManager();
             CreateProcessManager();
+            CreateSkinsManager();
             CreateSystemAudioManager();
         }
 
@@ -204,6 +208,9 @@ namespace IxneVia.Client.BL
 
         /// <summary>Creates the games manager, which later managers subscribe to (Managers/LoginSession.Games.cs).</summary>
         partial void CreateGamesManager();
+
+        /// <summary>Creates the apps' achievements on the games manager (Managers/LoginSession.Achievements.cs).</summary>
+        partial void CreateAchievementsManager();
 
         /// <summary>Creates the store's package data and the installed apps (Managers/LoginSession.Extensions.cs).</summary>
         partial void CreateExtensionManagers();
@@ -244,8 +251,17 @@ namespace IxneVia.Client.BL
         /// </summary>
         partial void CreateProcessManager();
 
+        /// <summary>Creates the client's skin once the apps and the injected games are known (Managers/LoginSession.Skins.cs).</summary>
+        partial void CreateSkinsManager();
+
         /// <summary>Creates the social-network and framework services (LoginSession.Social.cs).</summary>
         partial void CreateSocialAndFrameworkServices();
+
+        /// <summary>Creates the promotions, on the web service (Managers/LoginSession.Promotions.cs).</summary>
+        partial void CreatePromotionsManager();
+
+        /// <summary>Creates the touch controls once the overlay and chat exist (Managers/LoginSession.TouchControl.cs).</summary>
+        partial void CreateTCManager();
 
         /// <summary>Called by the overlay service once it is up.</summary>
         internal void NotifyOverlayReady()
