@@ -1,34 +1,38 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using IxneVia.Client.BL;
 
-namespace System.Runtime.CompilerServices
-{
-    [AttributeUsage(AttributeTargets.Method, Inherited = false)]
-    internal sealed class ModuleInitializerAttribute : Attribute
-    {
-    }
-}
+[assembly: Xunit.TestFramework("IxneVia.Tests.BL.Managers.SessionStages+Framework", "IxneVia.Tests")]
 
 namespace IxneVia.Tests.BL.Managers
 {
     /// <summary>
-    /// The session is one per process, so its start-up stages are recorded from the moment the
-    /// test assembly loads, before any test can initialize it. The test host has no entry
-    /// assembly to find the store beside, so the store's file is put where an installed client
-    /// keeps it. The client initializes the session on its one UI thread, whose context the
+    /// The session is one per process, so its start-up stages are recorded as the test framework
+    /// starts, before any test can initialize it. The test host has no entry assembly to find the
+    /// store beside, so the store's file is put where an installed client keeps it. The client initializes the session on its one UI thread, whose context the
     /// managers and services queue their work on; here a thread of its own plays that part.
     /// </summary>
     internal static class SessionStages
     {
         public static readonly List<string> Raised = new List<string>();
+        private static int s_Recorded;
 
-        [ModuleInitializer]
-        internal static void Record()
+        /// <summary>Test helper: xunit's framework, which records the stages and starts the session before the tests run.</summary>
+        public sealed class Framework : Xunit.Sdk.XunitTestFramework
         {
+            public Framework(Xunit.Abstractions.IMessageSink i_Sink) : base(i_Sink)
+            {
+                Record();
+            }
+        }
+
+        private static void Record()
+        {
+            // Discovery and the run may share the framework's domain: the session starts once.
+            if (Interlocked.Exchange(ref s_Recorded, 1) == 1)
+                return;
             string store = IxneVia.Client.CommonUtils.HelperCommonConfiguration.IxneviaStoreVersionsFolder;
             System.IO.Directory.CreateDirectory(store);
             if (!System.IO.File.Exists(System.IO.Path.Combine(store, "appstore.json")))
