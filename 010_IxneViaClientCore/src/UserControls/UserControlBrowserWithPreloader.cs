@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using Screen = System.Windows.Forms.Screen;
 using System.Windows.Media;
 using Ixnevia.Cef.Browser.Views;
+using IxneVia.Client.CommonUtils.Web;
 using IxneVia.Client.Core.Controls;
 
 namespace IxneVia.Client.Core.UserControls
@@ -54,8 +55,16 @@ namespace IxneVia.Client.Core.UserControls
                 m_Status.Text = e.Value;
                 m_Status.Visibility = ShowStatusMessage && !string.IsNullOrEmpty(e.Value) ? Visibility.Visible : Visibility.Collapsed;
             });
+            BrowserChromium.PopupHandler = openExternalLink;
             updatePreloader();
         }
+
+        /// <summary>
+        /// Asked, with the address, before a page of this browser opens a link in a new window. A
+        /// listener that returns true has kept the link in this browser; otherwise the link opens
+        /// in the system's browser. Without listeners the link opens in a window of its own.
+        /// </summary>
+        public event Func<string, bool> OpenExternalLink;
 
         public ControlBrowserView BrowserChromium { get; }
 
@@ -118,6 +127,26 @@ namespace IxneVia.Client.Core.UserControls
         public void Close()
         {
             BrowserChromium.Close();
+        }
+
+        private bool openExternalLink(string i_Url)
+        {
+            Func<string, bool> listeners = OpenExternalLink;
+            if (listeners == null)
+            {
+                return false;
+            }
+
+            foreach (Func<string, bool> listener in listeners.GetInvocationList())
+            {
+                if (listener(i_Url))
+                {
+                    return true;
+                }
+            }
+
+            WebUtils.OpenUrlInDefaultBrowser(i_Url);
+            return true;
         }
 
         private void updatePreloader()
