@@ -9,7 +9,8 @@ namespace CEFBrowserView
     /// <summary>
     /// The browser control under the names the older windows and app APIs use: an IBrowserView
     /// that browses to an address through the WPF browser view's web browser, and raises that
-    /// browser's finished loads and server errors (500) with the older event arguments.
+    /// browser's finished loads, server errors (500) and page script calls with the older event
+    /// arguments.
     /// </summary>
     public abstract class BrowserView : ControlBrowserViewBase, IBrowserView
     {
@@ -17,7 +18,13 @@ namespace CEFBrowserView
         {
             WebBrowser.FinishLoading += (s, e) => FinishLoading?.Invoke(this, toOlderArgs(e));
             WebBrowser.ReachedError500 += (s, e) => ReachedError500?.Invoke(this, toOlderArgs(e));
+            WebBrowser.OnRunJavascriptCallback += i_Info => OnRunJavascriptCallback?.Invoke(i_Info.ObjectName, i_Info.FunctionName, i_Info.Parameters);
         }
+
+        /// <summary>
+        /// A page script's call to the program, as the older promotion pages listen for it.
+        /// </summary>
+        public event RunJavascriptCallback OnRunJavascriptCallback;
 
         public event EventHandler<NewLoadingEventArgs> FinishLoading;
 
