@@ -21,6 +21,15 @@ namespace IxneVia.Client.Core.ODKv2
         {
         }
 
+        /// <summary>
+        /// The older form, for the store, marketplace and promotion pages: a browser view (a WPF
+        /// browser control) with no app behind it.
+        /// </summary>
+        protected ODKv2APILocalHelper(IxneVia.BL.Interfaces.Web.IBrowserView i_BrowserView, string i_AppName)
+            : base(((IWebBrowserControl)i_BrowserView).WebBrowser, null)
+        {
+        }
+
         /// <summary>The id of the app the page belongs to.</summary>
         protected string UID => Extension?.UID;
     }
