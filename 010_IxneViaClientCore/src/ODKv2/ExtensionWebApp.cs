@@ -66,6 +66,19 @@ namespace IxneVia.Client.Core.ODKv2
 
         protected WebAppSettings Settings => ExtensionData?.Data as WebAppSettings;
 
+        private ExtensionWebAppUserAgentUtil m_UserAgentUtil;
+
+        /// <summary>
+        /// Whether the app's pages send the client's user agent to the requested site (the sites
+        /// its manifest connects to, the ignored domains without a new agent); o_Agent is the
+        /// agent to send, or null.
+        /// </summary>
+        public bool OverrideCustomAgent(string i_Url, Xilium.CefGlue.CefUrlParts i_RequestUrl, out string o_Agent)
+        {
+            m_UserAgentUtil = m_UserAgentUtil ?? new ExtensionWebAppUserAgentUtil(Settings);
+            return m_UserAgentUtil.UseIxneviaClientUA(i_RequestUrl, out o_Agent);
+        }
+
         public ExtensionWindowHost WindowHost { get; }
 
         public IODKWindow MainWindow => WindowHost.GetMainWindow();

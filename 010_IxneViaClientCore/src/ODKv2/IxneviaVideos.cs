@@ -6,8 +6,9 @@ using IxneVia.Client.BL.Framework.Settings;
 namespace IxneVia.Client.Core.ODKv2
 {
     /// <summary>
-    /// The files behind the client's media addresses: "ixnevia://media/videos/..." in the video
-    /// captures folder, "ixnevia://media/screenshots/..." in the screen captures folder.
+    /// The files behind the client's media addresses: "ixnevia://media/videos/..." (and the
+    /// streams' "recordings/...") in the video captures folder, "ixnevia://media/screenshots/..."
+    /// in the screen captures folder.
     /// </summary>
     public static class IxneviaVideos
     {
@@ -31,7 +32,7 @@ namespace IxneVia.Client.Core.ODKv2
                 return null;
 
             string folder;
-            if (parts[0].Equals("videos", StringComparison.OrdinalIgnoreCase))
+            if (parts[0].Equals("videos", StringComparison.OrdinalIgnoreCase) || parts[0].Equals("recordings", StringComparison.OrdinalIgnoreCase))
                 folder = SettingsBL.StaticGeneral.Folders_VideoCapturesFolder.Value;
             else if (parts[0].Equals("screenshots", StringComparison.OrdinalIgnoreCase))
                 folder = SettingsBL.StaticGeneral.Folders_ScreenCapturesFolder.Value;

@@ -73,7 +73,7 @@ namespace IxneVia.Client.Core.ODKv2.Extensions
                 $" {extensionId} after installation from {installData?.Source}");
             Managers.AppCenter.Instance.ExtensionManager
                 .LaunchApp(extensionId, new LaunchAppParameters() 
-                { Origin = LaunchAppParameters.OriginCaller.AfterInstall }, autoLaunch: true);
+                { Origin = LaunchAppParameters.OriginCaller.AfterInstall }, true);
         }
 
         /// <summary>
