@@ -86,6 +86,24 @@ namespace IxneVia.Client.Core.ODKv2
         {
             ParentWindow?.Dispatcher.BeginInvoke(new System.Action(() => ParentWindow?.BringToFront()));
         }
+
+        /// <summary>
+        /// Gives an app's own WPF window (one that is no app window) the app's window icon, else
+        /// its icon; with neither the window keeps its icon.
+        /// </summary>
+        public static void SetWindowIcon(Extension i_Extension, System.Windows.Window i_Window)
+        {
+            var metadata = (i_Extension?.ExtensionData as IxneVia.Client.BL.ODKAdapters.ExtensionData)?.Metadata;
+            var bitmap = metadata?.WindownIcon ?? metadata?.Icon;
+            if (bitmap == null)
+                return;
+
+            var stream = new System.IO.MemoryStream();
+            using (var icon = IxneVia.Client.BL.Utils.IconUtil.CreateIcon(bitmap))
+                icon.Save(stream);
+            stream.Position = 0;
+            i_Window.Icon = System.Windows.Media.Imaging.BitmapFrame.Create(stream);
+        }
     }
 
     /// <summary>
