@@ -11,6 +11,7 @@ using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.Core.Managers;
 using Ixnevia.ODK.Common.ODKv2API.Streaming;
 using NAudio.CoreAudioApi;
+using OWServerCLIWrapper;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -15,7 +15,6 @@ using IxneVia.Client.Core.ODKv2;
 using IxneVia.Client.Core.ODKv2.Games;
 using IxneVia.Client.Core.RemoteConfiguration;
 using Ixnevia.ODK.Common.ODKv2API.Streaming;
-using Ixnevia.ODK.Common.ODKv2API.Streaming.Capture;
 using System;
 using System.Collections.Generic;
 using System.IO;
