@@ -297,7 +297,7 @@ namespace IxneVia.Client.Core.ViewModels
                     {
                         s_Logger.LogInfo("Processing PromoLayerManagerMessageData: download app install info");
                         i_MessageVM.Status = ePromoLayerMessageStatus.PendingPreCache;
-                        WindowMarketplaceViewModel.CreateAddOnViewModelForDockInstallationAsync(appId, new MarketplaceAddOnReadyCallback(messageRelatedDockButtonElementsReady), i_MessageVM, null);
+                        WindowMarketplaceViewModel.CreateAddOnViewModelForDockInstallationAsync(appId, (i_AddOnVM, i_State, i_Failed, i_Data) => messageRelatedDockButtonElementsReady(i_AddOnVM, i_State, i_Failed), i_MessageVM, null);
                         return ;
                     }
                 }

@@ -7,6 +7,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 
 using IxneVia.BL.Interfaces.Enums;
+using IxneVia.BL.Interfaces.Games;
 using IxneVia.Client.Core.Locales;
 using IxneVia.Client.Core.Commands;
 using IxneVia.Client.Core.Managers;

@@ -2185,16 +2185,6 @@ namespace IxneVia.Client.Core.ViewModels
             set { SetValue(RetryingToConnectToServerProperty, value); }
         }
 
-        /// <summary>
-        /// The sign-in state of the chat service, which the store's login-only features follow.
-        /// </summary>
-        public static readonly DependencyProperty LoginStateProperty = DependencyProperty.Register("LoginState", typeof(eViewLoginState), typeof(WindowMarketplaceViewModel));
-        public eViewLoginState LoginState
-        {
-            get { return (eViewLoginState)GetValue(LoginStateProperty); }
-            set { SetValue(LoginStateProperty, value); }
-        }
-
         public static readonly DependencyProperty ShowLoginBoxProperty = DependencyProperty.Register("ShowLoginBox", typeof(bool), typeof(WindowMarketplaceViewModel), new PropertyMetadata(ShowLoginBoxChangedCallback));
         public bool ShowLoginBox
         {
