@@ -1,7 +1,9 @@
+using System;
 using System.Windows;
 using System.Windows.Automation.Peers;
 using System.Windows.Automation.Provider;
 using System.Windows.Controls;
+using IxneVia.Client.Core.ViewModels;
 
 namespace IxneVia.Client.Core.Controls
 {
@@ -21,6 +23,41 @@ namespace IxneVia.Client.Core.Controls
         {
             get { return (bool)GetValue(EnableIconOpacityMaskProperty); }
             set { SetValue(EnableIconOpacityMaskProperty, value); }
+        }
+
+        /// <summary>
+        /// The store's view of the app while the store installs or removes it through this button.
+        /// </summary>
+        public AddOnViewModel MarketplaceAddOnViewModel { get; set; }
+
+        /// <summary>
+        /// Whether the button's install progress follows a real download (Operational) or is only
+        /// shown (Simulated, for an app the store installs at once).
+        /// </summary>
+        public eDockButtonPreloaderSource PreloaderSource { get; set; }
+
+        /// <summary>
+        /// Raised when the shown (simulated) install progress of a button put in the dock ended.
+        /// </summary>
+        public event EventHandler SimulatedPreloaderAnimationCompleted;
+
+        /// <summary>
+        /// Raised when the button's removal from the dock ended.
+        /// </summary>
+        public event EventHandler RemovingIndicationCompleted;
+
+        internal void OnAddedToDock()
+        {
+            if (PreloaderSource == eDockButtonPreloaderSource.Simulated)
+            {
+                PreloaderSource = eDockButtonPreloaderSource.Operational;
+                SimulatedPreloaderAnimationCompleted?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        internal void OnRemovedFromDock()
+        {
+            RemovingIndicationCompleted?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>

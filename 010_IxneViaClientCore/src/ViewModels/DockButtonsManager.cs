@@ -64,6 +64,8 @@ namespace IxneVia.Client.Core.ViewModels
             {
                 i_Button.BringIntoView();
             }
+
+            i_Button.OnAddedToDock();
         }
 
         /// <summary>
@@ -97,6 +99,8 @@ namespace IxneVia.Client.Core.ViewModels
             {
                 m_RemovedButtons.Add(i_Button);
             }
+
+            i_Button.OnRemovedFromDock();
         }
     }
 }

@@ -14,11 +14,16 @@ namespace IxneVia.Client.CommonUtils.Utils
         private static readonly ILogger s_Logger = LogHelper.GetLogger(false);
 
         /// <summary>
-        /// Bad JSON throws, unless i_ThrowOnError is false: then it gives default(T) (logged when
-        /// i_LogError).
+        /// No JSON (a value never stored) gives default(T). Bad JSON throws, unless i_ThrowOnError
+        /// is false: then it gives default(T) (logged when i_LogError).
         /// </summary>
         public static T Deserialize<T>(this string i_Json, bool i_ThrowOnError = true, bool i_LogError = true)
         {
+            if (i_Json == null)
+            {
+                return default(T);
+            }
+
             try
             {
                 return JsonConvert.DeserializeObject<T>(i_Json);

@@ -33,6 +33,18 @@ namespace IxneVia.Client.Core.Windows.Dock
 
         public eDockExpansionState ExpansionState { get; set; } = eDockExpansionState.Regular;
 
+        /// <summary>
+        /// Set when the dock was expanded for the user (the store launching an app from it): it
+        /// stays expanded until the mouse next enters it.
+        /// </summary>
+        public bool ForceExpandedStateUntilNextMouseIn { get; set; }
+
+        protected override void OnMouseEnter(System.Windows.Input.MouseEventArgs e)
+        {
+            base.OnMouseEnter(e);
+            ForceExpandedStateUntilNextMouseIn = false;
+        }
+
         #region INotifiableDock
 
         public bool IsWindowRegionAlwaysFull { get; set; }

@@ -1,0 +1,36 @@
+using IxneVia.BL.Interfaces.Settings;
+using IxneVia.Client.BL;
+using IxneVia.Client.Core.Windows;
+using Xunit;
+
+namespace IxneVia.Tests.Core.UI
+{
+    /// <summary>J69: an app window's stored properties go to the app's settings under the app's UID and the window's name.</summary>
+    public class AppWindowSettingsTests
+    {
+        public AppWindowSettingsTests()
+        {
+            Assert.True(LoginSession.Instance.Initialize());
+        }
+
+        [Fact]
+        public void AnAppWindowsPropertiesAreStoredUnderItsAppAndName()
+        {
+            WindowSettingsHelper.SaveWindowToSettings(new WindowsPropertiesSettings { WindowId = "Window_Extension_apptest69_chat" });
+
+            WindowsPropertiesSettings stored = LoginSession.Instance.NewSettingManager.Extensions.GetExtensionWindowProperties("apptest69", "chat");
+            Assert.Equal("Window_Extension_apptest69_chat", stored.WindowId);
+        }
+
+        [Fact]
+        public void AGivenUidWinsAndAWindowOfNoAppIsNotStored()
+        {
+            WindowSettingsHelper.SaveWindowToSettings(new WindowsPropertiesSettings { WindowId = "Window_Extension_other69", UID = "owner69" });
+            Assert.NotNull(LoginSession.Instance.NewSettingManager.Extensions.GetExtensionWindowProperties("owner69", string.Empty));
+            Assert.Null(LoginSession.Instance.NewSettingManager.Extensions.GetExtensionWindowProperties("other69", string.Empty));
+
+            WindowSettingsHelper.SaveWindowToSettings(new WindowsPropertiesSettings { WindowId = "WindowTaskManager" });
+            Assert.Null(LoginSession.Instance.NewSettingManager.Extensions.GetExtensionWindowsProperties("WindowTaskManager"));
+        }
+    }
+}
