@@ -86,6 +86,23 @@ namespace IxneVia.Client.Core.Windows
         }
 
         /// <summary>
+        /// Shows the window and fades it in.
+        /// </summary>
+        public void FadedShow()
+        {
+            BeginAnimation(OpacityProperty, null);
+            Opacity = 0;
+            Show();
+            DoubleAnimation fade = new DoubleAnimation(1, new Duration(TimeSpan.FromMilliseconds(200)));
+            fade.Completed += (sender, e) =>
+            {
+                BeginAnimation(OpacityProperty, null);
+                Opacity = 1;
+            };
+            BeginAnimation(OpacityProperty, fade);
+        }
+
+        /// <summary>
         /// Fades the window out, then hides it; it is opaque again when shown next.
         /// </summary>
         public void FadedHide()
