@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
+using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.Core.Commands;
 
 namespace IxneVia.Client.Core.ViewModels
@@ -58,6 +59,18 @@ namespace IxneVia.Client.Core.ViewModels
         public eCloseWindowSequence CloseWindowSequence { get; set; }
 
         public ICommand CloseWindowCommand { get; private set; }
+
+        public static readonly DependencyProperty WindowContentStateProperty =
+            DependencyProperty.Register("WindowContentState", typeof(eWindowContentState), typeof(BaseWindowViewModel), new PropertyMetadata(eWindowContentState.NormalState));
+
+        /// <summary>
+        /// What the window shows: its content, a sign-in, or an error.
+        /// </summary>
+        public eWindowContentState WindowContentState
+        {
+            get { return (eWindowContentState)GetValue(WindowContentStateProperty); }
+            set { SetValue(WindowContentStateProperty, value); }
+        }
 
         /// <summary>
         /// Raised when the view model asks its window to end (hide or close, by CloseWindowSequence).

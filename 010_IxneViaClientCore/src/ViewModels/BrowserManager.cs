@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using IxneVia.BL.Interfaces.Enums;
+using IxneVia.Client.BL.Framework;
 using IxneVia.Client.CommonUtils.Web;
 using IxneVia.Client.Core.Browser;
 
@@ -49,6 +50,15 @@ namespace IxneVia.Client.Core.ViewModels
         {
             RequireOnMainThread();
             WebUtils.OpenUrlInDefaultBrowser(i_Url);
+        }
+
+        /// <summary>
+        /// Opens a URL as OpenUrl_OMT does (in the tab of the given name, or a new tab), from any
+        /// thread.
+        /// </summary>
+        public void OpenUrl_OBT(string i_Url, string i_TabName)
+        {
+            RunOnGUI.RunGUIAsync(() => OpenUrl_OMT(i_Url, i_TabName, false, false, null, string.IsNullOrEmpty(i_TabName), null));
         }
 
         /// <summary>
