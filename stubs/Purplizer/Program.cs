@@ -102,7 +102,7 @@ namespace Purplizer
             }
 
             s_Accounts.TryGetValue(Key(network, user), out var account);
-            var baseReply = action + " Network=" + network + " Account=" + user;
+            var baseReply = "Network=" + network + " Account=" + user;
             switch (action)
             {
                 case "AccountConnect":

@@ -35,19 +35,18 @@ namespace IxneVia.Tests.CommonUtils
             var queue = new ActionQueue(context, typeof(ActionQueueTests));
             var steps = new ConcurrentQueue<string>();
             var done = new ManualResetEvent(false);
-            bool preOnContext = false, asyncChecked = false, postOnContext = false;
+            bool preOnContext = false, asyncChecked = false, postOnContext = false, syncRefused = false;
 
             queue.RegisterAction(
                 () => { preOnContext = Thread.CurrentThread.ManagedThreadId == context.ThreadId; steps.Enqueue("pre"); },
                 () => { queue.CheckAsync(); asyncChecked = true; Thread.Sleep(50); steps.Enqueue("async"); queue.RegisterSyncAction(() => steps.Enqueue("from async")); },
-                () => { postOnContext = queue.isSameThread(); steps.Enqueue("post"); done.Set(); },
+                () => { postOnContext = queue.isSameThread(); syncRefused = Record.Exception(() => queue.CheckAsync()) is InvalidOperationException; steps.Enqueue("post"); done.Set(); },
                 startSyncActionsBlocked: true);
 
             Assert.True(done.WaitOne(5000));
             Thread.Sleep(100);
             Assert.Equal(new[] { "pre", "async", "from async", "post" }, steps.ToArray());
-            Assert.True(preOnContext && asyncChecked && postOnContext);
-            Assert.Throws<InvalidOperationException>(() => queue.CheckAsync());
+            Assert.True(preOnContext && asyncChecked && postOnContext && syncRefused);
         }
 
         [Fact]

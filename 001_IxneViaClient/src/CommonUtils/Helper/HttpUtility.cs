@@ -9,7 +9,9 @@ namespace IxneVia.Client.CommonUtils.Helper
     public static class HttpUtility
     {
         /// <summary>
-        /// The part after '?' (up to any '#') is parsed; a string without '?' is read as a query.
+        /// The part after '?' (up to any '#') is parsed; a string without '?' is read as a query,
+        /// and a fragment ("#access_token=...", as Uri.Fragment hands it) as one too, its first key
+        /// keeping the '#'.
         /// </summary>
         public static NameValueCollection ParseQueryString(string i_UrlOrQuery)
         {
@@ -20,7 +22,7 @@ namespace IxneVia.Client.CommonUtils.Helper
                 query = query.Substring(start + 1);
             }
             int fragment = query.IndexOf('#');
-            if (fragment >= 0)
+            if (fragment > 0)
             {
                 query = query.Substring(0, fragment);
             }

@@ -34,7 +34,6 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
         private readonly List<Action> m_BlockedSyncActions = new List<Action>();
         private readonly AutoResetEvent m_AsyncPending;
         private int m_SyncThreadId;
-        private int m_AsyncThreadId = -1;
         private int m_Incarnation;
         private bool m_Draining;
         private bool m_SyncBlocked;
@@ -169,13 +168,14 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
         }
 
         /// <summary>
-        /// Throws unless called from an async action.
+        /// Throws when called on the sync thread: the caller may block (an async action, or a
+        /// library's or helper process's own thread).
         /// </summary>
         public void CheckAsync()
         {
-            if (Thread.CurrentThread.ManagedThreadId != m_AsyncThreadId)
+            if (isSameThread())
             {
-                throw new InvalidOperationException(m_Name + ": CheckAsync failed, not on the queue's worker");
+                throw new InvalidOperationException(m_Name + ": CheckAsync failed, on the sync thread");
             }
         }
 
@@ -259,7 +259,6 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
 
         private void drain(bool i_PoolDrain)
         {
-            m_AsyncThreadId = Thread.CurrentThread.ManagedThreadId;
             while (true)
             {
                 KeyValuePair<Action, bool> next;
@@ -269,7 +268,6 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
                     {
                         if (i_PoolDrain)
                         {
-                            m_AsyncThreadId = -1;
                             m_Draining = false;
                         }
                         return;
