@@ -202,6 +202,7 @@ namespace IxneVia.Client.BL
         /// <summary>Sets going the managers that work in the background, once all exist.</summary>
         private void StartManagers()
         {
+            WindowsManagerBL.InitWindowsManagerBL();
             StartExtensionManagers();
             OnExtensionDataManagerReady?.Invoke(this, EventArgs.Empty);
         }
