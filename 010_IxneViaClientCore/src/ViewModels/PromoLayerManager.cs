@@ -284,14 +284,14 @@ namespace IxneVia.Client.Core.ViewModels
             s_Logger.LogInfo("Processing PromoLayerManagerMessageData");
             if (i_MessageVM.ActionRelatedInfo_AddOnViewModel == null)
             {
-                // An install-dock-button message first needs the add-on view model for its AppId.
+                // An install-app message first needs the add-on view model for its AppId.
                 // Processing resumes in messageRelatedDockButtonElementsReady, and from then on
                 // the view model is non-null, so this branch is skipped. If the AppId is missing
                 // or empty, the message goes straight on to file pre-caching.
-                if (i_MessageVM.Message.ActionInfo.Any(act => act.Action == ePromotionsMessageActionKind.InstallDockButton) == true)
+                if (i_MessageVM.Message.ActionInfo.Any(act => act.Action == ePromotionsMessageActionKind.InstallApp) == true)
                 {
-                    // Only the first InstallDockButton action is used to fetch app info.
-                    PromotionsMessageActionInfo dockButtonActionInfo = i_MessageVM.Message.ActionInfo.Where(act => act.Action == ePromotionsMessageActionKind.InstallDockButton).ToArray()[0];
+                    // Only the first InstallApp action is used to fetch app info.
+                    PromotionsMessageActionInfo dockButtonActionInfo = i_MessageVM.Message.ActionInfo.Where(act => act.Action == ePromotionsMessageActionKind.InstallApp).ToArray()[0];
                     string  appId = dockButtonActionInfo.ReadStringParameter("AppId", "");
                     if (string.IsNullOrEmpty(appId) == false) 
                     {
@@ -678,22 +678,22 @@ namespace IxneVia.Client.Core.ViewModels
                 PromotionsMessageActionInfo[] messageActionInfo = i_MessageVM.Message.ActionInfo.Where(act => act.Trigger == i_Trigger).ToArray();
                 foreach (PromotionsMessageActionInfo actionInfo in messageActionInfo)
                 {
-                    if (actionInfo.Action == ePromotionsMessageActionKind.InstallDockButton)
+                    if (actionInfo.Action == ePromotionsMessageActionKind.InstallApp)
                     {
                         // The add-on view model was filled during ProcessMessage for
-                        // InstallDockButton messages with a valid AppId.
+                        // InstallApp messages with a valid AppId.
                         i_MessageVM.ActionRelatedInfo_AddOnViewModel.LaunchAppAfterInstallation = true;
                         ApplicationDataManager.Instance.ApplicationModel.ViewModelsManager.MarketplaceVM.MarketplaceManager.InstallAddOn(i_MessageVM.ActionRelatedInfo_AddOnViewModel);
                     }
                     
-                    if (actionInfo.Action == ePromotionsMessageActionKind.ShowStorePromoCategory)
+                    if (actionInfo.Action == ePromotionsMessageActionKind.GoToAppstore)
                     {
                         string category = actionInfo.ReadStringParameter("Category", null);
                         string section = actionInfo.ReadStringParameter("Section", null);
                         LoginSession.Instance.IxneviaStoreAdapter.ShowStore("promo", false, category, section);
                     }
 
-                    if (actionInfo.Action == ePromotionsMessageActionKind.OpenBrowser)
+                    if (actionInfo.Action == ePromotionsMessageActionKind.BrowseToUrl)
                     {
                         string url = actionInfo.ReadStringParameter("Url", "http://www.vendor-home.example");
 
