@@ -14,6 +14,11 @@ namespace IxneVia.Client.BL
         Restart,
         Suicide,
         UnsupportedOSInsider,
-        WindowsShutdown
+        WindowsShutdown,
+        Upgrade,
+        UpgradeHelper,
+        UserTerminated,
+        Queryendsession,
+        Forced
     }
 }

@@ -14,9 +14,22 @@ namespace IxneVia.Client.BL.ODKv2.Managers.DataManager
     /// callers use; it is the one the session holds. It adds what the client core asks of it:
     /// an app's files, installing a package file, and installing a default app from the store.
     /// </summary>
-    public class ExtensionDataManager : ODKv2ExtensionDataManager
+    public class ExtensionDataManager : ODKv2ExtensionDataManager, IExtensionDataService
     {
         private static readonly ILogger s_Log = LogHelper.GetLogger();
+
+        public ExtensionDataManager()
+        {
+            ExtensionInstalled += (s, e) => ExtensionEvent?.Invoke(this, new ExtensionDataEvent(e.ExtensionData, ExtensionDataEventType.Installed));
+            ExtensionRemoved += (s, e) => ExtensionEvent?.Invoke(this, new ExtensionDataEvent(e.ExtensionData, ExtensionDataEventType.Removed));
+        }
+
+        /// <summary>Raised, for the apps' API, when an app was installed or removed.</summary>
+        public event EventHandler<ExtensionDataEvent> ExtensionEvent;
+
+        IExtensionData[] IExtensionDataService.GetUserInstalledExtensions() => GetUserInstalledExtensions().ToArray<IExtensionData>();
+
+        IExtensionData[] IExtensionDataService.GetAllExtensions() => GetExtensions();
 
         /// <summary>True once the installed apps have been loaded at start-up.</summary>
         public bool IsLoaded { get; private set; }
@@ -51,6 +64,13 @@ namespace IxneVia.Client.BL.ODKv2.Managers.DataManager
         public IEnumerable<ExtensionData> GetStoreExtensions()
         {
             return GetExtensions().Where(ext => ext.Type != ExtensionType.BuiltIn).ToList();
+        }
+
+        /// <summary>Logs an app's failed install and tells the user; the message may be null.</summary>
+        public static void ShowGeneralError(string i_Message)
+        {
+            s_Log.LogError("App install failed: " + i_Message);
+            System.Windows.MessageBox.Show(i_Message ?? "The app could not be installed.", "IxneVia");
         }
 
         public bool IsExtensionInstalled(string i_UID)

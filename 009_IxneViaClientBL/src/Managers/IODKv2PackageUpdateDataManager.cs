@@ -11,6 +11,9 @@ namespace IxneVia.Client.BL.Managers
 
         bool IsDownloadingUpdateInfo { get; }
 
+        /// <summary>Downloads the packages' single files (icons, images, app packages).</summary>
+        ODKv2PackageDownloadHelper PackageDownloadHelper { get; }
+
         /// <summary>Starts the periodic update of the package data.</summary>
         void Run();
 

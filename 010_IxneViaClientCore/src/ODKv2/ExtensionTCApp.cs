@@ -1,6 +1,7 @@
 using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.Core.Managers;
 using System.Windows;
+using IxneVia.Client.Core.ViewModels;
 using IxneVia.Client.Core.Windows;
 
 namespace IxneVia.Client.Core.ODKv2

@@ -281,7 +281,7 @@ namespace IxneVia.Client.Core.ODKv2
             try
             {
                 var update = IxneVia.Client.BL.LoginSession.Instance.PackageUpdateDataManager.GetPackageInfo(WebAppExtension.UID);
-                return update?.PublicVersion.ToString() ?? WebAppExtension?.Version?.ToString() ?? "";
+                return update?.PackageVersion.ToString() ?? WebAppExtension?.Version?.ToString() ?? "";
             }
             catch
             {

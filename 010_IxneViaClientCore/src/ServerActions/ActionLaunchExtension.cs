@@ -137,8 +137,7 @@ namespace IxneVia.Client.Core.ServerActions
 				// Install
 				ExtensionDataManager edm = LoginSession.Instance.ExtensionDataManager;
 
-				string strMsg;
-				ExtensionData ed = edm.InstallExtensionFromPath((string)launchAppParameters.Parameter, out strMsg, new ExtensionDataManager.InstallOptions() { SkipUIDTest = true });
+				ExtensionData ed = edm.InstallExtensionFromPath((string)launchAppParameters.Parameter, i_SkipUIDTest: true);
 				if (ed == null)
 				{
 					// Couldn't install

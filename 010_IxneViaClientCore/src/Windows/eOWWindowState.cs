@@ -11,6 +11,9 @@ namespace IxneVia.Client.Core.Windows
         Minimized,
         Maximized,
         Hidden,
-        Closed
+        Closed,
+        BackMinimized,
+        FullScreenMinimized,
+        RedockMinimized
     }
 }
