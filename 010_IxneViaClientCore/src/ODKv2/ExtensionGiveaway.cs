@@ -5,6 +5,7 @@ using System.Windows.Interop;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.Achievements;
+using IxneVia.Client.BL.Achievements.Rules;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.CommonUtils.Logging;

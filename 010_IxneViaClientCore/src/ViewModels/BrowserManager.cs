@@ -62,6 +62,15 @@ namespace IxneVia.Client.Core.ViewModels
         }
 
         /// <summary>
+        /// Closes the tab of the given name, from any thread. OpenUrl_OMT opens the tabs in the
+        /// default browser of the system, which the client cannot close, so no tab of the client's
+        /// stays open to close.
+        /// </summary>
+        public void CloseTabByName_OBT(string i_TabName)
+        {
+        }
+
+        /// <summary>
         /// Closes a web window.
         /// </summary>
         public void CloseWindow_OBT(Window i_Window)
