@@ -53,7 +53,12 @@ namespace IxneVia.Client.BL.Managers
         WMPControllerService,
         VLCRemoteControlService,
         AIMPControlService,
-        WinampRemoteControlService
+        WinampRemoteControlService,
+        Deezer,
+        Spotify,
+        Pandora,
+        WMP = WMPControllerService,
+        Itunes = ITunesPlayer
     }
 
     public enum eTCResourceKey

@@ -199,6 +199,10 @@ namespace IxneVia.Client.BL.Managers
             AddToConferece = 8,
             AnswerCall = 16,
             JoinConference = 32,
+            NoSelectedAccounts = 64,
+            NotApplicable = 128,
+            Undetermined = 256,
+            ClientFailedToCall = 512,
             /// <summary>
             /// Initiate combines Call, CreateConference and AddToConferece: 2 | 4 | 8 = 14.
             /// </summary>

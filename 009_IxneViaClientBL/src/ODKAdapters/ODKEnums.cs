@@ -28,9 +28,10 @@ namespace IxneVia.Client.BL.ODKAdapters
     public enum eMarketplaceResultState
     {
         Working,
-        Ready,
-        Success,
         Done,
+        // The store sets Done once a query ended well; its callers wait for it as Ready or Success.
+        Ready = Done,
+        Success = Done,
         Error,
         NetworkError,
     }

@@ -10,6 +10,10 @@ namespace IxneVia.Client.BL.ODKAdapters
     /// </summary>
     public class TouchControlSettings
     {
+        /// <summary>The app's store id (its redemption is looked up by it).</summary>
+        [JsonProperty("id")]
+        public string ID { get; set; }
+
         [JsonProperty("game_class_id")]
         public int GameClassID { get; set; }
 

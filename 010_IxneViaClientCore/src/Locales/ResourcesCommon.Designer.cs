@@ -710,5 +710,32 @@ namespace IxneVia.Client.Core.Locales {
                 return ResourceManager.GetString("WindowUpdate_UpToDateMessage_Title", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} needs Adobe Flash Player to show this content. Download and install it now?.
+        /// </summary>
+        public static string WindowFlashInstall_Message {
+            get {
+                return ResourceManager.GetString("WindowFlashInstall_Message", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Downloading: {0:0.0} MB of {1:0.0} MB.
+        /// </summary>
+        public static string WindowFlashInstall_DownloadProgress {
+            get {
+                return ResourceManager.GetString("WindowFlashInstall_DownloadProgress", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Download completed..
+        /// </summary>
+        public static string WindowFlashInstall_DownloadFlashCompleted {
+            get {
+                return ResourceManager.GetString("WindowFlashInstall_DownloadFlashCompleted", resourceCulture);
+            }
+        }
     }
 }

@@ -977,5 +977,140 @@ namespace IxneVia.Client.Core.Locales {
                 return ResourceManager.GetString("YahooMessenger_LoginState_Header", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Skype disconnected.
+        /// </summary>
+        public static string Skype_ClientAttachmentHeader_AttachDisconnected {
+            get {
+                return ResourceManager.GetString("Skype_ClientAttachmentHeader_AttachDisconnected", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Skype not available.
+        /// </summary>
+        public static string Skype_ClientAttachmentHeader_AttachNotAvailable {
+            get {
+                return ResourceManager.GetString("Skype_ClientAttachmentHeader_AttachNotAvailable", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Waiting for Skype authorization.
+        /// </summary>
+        public static string Skype_ClientAttachmentHeader_AttachPendingAuthorization {
+            get {
+                return ResourceManager.GetString("Skype_ClientAttachmentHeader_AttachPendingAuthorization", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Skype authorization refused.
+        /// </summary>
+        public static string Skype_ClientAttachmentHeader_AttachRefused {
+            get {
+                return ResourceManager.GetString("Skype_ClientAttachmentHeader_AttachRefused", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Skype is loading.
+        /// </summary>
+        public static string Skype_ClientAttachmentHeader_ClientLoading {
+            get {
+                return ResourceManager.GetString("Skype_ClientAttachmentHeader_ClientLoading", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Skype is not installed.
+        /// </summary>
+        public static string Skype_ClientAttachmentHeader_ClientNotInstalled {
+            get {
+                return ResourceManager.GetString("Skype_ClientAttachmentHeader_ClientNotInstalled", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Skype is not running.
+        /// </summary>
+        public static string Skype_ClientAttachmentHeader_ClientNotRunning {
+            get {
+                return ResourceManager.GetString("Skype_ClientAttachmentHeader_ClientNotRunning", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Skype version too old.
+        /// </summary>
+        public static string Skype_ClientAttachmentHeader_ClientVersionTooOld {
+            get {
+                return ResourceManager.GetString("Skype_ClientAttachmentHeader_ClientVersionTooOld", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Skype is not available right now. Please try again later..
+        /// </summary>
+        public static string SkypeConnectionError_ApiNotAvailable {
+            get {
+                return ResourceManager.GetString("SkypeConnectionError_ApiNotAvailable", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Access was refused in Skype. Allow access in Skype's settings, then try again..
+        /// </summary>
+        public static string SkypeConnectionError_AuthorizationRefused {
+            get {
+                return ResourceManager.GetString("SkypeConnectionError_AuthorizationRefused", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Skype is loading. Please wait..
+        /// </summary>
+        public static string SkypeConnectionError_Loading {
+            get {
+                return ResourceManager.GetString("SkypeConnectionError_Loading", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Skype is not running. Start Skype, then try again..
+        /// </summary>
+        public static string SkypeConnectionError_NotRunning {
+            get {
+                return ResourceManager.GetString("SkypeConnectionError_NotRunning", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please allow access in the Skype window..
+        /// </summary>
+        public static string SkypeConnectionError_PendingAuthorization {
+            get {
+                return ResourceManager.GetString("SkypeConnectionError_PendingAuthorization", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Skype is not installed. Install Skype to use it with {0}..
+        /// </summary>
+        public static string SkypeConnectionError_SkypeNotInstalled {
+            get {
+                return ResourceManager.GetString("SkypeConnectionError_SkypeNotInstalled", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your Skype version is too old. Please update Skype..
+        /// </summary>
+        public static string SkypeConnectionError_SkypeVersionTooOld {
+            get {
+                return ResourceManager.GetString("SkypeConnectionError_SkypeVersionTooOld", resourceCulture);
+            }
+        }
     }
 }

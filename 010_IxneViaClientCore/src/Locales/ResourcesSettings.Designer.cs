@@ -382,5 +382,11 @@ public class ResourcesSettings {
             return ResourceManager.GetString("WindowSettings_WindowTitle", resourceCulture);
         }
     }
+    
+    public static string Settings_Games_ManualGameDetection_WindowFolderPickerTitle {
+        get {
+            return ResourceManager.GetString("Settings_Games_ManualGameDetection_WindowFolderPickerTitle", resourceCulture);
+        }
+    }
 }
 }
