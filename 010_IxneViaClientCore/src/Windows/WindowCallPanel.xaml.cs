@@ -13,6 +13,7 @@ namespace IxneVia.Client.Core.Windows
         public WindowCallPanel()
         {
             InitializeComponent();
+            DataContext = new ViewModels.WindowCallPanelViewModel();
         }
 
         public override void OnApplyTemplate()

@@ -24,6 +24,7 @@ namespace IxneVia.Client.Core.Windows
 		public WindowUpdate()
 		{
 			InitializeComponent();
+			DataContext = new ViewModels.WindowUpdateViewModel();
 		}
 
 		#endregion
