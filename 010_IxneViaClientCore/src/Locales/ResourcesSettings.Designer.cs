@@ -119,12 +119,6 @@ public class ResourcesSettings {
         }
     }
     
-    public static string Settings_Games_ManualGameDetection_WindowFolderPickerTitle {
-        get {
-            return ResourceManager.GetString("Settings_Games_ManualGameDetection_WindowFolderPickerTitle", resourceCulture);
-        }
-    }
-    
     public static string Settings_Games_ManualGameDetection_FolderSelectionTitleError {
         get {
             return ResourceManager.GetString("Settings_Games_ManualGameDetection_FolderSelectionTitleError", resourceCulture);
