@@ -203,12 +203,16 @@ namespace IxneVia.Client.BL
         private void StartManagers()
         {
             WindowsManagerBL.InitWindowsManagerBL();
+            StartGameList();
             StartExtensionManagers();
             OnExtensionDataManagerReady?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>Creates the games manager, which later managers subscribe to (Managers/LoginSession.Games.cs).</summary>
         partial void CreateGamesManager();
+
+        /// <summary>Loads the game list and starts its update from the server (Managers/LoginSession.Games.cs).</summary>
+        partial void StartGameList();
 
         /// <summary>Creates the apps' achievements on the games manager (Managers/LoginSession.Achievements.cs).</summary>
         partial void CreateAchievementsManager();

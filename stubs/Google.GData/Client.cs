@@ -92,10 +92,7 @@ namespace Google.GData.Client
             m_ApplicationName = applicationName;
         }
 
-        public static string ClientLoginUrl
-        {
-            get { return ConfigurationManager.AppSettings["GDataClientLoginUrl"] ?? "https://www.google.com/accounts/ClientLogin"; }
-        }
+        public static string ClientLoginUrl { get; set; } = ConfigurationManager.AppSettings["GDataClientLoginUrl"] ?? "https://www.google.com/accounts/ClientLogin";
 
         public void setUserCredentials(string username, string password)
         {

@@ -1,4 +1,5 @@
 using Ixnevia.Video;
+using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.Managers.Core;
 using IxneVia.Client.BL.Managers.Login;
@@ -9,7 +10,8 @@ namespace IxneVia.Client.BL
     /// <summary>
     /// The session's account services. They take the window requests (WindowsManagerBL,
     /// LoginSession.Managers.cs) and the core services of the session (SessionCoreServices,
-    /// LoginSession.CoreServices.cs).
+    /// LoginSession.CoreServices.cs). The Facebook service (LoginSession.Social.Facebook.cs) is
+    /// one of them.
     /// </summary>
     public partial class LoginSession
     {
@@ -27,6 +29,19 @@ namespace IxneVia.Client.BL
             UserConsentManager = new UserPolicyConsentManager();
             PurplizerService = new PurplizerIOService(SyncContext);
             AccountServiceManager = new AccountServiceManager(SyncContext, IxneviaService, WindowsManagerBL, new SessionCoreServices(this), new VideoService());
+            if (FacebookService != null)
+            {
+                AccountServiceManager.Services[FacebookService.ServiceName] = FacebookService;
+            }
+
+            // Once the user is signed in, the services set to sign in by themselves do so.
+            NewLoginService.ConnectionStatusChanged += (status, previous) =>
+            {
+                if (status == eCSConnectionStatus.online && previous != eCSConnectionStatus.online)
+                {
+                    AccountServiceManager.AutoConnectToServices();
+                }
+            };
         }
     }
 }

@@ -852,6 +852,7 @@ namespace IxneVia.Client.BL.Managers
                     AppShortcutHelper.CreateShortcutForApp(i_Extension.UID, i_Extension.Metadata.Description, newPath);
                 }
             }
+            LoginSession.Instance.TCManager?.InitializeTCApp(i_Extension.UID, tc.GameClassID, TCManager.GetShowJoystickNotificationFromTCWidgetId(i_Extension.UID), i_Extension);
         }
 
         public void UnregisterExtension(ExtensionData i_Extension)

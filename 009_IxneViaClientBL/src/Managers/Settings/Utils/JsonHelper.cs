@@ -1,5 +1,6 @@
 using Newtonsoft.Json.Linq;
 using IxneVia.BL.Interfaces.Settings;
+using IxneVia.Client.BL.Managers.NewSettings;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.Utils;
 using System;
@@ -179,6 +180,32 @@ namespace IxneVia.Client.BL.Managers.Settings.Utils
             }
             currObj = currArr[index];
             return currObj;
+        }
+        /// <summary>
+        /// Adds each value under the token to the dictionary by its path: object members joined by
+        /// dots, array items by their bracketed index ("a.b[0].c"), the form UnflattenAndSerialize reads.
+        /// </summary>
+        private static void FillDictionaryFromJToken(Dictionary<string, object> dict, JToken token, string prefix)
+        {
+            switch (token.Type)
+            {
+                case JTokenType.Object:
+                    foreach (JProperty prop in token.Children<JProperty>())
+                    {
+                        FillDictionaryFromJToken(dict, prop.Value, Join(prefix, prop.Name));
+                    }
+                    break;
+                case JTokenType.Array:
+                    int index = 0;
+                    foreach (JToken value in token.Children())
+                    {
+                        FillDictionaryFromJToken(dict, value, Join(prefix, "[" + index++ + "]", true));
+                    }
+                    break;
+                default:
+                    dict.Add(prefix, ((JValue)token).Value);
+                    break;
+            }
         }
         private static string Join(string prefix, string name, bool isArray = false)
         {
