@@ -9,6 +9,7 @@ using Xunit;
 namespace IxneVia.Tests.BL.Managers
 {
     /// <summary>A giveaway's achievement: its rules follow the games the session sees played, and their progress is saved and read back.</summary>
+    [Collection("Session games")]
     public class AchievementsTests
     {
         [Fact]
