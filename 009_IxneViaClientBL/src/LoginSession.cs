@@ -205,6 +205,10 @@ namespace IxneVia.Client.BL
             WindowsManagerBL.InitWindowsManagerBL();
             StartGameList();
             StartExtensionManagers();
+            ActiveUserManager.StartListening();
+            // TeamSpeak in games follows the processes, the games and the overlay, which exist now;
+            // its client API runs on WPF, so a machine without it starts without TeamSpeak in games.
+            createOrLog(() => TeamSpeakService?.InitializeEventsAndControlDLL(), "TeamSpeak in games could not be started");
             OnExtensionDataManagerReady?.Invoke(this, EventArgs.Empty);
         }
 

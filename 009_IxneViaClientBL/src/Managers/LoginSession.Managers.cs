@@ -7,7 +7,7 @@ namespace IxneVia.Client.BL
     /// <summary>
     /// The managers that serve the whole session: the session's clock, buddies from other
     /// networks, the internet connection, the uploads to the social networks, the window
-    /// requests, the game session's activity.
+    /// requests, the game session's activity, the user's activity.
     /// </summary>
     public partial class LoginSession
     {
@@ -27,6 +27,9 @@ namespace IxneVia.Client.BL
 
         public ODKv2Manager ODKv2Manager { get; private set; }
 
+        /// <summary>The user's activity: the daily connected-user report, app time and the activity state.</summary>
+        public ActiveUserManager ActiveUserManager { get; private set; }
+
         partial void CreateSessionManagers()
         {
             TimingManager = new TimingManager();
@@ -37,6 +40,7 @@ namespace IxneVia.Client.BL
             ODKv2Manager = new ODKv2Manager();
             WindowsManagerBL = new WindowsManagerBL();
             InGameActivityManager = new InGameActivityManager(GamesManager);
+            ActiveUserManager = new ActiveUserManager();
         }
 
         partial void ShutdownSessionManagers()
