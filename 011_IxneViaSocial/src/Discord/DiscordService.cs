@@ -69,13 +69,7 @@ namespace Ixnevia.Social.Discord
                 _logger.LogError("Failed to cast to DiscordShareHandlerBase");
                 return;
             }
-            if (discordShareHandler.ReachedMaxRetries)
-            {
-                _logger.LogError($"Reached max retries with trying to share {discordShareHandler.ShareParams.AssetName}");
-                discordShareHandler.CleanUpAssets();
-                return;
-            }
-            m_Actions.RegisterAsyncAction(async () => await RunShare(discordShareHandler, discordShareHandler.ShareParams, discordShareHandler.CleanUpAssets, () => discordShareHandler.SuccessfulDiscordShareUri));
+            RetryShare(discordShareHandler, discordShareHandler.ShareParams, discordShareHandler.CleanUpAssets, () => discordShareHandler.SuccessfulDiscordShareUri, discordShareHandler.ShareParams.AssetName);
         }
 
         /// <summary>

@@ -73,13 +73,7 @@ namespace Ixnevia.Social.Reddit
                 _logger.LogError("Failed to cast to RedditShareHandlerBase");
                 return;
             }
-            if (redditShareHandler.ReachedMaxRetries)
-            {
-                _logger.LogError($"Reached max retries with trying to share to {redditShareHandler.ShareParams.Subreddit}");
-                redditShareHandler.CleanUpAssets();
-                return;
-            }
-            m_Actions.RegisterAsyncAction(async () => await RunShare(redditShareHandler, redditShareHandler.ShareParams, redditShareHandler.CleanUpAssets, () => redditShareHandler.SuccessfulRedditShareUri));
+            RetryShare(redditShareHandler, redditShareHandler.ShareParams, redditShareHandler.CleanUpAssets, () => redditShareHandler.SuccessfulRedditShareUri, "to " + redditShareHandler.ShareParams.Subreddit);
         }
 
         /// <summary>

@@ -135,6 +135,22 @@ namespace Ixnevia.Social.Common.Share
         }
 
         /// <summary>
+        /// Queues the share once more, or, once its retries are used up, gives it up and cleans up
+        /// its files.
+        /// </summary>
+        protected void RetryShare<TParams>(ShareHandlerBase share, TParams shareParams, Action cleanUp, Func<Uri> sharedUri, string what)
+            where TParams : CommonShareParams
+        {
+            if (share.ReachedMaxRetries)
+            {
+                _logger.LogError($"Reached max retries with trying to share {what}");
+                cleanUp();
+                return;
+            }
+            m_Actions.RegisterAsyncAction(async () => await RunShare(share, shareParams, cleanUp, sharedUri));
+        }
+
+        /// <summary>
         /// Runs one share and reports its start, its failure, or its success with the address of
         /// what was shared.
         /// </summary>
