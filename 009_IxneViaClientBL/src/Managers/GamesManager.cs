@@ -131,14 +131,17 @@ namespace IxneVia.Client.BL.Managers
             return (m_CurrentlyPlayedGame ?? m_MostRecentlyPlayedGame)?.GameTitle;
         }
 
-        /// <summary>Called by the process watcher when a process of a known game starts.</summary>
+        /// <summary>
+        /// Called by the process watcher when a process of a known game starts; AnyGameIsPlaying
+        /// carries whether the game's overlay is turned off in its settings.
+        /// </summary>
         internal void OnGameStarted(GameInfo game)
         {
             m_CurrentlyPlayedGame = game;
             m_CurrentGameStart = DateTime.UtcNow;
             GameExecuted?.Invoke(game);
             GameIsBeingPlayed?.Invoke(game);
-            AnyGameIsPlaying?.Invoke(game, true);
+            AnyGameIsPlaying?.Invoke(game, Settings.GetGame(game.GetGameClassId())?.OverlayDisabled ?? false);
         }
 
         /// <summary>
@@ -155,7 +158,6 @@ namespace IxneVia.Client.BL.Managers
             m_MostRecentlyPlayedGame = game;
             GameTerminated?.Invoke(game);
             AnyGameTerminated?.Invoke(game);
-            AnyGameIsPlaying?.Invoke(game, false);
         }
 
         private void AddGenreMinutes(GameInfo game, int minutes)

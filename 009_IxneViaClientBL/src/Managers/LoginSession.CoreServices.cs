@@ -11,7 +11,8 @@ namespace IxneVia.Client.BL
     /// <summary>
     /// The core services: the session's own (the social toasts), and those that live in the client
     /// core (the apps, the window occlusion tracking), which the client hands in with
-    /// SetCoreServices, and what rests on them (the cross-app campaigns, the apps' tray icons).
+    /// SetCoreServices, and what rests on them (the cross-app campaigns, the apps' tray icons, the
+    /// store app, which it launches).
     /// </summary>
     public partial class LoginSession
     {
@@ -35,7 +36,8 @@ namespace IxneVia.Client.BL
 
         /// <summary>
         /// Takes the services of the client core: the apps service and the tracking of which
-        /// windows are covered; the cross-app campaigns start on the apps service.
+        /// windows are covered; the cross-app campaigns start on the apps service, and the store
+        /// adapter opens the store app through it.
         /// </summary>
         public void SetCoreServices(IExtensionsService i_ExtensionsService, IWindowOcclusionTrackerService i_OcclusionTrackerService)
         {
@@ -43,6 +45,7 @@ namespace IxneVia.Client.BL
             OcclusionTrackerService = i_OcclusionTrackerService;
             CrossAppCampaignManager = new CrossAppCampaignManager(i_ExtensionsService, SettingsManager.GenericSettings);
             ExtensionsTrayManager = new ExtensionsTrayManager(i_ExtensionsService);
+            IxneviaStoreAdapter.initExtensionsService(i_ExtensionsService);
             OnServicesReady?.Invoke();
         }
 
