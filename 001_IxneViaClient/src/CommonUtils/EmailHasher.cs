@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using IxneVia.BL.Interfaces.Settings.Extensions;
 
 namespace IxneVia.Client.CommonUtils
 {
@@ -31,6 +33,28 @@ namespace IxneVia.Client.CommonUtils
         {
             using (var algorithm = MD5.Create())
                 return Hash(algorithm, i_Text);
+        }
+
+        /// <summary>
+        /// The hashes handed in by name ("sha1", "sha256", "md5", in any case), as lower-case
+        /// hex; null when none of them holds a value.
+        /// </summary>
+        public static EmailHashes GetHashesObject(IDictionary<string, string> i_HashParams)
+        {
+            string sha1 = HashValue(i_HashParams, "sha1");
+            string sha256 = HashValue(i_HashParams, "sha256");
+            string md5 = HashValue(i_HashParams, "md5");
+            if (sha1 == null && sha256 == null && md5 == null)
+            {
+                return null;
+            }
+            return new EmailHashes { SHA1 = sha1, SHA256 = sha256, MD5 = md5 };
+        }
+
+        private static string HashValue(IDictionary<string, string> i_HashParams, string i_Name)
+        {
+            string value = i_HashParams?.FirstOrDefault(p => string.Equals(p.Key, i_Name, System.StringComparison.OrdinalIgnoreCase)).Value;
+            return string.IsNullOrWhiteSpace(value) ? null : value.Trim().ToLowerInvariant();
         }
 
         private static string Hash(HashAlgorithm i_Algorithm, string i_Text)

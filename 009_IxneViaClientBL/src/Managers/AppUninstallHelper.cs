@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Microsoft.Win32;
+using IxneVia.Client.CommonUtils;
 
 namespace IxneVia.Client.BL.Managers
 {
@@ -40,6 +41,15 @@ namespace IxneVia.Client.BL.Managers
                 key.SetValue("NoModify", 1, RegistryValueKind.DWord);
                 key.SetValue("NoRepair", 1, RegistryValueKind.DWord);
             }
+        }
+
+        /// <summary>
+        /// Starts the client's own uninstall, without asking the user, through the updater (the
+        /// setup and service process); run once every app has been removed.
+        /// </summary>
+        public static void RunUninstallerWithSilentUninstall()
+        {
+            UpdatesServiceManager.Instance.RunUpdaterCommand(new[] { "/" + eSetupCommand.Uninstall + " ", "/Silent " }, true);
         }
 
         private static string keyPath(string i_AppId)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Ixnevia.Extensions;
+using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.CommonUtils.Logging;
@@ -44,6 +45,45 @@ namespace IxneVia.Client.BL.ODKv2.Managers.DataManager
         public void NotifyExtensionEnabled(ExtensionData i_ExtensionData, bool i_Enabled)
         {
             ExtensionEnabled?.Invoke(this, new ExtensionEnbaledEventArgs(i_ExtensionData, i_Enabled));
+        }
+
+        /// <summary>
+        /// Enables or disables the app: its state, its entry in the installed apps' settings
+        /// (an app loaded from a folder for this run has none), then the listeners.
+        /// </summary>
+        public void EnableExtension(ExtensionData i_Extension, bool i_Enable)
+        {
+            if (i_Extension == null)
+            {
+                return;
+            }
+
+            i_Extension.IsEnabled = i_Enable;
+            var installed = SettingsBL.StaticODK.InstalledExtensions.Value.Find(x => x.UID == i_Extension.UID);
+            var unpacked = SettingsBL.StaticODK.InstalledUnpackedExtensions.Value.Find(x => x.Path == i_Extension.PathOnDisk);
+            if (installed != null || unpacked != null)
+            {
+                if (installed != null)
+                {
+                    installed.IsDisabled = !i_Enable;
+                }
+                if (unpacked != null)
+                {
+                    unpacked.IsDisabled = !i_Enable;
+                }
+                SettingsBL.StaticODK.SaveAsync();
+            }
+
+            NotifyExtensionEnabled(i_Extension, i_Enable);
+        }
+
+        /// <summary>
+        /// Loads the app as LoadExtension does; when i_Register, registers it instead, so it is
+        /// also kept in the installed apps' settings.
+        /// </summary>
+        public bool LoadExtension(ExtensionData i_Extension, bool i_Silently, bool i_IgnoreVersion, bool i_Register)
+        {
+            return i_Register ? RegisterExtension(i_Extension) : LoadExtension(i_Extension, i_Silently, i_IgnoreVersion);
         }
 
         /// <summary>Loads the installed apps, then marks them loaded and raises Loaded.</summary>

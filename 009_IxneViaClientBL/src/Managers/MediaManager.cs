@@ -1,5 +1,6 @@
 using System.Threading;
 using IxneVia.BL.Interfaces.Enums;
+using IxneVia.Client.CommonUtils.Features;
 
 namespace IxneVia.Client.BL.Managers
 {
@@ -16,6 +17,18 @@ namespace IxneVia.Client.BL.Managers
         public static bool ShouldRecordIxneviaWindows
         {
             get { return RecordIxneviaWindows != eRecordIxneviaWindowsOptions.NoWindows; }
+        }
+
+        /// <summary>
+        /// Turns off capturing the game's own window for games whose overlay runs out of process;
+        /// set from the remote configuration or the command line's feature switches.
+        /// </summary>
+        private static readonly Feature s_DisableOOPOWindowCapture = new Feature("disable-oopo-window-capture");
+
+        /// <summary>Whether game-window capture is off for out-of-process overlay games, where an app's options do not say.</summary>
+        public static bool IsOOPOWindowCaptureDisabled()
+        {
+            return s_DisableOOPOWindowCapture;
         }
 
         /// <summary>The major version of the installed Windows Media Player (its wmp.dll); 0 when there is none.</summary>

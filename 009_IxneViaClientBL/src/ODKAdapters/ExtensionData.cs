@@ -456,6 +456,12 @@ namespace IxneVia.Client.BL.ODKAdapters
         public string DockButtonTitle => Metadata?.DockButtonTitle;
         int IExtensionData.Permissions => (int) Permissions;
 
+        /// <summary>The same for an app known by its interface (an ExtensionData).</summary>
+        public static LocalAppData ToLocalAppData(IExtensionData i_ExtensionData)
+        {
+            return ToLocalAppData((ExtensionData)i_ExtensionData);
+        }
+
         /// <summary>
         /// The app as the store and the dock read it: a skin comes with its components, and the
         /// icon is the store icon, else the app icon.

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Linq;
 using System.Web;
 using Newtonsoft.Json;
 
@@ -29,6 +31,13 @@ namespace IxneVia.Client.BL.ODKAdapters
         [JsonProperty("referrer")]
         public string Referrer { get; set; }
 
+        /// <summary>
+        /// The user's e-mail hashes that came with the link ("sha1", "sha256", "md5"), by name;
+        /// they are handed to the session and not kept with the campaign fields.
+        /// </summary>
+        [JsonIgnore]
+        public Dictionary<string, string> HashParams { get; set; } = new Dictionary<string, string>();
+
         /// <summary>True when no field holds a value.</summary>
         public bool IsEmpty()
         {
@@ -51,6 +60,8 @@ namespace IxneVia.Client.BL.ODKAdapters
                 Term = query["utm_term"],
                 Content = query["utm_content"],
                 Referrer = query["referrer"],
+                HashParams = new[] { "sha1", "sha256", "md5" }.Where(name => !string.IsNullOrEmpty(query[name]))
+                    .ToDictionary(name => name, name => query[name]),
             };
         }
     }

@@ -19,6 +19,20 @@ namespace IxneVia.Client.BL.OverlayAdapters
         }
 
         /// <summary>
+        /// The same for an encoder as an app names it: the encoder of the same name; null for a
+        /// name with no encoder of its own (AUTO).
+        /// </summary>
+        public static EncoderConfig CreateEncoder(IOverlayServiceStreaming streamingService, IxneVia.BL.Interfaces.ODKv2.eStreamEncoder encoder)
+        {
+            EncoderConfig.eEncoderName name;
+            if (!Enum.TryParse(encoder.ToString(), out name))
+            {
+                return null;
+            }
+            return CreateEncoder(streamingService, name);
+        }
+
+        /// <summary>
         /// Throws UnsupportedEncoderException when the service returns no id (null or empty), and
         /// NotSupportedException for names without a config class.
         /// </summary>

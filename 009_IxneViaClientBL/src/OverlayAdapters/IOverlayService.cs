@@ -131,5 +131,5 @@ namespace IxneVia.Client.BL.OverlayAdapters
     /// <summary>
     /// Which cursor sources the desktop stream captures.
     /// </summary>
-    public enum eMouseCaptureMethod { All, GameOnly, DesktopOnly, None  }
+    public enum eMouseCaptureMethod { All, GameOnly, DesktopOnly, None, MOUSE_CAPTURE_BOTH = All }
 }

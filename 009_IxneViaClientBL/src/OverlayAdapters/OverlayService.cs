@@ -39,7 +39,7 @@ namespace IxneVia.Client.BL.OverlayAdapters
         private EventHandler<UnknwonProcessEventArgs> m_UnknownProcessCallback;
         private EventHandler<ProcessStateChangedEventArguments> m_ProcessStateChangedCallback;
         private int m_NextCaptureRequestId;
-        private int m_LastFps;
+        private int? m_LastFps;
         private List<VideoCaptureDevice> m_VideoDevices = new List<VideoCaptureDevice>();
         private bool m_HotKeysEnabled = true;
 
@@ -259,11 +259,11 @@ namespace IxneVia.Client.BL.OverlayAdapters
                     Model.UpdateOverlayState((bool?)args["in_foreground"] ?? false, (bool?)args["game_in_focus"] ?? false);
                     break;
                 case "fps":
-                    m_LastFps = (int?)args["fps"] ?? 0;
+                    m_LastFps = (int?)args["fps"];
                     MajorFrameRateChangeEvent?.Invoke(this, new FPSMajorChangedEventArgs
                     {
-                        FPS = m_LastFps,
-                        AverageFPS = (int?)args["average"] ?? m_LastFps,
+                        FPS = m_LastFps ?? 0,
+                        AverageFPS = (int?)args["average"] ?? m_LastFps ?? 0,
                         PID = (int?)args["pid"] ?? 0,
                     });
                     break;
@@ -506,8 +506,8 @@ namespace IxneVia.Client.BL.OverlayAdapters
             return names.ToArray();
         }
 
-        /// <summary>The injected game's frame rate, as last reported by the engine.</summary>
-        public int GetGameFps()
+        /// <summary>The injected game's frame rate, as last reported by the engine; null until it reports one.</summary>
+        public int? GetGameFps()
         {
             return m_LastFps;
         }

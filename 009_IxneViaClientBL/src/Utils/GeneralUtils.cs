@@ -67,11 +67,11 @@ namespace IxneVia.Client.BL.Utils
         /// The name of an app's dock button: a built-in app's own name, any other "Extension_"
         /// plus its id.
         /// </summary>
-        public static string GetButtonNameByButtonType(ODKAdapters.ExtensionData i_Extension)
+        public static string GetButtonNameByButtonType(global::Ixnevia.Extensions.IExtensionData i_Extension)
         {
             if (i_Extension.Type == global::Ixnevia.Extensions.ExtensionType.BuiltIn)
             {
-                return i_Extension.BasicMetadata.Name;
+                return i_Extension.Name;
             }
             return "Extension_" + i_Extension.UID;
         }

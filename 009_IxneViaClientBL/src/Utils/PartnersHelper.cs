@@ -310,6 +310,37 @@ namespace IxneVia.Client.BL.Utils
             return partnerId;
         }
 
+        public const string k_IxneviaClientPhasePercentRegistryKeyName = "ClientPhasePercent";
+
+        /// <summary>
+        /// This machine's and user's bucket (0 to 99), computed once and kept in the current user's
+        /// registry key, so that every later call gives the same bucket. When the registry cannot
+        /// be used, the bucket is computed anew.
+        /// </summary>
+        public static int PersistClientPhasePrecent()
+        {
+            try
+            {
+                using (RegistryKey optionsRegKey = Registry.CurrentUser.CreateSubKey(k_IxneviaCurrentUserRegistrySubKey))
+                {
+                    int percent;
+                    object stored = optionsRegKey.GetValue(k_IxneviaClientPhasePercentRegistryKeyName);
+                    if (stored != null && int.TryParse(stored.ToString(), out percent) && percent >= 0 && percent < 100)
+                    {
+                        return percent;
+                    }
+
+                    percent = CalculatePhasedPercent(string.Empty);
+                    optionsRegKey.SetValue(k_IxneviaClientPhasePercentRegistryKeyName, percent, RegistryValueKind.DWord);
+                    return percent;
+                }
+            }
+            catch (Exception)
+            {
+                return CalculatePhasedPercent(string.Empty);
+            }
+        }
+
         /// <summary>
         /// Maps this machine, user and version to a bucket from 0 to 99. The same inputs always
         /// give the same bucket, and a new version reshuffles the buckets.

@@ -17,6 +17,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows;
+using eMouseCaptureMethod = IxneVia.Client.BL.OverlayAdapters.eMouseCaptureMethod;
 
 namespace IxneVia.Client.Core.Capture
 {

@@ -1,6 +1,7 @@
 using Ionic.Zlib;
 using Newtonsoft.Json;
 using IxneVia.Client.BL;
+using IxneVia.Client.BL.Utils;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.Utils;

@@ -32,6 +32,7 @@ using IxneVia.Client.CommonUtils.IxneviaAPI.DTOs;
 using IxneVia.Client.CommonUtils.IxneviaAPI.DTOs.Marketplace;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using IxneVia.BL.Communication;
+using Ixnevia.Extensions;
 using System;
 using System.Collections.Generic;
 using System.IO;

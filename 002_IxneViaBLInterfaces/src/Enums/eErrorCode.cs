@@ -1,6 +1,6 @@
 namespace IxneVia.BL.Interfaces.Enums
 {
-    public enum AppActionsErrorCodes
+    public enum eErrorCode
     {
         /// <summary>
         /// Zero means success, and every failure code is 100 or above.
@@ -14,6 +14,11 @@ namespace IxneVia.BL.Interfaces.Enums
         AlreadyRemoving = 105,
         AppNotInstalled = 106,
         MinimumItemsReached = 107,
-        AppNotFound = 108 // In case of unpublished app
+        AppNotFound = 108, // In case of unpublished app
+        // The names the dock's store service answers with.
+        AppDoesntExist = AppNotInstalled,
+        AboutToBeRemoved = AlreadyRemoving,
+        MinimumLimitReached = MinimumItemsReached,
+        NoAppWithUID = AppNotFound
     }
 }
