@@ -31,6 +31,18 @@ namespace IxneVia.Client.BL.Managers
             return s_DisableOOPOWindowCapture;
         }
 
+        /// <summary>The client's own video recorder.</summary>
+        public static VideoRecorder Recorder { get; } = new VideoRecorder();
+
+        /// <summary>Takes the client's screenshots of the game.</summary>
+        public ScreenshotCapturer ScreenshotCapturerObj { get; } = new ScreenshotCapturer();
+
+        /// <summary>Stops the client's video recording when one runs, else starts one (see VideoRecorder).</summary>
+        public void ToggleVideoRecording(System.Action<bool, object> i_Result)
+        {
+            Recorder.ToggleVideoRecording(i_Result);
+        }
+
         /// <summary>The major version of the installed Windows Media Player (its wmp.dll); 0 when there is none.</summary>
         public int MediaPlayerVersion
         {

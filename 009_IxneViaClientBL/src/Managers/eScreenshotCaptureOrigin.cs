@@ -13,6 +13,11 @@ namespace IxneVia.Client.BL.Managers
         /// <summary>
         /// The Screenshot capture was requested by an extension
         /// </summary>
-        ODK = 1
+        ODK = 1,
+
+        /// <summary>
+        /// The Screenshot capture was requested by a remote-control command
+        /// </summary>
+        RemoteCommand = 2
     }
 }

@@ -61,7 +61,7 @@ namespace IxneVia.Client.BL.Utils.Video
             return mediaSubFolderPath;
         }
 
-        private static string GenerateVideoFileName(string name)
+        public static string GenerateVideoFileName(string name)
         {
             string full;
             do
