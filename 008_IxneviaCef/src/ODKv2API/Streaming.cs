@@ -68,6 +68,9 @@ namespace ODKv2API
     {
         /// <summary>The most the app's media folder may hold; 0 or less is no limit.</summary>
         public double max_quota_gb { get; set; }
+
+        /// <summary>Folders under the media folder (relative to it) that the quota leaves alone.</summary>
+        public string[] excluded_directories { get; set; }
     }
 
     public class StreamPeripheralsOptions

@@ -15,7 +15,7 @@ namespace IxneVia.Client.BL.Managers.Media
         private const string kMediaAccessFile = ".owclient.ini";
         private const string kIniSection = "General";
 
-        public static bool CreateExtensionAccessibleMediaFolder(string directory, string extensionId, string extensionName)
+        public static bool CreateExtensionAccessibleMediaFolder(string directory, string extensionId, string extensionName = null)
         {
             try
             {
