@@ -27,6 +27,7 @@ namespace Ixnevia.Extensions
         int Permissions { get; }
         object Data { get; }
         string TaskbarIcon { get; }
+        IExtensionBasicMetadata BasicMetadata { get; }
         #endregion
 
     }

@@ -455,6 +455,7 @@ namespace IxneVia.Client.BL.ODKAdapters
         [JsonIgnore]
         public string DockButtonTitle => Metadata?.DockButtonTitle;
         int IExtensionData.Permissions => (int) Permissions;
+        IExtensionBasicMetadata IExtensionData.BasicMetadata => BasicMetadata;
 
         /// <summary>The same for an app known by its interface (an ExtensionData).</summary>
         public static LocalAppData ToLocalAppData(IExtensionData i_ExtensionData)

@@ -816,7 +816,7 @@ namespace IxneVia.Client.BL.ODKAdapters
         public eODKExceptionKind Kind { get; private set; }
     }
 
-    public class ExtensionBasicMetadata
+    public class ExtensionBasicMetadata : IExtensionBasicMetadata
     {
         [JsonProperty("name", Required = Required.Always)]
         public string Name { get; set; }
