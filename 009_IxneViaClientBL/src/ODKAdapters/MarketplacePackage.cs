@@ -302,6 +302,25 @@ namespace IxneVia.Client.BL.ODKAdapters
             get { return m_Data.PackageId ?? string.Empty; }
         }
 
+        /// <summary>
+        /// The title of the package's first category in the catalogue (its id while the store's
+        /// categories are not loaded); null when the catalogue names none.
+        /// </summary>
+        public string Category
+        {
+            get
+            {
+                string[] categories = LoginSession.Instance.PackageUpdateDataManager.GetPackageInfo(PackageId, false, true)?.Categories;
+                return categories == null || categories.Length == 0 ? null : Service.getCategoryName(categories[0]);
+            }
+        }
+
+        /// <summary>The page that tells more of the package, from the catalogue; null when it has none.</summary>
+        public string MoreInfoURL
+        {
+            get { return LoginSession.Instance.PackageUpdateDataManager.GetPackageInfo(PackageId, false, true)?.MoreInfo; }
+        }
+
         private ImageSource m_RegularIcon;
         public ImageSource RegularIcon
         {

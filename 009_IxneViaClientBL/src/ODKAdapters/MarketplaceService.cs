@@ -36,6 +36,8 @@ namespace IxneVia.Client.BL.ODKAdapters
     public class MarketplaceService
     {
         private const string k_FilesCacheDir = "MarketplaceCache";
+        private const string k_CategoriesPath = "/store/categories";
+        private const string k_GameCategoriesPath = "/store/gamecategories";
         private Dictionary<string, MarketplacePackage> m_PackagesCaching = new Dictionary<string, MarketplacePackage>();
         private readonly ActionQueue m_Actions;
         private DownloadableCache m_Cache;
@@ -783,6 +785,139 @@ namespace IxneVia.Client.BL.ODKAdapters
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// Searches the catalogue (and the built-in apps) for packages whose title holds the text,
+        /// in any case; the caller watches the returned result's State and Packages.
+        /// </summary>
+        public MarketplacePackageQueryResult QuerySearch(string i_SearchText)
+        {
+            MarketplacePackageQueryResult result = new MarketplacePackageQueryResult(this);
+            s_Logger.LogInfo("Query search: " + i_SearchText);
+            performQuery_OMT(result, () => SelectSearchedPackages(i_SearchText));
+            return result;
+        }
+
+        private MarketplaceAddInsResult SelectSearchedPackages(string i_SearchText)
+        {
+            var result = new MarketplaceAddInsResult { Result = GetPackageUpdateData(out PackagesInfo packagesInfo) };
+            if (result.Result != eAPIResult.Success)
+            {
+                return result;
+            }
+
+            Func<string, bool> matches = title => title != null && title.IndexOf(i_SearchText, StringComparison.OrdinalIgnoreCase) >= 0;
+            IEnumerable<PackageInfo> found = packagesInfo.Extensions.Where(extension => matches(extension.DockButtonTitle)).Select(extension => extension.ToPackageInfo()).Where(info => info != null)
+                .Concat(LoginSession.Instance.ExtensionDataManager.GetExtensions()
+                    .Where(extension => extension.Type == ExtensionType.BuiltIn && matches(extension.Metadata.DockButtonTitle))
+                    .Select(extension => new PackageInfo
+                    {
+                        PackageID = extension.UID,
+                        Name = extension.Metadata.Name,
+                        ShortTitle = extension.Metadata.DockButtonTitle,
+                        Title = extension.Metadata.DockButtonTitle,
+                        PackageVersion = extension.Metadata.Version,
+                        MinimalIxneviaVersion = extension.Metadata.MinimumIxneviaVersion,
+                        MinimalGEPVersion = extension.Metadata.MinimumGepVersion
+                    }));
+            result.Addins = convertPackagesRange(found);
+            return result;
+        }
+
+        /// <summary>The store's app categories, as the service lists them.</summary>
+        public MarketplaceCategoriesQueryResult QueryCategories()
+        {
+            MarketplaceCategoriesQueryResult result = new MarketplaceCategoriesQueryResult(this);
+            queryCategories_OMT(result, k_CategoriesPath, categories =>
+            {
+                result.Categories = categories;
+                result.QueryDataState = eCategoriesQueryDataState.CategoriesDataQueried;
+                result.QueryDataState = eCategoriesQueryDataState.Done;
+            });
+            return result;
+        }
+
+        /// <summary>The store's game categories, as the service lists them.</summary>
+        public MarketplaceGameCategoriesQueryResult QueryGameCategories()
+        {
+            MarketplaceGameCategoriesQueryResult result = new MarketplaceGameCategoriesQueryResult(this);
+            queryCategories_OMT(result, k_GameCategoriesPath, categories =>
+            {
+                result.Categories = categories;
+                result.QueryDataState = eCategoriesQueryDataState.CategoriesDataQueried;
+                result.QueryDataState = eCategoriesQueryDataState.Done;
+            });
+            return result;
+        }
+
+        /// <summary>
+        /// Fetches the categories on the async side; on the sync side they are kept for
+        /// getCategoryName and handed to i_ApplySync. A request that fails (no answer, or an HTTP
+        /// error) leaves the result in NetworkError; an answer that is no success, in Error.
+        /// </summary>
+        private void queryCategories_OMT(MarketplaceResult i_Result, string i_Path, Action<MarketplaceCategory[]> i_ApplySync)
+        {
+            i_Result.State = eMarketplaceResultState.Working;
+
+            m_Actions.RegisterAsyncAction(() =>
+            {
+                MarketplaceCategoryDataResult data;
+                try
+                {
+                    data = getCategoriesData(i_Path);
+                }
+                catch (Exception e)
+                {
+                    LogInfo("Failed querying {0}. Exception: {1}", i_Path, e.ToLongString());
+                    m_Actions.RegisterSyncAction(() => i_Result.State = eMarketplaceResultState.NetworkError);
+                    return;
+                }
+
+                m_Actions.RegisterSyncAction(() =>
+                {
+                    if (data.Result != eAPIResult.Success)
+                    {
+                        i_Result.State = eMarketplaceResultState.Error;
+                        return;
+                    }
+
+                    m_CategoriesCache = m_CategoriesCache ?? new Dictionary<string, MarketplaceCategoryData>();
+                    foreach (MarketplaceCategoryData category in data.Categories)
+                    {
+                        m_CategoriesCache[category.Id] = category;
+                    }
+
+                    i_ApplySync(data.Categories.Select(category => new MarketplaceCategory(this, category)).ToArray());
+                    i_Result.State = eMarketplaceResultState.Done;
+                });
+            });
+        }
+
+        /// <summary>
+        /// Asks the product's service (its ServerUrl) for the categories under i_Path; throws when
+        /// the request fails.
+        /// </summary>
+        private static MarketplaceCategoryDataResult getCategoriesData(string i_Path)
+        {
+            var service = LoginSession.Instance.IxneviaService;
+            if (string.IsNullOrEmpty(service.ServerUrl))
+            {
+                throw new InvalidOperationException("No server to ask for the store's categories");
+            }
+
+            JObject answer = JObject.Parse(service.ActualSend(service.ServerUrl.TrimEnd('/') + i_Path, null, APIMethod.Get));
+            return new MarketplaceCategoryDataResult
+            {
+                Result = answer["Result"].ToObject<eAPIResult>(),
+                Categories = (answer["Categories"] ?? new JArray()).Select(category => new MarketplaceCategoryData
+                {
+                    Id = (string)category["Id"],
+                    Title = (string)category["Title"],
+                    File = category["File"] == null || category["File"].Type == JTokenType.Null ? null :
+                        new MarketplaceFileData(category["File"]["Type"].ToObject<ePackageFileType>(), (string)category["File"]["URL"], (string)category["File"]["MD5Checksum"])
+                }).ToArray()
+            };
         }
     }
 

@@ -193,7 +193,7 @@ namespace IxneVia.Client.Core.ODKv2
 
         public void ClaimGiveawayKey(string i_UID, ODKv2API.JSFunctionDescriptor i_Callback)
         {
-            string pass = Utils.MD5HashUTF8(DESHelper.Decrypt(SettingsBL.StaticAccounts.Credentials_IxneviaChatEncryptedPassword.Value));
+            string pass = CommonUtils.SharedFramework.Utils.MD5HashUTF8(DESHelper.Decrypt(SettingsBL.StaticAccounts.Credentials_IxneviaChatEncryptedPassword.Value));
             string userID = SettingsBL.StaticAccounts.LoginUser_IxneviaChatService.Value;
             string url = $"http://tracking.example/store/ClaimGiveAway?UID={userID}&Password={pass}&Giveaway_Id={i_UID}";
 

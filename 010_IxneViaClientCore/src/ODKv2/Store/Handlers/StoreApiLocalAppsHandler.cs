@@ -2,6 +2,7 @@ using IxneVia.BL.Interfaces.Service.Store;
 using IxneVia.BL.Interfaces.Service;
 using IxneVia.Client.BL.Framework;
 using IxneVia.Client.BL.ODKAdapters;
+using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL;
 using IxneVia.Client.CommonUtils.Utils.Privacy;
 using System;
