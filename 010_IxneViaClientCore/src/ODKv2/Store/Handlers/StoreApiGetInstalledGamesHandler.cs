@@ -58,7 +58,8 @@ namespace IxneVia.Client.Core.ODKv2.Store.Handlers
                         GameName = gameInfo.GameTitle,
                         GameGenres = gameInfo.GameGenres
                     };
-                    retList.Add(installedGameData.GameId, installedGameData);
+                    // Two installed entries of one game class (its 32- and 64-bit builds) list it once.
+                    retList[installedGameData.GameId] = installedGameData;
                 }
             }
 
