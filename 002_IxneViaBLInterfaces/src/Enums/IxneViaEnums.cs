@@ -146,7 +146,9 @@ namespace IxneVia.BL.Interfaces.Enums
 		ImIxnevia = IxneviaChat,
 		Raptr = RaptrChat,
 		Xfire = XFire,
-		Yahoo = YahooMessenger
+		Yahoo = YahooMessenger,
+		YahooMsgr = YahooMessenger,
+		FBMsgr = Facebook
 	}
 
 	/// <summary>

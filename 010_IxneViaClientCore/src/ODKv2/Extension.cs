@@ -90,6 +90,11 @@ namespace IxneVia.Client.Core.ODKv2
         }
 
         /// <summary>
+        /// Launches this app with a bare parameter, through the service like any other launch.
+        /// </summary>
+        internal bool Launch(object i_Parameter) => Launch(_uid, i_Parameter);
+
+        /// <summary>
         /// launch an application extension
         /// </summary>
         internal static bool Launch(string uid, object parameter = null, bool silent = true)

@@ -88,6 +88,19 @@ namespace IxneVia.Client.Core.ODKv2
         }
 
         /// <summary>
+        /// Opens a window of an app that is no web app (a giveaway) from its stored window data,
+        /// as a web app's windows are made; null when the factory made none or no WPF window.
+        /// </summary>
+        public static Windows.WindowODKGeneric CreateExtensionWindow(Extension i_Extension, IxneVia.Client.BL.ODKAdapters.ExtensionWindowData i_WindowData, string i_WindowId, string i_CallerName)
+        {
+            var data = Windowing.WindowCreator.CreateWindowDataFromSetting(i_WindowId, i_WindowData, i_Extension.ExtensionData.DisplayName, i_CallerName);
+            var window = ODKWindowFactory.CreateWindow(i_Extension, data, true) as Windows.WindowODKGeneric;
+            if (window != null)
+                window.Extension = i_Extension;
+            return window;
+        }
+
+        /// <summary>
         /// Gives an app's own WPF window (one that is no app window) the app's window icon, else
         /// its icon; with neither the window keeps its icon.
         /// </summary>

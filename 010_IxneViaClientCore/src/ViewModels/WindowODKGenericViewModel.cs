@@ -37,6 +37,12 @@ namespace IxneVia.Client.Core.ViewModels
 
         public OdkWindowProperties OdkWindowProperties => (OdkWindowProperties)WindowProperties;
 
+        /// <summary>
+        /// The key of the style the window takes (e.g. "StyleWindowTransparent" for a window with
+        /// no chrome); null for the window's own.
+        /// </summary>
+        public string WindowStyle { get; set; }
+
         public eOWWindowState IxneviaWindowState
         {
             get { return (eOWWindowState)GetValue(IxneviaWindowStateProperty); }

@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using IxneVia.BL.Interfaces.Settings;
 
 namespace IxneVia.Client.Core.ViewModels
 {
@@ -43,14 +44,40 @@ namespace IxneVia.Client.Core.ViewModels
         public bool IsMaximized { get { return (bool)GetValue(IsMaximizedProperty); } private set { SetValue(IsMaximizedProperty, value); } }
 
         /// <summary>
-        /// The link to the window itself, set while a window is connected.
-        /// </summary>
-        /// <summary>
         /// The user's choice that the window stays on the desktop and is never shown in a game.
         /// </summary>
         public bool IsAlwaysDesktopOnly { get; set; }
 
+        /// <summary>
+        /// The link to the window itself, set while a window is connected.
+        /// </summary>
         public WindowRectConnection WindowRectConnection { get; } = new WindowRectConnection();
+
+        /// <summary>
+        /// The window's stored settings (its app's UID among them); null for a window that keeps
+        /// none.
+        /// </summary>
+        public WindowsPropertiesSettings SettingProperties { get; set; }
+
+        /// <summary>
+        /// The window is shown only in games, never on the desktop.
+        /// </summary>
+        public bool InGameOnly { get; set; }
+
+        /// <summary>
+        /// The window opens at its default rectangle, not where it was left.
+        /// </summary>
+        public bool UseDefaultSizeAndLocation { get; set; }
+
+        /// <summary>
+        /// The window keeps its place when the screen resolution changes.
+        /// </summary>
+        public bool KeepWindowLocationOnResultionChanged { get; set; }
+
+        /// <summary>
+        /// The hotkey that releases a game the window took over; null for none.
+        /// </summary>
+        public string TakeOverReleaseHotkey { get; set; }
 
         /// <summary>
         /// The corner of the work area the window keeps to; null for none.

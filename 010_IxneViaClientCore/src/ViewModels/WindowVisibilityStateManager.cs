@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows;
 using IxneVia.Client.Core.Managers;
+using IxneVia.Client.Core.Windows;
 
 namespace IxneVia.Client.Core.ViewModels
 {
@@ -12,15 +12,15 @@ namespace IxneVia.Client.Core.ViewModels
     /// </summary>
     public class WindowVisibilityStateManager
     {
-        private readonly List<Window> m_Windows = new List<Window>();
-        private readonly HashSet<Window> m_Excluded = new HashSet<Window>();
+        private readonly List<IODKWindow> m_Windows = new List<IODKWindow>();
+        private readonly HashSet<IODKWindow> m_Excluded = new HashSet<IODKWindow>();
 
         /// <summary>
         /// Raised when a tracked window is shown or hidden.
         /// </summary>
         public event Action<eWindowHiddenState> HiddenStateChanged;
 
-        public void AddWindow(Window i_Window, bool i_Excluded = false)
+        public void AddWindow(IODKWindow i_Window, bool i_Excluded = false)
         {
             if (i_Window == null || m_Windows.Contains(i_Window))
             {
@@ -33,7 +33,7 @@ namespace IxneVia.Client.Core.ViewModels
                 m_Excluded.Add(i_Window);
             }
 
-            i_Window.IsVisibleChanged += Window_IsVisibleChanged;
+            i_Window.WindowStateChanged += Window_WindowStateChanged;
             i_Window.Closed += Window_Closed;
         }
 
@@ -55,15 +55,15 @@ namespace IxneVia.Client.Core.ViewModels
             }
         }
 
-        private void Window_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void Window_WindowStateChanged(object sender, WindowStateChangedEventArgs e)
         {
             HiddenStateChanged?.Invoke(HiddenState);
         }
 
         private void Window_Closed(object sender, EventArgs e)
         {
-            Window window = (Window)sender;
-            window.IsVisibleChanged -= Window_IsVisibleChanged;
+            IODKWindow window = (IODKWindow)sender;
+            window.WindowStateChanged -= Window_WindowStateChanged;
             window.Closed -= Window_Closed;
             m_Windows.Remove(window);
             m_Excluded.Remove(window);

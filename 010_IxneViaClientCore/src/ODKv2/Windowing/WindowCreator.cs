@@ -55,7 +55,7 @@ namespace IxneVia.Client.Core.ODKv2.Windowing
         /// Only the size fields are copied into a temporary WindowOptions, so stored windows never
         /// set X or Y and always start centred.
         /// </summary>
-        private static CreateWindowData CreateWindowDataFromSetting(string windowId, ExtensionWindowData windowData, string title, string callerName)
+        internal static CreateWindowData CreateWindowDataFromSetting(string windowId, ExtensionWindowData windowData, string title, string callerName)
         {
             SetWindowSizes(new WindowOptions
             {
