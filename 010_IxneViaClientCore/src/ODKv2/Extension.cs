@@ -90,6 +90,11 @@ namespace IxneVia.Client.Core.ODKv2
         }
 
         /// <summary>
+        /// The dock button's click: launches the app as from the dock.
+        /// </summary>
+        public void Launch(object sender, System.Windows.RoutedEventArgs e) => Launch(LaunchAppParameters.OriginCaller.Dock);
+
+        /// <summary>
         /// Launches this app with a bare parameter, through the service like any other launch.
         /// </summary>
         internal bool Launch(object i_Parameter) => Launch(_uid, i_Parameter);

@@ -9,6 +9,9 @@ using IxneVia.Client.BL.Framework;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.BL.ODKv2.Managers.DataManager;
+using IxneVia.Client.BL.Utils;
+using IxneVia.Client.Core.Controls;
+using IxneVia.Client.Core.Data;
 using IxneVia.Client.CommonUtils.Logging;
 using Ixnevia.Extensions;
 
@@ -194,6 +197,47 @@ namespace IxneVia.Client.Core.ODKv2
             }
 
             DataManager.UnregisterExtension(data);
+        }
+
+        /// <summary>
+        /// Reports a download that could not start (no internet) to the installer's callback as a
+        /// failed installation.
+        /// </summary>
+        public static void FailedDownloadExtension(string i_UID, SuccessAndDataCallback i_Callback)
+        {
+            s_Logger.LogWarning("download of app failed, no internet connection: " + i_UID);
+            i_Callback?.Invoke(false, "Failed downloading app " + i_UID + ": no internet connection", (int)eInstallationDialogError.FAILED_CREATING_NEW_EXTENSION);
+        }
+
+        #endregion
+
+        #region Dock
+
+        /// <summary>
+        /// Makes the dock button of an app put back in the dock, named as the dock names it
+        /// (GeneralUtils.GetButtonNameByButtonType), and adds it at the dock's end. The caller
+        /// attaches the launch.
+        /// </summary>
+        public ButtonDock CreateDockButtonForNewExtension(bool i_WithAnimation, Extension i_Extension)
+        {
+            ExtensionData data = (ExtensionData)i_Extension.ExtensionData;
+            ButtonDock button = new ButtonDock { Name = GeneralUtils.GetButtonNameByButtonType(data), Content = data.DisplayName, ToolTip = data.DisplayName };
+            ApplicationDataManager.Instance.ApplicationModel.DockButtonsManager.AddDockButton(button, i_WithAnimation, false);
+            return button;
+        }
+
+        /// <summary>
+        /// Brings a store package and its dock button in line with the installed app: the package
+        /// takes the app's install state, the button the app's name.
+        /// </summary>
+        public static void updateDockButtonAndInstallState(ExtensionData i_ExtensionData, MarketplacePackage i_Package, ButtonDock i_Button)
+        {
+            if (i_ExtensionData == null)
+                return;
+
+            i_Package.InstallState = i_ExtensionData.InstallState;
+            i_Button.Content = i_ExtensionData.DisplayName;
+            i_Button.ToolTip = i_ExtensionData.DisplayName;
         }
 
         #endregion
