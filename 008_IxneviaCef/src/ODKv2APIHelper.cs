@@ -213,7 +213,7 @@ namespace Ixnevia.Cef
             }
         }
 
-        private void ODKv2APIHelper_Loaded(object sender, RoutedEventArgs e)
+        private void ODKv2APIHelper_Loaded(object sender, EventArgs e)
         {
             if (BrowserView != null)
             {
