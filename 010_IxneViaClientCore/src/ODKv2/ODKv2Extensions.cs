@@ -297,6 +297,7 @@ namespace IxneVia.Client.Core.ODKv2
         private static void updateExtensionEnableSettings(bool state, ExtensionData ext)
         {
             ext.IsEnabled = state;
+            LoginSession.Instance.ExtensionDataManager.NotifyExtensionEnabled(ext, state);
 
             if (ext.IsUnpacked)
             {
