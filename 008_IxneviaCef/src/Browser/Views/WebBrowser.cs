@@ -90,9 +90,12 @@ namespace Ixnevia.Cef.Browser.Views {
             }
         }
 
+        /// <summary>
+        /// Set by the view that makes the browser, before Init (a view in another part too).
+        /// </summary>
         public CefClient Client
         {
-            get; internal set;
+            get; set;
         }
 
         public bool IsDisposed
