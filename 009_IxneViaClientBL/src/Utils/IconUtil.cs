@@ -13,6 +13,25 @@ namespace IxneVia.Client.BL.Utils
         private const int k_MaxIconSize = 256;
 
         /// <summary>
+        /// The icon that the file shows in the shell (a program's own icon, else its type's),
+        /// drawn at i_Size x i_Size; the caller disposes it.
+        /// </summary>
+        public static Bitmap ExtractIconAsBitmap(string i_FilePath, int i_Size)
+        {
+            using (Icon icon = Icon.ExtractAssociatedIcon(i_FilePath))
+            using (Bitmap image = icon.ToBitmap())
+            {
+                var bitmap = new Bitmap(i_Size, i_Size, PixelFormat.Format32bppArgb);
+                using (Graphics graphics = Graphics.FromImage(bitmap))
+                {
+                    graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
+                    graphics.DrawImage(image, 0, 0, i_Size, i_Size);
+                }
+                return bitmap;
+            }
+        }
+
+        /// <summary>
         /// Makes a one-image icon from the bitmap, scaled down to fit 256x256 when larger: a 32-bit
         /// image with its alpha, as icon files hold it (rows bottom-up, then an empty AND mask).
         /// </summary>

@@ -11,7 +11,7 @@ namespace IxneVia.Client.Core.ViewModels
     /// Opens and closes the web windows: the web-app windows (one per window id) and the browser
     /// window. The _OMT methods must run on the main (GUI) thread.
     /// </summary>
-    public class BrowserManager
+    public partial class BrowserManager
     {
         private readonly WindowsManager m_WindowsManager;
 
@@ -42,15 +42,21 @@ namespace IxneVia.Client.Core.ViewModels
         }
 
         /// <summary>
-        /// Opens a URL for the user, in the tab of the given name or a new tab. The client's own
-        /// browser window is not in the build, so the page opens in the default browser of the
-        /// system.
+        /// Opens a URL for the user, in the client's browser window; without it (a build that
+        /// leaves the window out) the page opens in the default browser of the system.
         /// </summary>
         public void OpenUrl_OMT(string i_Url, string i_TabName, bool i_SupressPromotions, bool i_IsDevTools, string i_DevToolsUrl, bool i_InNewTab, BrowserTabExtraData? i_ExtraData)
         {
             RequireOnMainThread();
-            WebUtils.OpenUrlInDefaultBrowser(i_Url);
+            bool opened = false;
+            openUrlInBrowserWindow(i_Url, ref opened);
+            if (!opened)
+            {
+                WebUtils.OpenUrlInDefaultBrowser(i_Url);
+            }
         }
+
+        partial void openUrlInBrowserWindow(string i_Url, ref bool o_Opened);
 
         /// <summary>
         /// Opens a URL as OpenUrl_OMT does (in the tab of the given name, or a new tab), from any
@@ -62,9 +68,8 @@ namespace IxneVia.Client.Core.ViewModels
         }
 
         /// <summary>
-        /// Closes the tab of the given name, from any thread. OpenUrl_OMT opens the tabs in the
-        /// default browser of the system, which the client cannot close, so no tab of the client's
-        /// stays open to close.
+        /// Closes the tab of the given name, from any thread. The browser window holds one tab,
+        /// which is no named tab, so none closes.
         /// </summary>
         public void CloseTabByName_OBT(string i_TabName)
         {

@@ -33,6 +33,16 @@ namespace IxneVia.Client.Core.ViewModels
         /// </summary>
         public Window OpenMessageBoxWindow(MessageBoxWindowProperties i_Properties, eWindowID i_WindowID, bool i_Modal = false, Window i_Owner = null)
         {
+            return OpenMessageBoxWindow(i_Properties, i_WindowID.ToString(), i_Modal, (object)i_Owner);
+        }
+
+        /// <summary>
+        /// As above, for a window id given by its name (such as a legacy window id); an owner that
+        /// is no window (none, or a view's other host) leaves the box without one.
+        /// </summary>
+        public Window OpenMessageBoxWindow(MessageBoxWindowProperties i_Properties, string i_WindowID, bool i_Modal, object i_Owner)
+        {
+            Window owner = i_Owner as Window;
             Window previous = CommonWindowsManager.GetExistingWindowInstance(typeof(WindowBase), Application.Current.Windows, i_WindowID.ToString());
             previous?.Close();
 
@@ -43,7 +53,7 @@ namespace IxneVia.Client.Core.ViewModels
                 Title = i_Properties.WindowTitle ?? i_Properties.MessageTitleText ?? string.Empty,
                 SizeToContent = SizeToContent.WidthAndHeight,
                 ResizeMode = ResizeMode.NoResize,
-                WindowStartupLocation = i_Owner != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen,
+                WindowStartupLocation = owner != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen,
                 MinWidth = i_Properties.MessageMinWidth ?? 300,
                 MaxWidth = i_Properties.MessageMaxWidth ?? 600,
             };
@@ -124,9 +134,9 @@ namespace IxneVia.Client.Core.ViewModels
                 window.Deactivated += (s, e) => window.Close();
             }
 
-            if (i_Owner != null && i_Owner.IsLoaded)
+            if (owner != null && owner.IsLoaded)
             {
-                window.Owner = i_Owner;
+                window.Owner = owner;
             }
 
             if (i_Modal)

@@ -6,7 +6,7 @@ namespace IxneVia.Client.Core.Web
     using Xilium.CefGlue;
 
     /// <summary>
-    /// The client of the program's browser views: it hands CEF the life-span, load, request and
+    /// The client of the program's browser views: it hands CEF the life-span (IxneviaCefLifeSpanHandler), load, request and
     /// drag handlers on top of the basic client's render, display, keyboard and permission
     /// handlers, and routes resource requests through IxneviaResourceRequestHandler.
     /// </summary>
@@ -61,7 +61,7 @@ namespace IxneVia.Client.Core.Web
         {
             lock (Sync)
             {
-                return m_LifeSpanHandler ?? (m_LifeSpanHandler = new IxneviaBasicCefLifeSpanHandler(this));
+                return m_LifeSpanHandler ?? (m_LifeSpanHandler = new IxneviaCefLifeSpanHandler(this));
             }
         }
 

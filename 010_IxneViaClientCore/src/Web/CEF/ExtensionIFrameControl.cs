@@ -11,7 +11,6 @@ namespace IxneVia.Client.Core.Web.CEF
     using IxneVia.Client.Core.Managers;
     using IxneVia.Client.Core.Windows;
     using Ixnevia.Extensions;
-    using Ixnevia.ExtensionsUpdate;
     using IxneVia.Client.CommonUtils.Logging;
     using Xilium.CefGlue;
     using IxneVia.BL.Interfaces.ODKv2;

@@ -4,10 +4,13 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.IO;
 using IxneVia.BL.Interfaces.Service.Store;
+using IxneVia.Client.BL.Managers;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.Core.ODKv2.Store;
 using Xilium.CefGlue;
+using LocalAppData = IxneVia.BL.Interfaces.Service.LocalAppData;
+using Resources = IxneVia.Client.Core.Properties;
 
 namespace IxneVia.Client.Core.Web.CEF.Handlers.IxneviaResourceHandlers
 {
