@@ -1,4 +1,5 @@
 using System.Windows;
+using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.Core.Managers;
 using IxneVia.Client.Core.Windows;
 
@@ -14,7 +15,7 @@ namespace IxneVia.Client.Core.ViewModels
 
         partial void openUrlInBrowserWindow(string i_Url, ref bool o_Opened)
         {
-            WindowBrowser window = m_WindowsManager.OpenWindow<WindowBrowser>();
+            WindowBrowser window = openMainBrowserWindow();
             window.Tab.NavigateByAddressText(i_Url, false);
             o_Opened = true;
         }
@@ -32,8 +33,13 @@ namespace IxneVia.Client.Core.ViewModels
             }
             else
             {
-                m_WindowsManager.OpenWindow<WindowBrowser>();
+                openMainBrowserWindow();
             }
+        }
+
+        private WindowBrowser openMainBrowserWindow()
+        {
+            return (WindowBrowser)OpenWebAppWindow_OMT(typeof(WindowBrowser), eWindowID.MainBrowser);
         }
 
         /// <summary>
