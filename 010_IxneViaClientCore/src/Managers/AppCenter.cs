@@ -62,6 +62,7 @@ namespace IxneVia.Client.Core.Managers
             startRemoteConfigurations();
             startHardwareMonitor();
             startPromoLayer();
+            joinTouchControlApps();
             startStoreApiService();
             startListeningToOtherInstances();
             showFirstWindow();
@@ -89,6 +90,8 @@ namespace IxneVia.Client.Core.Managers
         partial void startHardwareMonitor();
 
         partial void startPromoLayer();
+
+        partial void joinTouchControlApps();
 
         partial void startStoreApiService();
 

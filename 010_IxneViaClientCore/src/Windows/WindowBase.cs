@@ -250,6 +250,27 @@ namespace IxneVia.Client.Core.Windows
         }
 
         /// <summary>
+        /// A thumb in the window's content drags the window: the window moves with the thumb's
+        /// drag, and the drag's end completes it as StartDragWindow's does.
+        /// </summary>
+        public void HookWindowDragLogicToThumb(System.Windows.Controls.Primitives.Thumb i_Thumb)
+        {
+            i_Thumb.DragStarted += (sender, e) =>
+            {
+                m_InitialWindowLeft = Left;
+                m_InitialWindowTop = Top;
+                IsDragging = true;
+                DragStarted?.Invoke(this, e);
+            };
+            i_Thumb.DragDelta += (sender, e) =>
+            {
+                Left += e.HorizontalChange;
+                Top += e.VerticalChange;
+            };
+            i_Thumb.DragCompleted += (sender, e) => CompleteDrag();
+        }
+
+        /// <summary>
         /// Takes the window's position, size and opacity from its view model's WindowProperties,
         /// where they are set.
         /// </summary>

@@ -21,7 +21,7 @@ public class SettingsPageGeneral : SettingsPage
 	private NotifiableSettingsProperty<eIndicationPosition> m_BenchmarksSettingsPage_FPSMonitorOnScreenLocation = new NotifiableSettingsProperty<eIndicationPosition>(eIndicationPosition.TopRightCorner);
 	private NotifiableSettingsProperty<bool> m_BenchmarksSettingsPage_IsFPSMonitorEnabled = new NotifiableSettingsProperty<bool>(false);
 	private NotifiableSettingsProperty<string> m_ClientUICulture = new NotifiableSettingsProperty<string>("");
-	private NotifiableSettingsProperty<string> m_CynoZaCachedUserID = new NotifiableSettingsProperty<string>("");
+	private NotifiableSettingsProperty<int> m_CynoZaCachedUserID = new NotifiableSettingsProperty<int>(0);
 	private NotifiableSettingsProperty<DateTime> m_DailyActiveUser_LastTimePublished = new NotifiableSettingsProperty<DateTime>(DateTime.MinValue);
 	private NotifiableSettingsProperty<DateTime> m_DailyInGameActiveUser_LastTimePublished = new NotifiableSettingsProperty<DateTime>(DateTime.MinValue);
 	private NotifiableSettingsProperty<DateTime> m_DailyInGameNotActiveUser_LastTimePublished = new NotifiableSettingsProperty<DateTime>(DateTime.MinValue);
@@ -92,7 +92,7 @@ public class SettingsPageGeneral : SettingsPage
 		get { return m_ClientUICulture; }
 	}
 
-	public NotifiableSettingsProperty<string> CynoZaCachedUserID
+	public NotifiableSettingsProperty<int> CynoZaCachedUserID
 	{
 		get { return m_CynoZaCachedUserID; }
 	}
