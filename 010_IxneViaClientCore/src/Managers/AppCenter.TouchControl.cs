@@ -13,7 +13,17 @@ namespace IxneVia.Client.Core.Managers
         partial void joinTouchControlApps()
         {
             LoginSession.Instance.ExtensionDataManager.ExtensionInstalled += (sender, e) => initializeTouchControlApp(e.ExtensionData);
+            if (LoginSession.Instance.TCManager != null)
+            {
+                createTouchControlViewModels();
+            }
         }
+
+        /// <summary>
+        /// The view models of the touch-control guidance and trial timer, which open and close
+        /// their windows as the touch-control manager asks (AppCenter.TouchControlWindows.cs).
+        /// </summary>
+        partial void createTouchControlViewModels();
 
         private static void initializeTouchControlApp(ExtensionData i_ExtensionData)
         {
