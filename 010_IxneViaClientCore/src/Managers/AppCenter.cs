@@ -62,7 +62,7 @@ namespace IxneVia.Client.Core.Managers
             startRemoteConfigurations();
             startHardwareMonitor();
             startPromoLayer();
-            joinTouchControlApps();
+            startTouchControlWindows();
             startStoreApiService();
             startListeningToOtherInstances();
             showFirstWindow();
@@ -91,7 +91,7 @@ namespace IxneVia.Client.Core.Managers
 
         partial void startPromoLayer();
 
-        partial void joinTouchControlApps();
+        partial void startTouchControlWindows();
 
         partial void startStoreApiService();
 
