@@ -11,7 +11,7 @@ namespace IxneVia.Client.Core.ViewModels
 {
     /// <summary>
     /// The capture widget's view model (WindowMediaRecorder): which capture it offers (a video or a
-    /// screenshot), the state of the recording it started, and its requests to the business
+    /// screenshot), the state of the client's own recording, and its requests to the business
     /// layer's media manager. A change of the recording's state asks the widget to expand, so the
     /// user sees it.
     /// </summary>
@@ -30,6 +30,7 @@ namespace IxneVia.Client.Core.ViewModels
             : base("WindowMediaRecorder")
         {
             ShouldRecordWindow = MediaManager.ShouldRecordIxneviaWindows;
+            m_RecorderState = MediaManager.Recorder.IsRecording ? eRecordingState.Recording : eRecordingState.Idle;
         }
 
         /// <summary>
@@ -64,7 +65,7 @@ namespace IxneVia.Client.Core.ViewModels
         }
 
         /// <summary>
-        /// The state of the recording the widget started.
+        /// The state of the client's own recording (the media manager's recorder).
         /// </summary>
         public eRecordingState RecorderState
         {
@@ -81,9 +82,9 @@ namespace IxneVia.Client.Core.ViewModels
         }
 
         /// <summary>
-        /// Whether the recording in progress was started from the widget (and not by an app).
+        /// Whether the widget is the client's own (and not shown for an app's capture).
         /// </summary>
-        public bool IsControlByIxnevia { get; private set; }
+        public bool IsControlByIxnevia { get; set; } = true;
 
         /// <summary>
         /// Whether the business layer has started: the application center exists only after it.
@@ -107,34 +108,27 @@ namespace IxneVia.Client.Core.ViewModels
         }
 
         /// <summary>
-        /// The record button: starts a recording, or stops the one in progress.
+        /// The record button: starts the client's recording, or stops the one in progress.
         /// </summary>
         public void RecordingTogglingRequested()
         {
-            bool isStarting = RecorderState == eRecordingState.Idle || RecorderState == eRecordingState.Standby;
-            if (isStarting)
+            if (RecorderState == eRecordingState.Idle)
             {
-                IsControlByIxnevia = true;
                 RecorderState = eRecordingState.StartingRecording;
             }
 
             LoginSession.Instance.MediaManager.ToggleVideoRecording((i_Succeeded, i_Result) =>
-                Dispatcher.BeginInvoke(new Action(() => onRecordingToggled(isStarting, i_Succeeded, i_Result))));
+                Dispatcher.BeginInvoke(new Action(() => onRecordingToggled(i_Succeeded, i_Result))));
         }
 
-        private void onRecordingToggled(bool i_WasStarting, bool i_Succeeded, object i_Result)
+        private void onRecordingToggled(bool i_Succeeded, object i_Result)
         {
             if (!i_Succeeded)
             {
                 s_Logger.LogWarning("Toggling the video recording failed: {0}", i_Result);
             }
 
-            bool isRecording = i_WasStarting == i_Succeeded;
-            RecorderState = isRecording ? eRecordingState.Recording : eRecordingState.Idle;
-            if (!isRecording)
-            {
-                IsControlByIxnevia = false;
-            }
+            RecorderState = MediaManager.Recorder.IsRecording ? eRecordingState.Recording : eRecordingState.Idle;
         }
 
         /// <summary>
@@ -152,11 +146,11 @@ namespace IxneVia.Client.Core.ViewModels
         }
 
         /// <summary>
-        /// The widget closes: a recording it started stops.
+        /// The widget closes: the client's recording in progress stops.
         /// </summary>
         public void StopRecording()
         {
-            if (IsControlByIxnevia && (RecorderState == eRecordingState.Recording || RecorderState == eRecordingState.StartingRecording))
+            if (MediaManager.Recorder.IsRecording)
             {
                 RecordingTogglingRequested();
             }
