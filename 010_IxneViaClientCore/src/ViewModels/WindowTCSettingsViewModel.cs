@@ -7,6 +7,7 @@ using IxneVia.Client.BL.IxneviaAdapter;
 using IxneVia.Client.BL.PurplizerAdapters;
 using IxneVia.Client.BL.Utils;
 using IxneVia.BL.Interfaces.Games;
+using IxneVia.Client.Core.Extensions;
 using IxneVia.Client.Core.ODKv2;
 using IxneVia.Client.Core.Utils;
 using IxneVia.Client.CommonUtils.SharedFramework;
