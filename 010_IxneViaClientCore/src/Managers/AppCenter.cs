@@ -62,6 +62,7 @@ namespace IxneVia.Client.Core.Managers
             startRemoteConfigurations();
             startHardwareMonitor();
             startPromoLayer();
+            startTouchControlWindows();
             startStoreApiService();
             startListeningToOtherInstances();
             showFirstWindow();
@@ -89,6 +90,8 @@ namespace IxneVia.Client.Core.Managers
         partial void startHardwareMonitor();
 
         partial void startPromoLayer();
+
+        partial void startTouchControlWindows();
 
         partial void startStoreApiService();
 
