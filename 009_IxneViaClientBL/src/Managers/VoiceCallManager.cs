@@ -206,7 +206,19 @@ namespace IxneVia.Client.BL.Managers
             /// <summary>
             /// Initiate combines Call, CreateConference and AddToConferece: 2 | 4 | 8 = 14.
             /// </summary>
-            Initiate = (Call | CreateConference | AddToConferece)
+            Initiate = (Call | CreateConference | AddToConferece),
+            // The names the call action and the call-button converters read: the same options
+            // under the names of the windows, plus Reject, which no selection offers.
+            CallcBuddies = Call,
+            AddToConference = AddToConferece,
+            Answer = AnswerCall,
+            AnswerConference = JoinConference,
+            Empty = None,
+            Start = Call,
+            Accept = AnswerCall,
+            InProgress = AddToConferece,
+            JoinExisting = JoinConference,
+            Reject = 1024
         }
 
         public enum eVoiceStreamMode

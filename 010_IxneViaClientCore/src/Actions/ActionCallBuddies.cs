@@ -58,7 +58,7 @@ namespace IxneVia.Client.Core.Actions
 
 						break;
 
-					case VoiceCallManager.eCurrentApplicableActions.JoinConference:
+					case VoiceCallManager.eCurrentApplicableActions.CreateConference:
 						
 						// More than four buddies shows an error and places no call.
 						if (SelectedBuddies.Cast<ICallable>().Count() > 4)
