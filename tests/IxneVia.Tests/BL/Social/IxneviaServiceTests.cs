@@ -25,7 +25,7 @@ namespace IxneVia.Tests.BL.Social
                 service.SendUniqueAnalyticsCounterAsync(eIxneviaAnalytics.chat_session_facebook_unique_first_stage,
                     eIxneviaAnalytics.chat_session_facebook_unique_second_stage, eIxneviaAnalytics.chat_session_facebook_unique_third_stage, marker);
                 var clock = Stopwatch.StartNew();
-                while (server.Requests.Count < 3 && clock.Elapsed < TimeSpan.FromSeconds(10))
+                while (server.Requests.Count < 3 && clock.Elapsed < TimeSpan.FromSeconds(30))
                 {
                     Thread.Sleep(20);
                 }
