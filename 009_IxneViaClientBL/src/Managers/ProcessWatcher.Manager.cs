@@ -30,6 +30,13 @@ namespace IxneVia.Client.BL.Managers
 
         public event ProcessStateChanged ProcessStateChanged;
 
+        /// <summary>
+        /// The games radar (IProcessRadar): told about each process that starts, with the usage a
+        /// handler claimed for it, or None when no handler claimed it, so it can find games the
+        /// client does not know.
+        /// </summary>
+        public IProcessRadar ProcessRadar { get; set; }
+
         /// <summary>Raised when the overlay engine has injected into a game.</summary>
         public event EventHandler<GameInjectEventArgs> GameInjected;
 
@@ -54,6 +61,7 @@ namespace IxneVia.Client.BL.Managers
             {
                 m_OverlayService.SetProcessUsage(e.Process.Name, usage);
             }
+            ProcessRadar?.OnProcessDetected(e.Process, usage == eProcessUsageValue.NoUsage ? eProcessUsageValue.None : usage);
         }
 
         internal eProcessUsageValue DecideUsage(OWProcessInfo i_ProcessInfo)
