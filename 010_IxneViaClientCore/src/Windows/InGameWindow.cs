@@ -58,7 +58,7 @@ namespace IxneVia.Client.Core.Windows
         public bool HasInternalApi => m_Api.HasInternalApi;
         public IxneviaInternalApi IxneviaInternal => m_Api.IxneviaInternal;
         public bool HasStoreApi => m_Api.HasStoreApi;
-        public Store.IxneviaStoreApi IxneviaStoreAPI => m_Api.IxneviaStoreAPI;
+        public ODKv2.Store.IxneviaStoreApi IxneviaStoreAPI => m_Api.IxneviaStoreAPI;
 
         public void InitODK(Extension extension, string url, CreateWindowData windowData)
         {
