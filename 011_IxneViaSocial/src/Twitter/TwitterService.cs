@@ -12,6 +12,7 @@ using Ixnevia.Social.Common.Connect;
 using Ixnevia.Social.Common.Login;
 using Ixnevia.Social.Common.Share;
 using IxneVia.BL.Interfaces.Enums;
+using IxneVia.BL.Interfaces.ObjectModel;
 using IxneVia.BL.Interfaces.Enums.Social;
 using IxneVia.BL.Interfaces.EventArgs;
 using IxneVia.BL.Interfaces.EventArgs.Social;
@@ -252,6 +253,29 @@ namespace Ixnevia.Social.Twitter
                 {
                     _logger.LogError("Failed to post Twitter status: " + result.Key.ErrorCode);
                 }
+            });
+        }
+
+        /// <summary>
+        /// Shares a media player element (a screenshot or a video) through Share on the action
+        /// queue, waiting for the outcome; the element's Twitter status follows the share.
+        /// </summary>
+        public void ShareMediaElement(IMediaElement i_MediaElement)
+        {
+            i_MediaElement.SetSocialNetworkStatus(eSocialNetwork.Twitter, eSharingStatus.Uploading);
+            m_Actions.RegisterAsyncAction(async () =>
+            {
+                bool shared = false;
+                try
+                {
+                    var shareParams = new TwitterShareParams(new FileInfo(i_MediaElement.FileUri), i_MediaElement.ShareText) { WaitForFinish = true };
+                    shared = (await Share(shareParams, CancellationToken.None)).Status.Success;
+                }
+                catch (Exception e)
+                {
+                    _logger.HandleCatch(e, "unable to share media element");
+                }
+                i_MediaElement.SetSocialNetworkStatus(eSocialNetwork.Twitter, shared ? eSharingStatus.SharedSuccessfully : eSharingStatus.LastUploadFailed);
             });
         }
 
