@@ -1,4 +1,8 @@
 using System.Collections.Generic;
+using System.Linq;
+using IxneVia.Client.Core.Capture;
+using NAudio.CoreAudioApi;
+using NAudio.Wave;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.ObjectModel;
 using IxneVia.Client.CommonUtils;
@@ -30,6 +34,22 @@ namespace IxneVia.Client.Core.ViewModels
 
         /// <summary>The update channel of this installation (the support page).</summary>
         public string ChannelName { get; private set; }
+
+        /// <summary>The active playback devices (the sound page).</summary>
+        public List<PlaybackAudioDeviceViewModel> PlaybackAudioDevices { get; private set; }
+
+        /// <summary>
+        /// Reads the active playback devices; each gets the number of the wave-out device whose
+        /// (cut) name starts its name, or -1, the default device, when none does.
+        /// </summary>
+        public void FetchSoundData()
+        {
+            MMDevice defaultRecord, defaultPlayback;
+            PlaybackAudioDevices = Settings.GetAudioDevicesInternal(out defaultRecord, out defaultPlayback).Where(d => d.can_playback)
+                .Select(d => new PlaybackAudioDeviceViewModel(new AudioDeviceViewModel(d), Enumerable.Range(0, WaveOut.DeviceCount)
+                    .Where(i => d.display_name.StartsWith(WaveOut.GetCapabilities(i).ProductName)).DefaultIfEmpty(-1).First())).ToList();
+            OnPropertyChanged(nameof(PlaybackAudioDevices));
+        }
 
         public void FetchIxneviaHotkeys()
         {
