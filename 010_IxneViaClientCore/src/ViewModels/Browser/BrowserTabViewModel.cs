@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Media;
+using Ixnevia.Cef.Browser.Views;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.BL.Interfaces.Web;
 using IxneVia.Client.BL;
@@ -31,6 +32,11 @@ namespace IxneVia.Client.Core.ViewModels.Browser
         }
 
         public IBrowserView Browser { get; }
+
+        /// <summary>
+        /// Whether the tab's browser shows developer tools (its web browser is a dev-tools view).
+        /// </summary>
+        public bool IsDevTools => (Browser as IWebBrowserControl)?.WebBrowser?.IsDevToolsView == true;
 
         /// <summary>
         /// Goes to the address in i_Text the way the address bar's action does (text that is no
