@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using IxneVia.BL.Interfaces.EventArgs;
 using IxneVia.Client.BL.OverlayAdapters;
+using IxneVia.Client.BL.Utils.Video;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.SharedFramework;
@@ -14,7 +15,6 @@ namespace IxneVia.Client.BL.Managers
     public class ScreenshotCapturer
     {
         private const string kClientCapturesName = "Ixnevia";
-        private const string kTimeFormat = "MM-dd-yyyy_H-mm-ss-fff";
 
         private static readonly ILogger s_Logger = LogHelper.GetLogger();
 
@@ -33,7 +33,7 @@ namespace IxneVia.Client.BL.Managers
                     string title = LoginSession.Instance.GamesManager?.GetCurrentlyPlayedGameName();
                     string folder = ExtensionUtils.GetExtensionPicturesFolder(kClientCapturesName);
                     Directory.CreateDirectory(folder);
-                    filePath = Path.Combine(folder, FilesHelper.SafeFileName((string.IsNullOrEmpty(title) ? "Desktop" : title) + " " + DateTime.Now.ToString(kTimeFormat)) + ".png");
+                    filePath = Path.Combine(folder, CaptureHelper.GenerateVideoFileName(string.IsNullOrEmpty(title) ? "Desktop" : title) + ".png");
                 }
             }
             catch (Exception ex)
