@@ -17,7 +17,7 @@ namespace IxneVia.Client.BL.Managers
     /// (Managers/LoginSession.Games.cs); the install test of the scan is in
     /// GamesManager.Detection.cs.
     /// </summary>
-    public partial class GamesManager : IGamesManagerService, IGameDetectionProvider
+    public partial class GamesManager : Games.Interfaces.IGamesManagerEmitter, IGameDetectionProvider
     {
         public enum GameLaunchResult
         {

@@ -7,8 +7,6 @@ using IxneVia.Client.BL.Managers.Games.Interfaces;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 using IxneVia.BL.Interfaces.Services;
-using IxneVia.BL.Interfaces.ODKv2.Campaigns.DTOs;
-using IxneVia.Client.BL.Managers.Campaigns.ServerEntities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -96,6 +94,11 @@ namespace IxneVia.Client.BL.Managers.Campaigns
             else if (info == null)
             {
                 _logger.LogError("SetCampaignExposed: Campaigns info missing");
+                return new ODKv2API.JSFunctionBaseResult()
+                {
+                    Success = false,
+                    Error = "Campaigns info missing",
+                };
             }
 
             // The find below runs only after this existence check, so the campaign it returns is
@@ -134,7 +137,7 @@ namespace IxneVia.Client.BL.Managers.Campaigns
             var localInfo = CampaignsRepository.GetAllCampaignsInfo(_campaignName, out var info);
             if (localInfo)
             {
-                var localReferral = info.Referrals?.FirstOrDefault(cmpn => cmpn.ID == campaignID);
+                var localReferral = info?.Referrals?.FirstOrDefault(cmpn => cmpn.ID == campaignID);
                 var localReferralUrl = localReferral?.ReferralUrl;
                 if (!string.IsNullOrEmpty(localReferralUrl))
                 {
@@ -241,7 +244,7 @@ namespace IxneVia.Client.BL.Managers.Campaigns
             {
                 // A previously stored reward code is returned as is, without redeeming again on
                 // the server.
-                var localCode = info.Referrals?.FirstOrDefault(cmpn => cmpn.ID == campaignID)?.Reward;
+                var localCode = info?.Referrals?.FirstOrDefault(cmpn => cmpn.ID == campaignID)?.Reward;
                     if (!string.IsNullOrEmpty(localCode))
                 {
                     _logger.LogInfo($"GetRedeemCode: Found local redeem code {localCode} for {debugMessage}");

@@ -10,6 +10,7 @@ using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.Utils;
 using IxneVia.Client.CommonUtils.Web;
 using IxneVia.Client.CommonUtils.Web.RestApi;
+using Constants = Ixnevia.Extensions;
 
 namespace IxneVia.Client.BL.Managers.Campaigns
 {
@@ -27,6 +28,12 @@ namespace IxneVia.Client.BL.Managers.Campaigns
         private readonly string kBaseCampaignsUrl;
         private RestApiRequest _rest;
 
+        /// <summary>
+        /// The application setting "Campaigns.BaseAddress": where set, the campaigns server is
+        /// reached at that address instead of at the campaign's own host.
+        /// </summary>
+        public static string BaseAddress { get; set; } = System.Configuration.ConfigurationManager.AppSettings["Campaigns.BaseAddress"];
+
         //
         // Ctor/Dtor
         //
@@ -35,6 +42,10 @@ namespace IxneVia.Client.BL.Managers.Campaigns
             _campaignName = campaignName;
             // The campaign name becomes the host prefix, so it must be valid in a host name.
             kBaseCampaignsUrl = "https://" + _campaignName + ".service.example/campaigns/";
+            if (!string.IsNullOrEmpty(BaseAddress))
+            {
+                kBaseCampaignsUrl = BaseAddress.TrimEnd('/') + "/campaigns/";
+            }
             _rest = new RestApiRequest(this, new RestApiRequestConfig());
         }
 

@@ -6,7 +6,6 @@ using IxneVia.BL.Interfaces.ODKv2.Campaigns;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using IxneVia.Client.BL.Managers.Campaigns.DTOs.ODKv2;
 using IxneVia.Client.CommonUtils;
 using System;
 using System.Timers;

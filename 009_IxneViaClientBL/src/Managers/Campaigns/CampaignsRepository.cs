@@ -4,9 +4,7 @@ using Newtonsoft.Json;
 using System.Linq;
 using IxneVia.BL.Interfaces.ODKv2.Campaigns;
 using System.Collections.Generic;
-using IxneVia.Client.BL.Managers.Campaigns.DTOs.ODKv2;
 using System;
-using static IxneVia.Client.BL.Managers.Campaigns.DTOs.CampaignValidationResult;
 
 namespace IxneVia.Client.BL.Managers.Campaigns
 {
