@@ -49,14 +49,14 @@ namespace IxneVia.Client.Core.ViewModels
         {
             RequireOnMainThread();
             bool opened = false;
-            openUrlInBrowserWindow(i_Url, ref opened);
+            openUrlInBrowserWindow(i_Url, i_IsDevTools, ref opened);
             if (!opened)
             {
                 WebUtils.OpenUrlInDefaultBrowser(i_Url);
             }
         }
 
-        partial void openUrlInBrowserWindow(string i_Url, ref bool o_Opened);
+        partial void openUrlInBrowserWindow(string i_Url, bool i_IsDevTools, ref bool o_Opened);
 
         /// <summary>
         /// Opens a URL as OpenUrl_OMT does (in the tab of the given name, or a new tab), from any

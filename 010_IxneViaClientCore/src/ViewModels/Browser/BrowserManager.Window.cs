@@ -13,9 +13,11 @@ namespace IxneVia.Client.Core.ViewModels
         private static WindowBrowser openBrowserWindow =>
             (WindowBrowser)CommonWindowsManager.GetExistingWindowInstance(typeof(WindowBrowser), Application.Current.Windows);
 
-        partial void openUrlInBrowserWindow(string i_Url, ref bool o_Opened)
+        partial void openUrlInBrowserWindow(string i_Url, bool i_IsDevTools, ref bool o_Opened)
         {
             WindowBrowser window = openMainBrowserWindow();
+            // A developer-tools page loads the client's own scheme, which only such a view may.
+            window.browser.WebBrowser.IsDevToolsView = i_IsDevTools;
             window.Tab.NavigateByAddressText(i_Url, false);
             o_Opened = true;
         }
