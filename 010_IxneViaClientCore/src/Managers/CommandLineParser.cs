@@ -383,6 +383,11 @@ namespace IxneVia.Client.Core.Managers
                     return;
                 }
 
+                if (!string.IsNullOrEmpty(campaignToken))
+                {
+                    LoginSession.Instance.CampaignManager?.AddPublicCampaignToken(campaignToken, true);
+                }
+
                 AppCenter.Instance.StartShowDock(true);
 
                 // don't continue install for next runs after window is reopened
