@@ -1,5 +1,7 @@
+using IxneVia.BL.Interfaces.Enums.Social;
 using IxneVia.BL.Interfaces.ODKv2;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 
 namespace ODKv2API
 {
@@ -34,6 +36,13 @@ namespace ODKv2API
 
     public class SocialShareProgress : JSFunctionBaseResult, IShareProgressCallback
     {
+        /// <summary>The app's id of the share.</summary>
+        [JsonProperty("id")]
+        public string ID { get; set; }
+
+        [JsonProperty("state"), JsonConverter(typeof(StringEnumConverter))]
+        public ShareState State { get; set; }
+
         [JsonProperty("progress")]
         public int Progress { get; set; }
     }

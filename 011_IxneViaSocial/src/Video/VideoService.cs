@@ -26,13 +26,16 @@ namespace Ixnevia.Video
     }
 
     /// <summary>
-    /// Hands the video service to the share handlers that are given none.
+    /// Hands the video service to the share handlers that are given none, and the upload service
+    /// to the apps' video uploads.
     /// </summary>
     public class VideoServiceProvider
     {
         public static VideoServiceProvider Instance { get; } = new VideoServiceProvider();
 
         public IVideoService Service { get; set; } = new VideoService();
+
+        public UploadService UploadService { get; } = new UploadService();
     }
 
     public class VideoInfo
