@@ -38,6 +38,7 @@ namespace IxneVia.Client.BL.Managers
                 ClientNameOneWordClient = productName + " client"
             };
             ReCheckFlashVersionFromRegistry();
+            followCaptureFolders();
         }
 
         public IGenericSettingManager GenericSettings => m_GenericSettings.Value;
