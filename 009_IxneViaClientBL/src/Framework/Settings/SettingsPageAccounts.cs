@@ -180,6 +180,22 @@ public class SettingsPageAccounts : SettingsPage
 
 	public NotifiableSettingsProperty<string> LoginUsernameOrEmail_IxneviaChatService { get; } = new NotifiableSettingsProperty<string>("");
 
+	/// <summary>
+	/// The plain mood text last set on each network of the IM helper, restored when it signs in
+	/// again (AccountServiceManager.GetIMServiceStatusLine reads "StatusLine_" + ServiceName).
+	/// </summary>
+	public NotifiableSettingsProperty<string> StatusLine_IxneviaChatService { get; } = new NotifiableSettingsProperty<string>("");
+
+	public NotifiableSettingsProperty<string> StatusLine_FacebookChatService { get; } = new NotifiableSettingsProperty<string>("");
+
+	public NotifiableSettingsProperty<string> StatusLine_GTalkService { get; } = new NotifiableSettingsProperty<string>("");
+
+	public NotifiableSettingsProperty<string> StatusLine_YahooMessengerService { get; } = new NotifiableSettingsProperty<string>("");
+
+	public NotifiableSettingsProperty<string> StatusLine_XFireService { get; } = new NotifiableSettingsProperty<string>("");
+
+	public NotifiableSettingsProperty<string> StatusLine_RaptrChatService { get; } = new NotifiableSettingsProperty<string>("");
+
 	public SettingsPageAccounts(Dispatcher i_Dispatcher, AppSettingsBase i_AppSettingsBase)
 		: base(i_Dispatcher, i_AppSettingsBase)
 	{
