@@ -30,6 +30,9 @@ namespace IxneVia.Client.BL
         /// <summary>The user's activity: the daily connected-user report, app time and the activity state.</summary>
         public ActiveUserManager ActiveUserManager { get; private set; }
 
+        /// <summary>The UI culture, from the settings, in the partner's languages (WPF: none without it).</summary>
+        public CultureManager CultureManager { get; private set; }
+
         partial void CreateSessionManagers()
         {
             TimingManager = new TimingManager();
@@ -41,6 +44,7 @@ namespace IxneVia.Client.BL
             WindowsManagerBL = new WindowsManagerBL();
             InGameActivityManager = new InGameActivityManager(GamesManager);
             ActiveUserManager = new ActiveUserManager();
+            createOrLog(() => CultureManager = new CultureManager(SettingsManager.IxneviaConfiguration.LocalizedTo), "The UI culture could not be set");
         }
 
         partial void ShutdownSessionManagers()
