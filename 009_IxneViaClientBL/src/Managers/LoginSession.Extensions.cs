@@ -6,7 +6,8 @@ namespace IxneVia.Client.BL
     /// <summary>
     /// The session's apps: the store's package data and the installed apps, which are loaded at
     /// start-up before OnExtensionDataManagerReady is raised, and the apps' desktop shortcuts and
-    /// entries in Windows' installed programs, which follow the apps from their first load.
+    /// entries in Windows' installed programs, which follow the apps from their first load, as
+    /// does the install record of the apps that only uninstall themselves.
     /// </summary>
     public partial class LoginSession
     {
@@ -35,6 +36,7 @@ namespace IxneVia.Client.BL
             AppShortcutManager.Initialize();
             AppUninstallerManager.Initialize();
             ExtensionDataManager.LoadInstalledExtensions();
+            SelfUninstallingExtensionsHandler.Start(ExtensionDataManager);
             PackageUpdateDataManager.Run();
         }
     }
