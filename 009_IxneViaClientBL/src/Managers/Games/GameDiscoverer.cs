@@ -29,16 +29,13 @@ namespace IxneVia.Client.BL.Managers.Games
             {
                 _discoverer = new EpicGameHintDiscoverer();
                 _hint = new GameDetectionHint { HintKey = _currentGameInfo.EpicId, HintType = GameDetectionHintType.EpicId };
+                Detect(out o_GameProcessPath);
             }
 
             if (o_GameProcessPath == string.Empty && _currentGameInfo.SteamId > 0)
             {
                 _discoverer = new SteamGameHintDiscoverer();
                 _hint = new GameDetectionHint { HintKey = _currentGameInfo.SteamId.ToString(), HintType = GameDetectionHintType.SteamId };
-            }
-
-            if (_discoverer != null)
-            {
                 Detect(out o_GameProcessPath);
             }
         }
