@@ -8,7 +8,8 @@ namespace IxneVia.Client.BL.Managers
     {
         partial void DetectInstalledGame(GameInfo game, ref string processPath)
         {
-            if (GameDetectionHelper.IsGameInstalled(game, null, out _, out _, out string path))
+            if (GameDetectionHelper.IsGameInstalled(game, null, out _, out _, out string path)
+                || GameDetectionHelper.IsInstalledByGameStore(game, out path))
             {
                 processPath = path;
             }
