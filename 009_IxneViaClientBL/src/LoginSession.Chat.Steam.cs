@@ -11,6 +11,9 @@ namespace IxneVia.Client.BL
         {
             SteamService = new SteamService(SyncContext);
             registerChatService(SteamService);
+            // It follows the Steam client's process through the process manager, which exists once
+            // every manager has been created.
+            LoginSessionInitialized += (sender, e) => SteamService.InitSteamService();
         }
     }
 }
