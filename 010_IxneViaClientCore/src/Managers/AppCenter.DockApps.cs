@@ -1,7 +1,9 @@
 using System.Windows;
 using IxneVia.Client.BL;
+using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.ODKAdapters;
+using IxneVia.Client.BL.Utils;
 using IxneVia.Client.Core.Controls;
 using IxneVia.Client.Core.Data;
 using IxneVia.Client.Core.ViewModels;
@@ -9,9 +11,10 @@ using IxneVia.Client.Core.ViewModels;
 namespace IxneVia.Client.Core.Managers
 {
     /// <summary>
-    /// The apps in the dock: one button per installed app that has a dock button, named
-    /// "Extension_" plus the app's id; a click launches the app. Apps installed later get their
-    /// button when the data manager reports them.
+    /// The apps in the dock: one button per installed app that has a dock button and that the
+    /// user did not take out of the dock (ItemsRemovedFromDock), named as the dock names it
+    /// (GeneralUtils.GetButtonNameByButtonType); a click launches the app. Apps installed later
+    /// get their button when the data manager reports them.
     /// </summary>
     public partial class AppCenter
     {
@@ -37,9 +40,9 @@ namespace IxneVia.Client.Core.Managers
             }
 
             string uid = i_ExtensionData.UID;
-            string buttonName = "Extension_" + uid;
+            string buttonName = GeneralUtils.GetButtonNameByButtonType(i_ExtensionData);
             DockButtonsManager buttons = ApplicationDataManager.Instance.ApplicationModel.DockButtonsManager;
-            if (buttons.GetButton(buttonName) != null)
+            if (buttons.GetButton(buttonName) != null || SettingsBL.StaticGeneral.ItemsRemovedFromDock.Value.Contains(buttonName))
             {
                 return;
             }
