@@ -245,14 +245,15 @@ namespace IxneVia.Client.Core.ODKv2
             bool mainClosed = MainWindow == i_Window;
             bool anyLeft = WindowHost.RemoveWindow(i_Window);
 
-            // The app ends with its main window: the other windows close with it.
+            // The app ends with its main window: the other windows close with it, and the last
+            // of them to close reports the app closed.
             if (mainClosed && anyLeft)
             {
                 foreach (IODKWindow window in WindowHost.Snapshot())
                     window.CloseWindow();
             }
 
-            if (!mainClosed && anyLeft)
+            if (anyLeft)
                 return;
 
             OnAppClosed(m_Closing || !m_Crashed ? ExtensionTerminationReason.Closed : ExtensionTerminationReason.Crashed);
