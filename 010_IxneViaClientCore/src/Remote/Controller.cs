@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Ixnevia.RemoteController.Interfaces;
 using IxneVia.Client.Core.Remote.Commands;
 using IxneVia.Client.CommonUtils.Logging;
@@ -22,21 +21,6 @@ namespace IxneVia.Client.Core.Remote
         {
             lock (m_Commands)
                 m_Commands[i_Command.UniqeId] = i_Command;
-        }
-
-        public void RemoveCommands(string i_ExtensionId)
-        {
-            lock (m_Commands)
-            {
-                foreach (string key in m_Commands.Where(x => x.Value.ExtensionId == i_ExtensionId).Select(x => x.Key).ToList())
-                    m_Commands.Remove(key);
-            }
-        }
-
-        public IList<Command> GetCommands()
-        {
-            lock (m_Commands)
-                return m_Commands.Values.ToList();
         }
 
         public void Execute(IRemoteController i_Sender, JObject i_Command, Action<bool, object> i_Result)
