@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using Ixnevia.Extensions;
 using IxneVia.Client.BL;
 using IxneVia.Client.Core.ODKv2;
@@ -21,10 +23,23 @@ namespace IxneVia.Client.Core.Managers
 
         partial void createExtensionManager()
         {
+            addBuiltInApps();
             ExtensionManager = new ODKv2ExtensionManager();
             // The session's account services and the app-facing APIs reach the apps through it.
             LoginSession.Instance.SetCoreServices(ExtensionManager, null);
             createRemoteController();
+        }
+
+        /// <summary>
+        /// The apps built into the client are always on the machine: each one stands in the data
+        /// manager, where the store finds it and the extension manager launches it.
+        /// </summary>
+        private static void addBuiltInApps()
+        {
+            foreach (Type type in typeof(BuiltInAppBase).Assembly.GetTypes().Where(t => !t.IsAbstract && typeof(BuiltInAppBase).IsAssignableFrom(t)))
+            {
+                LoginSession.Instance.ExtensionDataManager.AddBuiltInExtension((BuiltInAppBase)Activator.CreateInstance(type));
+            }
         }
 
         /// <summary>
