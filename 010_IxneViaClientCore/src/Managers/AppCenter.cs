@@ -21,8 +21,11 @@ namespace IxneVia.Client.Core.Managers
 
         private static AppCenter s_Instance;
 
+        private bool m_Created;
+
         /// <summary>
-        /// The application center, or null before the start created it.
+        /// The application center, or null before the start's command line; its managers exist
+        /// once Create has run.
         /// </summary>
         public static AppCenter Instance => s_Instance;
 
@@ -36,13 +39,13 @@ namespace IxneVia.Client.Core.Managers
         /// </summary>
         public static AppCenter Create()
         {
-            if (s_Instance != null)
+            AppCenter appCenter = s_Instance = s_Instance ?? new AppCenter();
+            if (appCenter.m_Created)
             {
-                return s_Instance;
+                return appCenter;
             }
 
-            AppCenter appCenter = new AppCenter();
-            s_Instance = appCenter;
+            appCenter.m_Created = true;
             appCenter.createNotificationsManager();
             appCenter.createExtensionManager();
             WindowsManager.Instance.ListenToBusinessLayerWindowRequests();
@@ -96,11 +99,13 @@ namespace IxneVia.Client.Core.Managers
         partial void startStoreApiService();
 
         /// <summary>
-        /// Applies the start's command line to the client's flags (LoginSession); the start calls
-        /// it before the business layer is initialised.
+        /// Applies the start's command line to the client's flags (LoginSession) and to the
+        /// application center's own (SimulateCrashOnStartup), which is there from now on; the start
+        /// calls it before the business layer is initialised.
         /// </summary>
         public static void ApplyCommandLine(string[] i_Args)
         {
+            s_Instance = s_Instance ?? new AppCenter();
             applyCommandLine(i_Args);
         }
 

@@ -87,11 +87,12 @@ namespace IxneVia.Client.Core.ViewModels
         public bool IsControlByIxnevia { get; set; } = true;
 
         /// <summary>
-        /// Whether the business layer has started: the application center exists only after it.
+        /// Whether the business layer has started: the application center's managers exist only
+        /// after it.
         /// </summary>
         public bool IsBLInitialized
         {
-            get { return AppCenter.Instance != null; }
+            get { return AppCenter.Instance?.ExtensionManager != null; }
         }
 
         /// <summary>
