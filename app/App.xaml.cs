@@ -88,6 +88,7 @@ namespace IxneVia.App
             m_Logger = LogHelper.GetLogger();
             m_Logger.LogInfo("Starting, version " + LoginSession.CurrentVersion);
             AppCenter.InitializeBrowser();
+            AppCenter.FollowBusinessLayerStart();
 
             if (!LoginSession.Instance.Initialize())
             {

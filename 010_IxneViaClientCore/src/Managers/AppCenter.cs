@@ -34,8 +34,8 @@ namespace IxneVia.Client.Core.Managers
         }
 
         /// <summary>
-        /// Creates the application center and its managers; the start calls it once, after
-        /// LoginSession.Initialize. When the business layer shuts down, the application ends.
+        /// Creates the application center and its managers once the business layer is up
+        /// (FollowBusinessLayerStart). When the business layer shuts down, the application ends.
         /// </summary>
         public static AppCenter Create()
         {
@@ -63,7 +63,6 @@ namespace IxneVia.Client.Core.Managers
             s_Logger.LogInfo("Application center starting");
             Startup.StartupHelperTask.OnApplicationStart();
             startRemoteConfigurations();
-            startHardwareMonitor();
             startPromoLayer();
             startTouchControlWindows();
             startStoreApiService();
@@ -89,8 +88,6 @@ namespace IxneVia.Client.Core.Managers
         partial void handleStartCommandLine();
 
         partial void startRemoteConfigurations();
-
-        partial void startHardwareMonitor();
 
         partial void startPromoLayer();
 
