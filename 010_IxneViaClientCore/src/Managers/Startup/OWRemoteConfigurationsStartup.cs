@@ -35,7 +35,7 @@ namespace IxneVia.Client.Core.Managers.Startup
         private static void LaunchExtension()
         {
 
-            string appUID = "YOUR_REMOTE_CONFIGURATIONS_APP_UID";
+            string appUID = RemoteConfiguration.RemoteConfiguration.kRemoteConfigurationAppId;
             LaunchAppParameters param = new LaunchAppParameters() { Origin = LaunchAppParameters.OriginCaller.Startup };
             // A false result means the add-on could not be launched by this UID, and no retry is
             // made.
