@@ -24,6 +24,8 @@ namespace IxneVia.Client.Core.Managers
         partial void createExtensionManager()
         {
             addBuiltInApps();
+            // The action the server, the store and the user's stored data ask for by its type name.
+            LoginSession.Instance.ActionsManager.RegisterActionType(typeof(ServerActions.ActionLaunchExtension));
             ExtensionManager = new ODKv2ExtensionManager();
             // The session's account services and the app-facing APIs reach the apps through it.
             LoginSession.Instance.SetCoreServices(ExtensionManager, null);
