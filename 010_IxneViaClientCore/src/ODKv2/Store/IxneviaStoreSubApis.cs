@@ -1,4 +1,5 @@
 using Ixnevia.Cef.Browser.Views;
+using IxneVia.BL.Interfaces.Service;
 using Ixnevia.Extensions;
 
 namespace IxneVia.Client.Core.ODKv2.Store
@@ -29,7 +30,9 @@ namespace IxneVia.Client.Core.ODKv2.Store
     }
 
     /// <summary>
-    /// "IxneviaStore.apps".
+    /// "IxneviaStore.apps": the installed apps and the install of one, as the dock's store API
+    /// (IDockAppsAPI) offers them, through the store's handlers; the callback comes last, as in
+    /// the store's games APIs.
     /// </summary>
     public class IxneviaStoreAppsApi : ODKv2APILocalHelper, ODKv2API.IStoreAppsApi
     {
@@ -39,6 +42,21 @@ namespace IxneVia.Client.Core.ODKv2.Store
         }
 
         protected override string Name => "apps";
+
+        public void getLocalApps(AppType appType, ODKv2API.JSFunctionDescriptor callback)
+        {
+            Handlers.StoreApiLocalAppsHandler.getLocalAppsAsync(new Handlers.StoreApiLocalAppsHandler.CallData { appType = appType, callback = callback });
+        }
+
+        public void getLocalApp(string uid, ODKv2API.JSFunctionDescriptor callback)
+        {
+            Handlers.StoreApiLocalAppsHandler.getLocalAppAsync(new Handlers.StoreApiLocalAppsHandler.CallData { uid = uid, callback = callback });
+        }
+
+        public void installApp(string uid, AppType appType, ODKv2API.JSFunctionDescriptor callback)
+        {
+            new Handlers.StoreApiInstallAppHandler(callback).Run(uid, appType);
+        }
     }
 
     /// <summary>
