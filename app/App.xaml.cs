@@ -15,7 +15,8 @@ namespace IxneVia.App
 {
     /// <summary>
     /// The start of the client: one instance per user (a second one hands its command line to the
-    /// first and ends), then the command line, the logger, the browser engine (CEF), the business layer
+    /// first and ends; a restart waits for the first to end), then the command line, the logger, the
+    /// browser engine (CEF), the business layer
     /// (LoginSession) and the application center, which shows the dock. A failure on the way is shown by
     /// StartApplicationErrorMessageBox and ends the program.
     /// </summary>
@@ -57,6 +58,13 @@ namespace IxneVia.App
             {
                 bool createdNew;
                 m_SingleInstanceMutex = new Mutex(true, k_SingleInstanceMutexName, out createdNew);
+                if (!createdNew && IxneviaCommandLine.ForCurrentProcess.IsWaitingExit)
+                {
+                    // A restart (-wait_for_exit, AppCenter.ApplicationRestart) takes over once the
+                    // instance it replaces has ended.
+                    createdNew = waitForRunningInstanceToExit();
+                }
+
                 if (!createdNew)
                 {
                     handOverToRunningInstance(e.Args);
@@ -96,6 +104,19 @@ namespace IxneVia.App
             }
 
             AppCenter.Create().Start();
+        }
+
+        private bool waitForRunningInstanceToExit()
+        {
+            try
+            {
+                return m_SingleInstanceMutex.WaitOne();
+            }
+            catch (AbandonedMutexException)
+            {
+                // The instance ended without releasing the mutex; it is this one's now.
+                return true;
+            }
         }
 
         /// <summary>
