@@ -14,9 +14,11 @@ namespace IxneVia.Client.Core.Managers
     {
         static partial void initializeBrowser()
         {
+            // Read before CEF starts: a corrupted configuration file is no CEF failure, and the
+            // start's error box tells it apart (StartApplicationErrorMessageBox).
+            int remoteDebuggingPort = IxneviaCommandLine.ForCurrentProcess.OverrideDevToolsPort ?? Settings.Default.CefRemoteDebuggingPort;
             try
             {
-                int remoteDebuggingPort = IxneviaCommandLine.ForCurrentProcess.OverrideDevToolsPort ?? Settings.Default.CefRemoteDebuggingPort;
                 CefInit.InitalizeCef(remoteDebuggingPort, i_CefBrowser: new IxneviaBrowserApp());
             }
             catch (Exception ex)
