@@ -243,26 +243,6 @@ namespace IxneVia.Client.Core.Managers
         }
 
         /// <summary>
-        /// The app (ODK) windows that are open.
-        /// </summary>
-        public static List<Window> GetODKWindows()
-        {
-            lock (s_ODKWindows)
-            {
-                List<Window> windows = new List<Window>();
-                foreach (var reference in s_ODKWindows)
-                {
-                    if (reference.TryGetTarget(out Window window))
-                    {
-                        windows.Add(window);
-                    }
-                }
-
-                return windows;
-            }
-        }
-
-        /// <summary>
         /// Handles a message another program sent to the client's listener window: a WM_COPYDATA
         /// whose dwData is the eWindowMessageType and whose data is the message text.
         /// </summary>
