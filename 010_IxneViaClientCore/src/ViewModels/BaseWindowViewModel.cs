@@ -126,11 +126,6 @@ namespace IxneVia.Client.Core.ViewModels
             return false;
         }
 
-        internal bool AdjustDPIForWindowsProperties
-        {
-            get { return adjustDPIForWindowsProperties(); }
-        }
-
         /// <summary>
         /// Called by the window when it is closed, to release what the view model holds.
         /// </summary>
