@@ -260,6 +260,8 @@ namespace IxneVia.Client.Core.ODKv2
                     return new ExtensionGameEventsProvider(this, i_Data, false);
                 case ExtensionType.Component:
                     return new ComponentExtension(this, i_Data);
+                case ExtensionType.Service:
+                    return new ExtensionService(i_Data);
                 default:
                     return new ExtensionWebApp(this, null, i_Data);
             }
