@@ -190,14 +190,20 @@ namespace IxneVia.Client.Core.ODKv2
             if (main == null)
             {
                 WebAppSettings settings = Settings;
-                if (settings?.Windows == null || string.IsNullOrEmpty(settings.StartWindow) ||
-                    !settings.Windows.TryGetValue(settings.StartWindow, out ExtensionWindowData startWindow))
+                ExtensionWindowData startWindow = null;
+                if (settings?.Windows != null && !string.IsNullOrEmpty(settings.StartWindow) &&
+                    settings.Windows.TryGetValue(settings.StartWindow, out startWindow) && startWindow.Name == null)
                 {
-                    throw new InvalidDataException("the app declares no start window: " + UID);
+                    startWindow.Name = settings.StartWindow;
                 }
 
-                if (startWindow.Name == null)
-                    startWindow.Name = settings.StartWindow;
+                // An app of a background page only (the manifest's "background_page") runs that page.
+                if (startWindow == null && !string.IsNullOrEmpty(settings?.BackgroundPage))
+                    startWindow = new ExtensionWindowData { Name = "background", File = settings.BackgroundPage, IsBackgroundPage = true };
+
+                if (startWindow == null)
+                    throw new InvalidDataException("the app declares no start window: " + UID);
+
                 CreateExtensionWindow(startWindow, parameters?.Origin, kWindowIdPrefix + UID);
                 main = MainWindow;
             }

@@ -262,6 +262,8 @@ namespace IxneVia.Client.Core.ODKv2
                     return new ComponentExtension(this, i_Data);
                 case ExtensionType.Service:
                     return new ExtensionService(i_Data);
+                case ExtensionType.WebRuntimeApp:
+                    return new Extensions.ExtensionWebappRuntime(i_Data, this, LoginSession.Instance.GamesManager);
                 default:
                     return new ExtensionWebApp(this, null, i_Data);
             }
