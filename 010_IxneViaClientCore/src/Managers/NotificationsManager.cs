@@ -1,17 +1,20 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using IxneVia.BL.Interfaces.Games;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.Core.Notifications;
+using IxneVia.Client.Core.ViewModels;
 using IxneVia.Client.Core.Windows;
 
 namespace IxneVia.Client.Core.Managers
 {
     /// <summary>
-    /// Keeps the open notifications: a posted one is formatted and stays open until its timeout
-    /// passes or it is cancelled; the notification window is hidden when none is left.
+    /// Keeps the open notifications: a posted one is formatted, listed in the notification window
+    /// and stays open until its timeout passes, it is cancelled or one of its buttons is used;
+    /// the notification window is hidden when none is left.
     /// </summary>
     public class NotificationsManager : INotificationsManager
     {
@@ -20,9 +23,16 @@ namespace IxneVia.Client.Core.Managers
         private readonly List<Notification> m_OpenNotifications = new List<Notification>();
         private readonly Dictionary<Notification, Timer> m_Timers = new Dictionary<Notification, Timer>();
 
+        private readonly WindowNotificationViewModel m_ViewModel;
+
         public NotificationsManager(WindowNotification i_NotificationWindow = null)
         {
             NotificationWindow = i_NotificationWindow;
+            if (NotificationWindow != null)
+            {
+                m_ViewModel = new WindowNotificationViewModel { NotificationViewModels = new ObservableCollection<NotificationViewModel>() };
+                NotificationWindow.SetModel(m_ViewModel);
+            }
         }
 
         public WindowNotification NotificationWindow { get; private set; }
@@ -73,7 +83,14 @@ namespace IxneVia.Client.Core.Managers
 
             s_Logger.LogInfo("notification posted: " + i_Notification);
             if (NotificationWindow != null)
-                NotificationWindow.Dispatcher.BeginInvoke(new Action(() => NotificationWindow.Show()));
+            {
+                NotificationWindow.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    m_ViewModel.NotificationViewModels.Add(new NotificationViewModel(i_Notification, Close));
+                    NotificationWindow.Show();
+                }));
+            }
+
             return true;
         }
 
@@ -105,6 +122,12 @@ namespace IxneVia.Client.Core.Managers
                 }
                 empty = m_OpenNotifications.Count == 0;
             }
+
+            NotificationWindow?.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                NotificationViewModel shown = m_ViewModel.NotificationViewModels.FirstOrDefault(x => x.Notification == i_Notification);
+                m_ViewModel.NotificationViewModels.Remove(shown);
+            }));
 
             if (empty)
                 NotificationWindow?.HideWindow();
