@@ -23,7 +23,6 @@ namespace IxneVia.Client.Core.Managers
 
         partial void createExtensionManager()
         {
-            addBuiltInApps();
             // The action the server, the store and the user's stored data ask for by its type name.
             LoginSession.Instance.ActionsManager.RegisterActionType(typeof(ServerActions.ActionLaunchExtension));
             ExtensionManager = new ODKv2ExtensionManager();
@@ -34,7 +33,10 @@ namespace IxneVia.Client.Core.Managers
 
         /// <summary>
         /// The apps built into the client are always on the machine: each one stands in the data
-        /// manager, where the store finds it and the extension manager launches it.
+        /// manager, where the store finds it and the extension manager launches it. Added as the
+        /// business layer creates its managers, before it loads and updates the apps
+        /// (AddBuiltInExtension writes the app list without its lock, as the store app's entry is
+        /// written in the data manager's Initialize).
         /// </summary>
         private static void addBuiltInApps()
         {
