@@ -1588,6 +1588,7 @@ namespace IxneVia.Client.Core.Managers
                     s_Logger.LogWarning("Could not find app with UID '{0}'", result.AppID);
                 }
 
+                storeResult.Status = result.Status;
                 if (result.Status == eRedeemResultStatus.EverythingIsOK)
                 {
                     if (m_callback != null)
