@@ -35,5 +35,32 @@ namespace IxneVia.Tests.BL.Chat
             Assert.DoesNotContain(room, skype.ChatRooms);
             Assert.Same(skype, disconnected);
         }
+
+        [Fact]
+        public void OneRoomIsActiveAtATime_AndARoomOfADisconnectedServiceRefusesToSend()
+        {
+            Assert.True(LoginSession.Instance.Initialize());
+            var rooms = LoginSession.Instance.ChatRoomsManager;
+            var skype = LoginSession.Instance.SkypeService;
+            var first = new SkypeChatRoom("#first", skype, new BOCDictionary<IChattable>());
+            var second = new SkypeChatRoom("#second", skype, new BOCDictionary<IChattable>());
+            skype.ChatRooms.Add(first);
+            skype.ChatRooms.Add(second);
+            try
+            {
+                rooms.ActiveRoom = first;
+                rooms.ActiveRoom = second;
+                Assert.False(first.IsActive);
+                Assert.Same(second, rooms.ActiveRoom);
+
+                Assert.False(skype.Model.IsConnected);
+                Assert.Throws<System.Exception>(() => rooms.SendMessageToActiveRoom("gg"));
+            }
+            finally
+            {
+                rooms.ChatRooms.Remove(first);
+                rooms.ChatRooms.Remove(second);
+            }
+        }
     }
 }
