@@ -103,6 +103,24 @@ namespace OWServerCLIWrapper
             return false;
         }
 
+        /// <summary>
+        /// Saves a replay stream's buffer (its last pastMs) and its next futureMs into fileName;
+        /// onDone tells the outcome and the file's length in ms. False here, as no engine runs.
+        /// </summary>
+        public bool StartReplayCapture(int streamId, uint pastMs, uint futureMs, string fileName, string thumbnailFolder,
+            Action<bool, ulong, string> onDone, ref string error)
+        {
+            error = "overlay engine is not running";
+            return false;
+        }
+
+        /// <summary>Ends the replay being saved into fileName now, instead of after its future part.</summary>
+        public bool StopReplayCapture(int streamId, string fileName, ref string error)
+        {
+            error = "overlay engine is not running";
+            return false;
+        }
+
         public bool UpdateOWOBSLocation(string path) { return false; }
 
         /// <summary>Measured by the engine's native helper; not available here.</summary>

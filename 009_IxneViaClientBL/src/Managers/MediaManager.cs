@@ -34,6 +34,8 @@ namespace IxneVia.Client.BL.Managers
         /// <summary>The client's own video recorder.</summary>
         public static VideoRecorder Recorder { get; } = new VideoRecorder();
 
+        public VideoRecorder RecorderObj => Recorder;
+
         /// <summary>Takes the client's screenshots of the game.</summary>
         public ScreenshotCapturer ScreenshotCapturerObj { get; } = new ScreenshotCapturer();
 

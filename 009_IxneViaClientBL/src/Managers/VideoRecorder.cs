@@ -27,6 +27,9 @@ namespace IxneVia.Client.BL.Managers
             get { lock (m_Sync) { return m_StreamId != 0; } }
         }
 
+        /// <summary>A recording runs (the video recorder app's capture is on).</summary>
+        public bool IsRecorderEngaged => IsRecording;
+
         /// <summary>A capture's file name (without extension): the title and the time, made safe for a file name.</summary>
         public string GenerateVideoFileName(string i_Title)
         {

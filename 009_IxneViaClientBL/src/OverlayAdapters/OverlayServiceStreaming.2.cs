@@ -557,6 +557,21 @@ namespace IxneVia.Client.BL.OverlayAdapters
             return _owservercliwrapper.SplitVideo(streamId, ref error);
         }
 
+        /// <summary>
+        /// Saves the replay stream's buffer and its next futureMs into a file; onDone gets the
+        /// outcome and the file's length in ms.
+        /// </summary>
+        public bool StartReplayCapture(int streamId, uint pastMs, uint futureMs, string fileName, string thumbnailFolder,
+            Action<bool, ulong, string> onDone, ref string error)
+        {
+            return _owservercliwrapper.StartReplayCapture(streamId, pastMs, futureMs, fileName, thumbnailFolder, onDone, ref error);
+        }
+
+        public bool StopReplayCapture(int streamId, string fileName, ref string error)
+        {
+            return _owservercliwrapper.StopReplayCapture(streamId, fileName, ref error);
+        }
+
         public bool UpdateOWOBSPath(string owobs_path)
         {
             // The engine location is only sent while the overlay is running. Otherwise the call

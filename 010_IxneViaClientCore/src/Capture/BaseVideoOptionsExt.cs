@@ -42,6 +42,15 @@ namespace IxneVia.Client.Core.Capture
 
             return (MediaManager.ShouldRecordIxneviaWindows);
         }
+
+        /// <summary>
+        /// A source that is also recorded to a file of its own gives the capture a second video
+        /// file ("_secondary" beside the main one).
+        /// </summary>
+        public static bool HasSecondaryVideoFile(this BaseVideoOptions videoOptions)
+        {
+            return videoOptions.sources?.Any(x => !string.IsNullOrEmpty(x.secondary_file)) ?? false;
+        }
     }
 
     public sealed class ObsSources

@@ -96,6 +96,9 @@ namespace IxneVia.Client.Core.ODKv2
 
         public override bool IsRunning => MainWindow != null;
 
+        /// <summary>Whether the app's replays keep a capture stream of the engine going.</summary>
+        public bool HasActiveStreaming() => ExtensionCaptureService.GetExtensionReplayController(this)?.IsRunning() == true;
+
         internal override bool IsVisible => WindowHost.Snapshot().Any(x => x.IsVisible);
 
         protected bool WillRelaunchAfterCrash => !_disposed && Settings?.AutoRelaunchOnCrash == true;
