@@ -148,6 +148,10 @@ namespace IxneVia.Client.Core.Capture.Replays.Highlights
         public void OnGameHighlight(HighlightTriggeredData hightlightData)
         {
             s_Logger.InfoFormat("highlight: {0}", hightlightData);
+            var timing = hightlightData.RecordingTiming;
+            if (timing == null)
+                return;
+
             List<IHighlightsConsumer> consumers;
             lock (_sync)
             {
@@ -162,7 +166,6 @@ namespace IxneVia.Client.Core.Capture.Replays.Highlights
 
                 string error = string.Empty;
                 CaptureErrorCode? errorCode = null;
-                var timing = hightlightData.RecordingTiming;
                 if (!consumer.GenerateHighlightFileName(out string filePath, out string thumbnailFolder, out string replayId, ref error, ref errorCode))
                 {
                     s_Logger.Warn("highlight file of '" + consumer.ID + "': " + error);
