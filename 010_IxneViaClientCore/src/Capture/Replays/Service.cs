@@ -249,38 +249,36 @@ namespace IxneVia.Client.Core.Capture.Replays
             return true;
         }
 
-        private void OnStreamingError(object sender, StreamingErrorEventArgs args)
+        /// <summary>The controllers on the replay stream, when the event is about it; with stop, they all leave it.</summary>
+        private Controller[] ControllersOfStream(int streamId, bool stop)
         {
-            Controller[] controllers;
             lock (_sync)
             {
-                if (args.StreamId != ReplayStreamId || ReplayStreamId == -1)
-                    return;
-                controllers = new Controller[_controllers.Count];
+                if (streamId != ReplayStreamId || ReplayStreamId == -1)
+                    return new Controller[0];
+                var controllers = new Controller[_controllers.Count];
                 _controllers.CopyTo(controllers);
+                if (stop)
+                {
+                    _controllers.Clear();
+                    _captures.Clear();
+                    ReplayStreamId = -1;
+                }
+                return controllers;
             }
+        }
 
-            foreach (var controller in controllers)
+        private void OnStreamingError(object sender, StreamingErrorEventArgs args)
+        {
+            foreach (var controller in ControllersOfStream(args.StreamId, false))
                 controller.NotifyCaptureError(args.ErrorMessage, args.SubErrorMessage);
         }
 
         /// <summary>The engine ended the replay stream itself: every controller is off.</summary>
         private void OnStreamingStopped(object sender, StreamingEventArgs args)
         {
-            Controller[] controllers;
-            lock (_sync)
-            {
-                if (args.StreamId != ReplayStreamId || ReplayStreamId == -1)
-                    return;
-                controllers = new Controller[_controllers.Count];
-                _controllers.CopyTo(controllers);
-                _controllers.Clear();
-                _captures.Clear();
-                ReplayStreamId = -1;
-            }
-
             var stopped = args as StreamingStopedEventArgs;
-            foreach (var controller in controllers)
+            foreach (var controller in ControllersOfStream(args.StreamId, true))
             {
                 controller.Reset();
                 controller.NotifyReplayStopped(stopped?.ReasonDisconnected ?? false, stopped?.Reason ?? string.Empty, args.MetadataJson);
