@@ -1021,13 +1021,10 @@ namespace IxneVia.Client.BL.SkypeAdapters
                             else if (pushToTalkCommand == "pingEcho&gt;" || pushToTalkCommand == "pingEcho>")
                             {
 
-                                // Round trip since ImprovePTTSignalPing stamped the send time. The
-                                // check below reads only the Milliseconds component, 0 to 999, not
-                                // TotalMilliseconds. A 1.2 s latency gives 200 and does not exceed
-                                // 550.
+                                // Round trip since ImprovePTTSignalPing stamped the send time.
                                 m_LastPTTSignalLatency = DateTime.Now - m_PTTSignalPingSentTime;
-                                LogVerbose("Ping echo received: " + m_LastPTTSignalLatency.Milliseconds);
-                                if (m_LastPTTSignalLatency.Milliseconds > 550)
+                                LogVerbose("Ping echo received: " + m_LastPTTSignalLatency.TotalMilliseconds);
+                                if (m_LastPTTSignalLatency.TotalMilliseconds > 550)
                                 {
                                     // A slow echo starts another ping on the same chat. Pings keep
                                     // cycling until an echo comes back within the threshold.
