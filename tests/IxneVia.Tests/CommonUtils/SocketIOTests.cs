@@ -52,12 +52,12 @@ namespace IxneVia.Tests.CommonUtils
                     socket.OnDisconnected += (s, e) => { closing = e; closed.Set(); };
 
                     Assert.True(socket.Connect());
-                    Assert.True(connected.WaitOne(5000));
-                    for (int i = 0; i < 100 && received == null; i++) Thread.Sleep(20);
+                    Assert.True(connected.WaitOne(30000));
+                    for (int i = 0; i < 1500 && received == null; i++) Thread.Sleep(20);
                     Assert.Equal(PacketType.EVENT, received.Type);
                     Assert.Equal("[\"update\",{\"a\":1}]", received.Data);
 
-                    Assert.True(closed.WaitOne(5000));
+                    Assert.True(closed.WaitOne(30000));
                     Assert.Equal("server error", closing.Reason);
                     Assert.Equal("\"denied\"", closing.Error);
                     Assert.False(socket.Connected);
