@@ -14,6 +14,8 @@ namespace IxneVia.Client.BL
             // It follows the Steam client's process through the process manager, which exists once
             // every manager has been created.
             LoginSessionInitialized += (sender, e) => SteamService.InitSteamService();
+            // At the shutdown it leaves the process manager and the Steam network at once.
+            IxneviaShuttingDown += (sender, e) => SteamService.ForceDisconnect_ForAppClose();
         }
     }
 }
