@@ -162,6 +162,15 @@ namespace Ixnevia.Cef.Browser
         }
 
         /// <summary>
+        /// Null (the engine's own focus handling) until Clear drops the view; then the no-focus
+        /// handler, so the dead client cannot take focus from another client's browser.
+        /// </summary>
+        protected override CefFocusHandler GetFocusHandler()
+        {
+            return _focusHandler;
+        }
+
+        /// <summary>
         /// Both CEF wrappers are disposed when this returns. Returning true on every path marks
         /// every message as handled, even after dispose or when the router declines it.
         /// </summary>
