@@ -246,7 +246,6 @@ namespace Ixnevia.Cef.Browser.Views {
 
         private Queue<CefProcessMessageHolder> _messageQueue = new Queue<CefProcessMessageHolder>();
 
-        private bool _isExtension;
         public static bool DisableOopifs = false;
         public static bool EnableOopifsConsolLogs = false;
         private object _sync = new object();
@@ -1079,7 +1078,7 @@ namespace Ixnevia.Cef.Browser.Views {
         internal void NotifyLoadStart(string frameId, bool frameIsMain, string frameName, string frameUrl)
         {
             this.DidStartLoading = true;
-            if (_isExtension)
+            if (_isIxneviaExtension)
             {
                 if (frameIsMain)
                 {
