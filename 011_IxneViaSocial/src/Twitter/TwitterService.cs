@@ -558,7 +558,7 @@ namespace Ixnevia.Social.Twitter
 
         /// <summary>
         /// Fails only for null params or a missing asset file. Content over 280 characters is
-        /// logged as a warning but does not fail validation.
+        /// logged as a warning and cut to 280; it does not fail validation.
         /// </summary>
         private bool ValidateParams(TwitterShareParams shareParams)
         {
@@ -577,7 +577,7 @@ namespace Ixnevia.Social.Twitter
             {
                 _logger.LogWarning("Title longer than {0}, shortening it to {0}", kMaxCharactersInTweet);
 
-                shareParams.Content.Substring(0, kMaxCharactersInTweet);
+                shareParams.Content = shareParams.Content.Substring(0, kMaxCharactersInTweet);
             }
             return true;
         }
