@@ -515,7 +515,7 @@ namespace Ixnevia.Social.Gfycat
 			if (shareParams.ApiParams.Title != null && shareParams.ApiParams.Title.Length > kMaxTitleLength)
 			{
 				_logger.LogWarning("Title longer than {0}, shortening it to {0}", kMaxTitleLength);
-				shareParams.ApiParams.Title.Substring(0, kMaxTitleLength);
+				shareParams.ApiParams = new Common.Video.GfycatCreateParams(shareParams.ApiParams.Title.Substring(0, kMaxTitleLength), shareParams.ApiParams.PrivateMode, shareParams.ApiParams.Tags);
 			}
 
 			// Equal start and end times are accepted; only a start after the end is rejected.

@@ -4,6 +4,8 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Ixnevia.Social.Common;
+using Ixnevia.Social.Common.Video;
+using Ixnevia.Social.Gfycat;
 using Ixnevia.Social.Twitter;
 using Ixnevia.Social.Twitter.Api;
 using IxneVia.Client.BL;
@@ -42,6 +44,33 @@ namespace IxneVia.Tests.Social
 
                 Assert.True(result.Status.Success);
                 Assert.Equal("status=" + new string('a', 280) + "&media_ids=55", server.Requests.Last(r => r.PathAndQuery == "/1.1/statuses/update.json").Body);
+            }
+        }
+
+        [Fact]
+        public async Task AGfycatTitleIsCutTo140Characters()
+        {
+            Assert.True(LoginSession.Instance.Initialize());
+            var gfycat = (GfycatService)LoginSession.Instance.AccountServiceManager["GfycatService"];
+            using (var server = new LocalHttpServer(r =>
+                r.PathAndQuery == "/v1/me" ? Tuple.Create(200, "{\"username\":\"gamer\",\"canonicalUsername\":\"gamer\"}")
+                : r.PathAndQuery == "/v1/gfycats" ? Tuple.Create(200, "{\"isOk\":true,\"gfyname\":\"calmfox\"}")
+                : r.PathAndQuery == "/" ? Tuple.Create(200, "")
+                : r.PathAndQuery == "/v1/gfycats/fetch/status/calmfox" ? Tuple.Create(200, "{\"task\":\"complete\"}")
+                : Tuple.Create(404, "")))
+            {
+                RestApiRequest.BaseAddress = server.BaseAddress;
+                try
+                {
+                    var result = await gfycat.Share(new GfycatShareParams(new FileInfo(TempFile(".mp4")), new GfycatCreateParams(new string('a', 150))) { WaitForFinish = true }, CancellationToken.None);
+
+                    Assert.True(result.Status.Success);
+                    Assert.Contains("\"title\":\"" + new string('a', 140) + "\"", server.Requests.Single(r => r.PathAndQuery == "/v1/gfycats").Body);
+                }
+                finally
+                {
+                    RestApiRequest.BaseAddress = null;
+                }
             }
         }
     }
