@@ -39,6 +39,8 @@ namespace IxneVia.Tests.Social
                 TwitterEndpoints.ApiBaseAddress = server.BaseAddress;
                 TwitterEndpoints.UploadBaseAddress = server.BaseAddress;
                 await ((TwitterApi)twitter.API).SetToken("tok", "secret");
+                for (int i = 0; i < 500 && !twitter.Model.IsConnected; i++)
+                    await Task.Delay(10);
 
                 var result = await twitter.Share(new TwitterShareParams(new FileInfo(TempFile(".png")), new string('a', 300)) { WaitForFinish = true }, CancellationToken.None);
 
