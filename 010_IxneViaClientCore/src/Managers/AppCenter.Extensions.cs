@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using Ixnevia.Extensions;
 using IxneVia.Client.BL;
 using IxneVia.Client.Core.ODKv2;
@@ -21,10 +23,27 @@ namespace IxneVia.Client.Core.Managers
 
         partial void createExtensionManager()
         {
+            // The action the server, the store and the user's stored data ask for by its type name.
+            LoginSession.Instance.ActionsManager.RegisterActionType(typeof(ServerActions.ActionLaunchExtension));
             ExtensionManager = new ODKv2ExtensionManager();
             // The session's account services and the app-facing APIs reach the apps through it.
             LoginSession.Instance.SetCoreServices(ExtensionManager, null);
             createRemoteController();
+        }
+
+        /// <summary>
+        /// The apps built into the client are always on the machine: each one stands in the data
+        /// manager, where the store finds it and the extension manager launches it. Added as the
+        /// business layer creates its managers, before it loads and updates the apps
+        /// (AddBuiltInExtension writes the app list without its lock, as the store app's entry is
+        /// written in the data manager's Initialize).
+        /// </summary>
+        private static void addBuiltInApps()
+        {
+            foreach (Type type in typeof(BuiltInAppBase).Assembly.GetTypes().Where(t => !t.IsAbstract && typeof(BuiltInAppBase).IsAssignableFrom(t)))
+            {
+                LoginSession.Instance.ExtensionDataManager.AddBuiltInExtension((BuiltInAppBase)Activator.CreateInstance(type));
+            }
         }
 
         /// <summary>

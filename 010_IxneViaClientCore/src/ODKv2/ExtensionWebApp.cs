@@ -96,6 +96,9 @@ namespace IxneVia.Client.Core.ODKv2
 
         public override bool IsRunning => MainWindow != null;
 
+        /// <summary>Whether the app's replays keep a capture stream of the engine going.</summary>
+        public bool HasActiveStreaming() => ExtensionCaptureService.GetExtensionReplayController(this)?.IsRunning() == true;
+
         internal override bool IsVisible => WindowHost.Snapshot().Any(x => x.IsVisible);
 
         protected bool WillRelaunchAfterCrash => !_disposed && Settings?.AutoRelaunchOnCrash == true;
@@ -190,14 +193,20 @@ namespace IxneVia.Client.Core.ODKv2
             if (main == null)
             {
                 WebAppSettings settings = Settings;
-                if (settings?.Windows == null || string.IsNullOrEmpty(settings.StartWindow) ||
-                    !settings.Windows.TryGetValue(settings.StartWindow, out ExtensionWindowData startWindow))
+                ExtensionWindowData startWindow = null;
+                if (settings?.Windows != null && !string.IsNullOrEmpty(settings.StartWindow) &&
+                    settings.Windows.TryGetValue(settings.StartWindow, out startWindow) && startWindow.Name == null)
                 {
-                    throw new InvalidDataException("the app declares no start window: " + UID);
+                    startWindow.Name = settings.StartWindow;
                 }
 
-                if (startWindow.Name == null)
-                    startWindow.Name = settings.StartWindow;
+                // An app of a background page only (the manifest's "background_page") runs that page.
+                if (startWindow == null && !string.IsNullOrEmpty(settings?.BackgroundPage))
+                    startWindow = new ExtensionWindowData { Name = "background", File = settings.BackgroundPage, IsBackgroundPage = true };
+
+                if (startWindow == null)
+                    throw new InvalidDataException("the app declares no start window: " + UID);
+
                 CreateExtensionWindow(startWindow, parameters?.Origin, kWindowIdPrefix + UID);
                 main = MainWindow;
             }
@@ -245,14 +254,15 @@ namespace IxneVia.Client.Core.ODKv2
             bool mainClosed = MainWindow == i_Window;
             bool anyLeft = WindowHost.RemoveWindow(i_Window);
 
-            // The app ends with its main window: the other windows close with it.
+            // The app ends with its main window: the other windows close with it, and the last
+            // of them to close reports the app closed.
             if (mainClosed && anyLeft)
             {
                 foreach (IODKWindow window in WindowHost.Snapshot())
                     window.CloseWindow();
             }
 
-            if (!mainClosed && anyLeft)
+            if (anyLeft)
                 return;
 
             OnAppClosed(m_Closing || !m_Crashed ? ExtensionTerminationReason.Closed : ExtensionTerminationReason.Crashed);
