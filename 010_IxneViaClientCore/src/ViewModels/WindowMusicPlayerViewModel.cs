@@ -531,7 +531,7 @@ namespace IxneVia.Client.Core.ViewModels
 
         private void MusicPlayerControllerService_SoundVolumeChanged(object sender, EventArgs e)
         {
-            SettingsBL.StaticGeneral.MusicPlayer_Volume.Value = MusicPlayerControllerService.SoundVolume;
+            SettingsBL.StaticGeneral.MusicPlayer_Volume.Value = MusicPlayerControllerService.SoundVolume / 100.0;
             // Maps the service's 0..100 volume to the slider's 0..1 range; 70 becomes 0.7. Setting
             // PlayerVolume raises PlayerVolumeChanged, which sends the same value back to the
             // service.
