@@ -62,6 +62,7 @@ namespace IxneVia.Client.Core.Managers
         {
             s_Logger.LogInfo("Application center starting");
             Startup.StartupHelperTask.OnApplicationStart();
+            startClientUpdates();
             startRemoteConfigurations();
             startPromoLayer();
             startTouchControlWindows();
@@ -86,6 +87,8 @@ namespace IxneVia.Client.Core.Managers
         partial void startListeningToOtherInstances();
 
         partial void handleStartCommandLine();
+
+        partial void startClientUpdates();
 
         partial void startRemoteConfigurations();
 
