@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System;
+using IxneVia.BL.Interfaces.Enums.Converters;
 
 namespace IxneVia.BL.Interfaces.ODKv2
 {
@@ -10,7 +11,7 @@ namespace IxneVia.BL.Interfaces.ODKv2
 		/// <summary>
 		/// Read from the lowercase names "all", "none" and "dedicated", so renaming a member
 		/// changes the JSON text. GenericApp and DedicatedApp (Dedicated) are the names the game
-		/// settings code uses for all and dedicated; a value may be written under either name.
+		/// settings code uses for all and dedicated; a value is written under its first name.
 		/// </summary>
 		public enum eGameTargetingType
 		{
@@ -23,7 +24,7 @@ namespace IxneVia.BL.Interfaces.ODKv2
 		}
 
 		[JsonProperty("type")]
-		[JsonConverter(typeof(StringEnumConverter))]
+		[JsonConverter(typeof(DeclaredNameEnumConverter))]
 		public eGameTargetingType Type
 		{
 			get;

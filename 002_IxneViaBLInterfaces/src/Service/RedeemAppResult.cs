@@ -2,6 +2,7 @@ using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using IxneVia.Client.CommonUtils.IxneviaAPI.DTOs.Marketplace;
+using IxneVia.BL.Interfaces.Enums.Converters;
 
 namespace IxneVia.BL.Interfaces.Service
 {
@@ -11,7 +12,7 @@ namespace IxneVia.BL.Interfaces.Service
         /// <summary>
         /// Status is serialized as the enum member name, not its number.
         /// </summary>
-        [JsonConverter(typeof(StringEnumConverter))]
+        [JsonConverter(typeof(DeclaredNameEnumConverter))]
         public eRedeemResultStatus Status;
 
         public string AppID;

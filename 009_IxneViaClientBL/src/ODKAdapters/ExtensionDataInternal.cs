@@ -24,7 +24,7 @@ namespace IxneVia.Client.BL.ODKAdapters
         public double ManifestVersion { get; set; }
 
         [JsonProperty("type", Required = Required.Always)]
-        [JsonConverter(typeof (StringEnumConverter))]
+        [JsonConverter(typeof(DeclaredNameEnumConverter))]
         public ExtensionType Type { get; set; }
 
         [JsonIgnore]

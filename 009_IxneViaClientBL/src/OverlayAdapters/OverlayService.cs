@@ -8,6 +8,7 @@ using IxneVia.BL.Interfaces.Enums;
 using IxneVia.BL.Interfaces.EventArgs;
 using IxneVia.BL.Interfaces.Games;
 using IxneVia.Client.BL.ObjectModel;
+using IxneVia.Client.CommonUtils.ClassExtensions;
 using IxneVia.Client.CommonUtils.Logging;
 
 namespace IxneVia.Client.BL.OverlayAdapters
@@ -561,7 +562,7 @@ namespace IxneVia.Client.BL.OverlayAdapters
             sendCommand(kClassWindows, "SetProperties", new JObject
             {
                 ["hwnd"] = i_HWnd.ToInt64(), ["style"] = (int)(r_Properties?.style ?? eWidgetStyle.Windowed),
-                ["streaming_mode"] = (r_Properties?.streamingMode ?? default(IxneVia.BL.Interfaces.ODKv2.eStreamingMode)).ToString(),
+                ["streaming_mode"] = (r_Properties?.streamingMode ?? default(IxneVia.BL.Interfaces.ODKv2.eStreamingMode)).GetDeclaredName(),
             });
         }
 
@@ -577,7 +578,7 @@ namespace IxneVia.Client.BL.OverlayAdapters
 
         public void SetWindowStreamingMode(IntPtr i_Hwnd, IxneVia.BL.Interfaces.ODKv2.eStreamingMode i_StreamingMode)
         {
-            sendCommand(kClassWindows, "SetStreamingMode", new JObject { ["hwnd"] = i_Hwnd.ToInt64(), ["mode"] = i_StreamingMode.ToString() });
+            sendCommand(kClassWindows, "SetStreamingMode", new JObject { ["hwnd"] = i_Hwnd.ToInt64(), ["mode"] = i_StreamingMode.GetDeclaredName() });
         }
 
         public static void SetWidgetPropertiesDesktopOnly(bool i_DesktopOnly, ref WidgetProperties r_Properties)

@@ -7,6 +7,7 @@ using IxneVia.Client.CommonUtils.Utils;
 using IxneVia.Client.CommonUtils.Web;
 using IxneVia.Client.CommonUtils.Web.RestApi;
 using IxneVia.Client.CommonUtils.Web.SocketIO;
+using IxneVia.Client.CommonUtils.ClassExtensions;
 using Newtonsoft.Json.Linq;
 using IxneVia.BL.Interfaces.Enums;
 using System;
@@ -125,7 +126,7 @@ namespace IxneVia.Client.BL.Managers.Login.Social
 
 		private bool PromptUserLogin(string token)
 		{
-			string url = string.Format(kSocialAccountsAuthBaseUrl, _currentNetwork.ToString(), token);
+			string url = string.Format(kSocialAccountsAuthBaseUrl, _currentNetwork.GetDeclaredName(), token);
 			return OpenUrlInDefaultBrowser(url);
 		}
 
