@@ -8,6 +8,7 @@ using IxneVia.BL.Interfaces.ObjectModel;
 using IxneVia.BL.Interfaces.Service;
 using IxneVia.BL.Interfaces.SharedClasses;
 using IxneVia.Client.API;
+using IxneVia.Client.CommonUtils.ClassExtensions;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.Achievements;
 using IxneVia.Client.BL.Actions;
@@ -1439,7 +1440,7 @@ namespace IxneVia.Client.Core.Managers
                         StoreCallback.loginSuccessCallback(callbackId, username, token);
                         break;
                     default:
-                        StoreCallback.loginErrorCallback(callbackId, username,"_ERROR_" + res);
+                        StoreCallback.loginErrorCallback(callbackId, username,"_ERROR_" + res.GetDeclaredName());
                         break;
                 }
             }

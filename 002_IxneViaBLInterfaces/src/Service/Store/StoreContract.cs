@@ -2,6 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using IxneVia.Client.CommonUtils.Utils;
+using IxneVia.Client.CommonUtils.ClassExtensions;
 using IxneVia.BL.Interfaces.ODKv2;
 using IxneVia.BL.Interfaces.ODKv2.AppSettings;
 using IxneVia.BL.Interfaces.Enums.Converters;
@@ -141,7 +142,7 @@ namespace IxneVia.BL.Interfaces.Service.Store
         /// <summary>
         /// Read-only text of the status enum; it is serialized but never read back.
         /// </summary>
-        public string connectionStatus => this.connectionStatusCode.ToString();
+        public string connectionStatus => this.connectionStatusCode.GetDeclaredName();
 
         public string username { get; set; }
         public string token { get; set; }
