@@ -348,8 +348,22 @@ namespace IxneVia.Client.BL.Managers
             };
 
             CurrentSkinChanged += SkinsManager_CurrentSkinChanged;
+            LoginSession.Instance.ExtensionDataManager.ExtensionLoaded += ExtensionDataManager_ExtensionLoaded;
 
             initEventHandlersForOverlaySkin();
+        }
+
+        /// <summary>
+        /// The skin app the user chose last (SelectedSkinAppId) is applied again when it loads, as
+        /// the installed apps do at start.
+        /// </summary>
+        private void ExtensionDataManager_ExtensionLoaded(object i_Sender, ExtensionLoadedEventArgs i_E)
+        {
+            ExtensionData extension = i_E.ExtensionData;
+            if (extension.Type == ExtensionType.Skin && extension.UID == SettingsBL.StaticGeneral.SelectedSkinAppId.Value)
+            {
+                SetCurrentSkinParameters(new SkinParameters(extension.UID, extension.PathOnDisk, (extension.Data as SkinSettings)?.Components));
+            }
         }
 
         #endregion Constructors
