@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.BL.Interfaces.Enums;
 using Ixnevia.Extensions;
 using IxneVia.Client.CommonUtils.Logging;
+using IxneVia.Client.CommonUtils.Web;
 using IxneVia.Client.Core.Locales;
 using IxneVia.Client.Core.Managers;
 using IxneVia.Client.Core.Windows;
@@ -71,7 +73,7 @@ namespace IxneVia.Client.Core.ViewModels
 
             if (i_Properties.ShowMessageBodyContent == true && i_Properties.MessageBodyContent != null)
             {
-                panel.Children.Add(new ContentControl { Content = i_Properties.MessageBodyContent });
+                panel.Children.Add(new ContentControl { Content = bodyContent(i_Properties.MessageBodyContent) });
             }
 
             TextBox inputTextBox = null;
@@ -149,6 +151,38 @@ namespace IxneVia.Client.Core.ViewModels
             }
 
             return window;
+        }
+
+        /// <summary>
+        /// The box's body content: a message with a link (the "TemplateCommonMessageBoxData_MessageWithLink"
+        /// content) is shown as its text around a link that opens its URL; other content as it is.
+        /// </summary>
+        private object bodyContent(object i_Content)
+        {
+            MessageBoxContent_MessageWithLink message = i_Content as MessageBoxContent_MessageWithLink;
+            if (message == null)
+            {
+                return i_Content;
+            }
+
+            Hyperlink link = new Hyperlink(new Run(message.LinkText ?? message.LinkURL));
+            link.Click += (s, e) =>
+            {
+                if (message.OpenLinkInDefaultOSBrowser)
+                {
+                    WebUtils.OpenUrlInDefaultBrowser(message.LinkURL);
+                }
+                else
+                {
+                    m_WindowsManager.BrowserManagerObj.OpenUrl_OMT(message.LinkURL, null, false, false, null, true, null);
+                }
+            };
+
+            TextBlock text = new TextBlock { TextWrapping = TextWrapping.Wrap };
+            text.Inlines.Add(new Run(message.TextBeforeLink ?? string.Empty));
+            text.Inlines.Add(link);
+            text.Inlines.Add(new Run(message.TextAfterLink ?? string.Empty));
+            return text;
         }
 
         private Window showMessage(string i_Title, string i_Body, eWindowID i_WindowID)
