@@ -79,18 +79,16 @@ namespace IxneVia.Client.Core.Managers
                 {
                     m_Timers[i_Notification] = new Timer(_ => Close(i_Notification), null, i_Notification.Timeout.Value, System.Threading.Timeout.InfiniteTimeSpan);
                 }
-            }
 
-            s_Logger.LogInfo("notification posted: " + i_Notification);
-            if (NotificationWindow != null)
-            {
-                NotificationWindow.Dispatcher.BeginInvoke(new Action(() =>
+                // Queued under the lock, so a Close (its timer, a cancel) queues its removal after this.
+                NotificationWindow?.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     m_ViewModel.NotificationViewModels.Add(new NotificationViewModel(i_Notification, Close));
                     NotificationWindow.Show();
                 }));
             }
 
+            s_Logger.LogInfo("notification posted: " + i_Notification);
             return true;
         }
 
