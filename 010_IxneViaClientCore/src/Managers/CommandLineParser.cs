@@ -385,7 +385,7 @@ namespace IxneVia.Client.Core.Managers
 
                 if (!string.IsNullOrEmpty(campaignToken))
                 {
-                    LoginSession.Instance.CampaignManager?.AddPublicCampaignToken(campaignToken, true);
+                    LoginSession.Instance.CampaignManager.AddPublicCampaignToken(campaignToken, true);
                 }
 
                 AppCenter.Instance.StartShowDock(true);
