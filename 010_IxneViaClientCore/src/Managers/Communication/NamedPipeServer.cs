@@ -70,6 +70,8 @@ namespace IxneVia.BL.Communication
         private readonly List<NamedPipeConnection> _connections = new List<NamedPipeConnection>();
         private int _nextId;
         private volatile bool _stopped;
+        /// <summary>The pipe instance waiting for the next client; Dispose closes it.</summary>
+        private NamedPipeServerStream _waiting;
 
         protected NamedPipeServer(string i_PipeName)
         {
@@ -117,6 +119,7 @@ namespace IxneVia.BL.Communication
         public void Dispose()
         {
             _stopped = true;
+            _waiting?.Dispose();
             lock (_connections)
             {
                 _connections.ForEach(x => x.Dispose());
@@ -133,14 +136,21 @@ namespace IxneVia.BL.Communication
                 {
                     stream = new NamedPipeServerStream(_pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances,
                         PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+                    _waiting = stream;
+                    if (_stopped)
+                        break;
                     stream.WaitForConnection();
                 }
                 catch (Exception ex)
                 {
                     stream?.Dispose();
-                    s_Logger.LogError("pipe " + _pipeName + " cannot listen: " + ex.Message);
+                    if (!_stopped)
+                        s_Logger.LogError("pipe " + _pipeName + " cannot listen: " + ex.Message);
                     return;
                 }
+
+                if (_stopped)
+                    break;
 
                 var connection = new NamedPipeConnection(Interlocked.Increment(ref _nextId), stream);
                 lock (_connections)
@@ -150,6 +160,8 @@ namespace IxneVia.BL.Communication
                 ClientConnected?.Invoke(connection);
                 new Thread(() => ReadLoop(connection)) { IsBackground = true, Name = "pipe client " + connection.Id }.Start();
             }
+
+            _waiting?.Dispose();
         }
 
         private void ReadLoop(NamedPipeConnection i_Connection)
