@@ -31,6 +31,11 @@ namespace IxneVia.Client.BL.IxneviaAdapter
             return SendAnalyticsCounterAsync(i_Analytic, i_Value, i_Extra, null, null, i_Game);
         }
 
+        public bool SendAnalyticsCounterAsync(eIxneviaAnalytics i_Analytic, double i_Value, IDictionary<string, string> i_Extra, GameInfo i_Game)
+        {
+            return SendAnalyticsCounterWithGameAsync(i_Analytic, i_Game, i_Value, i_Extra);
+        }
+
         bool IIxneviaServerService.SendAnalyticsCounterAsync(eIxneviaAnalytics analyticType, double value, IDictionary<string, string> extra)
         {
             return SendAnalyticsCounterAsync(analyticType, value, extra);

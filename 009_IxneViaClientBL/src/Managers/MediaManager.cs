@@ -31,6 +31,18 @@ namespace IxneVia.Client.BL.Managers
             return s_DisableOOPOWindowCapture;
         }
 
+        /// <summary>A recording's frame size in pixels.</summary>
+        public class VideoFrameSize
+        {
+            public int Width { get; set; }
+            public int Height { get; set; }
+        }
+
+        /// <summary>The video part of a recording request as the recorder builds it.</summary>
+        public class VideoCaptureOptions : OverlayAdapters.StreamingVideoOptions
+        {
+        }
+
         /// <summary>The client's own video recorder.</summary>
         public static VideoRecorder Recorder { get; } = new VideoRecorder();
 

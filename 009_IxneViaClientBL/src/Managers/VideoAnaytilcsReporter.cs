@@ -3,8 +3,6 @@ using IxneVia.BL.Interfaces.Enums;
 using IxneVia.BL.Interfaces.Games;
 using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.OverlayAdapters;
-using IxneVia.Client.BL.OverlayAdapters.GameManager;
-using IxneVia.Client.BL.Services.Interfaces;
 using IxneVia.Client.CommonUtils.Logging;
 using ODKv2API;
 using System;

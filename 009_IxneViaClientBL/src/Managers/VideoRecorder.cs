@@ -36,6 +36,21 @@ namespace IxneVia.Client.BL.Managers
             return CaptureHelper.GenerateVideoFileName(i_Title);
         }
 
+        /// <summary>The video options a recording starts with: the video settings page's frame rate and bit rate, x264.</summary>
+        public MediaManager.VideoCaptureOptions CreateCaptureVideoOptions(out string error)
+        {
+            error = null;
+            return new MediaManager.VideoCaptureOptions
+            {
+                fps = (uint)SettingsBL.StaticGeneral.VideoSettingsPage_SelectedVideoFrameRate.Value,
+                maxKbps = (uint)SettingsBL.StaticGeneral.VideoSettingsPage_MaxVideoKbps.Value,
+                compatibilityMode = SettingsBL.StaticGeneral.VideoSettingsPage_CompatibilityMode.Value,
+                captureMouse = eMouseCaptureMethod.All,
+                desktopCaptureOptions = new StreamingDesktopCaptureOptions { state = eDesktopCaptureMethod.DESKTOP_CAPTURE_AUTO },
+                encoderConfig = new EncoderConfigX264(LoginSession.Instance.OverlayService.Streaming.GetDefaultEncoderId())
+            };
+        }
+
         /// <summary>
         /// Stops the recording when one runs, else starts one of the game being played. The
         /// result gets whether it worked and the recording's file (or the reason it failed).
@@ -61,15 +76,7 @@ namespace IxneVia.Client.BL.Managers
                     return;
                 }
 
-                var video = new StreamingVideoOptions
-                {
-                    fps = (uint)SettingsBL.StaticGeneral.VideoSettingsPage_SelectedVideoFrameRate.Value,
-                    maxKbps = (uint)SettingsBL.StaticGeneral.VideoSettingsPage_MaxVideoKbps.Value,
-                    compatibilityMode = SettingsBL.StaticGeneral.VideoSettingsPage_CompatibilityMode.Value,
-                    captureMouse = eMouseCaptureMethod.All,
-                    desktopCaptureOptions = new StreamingDesktopCaptureOptions { state = eDesktopCaptureMethod.DESKTOP_CAPTURE_AUTO },
-                    encoderConfig = new EncoderConfigX264(overlay.Streaming.GetDefaultEncoderId())
-                };
+                var video = CreateCaptureVideoOptions(out _);
                 var audio = new StreamingAudioOptions { GameVolume = 100, MicrophoneVolume = -1 };
 
                 int streamId = 0;

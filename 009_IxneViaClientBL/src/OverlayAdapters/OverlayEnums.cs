@@ -28,6 +28,21 @@ namespace IxneVia.Client.BL.OverlayAdapters
         ST_REPLAY,
     }
 
+    /// <summary>How a recording's frame size is worked out from its base size (VideoFrameSizeAjuster.AjusmentMethod).</summary>
+    public enum eVideoFrameSizeCalcMethod
+    {
+        IxneviaOriginMethod = 0,
+        ExactOrKeepRatio = 1,
+        ExactOrClosestResolution = 2,
+    }
+
+    /// <summary>Where a recording's base frame size comes from: the game, or the video settings.</summary>
+    public enum eVideoBaseFrameSizeSource
+    {
+        VBFSS_AUTO = 0,
+        VBFSS_SETTING = 1,
+    }
+
     /// <summary>Who gets the input while a game runs: the game, the overlay, or the desktop.</summary>
     public enum eControlMode
     {

@@ -71,6 +71,7 @@ public class SettingsPageGeneral : SettingsPage
 	private NotifiableSettingsProperty<bool> m_VideoSettingsPage_CompatibilityMode = new NotifiableSettingsProperty<bool>(false);
 	private NotifiableSettingsProperty<int> m_VideoSettingsPage_MaxVideoKbps = new NotifiableSettingsProperty<int>(8000);
 	private NotifiableSettingsProperty<bool> m_VideoSettingsPage_RecordActiveGame = new NotifiableSettingsProperty<bool>(true);
+	private NotifiableSettingsProperty<string> m_VideoSettingsPage_SelectedEncoderName = new NotifiableSettingsProperty<string>("X264");
 	private NotifiableSettingsProperty<int> m_VideoSettingsPage_SelectedVideoFrameRate = new NotifiableSettingsProperty<int>(-1);
 	private NotifiableSettingsProperty<bool> m_ViewedMMORPGFreeGames = new NotifiableSettingsProperty<bool>(false);
 	private NotifiableSettingsProperty<bool> m_ViewedROMBuyCashPromotion = new NotifiableSettingsProperty<bool>(false);
@@ -340,6 +341,12 @@ public class SettingsPageGeneral : SettingsPage
 	public NotifiableSettingsProperty<bool> VideoSettingsPage_RecordActiveGame
 	{
 		get { return m_VideoSettingsPage_RecordActiveGame; }
+	}
+
+	/// <summary>The recorder's encoder (an EncoderConfig.eEncoderName); x264, the one it records with.</summary>
+	public NotifiableSettingsProperty<string> VideoSettingsPage_SelectedEncoderName
+	{
+		get { return m_VideoSettingsPage_SelectedEncoderName; }
 	}
 
 	public NotifiableSettingsProperty<int> VideoSettingsPage_SelectedVideoFrameRate
