@@ -7,7 +7,6 @@ namespace AIMPHttpRemote
     public enum eAIMPConnectionState
     {
         Disconnected,
-        Connecting,
         Connected
     }
 

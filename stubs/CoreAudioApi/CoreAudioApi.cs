@@ -1,7 +1,6 @@
 // Stand-in for the CoreAudioApi wrapper of the Windows Core Audio API (MMDevice API and audio
-// sessions). Plain stand-in: the default render device exists and holds the audio sessions that
-// were added to it; each session keeps its own volume and mute and tells its registered listener
-// when they change. No sound device is touched. Only the members the client calls are here.
+// sessions). Plain stand-in: the default render device exists and lists no audio sessions, since
+// no program plays sound here. No sound device is touched. Only the members the client calls are here.
 using System;
 using System.Collections.Generic;
 using CoreAudioApi.Interfaces;
@@ -24,33 +23,21 @@ namespace CoreAudioApi
 {
     public enum EDataFlow
     {
-        eRender,
-        eCapture,
-        eAll
+        eRender
     }
 
     public enum ERole
     {
-        eConsole,
-        eMultimedia,
-        eCommunications
+        eMultimedia = 1
     }
 
     public enum AudioSessionState
     {
-        AudioSessionStateInactive = 0,
-        AudioSessionStateActive = 1,
-        AudioSessionStateExpired = 2
+        AudioSessionStateActive = 1
     }
 
     public enum AudioSessionDisconnectReason
     {
-        DisconnectReasonDeviceRemoval = 0,
-        DisconnectReasonServerShutdown = 1,
-        DisconnectReasonFormatChanged = 2,
-        DisconnectReasonSessionLogoff = 3,
-        DisconnectReasonSessionDisconnected = 4,
-        DisconnectReasonExclusiveModeOverride = 5
     }
 
     public class MMDeviceEnumerator
@@ -63,7 +50,7 @@ namespace CoreAudioApi
             {
                 if (!s_Devices.TryGetValue(dataFlow, out MMDevice device))
                 {
-                    device = new MMDevice(dataFlow);
+                    device = new MMDevice();
                     s_Devices[dataFlow] = device;
                 }
                 return device;
@@ -73,13 +60,10 @@ namespace CoreAudioApi
 
     public class MMDevice
     {
-        internal MMDevice(EDataFlow dataFlow)
+        internal MMDevice()
         {
-            DataFlow = dataFlow;
             AudioSessionManager = new AudioSessionManager();
         }
-
-        public EDataFlow DataFlow { get; }
 
         public AudioSessionManager AudioSessionManager { get; }
     }
@@ -96,14 +80,6 @@ namespace CoreAudioApi
         public int Count => m_Sessions.Count;
 
         public AudioSessionControl this[int index] => m_Sessions[index];
-
-        /// <summary>Adds the session of a process that plays sound.</summary>
-        public AudioSessionControl Add(uint processId, string displayName)
-        {
-            var session = new AudioSessionControl(processId, displayName);
-            m_Sessions.Add(session);
-            return session;
-        }
     }
 
     public class AudioSessionControl

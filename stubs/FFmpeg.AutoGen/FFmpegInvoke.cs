@@ -20,14 +20,10 @@ namespace FFmpeg.AutoGen
 
     public enum AVCodecID
     {
-        AV_CODEC_ID_NONE = 0,
-        AV_CODEC_ID_MJPEG = 8,
-        AV_CODEC_ID_H264 = 28,
     }
 
     public enum AVPixelFormat
     {
-        PIX_FMT_NONE = -1,
         PIX_FMT_YUV420P = 0,
         PIX_FMT_RGB24 = 2,
         PIX_FMT_BGR24 = 3,
@@ -171,11 +167,6 @@ namespace FFmpeg.AutoGen
         }
 
         public static void sws_freeContext(SwsContext* swsContext) { }
-
-        public static void* av_malloc(ulong size)
-        {
-            return Marshal.AllocHGlobal(new IntPtr((long)size)).ToPointer();
-        }
 
         public static void av_free(void* ptr)
         {

@@ -79,8 +79,6 @@ namespace Facebook.Schema
     public class stream_photo
     {
         public long aid { get; set; }
-        public long pid { get; set; }
-        public long owner { get; set; }
     }
 
     public class stream_media
@@ -110,7 +108,6 @@ namespace Facebook.Schema
 
     public class photo
     {
-        public string pid { get; set; }
         public string aid { get; set; }
         public string link { get; set; }
     }
@@ -132,12 +129,10 @@ namespace Facebook.Schema.Enums
 {
     public enum ExtendedPermissions
     {
-        none,
-        offline_access,
+        offline_access = 1,
         publish_stream,
         read_stream,
         status_update,
-        photo_upload,
-        xmpp_login
+        photo_upload
     }
 }

@@ -14,9 +14,7 @@ namespace Facebook.Session
     public abstract class FacebookSession
     {
         public string ApplicationKey { get; set; }
-        public string ApplicationSecret { get; set; }
         public string SessionKey { get; set; }
-        public string SessionSecret { get; set; }
         public string AccessToken { get; set; }
         public long UserId { get; set; }
         public bool SessionExpires { get; set; }
@@ -25,7 +23,6 @@ namespace Facebook.Session
         public virtual void Logout()
         {
             SessionKey = null;
-            SessionSecret = null;
             AccessToken = null;
             UserId = 0;
             SessionExpires = false;
@@ -37,7 +34,6 @@ namespace Facebook.Session
         public DesktopSession(string applicationKey, string sessionSecret, string sessionKey)
         {
             ApplicationKey = applicationKey;
-            SessionSecret = sessionSecret;
             SessionKey = sessionKey;
         }
 
@@ -68,7 +64,6 @@ namespace Facebook.Session
         {
             string value;
             if (sessionProperties.TryGetValue("session_key", out value)) SessionKey = value;
-            if (sessionProperties.TryGetValue("secret", out value)) SessionSecret = value;
             if (sessionProperties.TryGetValue("access_token", out value)) AccessToken = value;
             if (sessionProperties.TryGetValue("uid", out value)) UserId = long.Parse(value);
             if (sessionProperties.TryGetValue("expires", out value)) SessionExpires = value != "0";

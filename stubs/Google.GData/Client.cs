@@ -161,12 +161,10 @@ namespace Google.GData.Extensions.MediaRss
 
     public class MediaContent
     {
-        public string Url { get; set; }
     }
 
     public class MediaThumbnail
     {
-        public string Url { get; set; }
     }
 }
 
@@ -179,15 +177,11 @@ namespace Google.GData.YouTube
     {
         public YouTubeService(string applicationName, string developerKey) : base("youtube", applicationName)
         {
-            DeveloperKey = developerKey;
         }
-
-        public string DeveloperKey { get; private set; }
     }
 
     public class Rating
     {
-        public double Average { get; set; }
     }
 
     public class MediaGroup

@@ -9,9 +9,7 @@ namespace Microsoft.Toolkit.Uwp.Notifications
 {
     public enum ToastGenericAppLogoCrop
     {
-        Default,
-        None,
-        Circle
+        Default
     }
 
     /// <summary>

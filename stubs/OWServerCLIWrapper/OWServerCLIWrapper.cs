@@ -9,9 +9,6 @@ namespace OWServerCLIWrapper
 {
     public enum eGameConfigurations_ControlModes
     {
-        GameOnly = 0,
-        DesktopView = 1,
-        On = 2,
     }
 
     public enum eDesktopCaptureMethod
@@ -23,7 +20,6 @@ namespace OWServerCLIWrapper
     public enum ErrorNotificationId : uint
     {
         Information = 0,
-        Error = 1,
         DPI = 2,
     }
 

@@ -44,8 +44,6 @@ namespace SKYPE4COMLib
     public interface IParticipant
     {
         string Handle { get; }
-        string DisplayName { get; }
-        TCallStatus CallStatus { get; }
     }
 
     public interface ParticipantCollection : IEnumerable
@@ -93,7 +91,6 @@ namespace SKYPE4COMLib
 
     public interface ChatMessageCollection : IEnumerable
     {
-        int Count { get; }
     }
 
     public interface Chat
@@ -108,23 +105,19 @@ namespace SKYPE4COMLib
 
     public interface ChatCollection : IEnumerable
     {
-        int Count { get; }
     }
 
     public interface IGroup
     {
         TGroupType Type { get; }
-        UserCollection Users { get; }
     }
 
     public interface GroupCollection : IEnumerable
     {
-        int Count { get; }
     }
 
     public interface Command
     {
-        int Id { get; set; }
         string Command { get; set; }
         string Expected { get; set; }
         string Reply { get; set; }
@@ -135,7 +128,6 @@ namespace SKYPE4COMLib
     /// <summary>A command the client fills in and hands to ISkype.SendCommand.</summary>
     public class CommandClass : Command
     {
-        public int Id { get; set; }
         string Command.Command { get; set; }
         public string Expected { get; set; }
         public string Reply { get; set; }
@@ -145,7 +137,6 @@ namespace SKYPE4COMLib
 
     public interface IClient
     {
-        bool IsRunning { get; }
         void Start(bool Minimized = false, bool Nosplash = false);
     }
 

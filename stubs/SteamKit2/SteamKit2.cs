@@ -14,9 +14,6 @@ namespace SteamKit2
     {
         Invalid = 0,
         OK = 1,
-        Fail = 2,
-        NoConnection = 3,
-        InvalidPassword = 5,
         ServiceUnavailable = 20,
         AlreadyLoggedInElsewhere = 34,
         AccountLogonDenied = 63,
@@ -224,7 +221,6 @@ namespace SteamKit2
         public sealed class PersonaStateCallback : CallbackMsg
         {
             public SteamID FriendID { get; internal set; }
-            public EPersonaState State { get; internal set; }
             public EClientPersonaStateFlag StatusFlags { get; internal set; }
             public byte[] AvatarHash { get; internal set; }
         }

@@ -63,7 +63,6 @@ namespace Tweetinvi.Models
     public enum MediaCategory
     {
         Image,
-        Gif,
         Video
     }
 
@@ -98,8 +97,7 @@ namespace Tweetinvi.Parameters.Enum
     {
         Initialized,
         Working,
-        Completed,
-        Error
+        Completed
     }
 }
 

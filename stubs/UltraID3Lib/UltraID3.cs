@@ -17,9 +17,7 @@ namespace HundredMilesSoftware.UltraID3Lib
 
     public enum PictureTypes
     {
-        Other,
-        CoverFront,
-        CoverBack
+        CoverFront = 1
     }
 
     public abstract class ID3v2Frame

@@ -8,10 +8,7 @@ namespace WMPRemote
 {
     public enum WMPPlayState
     {
-        wmppsUndefined,
-        wmppsStopped,
-        wmppsPaused,
-        wmppsPlaying
+        wmppsPlaying = 3
     }
 
     public class WMPPlayStateEventArgs : EventArgs

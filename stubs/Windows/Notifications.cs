@@ -13,16 +13,8 @@ namespace Windows.UI.Notifications
         public string Arguments { get; set; }
     }
 
-    public enum ToastDismissalReason
-    {
-        UserCanceled,
-        ApplicationHidden,
-        TimedOut
-    }
-
     public sealed class ToastDismissedEventArgs
     {
-        public ToastDismissalReason Reason { get; set; }
     }
 
     public sealed class ToastFailedEventArgs

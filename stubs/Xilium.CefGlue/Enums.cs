@@ -51,15 +51,11 @@ namespace Xilium.CefGlue
         LeftMouseButton = 1 << 4,
         MiddleMouseButton = 1 << 5,
         RightMouseButton = 1 << 6,
-        CommandDown = 1 << 7,
         NumLockOn = 1 << 8,
         IsKeyPad = 1 << 9,
         IsLeft = 1 << 10,
         IsRight = 1 << 11,
         AltGrDown = 1 << 12,
-        IsRepeat = 1 << 13,
-        PrecisionScrollingDelta = 1 << 14,
-        ScrollByPage = 1 << 15,
         BackButton = 1 << 16,
         ForwardButton = 1 << 17,
     }
@@ -70,20 +66,15 @@ namespace Xilium.CefGlue
         None = 0,
         Copy = 1,
         Link = 2,
-        Generic = 4,
-        Private = 8,
         Move = 16,
-        Delete = 32,
         Every = uint.MaxValue,
     }
 
     [Flags]
     public enum CefSchemeOptions
     {
-        None = 0,
         Standard = 1 << 0,
         Local = 1 << 1,
-        DisplayIsolated = 1 << 2,
         Secure = 1 << 3,
         CorsEnabled = 1 << 4,
         CspBypassing = 1 << 5,
@@ -93,22 +84,13 @@ namespace Xilium.CefGlue
     [Flags]
     public enum CefMediaAccessPermissionTypes
     {
-        None = 0,
         DeviceAudioCapture = 1 << 0,
         DeviceVideoCapture = 1 << 1,
-        DesktopAudioCapture = 1 << 2,
-        DesktopVideoCapture = 1 << 3,
     }
 
     [Flags]
     public enum CefPermissionRequestTypes
     {
-        None = 0,
-        Camera = 1 << 1,
-        Clipboard = 1 << 2,
-        Geolocation = 1 << 7,
-        Microphone = 1 << 12,
-        Notifications = 1 << 16,
     }
 
     public enum CefResourceType

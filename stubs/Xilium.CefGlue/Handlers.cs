@@ -15,9 +15,6 @@ namespace Xilium.CefGlue
         protected virtual CefRequestHandler GetRequestHandler() => null;
         protected virtual CefPermissionHandler GetPermissionHandler() => null;
         protected virtual CefDragHandler GetDragHandler() => null;
-        protected virtual CefDownloadHandler GetDownloadHandler() => null;
-        protected virtual CefContextMenuHandler GetContextMenuHandler() => null;
-        protected virtual CefJSDialogHandler GetJSDialogHandler() => null;
 
         protected virtual bool OnProcessMessageReceived(CefBrowser browser, CefFrame frame, CefProcessId sourceProcess, CefProcessMessage message) => false;
 
@@ -94,8 +91,6 @@ namespace Xilium.CefGlue
 
     public abstract class CefAccessibilityHandler : CefRefCounted
     {
-        protected virtual void OnAccessibilityTreeChange(CefValue value) { }
-        protected virtual void OnAccessibilityLocationChange(CefValue value) { }
     }
 
     public abstract class CefKeyboardHandler : CefRefCounted
@@ -142,8 +137,4 @@ namespace Xilium.CefGlue
         protected virtual CefReturnValue OnBeforeResourceLoad(CefBrowser browser, CefFrame frame, CefRequest request, CefCallback callback) => CefReturnValue.Continue;
         protected virtual CefResourceHandler GetResourceHandler(CefBrowser browser, CefFrame frame, CefRequest request) => null;
     }
-
-    public abstract class CefDownloadHandler : CefRefCounted { }
-    public abstract class CefContextMenuHandler : CefRefCounted { }
-    public abstract class CefJSDialogHandler : CefRefCounted { }
 }

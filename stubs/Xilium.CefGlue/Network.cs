@@ -10,14 +10,8 @@ namespace Xilium.CefGlue
     {
         public string Spec { get; set; }
         public string Scheme { get; set; }
-        public string UserName { get; set; }
-        public string Password { get; set; }
         public string Host { get; set; }
-        public string Port { get; set; }
-        public string Origin { get; set; }
         public string Path { get; set; }
-        public string Query { get; set; }
-        public string Fragment { get; set; }
     }
 
     public sealed class CefRequest : IDisposable
@@ -33,13 +27,10 @@ namespace Xilium.CefGlue
         public string Url { get; set; }
         public string Method { get; set; } = "GET";
         public CefResourceType ResourceType { get; set; }
-        public CefTransitionType TransitionType { get; set; }
         public string ReferrerURL { get; private set; }
         public string ReferrerPolicy { get; private set; }
-        public bool IsReadOnly => false;
 
         public NameValueCollection GetHeaderMap() => new NameValueCollection(_headers);
-        public void SetHeaderMap(NameValueCollection headers) => _headers = new NameValueCollection(headers ?? new NameValueCollection());
         public string GetHeaderByName(string name) => _headers[name];
         public void SetHeaderByName(string name, string value, bool overwrite)
         {
@@ -64,17 +55,10 @@ namespace Xilium.CefGlue
         public int Status { get; set; }
         public string StatusText { get; set; }
         public string MimeType { get; set; }
-        public string Charset { get; set; }
         public CefErrorCode Error { get; set; }
-        public string Url { get; set; }
 
         public NameValueCollection GetHeaderMap() => new NameValueCollection(_headers);
         public void SetHeaderMap(NameValueCollection headers) => _headers = new NameValueCollection(headers ?? new NameValueCollection());
-        public string GetHeaderByName(string name) => _headers[name];
-        public void SetHeaderByName(string name, string value, bool overwrite)
-        {
-            if (overwrite || _headers[name] == null) _headers[name] = value;
-        }
 
         public void Dispose() { }
     }
@@ -91,59 +75,43 @@ namespace Xilium.CefGlue
             _cancel = onCancel;
         }
 
-        public bool Continued { get; private set; }
-        public bool Cancelled { get; private set; }
-
-        public void Continue() { Continued = true; _continue?.Invoke(); }
-        public void Cancel() { Cancelled = true; _cancel?.Invoke(); }
+        public void Continue() => _continue?.Invoke();
+        public void Cancel() => _cancel?.Invoke();
         public void Dispose() { }
     }
 
     public class CefResourceReadCallback : IDisposable
     {
-        public void Continue(int bytesRead) { }
         public void Dispose() { }
     }
 
     public class CefResourceSkipCallback : IDisposable
     {
-        public void Continue(long bytesSkipped) { }
         public void Dispose() { }
     }
 
     public class CefMediaAccessCallback : IDisposable
     {
-        public CefMediaAccessPermissionTypes? Allowed { get; private set; }
-        public void Continue(CefMediaAccessPermissionTypes allowedPermissions) => Allowed = allowedPermissions;
-        public void Cancel() => Allowed = CefMediaAccessPermissionTypes.None;
+        public void Continue(CefMediaAccessPermissionTypes allowedPermissions) { }
+        public void Cancel() { }
         public void Dispose() { }
     }
 
     public class CefPermissionPromptCallback : IDisposable
     {
-        public CefPermissionRequestResult? Result { get; private set; }
-        public void Continue(CefPermissionRequestResult result) => Result = result;
+        public void Continue(CefPermissionRequestResult result) { }
         public void Dispose() { }
     }
 
     public class CefDownloadItemCallback : IDisposable
     {
         public void Cancel() { }
-        public void Pause() { }
-        public void Resume() { }
         public void Dispose() { }
     }
 
     public sealed class CefDragData : IDisposable
     {
         public static CefDragData Create() => new CefDragData();
-        public bool IsLink { get; set; }
-        public bool IsFragment { get; set; }
-        public bool IsFile { get; set; }
-        public string LinkUrl { get; set; }
-        public string FragmentText { get; set; }
-        public string FileName { get; set; }
-        public CefDragData Clone() => (CefDragData)MemberwiseClone();
         public void Dispose() { }
     }
 
@@ -155,10 +123,8 @@ namespace Xilium.CefGlue
         protected virtual bool Open(CefRequest request, out bool handleRequest, CefCallback callback)
         {
             handleRequest = false;
-            return ProcessRequest(request, callback);
+            return false;
         }
-
-        protected virtual bool ProcessRequest(CefRequest request, CefCallback callback) => false;
 
         protected abstract void GetResponseHeaders(CefResponse response, out long responseLength, out string redirectUrl);
 
@@ -187,7 +153,5 @@ namespace Xilium.CefGlue
 
     public abstract class CefCookieAccessFilter : CefRefCounted
     {
-        protected virtual bool CanSendCookie(CefBrowser browser, CefFrame frame, CefRequest request, CefCookie cookie) => true;
-        protected virtual bool CanSaveCookie(CefBrowser browser, CefFrame frame, CefRequest request, CefResponse response, CefCookie cookie) => true;
     }
 }

@@ -17,8 +17,7 @@ namespace Xilium.CefGlue
 
     public sealed class CefMainArgs
     {
-        public CefMainArgs(string[] args) { Args = args ?? new string[0]; }
-        public string[] Args { get; }
+        public CefMainArgs(string[] args) { }
     }
 
     public sealed class CefSettings
@@ -26,29 +25,20 @@ namespace Xilium.CefGlue
         public string BrowserSubprocessPath { get; set; }
         public bool MultiThreadedMessageLoop { get; set; }
         public bool WindowlessRenderingEnabled { get; set; }
-        public bool ExternalMessagePump { get; set; }
         public bool NoSandbox { get; set; }
-        public bool PersistSessionCookies { get; set; }
-        public bool CommandLineArgsDisabled { get; set; }
         public string CachePath { get; set; }
         public string RootCachePath { get; set; }
-        public string UserAgent { get; set; }
-        public string UserAgentProduct { get; set; }
         public string Locale { get; set; }
         public string LogFile { get; set; }
         public CefLogSeverity LogSeverity { get; set; }
-        public string ResourcesDirPath { get; set; }
-        public string LocalesDirPath { get; set; }
         public int RemoteDebuggingPort { get; set; }
-        public string AcceptLanguageList { get; set; }
-        public CefColor BackgroundColor { get; set; }
         public int ChromeAppIconId { get; set; }
         public string JavaScriptFlags { get; set; }
         public int UncaughtExceptionStackSize { get; set; }
         public string CookieableSchemesList { get; set; }
     }
 
-    /// <summary>A process command line: the program, switches and arguments.</summary>
+    /// <summary>A process command line: switches and arguments.</summary>
     public sealed class CefCommandLine
     {
         private readonly Dictionary<string, string> _switches = new Dictionary<string, string>();
@@ -56,24 +46,16 @@ namespace Xilium.CefGlue
 
         public static CefCommandLine Create() => new CefCommandLine();
 
-        public string Program { get; set; }
-        public bool IsReadOnly => false;
-        public bool HasSwitches => _switches.Count > 0;
-        public bool HasArguments => _arguments.Count > 0;
-
         public bool HasSwitch(string name) => _switches.ContainsKey(name);
         public string GetSwitchValue(string name) => _switches.TryGetValue(name, out var v) ? v : string.Empty;
         public void AppendSwitch(string name) => _switches[name] = string.Empty;
         public void AppendSwitch(string name, string value) => _switches[name] = value ?? string.Empty;
         public void AppendArgument(string value) => _arguments.Add(value);
         public string[] GetArguments() => _arguments.ToArray();
-        public IDictionary<string, string> GetSwitches() => new Dictionary<string, string>(_switches);
-        public void Reset() { _switches.Clear(); _arguments.Clear(); }
 
         public string GetCommandLineString()
         {
             var parts = new List<string>();
-            if (!string.IsNullOrEmpty(Program)) parts.Add(Program);
             parts.AddRange(_switches.Select(s => string.IsNullOrEmpty(s.Value) ? "--" + s.Key : "--" + s.Key + "=" + s.Value));
             parts.AddRange(_arguments);
             return string.Join(" ", parts);
@@ -97,19 +79,8 @@ namespace Xilium.CefGlue
         public IReadOnlyDictionary<string, CefSchemeOptions> Schemes => _schemes;
     }
 
-    /// <summary>Collects the custom preferences and their defaults.</summary>
     public sealed class CefPreferenceRegistrar
     {
-        private readonly Dictionary<string, CefValue> _preferences = new Dictionary<string, CefValue>();
-
-        public bool AddPreference(string name, CefValue defaultValue)
-        {
-            if (string.IsNullOrEmpty(name) || _preferences.ContainsKey(name)) return false;
-            _preferences[name] = defaultValue;
-            return true;
-        }
-
-        public IReadOnlyDictionary<string, CefValue> Preferences => _preferences;
     }
 
     public abstract class CefApp : CefRefCounted
@@ -147,7 +118,6 @@ namespace Xilium.CefGlue
     {
         private static readonly Dictionary<string, (string Domain, CefSchemeHandlerFactory Factory)> s_Schemes = new Dictionary<string, (string, CefSchemeHandlerFactory)>(StringComparer.OrdinalIgnoreCase);
         private static readonly List<(string Source, string Protocol, string Host, bool SubDomains)> s_CrossOrigin = new List<(string, string, string, bool)>();
-        private static readonly List<string> s_PluginDirectories = new List<string>();
 
         private static readonly Dictionary<string, string> s_MimeTypes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
@@ -161,7 +131,6 @@ namespace Xilium.CefGlue
 
         public static bool IsLoaded { get; private set; }
         public static bool IsInitialized { get; private set; }
-        public static CefApp App { get; private set; }
         public static CefSchemeRegistrar SchemeRegistrar { get; private set; }
 
         /// <summary>The browser process command line, as the app set it up.</summary>
@@ -181,7 +150,6 @@ namespace Xilium.CefGlue
         {
             if (!IsLoaded) throw new CefRuntimeException("CEF runtime is not loaded.");
             if (IsInitialized) throw new CefRuntimeException("CEF runtime is already initialized.");
-            App = application;
             CommandLine = CefCommandLine.Create();
             application?.RunBeforeCommandLineProcessing(string.Empty, CommandLine);
             SchemeRegistrar = new CefSchemeRegistrar();
@@ -193,7 +161,6 @@ namespace Xilium.CefGlue
         }
 
         public static void Shutdown() => IsInitialized = false;
-        public static void DoMessageLoopWork() { }
 
         public static bool RegisterSchemeHandlerFactory(string schemeName, string domainName, CefSchemeHandlerFactory factory)
         {
@@ -238,15 +205,7 @@ namespace Xilium.CefGlue
                      (e.SubDomains && targetDomain != null && targetDomain.EndsWith("." + e.Host, StringComparison.OrdinalIgnoreCase))));
         }
 
-        public static void AddWebPluginDirectory(string path)
-        {
-            lock (s_PluginDirectories) s_PluginDirectories.Add(path);
-        }
-
         private static readonly Dictionary<CefThreadId, BlockingCollection<CefTask>> s_Threads = new Dictionary<CefThreadId, BlockingCollection<CefTask>>();
-
-        [ThreadStatic]
-        private static CefThreadId? t_CurrentThread;
 
         /// <summary>Runs the task on the named thread: one thread each, tasks in the order posted.</summary>
         public static bool PostTask(CefThreadId threadId, CefTask task)
@@ -261,7 +220,6 @@ namespace Xilium.CefGlue
                     s_Threads[threadId] = queue;
                     var thread = new Thread(() =>
                     {
-                        t_CurrentThread = threadId;
                         foreach (var item in queue.GetConsumingEnumerable())
                         {
                             try { item.Run(); }
@@ -274,8 +232,6 @@ namespace Xilium.CefGlue
             queue.Add(task);
             return true;
         }
-
-        public static bool CurrentlyOn(CefThreadId threadId) => t_CurrentThread == threadId;
 
         /// <summary>The MIME type of a file extension (without the dot), or null when unknown.</summary>
         public static string GetMimeType(string extension)
@@ -291,15 +247,8 @@ namespace Xilium.CefGlue
                 Spec = uri.AbsoluteUri,
                 Scheme = uri.Scheme,
                 Host = uri.Host,
-                Port = uri.IsDefaultPort ? string.Empty : uri.Port.ToString(),
-                Origin = uri.IsFile ? "file://" : uri.GetLeftPart(UriPartial.Authority) + "/",
                 Path = uri.AbsolutePath,
-                Query = uri.Query.TrimStart('?'),
-                Fragment = uri.Fragment.TrimStart('#'),
             };
-            var userInfo = uri.UserInfo.Split(new[] { ':' }, 2);
-            parts.UserName = userInfo[0];
-            parts.Password = userInfo.Length > 1 ? userInfo[1] : string.Empty;
             return true;
         }
 

@@ -18,38 +18,22 @@ namespace Xilium.CefGlue
 
     public struct CefSize
     {
-        public CefSize(int width, int height) { Width = width; Height = height; }
         public int Width { get; set; }
         public int Height { get; set; }
     }
 
     public struct CefPoint
     {
-        public CefPoint(int x, int y) { X = x; Y = y; }
-        public int X { get; set; }
-        public int Y { get; set; }
+        public CefPoint(int x, int y) { }
     }
 
     public struct CefRange
     {
-        public CefRange(int from, int to) { From = from; To = to; }
-        public int From { get; set; }
-        public int To { get; set; }
     }
 
     public struct CefColor
     {
-        private readonly uint _value;
-        public CefColor(uint argb) { _value = argb; }
-        public CefColor(byte alpha, byte red, byte green, byte blue)
-        {
-            _value = ((uint)alpha << 24) | ((uint)red << 16) | ((uint)green << 8) | blue;
-        }
-        public byte A => (byte)(_value >> 24);
-        public byte R => (byte)(_value >> 16);
-        public byte G => (byte)(_value >> 8);
-        public byte B => (byte)_value;
-        public uint ToArgb() => _value;
+        public CefColor(byte alpha, byte red, byte green, byte blue) { }
     }
 
     public struct CefMouseEvent
@@ -67,17 +51,10 @@ namespace Xilium.CefGlue
         public int WindowsKeyCode { get; set; }
         public int NativeKeyCode { get; set; }
         public bool IsSystemKey { get; set; }
-        public char Character { get; set; }
-        public char UnmodifiedCharacter { get; set; }
-        public bool FocusOnEditableField { get; set; }
     }
 
     public sealed class CefCursorInfo
     {
-        public CefPoint Hotspot { get; set; }
-        public float ImageScaleFactor { get; set; }
-        public IntPtr Buffer { get; set; }
-        public CefSize Size { get; set; }
     }
 
     public sealed class CefDraggableRegion
@@ -91,8 +68,6 @@ namespace Xilium.CefGlue
     {
         public float DeviceScaleFactor { get; set; } = 1.0f;
         public int Depth { get; set; } = 24;
-        public int DepthPerComponent { get; set; } = 8;
-        public bool IsMonochrome { get; set; }
         public CefRectangle Rectangle { get; set; }
         public CefRectangle AvailableRectangle { get; set; }
     }

@@ -15,12 +15,7 @@ namespace Xilium.CefGlue
 
         private CefBinaryValue(byte[] data) { _data = data ?? new byte[0]; }
 
-        public static CefBinaryValue Create(byte[] data) => new CefBinaryValue((byte[])data?.Clone());
-
-        public bool IsValid => true;
-        public long Size => _data.Length;
         public byte[] ToArray() => (byte[])_data.Clone();
-        public CefBinaryValue Copy() => Create(_data);
     }
 
     /// <summary>One value of any CEF type.</summary>
@@ -37,8 +32,6 @@ namespace Xilium.CefGlue
 
         internal static CefValue Of(CefValueType type, object data) => new CefValue { ValueType = type, Data = data };
 
-        public bool IsValid => true;
-        public CefValueType GetValueType() => ValueType;
         public bool GetBool() => Data is bool b && b;
         public int GetInt() => Data is int i ? i : 0;
         public double GetDouble() => Data is double d ? d : (Data is int i ? i : 0);
@@ -46,14 +39,6 @@ namespace Xilium.CefGlue
         public CefBinaryValue GetBinary() => Data as CefBinaryValue;
         public CefDictionaryValue GetDictionary() => Data as CefDictionaryValue;
         public CefListValue GetList() => Data as CefListValue;
-        public bool SetNull() { ValueType = CefValueType.Null; Data = null; return true; }
-        public bool SetBool(bool value) { ValueType = CefValueType.Bool; Data = value; return true; }
-        public bool SetInt(int value) { ValueType = CefValueType.Int; Data = value; return true; }
-        public bool SetDouble(double value) { ValueType = CefValueType.Double; Data = value; return true; }
-        public bool SetString(string value) { ValueType = CefValueType.String; Data = value; return true; }
-        public bool SetBinary(CefBinaryValue value) { ValueType = CefValueType.Binary; Data = value; return true; }
-        public bool SetDictionary(CefDictionaryValue value) { ValueType = CefValueType.Dictionary; Data = value; return true; }
-        public bool SetList(CefListValue value) { ValueType = CefValueType.List; Data = value; return true; }
         public CefValue Copy() => Of(ValueType, Data);
     }
 
@@ -66,22 +51,12 @@ namespace Xilium.CefGlue
 
         public static CefListValue Create() => new CefListValue();
 
-        public bool IsValid => true;
         public int Count => _items.Count;
 
         public bool SetSize(int size)
         {
             while (_items.Count < size) _items.Add(CefValue.Create());
             if (_items.Count > size) _items.RemoveRange(size, _items.Count - size);
-            return true;
-        }
-
-        public int GetSize() => _items.Count;
-        public bool Clear() { _items.Clear(); return true; }
-        public bool Remove(int index)
-        {
-            if (index < 0 || index >= _items.Count) return false;
-            _items.RemoveAt(index);
             return true;
         }
 
@@ -96,7 +71,6 @@ namespace Xilium.CefGlue
         }
 
         public CefValueType GetValueType(int index) => At(index)?.ValueType ?? CefValueType.Invalid;
-        public CefValue GetValue(int index) => At(index)?.Copy();
         public bool GetBool(int index) => At(index)?.GetBool() ?? false;
         public int GetInt(int index) => At(index)?.GetInt() ?? 0;
         public double GetDouble(int index) => At(index)?.GetDouble() ?? 0;
@@ -111,7 +85,6 @@ namespace Xilium.CefGlue
         public bool SetInt(int index, int value) => Put(index, CefValueType.Int, value);
         public bool SetDouble(int index, double value) => Put(index, CefValueType.Double, value);
         public bool SetString(int index, string value) => Put(index, CefValueType.String, value);
-        public bool SetBinary(int index, CefBinaryValue value) => Put(index, CefValueType.Binary, value);
         public bool SetDictionary(int index, CefDictionaryValue value) => Put(index, CefValueType.Dictionary, value);
         public bool SetList(int index, CefListValue value) => Put(index, CefValueType.List, value);
 
@@ -132,12 +105,7 @@ namespace Xilium.CefGlue
 
         public static CefDictionaryValue Create() => new CefDictionaryValue();
 
-        public bool IsValid => true;
-        public int Count => _items.Count;
-        public bool Clear() { _items.Clear(); return true; }
-        public bool HasKey(string key) => key != null && _items.ContainsKey(key);
         public string[] GetKeys() => _items.Keys.ToArray();
-        public bool Remove(string key) => key != null && _items.Remove(key);
 
         private CefValue At(string key) => key != null && _items.TryGetValue(key, out var v) ? v : null;
 
@@ -149,7 +117,6 @@ namespace Xilium.CefGlue
         }
 
         public CefValueType GetValueType(string key) => At(key)?.ValueType ?? CefValueType.Invalid;
-        public CefValue GetValue(string key) => At(key)?.Copy();
         public bool GetBool(string key) => At(key)?.GetBool() ?? false;
         public int GetInt(string key) => At(key)?.GetInt() ?? 0;
         public double GetDouble(string key) => At(key)?.GetDouble() ?? 0;
@@ -158,22 +125,10 @@ namespace Xilium.CefGlue
         public CefDictionaryValue GetDictionary(string key) => At(key)?.GetDictionary();
         public CefListValue GetList(string key) => At(key)?.GetList();
 
-        public bool SetValue(string key, CefValue value) => value != null && Put(key, value.ValueType, value.Data);
-        public bool SetNull(string key) => Put(key, CefValueType.Null, null);
         public bool SetBool(string key, bool value) => Put(key, CefValueType.Bool, value);
         public bool SetInt(string key, int value) => Put(key, CefValueType.Int, value);
-        public bool SetDouble(string key, double value) => Put(key, CefValueType.Double, value);
         public bool SetString(string key, string value) => Put(key, CefValueType.String, value);
-        public bool SetBinary(string key, CefBinaryValue value) => Put(key, CefValueType.Binary, value);
-        public bool SetDictionary(string key, CefDictionaryValue value) => Put(key, CefValueType.Dictionary, value);
         public bool SetList(string key, CefListValue value) => Put(key, CefValueType.List, value);
-
-        public CefDictionaryValue Copy(bool excludeEmptyChildren = false)
-        {
-            var copy = new CefDictionaryValue();
-            foreach (var pair in _items) copy._items[pair.Key] = pair.Value.Copy();
-            return copy;
-        }
     }
 
     /// <summary>A named message between the browser and renderer processes.</summary>
@@ -192,8 +147,6 @@ namespace Xilium.CefGlue
 
         public string Name { get; }
         public CefListValue Arguments { get; }
-        public bool IsValid => true;
-        public bool IsReadOnly => false;
         public CefProcessMessage Copy() => new CefProcessMessage(Name, Arguments.Copy());
     }
 }

@@ -9,10 +9,7 @@ namespace iTunesLib
 {
     public enum ITPlayerState
     {
-        ITPlayerStateStopped = 0,
-        ITPlayerStatePlaying = 1,
-        ITPlayerStateFastForward = 2,
-        ITPlayerStateRewind = 3
+        ITPlayerStatePlaying = 1
     }
 
     public delegate void _IiTunesEvents_OnPlayerPlayEventEventHandler(object iTrack);
