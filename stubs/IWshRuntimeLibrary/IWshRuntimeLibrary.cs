@@ -7,7 +7,6 @@ namespace IWshRuntimeLibrary
 {
     public interface IWshShortcut
     {
-        string FullName { get; }
         string TargetPath { get; set; }
         string Arguments { get; set; }
         string IconLocation { get; set; }

@@ -108,8 +108,6 @@ namespace Tweetinvi.Events
     public interface IMediaUploadProgressChangedEventArgs
     {
         UploadProgressState State { get; }
-        long NumberOfBytesUploaded { get; }
-        long TotalOfBytesToUpload { get; }
         int Percentage { get; }
     }
 

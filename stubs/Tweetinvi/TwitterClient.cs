@@ -29,10 +29,7 @@ namespace Tweetinvi
     {
         public TwitterException(int statusCode, string content) : base("Twitter request failed (" + statusCode + "): " + content)
         {
-            StatusCode = statusCode;
         }
-
-        public int StatusCode { get; }
     }
 
     public class TwitterClient

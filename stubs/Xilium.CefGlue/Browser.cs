@@ -11,7 +11,6 @@ namespace Xilium.CefGlue
     {
         public static CefWindowInfo Create() => new CefWindowInfo();
 
-        public IntPtr Handle { get; set; }
         public string Name { get; set; }
         public bool Hidden { get; set; }
         public bool WindowlessRenderingEnabled { get; set; }
@@ -138,26 +137,24 @@ namespace Xilium.CefGlue
 
     public sealed class CefBrowserHost : IDisposable
     {
-        private CefBrowserHost(CefClient client, CefWindowInfo windowInfo)
+        private CefBrowserHost(CefClient client)
         {
             Client = client;
-            WindowInfo = windowInfo;
         }
 
         internal CefClient Client { get; }
-        internal CefWindowInfo WindowInfo { get; }
         internal CefBrowser Browser { get; private set; }
 
         public static CefBrowser CreateBrowserSync(CefWindowInfo windowInfo, CefClient client, CefBrowserSettings settings, string url, CefDictionaryValue extraInfo = null, CefRequestContext requestContext = null)
         {
-            var host = new CefBrowserHost(client, windowInfo);
+            var host = new CefBrowserHost(client);
             host.Browser = new CefBrowser(host, url, false);
             client?.GetLifeSpanHandlerInternal()?.RaiseAfterCreated(host.Browser);
             return host.Browser;
         }
 
         public CefBrowser GetBrowser() => Browser;
-        public IntPtr GetWindowHandle() => WindowInfo?.Handle ?? IntPtr.Zero;
+        public IntPtr GetWindowHandle() => IntPtr.Zero;
 
         public void CloseBrowser(bool forceClose = false)
         {
