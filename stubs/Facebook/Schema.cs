@@ -78,7 +78,6 @@ namespace Facebook.Schema
 
     public class stream_photo
     {
-        public long aid { get; set; }
     }
 
     public class stream_media
@@ -108,8 +107,6 @@ namespace Facebook.Schema
 
     public class photo
     {
-        public string aid { get; set; }
-        public string link { get; set; }
     }
 
     public class stream_post

@@ -28,12 +28,7 @@ namespace Google.GData.Client
     {
         public MediaFileSource(string fileName, string contentType)
         {
-            FileName = fileName;
-            ContentType = contentType;
         }
-
-        public string FileName { get; private set; }
-        public string ContentType { get; private set; }
     }
 
     public class AtomEntry
@@ -141,10 +136,7 @@ namespace Google.GData.Extensions.MediaRss
     {
         public MediaTitle(string value)
         {
-            Value = value;
         }
-
-        public string Value { get; private set; }
     }
 
     public class MediaCategory
