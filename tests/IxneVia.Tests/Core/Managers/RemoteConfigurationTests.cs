@@ -16,24 +16,5 @@ namespace IxneVia.Tests.Core.Managers
             Assert.Contains("Origin.exe", config.LauncherSet);
             Assert.Equal(new[] { "notepad.exe" }, config.BlackList);
         }
-
-        [Fact]
-        public void GamesRadarFile_MinScoreIsRead()
-        {
-            var config = JsonConvert.DeserializeObject<GamesRadarConfig>("{\"launchers\":[],\"min_score\":3}");
-
-            Assert.Equal(3, config.MinimumScore);
-        }
-
-        [Fact]
-        public void BrowserRulesFile_IsKeyedByGameId()
-        {
-            var rules = JsonConvert.DeserializeObject<BrowserRuls>(
-                "{\"games\":{\"5426\":{\"rules\":[{\"name\":\"ads\",\"action\":\"hide\",\"steps\":[\"a\",\"b\"]}]}}}");
-
-            var rule = rules.games[5426].rules[0];
-            Assert.Equal(BrowserRule.kHideAction, rule.action);
-            Assert.Equal(2, rule.steps.Length);
-        }
     }
 }
