@@ -5,28 +5,34 @@ using Xunit;
 namespace IxneVia.Tests.Start
 {
     // J1/J2: the start hands its command line to the application center before the business layer
-    // starts; the switches reach the session's flags, and a switch that takes a value takes the
-    // next token, whatever it is.
+    // starts; the switches reach the session's flags and the application center, there from now on
+    // (the switch that makes the start crash once the dock is up, to test the crash handling). A
+    // switch that takes a value takes the next token, whatever it is, and none when it is the last;
+    // an unknown one is skipped, and the later passes match in any case.
     public class StartCommandLineTests
     {
         [Fact]
-        public void TheStartsSwitchesReachTheSessionsFlags_AndAValueSwitchTakesTheNextToken()
+        public void TheStartsSwitchesReachTheSessionsFlagsAndTheApplicationCenter_BeforeItIsCreated()
         {
             try
             {
-                AppCenter.ApplyCommandLine(new[] { "NO_OVERLAY", "-installapp", "-silent", "-frominstaller" });
+                AppCenter.ApplyCommandLine(new[] { "NO_OVERLAY", "-installapp", "-silent", "-unknown", "-crash-on-startup", "-FORCEOVERLAY", "Game.EXE", "-launchapp" });
 
                 Assert.True(LoginSession.CommandLineArgumentOverlayDisabled);
                 Assert.Equal("-silent", LoginSession.CommandLineArgumentInstallAddIn);
                 Assert.False(LoginSession.CommandLineArgumentStartSilent);
-                Assert.True(LoginSession.CommandLineArgumentLaunchedFromInstaller);
+                Assert.Equal("game.exe", LoginSession.CommandLineArgumentOverlayProcess);
+                Assert.Null(LoginSession.CommandLineArgumentLaunchAppData);
+                Assert.True(AppCenter.Instance.SimulateCrashOnStartup);
+                Assert.Null(AppCenter.Instance.ExtensionManager);
             }
             finally
             {
                 LoginSession.CommandLineArgumentOverlayDisabled = false;
                 LoginSession.CommandLineArgumentInstallAddIn = null;
                 LoginSession.CommandLineArgumentStartSilent = false;
-                LoginSession.CommandLineArgumentLaunchedFromInstaller = false;
+                LoginSession.CommandLineArgumentOverlayProcess = null;
+                AppCenter.Instance.SimulateCrashOnStartup = false;
             }
         }
     }
