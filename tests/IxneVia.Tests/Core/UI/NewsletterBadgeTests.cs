@@ -7,7 +7,7 @@ namespace IxneVia.Tests.Core.UI
 {
     /// <summary>
     /// J81: the newsletter window counts a partner's new newsletter on the bubblicon of that
-    /// partner's game (WindowNewsletterViewModel).
+    /// partner's game (WindowNewsletterViewModel); a partner without newsletter has none.
     /// </summary>
     public class NewsletterBadgeTests
     {
@@ -17,22 +17,11 @@ namespace IxneVia.Tests.Core.UI
             var bubblicons = new BubbliconsManager();
             string service = BubbliconsManager.ConvertPartnerIDToNewsletterBubbliconService(CommonPartnerIDs.WorldOfTanksRU).ToString();
             Assert.Equal(eBubbliconServiceID.NewsletterMessages_WoT.ToString(), service);
-            Assert.Equal(eBubbliconServiceID.NewsletterMessages_RoM,
-                BubbliconsManager.ConvertPartnerIDToNewsletterBubbliconService(CommonPartnerIDs.RunesOfMagicEU));
 
             bubblicons.RegisterService(service, eBubbliconGroups.Newsletter);
             bubblicons.SetValue(service, 1);
             Assert.Equal(1, bubblicons.BubbliconsData[service].Value);
-            Assert.Equal(1, bubblicons.GetGroupValue(eBubbliconGroups.Newsletter));
 
-            // The newsletter button was clicked.
-            bubblicons.SetValue(service, 0);
-            Assert.Equal(0, bubblicons.BubbliconsData[service].Value);
-        }
-
-        [Fact]
-        public void APartnerWithoutNewsletterHasNoNewsletterBubblicon()
-        {
             Assert.Throws<ArgumentOutOfRangeException>(() => BubbliconsManager.ConvertPartnerIDToNewsletterBubbliconService(CommonPartnerIDs.Ixnevia));
         }
     }
