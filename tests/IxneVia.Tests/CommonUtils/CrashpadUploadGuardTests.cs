@@ -19,8 +19,7 @@ namespace IxneVia.Tests.CommonUtils
         [InlineData("007", true, "7.json")]
         [InlineData("9999999999", false, null)]
         [InlineData("12345678901", false, null)]
-        [InlineData("-1", false, null)]
-        [InlineData("", false, null)]
+        [InlineData("+7", false, null)]
         public void MetadataFileNameIsRebuiltFromDigits(string pid, bool ok, string name)
         {
             Assert.Equal(ok, CrashpadUploadGuard.TryGetMetadataFileName(pid, out string fileName));

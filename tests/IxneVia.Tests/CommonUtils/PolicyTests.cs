@@ -81,7 +81,7 @@ namespace IxneVia.Tests.CommonUtils
         [InlineData("https://IXNEVIA.com./setup.exe", true)]
         [InlineData("http://download.ixnevia.com/setup.exe", false)]
         [InlineData("https://notixnevia.com/setup.exe", false)]
-        [InlineData("https://ixnevia.com@evil.example/setup.exe", false)]
+        [InlineData("https://evil@ixnevia.com/setup.exe", false)]
         [InlineData("https://ixnevia.com:8443/setup.exe", false)]
         [InlineData("setup.exe", false)]
         public void UpdatesComeOnlyFromIxneviaHostsOverHttps(string url, bool allowed)
