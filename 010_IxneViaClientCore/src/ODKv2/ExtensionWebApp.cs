@@ -42,7 +42,6 @@ namespace IxneVia.Client.Core.ODKv2
         private const string kWindowIdPrefix = "Window_Extension_";
 
         private readonly object m_Owner;
-        private readonly IGamesManagerService m_GamesManager;
         private readonly List<IxneviaTaskInfo> m_RendererInfos = new List<IxneviaTaskInfo>();
         private readonly Dictionary<string, DevToolsHelper> m_DevTools = new Dictionary<string, DevToolsHelper>();
         private bool m_Closing;
@@ -56,7 +55,6 @@ namespace IxneVia.Client.Core.ODKv2
             : base(service, i_Data)
         {
             m_Owner = i_Owner;
-            m_GamesManager = i_GamesManager;
             WindowHost = new ExtensionWindowHost();
             if (!i_SkipInitialization)
                 InitializeHotkeysAndEvents(i_Data as ExtensionData, isNative: true, isFullWebview: true);

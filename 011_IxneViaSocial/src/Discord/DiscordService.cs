@@ -32,7 +32,6 @@ namespace Ixnevia.Social.Discord
         private static readonly ILogger _logger = LogHelper.GetLogger();
         private readonly DiscordApi _discordApi;
         private readonly IVideoService _videoService;
-        private readonly IWindowsManagerBL _windowsManager;
 
         public DiscordService(ISocialSettingsService settingsService, IIxneviaServerService serverService, ISynchronizationContext syncContext,
             IWindowsManagerBL windowsManager, IVideoService videoService, ISocialNotificationPoster notificationPoster)
@@ -40,7 +39,6 @@ namespace Ixnevia.Social.Discord
         {
             _discordApi = new DiscordApi(this);
             _videoService = videoService;
-            _windowsManager = windowsManager;
             Flags = eAccountServiceFlags.SupportsShareOnFinish;
             m_Actions = new ActionQueue(syncContext, nameof(DiscordService), false);
             m_Actions.ThreadDispatcherUnhandledException += (sender, args) => _logger.LogInfo("Unhandled exception occurred", args.Exception);

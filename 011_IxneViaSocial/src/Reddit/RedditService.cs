@@ -34,7 +34,6 @@ namespace Ixnevia.Social.Reddit
         private static readonly ILogger _logger = LogHelper.GetLogger();
         private readonly RedditApi _redditApi;
         private readonly IVideoService _videoService;
-        private readonly IWindowsManagerBL _windowsManager;
 
         public static string GetClientId() => kClientId;
 
@@ -44,7 +43,6 @@ namespace Ixnevia.Social.Reddit
         {
             _redditApi = new RedditApi(this, serverService);
             _videoService = videoService;
-            _windowsManager = windowsManager;
             Flags = eAccountServiceFlags.SupportsShareOnFinish;
             m_Actions = new ActionQueue(syncContext, nameof(RedditService), false);
             m_Actions.ThreadDispatcherUnhandledException += (sender, args) => _logger.LogInfo("Unhandled exception occurred", args.Exception);

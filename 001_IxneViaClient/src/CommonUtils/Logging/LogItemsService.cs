@@ -16,14 +16,12 @@ namespace IxneVia.Client.CommonUtils.Logging
         private const string k_ItemExtension = ".item";
 
         private readonly string m_ItemsPath;
-        private readonly AttachmentsByTypeId m_AttachmentsByTypeId;
         private readonly object m_Sync = new object();
         private string m_LastTrace = string.Empty;
 
         public LogItemsService(string i_LogPath, AttachmentsByTypeId i_AttachmentsByTypeId)
         {
             m_ItemsPath = string.IsNullOrEmpty(i_LogPath) ? null : Path.Combine(i_LogPath, k_ItemsFolder);
-            m_AttachmentsByTypeId = i_AttachmentsByTypeId;
         }
 
         public void LogError(string i_ExceptionID, string i_Message, string i_SubSystem, int i_ScreenWidth, int i_ScreenHeight, string i_VersionId, bool i_InGame, string i_LastGame, string i_Extra, string i_TypeId)

@@ -64,12 +64,9 @@ namespace IxneVia.Client.Core.ODKv2.Store
     /// </summary>
     public class IxneviaStoreSkinsApi : ODKv2APILocalHelper, ODKv2API.IStoreSkinsApi
     {
-        private readonly IxneviaStoreAppsApi m_Apps;
-
         public IxneviaStoreSkinsApi(IWebBrowser i_BrowserView, IExtension i_Extension, IxneviaStoreAppsApi i_Apps, ODKv2APILocalHelper parent)
             : base(i_BrowserView, i_Extension, parent)
         {
-            m_Apps = i_Apps;
         }
 
         protected override string Name => "skins";
