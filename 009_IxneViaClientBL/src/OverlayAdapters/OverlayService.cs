@@ -628,11 +628,6 @@ namespace IxneVia.Client.BL.OverlayAdapters
             sendCommand(kClassWindows, "DisableRendering", new JObject { ["hwnd"] = i_HWnd.ToInt64() });
         }
 
-        internal static void RaiseWidgetDragEnd(IntPtr i_HWnd)
-        {
-            WidgetDragEnd?.Invoke(null, new WidgetDragEndEventArgs { Handle = i_HWnd });
-        }
-
         #endregion
 
         #region Skins, touch controls and settings

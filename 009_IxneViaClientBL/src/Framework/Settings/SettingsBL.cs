@@ -32,7 +32,6 @@ namespace IxneVia.Client.BL.Framework.Settings
         public static SettingsPageAccounts StaticAccounts { get { return Instance.Accounts; } }
         public static SettingsPageBasic StaticBasic { get { return Instance.Basic; } }
         public static SettingsPageGuidanceLayer StaticGuidanceLayer { get { return Instance.GuidanceLayer; } }
-        public static SettingsPageMedia StaticMedia { get { return Instance.Media; } }
         public static SettingsPageODK StaticODK { get { return Instance.ODK; } }
         public static SettingsPageStats StaticStats { get { return Instance.Stats; } }
         public static SettingsPageTC StaticTC { get { return Instance.TC; } }

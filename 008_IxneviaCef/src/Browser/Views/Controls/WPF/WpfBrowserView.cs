@@ -106,8 +106,6 @@ namespace Ixnevia.Cef.Browser.Views.Controls.WPF
 
         public bool EnableOptimizedAccelection { get; set; }
 
-        public ViewPainter Painter => _viewPainter;
-
         #endregion
 
         #region Events
