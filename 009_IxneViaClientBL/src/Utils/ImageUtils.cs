@@ -1,11 +1,9 @@
-using System;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using IxneVia.Client.CommonUtils.Logging;
+using IxneVia.Client.BL.Framework;
 
 namespace IxneVia.Client.BL.Utils
 {
@@ -16,7 +14,6 @@ namespace IxneVia.Client.BL.Utils
     public static class ImageUtils
     {
         private const double k_DeviceIndependentDpi = 96.0;
-        private static readonly ILogger s_Logger = LogHelper.GetLogger(false);
 
         /// <summary>Null when the file is missing or is no image.</summary>
         public static BitmapImage LoadBitmapImageFromPathOrDefault(string i_FilePath, bool i_ShouldFixDPI)
@@ -25,25 +22,13 @@ namespace IxneVia.Client.BL.Utils
             {
                 return null;
             }
-            try
+            var image = ImageHelper.LoadImage(Path.GetFullPath(i_FilePath)) as BitmapImage;
+            if (image != null && i_ShouldFixDPI && (image.DpiX != k_DeviceIndependentDpi || image.DpiY != k_DeviceIndependentDpi))
             {
-                var image = new BitmapImage();
-                image.BeginInit();
-                image.CacheOption = BitmapCacheOption.OnLoad;
-                image.UriSource = new Uri(Path.GetFullPath(i_FilePath));
-                image.EndInit();
-                if (i_ShouldFixDPI && (image.DpiX != k_DeviceIndependentDpi || image.DpiY != k_DeviceIndependentDpi))
-                {
-                    image = toBitmapImage(withDeviceIndependentDpi(image));
-                }
+                image = toBitmapImage(withDeviceIndependentDpi(image));
                 image.Freeze();
-                return image;
             }
-            catch (Exception ex)
-            {
-                s_Logger.LogWarningEx("failed to load image " + i_FilePath, ex);
-                return null;
-            }
+            return image;
         }
 
         /// <summary>Null when the file is missing or is no image.</summary>
@@ -75,17 +60,8 @@ namespace IxneVia.Client.BL.Utils
 
         public static BitmapSource LoadImageSourceFromBitmap(this Bitmap i_Bitmap, bool i_ShouldFixDPI)
         {
-            using (var stream = new MemoryStream())
-            {
-                i_Bitmap.Save(stream, ImageFormat.Png);
-                stream.Position = 0;
-                BitmapSource source = BitmapFrame.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
-                if (i_ShouldFixDPI)
-                {
-                    source = withDeviceIndependentDpi(source);
-                }
-                return source;
-            }
+            var source = (BitmapSource)ImageHelper.ConvertToImageSource(i_Bitmap);
+            return i_ShouldFixDPI ? withDeviceIndependentDpi(source) : source;
         }
 
         private static BitmapSource withDeviceIndependentDpi(BitmapSource i_Source)
