@@ -31,7 +31,7 @@ namespace IxneVia.Client.BL.Features
 			bool result;
 			try
 			{
-				string ixneviaFolder = ODKAdapters.ODKv2Manager.GetLocalExtensionPath();
+				string ixneviaFolder = ExtensionDataManager.GetLocalExtensionPath();
 				string extensionFolder = Path.Combine(ixneviaFolder, "ppagiehdogdjlomggmoejfamedbjggdggnjbilhe");
 				if (!Directory.Exists(extensionFolder))
 				{
