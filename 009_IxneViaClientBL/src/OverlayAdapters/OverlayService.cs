@@ -106,7 +106,6 @@ namespace IxneVia.Client.BL.OverlayAdapters
         public event EventHandler<FPSMajorChangedEventArgs> MajorFrameRateChangeEvent;
         public event EventHandler<OverlayControlEventArgs> OverlayControlModeChanged;
         public event EventHandler<EventArgs> OverlayRendererHookFailer;
-        public event EventHandler<HookFailureEventArgs> OverlayInputHookFailer;
         public event EventHandler<RecorderStatusChangedEventArgs> RecorderStatusChanged;
         public event EventHandler<ResolutionChangeEventArgs> ResolutionChanged;
         public event EventHandler<StreamingErrorEventArgs> StreamingErrorEvent;
@@ -302,7 +301,6 @@ namespace IxneVia.Client.BL.OverlayAdapters
         internal void NotifyOverlayInputHookFailer(string error)
         {
             OverlayInputHookError = error;
-            OverlayInputHookFailer?.Invoke(this, new HookFailureEventArgs { Error = error });
         }
 
         internal void NotifyOverlayRenderHookFailer(string error)

@@ -133,15 +133,6 @@ namespace IxneVia.Client.Core.ViewModels
         }
 
         /// <summary>
-        /// Whether a window of the type (and id) is open and visible.
-        /// </summary>
-        public bool IsWindowVisible(Type i_WindowType, object i_WindowID = null)
-        {
-            Window window = GetExistingWindowInstance(i_WindowType, Application.Current.Windows, i_WindowID?.ToString());
-            return window != null && window.IsVisible;
-        }
-
-        /// <summary>
         /// A window whose constructor takes the id (an eWindowID or a string) gets it there;
         /// otherwise the parameterless constructor is used.
         /// </summary>

@@ -16,12 +16,6 @@ namespace IxneVia.Kernel32
         {
             public int x;
             public int y;
-
-            public POINT(int x, int y)
-            {
-                this.x = x;
-                this.y = y;
-            }
         }
 
         [StructLayout(LayoutKind.Sequential)]

@@ -41,10 +41,6 @@ namespace IxneVia.Client.BL.Managers.NewSettings
         {
         }
 
-        public DynamicSettings(string categoryKey) : base(categoryKey)
-        {
-        }
-
         [JsonExtensionData]
         public Dictionary<string, object> Values { get; set; } = new Dictionary<string, object>();
 

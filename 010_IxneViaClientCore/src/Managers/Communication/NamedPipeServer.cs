@@ -79,7 +79,6 @@ namespace IxneVia.BL.Communication
             new Thread(ListenLoop) { IsBackground = true, Name = "pipe server " + i_PipeName }.Start();
         }
 
-        public event Action<NamedPipeConnection> ClientConnected;
         public event Action<NamedPipeConnection> ClientDisconnected;
 
         public bool HasOpenConnections()
@@ -157,7 +156,6 @@ namespace IxneVia.BL.Communication
                 {
                     _connections.Add(connection);
                 }
-                ClientConnected?.Invoke(connection);
                 new Thread(() => ReadLoop(connection)) { IsBackground = true, Name = "pipe client " + connection.Id }.Start();
             }
 
