@@ -21,6 +21,11 @@ namespace IxneVia.BL.Interfaces.Enums.Converters
             {
                 return result;
             }
+            // By default Json.NET's reader has already turned an ISO date string into a date.
+            if (reader.Value is DateTime date)
+            {
+                return date;
+            }
             // A non-string or unparsable token leaves the value the serializer already had rather
             // than failing.
             return existingValue;
