@@ -1410,13 +1410,16 @@ namespace IxneVia.Client.BL.TeamSpeakAdapters
 				LoginSession.Instance.ExtensionDataManager.ExtensionInstalled += this.ExtensionDataManager_ExtensionInstalled;
                 ToggleShow = true;
 
+                // Taken here, on the service's thread: on the pool thread below CurrentDispatcher
+                // would be a new dispatcher that never runs what is queued on it.
+                Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
                 Task.Run(() =>
                 {
                     try
                     {
                         if (TS3ClientAPI.IsTSRunning)
                         {
-                            Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
+                            dispatcher.BeginInvoke(new Action(() =>
                             {
                                 connectToTS3Client();
                             }));
