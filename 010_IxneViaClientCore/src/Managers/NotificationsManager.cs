@@ -107,7 +107,6 @@ namespace IxneVia.Client.Core.Managers
 
         private void Close(Notification i_Notification)
         {
-            bool empty;
             lock (m_Sync)
             {
                 if (!m_OpenNotifications.Remove(i_Notification))
@@ -118,17 +117,16 @@ namespace IxneVia.Client.Core.Managers
                     timer.Dispose();
                     m_Timers.Remove(i_Notification);
                 }
-                empty = m_OpenNotifications.Count == 0;
             }
 
             NotificationWindow?.Dispatcher.BeginInvoke(new Action(() =>
             {
                 NotificationViewModel shown = m_ViewModel.NotificationViewModels.FirstOrDefault(x => x.Notification == i_Notification);
                 m_ViewModel.NotificationViewModels.Remove(shown);
+                // On the window's thread (a timeout closes from a timer thread), after the posts queued before.
+                if (m_ViewModel.NotificationViewModels.Count == 0)
+                    NotificationWindow.HideWindow();
             }));
-
-            if (empty)
-                NotificationWindow?.HideWindow();
         }
     }
 }
