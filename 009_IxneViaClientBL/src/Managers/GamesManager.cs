@@ -277,6 +277,8 @@ namespace IxneVia.Client.BL.Managers
                     ManuallyAdded = manuallyAdded,
                 };
             }
+            // The games settings keep the detected game (UndetectedGame asks DetectGame for that record).
+            (Settings as GamesSettingsManager)?.GameDetected(game, false, manuallyAdded, null, null, path);
             if (changed)
             {
                 InstalledGameAddedOrUpdated?.Invoke(this, EventArgs.Empty);
