@@ -40,7 +40,7 @@ namespace IxneVia.Client.Core.Capture
                 return !videoOptions.game_window_capture.capture_ixnevia_windows.Value;
             }
 
-            return (MediaManager.ShouldRecordIxneviaWindows);
+            return !MediaManager.ShouldRecordIxneviaWindows;
         }
 
         /// <summary>
