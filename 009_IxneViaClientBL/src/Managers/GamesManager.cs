@@ -257,12 +257,12 @@ namespace IxneVia.Client.BL.Managers
 
         private bool DetectAndStore(GameInfo game)
         {
-            string path = null;
-            DetectInstalledGame(game, ref path);
-            return !string.IsNullOrEmpty(path) && StoreInstalledGame(game, path, false);
+            string path = null, launcherPath = null, launcherParams = null;
+            DetectInstalledGame(game, ref path, ref launcherPath, ref launcherParams);
+            return !string.IsNullOrEmpty(path) && StoreInstalledGame(game, path, false, launcherPath, launcherParams);
         }
 
-        private bool StoreInstalledGame(GameInfo game, string path, bool manuallyAdded)
+        private bool StoreInstalledGame(GameInfo game, string path, bool manuallyAdded, string launcherPath = null, string launcherParams = null)
         {
             bool changed;
             lock (m_Lock)
@@ -273,12 +273,14 @@ namespace IxneVia.Client.BL.Managers
                     GameInfoID = game.ID,
                     GameInfoClassID = game.GetGameClassId(),
                     ProcessPath = path,
+                    LauncherPath = launcherPath,
+                    LauncherCommandLineParams = launcherParams,
                     LastTimeVerified = DateTime.UtcNow,
                     ManuallyAdded = manuallyAdded,
                 };
             }
             // The games settings keep the detected game (UndetectedGame asks DetectGame for that record).
-            (Settings as GamesSettingsManager)?.GameDetected(game, false, manuallyAdded, null, null, path);
+            (Settings as GamesSettingsManager)?.GameDetected(game, false, manuallyAdded, launcherPath, launcherParams, path);
             if (changed)
             {
                 InstalledGameAddedOrUpdated?.Invoke(this, EventArgs.Empty);
@@ -329,7 +331,7 @@ namespace IxneVia.Client.BL.Managers
                 return GameLaunchResult.GameNotFound;
             }
             GameInfo game;
-            string path;
+            InstalledGameInfo installed;
             lock (m_Lock)
             {
                 game = games.FirstOrDefault(g => m_InstalledGames.ContainsKey(g.ID));
@@ -344,11 +346,14 @@ namespace IxneVia.Client.BL.Managers
             }
             lock (m_Lock)
             {
-                path = m_InstalledGames[game.ID].ProcessPath;
+                installed = m_InstalledGames[game.ID];
             }
+            // A game found through its launcher starts through it, with the launcher's parameters.
+            bool byLauncher = !string.IsNullOrEmpty(installed.LauncherPath);
+            string path = byLauncher ? installed.LauncherPath : installed.ProcessPath;
             try
             {
-                Process.Start(new ProcessStartInfo(path, game.LaunchParams ?? string.Empty)
+                Process.Start(new ProcessStartInfo(path, (byLauncher ? installed.LauncherCommandLineParams : game.LaunchParams) ?? string.Empty)
                 {
                     WorkingDirectory = Path.GetDirectoryName(path),
                     UseShellExecute = true,
@@ -362,8 +367,8 @@ namespace IxneVia.Client.BL.Managers
             }
         }
 
-        /// <summary>Sets the path of the game's process when the game is installed (GamesManager.Detection.cs).</summary>
-        partial void DetectInstalledGame(GameInfo game, ref string processPath);
+        /// <summary>Sets the paths of the game's process and launcher, and the launcher's parameters, when the game is installed (GamesManager.Detection.cs).</summary>
+        partial void DetectInstalledGame(GameInfo game, ref string processPath, ref string launcherPath, ref string launcherParams);
 
         #endregion
     }
