@@ -6,6 +6,7 @@ using System.Windows;
 using Ixnevia.Cef;
 using IxneVia.BL.Interfaces.OWCommandLine;
 using IxneVia.Client.BL;
+using IxneVia.Client.BL.Managers.Login;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.Core.Managers;
@@ -84,6 +85,7 @@ namespace IxneVia.App
 
         protected override void OnExit(ExitEventArgs e)
         {
+            LoginConnectivityHelper.Stop();
             m_SingleInstanceMutex?.Dispose();
             base.OnExit(e);
         }
@@ -104,6 +106,11 @@ namespace IxneVia.App
             }
 
             AppCenter.Create().Start();
+
+            // The stored session signs in once the login server answers; the check repeats every
+            // five minutes, and a session that is signed in or has no token ignores it.
+            LoginConnectivityHelper.LoginAvailabilityChanged += available => LoginSession.Instance.NewLoginService.Login();
+            LoginConnectivityHelper.StartCheckConnectivity();
         }
 
         private bool waitForRunningInstanceToExit()
