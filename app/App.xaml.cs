@@ -145,7 +145,7 @@ namespace IxneVia.App
                 COPYDATASTRUCT copyData = new COPYDATASTRUCT
                 {
                     dwData = new IntPtr((int)eWindowMessageType.SecondInstanceWithArguments),
-                    cbData = text.Length,
+                    cbData = System.Text.Encoding.Default.GetByteCount(text),
                     lpData = data,
                 };
                 SendMessage(listener, WM_COPYDATA, IntPtr.Zero, ref copyData);
