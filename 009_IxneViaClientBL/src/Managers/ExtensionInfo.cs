@@ -5,6 +5,7 @@ using IxneVia.Client.BL.ODKAdapters;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.Utils;
 using IxneVia.Client.BL.Utils;
+using IxneVia.BL.Interfaces.Enums.Converters;
 using Ixnevia.Extensions;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows.Input;
+using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.BL.ObjectModel;
 using IxneVia.Kernel32;
 

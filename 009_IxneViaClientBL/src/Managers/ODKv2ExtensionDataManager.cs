@@ -14,6 +14,7 @@ using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.Client.API;
 using IxneVia.Client.BL.Utils;
+using IxneVia.BL.Interfaces.Enums.Converters;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.SharedFramework;
 using IxneVia.Client.CommonUtils.Logging;

@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using IxneVia.Client.API;
 using IxneVia.Client.CommonUtils.Utils;
 using IxneVia.Client.BL.Utils;
+using IxneVia.BL.Interfaces.Enums.Converters;
 using Ixnevia.Extensions;
 using IxneVia.Client.CommonUtils;
 

@@ -125,7 +125,7 @@ namespace IxneVia.Client.BL.Managers
             {
                 if (e.IxneviaHotKey.Name == "PTT")
                 {
-                    PTTActivated = e.KeyState == ObjectModel.eKeyState.Down;
+                    PTTActivated = e.KeyState == eKeyState.Down;
                 }
             }
 

@@ -11,6 +11,7 @@ using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.ODKv2;
 using IxneVia.Client.BL.ODKv2.Managers;
 using IxneVia.Client.BL.Utils;
+using IxneVia.BL.Interfaces.Enums.Converters;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.IxneviaAPI.DTOs;

@@ -27,7 +27,7 @@ namespace IxneVia.Client.Core.ServerActions
 		public bool DownloadMissing { get; set; }
 		public object Parameter { get; set; }
 		public string CallerName { get; set; }
-		[JsonConverter(typeof(IxneVia.Client.BL.Utils.MyVersionJsonConverter))]
+		[JsonConverter(typeof(IxneVia.BL.Interfaces.Enums.Converters.MyVersionJsonConverter))]
 		public Version Version { get; set; }
 
 		Action<object> Callback;

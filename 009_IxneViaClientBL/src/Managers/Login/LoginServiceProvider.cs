@@ -19,6 +19,8 @@ using IxneVia.BL.Interfaces;
 using IxneVia.Client.BL.Framework;
 using IxneVia.Client.CommonUtils.Web;
 using Ixnevia.Login.Logic;
+using Ixnevia.Login.Model;
+using Ixnevia.Social.Common.Login;
 
 namespace IxneVia.Client.BL.Managers.Login
 {

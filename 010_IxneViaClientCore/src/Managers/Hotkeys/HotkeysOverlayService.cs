@@ -16,7 +16,6 @@ using IxneVia.Client.BL.ObjectModel;
 using IxneVia.Client.CommonUtils.Logging;
 using Hotkey = IxneVia.BL.Interfaces.Settings.Hotkey;
 using HotKeyActionType = IxneVia.BL.Interfaces.Settings.HotKeyActionType;
-using eKeyState = IxneVia.Client.BL.ObjectModel.eKeyState;
 using IxneVia.Kernel32;
 using IxneVia.Client.CommonUtils.IxneviaAPI.Enums;
 using Ixnevia.Extensions;

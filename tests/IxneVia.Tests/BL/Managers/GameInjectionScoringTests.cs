@@ -14,7 +14,7 @@ namespace IxneVia.Tests.BL.Managers
 
         private static eInjectionDecision Score(BOCDictionary<GameInfo> i_Games, string i_Process, out GameInfo o_Game)
         {
-            var process = new IxneVia.Client.BL.Managers.Games.ProcessNotificationInfo(i_Process, 4242, "/games/quest", "", s_Clock.CurrentTime);
+            var process = new IxneVia.BL.Interfaces.Games.ProcessNotificationInfo(i_Process, 4242, "/games/quest", "", s_Clock.CurrentTime);
             return GameInjectionScoringHelper.GetProcessScore(i_Games, new Dictionary<GameInfo, int>(), process, s_Clock.CurrentTime, out o_Game);
         }
 

@@ -5,6 +5,7 @@ using IxneVia.Client.CommonUtils.Web;
 using IxneVia.Client.CommonUtils.Web.RestApi;
 using IxneVia.Client.CommonUtils.Web.SocketIO;
 using Newtonsoft.Json.Linq;
+using Ixnevia.Login.Model;
 using System;
 using System.Collections.Generic;
 using System.Net;

@@ -10,6 +10,8 @@ using IxneVia.Client.CommonUtils.Web.SocketIO;
 using IxneVia.Client.CommonUtils.ClassExtensions;
 using Newtonsoft.Json.Linq;
 using IxneVia.BL.Interfaces.Enums;
+using Ixnevia.Login.Model;
+using Ixnevia.Social.Common.Login;
 using System;
 using System.Threading.Tasks;
 
