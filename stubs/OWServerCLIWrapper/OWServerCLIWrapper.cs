@@ -1,9 +1,16 @@
 // Stand-in for OWServerCLIWrapper, the managed bridge to the native in-game overlay and capture
 // engine (it injects into games, draws the overlay, records and streams). The engine is a host
 // program that is not rebuilt here: the bridge starts no engine, reports it as not running, and
-// answers every request as failed; it raises no events of its own. Only the members the client
-// calls.
+// answers every request as failed. Of the engine's events it raises only those of its process
+// watch, computed from this machine's processes: from Start on, each second it lists them
+// (System.Diagnostics.Process) and reports each one that started or quit since as a "Processes"
+// event, on the thread that called Start (the client's). Only the members the client calls.
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using Newtonsoft.Json.Linq;
 
 namespace OWServerCLIWrapper
 {
@@ -67,16 +74,85 @@ namespace OWServerCLIWrapper
     /// </summary>
     public class OWServerCLIWrapper : IDisposable
     {
+        private const int k_ProcessWatchIntervalMs = 1000;
+
+        // The processes seen running, by id; null for those already running at Start (not reported).
+        private readonly Dictionary<int, ProcessInfo> m_Processes = new Dictionary<int, ProcessInfo>();
+        private Timer m_ProcessWatch;
+        private SynchronizationContext m_StartContext;
+
         public bool IsRunning { get; private set; }
 
         /// <summary>Raised with each JSON event line the engine sends.</summary>
         public event EventHandler<string> ServerEvent;
         public event EventHandler<ErrorNotificationsEventArgs> ErrorNotification;
 
-        /// <summary>Starts the engine; false here, as there is none.</summary>
-        public bool Start(string engineFolder) { IsRunning = false; return false; }
+        /// <summary>Starts the engine; false here, as there is none. Its process watch starts.</summary>
+        public bool Start(string engineFolder)
+        {
+            IsRunning = false;
+            m_StartContext = SynchronizationContext.Current ?? new SynchronizationContext();
+            lock (m_Processes)
+            {
+                m_Processes.Clear();
+                foreach (var process in Process.GetProcesses())
+                {
+                    m_Processes[process.Id] = null;
+                }
+            }
+            m_ProcessWatch?.Dispose();
+            m_ProcessWatch = new Timer(_ => watchProcesses(), null, k_ProcessWatchIntervalMs, k_ProcessWatchIntervalMs);
+            return false;
+        }
 
-        public void Stop() { IsRunning = false; }
+        public void Stop()
+        {
+            IsRunning = false;
+            m_ProcessWatch?.Dispose();
+            m_ProcessWatch = null;
+        }
+
+        private void watchProcesses()
+        {
+            lock (m_Processes)
+            {
+                var running = Process.GetProcesses().ToDictionary(p => p.Id);
+                foreach (var quit in m_Processes.Where(p => !running.ContainsKey(p.Key)).ToList())
+                {
+                    m_Processes.Remove(quit.Key);
+                    if (quit.Value != null)
+                    {
+                        raiseProcessEvent("Quit", quit.Value);
+                    }
+                }
+                foreach (var process in running.Values.Where(p => !m_Processes.ContainsKey(p.Id)))
+                {
+                    string path;
+                    try
+                    {
+                        path = process.MainModule.FileName;
+                    }
+                    catch (Exception)
+                    {
+                        path = process.ProcessName;
+                    }
+                    m_Processes[process.Id] = new ProcessInfo { ProcessName = path, ProcessID = (uint)process.Id };
+                    raiseProcessEvent("Entered", m_Processes[process.Id]);
+                }
+            }
+        }
+
+        private void raiseProcessEvent(string state, ProcessInfo process)
+        {
+            var line = new JObject
+            {
+                ["class"] = "Processes",
+                ["event"] = "state_changed",
+                ["arguments"] = new JObject { ["state"] = state, ["process"] = JObject.FromObject(process) },
+            };
+            // Raised on the thread that started the engine (the client's), in the order seen.
+            m_StartContext.Post(_ => ServerEvent?.Invoke(this, line.ToString(Newtonsoft.Json.Formatting.None)), null);
+        }
 
         public bool SendCommand(string jsonCommand) { return IsRunning; }
 

@@ -7,6 +7,8 @@ using System.Threading;
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.BL.Interfaces.Games;
 using IxneVia.Client.BL.Framework.Settings;
+using IxneVia.Client.BL.Managers.Games;
+using IxneVia.Client.BL.OverlayAdapters;
 using IxneVia.Client.CommonUtils.Logging;
 
 namespace IxneVia.Client.BL.Managers
@@ -33,6 +35,8 @@ namespace IxneVia.Client.BL.Managers
         private BOCDictionary<GameInfo> m_Games = new BOCDictionary<GameInfo>();
         private readonly Dictionary<int, InstalledGameInfo> m_InstalledGames = new Dictionary<int, InstalledGameInfo>();
         private readonly Dictionary<string, int> m_GenreMinutes = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+        // The games whose processes run, by process id (the process watcher's thread only).
+        private readonly Dictionary<uint, GameInfo> m_GameProcesses = new Dictionary<uint, GameInfo>();
         private GameInfo m_CurrentlyPlayedGame;
         private DateTime m_CurrentGameStart;
         private GameInfo m_MostRecentlyPlayedGame;
@@ -129,6 +133,41 @@ namespace IxneVia.Client.BL.Managers
         public string GetMostRecentlyPlayedGameTitleBySettings()
         {
             return (m_CurrentlyPlayedGame ?? m_MostRecentlyPlayedGame)?.GameTitle;
+        }
+
+        /// <summary>
+        /// Hears the process watcher (LoginSession.Processes.cs): a process that starts is scored
+        /// against the game list (GameInjectionScoringHelper.GetProcessScore); when it is a known
+        /// game, or a game's launcher, that game or launcher starts, and its quit ends it.
+        /// </summary>
+        internal void OnProcessStateChanged(OWProcessInfo process, eProcessStateValue state)
+        {
+            GameInfo game;
+            if (state == eProcessStateValue.Entered)
+            {
+                var info = new Games.ProcessNotificationInfo(Path.GetFileName(process.Name), process.ID, Path.GetDirectoryName(process.Name),
+                                                             process.CommandLine, LoginSession.Instance.TimingManager.CurrentTime);
+                GameInjectionScoringHelper.GetProcessScore(m_Games, new Dictionary<GameInfo, int>(), info, info.LaunchedTime, out game);
+                GameInjectionScoringHelper.DetectedProcesses.Add(info);
+                if (game?.Type == eProcessType.Launcher)
+                {
+                    OnLauncherStarted(process.ID, game);
+                }
+                else if (game != null)
+                {
+                    m_GameProcesses[process.ID] = game;
+                    OnGameStarted(game);
+                }
+            }
+            else if (state == eProcessStateValue.Quit)
+            {
+                GameInjectionScoringHelper.RemoveDetectedProcess(process.ID);
+                OnLauncherTerminated(process.ID);
+                if (m_GameProcesses.TryGetValue(process.ID, out game) && m_GameProcesses.Remove(process.ID))
+                {
+                    OnGameTerminated(game);
+                }
+            }
         }
 
         /// <summary>

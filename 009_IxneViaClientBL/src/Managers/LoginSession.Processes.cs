@@ -10,6 +10,7 @@ namespace IxneVia.Client.BL
         partial void CreateProcessManager()
         {
             ProcessManager = new ProcessWatcher(OverlayService);
+            ProcessManager.ProcessStateChanged += GamesManager.OnProcessStateChanged;
         }
     }
 }

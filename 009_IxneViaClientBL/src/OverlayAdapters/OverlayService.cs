@@ -219,6 +219,11 @@ namespace IxneVia.Client.BL.OverlayAdapters
             {
                 handleOverlayEvent(eventName, args);
             }
+            else if (string.Equals(className, kClassProcesses, StringComparison.OrdinalIgnoreCase))
+            {
+                var process = args["process"].ToObject<OWServerCLIWrapper.ProcessInfo>();
+                OnProcessStateChanged(process.ToOWProcessInfo(), args["state"].ToObject<eProcessStateValue>());
+            }
 
             List<OverlayServiceEventHandler> handlers;
             lock (m_Lock)
