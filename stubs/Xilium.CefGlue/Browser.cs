@@ -1,8 +1,12 @@
 // Stand-in for the Chromium renderer binding (Xilium.CefGlue): browsers, hosts and frames.
 // No renderer stands behind them: a browser keeps its URL, frame, zoom and mute state and hands
-// its events to the client's handlers, but draws nothing and runs no script.
+// its events to the client's handlers, but draws nothing and runs no script. A navigation runs,
+// on the thread that asks for it, through the client's handlers: the request handler, the display
+// handler's address, the resource handler of the URL's scheme (else a real request for http and
+// https), and the load handler.
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Threading;
 
 namespace Xilium.CefGlue
@@ -124,12 +128,90 @@ namespace Xilium.CefGlue
 
         internal void Navigate(CefFrame frame, string url)
         {
-            frame.Url = url;
-            var load = _host.Client?.GetLoadHandlerInternal();
+            var client = _host.Client;
+            var load = client?.GetLoadHandlerInternal();
+            var request = CefRequest.Create();
+            request.Url = url;
+            request.ResourceType = frame.IsMain ? CefResourceType.MainFrame : CefResourceType.SubFrame;
             load?.RaiseLoadingStateChange(this, true);
-            load?.RaiseLoadStart(this, frame);
-            load?.RaiseLoadEnd(this, frame, 200);
+            Load(frame, request, client?.GetRequestHandlerInternal()?.GetNavigationHandler(this, frame, request), load);
             load?.RaiseLoadingStateChange(this, false);
+        }
+
+        /// <summary>
+        /// The request handler may cancel the request (a load error; the frame stays). Else the address
+        /// is reported, and the resource handler that the request handler or the scheme's factory gives
+        /// answers (a redirect is loaded the same way); with no factory for the scheme, a real request
+        /// does. The frame then shows the URL, and the load ends with the answer's status, or in a load
+        /// error when the factory refuses, the response fails or no server answers.
+        /// </summary>
+        private void Load(CefFrame frame, CefRequest request, CefResourceRequestHandler requests, CefLoadHandler load)
+        {
+            if (requests != null && requests.Cancels(this, frame, request))
+            {
+                load?.RaiseLoadError(this, frame, CefErrorCode.Aborted, request.Url);
+                return;
+            }
+            _host.Client?.GetDisplayHandlerInternal()?.RaiseAddressChange(this, frame, request.Url);
+
+            int status = 0;
+            var error = CefErrorCode.None;
+            var handler = requests?.GetResourceHandlerInternal(this, frame, request);
+            bool registered = handler != null;
+            if (handler == null)
+                handler = CefRuntime.CreateResourceHandler(this, frame, request, out registered);
+            if (handler != null)
+            {
+                string redirectUrl;
+                using (handler)
+                {
+                    var response = handler.Respond(request, out redirectUrl);
+                    status = response.Status;
+                    error = response.Error;
+                }
+                if (error == CefErrorCode.None && !string.IsNullOrEmpty(redirectUrl))
+                {
+                    request.Url = redirectUrl;
+                    Load(frame, request, requests, load);
+                    return;
+                }
+            }
+            else
+            {
+                error = registered ? CefErrorCode.Failed : Fetch(request.Url, request.Method, out status);
+            }
+
+            frame.Url = request.Url;
+            load?.RaiseLoadStart(this, frame);
+            if (error == CefErrorCode.None)
+                load?.RaiseLoadEnd(this, frame, status);
+            else
+                load?.RaiseLoadError(this, frame, error, request.Url);
+        }
+
+        /// <summary>A real request for an http or https URL: the status its server answers.</summary>
+        private static CefErrorCode Fetch(string url, string method, out int status)
+        {
+            status = 0;
+            if (!Uri.TryCreate(url, UriKind.Absolute, out var uri) || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps))
+                return CefErrorCode.Failed;
+            var request = (HttpWebRequest)WebRequest.Create(uri);
+            request.Method = method;
+            try
+            {
+                using (var response = (HttpWebResponse)request.GetResponse())
+                    status = (int)response.StatusCode;
+            }
+            catch (WebException ex) when (ex.Response is HttpWebResponse answered)
+            {
+                using (answered)
+                    status = (int)answered.StatusCode;
+            }
+            catch (WebException)
+            {
+                return CefErrorCode.Failed;
+            }
+            return CefErrorCode.None;
         }
 
         public void Dispose() { }

@@ -20,6 +20,8 @@ namespace Xilium.CefGlue
 
         internal CefLifeSpanHandler GetLifeSpanHandlerInternal() => GetLifeSpanHandler();
         internal CefLoadHandler GetLoadHandlerInternal() => GetLoadHandler();
+        internal CefDisplayHandler GetDisplayHandlerInternal() => GetDisplayHandler();
+        internal CefRequestHandler GetRequestHandlerInternal() => GetRequestHandler();
 
         /// <summary>Hands a message from the renderer to this client, as the renderer would.</summary>
         public bool ReceiveProcessMessage(CefBrowser browser, CefFrame frame, CefProcessId sourceProcess, CefProcessMessage message)
@@ -38,6 +40,8 @@ namespace Xilium.CefGlue
         protected virtual bool OnAutoResize(CefBrowser browser, ref CefSize newSize) => false;
         protected virtual void OnLoadingProgressChange(CefBrowser browser, double progress) { }
         protected virtual bool OnCursorChange(CefBrowser browser, IntPtr cursorHandle, CefCursorType type, CefCursorInfo customCursorInfo) => false;
+
+        internal void RaiseAddressChange(CefBrowser browser, CefFrame frame, string url) => OnAddressChange(browser, frame, url);
     }
 
     public abstract class CefLifeSpanHandler : CefRefCounted
@@ -69,6 +73,7 @@ namespace Xilium.CefGlue
 
         internal void RaiseLoadStart(CefBrowser browser, CefFrame frame) => OnLoadStart(browser, frame, CefTransitionType.Explicit);
         internal void RaiseLoadEnd(CefBrowser browser, CefFrame frame, int status) => OnLoadEnd(browser, frame, status);
+        internal void RaiseLoadError(CefBrowser browser, CefFrame frame, CefErrorCode errorCode, string failedUrl) => OnLoadError(browser, frame, errorCode, errorCode.ToString(), failedUrl);
     }
 
     public abstract class CefRenderHandler : CefRefCounted
@@ -129,6 +134,13 @@ namespace Xilium.CefGlue
         protected virtual CefResourceRequestHandler GetResourceRequestHandler(CefBrowser browser, CefFrame frame, CefRequest request, bool isNavigation, bool isDownload, string requestInitiator, ref bool disableDefaultHandling) => null;
         protected virtual void OnRenderProcessTerminated(CefBrowser browser, CefTerminationStatus status, int errorCode, string errorString) { }
         protected virtual void OnProxyRenderProcessTerminated(CefBrowser browser, CefTerminationStatus status, string site_url) { }
+
+        /// <summary>The handler of a navigation's requests.</summary>
+        internal CefResourceRequestHandler GetNavigationHandler(CefBrowser browser, CefFrame frame, CefRequest request)
+        {
+            bool disableDefaultHandling = false;
+            return GetResourceRequestHandler(browser, frame, request, true, false, string.Empty, ref disableDefaultHandling);
+        }
     }
 
     public abstract class CefResourceRequestHandler : CefRefCounted
@@ -136,5 +148,10 @@ namespace Xilium.CefGlue
         protected virtual CefCookieAccessFilter GetCookieAccessFilter(CefBrowser browser, CefFrame frame, CefRequest request) => null;
         protected virtual CefReturnValue OnBeforeResourceLoad(CefBrowser browser, CefFrame frame, CefRequest request, CefCallback callback) => CefReturnValue.Continue;
         protected virtual CefResourceHandler GetResourceHandler(CefBrowser browser, CefFrame frame, CefRequest request) => null;
+
+        internal bool Cancels(CefBrowser browser, CefFrame frame, CefRequest request)
+            => OnBeforeResourceLoad(browser, frame, request, new CefCallback()) == CefReturnValue.Cancel;
+
+        internal CefResourceHandler GetResourceHandlerInternal(CefBrowser browser, CefFrame frame, CefRequest request) => GetResourceHandler(browser, frame, request);
     }
 }

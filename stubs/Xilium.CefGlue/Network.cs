@@ -1,8 +1,9 @@
 // Stand-in for the Chromium renderer binding (Xilium.CefGlue): requests, responses, resource handlers
-// and callbacks. Requests and responses keep their fields and headers in memory; no network stack
-// stands behind them.
+// and callbacks. Requests and responses keep their fields and headers in memory; a resource handler
+// answers a navigation's request as the network stack asks it (open, headers, then the body).
 using System;
 using System.Collections.Specialized;
+using System.Runtime.InteropServices;
 
 namespace Xilium.CefGlue
 {
@@ -141,6 +142,32 @@ namespace Xilium.CefGlue
         }
 
         protected abstract void Cancel();
+
+        /// <summary>Answers the request: its response, and the body read to its end unless the response failed or redirects.</summary>
+        internal CefResponse Respond(CefRequest request, out string redirectUrl)
+        {
+            var response = CefResponse.Create();
+            redirectUrl = null;
+            if (!Open(request, out _, new CefCallback()))
+            {
+                response.Error = CefErrorCode.Aborted;
+                return response;
+            }
+            GetResponseHeaders(response, out _, out redirectUrl);
+            if (response.Error != CefErrorCode.None || !string.IsNullOrEmpty(redirectUrl))
+                return response;
+            const int kChunk = 65536;
+            IntPtr buffer = Marshal.AllocHGlobal(kChunk);
+            try
+            {
+                while (Read(buffer, kChunk, out int read, new CefResourceReadCallback()) && read > 0) { }
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(buffer);
+            }
+            return response;
+        }
     }
 
     public abstract class CefSchemeHandlerFactory : CefRefCounted

@@ -177,7 +177,12 @@ namespace Xilium.CefGlue
 
         /// <summary>Creates the resource handler that the registered factory gives for a URL, or null.</summary>
         public static CefResourceHandler CreateResourceHandler(CefBrowser browser, CefFrame frame, CefRequest request)
+            => CreateResourceHandler(browser, frame, request, out _);
+
+        /// <summary>registered: whether a factory is registered for the URL's scheme (it may still refuse it).</summary>
+        internal static CefResourceHandler CreateResourceHandler(CefBrowser browser, CefFrame frame, CefRequest request, out bool registered)
         {
+            registered = false;
             if (!ParseUrl(request?.Url, out var parts)) return null;
             (string Domain, CefSchemeHandlerFactory Factory) entry;
             lock (s_Schemes)
@@ -186,6 +191,7 @@ namespace Xilium.CefGlue
                     !s_Schemes.TryGetValue(parts.Scheme + "|", out entry))
                     return null;
             }
+            registered = true;
             return entry.Factory?.InvokeCreate(browser, frame, parts.Scheme, request);
         }
 

@@ -16,11 +16,10 @@ namespace IxneVia.Tests.Cef
         {
             public DisplayProbe(IBrowserViewProvider client) : base(client) { }
             public bool Console(CefBrowser browser, CefLogSeverity level, string text) => OnConsoleMessage(browser, level, text, "app.js", 12);
-            public void Address(CefBrowser browser, CefFrame frame, string url) => OnAddressChange(browser, frame, url);
         }
 
         [Fact]
-        public void ConsoleMessagesAndAddressChangesReachTheOwningView()
+        public void ConsoleMessagesReachTheOwningView()
         {
             var web = TestView.Create("ixnevia-extension://handlers/index.html");
             var other = TestView.Create("ixnevia-extension://other/index.html");
@@ -28,22 +27,17 @@ namespace IxneVia.Tests.Cef
             var messages = new List<ConsolMessageEventArgs>();
             web.ConsoleMessage += (s, e) => messages.Add(e);
             other.ConsoleMessage += (s, e) => messages.Add(e);
-            string changing = null;
-            web.AddressChanging += (s, e) => changing = e.Address;
             var browser = web.Host.GetBrowser();
 
             Assert.True(display.Console(browser, CefLogSeverity.Warning, "careful"));
             Assert.True(display.Console(browser, CefLogSeverity.Fatal, "fatal"));
             Assert.True(display.Console(other.Host.GetBrowser(), CefLogSeverity.Error, "not mine"));
-            display.Address(browser, browser.GetMainFrame(), "ixnevia-extension://handlers/next.html");
 
             Assert.Equal(2, messages.Count);
             Assert.Equal(LoggerSeverity.Warning, messages[0].Severity);
             Assert.Equal("careful", messages[0].Message);
             Assert.Equal(12, messages[0].Line);
             Assert.Equal(LoggerSeverity.None, messages[1].Severity);
-            Assert.Equal("ixnevia-extension://handlers/next.html", changing);
-            Assert.Equal(changing, web.HostCurrentUrl);
         }
 
         private class RequestProbe : IxneviaBasicCefRequestHandler

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Cef
 {
-    /// <summary>An off-screen view whose browser is created the way a view creates it, without its native window.</summary>
+    /// <summary>An off-screen view whose browser is created the way a view creates it (its client included), without its native window.</summary>
     internal class TestView : OSRBrowserViewBase
     {
         protected override IWebBrowser CreatePopupWindow(string url, CefPopupFeatures popupFeatures) => null;
@@ -15,9 +15,12 @@ namespace IxneVia.Tests.Cef
 
         public WebBrowser Web => (WebBrowser)WebBrowser;
 
-        public static WebBrowser Create(string url)
+        public static WebBrowser Create(string url, TestView view = null)
         {
-            var web = new TestView { StartUrl = url }.Web;
+            view = view ?? new TestView();
+            view.StartUrl = url;
+            var web = view.Web;
+            web.Client = view.CreateCefClient();
             web.Init(url, CefWindowInfo.Create(), new CefBrowserSettings());
             for (int i = 0; i < 1000 && web.Host == null; i++)
                 Thread.Sleep(10);

@@ -7,8 +7,8 @@ using Xunit;
 namespace IxneVia.Tests.Core.Web
 {
     // J91: when CEF starts with the client's browser app (as AppCenter starts it), the program's
-    // schemes get their handler factories: a program page may open folder links, a web page may
-    // not; a TeamSpeak server link is handled from any page.
+    // schemes get their handler factories: a program page may open folder links (a web page may
+    // not: NavigationTests); a TeamSpeak server link is handled from any page.
     [Collection("CefRuntime")]
     public class BrowserAppTests
     {
@@ -33,7 +33,6 @@ namespace IxneVia.Tests.Core.Web
             try
             {
                 Assert.IsType<IxneviaFolderCefResourceHandler>(Open("ixnevia://app/index.html", "folder://C/Games"));
-                Assert.Null(Open("https://www.example.com/", "folder://C/Games"));
                 Assert.IsType<IxneviaTeamSpeak3SchemeHandler>(Open("https://www.example.com/", "ts3server://voice.example.com"));
             }
             finally

@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Threading;
+using Ixnevia.Cef.Browser;
+using Ixnevia.Cef.Browser.Handlers;
+using Ixnevia.Cef.Browser.Views;
+using IxneVia.Client.BL.ODKAdapters;
+using IxneVia.Client.Core.ODKv2;
+using IxneVia.Client.Core.Web;
+using IxneVia.Client.Core.Web.CEF;
+using IxneVia.Tests.Cef;
+using IxneVia.Tests.CommonUtils;
+using Xilium.CefGlue;
+using Xunit;
+
+namespace IxneVia.Tests.Core.Web
+{
+    // J31/J33/J91/J92: a page that the program's browser view (its client IxneviaCefClient, as the
+    // program's browser control makes it) navigates to goes through the program's handlers: the
+    // request handler may cancel it, its address reaches the app API's watch, and the load ends
+    // with the status that the scheme handler or the web server answers, or in the load error.
+    // (Mono's dispatcher lacks the Invoke that raises the view's load events, so the program's
+    // load handler is watched from a subclass.)
+    [Collection("CefRuntime")]
+    public class NavigationTests
+    {
+        private sealed class Loads : IxneviaCefLoadHandlerBase
+        {
+            public readonly List<int> Ends = new List<int>();
+
+            public Loads(IxneviaBasicCefClient client) : base(client, Dispatcher.CurrentDispatcher) { }
+
+            protected override void OnLoadEndBase(CefBrowser browser, CefFrame frame, int httpStatusCode)
+            {
+                Ends.Add(httpStatusCode);
+                base.OnLoadEndBase(browser, frame, httpStatusCode);
+            }
+
+            protected override void OnLoadError(CefBrowser browser, CefFrame frame, CefErrorCode errorCode, string errorText, string failedUrl)
+            {
+                Ends.Add((int)errorCode);
+                base.OnLoadError(browser, frame, errorCode, errorText, failedUrl);
+            }
+        }
+
+        private sealed class ProgramClient : IxneviaCefClient
+        {
+            public readonly Loads Loads;
+            public ProgramClient(IWebBrowser view) : base(view) { Loads = new Loads(this); }
+            protected override CefLoadHandler GetLoadHandler() => Loads;
+        }
+
+        private sealed class ProgramView : TestView
+        {
+            protected override CefClient CreateCefClient() => new ProgramClient(WebBrowser);
+        }
+
+        private static List<int> Ends(WebBrowser web) => ((ProgramClient)web.Client).Loads.Ends;
+
+        private sealed class App : Extension
+        {
+            public App() : base(new ExtensionData { UID = "navapp" }) { }
+            public override void Close() { }
+            public override bool IsRunning => true;
+            internal override bool IsVisible => true;
+        }
+
+        private static void StartCef()
+        {
+            CefRuntime.Load();
+            CefRuntime.Initialize(new CefMainArgs(new string[0]), new CefSettings(), new IxneviaBrowserApp(), IntPtr.Zero);
+        }
+
+        private static void StopCef()
+        {
+            CefRuntime.Shutdown();
+            CefRuntime.ClearSchemeHandlerFactories();
+        }
+
+        [Fact]
+        public void AnIxneviaPage_ReachesTheAppApiWatch_AndAnAppPageEndsWithItsSchemeHandlersStatus()
+        {
+            StartCef();
+            try
+            {
+                var view = new ProgramView();
+                var web = TestView.Create("ixnevia://extract-icon/start.exe", view);
+                var api = new IxneviaApiContainer(view, null);
+                api.InitODK(null, web.StartUrl, null);
+
+                web.Navigate("ixnevia://packages?window=true");
+                Assert.True(api.HasInternalApi);
+
+                // No app of that id is installed: the app's file handler answers 404.
+                Ends(web).Clear();
+                web.Navigate("ixnevia-extension://no-such-app/index.html");
+                Assert.Equal(new[] { 404 }, Ends(web));
+                Assert.Equal("ixnevia-extension://no-such-app/index.html", web.HostCurrentUrl);
+            }
+            finally
+            {
+                StopCef();
+            }
+        }
+
+        [Fact]
+        public void ADiskFileInAnAppsView_IsCancelled_AndAFolderLinkFromAWebPage_IsRefused()
+        {
+            StartCef();
+            try
+            {
+                var app = TestView.Create("ixnevia-extension://navapp/index.html", new ProgramView());
+                app.Extension = new App();
+                var web = TestView.Create("https://www.example.com/", new ProgramView());
+
+                app.Navigate("file:///C:/Users/me/secret.html");
+                web.Navigate("folder://C/Games");
+
+                Assert.Equal(new[] { (int)CefErrorCode.Aborted }, Ends(app));
+                Assert.Null(app.HostCurrentUrl);
+                Assert.Equal(new[] { (int)CefErrorCode.Failed }, Ends(web));
+            }
+            finally
+            {
+                StopCef();
+            }
+        }
+
+        [Fact]
+        public void AWebPage_EndsWithTheStatusItsServerAnswers_OrInTheLoadErrorWhenNoneAnswers()
+        {
+            using (var server = new LocalHttpServer())
+            {
+                server.Answers["/page.html"] = Tuple.Create(200, "<html></html>");
+                var web = TestView.Create(server.BaseUrl, new ProgramView());
+
+                web.Navigate(server.BaseUrl + "page.html");
+                web.Navigate(server.BaseUrl + "missing.html");
+                web.Navigate("http://localhost:" + LocalHttpServer.FreePort() + "/");
+
+                Assert.Equal(new[] { 200, 404, (int)CefErrorCode.Failed }, Ends(web));
+            }
+        }
+    }
+}
