@@ -97,6 +97,8 @@ namespace IxneVia.App
             LogHelper.InitLogger(HelperCommonConfiguration.LogsFolder, k_LogPrefix, new AdditionalInfoDummy(), false);
             m_Logger = LogHelper.GetLogger();
             m_Logger.LogInfo("Starting, version " + LoginSession.CurrentVersion);
+            // The install record names this client for the apps' URL-scheme launchers (IxneviaLauncherProxy).
+            ClientIxneviaInfo.CurrentSession.ClientPath = System.Reflection.Assembly.GetEntryAssembly().Location;
             AppCenter.InitializeBrowser();
             AppCenter.FollowBusinessLayerStart();
 

@@ -79,6 +79,13 @@ namespace IxneVia.Client.CommonUtils
             set { Set("LastRunVersion", value); }
         }
 
+        /// <summary>The client's executable, written at each start; the URL-scheme launcher starts it.</summary>
+        public string ClientPath
+        {
+            get { return Get("ClientPath"); }
+            set { Set("ClientPath", value); }
+        }
+
         public string LastKnownUsername
         {
             get { return Get("LastKnownUsername"); }

@@ -43,6 +43,35 @@ namespace IxneVia.Tests.Parts002to007
             Assert.Throws<ArgumentException>(() => URLProtocolRegistration.RegisterExtension(new URLProtocolRegistration.ProtocolInfo { UID = "uid" }));
             Assert.Throws<ArgumentException>(() => URLProtocolRegistration.RegisterExtension(new URLProtocolRegistration.ProtocolInfo { UID = "uid", Scheme = "my app" }));
         }
+
+        // J25: an app's schemes are registered as repairUrlProtocol does, each starting the app's copy of the launcher.
+        [Fact]
+        public void ProtocolRegistrationCopiesTheLauncherAndRegistersItsCommand()
+        {
+            string uid = "uid" + Guid.NewGuid().ToString("N");
+            var info = new URLProtocolRegistration.ProtocolInfo { UID = uid, Name = "My App", Schemes = new[] { "a" + uid, "b" + uid } };
+            string launcher = Path.Combine(IxneVia.Client.CommonUtils.HelperCommonConfiguration.PackagesCacheFolder, uid, "My App.exe");
+            try
+            {
+                URLProtocolRegistration.RegisterExtension(info, true);
+
+                Assert.True(File.Exists(launcher));
+                foreach (string scheme in info.Schemes)
+                {
+                    using (var command = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Classes\" + scheme + @"\shell\open\command"))
+                    {
+                        Assert.Equal("\"" + launcher + "\" -launchapp " + uid + " --origin=urlscheme --parameters=\"%1\"", command.GetValue(""));
+                    }
+                }
+            }
+            finally
+            {
+                foreach (string scheme in info.Schemes)
+                {
+                    URLProtocolRegistration.UnRegisterExtension(new URLProtocolRegistration.ProtocolInfo { UID = uid, Name = "My App", Scheme = scheme });
+                }
+            }
+        }
         // J26: whitelisted app files come from the package zip in memory, the rest from the app folder.
         [Fact]
         public void PackageFilesAreReadFromTheZipAndOthersFromTheFolder()
