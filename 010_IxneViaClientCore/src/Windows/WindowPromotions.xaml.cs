@@ -1,6 +1,7 @@
 using System;
 
 using System.Windows;
+using IxneVia.Client.Core.ViewModels;
 
 namespace IxneVia.Client.Core.Windows
 {
@@ -17,6 +18,13 @@ namespace IxneVia.Client.Core.Windows
 		public WindowPromotions()
 		{
 			InitializeComponent();
+            // The message that the view model's CanShow readied is shown in this window's browser:
+            // handing the browser over loads the message's page.
+            PromoLayerMessageViewModel message = (DataContext as WindowPromotionViewModel)?.PromoLayerMessageVM;
+            if (message != null)
+            {
+                message.MessageBrowser = PromotionBrowser;
+            }
         }
     }
 }
