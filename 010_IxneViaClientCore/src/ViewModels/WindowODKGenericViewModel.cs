@@ -37,11 +37,22 @@ namespace IxneVia.Client.Core.ViewModels
 
         public OdkWindowProperties OdkWindowProperties => (OdkWindowProperties)WindowProperties;
 
+        private string m_WindowStyle;
+
         /// <summary>
         /// The key of the style the window takes (e.g. "StyleWindowTransparent" for a window with
-        /// no chrome); null for the window's own.
+        /// no chrome); null for the window's own. Set before the window is first shown: the window
+        /// takes the style when it changes.
         /// </summary>
-        public string WindowStyle { get; set; }
+        public string WindowStyle
+        {
+            get { return m_WindowStyle; }
+            set
+            {
+                m_WindowStyle = value;
+                OnPropertyChanged(nameof(WindowStyle));
+            }
+        }
 
         public eOWWindowState IxneviaWindowState
         {

@@ -237,6 +237,14 @@ namespace IxneVia.Client.Core.Windows
                 new WindowODKGenericViewModel(WindowID, WindowConfiguration);
 
             DataContext = viewModel;
+            // The window takes the style its view model names (a transparent app window's).
+            viewModel.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(WindowODKGenericViewModel.WindowStyle))
+                {
+                    Style = (Style)FindResource(viewModel.WindowStyle);
+                }
+            };
             AuditingKey = i_WindowId;
 
             Loaded += WindowODKGeneric_Loaded;
