@@ -1390,7 +1390,7 @@ namespace IxneVia.Client.Core.Managers
         {
             ApplicationDataManager.Instance.ApplicationModel.ViewModelsManager.ManualGameDetectionVM.ResetToInitialState();
 #pragma warning disable 618
-            WindowsManager.Instance.OpenWindow<WindowAddUnknownGame>();
+            WindowsManager.Instance.OpenWindow<WindowAddGame>();
 #pragma warning restore 618
         }
 

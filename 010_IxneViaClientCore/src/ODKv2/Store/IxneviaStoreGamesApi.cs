@@ -99,7 +99,7 @@ namespace IxneVia.Client.Core.ODKv2.Store
         {
             // Reset before opening so the window does not show a previous detection attempt.
             ApplicationDataManager.Instance.ApplicationModel.ViewModelsManager.ManualGameDetectionVM.ResetToInitialState();
-            WindowsManager.Instance.OpenWindow<Windows.WindowAddUnknownGame>(true);
+            WindowsManager.Instance.OpenWindow<Windows.WindowAddGame>(true);
         }
 
         public bool scannedGamesDetected
