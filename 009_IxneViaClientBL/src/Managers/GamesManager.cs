@@ -145,8 +145,8 @@ namespace IxneVia.Client.BL.Managers
             GameInfo game;
             if (state == eProcessStateValue.Entered)
             {
-                var info = new Games.ProcessNotificationInfo(Path.GetFileName(process.Name), process.ID, Path.GetDirectoryName(process.Name),
-                                                             process.CommandLine, LoginSession.Instance.TimingManager.CurrentTime);
+                var info = new ProcessNotificationInfo(Path.GetFileName(process.Name), process.ID, Path.GetDirectoryName(process.Name),
+                                                    process.CommandLine, LoginSession.Instance.TimingManager.CurrentTime);
                 GameInjectionScoringHelper.GetProcessScore(m_Games, new Dictionary<GameInfo, int>(), info, info.LaunchedTime, out game);
                 GameInjectionScoringHelper.DetectedProcesses.Add(info);
                 if (game?.Type == eProcessType.Launcher)
