@@ -145,12 +145,20 @@ namespace IxneVia.Client.BL.ODKv2.Managers.DataManager
             return filePath;
         }
 
-        /// <summary>Installs the app package file (OPK) at the path and registers the app; its id on success.</summary>
+        /// <summary>
+        /// Installs the app package file (OPK) at the path and registers the app, enabled as
+        /// DownloadAndInstallPackageAsync enables the apps it installs; its id on success.
+        /// </summary>
         public bool InstallAndRegisterExtension(string i_PackagePath, bool i_SkipUIDTest, out string o_UID)
         {
             o_UID = null;
             ExtensionData extension = InstallExtensionFromPath(i_PackagePath, i_SkipUIDTest);
-            if (extension == null || !RegisterExtension(extension))
+            if (extension == null)
+            {
+                return false;
+            }
+            extension.IsEnabled = true;
+            if (!RegisterExtension(extension))
             {
                 return false;
             }
