@@ -1,3 +1,4 @@
+using System.Linq;
 using IxneVia.BL.Interfaces.Games;
 using IxneVia.Client.BL.Managers.Games;
 
@@ -8,16 +9,21 @@ namespace IxneVia.Client.BL.Managers
     {
         partial void DetectInstalledGame(GameInfo game, ref string processPath, ref string launcherPath, ref string launcherParams)
         {
-            // The launcher values count only when the game was found through them.
-            if (GameDetectionHelper.IsGameInstalled(game, null, out string launcher, out string parameters, out string path))
+            // The launcher keys are tried as the injection scoring tries them: the game's key, then
+            // each of its list. The launcher values count only when the game was found through them.
+            foreach (string launcherKey in new[] { game.LauncherDirectoryRegistryKey }.Concat(game.LauncherDirectoryRegistryKeys ?? new string[0]))
             {
-                processPath = path;
-                launcherPath = launcher;
-                launcherParams = parameters;
+                if (GameDetectionHelper.IsGameInstalled(game, launcherKey, out string launcher, out string parameters, out string path))
+                {
+                    processPath = path;
+                    launcherPath = launcher;
+                    launcherParams = parameters;
+                    return;
+                }
             }
-            else if (GameDetectionHelper.IsInstalledByGameStore(game, out path))
+            if (GameDetectionHelper.IsInstalledByGameStore(game, out string storePath))
             {
-                processPath = path;
+                processPath = storePath;
             }
         }
     }
