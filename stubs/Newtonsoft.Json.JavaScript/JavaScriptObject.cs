@@ -2,15 +2,30 @@
 // JavaScriptArray, JavaScriptConvert), which the served Newtonsoft.Json no longer has. It hands the
 // parsing and writing on to the served Newtonsoft.Json: a JSON object reads as a JavaScriptObject,
 // an array as a JavaScriptArray, whole numbers as long, other numbers as double, and strings,
-// booleans and null as themselves. Only the members the client calls are here.
+// booleans and null as themselves; a JavaScriptObject member of a class that the served
+// serializer reads is read the same way. Only the members the client calls are here.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json.Linq;
 
 namespace Newtonsoft.Json
 {
+    [JsonConverter(typeof(JavaScriptObjectReader))]
     public class JavaScriptObject : Dictionary<string, object>
     {
+    }
+
+    internal class JavaScriptObjectReader : JsonConverter
+    {
+        public override bool CanWrite => false;
+
+        public override bool CanConvert(Type objectType) => objectType == typeof(JavaScriptObject);
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) =>
+            JavaScriptConvert.ToValue(JToken.ReadFrom(reader));
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) => throw new NotSupportedException();
     }
 
     public class JavaScriptArray : List<object>
@@ -32,7 +47,7 @@ namespace Newtonsoft.Json
             return JsonConvert.SerializeObject(value);
         }
 
-        private static object ToValue(JToken token)
+        internal static object ToValue(JToken token)
         {
             switch (token.Type)
             {
