@@ -47,7 +47,7 @@ namespace IxneVia.BL.Interfaces.EventArgs
     {
         public static readonly new OpenMessageBoxWindowEventArgs Empty;
 
-        public eWindowID WindowID { get; set; }
+        public string WindowID { get; set; }
         public DataStructures.MessageBoxWindowProperties MessageBoxWindowProperties { get; set; }
     }
 

@@ -73,17 +73,17 @@ using Microsoft.Win32;
 
         public void DoOpenNotificationWindow(MessageBoxWindowProperties i_MessageBoxWindowProperties, string i_WindowID)
         {
-            DoOpenNotificationWindow(i_MessageBoxWindowProperties, WindowIdFromName(i_WindowID));
-        }
-
-        public void DoOpenNotificationWindow(MessageBoxWindowProperties i_MessageBoxWindowProperties, eWindowID i_WindowID)
-        {
             onOpenNotificationWindow(
                 new OpenMessageBoxWindowEventArgs()
                 {
                     MessageBoxWindowProperties = i_MessageBoxWindowProperties,
                     WindowID = i_WindowID
                 });
+        }
+
+        public void DoOpenNotificationWindow(MessageBoxWindowProperties i_MessageBoxWindowProperties, eWindowID i_WindowID)
+        {
+            DoOpenNotificationWindow(i_MessageBoxWindowProperties, i_WindowID.ToString());
         }
 
         /// <summary>The window id of that name; None for a name that is no window id.</summary>
