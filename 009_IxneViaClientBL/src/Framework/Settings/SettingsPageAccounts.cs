@@ -49,7 +49,7 @@ public class SettingsPageAccounts : SettingsPage
 
 	/// <summary>
 	/// All auto-login choices default to off. Not every service with a token here has an auto-login
-	/// flag, and Yahoo has only a user name.
+	/// flag; the IM helper's networks have theirs below.
 	/// </summary>
 	private NotifiableSettingsProperty<bool> m_AutoLogin_TwitterService = new NotifiableSettingsProperty<bool>(defaultValue: false);
 
@@ -195,6 +195,28 @@ public class SettingsPageAccounts : SettingsPage
 	public NotifiableSettingsProperty<string> StatusLine_XFireService { get; } = new NotifiableSettingsProperty<string>("");
 
 	public NotifiableSettingsProperty<string> StatusLine_RaptrChatService { get; } = new NotifiableSettingsProperty<string>("");
+
+	/// <summary>
+	/// The user each network of the IM helper signed in with and its auto sign-in
+	/// (AccountServiceManager reads "LoginUser_" and "AutoLogin_" + ServiceName); Yahoo's user stands above.
+	/// </summary>
+	public NotifiableSettingsProperty<string> LoginUser_FacebookChatService { get; } = new NotifiableSettingsProperty<string>("");
+
+	public NotifiableSettingsProperty<string> LoginUser_GTalkService { get; } = new NotifiableSettingsProperty<string>("");
+
+	public NotifiableSettingsProperty<string> LoginUser_XFireService { get; } = new NotifiableSettingsProperty<string>("");
+
+	public NotifiableSettingsProperty<string> LoginUser_RaptrChatService { get; } = new NotifiableSettingsProperty<string>("");
+
+	public NotifiableSettingsProperty<bool> AutoLogin_FacebookChatService { get; } = new NotifiableSettingsProperty<bool>(defaultValue: false);
+
+	public NotifiableSettingsProperty<bool> AutoLogin_GTalkService { get; } = new NotifiableSettingsProperty<bool>(defaultValue: false);
+
+	public NotifiableSettingsProperty<bool> AutoLogin_YahooMessengerService { get; } = new NotifiableSettingsProperty<bool>(defaultValue: false);
+
+	public NotifiableSettingsProperty<bool> AutoLogin_XFireService { get; } = new NotifiableSettingsProperty<bool>(defaultValue: false);
+
+	public NotifiableSettingsProperty<bool> AutoLogin_RaptrChatService { get; } = new NotifiableSettingsProperty<bool>(defaultValue: false);
 
 	public SettingsPageAccounts(Dispatcher i_Dispatcher, AppSettingsBase i_AppSettingsBase)
 		: base(i_Dispatcher, i_AppSettingsBase)
