@@ -1,3 +1,4 @@
+using IxneVia.Client.BL.Framework.Settings;
 using IxneVia.Client.BL.Managers;
 
 namespace IxneVia.Client.BL
@@ -10,6 +11,10 @@ namespace IxneVia.Client.BL
         partial void CreateKeyBindingManager()
         {
             KeyBindingManager = new HotkeyUtils();
+            // The client's own hotkeys (the hotkeys settings page) are stored with the games'
+            // hotkeys, where GetHotKey finds them, once the installed apps are known: the hotkeys
+            // of built-in apps that are missing or disabled go.
+            ExtensionDataManager.Loaded += (sender, e) => GamesManager.Settings.RestoreBuiltInHotkeys(SettingsBL.StaticHotKeys.HotKeys.Value);
         }
     }
 }
