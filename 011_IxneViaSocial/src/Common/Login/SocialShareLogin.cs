@@ -111,7 +111,7 @@ namespace Ixnevia.Social.Common.Login
 
         private async Task<string> GetSocialLoginInfo()
         {
-            KeyValuePair<RestApiStatus, string> result = await _apiRequest.GetAsync(kSocialAccountsSubscribeUrl, true, null);
+            KeyValuePair<RestApiStatus, string> result = await _apiRequest.GetAsync(RestApiRequest.ApplyBaseAddress(kSocialAccountsSubscribeUrl), true, null);
 
             if (!result.Key.Success)
             {
@@ -138,7 +138,7 @@ namespace Ixnevia.Social.Common.Login
         {
             string networkName = GetNetworkLoginUrlName();
             // The network route name is the first format argument and the token is the second.
-            string url = string.Format(kSocialAccountsAuthBaseUrl, networkName, token);
+            string url = RestApiRequest.ApplyBaseAddress(string.Format(kSocialAccountsAuthBaseUrl, networkName, token));
 
             return OpenUrlInDefaultBrowser(url);
         }

@@ -64,7 +64,7 @@ namespace Ixnevia.Social.Common.Login
         {
             try
             {
-                var _response = await _apiRequest.GetAsync(SocialShareLoginBase.kSocialAccountsAuthRenewBaseUrl, true);
+                var _response = await _apiRequest.GetAsync(RestApiRequest.ApplyBaseAddress(SocialShareLoginBase.kSocialAccountsAuthRenewBaseUrl), true);
                 if (!_response.Key.Success)
                 {
                     _logger.LogError(
