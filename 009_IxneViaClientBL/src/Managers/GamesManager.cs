@@ -79,7 +79,8 @@ namespace IxneVia.Client.BL.Managers
             ManagedGamesListChanged?.Invoke(list);
         }
 
-        private List<GameInfo> Games
+        /// <summary>The game list now; the add-game window's choice of a game lists it.</summary>
+        public List<GameInfo> Games
         {
             get
             {

@@ -27,7 +27,8 @@ namespace IxneVia.Client.Core.ViewModels
             DependencyProperty.Register("ManualGameDetectionViewState", typeof (eManualGameDetectionViewState), s_ThisType,
                 new PropertyMetadata(eManualGameDetectionViewState.FolderSelection));
 
-        public static readonly DependencyProperty SelectedGameProperty = DependencyProperty.Register("SelectedGame", typeof(GameInfo), s_ThisType);
+        public static readonly DependencyProperty SelectedGameProperty = DependencyProperty.Register("SelectedGame", typeof(GameInfo), s_ThisType,
+                new PropertyMetadata(SelectedGame_PropertyChanged));
 
         public static readonly DependencyProperty SelectedGamePathProperty =
             DependencyProperty.Register("SelectedGamePath", typeof (string), s_ThisType,
@@ -58,6 +59,17 @@ namespace IxneVia.Client.Core.ViewModels
         {
             get { return (GameInfo)GetValue(SelectedGameProperty); }
             set { SetValue(SelectedGameProperty, value); }
+        }
+
+        /// <summary>
+        /// A chosen game moves on to the choice of its folder (the detection needs the game); no
+        /// game goes back to the choice of one.
+        /// </summary>
+        private static void SelectedGame_PropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((AddGameViewModel)d).ManualGameDetectionViewState = e.NewValue != null
+                ? eManualGameDetectionViewState.FolderSelection
+                : eManualGameDetectionViewState.GameSelection;
         }
 
         public string SelectedGamePath
@@ -230,8 +242,7 @@ namespace IxneVia.Client.Core.ViewModels
         }
         private void LaunchGameExecuted(object i_Param)
         {
-            // Assumes SelectedGame is set; the command is always enabled, so a null game throws
-            // here.
+            // The page shows the button only in DetectionSuccessful, where SelectedGame is set.
             IxneVia.Client.BL.LoginSession.Instance.GamesManager.LaunchGame(SelectedGame.GetGameClassId());
             close();
         }
