@@ -396,7 +396,7 @@ namespace IxneVia.BL.Interfaces.ObjectModel
         {
             foreach (eSocialNetwork network in Enum.GetValues(typeof(eSocialNetwork)))
             {
-                SocialNetworkSharingStatus.Add(network, eSharingStatus.Idle);
+                SocialNetworkSharingStatus[network] = eSharingStatus.Idle;
             }
         }
 

@@ -18,6 +18,12 @@ namespace IxneVia.Client.BL.Managers
 
         private static readonly ILogger s_Logger = LogHelper.GetLogger();
 
+        /// <summary>The client's folder under the screen captures folder, where its screenshots go.</summary>
+        internal static string CapturesFolder
+        {
+            get { return ExtensionUtils.GetExtensionPicturesFolder(kClientCapturesName); }
+        }
+
         /// <summary>
         /// Takes a screenshot to the given file, else to a new file in the client's folder under
         /// the screen captures folder; a width and height (both) scale it. The callback gets
@@ -31,7 +37,7 @@ namespace IxneVia.Client.BL.Managers
                 if (string.IsNullOrEmpty(filePath))
                 {
                     string title = LoginSession.Instance.GamesManager?.GetCurrentlyPlayedGameName();
-                    string folder = ExtensionUtils.GetExtensionPicturesFolder(kClientCapturesName);
+                    string folder = CapturesFolder;
                     Directory.CreateDirectory(folder);
                     filePath = Path.Combine(folder, CaptureHelper.GenerateVideoFileName(string.IsNullOrEmpty(title) ? "Desktop" : title) + ".png");
                 }

@@ -13,7 +13,12 @@ namespace IxneVia.Client.Core.Controls
     {
         private static readonly Type s_thisType = typeof(ButtonSocialNetworkSharing);
 
-        public static readonly DependencyProperty SharingStatusProperty = DependencyProperty.Register(nameof(SharingStatus), typeof(eSharingStatus), s_thisType);
+        /// <summary>
+        /// A network nothing was shared to yet (Idle, as a media element's statuses start), and the
+        /// button with no element, can share now.
+        /// </summary>
+        public static readonly DependencyProperty SharingStatusProperty = DependencyProperty.Register(nameof(SharingStatus), typeof(eSharingStatus), s_thisType,
+            new PropertyMetadata(eSharingStatus.CanShareNow, null, (d, value) => (eSharingStatus)value == eSharingStatus.Idle ? eSharingStatus.CanShareNow : value));
 
         public eSharingStatus SharingStatus
         {
