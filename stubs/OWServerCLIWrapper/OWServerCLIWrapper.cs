@@ -134,7 +134,15 @@ namespace OWServerCLIWrapper
                     }
                     catch (Exception)
                     {
-                        path = process.ProcessName;
+                        try
+                        {
+                            path = process.ProcessName;
+                        }
+                        catch (InvalidOperationException)
+                        {
+                            // Gone before it was read: skipped.
+                            continue;
+                        }
                     }
                     m_Processes[process.Id] = new ProcessInfo { ProcessName = path, ProcessID = (uint)process.Id };
                     raiseProcessEvent("Entered", m_Processes[process.Id]);

@@ -3,7 +3,8 @@
 // its events to the client's handlers, but draws nothing and runs no script. A navigation runs,
 // on the thread that asks for it, through the client's handlers: the request handler, the display
 // handler's address, the resource handler of the URL's scheme (else a real request for http and
-// https), and the load handler.
+// https), and the load handler. A browser created with a URL loads it the same way, on the UI
+// thread, after the task that created it.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -156,29 +157,29 @@ namespace Xilium.CefGlue
 
             int status = 0;
             var error = CefErrorCode.None;
+            string redirectUrl = null;
             var handler = requests?.GetResourceHandlerInternal(this, frame, request);
             bool registered = handler != null;
             if (handler == null)
                 handler = CefRuntime.CreateResourceHandler(this, frame, request, out registered);
             if (handler != null)
             {
-                string redirectUrl;
                 using (handler)
                 {
                     var response = handler.Respond(request, out redirectUrl);
                     status = response.Status;
                     error = response.Error;
                 }
-                if (error == CefErrorCode.None && !string.IsNullOrEmpty(redirectUrl))
-                {
-                    request.Url = redirectUrl;
-                    Load(frame, request, requests, load);
-                    return;
-                }
             }
             else
             {
-                error = registered ? CefErrorCode.Failed : Fetch(request.Url, request.Method, out status);
+                error = registered ? CefErrorCode.Failed : Fetch(request.Url, request.Method, out status, out redirectUrl);
+            }
+            if (error == CefErrorCode.None && !string.IsNullOrEmpty(redirectUrl))
+            {
+                request.Url = redirectUrl;
+                Load(frame, request, requests, load);
+                return;
             }
 
             frame.Url = request.Url;
@@ -189,10 +190,11 @@ namespace Xilium.CefGlue
                 load?.RaiseLoadError(this, frame, error, request.Url);
         }
 
-        /// <summary>A real request for an http or https URL: the status its server answers.</summary>
-        private static CefErrorCode Fetch(string url, string method, out int status)
+        /// <summary>A real request for an http or https URL: the status its server answers, and the URL its redirects end at (else null).</summary>
+        private static CefErrorCode Fetch(string url, string method, out int status, out string redirectUrl)
         {
             status = 0;
+            redirectUrl = null;
             if (!Uri.TryCreate(url, UriKind.Absolute, out var uri) || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps))
                 return CefErrorCode.Failed;
             var request = (HttpWebRequest)WebRequest.Create(uri);
@@ -200,12 +202,18 @@ namespace Xilium.CefGlue
             try
             {
                 using (var response = (HttpWebResponse)request.GetResponse())
+                {
                     status = (int)response.StatusCode;
+                    redirectUrl = response.ResponseUri != uri ? response.ResponseUri.AbsoluteUri : null;
+                }
             }
             catch (WebException ex) when (ex.Response is HttpWebResponse answered)
             {
                 using (answered)
+                {
                     status = (int)answered.StatusCode;
+                    redirectUrl = answered.ResponseUri != uri ? answered.ResponseUri.AbsoluteUri : null;
+                }
             }
             catch (WebException)
             {
@@ -232,7 +240,17 @@ namespace Xilium.CefGlue
             var host = new CefBrowserHost(client);
             host.Browser = new CefBrowser(host, url, false);
             client?.GetLifeSpanHandlerInternal()?.RaiseAfterCreated(host.Browser);
-            return host.Browser;
+            var browser = host.Browser;
+            if (!string.IsNullOrEmpty(url))
+                CefRuntime.PostTask(CefThreadId.UI, new ActionTask(() => { if (!browser.IsClosed) browser.Navigate(browser.MainFrame, url); }));
+            return browser;
+        }
+
+        private sealed class ActionTask : CefTask
+        {
+            private readonly Action _action;
+            public ActionTask(Action action) { _action = action; }
+            protected override void Execute() => _action();
         }
 
         public CefBrowser GetBrowser() => Browser;

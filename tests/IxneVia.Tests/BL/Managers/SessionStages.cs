@@ -28,7 +28,7 @@ namespace IxneVia.Tests.BL.Managers
             }
         }
 
-        private static void Record()
+        internal static void Record()
         {
             // Discovery and the run may share the framework's domain: the session starts once.
             if (Interlocked.Exchange(ref s_Recorded, 1) == 1)
