@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Windows.Threading;
+using Ixnevia.Cef;
 using Ixnevia.Cef.Browser;
 using Ixnevia.Cef.Browser.Handlers;
 using Ixnevia.Cef.Browser.Views;
@@ -12,27 +14,34 @@ using IxneVia.Tests.Cef;
 using IxneVia.Tests.CommonUtils;
 using Xilium.CefGlue;
 using Xunit;
+using SocialHttpServer = IxneVia.Tests.Social.LocalHttpServer;
 
 namespace IxneVia.Tests.Core.Web
 {
     // J31/J33/J91/J92: a page that the program's browser view (its client IxneviaCefClient, as the
     // program's browser control makes it) navigates to goes through the program's handlers: the
     // request handler may cancel it, its address reaches the app API's watch, and the load ends
-    // with the status that the scheme handler or the web server answers, or in the load error.
+    // with the status that the scheme handler or the web server answers, or in the load error. A
+    // view created with an address loads it (the engine makes that load on its UI thread), and a
+    // web page that redirects ends at its target's address.
     // (Mono's dispatcher lacks the Invoke that raises the view's load events, so the program's
-    // load handler is watched from a subclass.)
+    // load handler is watched from a subclass; for the engine UI thread's loads it is given that
+    // thread's own dispatcher, since it hands calls from another thread on with a BeginInvoke
+    // that Mono's dispatcher lacks too.)
     [Collection("CefRuntime")]
     public class NavigationTests
     {
         private sealed class Loads : IxneviaCefLoadHandlerBase
         {
             public readonly List<int> Ends = new List<int>();
+            public readonly List<string> EndUrls = new List<string>();
 
-            public Loads(IxneviaBasicCefClient client) : base(client, Dispatcher.CurrentDispatcher) { }
+            public Loads(IxneviaBasicCefClient client, Dispatcher dispatcher) : base(client, dispatcher) { }
 
             protected override void OnLoadEndBase(CefBrowser browser, CefFrame frame, int httpStatusCode)
             {
                 Ends.Add(httpStatusCode);
+                EndUrls.Add(frame.Url);
                 base.OnLoadEndBase(browser, frame, httpStatusCode);
             }
 
@@ -46,16 +55,28 @@ namespace IxneVia.Tests.Core.Web
         private sealed class ProgramClient : IxneviaCefClient
         {
             public readonly Loads Loads;
-            public ProgramClient(IWebBrowser view) : base(view) { Loads = new Loads(this); }
+            public ProgramClient(IWebBrowser view, Dispatcher dispatcher) : base(view) { Loads = new Loads(this, dispatcher); }
             protected override CefLoadHandler GetLoadHandler() => Loads;
         }
 
         private sealed class ProgramView : TestView
         {
-            protected override CefClient CreateCefClient() => new ProgramClient(WebBrowser);
+            private readonly Dispatcher m_Dispatcher;
+            public ProgramView(Dispatcher dispatcher = null) { m_Dispatcher = dispatcher; }
+            protected override CefClient CreateCefClient() => new ProgramClient(WebBrowser, m_Dispatcher ?? Dispatcher.CurrentDispatcher);
         }
 
         private static List<int> Ends(WebBrowser web) => ((ProgramClient)web.Client).Loads.Ends;
+        private static List<string> EndUrls(WebBrowser web) => ((ProgramClient)web.Client).Loads.EndUrls;
+
+        private static Dispatcher EngineUiDispatcher()
+        {
+            Dispatcher ui = null;
+            var got = new ManualResetEventSlim();
+            CefUtils.RunTaskOnThread(CefThreadId.UI, _ => { ui = Dispatcher.CurrentDispatcher; got.Set(); });
+            Assert.True(got.Wait(10000));
+            return ui;
+        }
 
         private sealed class App : Extension
         {
@@ -139,6 +160,49 @@ namespace IxneVia.Tests.Core.Web
                 web.Navigate("http://localhost:" + LocalHttpServer.FreePort() + "/");
 
                 Assert.Equal(new[] { 200, 404, (int)CefErrorCode.Failed }, Ends(web));
+            }
+        }
+
+        [Fact]
+        public void AViewCreatedWithAnAppPageOrAWebPage_LoadsIt()
+        {
+            StartCef();
+            try
+            {
+                using (var server = new SocialHttpServer(r => Tuple.Create(200, "<html></html>")))
+                {
+                    string app = "ixnevia-extension://no-such-app/index.html";
+                    string page = server.BaseAddress + "/page.html";
+                    var appView = TestView.Create(app, new ProgramView(EngineUiDispatcher()));
+                    var pageView = TestView.Create(page, new ProgramView(EngineUiDispatcher()));
+
+                    // No app of that id is installed: the app's file handler answers 404.
+                    Assert.Equal(app, appView.HostCurrentUrl);
+                    Assert.Equal(new[] { 404 }, Ends(appView));
+                    Assert.Equal(new[] { app }, EndUrls(appView));
+                    Assert.Equal(page, pageView.HostCurrentUrl);
+                    Assert.Equal(new[] { 200 }, Ends(pageView));
+                    Assert.Equal(new[] { page }, EndUrls(pageView));
+                }
+            }
+            finally
+            {
+                StopCef();
+            }
+        }
+
+        [Fact]
+        public void AWebPageThatRedirects_EndsAtItsTarget()
+        {
+            using (var server = new SocialHttpServer(r => r.PathAndQuery == "/redir" ? Tuple.Create(302, "") : Tuple.Create(200, "<html></html>")))
+            {
+                server.Location = r => r.PathAndQuery == "/redir" ? server.BaseAddress + "/target" : null;
+
+                var web = TestView.Create(server.BaseAddress + "/redir", new ProgramView(EngineUiDispatcher()));
+
+                Assert.Equal(server.BaseAddress + "/target", web.HostCurrentUrl);
+                Assert.Equal(new[] { 200 }, Ends(web));
+                Assert.Equal(new[] { server.BaseAddress + "/target" }, EndUrls(web));
             }
         }
     }
