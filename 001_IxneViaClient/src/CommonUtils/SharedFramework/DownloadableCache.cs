@@ -159,8 +159,8 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
             }
 
             // The write above runs on a pool thread. The move and all notifications run through
-            // the result-thread delegate instead.
-            m_OnResultThread(() =>
+            // the result-thread delegate instead, when one is set.
+            CacheActionDelegate finish = () =>
             {
                 try
                 {
@@ -213,7 +213,16 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
                 {
                     onCacheException("Failed to proces file '" + i_FileInfo.Id + "'", e);
                 }
-            });
+            };
+
+            if (m_OnResultThread == null)
+            {
+                finish();
+            }
+            else
+            {
+                m_OnResultThread(finish);
+            }
         }
 
         public DownloadableCache(string i_Path, CacheFlags i_Flags)
@@ -387,7 +396,25 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
             newInfo.MD5 = i_MD5;
 
             addFileToEntry(entry, newInfo);
-            updateEntry(entry);
+            try
+            {
+                updateEntry(entry);
+            }
+            catch (Exception e)
+            {
+                List<object> states;
+                lock (m_States)
+                {
+                    states = m_States[i_Id];
+                    m_States.Remove(i_Id);
+                }
+                foreach (object state in states)
+                {
+                    onCacheFileError(newInfo, e, state);
+                }
+                o_FullPath = null;
+                return false;
+            }
 
             ThreadPool.QueueUserWorkItem((o) =>
             {
