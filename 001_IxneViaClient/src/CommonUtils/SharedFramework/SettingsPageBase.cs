@@ -188,13 +188,13 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
         }
 
         /// <summary>
-        /// On the main thread this only queues the work on the thread pool and returns, so the file
-        /// is not yet written when it returns. s_SaveLock is static, so writes from all pages
+        /// On the main thread, unless the caller holds m_Serializer, this only queues the work on the
+        /// thread pool and returns, so the file is not yet written when it returns. s_SaveLock is static, so writes from all pages
         /// happen one at a time.
         /// </summary>
         private void doSaveSync(SaveRequest i_Request)
         {
-            if (IsMainThread)
+            if (IsMainThread && !Monitor.IsEntered(m_Serializer))
             {
                 ThreadPool.QueueUserWorkItem((o) => doSaveSync(i_Request));
                 return;
@@ -203,9 +203,9 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
             {
                 lock (s_SaveLock)
                 {
-                    // When every value equals its default, nothing is written and the file on disk
-                    // keeps its previous content.
-                    if (i_Request.ClonedValues.Count == 0)
+                    // When every value equals its default and no file exists yet, nothing is
+                    // written.
+                    if (i_Request.ClonedValues.Count == 0 && !File.Exists(i_Request.Filename))
                     {
                         return;
                     }
