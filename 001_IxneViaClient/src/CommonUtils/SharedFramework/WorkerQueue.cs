@@ -117,6 +117,7 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
                     {
                         m_ThreadId = -1;
                     }
+                    onTaskDone(task);
                 }
                 catch (Exception ex)
                 {
