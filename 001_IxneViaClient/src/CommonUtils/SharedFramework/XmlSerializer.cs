@@ -210,7 +210,7 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
 		private bool isGenericList (Type i_Type)
 		{
 			// True only for List<T> itself, not for types derived from it.
-			return i_Type.IsGenericType && (typeof(List<>).MakeGenericType(i_Type.GetGenericArguments()) == i_Type);
+			return i_Type.IsGenericType && (i_Type.GetGenericTypeDefinition() == typeof(List<>));
 		}
 
 		private void writeValue(XmlWriter i_Writer, string i_Name, object i_Value, Type i_FieldType, bool forceNonAttribute)
@@ -247,7 +247,7 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
 								// The first item's type serves as the declared type for every
 								// item, so later items of another type carry Internal_Type. Items
 								// are always elements, named by their runtime short name.
-								if (elementType == null)
+								if (elementType == null && item != null)
 								{
 									elementType = item.GetType();
 								}
@@ -348,11 +348,13 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
 			FieldInfo[] fields = null;
 			PropertyInfo[] properties = null;
 
-			// Type, fields and properties come from the first item and are reused for every item.
-			// An empty collection yields an empty element.
+			// Type, fields and properties come from the first item and are reused for every item
+			// of the same type. An empty collection yields an empty element.
 			foreach (object item in i_List)
 			{
-				if (isFirst)
+				if (item == null)
+					continue;
+				if (isFirst || item.GetType() != type)
 				{
 					isFirst = false;
 					
@@ -545,7 +547,8 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
 					{
 						foreach (XmlNode node in i_Node.Attributes)
 						{
-							readSingleValue(node, o);
+							if (node.Name != k_InternalTypeAttributeName)
+								readSingleValue(node, o);
 						}
 					}
 				}
