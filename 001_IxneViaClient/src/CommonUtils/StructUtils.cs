@@ -14,9 +14,12 @@ public static class StructUtils
 		var sizeOfStruct = Marshal.SizeOf(typeof (T));
 		var buffer = new byte[sizeOfStruct];
 
-		// A short read leaves the tail of the buffer zeroed, and those zeros are marshaled into
-		// the struct.
-		i_InputStream.Read(buffer, 0, sizeOfStruct);
+		// Reads until the buffer is full; if the stream ends first, the tail of the buffer stays
+		// zeroed, and those zeros are marshaled into the struct.
+		var offset = 0;
+		int read;
+		while (offset < sizeOfStruct && (read = i_InputStream.Read(buffer, offset, sizeOfStruct - offset)) > 0)
+			offset += read;
 
 		var pBuffer = Marshal.AllocHGlobal(sizeOfStruct);
 		Marshal.Copy(buffer, 0, pBuffer, sizeOfStruct);
@@ -33,9 +36,9 @@ public static class StructUtils
 		var buffer = new byte[sizeOfStruct];
 
 		var pStr = Marshal.AllocHGlobal(sizeOfStruct);
-		// Passing true frees any unmanaged fields already at the pointer before the struct is
-		// written into it.
-		Marshal.StructureToPtr(structure, pStr, true);
+		// Passing false because the freshly allocated memory holds no unmanaged fields to free
+		// before the struct is written into it.
+		Marshal.StructureToPtr(structure, pStr, false);
 
 		Marshal.Copy(pStr, buffer, 0, sizeOfStruct);
 		Marshal.FreeHGlobal(pStr);
