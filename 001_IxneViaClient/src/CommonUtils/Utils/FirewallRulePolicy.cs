@@ -46,8 +46,8 @@ public static class FirewallRulePolicy
     }
 
     // Fails closed: an unresolvable path, or one outside the protected roots, is refused.
-    // With `elevatedLaunch` the path is only resolved, not confined, so the file name and
-    // signature checks carry the trust on their own.
+    // With `elevatedLaunch` the path is resolved first and then confined to the protected roots
+    // in the same way.
     public static bool IsAllowed(
         string path,
         bool elevatedLaunch,
@@ -75,6 +75,12 @@ public static class FirewallRulePolicy
             catch
             {
                 reason = "path does not resolve";
+                return false;
+            }
+
+            if (!SecurePath.TryResolveWithinRoots(resolved, protectedRoots, out resolved))
+            {
+                reason = "not under Program Files\\Ixnevia";
                 return false;
             }
         }
