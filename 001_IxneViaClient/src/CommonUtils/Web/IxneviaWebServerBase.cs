@@ -50,7 +50,7 @@ namespace IxneVia.Client.CommonUtils.Web
 
                 break;
             }
-            return true;
+            return o_Port != -1;
         }
 
         public bool Init(int i_Port, out string o_Error)
