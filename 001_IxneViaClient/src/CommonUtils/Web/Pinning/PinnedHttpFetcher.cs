@@ -56,7 +56,7 @@ namespace IxneVia.Client.CommonUtils.Web.Pinning
             {
                 handler.Proxy = WebRequest.GetSystemWebProxy();
                 // Default credentials let an authenticating system proxy accept the request.
-                handler.UseDefaultCredentials = true;
+                handler.Proxy.Credentials = CredentialCache.DefaultCredentials;
             }
 
             handler.ServerCertificateCustomValidationCallback = (message, certificate, chain, errors) =>
