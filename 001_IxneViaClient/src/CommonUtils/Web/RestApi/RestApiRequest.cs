@@ -253,7 +253,17 @@ namespace IxneVia.Client.CommonUtils.Web.RestApi
             }
             string json = await form2.Content.ReadAsStringAsync();
             httpClient.Dispose();
-            // Every status that is not a special code counts as success here, including 5xx.
+            HttpStatusCode statusCode = form2.StatusCode;
+            if (statusCode == HttpStatusCode.InternalServerError)
+            {
+                return new KeyValuePair<RestApiStatus, string>(new RestApiStatus(false, RestApiError.InternalServerError, statusCode), json);
+            }
+            if ((int)statusCode < 200 || (int)statusCode >= 400)
+            {
+                _logger.LogError("Received bad status code (" + statusCode.ToString() + ") from REST api", Array.Empty<object>());
+                return new KeyValuePair<RestApiStatus, string>(new RestApiStatus(false, RestApiError.NetworkError, statusCode), json);
+            }
+            // Statuses from 200 to 399 count as success here.
             return new KeyValuePair<RestApiStatus, string>(new RestApiStatus(true), json);
         }
 
