@@ -61,7 +61,8 @@ namespace IxneVia.Client.CommonUtils.Web
                             catch (HttpListenerException) { }
                             catch (WebException e)
                             {
-                                var code = (int)((HttpWebResponse)e.Response).StatusCode;
+                                var webResponse = e.Response as HttpWebResponse;
+                                var code = webResponse != null ? (int)webResponse.StatusCode : (int)HttpStatusCode.InternalServerError;
                                 context.Response.StatusCode = code;
                                 context.Response.Close();
                             }
