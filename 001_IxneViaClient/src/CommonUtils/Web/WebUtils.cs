@@ -15,6 +15,7 @@ namespace IxneVia.Client.CommonUtils.Web
     public static class WebUtils
     {
         private static readonly ILogger _logger = LogHelper.GetLogger();
+        private static readonly object _certCallbackLock = new object();
         public static readonly IDictionary<string, string> kAcceptEncodingHeaders = new Dictionary<string, string>() { { "Accept-Encoding", "gzip" } };
         
         public static bool OpenUrlInDefaultBrowser(string url)
@@ -81,6 +82,8 @@ namespace IxneVia.Client.CommonUtils.Web
 
             private Uri _requestUri;
 
+            private RemoteCertificateValidationCallback _previousCallback;
+
             public OWApiCertificatelessRequest(IIxneviaAPIService service)
             {
                 this._service = service ?? throw new ArgumentNullException("service");
@@ -89,12 +92,16 @@ namespace IxneVia.Client.CommonUtils.Web
             public JObject Perform(Uri uri, IDictionary<string, string> customHeaders = null)
             {
                 this._requestUri = uri;
+                this._previousCallback = ServicePointManager.ServerCertificateValidationCallback;
                 ServicePointManager.ServerCertificateValidationCallback = CertCallback;
                 return this._service.ActualSend(uri.AbsoluteUri, new JObject(), APIMethod.Get, 5000, false, null, false, customHeaders);
             }
 
             private bool CertCallback(object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors errors)
             {
+                if (this._previousCallback != null && !((sender as HttpWebRequest)?.Address.Host == this._requestUri.Host))
+                    return this._previousCallback(sender, cert, chain, errors);
+
                 if (errors == SslPolicyErrors.None)
                     return true;
 
@@ -114,7 +121,7 @@ namespace IxneVia.Client.CommonUtils.Web
 
             public void Dispose()
             {
-                ServicePointManager.ServerCertificateValidationCallback = null;
+                ServicePointManager.ServerCertificateValidationCallback = this._previousCallback;
             }
         }
 
@@ -122,9 +129,12 @@ namespace IxneVia.Client.CommonUtils.Web
         {
             try
             {
-                using (var request = new OWApiCertificatelessRequest(service))
+                lock (_certCallbackLock)
                 {
-                    return request.Perform(uri, customHeaders);
+                    using (var request = new OWApiCertificatelessRequest(service))
+                    {
+                        return request.Perform(uri, customHeaders);
+                    }
                 }
             }
             catch
