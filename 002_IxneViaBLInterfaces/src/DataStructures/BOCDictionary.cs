@@ -68,8 +68,22 @@ namespace IxneVia.BL.Interfaces.DataStructures
                         m_Dictionary.Remove((TKey)item.Key);
                     }
                     break;
-                // Replace and Move leave the map untouched.
+                // Move leaves the map untouched.
                 case NotifyCollectionChangedAction.Replace:
+                    foreach (TItem item in e.OldItems)
+                    {
+                        if (item != null)
+                        {
+                            m_Dictionary.Remove((TKey)item.Key);
+                        }
+                    }
+                    foreach (TItem item in e.NewItems)
+                    {
+                        if (item != null)
+                        {
+                            m_Dictionary.Add((TKey)item.Key, item);
+                        }
+                    }
                     break;
                 case NotifyCollectionChangedAction.Move:
                     break;
@@ -145,10 +159,18 @@ namespace IxneVia.BL.Interfaces.DataStructures
                 m_Dictionary.TryGetValue(key, out value);
                 return value;
             }
-            // Writes only to the map, so the list and its subscribers do not see the change.
+            // Writes through the list, so the map and subscribers follow the change.
             set
             {
-                m_Dictionary[key] = value;
+                TItem old;
+                if (m_Dictionary.TryGetValue(key, out old))
+                {
+                    base[IndexOf(old)] = value;
+                }
+                else
+                {
+                    Add(value);
+                }
             }
         }
 
