@@ -327,7 +327,7 @@ namespace IxneVia.BL.Interfaces.Games
 		public bool ImGuiRendering { get; set; }
 
 		[DefaultValue(4000)]
-		public int DIT { get; set; }
+		public int DIT { get; set; } = 4000;
 
 		public bool IgnoreMultipleDevices { get; set; }
 
@@ -453,7 +453,7 @@ namespace IxneVia.BL.Interfaces.Games
 		public bool EnableMCHHookRetries { get; set; }
 
 		[DefaultValue(-1)]
-		public int SkipGraphicsFunc { get; set; }
+		public int SkipGraphicsFunc { get; set; } = -1;
 
 		public bool UseForgroundWindowAsTargetWindow { get; set; }
 
