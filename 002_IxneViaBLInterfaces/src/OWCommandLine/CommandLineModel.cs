@@ -173,7 +173,7 @@ namespace IxneVia.BL.Interfaces.OWCommandLine
         }
 
         /// <summary>
-        /// Rewrites single-dash tokens to double-dash and drops repeated tokens. For example {
+        /// Rewrites single-dash tokens to double-dash and drops repeated switch tokens. For example {
         /// "-silent", "-silent", "--origin", "x" } becomes { "--silent", "--origin", "x" }.
         /// </summary>
         static void CovnertOldToNew(ref string[] args)
@@ -184,8 +184,10 @@ namespace IxneVia.BL.Interfaces.OWCommandLine
                 return;
             }
 
-            // Identical tokens collapse into one, so a switch given twice is seen once.
-            args = args?.Distinct().ToArray();
+            // Identical switch tokens collapse into one, so a switch given twice is seen once.
+            // Value tokens are always kept.
+            var src = args;
+            args = src?.Where((a, idx) => a == null || !a.StartsWith("-") || Array.IndexOf(src, a) == idx).ToArray();
 
             for (var i = 0; i < args.Length; i++)
             {
