@@ -96,15 +96,15 @@ namespace IxneVia.BL.Interfaces.Settings
         }
 
         /// <summary>
-        /// Mouse entries are keyed by raw virtual-key code and keyboard entries by WPF Key value,
-        /// in one table, so a mouse code must never also be a Key value with a different name.
+        /// Mouse entries are keyed by negated virtual-key code and keyboard entries by WPF Key value,
+        /// in one table, so a mouse entry never shares a key with a Key value.
         /// </summary>
         private static readonly ReadOnlyDictionary<int, string> PrettyKeyNames = new ReadOnlyDictionary<int, string>(new Dictionary<int, string>
         {
             [(int)WpfKey.None] = "Unassigned",
-            [(int)IxneVia.Kernel32.VirtualKeyCode.VK_MBUTTON] = "MButton",
-            [(int)IxneVia.Kernel32.VirtualKeyCode.VK_XBUTTON1] = "XButton1",
-            [(int)IxneVia.Kernel32.VirtualKeyCode.VK_XBUTTON2] = "XButton2",
+            [-(int)IxneVia.Kernel32.VirtualKeyCode.VK_MBUTTON] = "MButton",
+            [-(int)IxneVia.Kernel32.VirtualKeyCode.VK_XBUTTON1] = "XButton1",
+            [-(int)IxneVia.Kernel32.VirtualKeyCode.VK_XBUTTON2] = "XButton2",
             [(int)WpfKey.CapsLock] = "CapsLock",
             [(int)WpfKey.Escape] = "Esc",
             [(int)WpfKey.PrintScreen] = "PrintScreen",
@@ -196,7 +196,7 @@ namespace IxneVia.BL.Interfaces.Settings
             {
                 // Safe lookup only because IsMouseVirtualKey limits the code to the three mouse
                 // codes that are in the table.
-                return PrettyKeyNames[(int)VirtualKeyCode.Value];
+                return PrettyKeyNames[-(int)VirtualKeyCode.Value];
             }
 
             key = KeyInterop.KeyFromVirtualKey((int)VirtualKeyCode.Value);
