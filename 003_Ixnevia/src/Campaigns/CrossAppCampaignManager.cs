@@ -72,6 +72,8 @@ namespace Ixnevia.Campaigns
         /// </summary>
         public bool SetCampaign(CrossApp.CrossAppCampaign campaign)
         {
+            lock (_campaignsLock)
+            {
             if (!GetCampaigns(out var campaigns))
             {
                 return false;
@@ -103,8 +105,7 @@ namespace Ixnevia.Campaigns
                     return deleteResult;
                 }
 
-                // The read and this save take the lock separately, so two concurrent callers can
-                // overwrite each other's change.
+                // The read and this save happen under the same campaigns lock.
                 var newCampaignsList = newCampaigns.ToList();
                 newCampaignsList.Add(campaign);
                 if (!SaveCampaigns(newCampaignsList))
@@ -122,6 +123,7 @@ namespace Ixnevia.Campaigns
 
             _logger.LogInfo($"Set cross-app campaign {campaign.ID}");
             return true;
+            }
         }
 
         /// <summary>
@@ -182,6 +184,8 @@ namespace Ixnevia.Campaigns
 
             // Add conversion
 
+            lock (_conversionLock)
+            {
             if (!GetConversions(conversionInfo.OwnerAppUID, out var conversions))
             {
                 _logger.LogError("Failed to get conversions before adding one");
@@ -196,8 +200,7 @@ namespace Ixnevia.Campaigns
                 return false;
             }
 
-            // The list was read under an earlier lock, so a conversion added between the two locks
-            // can be lost.
+            // The list was read under this same lock, which is held across the read and the save.
             lock (_conversionLock)
             {
                 try
@@ -222,6 +225,7 @@ namespace Ixnevia.Campaigns
             }
 
            
+            }
             // Runs outside the lock, and only after the conversion was saved.
             HandleConversion(conversionInfo);
 
@@ -288,6 +292,8 @@ namespace Ixnevia.Campaigns
 
         private void DeleteExpiredCampaigns()
         {
+            lock (_campaignsLock)
+            {
             if (!GetCampaigns(out var campaigns))
             {
                 return;
@@ -299,6 +305,7 @@ namespace Ixnevia.Campaigns
 
             // With no stored campaigns this saves the serialized null, replacing the stored value.
             SaveCampaigns(notExpired);
+            }
         }
 
         private bool SaveCampaigns(IEnumerable<CrossApp.CrossAppCampaign> campaigns)
