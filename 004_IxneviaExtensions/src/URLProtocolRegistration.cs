@@ -219,7 +219,7 @@ namespace Ixnevia.Extensions
 
                 using (RegistryKey openKey = extKey.CreateSubKey(@"shell\open"))
                 {
-                    openKey.SetValue("FriendlyAppName", info.Name);
+                    openKey.SetValue("FriendlyAppName", info.Name ?? info.Scheme);
                 }
 
                 using (RegistryKey cmdKey = extKey.CreateSubKey(@"shell\open\command"))
