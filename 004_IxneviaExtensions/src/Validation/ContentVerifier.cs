@@ -37,7 +37,7 @@ namespace Ixnevia.Extensions.Validation
         private const int kGCCollectIntervalLong = 30 * 1000;
         private static readonly HashSet<string> _skipFileValidationList = new HashSet<string>
         {
-            ".png", ".ico", ".jpg", ".woff", ".tiff", ".mp4", ".mp3", ".pdb", ".map", ".ttf", ".js", ".html", ".css"
+            ".png", ".ico", ".jpg", ".woff", ".tiff", ".mp4", ".mp3", ".pdb", ".map", ".ttf"
         };
 
         /// <summary>
