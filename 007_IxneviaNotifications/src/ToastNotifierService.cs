@@ -188,8 +188,9 @@ namespace Ixnevia.Notifications
             if (OnToastEvent == null)
                 return;
 
-            // Body clicks carry no arguments, so EventType stays at its default, Dismiss, and
-            // ButtonID stays null; only button clicks with arguments become ButtonClick.
+            // Body clicks carry no "action" argument (only the toast's Launch value, if any), so
+            // EventType stays at its default, Dismiss, and ButtonID stays null; only button clicks
+            // with an "action" argument become ButtonClick.
             var toastArgs = ToastArguments.Parse(args?.Arguments);
             var eventArgs = new ToastEventArgs()
             {
@@ -197,9 +198,9 @@ namespace Ixnevia.Notifications
                 ToastID = sender.Tag
             };
 
-            if (toastArgs.Count > 0)
+            if (toastArgs.TryGetValue("action", out string buttonId))
             {
-                eventArgs.ButtonID = toastArgs.Get("action");
+                eventArgs.ButtonID = buttonId;
                 eventArgs.EventType = EventType.ButtonClick;
             }
 

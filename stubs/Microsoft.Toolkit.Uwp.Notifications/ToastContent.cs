@@ -44,6 +44,20 @@ namespace Microsoft.Toolkit.Uwp.Notifications
             throw new KeyNotFoundException(key);
         }
 
+        public bool TryGetValue(string key, out string value)
+        {
+            foreach (var pair in m_Pairs)
+            {
+                if (pair.Key == key)
+                {
+                    value = pair.Value;
+                    return true;
+                }
+            }
+            value = null;
+            return false;
+        }
+
         public static ToastArguments Parse(string toastArgumentsStr)
         {
             var result = new ToastArguments();
