@@ -169,10 +169,10 @@ namespace Ixnevia.Cef.Browser.Handlers
             }
 
             contentRange = $"{unit} {start}-{end}/{contentSize}";
-            // The length runs from start to the end of the stream, not to the requested end. For
-            // example, with 1000 bytes and "bytes=100-199" the header says 100-199/1000 but the
-            // length is 900.
-            contentLength = contentSize - start;
+            // The length runs from start to the requested end, or to the end of the stream when
+            // the requested end lies past it. For example, with 1000 bytes and "bytes=100-199" the
+            // header says 100-199/1000 and the length is 100.
+            contentLength = Math.Min(end, contentSize - 1) - start + 1;
 
             return true;
         }
@@ -249,24 +249,23 @@ namespace Ixnevia.Cef.Browser.Handlers
                 if (m_ResponseStream == null)
                     return false;
 
-                // This is only used to detect the end of the stream; the actual read fills the
-                // whole buffer.
+                // This is only used to detect the end of the stream; the actual read fills up to
+                // the output size.
                 long bytesAvailable = Math.Min(m_ResponseStream.Length - m_ResponseStream.Position, bytesToRead);
                 if (bytesAvailable <= 0)
                     return false;
 
                 using (var dataOutUnsafe = new UnmanagedMemoryStream((byte*)dataOut.ToPointer(), bytesToRead, bytesToRead, FileAccess.Write))
                 {
-                    // The buffer is reused across calls and only grows, so a later read into a
-                    // smaller output can take more from the stream than it copies, and those bytes
-                    // are lost.
+                    // The buffer is reused across calls and only grows; each read takes no more
+                    // from the stream than the output can hold.
                     if (m_Buffer == null || m_Buffer.Length < dataOutUnsafe.Length)
                     {
                         m_Buffer = new byte[dataOutUnsafe.Length];
                     }
 
 
-                    bytesRead = m_ResponseStream.Read(m_Buffer, 0, m_Buffer.Length);
+                    bytesRead = m_ResponseStream.Read(m_Buffer, 0, bytesToRead);
                     if (bytesRead == 0)
                     {
                         return false;
