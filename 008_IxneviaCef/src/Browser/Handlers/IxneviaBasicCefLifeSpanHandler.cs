@@ -105,6 +105,11 @@ namespace Ixnevia.Cef.Browser.Handlers
             targetDisposition == CefWindowOpenDisposition.NewWindow
             )
             {
+                if (masterView == null)
+                {
+                    s_Logger.LogCritical("CRITICAL OnBeforePopup: no browser view for popup opener!");
+                    return false;
+                }
 
                 // Casts masterView to WebBrowser directly, so a main view of another IWebBrowser
                 // type throws InvalidCastException here.
