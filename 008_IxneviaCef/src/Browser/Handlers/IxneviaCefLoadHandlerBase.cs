@@ -94,9 +94,9 @@ namespace Ixnevia.Cef.Browser.Handlers
                     ((WebBrowser)view).NotifyLoadFailed(frameId, frameIsMain, frameName, failedUrl, -errorCode, errorDescription);
                 }
 
-                // The Sync hook receives the negated value cast back to CefErrorCode, not the
+                // The Sync hook receives the value negated back and cast to CefErrorCode, i.e. the
                 // original code.
-                OnLoadErrorSync(view, (CefErrorCode)errorCode, errorDescription, failedUrl);
+                OnLoadErrorSync(view, (CefErrorCode)(-errorCode), errorDescription, failedUrl);
             }
             catch (Exception ex)
             {
