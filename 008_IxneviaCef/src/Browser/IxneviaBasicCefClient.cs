@@ -19,7 +19,7 @@ namespace Ixnevia.Cef.Browser
 
         /// <summary>
         /// Registry of live clients keyed by browser identifier, shared by every client;
-        /// RemoveCefClient locks it, OnCefBrowserCreated does not.
+        /// RemoveCefClient and OnCefBrowserCreated lock it.
         /// </summary>
         protected static Dictionary<int, IxneviaBasicCefClient> _webBrowserClients = new Dictionary<int, IxneviaBasicCefClient>();
 
@@ -495,12 +495,15 @@ namespace Ixnevia.Cef.Browser
 
                 // The first client registered for an identifier keeps it; a duplicate is logged
                 // and ignored.
-                if (_webBrowserClients.ContainsKey(browser.Identifier))
+                lock (_webBrowserClients)
                 {
-                    s_Logger.LogError("Duplicate browser for cef client {0} and {1}", _webBrowserClients[browser.Identifier].MainBrowserView?.StartUrl ?? "", browser.StartUrl);
-                    return;
+                    if (_webBrowserClients.ContainsKey(browser.Identifier))
+                    {
+                        s_Logger.LogError("Duplicate browser for cef client {0} and {1}", _webBrowserClients[browser.Identifier].MainBrowserView?.StartUrl ?? "", browser.StartUrl);
+                        return;
+                    }
+                    _webBrowserClients[browser.Identifier] = this;
                 }
-                _webBrowserClients[browser.Identifier] = this;
             }
             catch { }
         }
