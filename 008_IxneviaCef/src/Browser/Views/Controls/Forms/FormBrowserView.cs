@@ -108,7 +108,7 @@ namespace Ixnevia.Cef.Browser.Views.Controls.Forms
                 // restore from maximized is not send.
                 FormWindowState restoreTo = FormWindowState.Normal;
                 // A window minimized from maximized returns to maximized.
-                if (_prevState == FormWindowState.Maximized && WindowState != FormWindowState.Maximized)
+                if (_prevState == FormWindowState.Maximized && WindowState == FormWindowState.Minimized)
                 {
                     restoreTo = FormWindowState.Maximized;
                 }
