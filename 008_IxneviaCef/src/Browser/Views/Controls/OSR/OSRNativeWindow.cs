@@ -141,7 +141,7 @@ namespace Ixnevia.Cef.Browser.Views.Controls.OSR
 
         public void SetBounds(int x, int y, int width, int height)
         {
-            SetWindowPos(Handle, IntPtr.Zero, 0, 0, Math.Max(1, width), Math.Max(1, height), SWP_NOZORDER | SWP_NOACTIVATE);
+            SetWindowPos(Handle, IntPtr.Zero, x, y, Math.Max(1, width), Math.Max(1, height), SWP_NOZORDER | SWP_NOACTIVATE);
         }
 
         public void UpdateResizeable()
@@ -218,8 +218,6 @@ namespace Ixnevia.Cef.Browser.Views.Controls.OSR
                             var x = (short)(m.LParam.ToInt32() & 0xffff);
                             var y = (short)((m.LParam.ToInt32() >> 16) & 0xffff);
                             m.Result = (IntPtr)HitTest(x - shift, y - shift);
-
-                            Win32API.SendMessage(this.Handle, Win32API.WM_NCHITTEST, m.WParam, m.LParam);
                         }
                         // Returning skips base.WndProc, so the computed hit-test code stays the
                         // result.
