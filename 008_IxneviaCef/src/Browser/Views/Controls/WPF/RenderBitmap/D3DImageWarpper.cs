@@ -60,6 +60,7 @@ namespace Ixnevia.Cef.Browser.Views.Controls.WPF.RenderBitmap
             {
                 if (_d3dImg.IsFrontBufferAvailable)
                 {
+                    var hadHandle = _handle != IntPtr.Zero;
                     // Forgetting the handle makes the next SetHandle rebind the texture, even if
                     // the handle is the same, rather than only merging the dirty rect.
                     _handle = IntPtr.Zero;
@@ -74,11 +75,9 @@ namespace Ixnevia.Cef.Browser.Views.Controls.WPF.RenderBitmap
                     { 
                     
                     }
-                }
-                else
-                {
+
                     // Only asks for a refresh when a texture was bound.
-                    if (_handle == IntPtr.Zero)
+                    if (!hadHandle)
                         return;
 
                     RefreshNeeded?.Invoke(this, EventArgs.Empty);
