@@ -667,8 +667,8 @@ namespace Ixnevia.Cef.Browser.Views.Controls.WPF
                 Math.Max(0, i_PopupRectangle.Y),
                 i_PopupRectangle.Width,
                 i_PopupRectangle.Height);
-            double num = _browserControl.Width;
-            double num2 = _browserControl.Height;
+            double num = _browserControl.ActualWidth;
+            double num2 = _browserControl.ActualHeight;
             if (r.X + r.Width > num)
             {
                 r.X = (int)Math.Floor(num) - r.Width;
