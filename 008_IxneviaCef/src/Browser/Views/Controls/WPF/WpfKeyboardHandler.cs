@@ -258,6 +258,12 @@ namespace Ixnevia.Cef.Browser.Views.Controls.WPF
                 // This sends character events, such as _
                 keyEvent.EventType = CefKeyEventType.Char;
 
+                // Character codes can equal numpad key codes, so only Return keeps the keypad flag.
+                if (wParam != 13)
+                {
+                    keyEvent.Modifiers &= ~CefEventFlags.IsKeyPad;
+                }
+
                 // set AltGr state (Used International Keyboard Layouts.)
                 if (IsKeyDown(VK_RMENU))
                 {
