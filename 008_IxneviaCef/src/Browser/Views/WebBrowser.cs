@@ -1522,7 +1522,7 @@ namespace Ixnevia.Cef.Browser.Views {
 
             // A view counts as an extension by its URL scheme or by having an Extension object.
             // Only such views log creation and disposal.
-            this._isIxneviaExtension = startUrl.StartsWith("ixnevia-extension") || this.Extension != null;
+            this._isIxneviaExtension = this.StartUrl.StartsWith("ixnevia-extension") || this.Extension != null;
 
             this.CurrentUrl = this.StartUrl;
 
@@ -1565,7 +1565,7 @@ namespace Ixnevia.Cef.Browser.Views {
                             var ext = this.Extension as IExtension;
                             // Extension views loaded from another scheme are tracked under an
                             // extension URL built from the extension UID.
-                            using (new BrowserProcesURLTracker(_isIxneviaExtension && !startUrl.StartsWith("ixnevia-extension") ? "ixnevia-extension://" + ext.UID : startUrl, _control.DisplayName))
+                            using (new BrowserProcesURLTracker(_isIxneviaExtension && !this.StartUrl.StartsWith("ixnevia-extension") ? "ixnevia-extension://" + ext.UID : startUrl, _control.DisplayName))
                             {
                                 browser = CefBrowserHost.CreateBrowserSync(windowInfo, this.Client, settings, this.StartUrl, this.GetExtraIfno(), null);
                             }
