@@ -90,11 +90,10 @@ namespace Ixnevia.Cef.Common
             commandLine.AppendSwitch("disable-features", "SpareRendererForSitePerProcess,UseModernMediaControls,HeavyAdPrivacyMitigations,HeavyAdIntervention,LocalNetworkAccessChecks,WinUseBrowserSpellChecker,ProcessSharingWithDefaultSiteInstances,PictureInPicture");
             commandLine.AppendSwitch("enable-features", "AudioVideoTracks,IdleDetection");
             commandLine.AppendSwitch("enable-blink-features", "AudioVideoTracks");
-            commandLine.AppendSwitch("remote-allow-origins", "*");
-
             if (RemotePort > 0)
             {
                 commandLine.AppendSwitch("remote-debugging-port", RemotePort.ToString());
+                commandLine.AppendSwitch("remote-allow-origins", $"http://localhost:{RemotePort},http://127.0.0.1:{RemotePort}");
             }
             AppendAdditionalFlags(commandLine);
             ApplyCefChildCommandLineParameters(commandLine, i_ExtraParameters);
