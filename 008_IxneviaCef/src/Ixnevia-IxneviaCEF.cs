@@ -31,7 +31,7 @@ namespace Ixnevia.Cef
 		}
 
 		/// <summary>
-		/// The dictionary is not locked. Every read and write must happen on the same thread.
+		/// Every read and write of the dictionary is made under a lock on the dictionary itself.
 		/// </summary>
 		private Dictionary<int, IBrowserView> m_BrowsersToBrowserView = new Dictionary<int, IBrowserView>();
 
@@ -103,15 +103,20 @@ namespace Ixnevia.Cef
 
 		public IBrowserView GetBrowserView(int i_BrowserId)
 		{
-            // don't use lock here, the callers are responsible to use thread affinity
+            // callers run on different threads, so access to the map is locked
             IBrowserView view;
-            m_BrowsersToBrowserView.TryGetValue(i_BrowserId, out view);
+            lock (m_BrowsersToBrowserView)
+            {
+                m_BrowsersToBrowserView.TryGetValue(i_BrowserId, out view);
+            }
 			return view;
 		}
 
 		public void RegisterBrowserView(CefBrowser browser, IBrowserView view)
 		{
-            // don't use lock here, the callers are responsible to use thread affinity
+            // callers run on different threads, so access to the map is locked
+            lock (m_BrowsersToBrowserView)
+            {
             if (m_BrowsersToBrowserView.Count == 0)
             {
                 m_MainBrowserId = browser.Identifier;
@@ -119,12 +124,16 @@ namespace Ixnevia.Cef
 			// The indexer overwrites any existing entry, so registering the same id twice keeps
 			// the last view.
 			m_BrowsersToBrowserView[browser.Identifier] = view;
+            }
 		}
 
 		public void UnregisterBrowserView(CefBrowser i_Browser)
 		{
-            // don't use lock here, the callers are responsible to use thread affinity
-            m_BrowsersToBrowserView.Remove(i_Browser.Identifier);
+            // callers run on different threads, so access to the map is locked
+            lock (m_BrowsersToBrowserView)
+            {
+                m_BrowsersToBrowserView.Remove(i_Browser.Identifier);
+            }
 		}
 
 		/// <summary>
