@@ -145,8 +145,15 @@ namespace Ixnevia.Utils
 
                 child.Measure(toDeflateRt.Size);
                 // Returns the deflated constraint, not the child's desired size, so the frame asks
-                // for all the space it is given minus padding.
-                return toDeflateRt.Size;
+                // for all the space it is given minus padding; an unbounded side uses the child's
+                // desired size plus padding instead.
+                Size result = toDeflateRt.Size;
+                Thickness padding = Padding;
+                if (double.IsInfinity(constraint.Width))
+                    result.Width = child.DesiredSize.Width + padding.Left + padding.Right;
+                if (double.IsInfinity(constraint.Height))
+                    result.Height = child.DesiredSize.Height + padding.Top + padding.Bottom;
+                return result;
             }
             return base.MeasureOverride(constraint);
         }
@@ -254,8 +261,8 @@ namespace Ixnevia.Utils
 
             // Corner and edge slices keep their pixel size; only the middle bands stretch to fill
             // the remaining width and height.
-            double my_flexibleWidth = ActualWidth - m_RightImage.PixelWidth - m_LeftImage.PixelWidth;
-            double my_flexibleHeight = ActualHeight - m_BottomImage.PixelHeight - m_TopImage.PixelHeight;
+            double my_flexibleWidth = Math.Max(0.0, ActualWidth - m_RightImage.PixelWidth - m_LeftImage.PixelWidth);
+            double my_flexibleHeight = Math.Max(0.0, ActualHeight - m_BottomImage.PixelHeight - m_TopImage.PixelHeight);
 
             drawingContext.DrawImage(m_TopLeftImage, new Rect(0, 0, m_TopLeftImage.PixelWidth, m_TopLeftImage.PixelHeight));
             drawingContext.DrawImage(m_TopRightImage, new Rect(ActualWidth - m_TopRightImage.PixelWidth, 0, m_TopRightImage.PixelWidth, m_TopRightImage.PixelHeight));
