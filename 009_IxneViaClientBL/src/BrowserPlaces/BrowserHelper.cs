@@ -49,8 +49,8 @@ namespace IxneVia.Client.BL.BrowserPlaces
 
         public static Uri CreateSearchUri(string query)
         {
-            // Only spaces are encoded; other characters go into the query as typed.
-            query = query.Replace(' ', '+');
+            // The whole query is percent-encoded so reserved characters stay part of the search text.
+            query = Uri.EscapeDataString(query);
             return new Uri(string.Format("http://www.google.com/search?q={0}", query));
         }
 
