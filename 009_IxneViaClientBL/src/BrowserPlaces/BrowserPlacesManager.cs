@@ -1183,7 +1183,12 @@ namespace IxneVia.Client.BL.BrowserPlaces
                     {
                         return null;
                     }
-                    return new Bitmap(responseStream);
+                    // The Bitmap keeps reading from its stream, so it gets an in-memory copy that
+                    // stays open after the response stream is closed.
+                    MemoryStream memoryStream = new MemoryStream();
+                    await responseStream.CopyToAsync(memoryStream);
+                    memoryStream.Position = 0;
+                    return new Bitmap(memoryStream);
                 }
             }
             catch
@@ -1207,7 +1212,10 @@ namespace IxneVia.Client.BL.BrowserPlaces
                     {
                         return false;
                     }
-                    i_Favicon = new Bitmap(responseStream);
+                    MemoryStream memoryStream = new MemoryStream();
+                    responseStream.CopyTo(memoryStream);
+                    memoryStream.Position = 0;
+                    i_Favicon = new Bitmap(memoryStream);
                     return true;
                 }
             }
