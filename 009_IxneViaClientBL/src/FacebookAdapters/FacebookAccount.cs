@@ -90,6 +90,7 @@ namespace IxneVia.Client.BL.FacebookAdapters
         /// <param name="i_FBUser">The Facebook user.</param>
         public FacebookAccount(FacebookService i_FBService, user i_FBUser) : base(i_FBService)
         {
+            m_AccountID = i_FBUser.uid.ToString();
             m_FBUser = i_FBUser;
         }
 
@@ -122,8 +123,14 @@ namespace IxneVia.Client.BL.FacebookAdapters
         {
             get
             {
-                // Throws if the profile or its status has not loaded.
-                return m_FBUser.status.message;
+                // Empty until the profile and its status have loaded.
+                var mood = string.Empty;
+                if (m_FBUser != null && m_FBUser.status != null)
+                {
+                    mood = m_FBUser.status.message;
+                }
+
+                return mood;
             }
         }
 
