@@ -332,6 +332,6 @@ namespace IxneVia.Client.BL.FacebookAdapters
             ((Facebook.Session.DesktopSession)((RestBase)api).Session).CompleteLogin(sessionProperties);
         }
 
-        internal static string FacebookLogoutUrl = "http://www.facebook.com/logout.php?access_token={0}&confirm=1&next=http://www.ixnevia.com/facebookLogout.html#FacebookLogout";
+        internal static string FacebookLogoutUrl = "https://www.facebook.com/logout.php?access_token={0}&confirm=1&next=http://www.ixnevia.com/facebookLogout.html#FacebookLogout";
     }
 }
