@@ -321,35 +321,45 @@ namespace IxneVia.Client.BL.FacebookAdapters
             new Action(() =>
             {
                 FetchingComments = true;
-
-                if (i_GetAllComments)
+                try
                 {
-                    // Fetching all comments replaces the post's own comment list, so later reads
-                    // of the post see the full set.
-                    m_FBPost.comments.comment_list.comment = (List<comment>)m_FacebookService.GetComments(this.PostID);
-                }
+                    if (i_GetAllComments)
+                    {
+                        // Fetching all comments replaces the post's own comment list, so later reads
+                        // of the post see the full set.
+                        m_FBPost.comments.comment_list.comment = (List<comment>)m_FacebookService.GetComments(this.PostID);
+                    }
 
-                // Builds the new list first so Comments is emptied only right before refilling,
-                // keeping the empty gap short.
-                List<FacebookComment> tempComments = new List<FacebookComment>();
-                foreach (var item in m_FBPost.comments.comment_list.comment)
+                    // Builds the new list first so Comments is emptied only right before refilling,
+                    // keeping the empty gap short.
+                    List<FacebookComment> tempComments = new List<FacebookComment>();
+                    foreach (var item in m_FBPost.comments.comment_list.comment)
+                    {
+                        FacebookComment tempComment = new FacebookComment(item);
+                        tempComments.Add(tempComment);
+                    }
+
+                    // Clear comments. Make sure we don't clear comments because the pointer we're pointing at is not the same anymore
+                    this.Comments.Clear();
+                    // Now update the comments
+                    foreach (var item in tempComments)
+                    {
+                        this.Comments.Add(item);
+                    }
+
+                    FetchingComments = false;
+                    // Raised after the refill because CommentsCount depends on how many comments are
+                    // loaded.
+                    this.onPropertyChanged(new PropertyChangedEventArgs("CommentsCount"));
+                }
+                catch (Exception ex)
                 {
-                    FacebookComment tempComment = new FacebookComment(item);
-                    tempComments.Add(tempComment);
+                    s_Logger.HandleCatch(ex);
                 }
-
-                // Clear comments. Make sure we don't clear comments because the pointer we're pointing at is not the same anymore
-                this.Comments.Clear();
-                // Now update the comments
-                foreach (var item in tempComments)
+                finally
                 {
-                    this.Comments.Add(item);
+                    FetchingComments = false;
                 }
-
-                FetchingComments = false;
-                // Raised after the refill because CommentsCount depends on how many comments are
-                // loaded.
-                this.onPropertyChanged(new PropertyChangedEventArgs("CommentsCount"));
             }).BeginInvoke(null, null);
         }
 
