@@ -88,6 +88,7 @@ namespace IxneVia.Client.BL.FacebookChatAdapters
                 m_BuddiesToFetchAvatarFor.Count() == 0)
             {
                 m_BuddiesToFetchAvatarFor = new BOCDictionary<ICSAccount>();
+                m_CurrentBuddyAvatarFetchIndex = 0;
                 // The list is filled inside a registered sync action, not during this tick, so it
                 // may still be empty on the next tick and get rebuilt again.
                 this.Actions.RegisterSyncAction(() =>
@@ -106,10 +107,12 @@ namespace IxneVia.Client.BL.FacebookChatAdapters
             {
                 Actions.RegisterSyncAction(() =>
                 {
-                    // The index is never reset when the list is rebuilt, so a later, longer list
-                    // resumes from the old position.
+                    // The index is reset when the list is rebuilt, and the list is emptied when a
+                    // pass ends so the next start builds a fresh one.
                     if (m_CurrentBuddyAvatarFetchIndex >= m_BuddiesToFetchAvatarFor.Count)
                     {
+                        m_BuddiesToFetchAvatarFor = new BOCDictionary<ICSAccount>();
+                        m_CurrentBuddyAvatarFetchIndex = 0;
                         m_AvatarFetchTimer.Stop();
                         return;
                     }
