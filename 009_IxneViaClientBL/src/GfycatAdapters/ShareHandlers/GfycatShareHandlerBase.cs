@@ -59,7 +59,8 @@ namespace IxneVia.Client.BL.GfycatAdapters.ShareHandlers
                         return false;
                     }
 
-                    // Skips the normal 1 s delay because HandleStatusError has already waited 5 s.
+                    // Waits 5 s instead of the normal 1 s delay after a network error.
+                    await Task.Delay(kGfyStatusPollingPeriodNetworkError);
                     continue;
                 }
 
@@ -73,8 +74,8 @@ namespace IxneVia.Client.BL.GfycatAdapters.ShareHandlers
                     return true;
                 }
 
-                // Blocks the current thread rather than awaiting.
-                Task.Delay(kGfyStatusPollingPeriod).Wait();
+                // Awaits rather than blocking the current thread.
+                await Task.Delay(kGfyStatusPollingPeriod);
             }
 
             _logger.LogError("Gfycat share error for {0}: {1}", gfyname, "polling timeout");
@@ -107,7 +108,6 @@ namespace IxneVia.Client.BL.GfycatAdapters.ShareHandlers
                 return false;
             }
             
-            Task.Delay(kGfyStatusPollingPeriodNetworkError).Wait();
             _networkErrorRetries++;
 
             // The tenth consecutive network error ends polling, so at most 9 retries are made.
