@@ -349,7 +349,7 @@ namespace IxneVia.Client.BL.GoogleAdapters
 		private static void doUploadVideoAsync(Video i_Video, eSocialNetwork i_SocialNetwork, MediaElementPublishedCallBack i_CallBack, ActionQueue i_Actions, string i_UserAuth)
 		{
             // The work runs on a thread-pool thread through BeginInvoke. Any exception here is
-            // only logged, and the media element's sharing status is not changed by this catch.
+            // logged, then the media element is marked Failed and the caller's callback is invoked.
             new Action(() =>
             {
                 try
@@ -460,6 +460,14 @@ namespace IxneVia.Client.BL.GoogleAdapters
                 catch (Exception e)
                 {
                     s_Logger.HandleCatch(e, "");
+                    i_Actions.RegisterSyncAction(() =>
+                    {
+                        i_Video.SetSocialNetworkStatus(i_SocialNetwork, eSharingStatus.Failed);
+                        if (i_CallBack != null)
+                        {
+                            i_CallBack(i_Video);
+                        }
+                    });
                 }
             }).BeginInvoke(null, null);             
         }
@@ -472,6 +480,10 @@ namespace IxneVia.Client.BL.GoogleAdapters
                 // The current user token is passed by value. An empty token makes
                 // doUploadVideoAsync use the shared accounts.
                 doUploadVideoAsync(i_Video, i_SocialNetwork, i_CallBack, m_Actions, m_UserAuthToken);
+            }
+            else
+            {
+                doUploadVideoAsync(i_Video, i_SocialNetwork, i_CallBack, m_Actions, string.Empty);
             }
 			 
 		}
@@ -487,7 +499,8 @@ namespace IxneVia.Client.BL.GoogleAdapters
 
                 if (uploadedVideo != null)
                 {
-                    if (!string.IsNullOrEmpty(i_Response))
+                    if (!string.IsNullOrEmpty(i_Response) && i_Response.IndexOf("<id>") >= 0 &&
+                        i_Response.IndexOf("</id>") >= i_Response.IndexOf("<id>") + 4)
                     {
                         // Takes the text between the first "<id>" and the first "</id>" in the
                         // response. The 4 is the length of "<id>".
@@ -542,8 +555,8 @@ namespace IxneVia.Client.BL.GoogleAdapters
                     else
                     {
 
-                        // An empty response is treated as a failed upload, and the stored link is
-                        // cleared.
+                        // An empty response, or one without an id element, is treated as a failed
+                        // upload, and the stored link is cleared.
                         uploadedVideo.YouTubeFeedUrl = "";
                         uploadedVideo.SetSocialNetworkStatus(i_SocialNetwork, eSharingStatus.Failed);
 
