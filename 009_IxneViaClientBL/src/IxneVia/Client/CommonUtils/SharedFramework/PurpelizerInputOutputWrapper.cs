@@ -119,15 +119,19 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
         }
 
         /// <summary>
-        /// Leaves m_Process null, so WriteLine or another Done after this throws; Start builds a
-        /// new process object.
+        /// Leaves m_Process null, so WriteLine after this throws and another Done does nothing;
+        /// Start builds a new process object.
         /// </summary>
         public void Done()
         {
-            m_Process.CancelOutputRead();
-            m_Process.OutputDataReceived -= new DataReceivedEventHandler(m_Process_OutputDataReceived);
-            m_Process.Dispose();
-            m_Process = null;
+            Process process = System.Threading.Interlocked.Exchange<Process>(ref m_Process, null);
+            if (process == null)
+            {
+                return;
+            }
+            process.CancelOutputRead();
+            process.OutputDataReceived -= new DataReceivedEventHandler(m_Process_OutputDataReceived);
+            process.Dispose();
         }
 
         void m_Process_OutputDataReceived(object sender, DataReceivedEventArgs e)
