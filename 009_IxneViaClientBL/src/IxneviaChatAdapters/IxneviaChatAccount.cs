@@ -358,7 +358,7 @@ namespace IxneVia.Client.BL.IxneviaChatAdapters
                 // This writes the field directly, so no StartPlayTime change event is raised on
                 // this path; only the null case below raises one.
                 m_StartPlayTime = (DateTime)moodTextPayload["StartPlayTime"];
-                bool streamingInfoIfPossible = moodTextPayload["StreamingInfo"]!=null;
+                bool streamingInfoIfPossible = moodTextPayload.ContainsKey("StreamingInfo") && moodTextPayload["StreamingInfo"]!=null;
                 // The start is announced only when it lies within 15 seconds of server time, so a
                 // friend seen mid-session is not announced as having just started. It is also
                 // skipped when the payload carries StreamingInfo, because the streaming step
