@@ -61,7 +61,7 @@ namespace IxneVia.Client.BL.MMORPGAdapters
         private const string k_MMORPGFreeGamesUrl = "http://rss.mmorpg.com/rss/ixnevia_gamelinks.xml";
         private const string k_MMORPGFreeGameUrlFormat = "http://www.mmorpg.com/gamelist_overview.cfm/game/{0}";
 
-        internal const string k_MMORPGServiceUrl = "http://www.mmorpg.com/webservices/ixnevia/index.cfm";
+        internal const string k_MMORPGServiceUrl = "https://www.mmorpg.com/webservices/ixnevia/index.cfm";
         internal const string k_MMORPGServiceUsername = "Ixnevia";
         internal const string k_MMORPGServicePassword = "<MMORPG_SERVICE_PASSWORD>";
 
