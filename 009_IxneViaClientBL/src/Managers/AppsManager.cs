@@ -92,7 +92,12 @@ namespace IxneVia.Client.BL.Managers
         public dtoRedeemAppResult RedeemCode(string i_Code)
         {
             dtoRedeemAppResult redeemResult = LoginSession.Instance.IxneviaService.GetRedeemCodeResult(i_Code);
+            StoreRedeemResult(redeemResult);
+            return redeemResult;
+        }
 
+        private void StoreRedeemResult(dtoRedeemAppResult redeemResult)
+        {
             // Only a successful call that also has a SUCCESS status is persisted. Any other result
             // is just returned to the caller.
             if (redeemResult.Result == IxneVia.Client.API.eAPIResult.Success && redeemResult.Status == eRedeemResultStatus.SUCCESS)
@@ -125,7 +130,6 @@ namespace IxneVia.Client.BL.Managers
                     AppRedeemed(redeemResult.AppID);
                 }		
             }
-            return redeemResult;
         }
 
         public void RedeemCodeAsync(string i_Code, Action<dtoRedeemAppResult> i_Callback)
@@ -134,10 +138,11 @@ namespace IxneVia.Client.BL.Managers
             // marshalled back through the sync side.
             m_Actions.RegisterAsyncAction(() =>
             {
-                dtoRedeemAppResult redeemResult = RedeemCode(i_Code);
+                dtoRedeemAppResult redeemResult = LoginSession.Instance.IxneviaService.GetRedeemCodeResult(i_Code);
 
                 m_Actions.RegisterSyncAction(() =>
                 {
+                    StoreRedeemResult(redeemResult);
                     i_Callback(redeemResult);
                 });
             });
