@@ -130,8 +130,8 @@ namespace IxneVia.Client.BL.Managers
         }
 
         /// <summary>
-        /// The FirstRun.xml file is left in place after reading, so its language and ad choice are
-        /// applied again on every start.
+        /// The FirstRun.xml file is removed after its language and ad choice are applied, so they
+        /// are applied only on the first start.
         /// </summary>
         private static void SetFirstRunLanguage()
         {
@@ -152,6 +152,8 @@ namespace IxneVia.Client.BL.Managers
                 SettingsBL.StaticGeneral.DisableAds.Value = firstRunData.NoAds;
 
                 SettingsBL.StaticGeneral.SaveAsync();
+
+                File.Delete(firstRunPath);
             }
             catch (Exception ex)
             {
