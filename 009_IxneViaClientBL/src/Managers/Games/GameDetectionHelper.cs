@@ -366,8 +366,7 @@ namespace IxneVia.Client.BL.Managers.Games
 
         /// <summary>
         /// True when the launcher path read from the registry, or its parent, equals the running
-        /// launcher's folder lowercased. The registry side is not lowercased, so only lowercase
-        /// registry paths can match.
+        /// launcher's folder lowercased. The comparison ignores case on both sides.
         /// </summary>
         public static bool GameInfoProcessTestE(GameInfo gameInfo, string processLocation, ProcessNotificationInfo currentProcessLauncherInfo, string launhcerGameKey)
         {
@@ -401,7 +400,7 @@ namespace IxneVia.Client.BL.Managers.Games
                             currentProcessLauncherInfo.Folder.ToLower());
                         }
 
-                        if (Path.GetDirectoryName(launcherOrProcessPath) == currentProcessLauncherInfo.Folder.ToLower() || Path.GetFullPath(launcherOrProcessPath) == currentProcessLauncherInfo.Folder.ToLower())
+                        if (string.Equals(Path.GetDirectoryName(launcherOrProcessPath), currentProcessLauncherInfo.Folder.ToLower(), StringComparison.OrdinalIgnoreCase) || string.Equals(Path.GetFullPath(launcherOrProcessPath), currentProcessLauncherInfo.Folder.ToLower(), StringComparison.OrdinalIgnoreCase))
                         {
                             return true;
                         }
