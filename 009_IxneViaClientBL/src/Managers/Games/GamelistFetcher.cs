@@ -164,14 +164,14 @@ namespace IxneVia.Client.BL.Managers.Games
                 File.Delete(diffFile);
 
             String localfilePathNewGz = Path.Combine(SettingsManager.IxneviaAppDataFolder, Path.GetFileName(data.GameListGzipDiffURL.Replace(".gz", "")));
-            if (!DownloadFile(diffFile, data.GameListGzipURL))
+            if (!DownloadFile(diffFile, data.GameListGzipDiffURL))
                 return false;
 
             try
             {
                 //update current file to new one
                 s_Logger.LogInfo(string.Format("update new game list {0} -> {1} ", diffFile, localfilePathNewGz));
-                FilesHelper.MoveFileEx(diffFile, localfilePathNewGz, true);
+                File.Copy(diffFile, localfilePathNewGz, true);
             }
             catch (Exception exc)
             {
@@ -183,7 +183,7 @@ namespace IxneVia.Client.BL.Managers.Games
             {
                 s_Logger.LogInfo("write old gamelist from resource to file");
                 localfilePath = Path.Combine(SettingsManager.IxneviaAppDataFolder, string.Format("GamesList.{0}.xml", currentVersion));
-                File.WriteAllText(diffFile, Properties.Resources.GamesList);
+                File.WriteAllText(localfilePath, Properties.Resources.GamesList);
             }
 
             var path = GetNewGameListFilePath(data);
