@@ -52,16 +52,15 @@ namespace IxneVia.Client.BL.Managers
 
             Hotkey foundGameHotKey = null;
 
-            // The loop stops at the first game that has the hotkey, but only when no game is
-            // running or that game is the running one. Otherwise it keeps scanning, so
-            // foundGameHotKey can end up holding a match from the last game scanned rather than
-            // from the running game.
+            // The loop stops at the first game that has the hotkey. When a game is running, only
+            // that game is considered, so other games' copies are never returned.
             foreach (GameSettings value in settings.Games.Values)
             {
+                if (gameClassId != null && value.meta.ClassId != gameClassId)
+                    continue;
                 foundGameHotKey = value.Hotkeys.FirstOrDefault((key) => key.OriginEqual(extensionId, name));
                 if (foundGameHotKey != null)
-                    if (gameClassId == null || (value.meta.ClassId == gameClassId))
-                        break;
+                    break;
             }
 
             // A game-specific hotkey takes precedence over the global one with the same origin.
