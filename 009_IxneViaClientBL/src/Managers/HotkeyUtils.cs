@@ -445,7 +445,7 @@ namespace IxneVia.Client.BL.Managers
                 return false;
             }
 
-            if (hotkeyKey == Key.None && hotkeyModifiers == ModifierKeys.None)
+            if (hotkeyKey == Key.None && hotkeyModifiers != ModifierKeys.None)
             {
                 error = "Key can be none only if modifier is none";
                 return false;
