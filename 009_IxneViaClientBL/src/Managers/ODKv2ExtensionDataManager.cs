@@ -1638,7 +1638,7 @@ namespace IxneVia.Client.BL.Managers
                 // didn't find an extension with this UID,
                 if (!m_ExtensionsByAccessNames.TryGetValue(i_UID, out ret))
                     // also didn't find an extension with this UID as an access name,
-                    if (OldToNewPackageIdMapping.TryGetValue(i_UID, out newUID))
+                    if (OldToNewPackageIdMapping.TryGetValue(i_UID, out newUID) && newUID != null)
                         // But we DID find an extension whose UID is mapped to the UID we received
                         m_Extensions.TryGetValue(newUID, out ret);
             return ret;
