@@ -404,7 +404,7 @@ namespace IxneVia.Client.BL.Managers
                     // Only error in the AsyncCompletedEventArgs parameter tell you if the download is successfull.
                     if (e.Error == null && !e.Cancelled)
                     {
-                        if (i_PackageFileInfo.MD5 != null)
+                        if (!String.IsNullOrEmpty(i_PackageFileInfo.MD5))
                         {
                             computedMD5 = FilesHelper.GetMD5HashFromFile(tempPath);
                             shouldReportMD5 = !i_PackageFileInfo.MD5.Equals(computedMD5, StringComparison.OrdinalIgnoreCase);
