@@ -273,16 +273,19 @@ namespace IxneVia.Client.BL.Managers
 
             PackagesInfo = pkgsInfo;
             s_Logger.LogInfo("clearing and updating packages");
-            m_Packages.Clear();
-            foreach (var extensionInfo in pkgsInfo.Extensions)
+            lock (m_Packages)
             {
-                PackageInfo packageInfo = extensionInfo.ToPackageInfo();
-                if (packageInfo == null)
+                m_Packages.Clear();
+                foreach (var extensionInfo in pkgsInfo.Extensions)
                 {
-                    s_Logger.LogError("Skipping extension " + extensionInfo.UID);
-                    continue;
+                    PackageInfo packageInfo = extensionInfo.ToPackageInfo();
+                    if (packageInfo == null)
+                    {
+                        s_Logger.LogError("Skipping extension " + extensionInfo.UID);
+                        continue;
+                    }
+                    m_Packages.Add(packageInfo.PackageID, packageInfo);
                 }
-                m_Packages.Add(packageInfo.PackageID, packageInfo);
             }
         }
 
@@ -306,11 +309,14 @@ namespace IxneVia.Client.BL.Managers
             }
             
             PackageInfo packageInfo;
-            if (!m_Packages.TryGetValue(i_PackageID, out packageInfo))
+            lock (m_Packages)
             {
-                if (ExtensionDataManager.OldToNewPackageIdMapping.TryGetValue(i_PackageID, out string newID))
+                if (!m_Packages.TryGetValue(i_PackageID, out packageInfo))
                 {
-                    m_Packages.TryGetValue(newID, out packageInfo);
+                    if (ExtensionDataManager.OldToNewPackageIdMapping.TryGetValue(i_PackageID, out string newID))
+                    {
+                        m_Packages.TryGetValue(newID, out packageInfo);
+                    }
                 }
             }
 
@@ -395,6 +401,11 @@ namespace IxneVia.Client.BL.Managers
                         break;
                     }
                     File.Move(downloadedFile, fullManagedAppFilePath);
+                }
+                else
+                {
+                    validated = false;
+                    break;
                 }
             }
 
