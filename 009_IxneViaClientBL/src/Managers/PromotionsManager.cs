@@ -478,7 +478,7 @@ namespace IxneVia.Client.BL.Managers
 						condition.ConditionMet = true;
 						save = true;
 					}
-					else if (condition.MorePlayTimeForGenre == null && condition.ReceivedTimestamp.AddSeconds(condition.TimePassSecs) > DateTime.Now)
+					else if (condition.MorePlayTimeForGenre == null && condition.ReceivedTimestamp.AddSeconds(condition.TimePassSecs) <= DateTime.Now)
 					{
 						condition.ConditionMet = true;
 						save = true;
