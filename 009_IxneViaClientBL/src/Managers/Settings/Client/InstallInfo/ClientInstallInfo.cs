@@ -113,17 +113,17 @@ namespace IxneVia.Client.BL.Managers.Settings.Client.InstallInfo
 
         private static bool ReturnCacheResult(out Version newVersion)
         {
-            // The cached version is replaced by the session's current version when they differ.
-            // The result is true whenever that version's text differs from the running build. That
-            // includes a null version, which returns true with newVersion null.
+            // The session's current version is used only when no version is cached.
+            // The result is true whenever that version's text differs from the running build. A
+            // null version returns false.
             var version = ClientIxneviaInfo.CurrentSession?.CurrentVersionObj;
-            if (version != _cachedResult.Version)
+            if (_cachedResult.Version == null)
             {
                 _cachedResult.Version = version;
             }
 
             newVersion = _cachedResult.Version;
-            return _cachedResult.Version?.ToString() != CurrentVersion;
+            return _cachedResult.Version != null && _cachedResult.Version.ToString() != CurrentVersion;
         }
 
         private static bool UseCacheResult(IxneviaInfoBase ixneviaInfo)
