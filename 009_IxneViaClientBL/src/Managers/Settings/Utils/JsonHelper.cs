@@ -43,10 +43,10 @@ namespace IxneVia.Client.BL.Managers.Settings.Utils
         {
             foreach (var item in newObj)
             {
-                if (item.Value.Type == JTokenType.Object)
+                if (item.Value.Type == JTokenType.Object && currObj[item.Key] is JObject)
                 {
-                    // Descends into the existing child object, so currObj must already hold an
-                    // object under the same key.
+                    // Descends into the existing child object only when currObj holds an object
+                    // under the same key; otherwise the new object replaces the value.
                     MergeJOBjects((JObject)item.Value, (JObject)currObj[item.Key]);
                 }
                 else if (item.Value.Type == JTokenType.Array)
@@ -145,7 +145,12 @@ namespace IxneVia.Client.BL.Managers.Settings.Utils
                 // When the previous segment was an array entry, the index comes from the parent
                 // segment's brackets. For "list[2].name", prop "name" has parent "list[2]", so
                 // element 2 is entered before "name" is looked up.
-                currObj = currObj[int.Parse(SubstringBetween(FindParentGroup(prop, groups), '[', ']'))];
+                int index = int.Parse(SubstringBetween(FindParentGroup(prop, groups), '[', ']'));
+                while (currObj.Count <= index)
+                {
+                    currObj.Add(new JObject());
+                }
+                currObj = currObj[index];
             }
             if (currObj[prop] == null)
             {
