@@ -955,7 +955,10 @@ namespace IxneVia.Client.BL.Managers
             // The sheet is frozen straight away so its crops can be frozen and shared across
             // threads.
             BitmapImage bigImage = loadImageSourceFromPathOrDefault(imagePath, i_ImageMatrixPropertyDescription.ShouldFixDPI);
-            bigImage.Freeze();
+            if (bigImage != null)
+            {
+                bigImage.Freeze();
+            }
             ImageSource[,] imageMatrix = new ImageSource[i_ImageMatrixPropertyDescription.Rows, i_ImageMatrixPropertyDescription.Columns];
 
             if (bigImage != null)
@@ -970,15 +973,14 @@ namespace IxneVia.Client.BL.Managers
                         CroppedBitmap croppedImage = new CroppedBitmap(bigImage, new Int32Rect(
                             j * i_ImageMatrixPropertyDescription.ColumnWidth, i * i_ImageMatrixPropertyDescription.RowHeight,
                             i_ImageMatrixPropertyDescription.ColumnWidth, i_ImageMatrixPropertyDescription.RowHeight));
-                        // Each crop is frozen before its reference to the sheet is dropped, so the
-                        // already computed pixels stay usable.
+                        // Each crop is frozen so it can be shared across threads.
                         croppedImage.Freeze();
-                        croppedImage.Source = null;
-                        bigImage = null;
 
                         imageMatrix[i, j] = croppedImage;
                     }
                 }
+
+                bigImage = null;
             }
 
             imageMatrixSkinProperty = new ImageMatrixProperty(
@@ -1116,11 +1118,9 @@ namespace IxneVia.Client.BL.Managers
                 {
                     using (MemoryStream memory = new MemoryStream())
                     {
-                        // A new MemoryStream already starts at position 0, so this line changes
-                        // nothing; the stream is handed to WPF after Save without being rewound.
-                        memory.Position = 0;
-
+                        // The stream is rewound after Save so WPF reads the image from its start.
                         bmp.Save(memory, s_PngEncoder, null);
+                        memory.Position = 0;
 
                         bitmapImage = loadImageSourceFromStream(memory);
                     }
