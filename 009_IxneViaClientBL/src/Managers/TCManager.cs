@@ -540,10 +540,11 @@ namespace IxneVia.Client.BL.Managers
         // load the last selected touch control (from its http path)
         TCSkin tcSkin = GetSkin(tcSettings, tcSettings.SelectedSkinName);
         // A selected skin name that no longer matches any fetched skin ends the game-start flow
-        // with an exception after usage data has already been started.
+        // without loading a configuration after usage data has already been started.
         if (tcSkin == null)
         {
-          throw new Exception("TCSkin is null");
+          s_Logger.LogWarning("TCSkin is null");
+          return;
         }
 
         LoginSession.Instance.OverlayService.LoadTouchControlConfiguration(tcSkin.SkinPath, false);
@@ -956,7 +957,7 @@ namespace IxneVia.Client.BL.Managers
 
       s_Logger.LogInfo("added {0} skins to skins dictionary for TC Settings for game class id {1}", newSkins.Count, i_TCSettings.GameClassId);
       // An add-in with no skins leaves no entry for the game, so GetSkins returns null and
-      // onGameExecuted later throws when resolving the selected skin.
+      // onGameExecuted later loads no configuration.
       if (newSkins.Count > 0)
       {
         m_TCSkins[i_TCSettings.GameClassId] = newSkins;
