@@ -84,8 +84,8 @@ namespace IxneVia.Client.BL.Managers
 
             byte[] postHeaderBytes = generatePictureUploadRequestHeader(i_MediaElement, boundary, i_ImageHeaderTitle, i_ParameterList);
 			// These bytes start with CRLF because they go straight after the raw file data, ending
-			// the file part before the next delimiter.
-			byte[] boundaryBytes = Encoding.UTF8.GetBytes("\r\n" + "--" + boundary + "\r\n");
+			// the file part with the closing delimiter.
+			byte[] boundaryBytes = Encoding.UTF8.GetBytes("\r\n" + "--" + boundary + "--" + "\r\n");
 
             string contentType = "multipart/form-data; boundary=" + boundary;
 
