@@ -319,9 +319,9 @@ namespace IxneVia.Client.BL.Managers
                     height = baseHeight;
                     break;
                 case eRecordingResolution.ERR_1080P:
-                    // 1080p never scales down: a 1440 high source stays 1440, a 900 high one goes
-                    // up to 1080.
-                    height = (baseHeight > 1080) ? baseHeight : 1080;
+                    // 1080p sets the height to 1080: a 1440 high source goes down to 1080, a 900
+                    // high one goes up to 1080.
+                    height = 1080;
                     // Width keeps the source ratio, e.g. 1366x768 at 720p gives 720/768 times
                     // 1366, about 1280.6, truncated to 1280.
                     var scaleFactor1 = height / baseHeight;
