@@ -100,14 +100,14 @@ namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
         /// </summary>
         private void m_AIMPRemote_VolumeChanged(object sender, EventArgs e)
         {
-            m_Actions.RegisterSyncAction(() => { SoundVolume = m_AIMPRemote.Volume; });
+            m_Actions.RegisterSyncAction(() => { if (m_AIMPRemote != null) { SoundVolume = m_AIMPRemote.Volume; } });
         }
 
         private void m_AIMPRemote_AIMPConnectionStateChanged(object sender, EventArgs e)
         {
             m_Actions.RegisterSyncAction(() =>
             {
-                if (m_AIMPRemote.AIMPConnectionState == eAIMPConnectionState.Disconnected)
+                if (m_AIMPRemote != null && m_AIMPRemote.AIMPConnectionState == eAIMPConnectionState.Disconnected)
                 {
                     PlayerConnectionState = ePlayerConnectionState.Disconnected_AIMPDisconnected;
                 }
@@ -116,13 +116,18 @@ namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
 
         private void m_AIMPRemote_PositionChanged(object sender, EventArgs e)
         {
-            m_Actions.RegisterSyncAction(() => { m_CurrentPosition = m_AIMPRemote.Position; });
+            m_Actions.RegisterSyncAction(() => { if (m_AIMPRemote != null) { m_CurrentPosition = m_AIMPRemote.Position; } });
         }
 
         private void m_AIMPRemote_PlayingTrackChanged(object sender, EventArgs e)
         {
             m_Actions.RegisterSyncAction(() =>
             {
+                if (m_AIMPRemote == null)
+                {
+                    return;
+                }
+
                 Song song = new Song();
                 song.Title = m_AIMPRemote.PlayingTrack.Title;
 
@@ -147,7 +152,7 @@ namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
 
         private void m_AIMPRemote_IsPlayingChanged(object sender, EventArgs e)
         {
-            m_Actions.RegisterSyncAction(() => PlayerState = m_AIMPRemote.IsPlaying ? ePlayerState.DoPlay : ePlayerState.DontPlay);
+            m_Actions.RegisterSyncAction(() => { if (m_AIMPRemote != null) { PlayerState = m_AIMPRemote.IsPlaying ? ePlayerState.DoPlay : ePlayerState.DontPlay; } });
         }
 
         /// <summary>
@@ -193,7 +198,7 @@ namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
                 {
                     // Handlers are attached only when the connection actually came up; otherwise
                     // the state stays Connecting.
-                    if (m_AIMPRemote.AIMPConnectionState == eAIMPConnectionState.Connected)
+                    if (m_AIMPRemote != null && m_AIMPRemote.AIMPConnectionState == eAIMPConnectionState.Connected)
                     {
                         m_AIMPRemote.IsPlayingChanged += m_AIMPRemote_IsPlayingChanged;
                         m_AIMPRemote.PlayingTrackChanged += m_AIMPRemote_PlayingTrackChanged;
