@@ -113,7 +113,7 @@ namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
         {
             get 
             {
-                if (m_MediaElement.NaturalDuration.HasTimeSpan)
+                if (m_MediaElement != null && m_MediaElement.NaturalDuration.HasTimeSpan)
                 {
                     // Position counts only once the media has a known duration; before that, 0 is
                     // reported.
