@@ -5,6 +5,7 @@ using Microsoft.Win32;
 using VLCHttpRemote;
 using IxneVia.Client.BL.Framework;
 using System.IO;
+using System.Security.Cryptography;
 
 using logger = IxneVia.Client.CommonUtils.Logging.LogHelper;
 
@@ -132,10 +133,11 @@ namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
         }
 
         /// <summary>
-        /// Turns every commented "#http-password=" entry into an active "http-password=123". This
+        /// Turns every commented "#http-password=" entry into an active "http-password=" line with
+        /// a newly generated random password. This
         /// runs before tryFetchVLCWebInterfacePassword so that the read sees the rewritten line.
         /// </summary>
-        private void trySetVLCWebInterfacePasswordTo123()
+        private void trySetVLCWebInterfacePassword()
         {
             string appdataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "vlc");
             string settingsFile = Path.Combine(appdataFolder, "vlcrc");
@@ -148,7 +150,7 @@ namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
                     // password line the user already set is kept.
                     if (text.Contains("#http-password="))
                     {
-                        text = text.Replace("#http-password=", "http-password=123");
+                        text = text.Replace("#http-password=", "http-password=" + generateVLCPassword());
                         File.WriteAllText(settingsFile, text);
                     }
                 }
@@ -161,6 +163,17 @@ namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
             {
                 s_Logger.HandleCatch(ex, "Unable to parse VLC Settings file");
             }
+        }
+
+        private static string generateVLCPassword()
+        {
+            byte[] bytes = new byte[16];
+            using (RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider())
+            {
+                rng.GetBytes(bytes);
+            }
+
+            return BitConverter.ToString(bytes).Replace("-", "");
         }
 
         /// <summary>
@@ -321,7 +334,7 @@ namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
                         // Order matters: the port is read, then the password line is activated,
                         // then the password is read, and only then does Connect use them.
                         tryFetchVLCWebInterfaceAddressAndPort();
-                        trySetVLCWebInterfacePasswordTo123();
+                        trySetVLCWebInterfacePassword();
                         tryFetchVLCWebInterfacePassword();
 
                         this.m_VLCRemote = new VLCRemote();
