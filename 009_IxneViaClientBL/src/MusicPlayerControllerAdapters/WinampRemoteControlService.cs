@@ -191,7 +191,7 @@ namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
                         {
                             // Disconnect is reported only if Winamp is not running after the 2
                             // second wait.
-                            if (!m_WinampRemote.IsRunning())
+                            if (m_WinampRemote == null || !m_WinampRemote.IsRunning())
                             {
                                 this.PlayerConnectionState = ePlayerConnectionState.Disconnected_OtherReason;
                             }
