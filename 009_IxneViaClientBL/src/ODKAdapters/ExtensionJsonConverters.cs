@@ -50,7 +50,7 @@ namespace IxneVia.Client.BL.ODKAdapters
                         {
                             // The image is read while the stream is still open, and a failure is
                             // rethrown as a serialization error naming the manifest property.
-                            retval = (Bitmap) Image.FromStream(ms);
+                            using (Image img = Image.FromStream(ms)) retval = new Bitmap(img);
                         }
                         catch (Exception ex)
                         {
@@ -69,7 +69,7 @@ namespace IxneVia.Client.BL.ODKAdapters
                         {
                             try
                             {
-                                retval = (Bitmap) Image.FromStream(fs);
+                                using (Image img = Image.FromStream(fs)) retval = new Bitmap(img);
                             }
                             catch (Exception ex)
                             {
@@ -86,7 +86,7 @@ namespace IxneVia.Client.BL.ODKAdapters
             {
                 using (Stream defaultIconStream = Application.GetResourceStream(new Uri(DefaultIconUrl)).Stream)
                 {
-                    retval = (Bitmap) Image.FromStream(defaultIconStream);
+                    using (Image img = Image.FromStream(defaultIconStream)) retval = new Bitmap(img);
                 }
             }
             return retval;
@@ -487,6 +487,8 @@ namespace IxneVia.Client.BL.ODKAdapters
                            DisableAnimations = DisableAnimations,
                            CanResize = CanResize,
                            ForceCapture = ForceCapture,
+                           ShowOnlyOnStream = ShowOnlyOnStream,
+                           ShouldOverride = ShouldOverride,
                            IsClickthrough = IsClickthrough,
                            DisableRightClick = DisableRightClick,
                            IgnoreKeyboardEvents = IgnoreKeyboardEvents,
