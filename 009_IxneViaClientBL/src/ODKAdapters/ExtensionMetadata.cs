@@ -55,10 +55,11 @@ namespace IxneVia.Client.BL.ODKAdapters
                         // The whole file is read into memory first, so the returned bitmap does
                         // not keep the icon file locked on disk.
                         using (MemoryStream ms = new MemoryStream(File.ReadAllBytes(iconFullPath)))
+                        using (Image decoded = Image.FromStream(ms))
                         {
-                            // The stream is disposed when this block exits, while the bitmap built
-                            // from it is still returned to the caller.
-                            return (Bitmap)Image.FromStream(ms);
+                            // The decoded image is copied into a new bitmap before the stream is
+                            // disposed, so the returned bitmap does not depend on the stream.
+                            return new Bitmap(decoded);
                         }
                     }
 
