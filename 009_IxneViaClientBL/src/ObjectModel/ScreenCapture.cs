@@ -83,6 +83,8 @@ namespace IxneVia.Client.BL.ObjectModel
                 m_Bitmap = CaptureFromScreen();
                 // Both capture paths resize with the same 800 argument before signalling ready.
                 m_Bitmap = ImageHelper.ResizeImage(m_Bitmap, 800) as Bitmap;
+                m_ImageSource = null;
+                JpegRawData = null;
                 CaptureState = eCaptureState.CaptureReady;
             }
         }
@@ -101,8 +103,11 @@ namespace IxneVia.Client.BL.ObjectModel
         {
             // Unsubscribes first so that each capture request handles exactly one event.
             LoginSession.Instance.OverlayService.CaptureImageReadyEvent -= OverlayService_CaptureImageReadyEvent;
-            m_Bitmap = new Bitmap(i_Args.FileName);
-            m_Bitmap = ImageHelper.ResizeImage(m_Bitmap, 800) as Bitmap;
+            Bitmap loadedBitmap = new Bitmap(i_Args.FileName);
+            m_Bitmap = ImageHelper.ResizeImage(loadedBitmap, 800) as Bitmap;
+            loadedBitmap.Dispose();
+            m_ImageSource = null;
+            JpegRawData = null;
             CaptureState = eCaptureState.CaptureReady;
         }
 
