@@ -159,7 +159,7 @@ namespace IxneVia.Client.BL.OverlayAdapters
             if (failureReason == InjectionErrorReason.NoError)
             {
                 // game was recovered
-                if (info.IsOOPO && info.OOPOCrashCount > 0)
+                if (info != null && info.IsOOPO && info.OOPOCrashCount > 0)
                 {
                     OOPOverlayTrackingHelper.OOPORecoverd(gameInfo, info.OOPOCrashCount);
                 }
@@ -342,7 +342,7 @@ namespace IxneVia.Client.BL.OverlayAdapters
         }
 
         /// <summary>
-        /// Writes the failure summary to outputFileName and returns the same lines as UTF-8 Base64.
+        /// Writes the failure summary to outputFileName when its folder exists and returns the same lines as UTF-8 Base64.
         /// Durations are written as H:M:S.ms without padding, e.g. 1:5:3.40.
         /// </summary>
         private static void collectFailureInfo(GameInfo gameInfo, string outputFileName, int frameRenderersEvents, OverlayService.GameInjectionTracker gameTracker, bool hasCrashDump, out string outbase64data)
@@ -414,7 +414,10 @@ namespace IxneVia.Client.BL.OverlayAdapters
 
             propertyList.Add("Crash dump: " + hasCrashDump);
 
-            File.WriteAllLines(outputFileName, propertyList.ToArray());
+            if (Directory.Exists(Path.GetDirectoryName(outputFileName)))
+            {
+                File.WriteAllLines(outputFileName, propertyList.ToArray());
+            }
             _logger.LogInfo("Collected failure information");
 
             // Starts empty so the out value is set even if encoding fails.
