@@ -395,7 +395,7 @@ namespace IxneVia.Client.BL.OverlayAdapters
                         enabled = foundEncoder != null;
                         // The type keeps the id that was actually found, so an old-id match
                         // replaces encoder.type, and later lookups by that id keep working.
-                        encoderType = foundEncoder?.Type;
+                        encoderType = foundEncoder?.Type ?? encoderType;
                     }
                     encoder.enabled = enabled;
                     var encoderInfo = !enabled ? null : encodersMap[encoderType];
