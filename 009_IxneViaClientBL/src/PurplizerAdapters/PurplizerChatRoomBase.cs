@@ -87,8 +87,8 @@ namespace IxneVia.Client.BL.PurplizerAdapters
                 throw new ArgumentException("Cannot send a null message");
             }
             IChatMessage newMessage = null;
-            // Messages of 6400 characters or more are silently dropped. The method returns null in
-            // every case, not the created message.
+            // Messages of 6400 characters or more are silently dropped. The method returns the
+            // created message, or null when the message is dropped.
             if (i_Message.Length < MAXIMUM_MESSEGE_LENGTH)
             {
                 newMessage = new PurplizerChatMessageBase(i_Message, this, base.ChatService.ChattableLoggedInUser);
@@ -122,7 +122,7 @@ namespace IxneVia.Client.BL.PurplizerAdapters
                     }
                 }
             }
-            return null;
+            return newMessage;
         }
     }
 }
