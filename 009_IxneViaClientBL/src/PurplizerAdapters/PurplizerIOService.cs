@@ -404,7 +404,7 @@ namespace IxneVia.Client.BL.PurplizerAdapters
             int replyStartIndex  = i_Data.IndexOf(keyWithEqualsAndQuote, 0) + keyWithEqualsAndQuote.Length;
             int replyEndIndex    = 0;
 
-            int curQuoteToCheckIfVirtual = replyStartIndex;
+            int curQuoteToCheckIfVirtual = replyStartIndex - 1;
 
             string curCharCharAfterQuote;
 
@@ -458,7 +458,7 @@ namespace IxneVia.Client.BL.PurplizerAdapters
 
                     string key;
                     // The first key starts at 0. Every later key starts one past the previous
-                    // value's end, which is the space or closing brace.
+                    // value's end, which is the separating space.
                     if (previousParameterCloserBracket == 0)
                     {
                         key = i_Parameters.Substring(0, fromIndex - previousParameterCloserBracket);
@@ -511,9 +511,9 @@ namespace IxneVia.Client.BL.PurplizerAdapters
                                                                      realListOpenerCheckIndex - fromIndex - 2);
 
                         params_.Add(key, new PurplizerDataNode() { Data = null, ListPurplizerDataNode = fetchListPurplizerDataNode(listParams) });
-                        // Parsing resumes from the closing brace, so the next key begins just
-                        // after it.
-                        toIndex = realListOpenerCheckIndex;
+                        // Parsing resumes from the character after the closing brace, so the next
+                        // key begins just after that separator.
+                        toIndex = realListOpenerCheckIndex + 1;
                     }
                     else
                     {
