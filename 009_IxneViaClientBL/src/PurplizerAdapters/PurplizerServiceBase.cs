@@ -252,7 +252,7 @@ namespace IxneVia.Client.BL.PurplizerAdapters
                         {
                             try
                             {
-                                PurplizerDataNode[] buddiesData = null;
+                                PurplizerDataNode[] buddiesData = new PurplizerDataNode[0];
                                 if ((e.PurplizerReplyData.PurplizerData.Params.ContainsKey("BuddyList")) && (e.PurplizerReplyData.PurplizerData.Params["BuddyList"].ListPurplizerDataNode != null))
                                 {
                                     buddiesData = e.PurplizerReplyData.PurplizerData.Params["BuddyList"].ListPurplizerDataNode;
@@ -863,7 +863,11 @@ namespace IxneVia.Client.BL.PurplizerAdapters
             
             while ((start = parsedString.IndexOf('<')) != -1)
             {
-                end = parsedString.IndexOf('>');
+                end = parsedString.IndexOf('>', start);
+                if (end == -1)
+                {
+                    break;
+                }
 
                 parsedString = parsedString.Remove(start, ((end - start) + 1));
             }
