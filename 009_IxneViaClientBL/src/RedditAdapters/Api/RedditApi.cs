@@ -204,11 +204,11 @@ namespace IxneVia.Client.BL.RedditAdapters.Api
 
         public async Task<KeyValuePair<ApiStatus, string>> SubmitLinkPost(RedditShareParams shareParams, string sharePageUrl)
         {
-            // The subreddit and title go into the form body as given. Only the shared page URL is
-            // URL-encoded.
+            // The subreddit goes into the form body as given. The title and the shared page URL
+            // are URL-encoded.
             var content = string.Format(kRedditSubmitContent, 
                 shareParams.Subreddit,
-                shareParams.Title,
+                HttpUtility.UrlEncode(shareParams.Title),
                 "link",
                 HttpUtility.UrlEncode(sharePageUrl));
 
@@ -328,7 +328,7 @@ namespace IxneVia.Client.BL.RedditAdapters.Api
                 var imageUrl = xml["PostResponse"]["Location"].InnerText;
                 content = String.Format(kRedditSubmitContent, 
                     shareParams.Subreddit,
-                    shareParams.Title,
+                    HttpUtility.UrlEncode(shareParams.Title),
                     "image",
                     HttpUtility.UrlEncode(imageUrl));
 
