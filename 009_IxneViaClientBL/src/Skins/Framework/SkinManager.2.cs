@@ -119,13 +119,20 @@ namespace IxneVia.Client.BL.Skins.Framework
             // onSkinRefreshFinished.
             m_Actions.RegisterAsyncAction(delegate
             {
-                if (m_CurrentSkinParameters != null)
+                try
                 {
-                    CurrentSkin = loadSkin(m_CurrentSkinParameters);
+                    if (m_CurrentSkinParameters != null)
+                    {
+                        CurrentSkin = loadSkin(m_CurrentSkinParameters);
+                    }
+                    else
+                    {
+                        CurrentSkin = PlaceholderSkin;
+                    }
                 }
-                else
+                catch (Exception e)
                 {
-                    CurrentSkin = PlaceholderSkin;
+                    s_Logger.LogErrorEx("fail to load skin", e);
                 }
 
                 try
