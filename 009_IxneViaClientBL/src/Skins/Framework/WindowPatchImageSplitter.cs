@@ -89,7 +89,6 @@ namespace IxneVia.Client.BL.Skins.Framework
             else
             {
                 // Resize the image using a bicubic algorithm. Do not allow disposal of the original image until later, as we may still need it.
-                using (i_Bitmap)
                 {
                     // Scales relative to 96 DPI; at 144 DPI a 100 px high image becomes 150.
                     int newHeight = (int) (dpiY / 96.0 * i_Bitmap.Height);
