@@ -95,10 +95,11 @@ namespace IxneVia.Client.BL.SkypeAdapters
                     }
                 }
 
-                // This busy-waits with no sleep or timeout until every call reports clsLocalHold,
-                // so a call that never reaches that state keeps this thread spinning.
+                // This polls until every call reports clsLocalHold, giving up once the Skype
+                // command timeout has passed.
                 bool allCallsOnHold = false;
-                while (allCallsOnHold == false)
+                DateTime holdDeadline = DateTime.Now.AddMilliseconds(i_SkypeComObj.Timeout);
+                while (allCallsOnHold == false && DateTime.Now < holdDeadline)
                 {
                     allCallsOnHold = true;
                     foreach(Call call in callsOnHold)
@@ -107,6 +108,10 @@ namespace IxneVia.Client.BL.SkypeAdapters
                         {
                             allCallsOnHold = false;
                         }
+                    }
+                    if (allCallsOnHold == false)
+                    {
+                        Thread.Sleep(50);
                     }
                 }
             }
@@ -137,10 +142,11 @@ namespace IxneVia.Client.BL.SkypeAdapters
                 }
             }
 
-            // This spins without delay until no call is still in clsLocalHold; a call whose Resume
-            // threw above but stays on hold keeps the loop running.
+            // This polls until no call is still in clsLocalHold, giving up once the Skype
+            // command timeout has passed.
             bool allCallsResumed = false;
-            while (allCallsResumed == false)
+            DateTime resumeDeadline = DateTime.Now.AddMilliseconds(i_SkypeComObj.Timeout);
+            while (allCallsResumed == false && DateTime.Now < resumeDeadline)
             {
                 allCallsResumed = true;
                 foreach (Call call in i_CallsOnHold)
@@ -149,6 +155,10 @@ namespace IxneVia.Client.BL.SkypeAdapters
                     {
                         allCallsResumed = false;
                     }
+                }
+                if (allCallsResumed == false)
+                {
+                    Thread.Sleep(50);
                 }
             }
         }
