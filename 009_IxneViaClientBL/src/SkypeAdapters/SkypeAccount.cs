@@ -179,8 +179,8 @@ namespace IxneVia.Client.BL.SkypeAdapters
                 {
                     m_MoodText = value;
                     // This reads back through the getter after the field is set. A null value
-                    // would make Trim throw before PropertyChanged is raised.
-                    SetMoodTextInSkype(MoodText.Trim());
+                    // is pushed as an empty string.
+                    SetMoodTextInSkype((MoodText ?? string.Empty).Trim());
                     OnPropertyChanged(new PropertyChangedEventArgs("MoodText"));
                 }
             }
@@ -410,7 +410,7 @@ namespace IxneVia.Client.BL.SkypeAdapters
             get
             {
                 // The flag is cleared only after a successful file load. Until then, every read
-                // retries the file and subscribes to AvatarReceived again.
+                // retries the file and asks the service again, with one AvatarReceived handler.
                 if (m_FirstTimeGetAvatar)
                     getSkypeAvatar();
                 return m_Avatar;
@@ -476,6 +476,7 @@ namespace IxneVia.Client.BL.SkypeAdapters
                     Directory.CreateDirectory(dir);
 
                 //try to get it from the service
+                SkypeService.AvatarReceived -= onAvatarReceived;
                 SkypeService.AvatarReceived += onAvatarReceived;
                 // The service writes the image to this path and then raises AvatarReceived. The
                 // handler reloads from the file.
