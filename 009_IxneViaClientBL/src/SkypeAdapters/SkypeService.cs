@@ -353,8 +353,8 @@ namespace IxneVia.Client.BL.SkypeAdapters
         }
 
         /// <summary>
-        /// Adds or removes the promo suffix on the user's mood to match this service's setting. It
-        /// assumes a settings entry exists for this service.
+        /// Adds or removes the promo suffix on the user's mood to match this service's setting. A
+        /// missing settings entry for this service counts as not participating.
         /// </summary>
         public void UpdateMoodTextAccordingToSettings_OMT()
         {
@@ -363,7 +363,7 @@ namespace IxneVia.Client.BL.SkypeAdapters
             {
                 UsingIxneviaData serviceUsingIxneviaData = IxneVia.Client.BL.Framework.Settings.SettingsBL.StaticGeneral.UsingIxneviaSettingsData.Value.FirstOrDefault(item => item.ServiceName == this.ServiceName);
 
-                if (serviceUsingIxneviaData.IsParticipatingInPromo)
+                if (serviceUsingIxneviaData != null && serviceUsingIxneviaData.IsParticipatingInPromo)
                 {
                     ((SkypeAccount)SkypeModel.LoggedInUser).SetMoodTextSuffix();
                 }
