@@ -398,7 +398,10 @@ namespace IxneVia.Client.BL.SocialAdapters.Common
             string responseBody;
             try
             {
-                responseBody = await new StreamReader(httpWebResponse.GetResponseStream()).ReadToEndAsync();
+                using (var reader = new StreamReader(httpWebResponse.GetResponseStream()))
+                {
+                    responseBody = await reader.ReadToEndAsync();
+                }
             }
             catch (Exception e)
             {
