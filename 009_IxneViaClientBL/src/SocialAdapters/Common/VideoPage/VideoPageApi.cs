@@ -192,16 +192,21 @@ namespace IxneVia.Client.BL.SocialAdapters.Common.VideoPage
                     writer.Flush();
                     writer.Close();
                 }
-                var responseParameters = await PerformRequest(request);
-                // A null response throws here, and the catch below turns it into null.
-                var status = responseParameters.StatusCode;
-                if (((int)status) < 200 || ((int)status) >= 400)
+                using (var responseParameters = await PerformRequest(request))
                 {
-                    _logger.LogError(string.Format("Received bad status code ({0}) from VideoPage API", status.ToString()));
-                    return null;
+                    // A null response throws here, and the catch below turns it into null.
+                    var status = responseParameters.StatusCode;
+                    if (((int)status) < 200 || ((int)status) >= 400)
+                    {
+                        _logger.LogError(string.Format("Received bad status code ({0}) from VideoPage API", status.ToString()));
+                        return null;
+                    }
+                    using (var reader = new StreamReader(responseParameters.GetResponseStream()))
+                    {
+                        var responseBody = await reader.ReadToEndAsync();
+                        return responseBody;
+                    }
                 }
-                var responseBody = await new StreamReader(responseParameters.GetResponseStream()).ReadToEndAsync();
-                return responseBody;
             }
             catch (Exception e)
             {
