@@ -212,11 +212,11 @@ namespace IxneVia.Client.BL.SteamAdapters
                 Model.ConnectionStatus = eCSConnectionStatus.Connected;
                 successfullConnection();
             }
-            else if (i_response.Result == EResult.AlreadyLoggedInElsewhere)
+            else if (i_response.Result == EResult.AccountLogonDenied)
             {
                 this.SteamModel.State = eSteamServiceState.InvalidUsernameOrPassword;
             }
-            else  if (i_response.Result == EResult.AccountLogonDenied)
+            else  if (i_response.Result == EResult.AlreadyLoggedInElsewhere)
             {
                 this.internalDisconnect_OMT(eSteamServiceState.UsedFromOtherLocation);
             }
@@ -980,7 +980,7 @@ namespace IxneVia.Client.BL.SteamAdapters
                 IxneVia.Client.BL.Framework.Settings.SettingsBL.StaticAccounts.SteamService_AuthrizationCode.Value = null;
                 IxneVia.Client.BL.Framework.Settings.SettingsBL.StaticAccounts.SaveAsync();
                 this.SteamModel.internalSetLoggedInUser(null);
-                Model.ConnectionStatus = eCSConnectionStatus.NotConnected;
+                Model.ConnectionStatus = eCSConnectionStatus.Disconnecting;
                 this.SteamModel.Buddies.Clear();
 
                 if (i_IsFinalStateAlsoInitial)
@@ -1102,7 +1102,7 @@ namespace IxneVia.Client.BL.SteamAdapters
                     bitMaps.Add(SteamHelper.DownloadAvatar(i_AvatarHash, isSmall));                    
                 }, () =>
                     {
-                        if (bitMaps[0] != null)
+                        if (bitMaps.Count > 0 && bitMaps[0] != null)
                         {
                             i_Avatar.LoadFromBitmap(bitMaps[0]);
                             // The avatar loads from the bitmap before it is disposed, so the
