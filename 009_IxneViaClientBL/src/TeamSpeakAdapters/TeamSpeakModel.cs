@@ -73,8 +73,7 @@ namespace IxneVia.Client.BL.TeamSpeakAdapters
 
         /// <summary>
         /// The property name and the field name say opposite things, and the change notice uses
-        /// "CurrentGameSupportsTS3", so binders listening for the property's own name never hear of
-        /// it.
+        /// the property's own name.
         /// </summary>
         public bool CurrentGameNotSupportsTS3
         {
@@ -85,7 +84,7 @@ namespace IxneVia.Client.BL.TeamSpeakAdapters
                 if (m_CurrentGameSupportsTS3 != value)
                 {
                     m_CurrentGameSupportsTS3 = value;
-                    OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs("CurrentGameSupportsTS3"));
+                    OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs("CurrentGameNotSupportsTS3"));
                 }
             }
         }
