@@ -40,7 +40,7 @@ namespace IxneVia.Client.BL.Utils
         public static void CreateShortcutForApp(string i_AppId, string i_AppTitle, string i_IconPath)
         {
             string shortcutsDirectoryPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-            string appShortcutName = String.Format("{0}.lnk", i_AppTitle);
+            string appShortcutName = String.Format("{0}.lnk", String.Join("_", i_AppTitle.Split(Path.GetInvalidFileNameChars())));
 
             string shortcutPath = Path.Combine(shortcutsDirectoryPath,appShortcutName);
             CreateLaunchShortcutForApp(shortcutPath, i_AppId, i_IconPath);
@@ -151,8 +151,11 @@ namespace IxneVia.Client.BL.Utils
                 enc.Frames.Add(BitmapFrame.Create(bitmapsource));
                 enc.Save(outStream);
                  // The stream is disposed after this, and GDI+ needs its stream for the Bitmap's
-                 // lifetime, so later use of the bitmap may fail.
-                 bitmap = new Bitmap(outStream);
+                 // lifetime, so the pixels are copied into a Bitmap that does not depend on it.
+                 using (Bitmap streamBitmap = new Bitmap(outStream))
+                 {
+                     bitmap = new Bitmap(streamBitmap);
+                 }
             }
             return bitmap;
         }
