@@ -320,7 +320,7 @@ namespace IxneVia.Client.BL.Utils
 
             using (var fsA = new FileStream(i_PathA, FileMode.Open, FileAccess.Read))
             {
-                using (var fsB = new FileStream(i_PathA, FileMode.Open, FileAccess.Read))
+                using (var fsB = new FileStream(i_PathB, FileMode.Open, FileAccess.Read))
                 {
                     if (fsA.Length != fsB.Length)
                     {
