@@ -178,7 +178,23 @@ namespace IxneVia.Client.BL.Utils
             {
                 if (HttpWebRequest == null)
                 {
-                    InitWebRequest(i_ByteData, i_HeaderList);
+                    try
+                    {
+                        InitWebRequest(i_ByteData, i_HeaderList);
+                    }
+                    catch (Exception ex)
+                    {
+                        m_WebRequestStatus = eWebRequestStatus.Faild;
+                        s_Logger.HandleCatch(ex, "Unable to init web request");
+                        disposeWebRequest();
+                        ResponseData = string.Empty;
+                        onUploadCompleted(new UploadCompletedEventArgs() { ResponseData = ResponseData });
+                        if (i_CallBack != null)
+                        {
+                            i_CallBack(ResponseData, i_State, i_SocialNetwork);
+                        }
+                        return;
+                    }
                 }
 
                 ResponseData = sendRequest();
@@ -196,21 +212,8 @@ namespace IxneVia.Client.BL.Utils
 
         internal void UploadAsync(UploadCallback i_CallBack, object i_State, eSocialNetwork i_SocialNetwork)
         {
-            Action upload = () =>
-            {
-                if (HttpWebRequest == null)
-                {
-                    InitWebRequest();
-                }
-
-                ResponseData = sendRequest();
-                if (i_CallBack != null)
-                {
-                    i_CallBack(ResponseData, i_State, i_SocialNetwork);
-                }
-            };
-
-            upload.BeginInvoke(null, null);
+            // Uploads the file, with the same handling of a failed request setup.
+            UploadAsync(i_CallBack, null, i_State, i_SocialNetwork, null);
         }
 
         /// <summary>
@@ -281,6 +284,7 @@ namespace IxneVia.Client.BL.Utils
                     m_CalcKbpsTimer.Stop();
                     m_CalcKbpsTimer.OnTimer = null;
                     m_CalcKbpsTimer.Dispose();
+                    m_CalcKbpsTimer = null;
 
                     stream.Write(BoundaryBytes, 0, BoundaryBytes.Length);
                     stream.Flush();
@@ -325,6 +329,14 @@ namespace IxneVia.Client.BL.Utils
             }
             finally
             {
+                if (m_CalcKbpsTimer != null)
+                {
+                    m_CalcKbpsTimer.Stop();
+                    m_CalcKbpsTimer.OnTimer = null;
+                    m_CalcKbpsTimer.Dispose();
+                    m_CalcKbpsTimer = null;
+                }
+
                 /// Trigger data is uploaded event
                 UploadCompletedEventArgs args = new UploadCompletedEventArgs()
                 {
