@@ -86,8 +86,8 @@ namespace IxneVia.Client.BL.Utils
 
     /// <summary>
     /// The timer state argument is ignored; the callback uses the stored _renewalInfo. Exceptions
-    /// from the renewal method are logged and swallowed, so no further renewal is scheduled after a
-    /// failure.
+    /// from the renewal method are logged and the renewal is scheduled again, which reports
+    /// TokenInvalidated once the token has expired.
     /// </summary>
     private void RenewTimerCallback(object renewalInfoObj)
     {
@@ -105,6 +105,7 @@ namespace IxneVia.Client.BL.Utils
       catch (Exception e)
       {
         _logger.LogErrorEx("Renew '" + _serviceName + "' token error", e);
+        RunTimer();
       }
     }
   }
