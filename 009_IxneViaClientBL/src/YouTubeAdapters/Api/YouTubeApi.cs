@@ -380,9 +380,9 @@ namespace IxneVia.Client.BL.YouTubeAdapters.Api
 
             #region parse range
 
-            long bytesTransferred = 0;
-            // With no Range header, bytesTransferred stays at 0, and the resume then starts at
-            // byte 1.
+            long bytesTransferred = -1;
+            // With no Range header, bytesTransferred stays at -1, and the resume then starts at
+            // byte 0.
             if (!string.IsNullOrEmpty(headers[kHeaderUploadRange]))
             {
                 string uploadRange = headers[kHeaderUploadRange];
