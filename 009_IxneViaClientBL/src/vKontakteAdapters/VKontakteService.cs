@@ -165,7 +165,7 @@ namespace IxneVia.Client.BL.vKontakteAdapters
       m_Actions.RegisterAsyncAction(() => { 
             
       // An empty album id is still sent as aid. If getUploadServer then returns no upload_url, the
-      // action ends without setting a failure status.
+      // screenshot is marked as failed to share.
       string albumId = GetOrCreateIxneviaScreenshotsAlbum(); 
       Dictionary<string, string> requestParams = new Dictionary<string, string>(cloneBasicAPIRequest());            
       requestParams.Add("aid", albumId);                  
@@ -176,6 +176,11 @@ namespace IxneVia.Client.BL.vKontakteAdapters
       string response = sendVKontakteWebRequest(requestParams, requestUrl);
       IDictionary<string, object> returnValue = parseResponse(response);
             
+      if(returnValue == null || !returnValue.ContainsKey("upload_url"))
+      {
+        LogInfo("Unable to get vKontakte upload server");
+        m_Actions.RegisterSyncAction(() => i_SCapture.SetSocialNetworkStatus(eSocialNetwork.VK, eSharingStatus.FailedToShare));
+      }
       if(returnValue != null && returnValue.ContainsKey("upload_url"))
       {        
         string uploadUrl = returnValue["upload_url"].ToString();
