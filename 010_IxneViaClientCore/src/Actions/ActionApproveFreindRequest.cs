@@ -36,9 +36,13 @@ namespace IxneVia.Client.Core.Actions
 
 		protected override void Invoke(object parameter)
 		{
-			// Always approves the first entry of ChattableBuddies and ignores the trigger
-			// parameter and ChattableBuddy.
-			ICSAccount buddy = ((Collection<ICSAccount>) ChattableBuddies)[0];
+			// Approves the account passed as parameter, else ChattableBuddy, else the first entry
+			// of ChattableBuddies.
+			ICSAccount buddy = parameter as ICSAccount ?? ChattableBuddy;
+			if (buddy == null && ChattableBuddies != null && ((Collection<ICSAccount>) ChattableBuddies).Count > 0)
+				buddy = ((Collection<ICSAccount>) ChattableBuddies)[0];
+			if (buddy == null)
+				return;
 			// Queued on the application dispatcher so the approval runs after the current trigger
 			// handling completes.
 			Application.Current.Dispatcher.BeginInvoke(new Action(()=>
