@@ -58,7 +58,7 @@ namespace IxneVia.Client.Core.Actions
                                          {
                                              // The timer is stopped on its first tick so focus
                                              // happens only once.
-                                             m_FocusTimer.Stop();
+                                             ((DispatcherTimer) obj).Stop();
                                              TextBox.Focus();
                                              TextBox.SelectAll();
                                          };
