@@ -47,7 +47,7 @@ namespace IxneVia.Client.Core.Actions
                     m_FocusTimer.Tick += (obj, e) =>
                     {
                         // Stopping the timer first makes it fire only once per invoke.
-                        m_FocusTimer.Stop();
+                        ((DispatcherTimer)obj).Stop();
                         TextBoxWriteAComment.Focus();
                     };
                     m_FocusTimer.Start();
