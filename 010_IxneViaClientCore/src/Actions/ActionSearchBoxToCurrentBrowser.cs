@@ -59,7 +59,7 @@ namespace IxneVia.Client.Core.Actions
 
         public static string CreateSearchUrl(String query)
         {
-            query = query.Replace(' ', '+');
+            query = Uri.EscapeDataString(query);
 
             var uriStr = String.Format(SEARCH_TEMPLATE, query);
            
