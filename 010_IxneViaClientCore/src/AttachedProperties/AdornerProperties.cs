@@ -88,15 +88,18 @@ namespace IxneVia.Client.Core.AttachedProperties
             {
                 adornerLayer = findTopLevelAdornerLayer(adorned);
 
-                // Before the element is loaded there is no parent window, so the update is queued
-                // at Loaded priority and reads IsVisible again when it runs.
+                // Before the element is loaded there is no parent window, so the update runs again
+                // once the element is loaded and reads IsVisible again when it runs.
                 if (adornerLayer == null)
                 {
                     // The adorned element isn't loaded yet, so the adorner layer isn't available yet
-                    // Try again in a while
-                    Dispatcher.CurrentDispatcher.BeginInvoke(
-                        (System.Action)(() => UpdateAdroner(adorned)),
-                        DispatcherPriority.Loaded);
+                    // Try again when it loads
+                    FrameworkElement adornedElement = adorned as FrameworkElement;
+                    if (adornedElement != null && !adornedElement.IsLoaded)
+                    {
+                        adornedElement.Loaded -= onAdornedLoaded;
+                        adornedElement.Loaded += onAdornedLoaded;
+                    }
                     return;
                 }
             }
@@ -122,8 +125,18 @@ namespace IxneVia.Client.Core.AttachedProperties
             else
             {
                 // When nothing was ever shown the adorner here is null.
-                adornerLayer.Remove(adorner);
+                if (adorner != null)
+                {
+                    adornerLayer.Remove(adorner);
+                }
             }
+        }
+
+        private static void onAdornedLoaded(object sender, RoutedEventArgs e)
+        {
+            FrameworkElement adornedElement = (FrameworkElement)sender;
+            adornedElement.Loaded -= onAdornedLoaded;
+            UpdateAdroner(adornedElement);
         }
 
         private static void UpdateAdroner(UIElement adorned)
