@@ -183,9 +183,67 @@ namespace IxneVia.Client.Core.AttachedProperties
                     {
                         notifyDistanceObjects = new List<DependencyObject>();
                     }
-                    notifyDistanceObjects.Add(d);
+                    if (!notifyDistanceObjects.Contains(d))
+                    {
+                        notifyDistanceObjects.Add(d);
+                    }
                     window.SetValue(NotifyDistanceObjectsProperty, notifyDistanceObjects);
+                    FrameworkElement element = d as FrameworkElement;
+                    if (element != null)
+                    {
+                        element.Unloaded -= element_Unloaded;
+                        element.Unloaded += element_Unloaded;
+                    }
                 }
+            }
+        }
+
+        /// <summary>
+        /// Takes an unloaded element off every window's list and waits for it to load again.
+        /// </summary>
+        private static void element_Unloaded(object sender, RoutedEventArgs e)
+        {
+            FrameworkElement element = (FrameworkElement)sender;
+            element.Unloaded -= element_Unloaded;
+            element.Loaded -= element_Loaded;
+            element.Loaded += element_Loaded;
+            if (Application.Current != null)
+            {
+                foreach (Window w in Application.Current.Windows)
+                {
+                    List<DependencyObject> list = (List<DependencyObject>)w.GetValue(NotifyDistanceObjectsProperty);
+                    if (list != null)
+                    {
+                        list.Remove(element);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Registers a reloaded element with its window again.
+        /// </summary>
+        private static void element_Loaded(object sender, RoutedEventArgs e)
+        {
+            FrameworkElement element = (FrameworkElement)sender;
+            element.Loaded -= element_Loaded;
+            Window window = TreeHelper.TryFindParent<Window>(element);
+            if (window != null)
+            {
+                window.LocationChanged -= window_LocationChanged;
+                window.LocationChanged += window_LocationChanged;
+                List<DependencyObject> list = (List<DependencyObject>)window.GetValue(NotifyDistanceObjectsProperty);
+                if (list == null)
+                {
+                    list = new List<DependencyObject>();
+                    window.SetValue(NotifyDistanceObjectsProperty, list);
+                }
+                if (!list.Contains(element))
+                {
+                    list.Add(element);
+                }
+                element.Unloaded -= element_Unloaded;
+                element.Unloaded += element_Unloaded;
             }
         }
 
