@@ -86,9 +86,9 @@ namespace IxneVia.Client.Core.AttachedProperties
             if (listView == null)
                 return;
             string defaultPropertyName = GetDefaultPropertyName(listView);
-            // The default sort is applied on every Loaded event, so reloading a view toggles the
-            // direction when that column is already sorted.
-            if (!string.IsNullOrEmpty(defaultPropertyName))
+            // The default sort is applied only when no sort is active yet, so reloading a view
+            // keeps the existing sort.
+            if (!string.IsNullOrEmpty(defaultPropertyName) && listView.Items.SortDescriptions.Count == 0)
             {
                 ApplySort(listView.Items, defaultPropertyName, GetConstantPropertyName(listView));
             }
@@ -113,7 +113,7 @@ namespace IxneVia.Client.Core.AttachedProperties
             // Clicks from other buttons inside the list are ignored because their original source
             // is not a column header.
             GridViewColumnHeader header = e.OriginalSource as GridViewColumnHeader;
-            if (header == null)
+            if (header == null || header.Column == null)
                 return;
             string propertyName = GetPropertyName(header.Column);
             if (string.IsNullOrEmpty(propertyName))
