@@ -181,6 +181,10 @@ namespace IxneVia.Client.Core.Behaviors
             // IndexOf gives -1 when the element is not an item; with nothing selected
             // SelectedIndex is also -1, so only the item at index 0 is marked right or below.
             int currentItemIndex = m_ItemsControl.Items.IndexOf(AssociatedObject);
+            if (currentItemIndex < 0)
+            {
+                currentItemIndex = m_ItemsControl.ItemContainerGenerator.IndexFromContainer(AssociatedObject);
+            }
             int selectedItemIndex = m_ItemsSelector.SelectedIndex;
 
             // Only direct neighbours count: with the selection at index 3, the item at 2 is left
