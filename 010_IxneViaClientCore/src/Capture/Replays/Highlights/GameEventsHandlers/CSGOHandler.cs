@@ -174,15 +174,21 @@ namespace IxneVia.Client.Core.Capture.Replays.Highlights.GameEventsHandlers
             }
 
             _pendingKill = highlightData;
-            _killEventCencelToken = new CancellationTokenSource();
+            var cts = new CancellationTokenSource();
+            _killEventCencelToken = cts;
             // The wait starts at the moment of the kill, so a headshot must come within 100 ms of
             // it.
-            Task.Delay(kKillEventTimeout, _killEventCencelToken.Token).ContinueWith((t) =>
+            Task.Delay(kKillEventTimeout, cts.Token).ContinueWith((t) =>
             {
-                // Runs after the delay or after cancellation; a cancelled run finds _pendingKill
-                // already cleared.
+                // Runs after the delay or after cancellation; a cancelled or replaced window does
+                // nothing.
                 lock (_sync)
                 {
+                    if (t.IsCanceled || _killEventCencelToken != cts)
+                    {
+                        return;
+                    }
+
                     if (_pendingKill != null)
                     {
                         base.NotifyHighlightEvent(handler, _pendingKill);
@@ -191,8 +197,8 @@ namespace IxneVia.Client.Core.Capture.Replays.Highlights.GameEventsHandlers
 
                     try
                     {
-                        // This continuation may run after a newer source was set, so it can
-                        // dispose and clear a window other than its own.
+                        // Only the continuation of the current window reaches here, so it
+                        // disposes and clears its own source.
                         if (_killEventCencelToken!=null)
                         {
                             _killEventCencelToken.Dispose();
