@@ -144,7 +144,7 @@ namespace IxneVia.Client.Core.Capture.Replays.Highlights.GameEventsHandlers
             }
             // The earlier checks have already returned for the one-null cases, so reaching here
             // with a null payload means both are empty.
-            if (eventData.Data.ToString() != highlightData.GEPEventData)
+            if (!(eventData.Data is null) && eventData.Data.ToString() != highlightData.GEPEventData)
             {
                 return false;
             }
@@ -170,7 +170,7 @@ namespace IxneVia.Client.Core.Capture.Replays.Highlights.GameEventsHandlers
         /// <returns></returns>
         protected virtual bool HandleHighlightInfo(OdkV2GameEventsInfo data, IGameEventsHandlerDelegate handlerDelegate)
         {
-            if (!handlerDelegate.IsActive)
+            if (!handlerDelegate.IsActive || handlerDelegate.HighlightData is null)
             {
                 return false;
             }
