@@ -83,7 +83,7 @@ namespace IxneVia.Client.Core.Capture.Replays.Highlights.GameEventsHandlers
                 // in the same itteration the match end event.
                 if (string.IsNullOrEmpty(data.value) &&
                     data.feature == "match_info" &&
-                    data.category != "match_info" &&
+                    data.category == "match_info" &&
                     data.key == "pseudo_match_id")
                 {
                     handlerDelegate.OnMatchEnded("");
@@ -167,10 +167,10 @@ namespace IxneVia.Client.Core.Capture.Replays.Highlights.GameEventsHandlers
                 HighlightEventData extraData;
 
                 // highlights.Data must be present or this throws and is logged as an error; a
-                // matched entry's null timing would also throw at Clone.
+                // matched entry without its own timing keeps the default timing.
                 if (highlights.Data.TryGetValue(label, out extraData))
                 {
-                    timing = extraData.Timing;
+                    timing = extraData.Timing ?? highlights.DefaultTiming;
                 }
                 else
                 {
