@@ -26,7 +26,7 @@ namespace IxneVia.Client.Core.Capture.Replays.Highlights.GameEventsHandlers
                 handlerDelegate.OnMatchStarted(Guid.NewGuid().ToString());
                 return true;
             }
-            else if (!handlerDelegate.HasMatchData && handlerDelegate.HighlightData.MatchEndEvent == data.Name)
+            else if (handlerDelegate.HasMatchData && handlerDelegate.HighlightData.MatchEndEvent == data.Name)
             {
                 handlerDelegate.OnMatchEnded("");
                 return true;
