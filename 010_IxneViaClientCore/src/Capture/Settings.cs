@@ -247,13 +247,15 @@ namespace IxneVia.Client.Core.Capture
             if (videoOptions.encoderConfig == null)
             {
                 error = $"Unknown encoder name '{videoParameters.encoder.name}'";
-                return true;
+                return false;
             }
 
             // The keyframe interval defaults to 1 second when the config gives none.
             videoOptions.encoderConfig.KeyframeIntervalInSeconds = (ushort)(encoderConfigBase?.keyframe_interval ?? 1);
             
             var encoderConfigParameters = videoParameters.encoder.config as ODKv2API.StreamingVideoEncoderSettingsBase;
+            if (encoderConfigParameters == null)
+                return true;
 
             eRateControl rateControl = 0;
             try 
