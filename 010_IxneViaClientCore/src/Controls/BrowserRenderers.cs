@@ -59,7 +59,10 @@ namespace IxneVia.Client.Core.Controls
         public List<IxneviaTaskInfo> GetRenderersInfo()
         {
             // Returns a new list, so changing it does not change the tracked set.
-            return m_Renderers.ToList();
+            lock (m_Renderers)
+            {
+                return m_Renderers.ToList();
+            }
         }
 
         /// <summary>
