@@ -27,7 +27,7 @@ namespace IxneVia.Client.Core.Controls
                     m_UpdateWindowText = true;
                 }
 
-                base.IsOpen = true;
+                base.IsOpen = value;
             }
         }
 
