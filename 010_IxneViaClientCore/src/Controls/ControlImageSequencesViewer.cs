@@ -55,10 +55,9 @@ namespace IxneVia.Client.Core.Controls
 
 		public ControlImageSequencesViewer()
 		{
-			// IsEnabled is watched through a descriptor because Image offers no overridable
-			// callback for it. Re-enabling rebuilds the snapshot before drawing.
-			DependencyPropertyDescriptor isEnabledPropertyDescriptor = DependencyPropertyDescriptor.FromProperty(Image.IsEnabledProperty, typeof(Image));
-			isEnabledPropertyDescriptor.AddValueChanged(this, IsEnabledChangedCallback);
+			// IsEnabled is watched through the IsEnabledChanged event of the control itself.
+			// Re-enabling rebuilds the snapshot before drawing.
+			IsEnabledChanged += (sender, args) => IsEnabledChangedCallback(sender, EventArgs.Empty);
 
 			m_ImageSequences = new ObservableCollection<ImageSequence>();
 			m_ImageSequences.CollectionChanged += m_ImageSequences_CollectionChanged;
@@ -153,7 +152,7 @@ namespace IxneVia.Client.Core.Controls
 			// Compute the frame index from the current position
 			double frameAsDouble = (Position - relevantImageSequence.From) / (relevantImageSequence.To - relevantImageSequence.From);
 			if (Double.IsNaN(frameAsDouble)) // The From and to limits are equal - this is a Constant Image
-				frameAsDouble = relevantImageSequence.From;
+				frameAsDouble = 0;
 			// Math.Round rounds halves to even, so Position 6.25 in that example gives 2.5, which
 			// becomes frame 2 rather than 3.
 			int frameIndex = (int)Math.Round(frameAsDouble * (relevantImageSequence.ImageSources.Count - 1));
@@ -293,9 +292,10 @@ namespace IxneVia.Client.Core.Controls
 		// Set the image sequences collection according to the current settings
 		private void refreshImageSequences()
 		{
-			// Clear followed by Add raises one change per step, so the viewer briefly holds an
+			// Removing followed by Add raises one change per step, so the viewer briefly holds an
 			// empty set before the chosen sequences are added back.
-			ImageSequences.Clear();
+			while (ImageSequences.Count > 0)
+				ImageSequences.RemoveAt(ImageSequences.Count - 1);
 
 			foreach (ImageSequence imageSequence in m_IsUsingAlternative ? m_AlternativeImageSequences : m_DefaultImageSequences)
 			{
