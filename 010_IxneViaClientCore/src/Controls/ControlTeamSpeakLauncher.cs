@@ -205,6 +205,7 @@ namespace IxneVia.Client.Core.Controls
             else if (m_WasStoryboard_CoverFadein_FiredAtLeastOnce == true && m_PART_StoryboardCoverFadeIn.GetCurrentState(this) == ClockState.Active)
             {
                 m_PART_StoryboardCoverFadeIn.Stop(this);
+                m_PART_StoryboardCoverFadeOut.Completed -= m_PART_StoryboardCoverFadeOut_Completed;
                 m_PART_StoryboardCoverFadeOut.Completed += m_PART_StoryboardCoverFadeOut_Completed;
 
                 m_PART_StoryboardCoverFadeOut.Begin(this, Template, v_IsStoryboardControllable);
@@ -213,6 +214,7 @@ namespace IxneVia.Client.Core.Controls
             }
             else
             {
+                m_PART_StoryboardCoverFadeOut.Completed -= m_PART_StoryboardCoverFadeOut_Completed;
                 m_PART_StoryboardCoverFadeOut.Completed += m_PART_StoryboardCoverFadeOut_Completed;
                 m_PART_StoryboardCoverFadeOut.Begin(this, Template, v_IsStoryboardControllable);
                 m_WasStoryboard_CoverFadeout_FiredAtLeastOnce = true;
@@ -235,11 +237,13 @@ namespace IxneVia.Client.Core.Controls
             if (m_WasStoryboard_CoverFadeout_FiredAtLeastOnce == true && m_PART_StoryboardCoverFadeOut.GetCurrentState(this) == ClockState.Active)
             {
                 m_ShouldBegin_ContentToCoverStoryboard_AfterContentFadeInCompleted = true;
+                m_PART_StoryboardCoverFadeOut.Completed -= m_PART_StoryboardCoverFadeOut_Completed;
                 m_PART_StoryboardCoverFadeOut.Completed += m_PART_StoryboardCoverFadeOut_Completed;
                 return;
             }
             else if (m_WasStoryboard_ContentFadein_FiredAtLeastOnce == true && m_PART_StoryboardContentFadeIn.GetCurrentState(this) == ClockState.Active)
             {
+                m_PART_StoryboardContentFadeIn.Completed -= m_PART_StoryboardContentFadeIn_Completed;
                 m_PART_StoryboardContentFadeIn.Completed += m_PART_StoryboardContentFadeIn_Completed;
                 return;
             }
@@ -300,6 +304,7 @@ namespace IxneVia.Client.Core.Controls
             // Because of latency issues ue to exec flow, we need to ensure mouse is not over ctrl when we fire the close content
             if (!this.IsMouseOver)
             {
+                m_PART_StoryboardContentFadeOut.Completed -= m_PART_StoryboardContentFadeOut_Completed;
                 m_PART_StoryboardContentFadeOut.Completed += m_PART_StoryboardContentFadeOut_Completed;
                 m_PART_StoryboardContentFadeOut.Begin(this, Template, v_IsStoryboardControllable);
                 m_WasStoryboard_ContentFadeout_FiredAtLeastOnce = true;
@@ -315,6 +320,7 @@ namespace IxneVia.Client.Core.Controls
             if (m_ShouldBegin_ContentToCoverStoryboard_AfterContentFadeInCompleted)
             {
                 m_ShouldBegin_ContentToCoverStoryboard_AfterContentFadeInCompleted = false;
+                m_PART_StoryboardContentFadeIn.Completed -= m_PART_StoryboardContentFadeIn_Completed;
                 m_PART_StoryboardContentFadeIn.Completed += m_PART_StoryboardContentFadeIn_Completed;
             }
 
@@ -363,7 +369,8 @@ namespace IxneVia.Client.Core.Controls
         {
             ControlTeamSpeakLauncher ctrlTSLauncher = d as ControlTeamSpeakLauncher;
 
-            if (ctrlTSLauncher.LauncherOperationalState == eTeamSpeakLauncherOperationalState.Operational && ctrlTSLauncher.IsMouseOver == false)
+            if (ctrlTSLauncher.LauncherOperationalState == eTeamSpeakLauncherOperationalState.Operational && ctrlTSLauncher.IsMouseOver == false
+                && ctrlTSLauncher.m_TimerForPostponedContentToCover != null && ctrlTSLauncher.m_PART_StoryboardCoverFadeOut != null)
             {
                 // Because of latency issues ue to exec flow, we need to ensure mouse is not over ctrl when we fire the close content
                 ctrlTSLauncher.m_ShouldExtended_ContentToCoverInterval_OnNextRun = true;
@@ -373,11 +380,14 @@ namespace IxneVia.Client.Core.Controls
             if (ctrlTSLauncher.LauncherOperationalState == eTeamSpeakLauncherOperationalState.Suspended)
             {
                 ctrlTSLauncher.RemoveTimerAndAllStoryboards();
-                ctrlTSLauncher.m_PART_StoryboardOperationalToSuspended.Begin(ctrlTSLauncher, ctrlTSLauncher.Template, true);
-                ctrlTSLauncher.m_WasStoryboard_OperationalToSuspended_FiredAtLeastOnce = true;
+                if (ctrlTSLauncher.m_PART_StoryboardOperationalToSuspended != null)
+                {
+                    ctrlTSLauncher.m_PART_StoryboardOperationalToSuspended.Begin(ctrlTSLauncher, ctrlTSLauncher.Template, true);
+                    ctrlTSLauncher.m_WasStoryboard_OperationalToSuspended_FiredAtLeastOnce = true;
+                }
             }
 
-            if (ctrlTSLauncher.LauncherOperationalState == eTeamSpeakLauncherOperationalState.Operational)
+            if (ctrlTSLauncher.LauncherOperationalState == eTeamSpeakLauncherOperationalState.Operational && ctrlTSLauncher.m_PART_StoryboardSuspendedToOperational != null)
             {
                 ctrlTSLauncher.m_PART_StoryboardSuspendedToOperational.Begin(ctrlTSLauncher, ctrlTSLauncher.Template, true);
             }
