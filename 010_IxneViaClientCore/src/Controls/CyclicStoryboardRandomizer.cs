@@ -204,6 +204,11 @@ namespace IxneVia.Client.Core.Controls
                         }
                     }
                 }
+
+                if (null == nextStoryboardsToPlay)
+                {
+                    nextStoryboardsToPlay = m_DefaultStoryboard;
+                }
             }
 
             return nextStoryboardsToPlay;
