@@ -183,6 +183,11 @@ namespace IxneVia.Client.Core.Controls
         private static void ArrangeChild(UIElement child)
         {
             var panel = child.FindAncestor<RadialPanel>();
+            if (panel == null)
+            {
+                // Not in a panel yet; ArrangeOverride places the child once it is added.
+                return;
+            }
 
             double angle = GetAngle(child);
 
