@@ -351,6 +351,8 @@ namespace IxneVia.Client.Core.Controls
                 if (null != m_TransitionStoryboards)
                 {
                     IsInTransition = true;
+                    // A new transition starts over, so completions of the previous one no longer count.
+                    m_TransitionStoryboardsCompletedCount = 0;
                     startStoryboards(m_TransitionStoryboards);
                 }
                 else if (null != m_StateStoryboards)
