@@ -80,9 +80,9 @@ namespace IxneVia.Client.Core.Converters
       double partWidthRelativeToParent = textWidth / parentWidth;
       GridLength leftLength = new GridLength(paddingLeft, GridUnitType.Star);
       GridLength middleLength = new GridLength(partWidthRelativeToParent, GridUnitType.Star);
-      // If padding plus text fraction exceeds 1 this star value is negative, and GridLength
-      // rejects it by throwing.
-      GridLength rightLength = new GridLength(1 - (paddingLeft + partWidthRelativeToParent), GridUnitType.Star);
+      // If padding plus text fraction exceeds 1 this star value is clamped to zero, since
+      // GridLength rejects negative values by throwing.
+      GridLength rightLength = new GridLength(Math.Max(0, 1 - (paddingLeft + partWidthRelativeToParent)), GridUnitType.Star);
 
       switch (horzAlignment)
       {
@@ -94,7 +94,7 @@ namespace IxneVia.Client.Core.Converters
           break;
         case HorizontalAlignment.Right:
           // Right alignment mirrors the left case, putting the padding on the right.
-          leftLength = new GridLength(1 - (paddingLeft + partWidthRelativeToParent), GridUnitType.Star);
+          leftLength = new GridLength(Math.Max(0, 1 - (paddingLeft + partWidthRelativeToParent)), GridUnitType.Star);
           middleLength = new GridLength(partWidthRelativeToParent, GridUnitType.Star);
           rightLength = new GridLength(paddingLeft, GridUnitType.Star);
           break;
