@@ -42,7 +42,7 @@ namespace IxneVia.Client.Core.Converters
         if (sourceString.Length > maxLen)
         {
           // Three characters are reserved for the ellipsis, so the kept prefix is maxLen - postfix
-          // - 3.
+          // - 3, but never less than zero.
           int keepLastPostfix = 0;
           // Check if optional value exists.
           if (values.Length > 2 && values[2] != DependencyProperty.UnsetValue)
@@ -52,7 +52,7 @@ namespace IxneVia.Client.Core.Converters
           }
 
           // Trim string.
-          string sourcePrefix = sourceString.Substring(0, maxLen - keepLastPostfix - 3);
+          string sourcePrefix = sourceString.Substring(0, Math.Max(0, maxLen - keepLastPostfix - 3));
 
           // Trailing chars
           string trailPrefix = "...";
