@@ -24,11 +24,11 @@ namespace IxneVia.Client.Core.Converters
                 
                 var outR = (cornerRadius.TopLeft);
                 var inT = (thickness.Left);
-                var minPos = outR - 0.5 * inT;
+                var minPos = Math.Max(0.0, outR - 0.5 * inT);
 
 
-                // If the thickness is more than twice the radius, the result is negative, and
-                // GridLength throws on negative values.
+                // If the thickness is more than twice the radius, the difference is negative, and
+                // GridLength throws on negative values, so the result is held at zero.
                 returnValue = new GridLength(minPos);
             }
             return returnValue;
