@@ -46,8 +46,8 @@ namespace IxneVia.Client.Core.Converters
     {
       object convResult = null;
 
-      // With ||, a null value and non-null parameter still reach the bool cast and throw.
-      if (value != null || parameter != null)
+      // Both value and parameter must be set before the bool cast.
+      if (value != null && parameter != null)
       {
         Boolean sourceBoolean = (Boolean)value;
         string sourceString = parameter.ToString();
