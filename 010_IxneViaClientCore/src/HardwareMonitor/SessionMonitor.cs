@@ -154,8 +154,11 @@ namespace IxneVia.Client.Core.HardwareMonitor
                 }
                 finally
                 {
-                    index = matchesIndexer[gameId];
-                    writer.Put<Dictionary<int, uint>>(DB.Keys.kMatcheIndexing, matchesIndexer);
+                    if (matchesIndexer != null)
+                    {
+                        index = matchesIndexer[gameId];
+                        writer.Put<Dictionary<int, uint>>(DB.Keys.kMatcheIndexing, matchesIndexer);
+                    }
                 }
 
             }
