@@ -1571,7 +1571,7 @@ namespace IxneVia.Client.Core.Managers
                 {
                     s_Logger.LogWarning("Could not find app with UID '{0}'", result.AppID);
                     result.Status = eRedeemResultStatus.CodeNotFound;
-                    System.Diagnostics.Debugger.Break();
+                    if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                 }
 
                 storeResult.AuthorizationKey = result.AuthorizationKey;
@@ -1585,7 +1585,7 @@ namespace IxneVia.Client.Core.Managers
                 else
                 {
                     result.Status = eRedeemResultStatus.CodeNotFound;
-                    System.Diagnostics.Debugger.Break();
+                    if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                     s_Logger.LogWarning("Could not find app with UID '{0}'", result.AppID);
                 }
 
