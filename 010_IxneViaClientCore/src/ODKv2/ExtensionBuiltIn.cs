@@ -25,7 +25,7 @@ namespace IxneVia.Client.Core.ODKv2
 			(ExtensionData.Data as BuiltInAppBase)?.Launch(i_Parameter);
 			// The built-in app's own launch runs first, then the base launch; when the data is not
 			// an IBuiltInAppData, only the base launch runs.
-			base.DoLaunch(i_Parameter);
+			base.DoLaunch(i_Parameter, silent);
 		}
 
 		/// <summary>
