@@ -78,7 +78,9 @@ namespace IxneVia.Client.Core.ODKv2
 
         public static IExtensionData[] GetActiveStreams()
         {
-            var activeStreams = _streamingPerExtension?
+            List<IExtensionData> activeStreams;
+            lock (_sync)
+                activeStreams = _streamingPerExtension?
                         .Values
                         ?.Where(e => e.Extension?.HasActiveStreaming() ?? false)
                         ?.Select(e => e.Extension.Data)
