@@ -224,7 +224,7 @@ namespace IxneVia.Client.Core.ODKv2
 
 				// A web app counts only if it has both a launch event for this game class and game
 				// events for it, so the provider is started only when some app will use it.
-				bool hasLaunchEvent = extensionSettings.LaunchEvents?.Any(x => (x.EventData as LaunchGameEventSettings).GameIDs != null && (x.EventData as LaunchGameEventSettings).GameIDs.Contains(i_GameInfo.GetGameClassId())) ?? false;
+				bool hasLaunchEvent = extensionSettings.LaunchEvents?.Any(x => x.EventData is LaunchGameEventSettings gameEventData && gameEventData.GameIDs != null && gameEventData.GameIDs.Contains(i_GameInfo.GetGameClassId())) ?? false;
 				bool hasGameEvents = extensionSettings.GameEvents != null && extensionSettings.GameEvents.Contains(i_GameInfo.GetGameClassId());
 				if (hasLaunchEvent && hasGameEvents)
 				{
