@@ -548,14 +548,12 @@ namespace IxneVia.Client.Core.ODKv2
         }
 
         /// <summary>
-        /// Only the RuleFulfilled handler is removed here. The achievement itself is not disposed.
+        /// Stops listening to connection changes and disposes the achievement with its handlers.
         /// </summary>
         public override void Dispose()
         {
-            if (m_Achievement != null)
-            {
-                m_Achievement.RuleFulfilled -= m_Achievement_RuleFulfilled;
-            }
+            LoginSession.Instance.LoginService.ConnectionStatusChanged -= handleStateChanged;
+            disposeAchievement();
         }
 
         #endregion
