@@ -121,8 +121,8 @@ namespace IxneVia.Client.Core.ODKv2.Extensions
         {
             var stroage = _storage.Stroage;
             // The origin part only matches lowercase letters, and the target is used in the
-            // pattern without escaping. The pattern is not anchored.
-            var regex = new Regex($@"{Key.kPrefix}\{Key.kSeparator}[a-z]*\{Key.kSeparator}{tragetId}");
+            // pattern without escaping. The pattern is anchored at the end of the key.
+            var regex = new Regex($@"{Key.kPrefix}\{Key.kSeparator}[a-z]*\{Key.kSeparator}{tragetId}$");
             foreach (var kv in stroage)
             {
                 var key = kv.Key;
