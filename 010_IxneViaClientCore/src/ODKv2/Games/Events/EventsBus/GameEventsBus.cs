@@ -61,7 +61,7 @@ namespace IxneVia.Client.Core.ODKv2.Games.Events.EventsBus
             // finish.
             lock(_consumers)
             {
-                foreach (var eventsConsumer in _consumers)
+                foreach (var eventsConsumer in _consumers.ToList())
                 {
                     try
                     {
@@ -96,7 +96,7 @@ namespace IxneVia.Client.Core.ODKv2.Games.Events.EventsBus
         {
             lock (_consumers)
             {
-                foreach (var eventsConsumer in _consumers)
+                foreach (var eventsConsumer in _consumers.ToList())
                 {
                     try
                     {
@@ -140,7 +140,7 @@ namespace IxneVia.Client.Core.ODKv2.Games.Events.EventsBus
         {
             lock (_consumers)
             {
-                foreach (var eventsConsumer in _consumers)
+                foreach (var eventsConsumer in _consumers.ToList())
                 {
                     try
                     {
@@ -158,7 +158,7 @@ namespace IxneVia.Client.Core.ODKv2.Games.Events.EventsBus
         {
             lock (_consumers)
             {
-                foreach (var eventsConsumer in _consumers)
+                foreach (var eventsConsumer in _consumers.ToList())
                 {
                     try
                     {
