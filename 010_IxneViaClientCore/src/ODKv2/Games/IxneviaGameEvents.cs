@@ -966,6 +966,8 @@ namespace IxneVia.Client.Core.ODKv2.Games
                     return;
                 }
 
+                SetChannelId(0, 0);
+
                 lock (s_Consumers)
                 {
                     HashSet<IxneviaGameEvents> apps;
@@ -976,7 +978,6 @@ namespace IxneVia.Client.Core.ODKv2.Games
 
                     s_Logger.LogInfo("'" + DisplayName + "-" + BrowserView?.WindowName + "':" + $" remove GameEvents consumer {r_Consumer.GameId}");
 
-                    apps.ForEach(e => e.SetChannelId(0, 0));
                     apps.Remove(this);
                     if (!apps.Any())
                     {
