@@ -68,6 +68,7 @@ namespace IxneVia.Client.Core.ODKv2.Games
                 if (AppCenter.Instance.ExtensionManager.GetRunningExtensions().Any((x) =>
                     ((IInternalExtensionData)x.ExtensionData).UID == UID))
                 {
+                    base.Dispose();
                     return;
                 }
 
@@ -81,8 +82,8 @@ namespace IxneVia.Client.Core.ODKv2.Games
                 s_Logger.LogError("Failed to dispose provider", ex);
             }
 
-            // The base dispose runs even when the early return or the catch is taken, because both
-            // paths fall through to this line.
+            // The base dispose runs on every path: the early return calls it before leaving, and
+            // the catch falls through to this line.
             base.Dispose();
         }
 
