@@ -146,8 +146,8 @@ namespace IxneVia.Client.Core.ODKv2
 
         public Dictionary<string, object> GetWebBrowserExtraInfo()
         {
-            // Reads as: no extension, or no extension data together with no internal API.
-            if (_extension == null || _extension.ExtensionData == null && !HasInternalApi)
+            // Reads as: no extension, or no extension data.
+            if (_extension == null || _extension.ExtensionData == null)
                 return null;
 
             var extension_value_dict = new Dictionary<string, object>();
