@@ -49,6 +49,8 @@ namespace IxneVia.Client.Core.ODKv2
         private bool m_AppRequestedPermissions;
         private bool m_RegisteredToEvents;
         private bool m_IsDisposed;
+        private BenchmarkingPipeClient m_RegisteredClient;
+        private ExtendedTimer m_QueriedFpsTimer;
 
         private readonly string m_AppId;
 
@@ -87,12 +89,12 @@ namespace IxneVia.Client.Core.ODKv2
         /// <summary>
         /// Once this instance is registered, it only makes sure a timer exists and that OnFpsTimer
         /// is attached exactly once. The remove-then-add pair avoids duplicate handlers. The pipe
-        /// event subscriptions below run once per instance until stopRequesting clears
-        /// m_RegisteredToEvents.
+        /// event subscriptions below run once per instance and pipe client, until stopRequesting
+        /// clears m_RegisteredToEvents or the shared client is replaced.
         /// </summary>
         private void RegisterToEvents()
         {
-            if (m_RegisteredToEvents)
+            if (m_RegisteredToEvents && m_RegisteredClient == s_PipeClient)
             {
                 if (s_FpsTimer == null)
                 {
@@ -155,6 +157,7 @@ namespace IxneVia.Client.Core.ODKv2
                 s_PipeClient.Disconnected += OnDisconnected;
                 s_PipeClient.Error += OnError;
 
+                m_RegisteredClient = s_PipeClient;
                 m_RegisteredToEvents = true;
             }
         }
@@ -464,15 +467,16 @@ namespace IxneVia.Client.Core.ODKv2
                 s_PipeClient.DockToBenchmarkApi.StartQueryingHardware(interval);
                 if (GpusInfo.HasAmdGpu)
                 {
-                    // BenchmarkingManager is initialised and subscribed only once per process.
-                    // stopRequesting may unsubscribe it but never resets this flag, so a later
-                    // request does not subscribe again.
+                    // BenchmarkingManager is initialised only once per process. Each requesting
+                    // instance attaches its own GPU handler, exactly once.
                     if (!GpuTimerInitialized)
                     {
                         Ixnevia.Benchmarking.BenchmarkingManager.Init(true);
-                        Ixnevia.Benchmarking.BenchmarkingManager.GpuInfoReady += OnGpuInfoReady;
                         GpuTimerInitialized = true;
                     }
+
+                    Ixnevia.Benchmarking.BenchmarkingManager.GpuInfoReady -= OnGpuInfoReady;
+                    Ixnevia.Benchmarking.BenchmarkingManager.GpuInfoReady += OnGpuInfoReady;
 
                     BenchmarkingManager.StartQueryingHardware(interval);
                 }
@@ -579,13 +583,14 @@ namespace IxneVia.Client.Core.ODKv2
                     return;
                 }
 
-                if (IsCurrentlyQueryingFps || s_FpsTimer == null)
+                if ((IsCurrentlyQueryingFps && m_QueriedFpsTimer == s_FpsTimer) || s_FpsTimer == null)
                 {
                     return;
                 }
 
                 s_Logger.LogInfo("Starting to query fps.");
                 IsCurrentlyQueryingFps = true;
+                m_QueriedFpsTimer = s_FpsTimer;
 
                 if (s_FpsTimer.IntervalMilli > i_Interval)
                 {
