@@ -131,7 +131,6 @@ namespace IxneVia.Client.Core.ODKv2
                 detectedRenderer = rendererString,
                 sessionId = LoginSession.Instance.IxneviaTracking.CurrentGameSessionId,
                 commandLine = gameInfo.ProcessCommandLine,
-                typeAsString = gameInfo.Type.ToString(),
                 windowHandle = windowHandle,
                 monitorHandle = monitorHandle,
                 overlayInputHookError = !string.IsNullOrEmpty(LoginSession.Instance.OverlayService.OverlayInputHookError),
@@ -141,11 +140,12 @@ namespace IxneVia.Client.Core.ODKv2
                 elevated = gameInfo.IsElevated && !AdminUtil.IsElevated(),
             };
 
-            // type is set outside the initializer so that an exception reading gameInfo.Type does
-            // not stop the rest of the object being returned.
+            // type and typeAsString are set outside the initializer so that an exception reading
+            // gameInfo.Type does not stop the rest of the object being returned.
             try
             {
                 gameInfoObj.type = gameInfo.Type;
+                gameInfoObj.typeAsString = gameInfoObj.type.ToString();
 
             }
             catch (Exception)
