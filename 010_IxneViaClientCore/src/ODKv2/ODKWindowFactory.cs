@@ -302,7 +302,7 @@ namespace IxneVia.Client.Core.ODKv2
 
             // The create-window message must reach the renderer before the content-script messages
             // below, which refer to the same window.
-            NotifyNewWindow(window, extension, data, ixneviaApiContainer.HasInternalApi);
+            NotifyNewWindow(window, extension, data, ixneviaApiContainer?.HasInternalApi == true);
 
             if (webAppSettings != null)
             {
