@@ -366,10 +366,17 @@ namespace IxneVia.Client.Core.ODKv2
                     {
                         // The marketplace query is still pending, so the uninstall runs when the
                         // result object reports a change, using that object as the result.
-                        rs.PropertyChanged += delegate(object sender, PropertyChangedEventArgs args)
+                        PropertyChangedEventHandler handler = null;
+                        handler = delegate(object sender, PropertyChangedEventArgs args)
                         {
-                            doUninstall(uid, i_Callback, (MarketplacePackageQueryResult)sender);
+                            MarketplacePackageQueryResult result = (MarketplacePackageQueryResult)sender;
+                            if (result.State == eMarketplaceResultState.Success)
+                            {
+                                result.PropertyChanged -= handler;
+                                doUninstall(uid, i_Callback, result);
+                            }
                         };
+                        rs.PropertyChanged += handler;
                     }
                 }), i_UID);
         }
