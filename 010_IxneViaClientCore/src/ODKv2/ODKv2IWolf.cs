@@ -52,6 +52,8 @@ namespace IxneVia.Client.Core.ODKv2
         {
             s_Logger.LogInfo("OpenFacebookConnect");
 
+            this.connectedToFacebook = false;
+            LoginSession.Instance.FacebookService.ReceivedAccessTokenFromFacebook -= FacebookService_ReceivedAccessTokenFromFacebook;
             LoginSession.Instance.FacebookService.ReceivedAccessTokenFromFacebook += FacebookService_ReceivedAccessTokenFromFacebook;
 
             BrowserView.Dispatcher.Invoke(new Action(() =>
