@@ -149,22 +149,23 @@ namespace IxneVia.Client.Core.ODKv2.Store.Handlers
                 }
             }
 
-            callback.Invoke(new object[] { new { status = "success", data = settings } });
+            callback.Invoke(new object[] { new { status = "success", data = result } });
         }
 
         private static void GetGameSettingsInternal(int gameClassId, JSFunctionDescriptor callback)
         {
             GameSettings gameSettings = LoginSession.Instance.GamesManager.Settings.GetGame(gameClassId);
+            StoreGameSettings storeSettings = null;
 
             try
             {
-                GenerateStoreGameSettings(gameSettings);
+                storeSettings = GenerateStoreGameSettings(gameSettings);
             }
             catch (Exception ex)
             {
                 s_Logger.LogErrorEx("failed generating store game settings", ex);
             }
-            callback.Invoke(new object[] { new { status = "success", data = gameSettings } });
+            callback.Invoke(new object[] { new { status = "success", data = storeSettings } });
         }
 
         private static void GetHotkeyInternal(string featureId, JSFunctionDescriptor callback)
