@@ -160,7 +160,7 @@ namespace IxneVia.Client.Core.ODKv2.Windowing
                 TakeOverAction = (eFocusGameTakeOverType)(options.TakeOverAction ?? default),
                 TakeOverReleaseHotkey = options.TakeOverReleaseHotkey,
                 Style = null,
-                BackgroundOptimization = options.DisableBackgroundOptimization != false,
+                BackgroundOptimization = options.DisableBackgroundOptimization != true,
                 DisableBlur = options.DisableBlur == true,
                 DesktopAsNativeWindow = options.DesktopWindow == true,
                 DisableAutoDPISizing = options.AutoDpi == false,
