@@ -120,6 +120,7 @@ namespace IxneVia.Client.Core.RemoteConfiguration
                 General = null;
                 _gamesRadar = null;
                 _domainFiltering = null;
+                _browserRulesData = null;
 
                 // Subscribers are notified before the general configuration is read again. They
                 // must load it lazily.
@@ -138,8 +139,7 @@ namespace IxneVia.Client.Core.RemoteConfiguration
                     AppCenter.Instance.ExtensionManager.LaunchApp(kRemoteConfigurationAppId, new LaunchAppParameters { Origin = LaunchAppParameters.OriginCaller.RemoteConfig.Update }, true);
                 });
 
-                // Browser rules are not cleared here, so the rules read earlier stay cached after
-                // an update.
+                // Browser rules were cleared above, so the next read picks up the updated file.
                 _encoderBlackList = null;
 
                 // Force loading new configuration
