@@ -142,6 +142,7 @@ namespace IxneVia.Client.Core.ServerActions
 				{
 					// Couldn't install
 					BL.ODKv2.Managers.DataManager.ExtensionDataManager.ShowGeneralError(null);
+					DoneExecutingAction(false);
 					return;
 				}
 				else
