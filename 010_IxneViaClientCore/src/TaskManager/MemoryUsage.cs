@@ -9,20 +9,20 @@ namespace IxneVia.Client.Core.TaskManager
         [DllImport("kernel32.dll")]
         static extern IntPtr GetCurrentProcess();
 
-        [StructLayout(LayoutKind.Sequential, Size = 11 * sizeof(uint))]
+        [StructLayout(LayoutKind.Sequential)]
         struct PROCESS_MEMORY_COUNTERS_EX
         {
             public uint cb;
             public uint PageFaultCount;
-            public uint PeakWorkingSetSize;
-            public uint WorkingSetSize;
-            public uint QuotaPeakPagedPoolUsage;
-            public uint QuotaPagedPoolUsage;
-            public uint QuotaPeakNonPagedPoolUsage;
-            public uint QuotaNonPagedPoolUsage;
-            public uint PagefileUsage;
-            public uint PeakPagefileUsage;
-            public uint PrivateUsage;
+            public UIntPtr PeakWorkingSetSize;
+            public UIntPtr WorkingSetSize;
+            public UIntPtr QuotaPeakPagedPoolUsage;
+            public UIntPtr QuotaPagedPoolUsage;
+            public UIntPtr QuotaPeakNonPagedPoolUsage;
+            public UIntPtr QuotaNonPagedPoolUsage;
+            public UIntPtr PagefileUsage;
+            public UIntPtr PeakPagefileUsage;
+            public UIntPtr PrivateUsage;
         }
 
         [DllImport("psapi.dll", SetLastError = true)]
@@ -34,7 +34,7 @@ namespace IxneVia.Client.Core.TaskManager
             PROCESS_MEMORY_COUNTERS_EX pmc;
             if (GetProcessMemoryInfo(processHandle, out pmc, (uint)Marshal.SizeOf(typeof(PROCESS_MEMORY_COUNTERS_EX))))
             {
-                return pmc.PrivateUsage;
+                return (uint)pmc.PrivateUsage.ToUInt64();
             }
             return 0;
         }
