@@ -203,8 +203,10 @@ namespace IxneVia.Client.Core.UserControls
             // bound tree picks up the new root.
             Root = root;
 
-            // Each call to Init attaches these handlers again, and Reset calls Init.
+            // Reset calls Init, so any earlier attachment of these handlers is removed first.
+            treeView.KeyDown -= new KeyEventHandler(treeView_KeyDown);
             treeView.KeyDown += new KeyEventHandler(treeView_KeyDown);
+            selectedPathTextBox.KeyDown -= new KeyEventHandler(selectedPathTextBox_KeyDown);
             selectedPathTextBox.KeyDown += new KeyEventHandler(selectedPathTextBox_KeyDown);
         }
 
@@ -412,7 +414,7 @@ namespace IxneVia.Client.Core.UserControls
             // Skips the walk when the tree selection already matches the path.
             if (SelectedItem != null)
             {
-                if (SelectedItem.GetFullPath() == SelectedPath)
+                if (SelectedItem.GetFullPath() == i_Path)
                     return;
             }
 
