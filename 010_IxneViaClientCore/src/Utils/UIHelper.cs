@@ -123,7 +123,7 @@ namespace IxneVia.Client.Core.Utils
                 BindingOperations.ClearAllBindings(v);
 
                 //Clear values
-                LocalValueEnumerator lve = i_Obj.GetLocalValueEnumerator();
+                LocalValueEnumerator lve = v.GetLocalValueEnumerator();
                 while (lve.MoveNext())
                 {
                     DependencyProperty dp = lve.Current.Property;
@@ -134,13 +134,13 @@ namespace IxneVia.Client.Core.Utils
                 }
 
                 //Invoke clear after cleanup
-                i_After(i_Obj);
-            }
+                i_After(v);
 
-            //move them to place
-            foreach (DependencyProperty dp in lst)
-            {
-                i_Obj.ClearValue(dp);
+                foreach (DependencyProperty dp in lst)
+                {
+                    v.ClearValue(dp);
+                }
+                lst.Clear();
             }
 
             // Triggers are cleared last. ClearTriggers calls back into TraverseAndClear for each
@@ -272,6 +272,10 @@ namespace IxneVia.Client.Core.Utils
             List<Pair<DependencyPropertyDescriptor, EventHandler>> lstDescription;
             // This only records the pair, so the caller must already have called AddValueChanged
             // itself. Duplicate pairs are kept, and each is removed once.
+            if (s_ValueChangedDictionary == null)
+            {
+                s_ValueChangedDictionary = new Dictionary<DependencyObject, List<Pair<DependencyPropertyDescriptor, EventHandler>>>();
+            }
             if (!s_ValueChangedDictionary.TryGetValue(i_Object, out lstDescription))
             {
                 lstDescription = new List<Pair<DependencyPropertyDescriptor, EventHandler>>();
@@ -286,7 +290,7 @@ namespace IxneVia.Client.Core.Utils
             List<Pair<DependencyPropertyDescriptor, EventHandler>> lstDescription;
             // An unknown object is a no-op. Removing the entry releases the strong reference held
             // by the dictionary.
-            if (s_ValueChangedDictionary.TryGetValue(i_Object, out lstDescription))
+            if (s_ValueChangedDictionary != null && s_ValueChangedDictionary.TryGetValue(i_Object, out lstDescription))
             {
                 foreach (Pair<DependencyPropertyDescriptor, EventHandler> handler in lstDescription)
                 {
