@@ -214,6 +214,7 @@ namespace IxneVia.Client.Core.ViewModels
             IMViewState = eViewStates.Connected;
             UsingIxneviaPromoViewModel.IncreaseIMServiceLoginCounter();
             UsingIxneviaPromoViewModel.SubmitUserChoices();
+            ApplicationDataManager.Instance.ApplicationModel.ViewModelsManager.MultiIMVM.PromoViewAreaReady();
         }
 
         public UsingIxneviaPromoViewModel UsingIxneviaPromoViewModel { get; set; }
