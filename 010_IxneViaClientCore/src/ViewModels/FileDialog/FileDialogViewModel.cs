@@ -941,7 +941,7 @@ namespace IxneVia.Client.Core.ViewModels.FileDialog
                         s_Logger.LogWarning("Failed to parse extensions filter", fileExtensionsFilter);
                         descriptors = new List<FileFilterDescriptor>()
                         {
-                                new FileFilterDescriptor("All files", new List<string>() { "*.*" })
+                                new FileFilterDescriptor("All files", new List<string>() { ".*" })
                         };
                     }
                     break;
