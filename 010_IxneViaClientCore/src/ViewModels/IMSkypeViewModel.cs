@@ -47,8 +47,8 @@ namespace IxneVia.Client.Core.ViewModels
     /// The default dictionary instance in this metadata is shared by every instance of the view
     /// model that does not set its own value.
     /// </summary>
-    public static readonly DependencyProperty RecentlyContactedSelectedProperty = DependencyProperty.Register("RecentlyContactedSelected", typeof(BOCDictionary<ICSAccount>), s_thisType, new PropertyMetadata(new BOCDictionary<ICSAccount>(), RecentlyContactedSelected_Changed));
-    public static readonly DependencyProperty PendingAuthorizationAccountsSelectedProperty = DependencyProperty.Register("PendingAuthorizationAccountsSelected", typeof(BOCDictionary<ICSAccount>), s_thisType, new PropertyMetadata(new BOCDictionary<ICSAccount>(), PendingAuthorizationAccountsSelected_Changed));
+    public static readonly DependencyProperty RecentlyContactedSelectedProperty = DependencyProperty.Register("RecentlyContactedSelected", typeof(BOCDictionary<ICallable>), s_thisType, new PropertyMetadata(new BOCDictionary<ICallable>(), RecentlyContactedSelected_Changed));
+    public static readonly DependencyProperty PendingAuthorizationAccountsSelectedProperty = DependencyProperty.Register("PendingAuthorizationAccountsSelected", typeof(BOCDictionary<ICallable>), s_thisType, new PropertyMetadata(new BOCDictionary<ICallable>(), PendingAuthorizationAccountsSelected_Changed));
     public static readonly DependencyProperty ConferenceParticipantsProperty = DependencyProperty.Register("ConferenceParticipants", typeof(BOCDictionary<ICallable>), s_thisType);
     public static readonly DependencyProperty SelectedBuddiesInActiveCallPanelProperty = DependencyProperty.Register("SelectedBuddiesInActiveCallPanel", typeof(BOCDictionary<ICallable>), s_thisType);
     public static readonly DependencyProperty CurrentCallerProperty = DependencyProperty.Register("CurrentCaller", typeof(ICallable), s_thisType);
@@ -435,6 +435,7 @@ namespace IxneVia.Client.Core.ViewModels
         LoginSession.Instance.SkypeService.Model.ConnectionStatusChanged -= SkypeService_ConnectionStatusChanged;
         VoiceCallManager.CurrentConferenceParticipants.CollectionChanged -= ConferenceParticipants_CollectionChanged;
         VoiceCallManager.VoiceCallEvent -= VoiceCallManager_VoiceCallEvent;
+        hookToSkypeOnlyOnce = false;
 
         // Disconnecting also turns off connect-on-startup and saves it asynchronously, so a manual
         // disconnect carries over to the next launch.
@@ -445,22 +446,24 @@ namespace IxneVia.Client.Core.ViewModels
 
     protected override void doConnectToService()
     {
-      // Handlers and the SkypeScreenViewModel are created only on the first connect, so repeated
-      // connects do not stack subscriptions. Every call still re-attaches and refreshes the view
-      // state.
+      // The SkypeScreenViewModel and the model property handler are created only on the first
+      // connect. Every call re-attaches the attachment and connection handlers without stacking
+      // them, and refreshes the view state.
       if (SkypeViewModel == null)
       {
 
         AccountServiceBase = LoginSession.Instance.SkypeService;
         _skypeViewModel = new SkypeScreenViewModel();
-        SkypeViewModel.ClientAttachmentStatusChanged += SkypeViewModel_ClientAttachmentStatusChanged;
-        LoginSession.Instance.SkypeService.Model.ConnectionStatusChanged += SkypeService_ConnectionStatusChanged;
         LoginSession.Instance.SkypeService.Model.PropertyChanged += new PropertyChangedEventHandler(Model_PropertyChanged);
       }
 
       if (SkypeViewModel != null)
       {
         bool skypeInstalled = true;
+        SkypeViewModel.ClientAttachmentStatusChanged -= SkypeViewModel_ClientAttachmentStatusChanged;
+        SkypeViewModel.ClientAttachmentStatusChanged += SkypeViewModel_ClientAttachmentStatusChanged;
+        LoginSession.Instance.SkypeService.Model.ConnectionStatusChanged -= SkypeService_ConnectionStatusChanged;
+        LoginSession.Instance.SkypeService.Model.ConnectionStatusChanged += SkypeService_ConnectionStatusChanged;
         
 
         SkypeViewModel.AttachToSkype(skypeInstalled);
@@ -480,10 +483,10 @@ namespace IxneVia.Client.Core.ViewModels
     #region Logic Layer event handlers
     private void hookToLogicLayerAfterLogin()
     {
-      // This flag makes the subscriptions run once for the life of the instance.
+      // This flag makes the subscriptions run once per connection.
       // OnIMViewStateChanged calls this method on every transition to Connected, and without the
       // flag each reconnect would attach the handlers again, so they would run several times per
-      // event. The flag is never reset, including in doDisconnect.
+      // event. doDisconnect resets the flag after removing the handlers.
       if (!hookToSkypeOnlyOnce) {
         hookToSkypeOnlyOnce = true;
         LoginSession.Instance.VoiceCallManager.CurrentConferenceParticipants.CollectionChanged += ConferenceParticipants_CollectionChanged;
