@@ -31,9 +31,9 @@ namespace IxneVia.Client.Core.ViewModels
 
         public override bool Equals(object obj)
         {
-            // Any other object that is not null or UnsetValue is cast directly, so a different
-            // type throws InvalidCastException.
-            return (obj != null && obj != DependencyProperty.UnsetValue && ((Client.Core.ViewModels.MusicPlayerControllerViewModel)obj).Type == Type) ? true : false;
+            // Any other object that is not null or UnsetValue is equal only when it is
+            // a MusicPlayerControllerViewModel with the same Type.
+            return (obj != null && obj != DependencyProperty.UnsetValue && obj is Client.Core.ViewModels.MusicPlayerControllerViewModel && ((Client.Core.ViewModels.MusicPlayerControllerViewModel)obj).Type == Type) ? true : false;
         }
     }
 }
