@@ -134,16 +134,18 @@ namespace IxneVia.Client.Core.ViewModels
         bool gettingOffersCountInProgress = false;
 
         /// <summary>
-        /// The in-progress flag guards against concurrent fetches; it is not reset if the body
-        /// returns early or throws.
+        /// The in-progress flag guards against concurrent fetches; it is reset when the body
+        /// finishes, returns early or throws.
         /// </summary>
         internal void GetAvailableOffersCountAsync()
         {
             Action getAvailableCount = () =>
                 {
+                    try
+                    {
                     int numberOfOffers = 0;
                     XmlReaderSettings readerSettings = new XmlReaderSettings();
-                    readerSettings.ProhibitDtd = false;
+                    readerSettings.DtdProcessing = DtdProcessing.Ignore;
                     readerSettings.XmlResolver = null;
                     using (XmlReader reader = XmlReader.Create(m_AdwonledgeQueryUrl, readerSettings))
                     {
@@ -172,7 +174,15 @@ namespace IxneVia.Client.Core.ViewModels
                             this.AvailableOffersCount = numberOfOffers;
                             BubbliconsManager.SetValue(eBubbliconServiceID.VideoOffers.ToString(), this.AvailableOffersCount);
                         }));
-                    gettingOffersCountInProgress = false;
+                    }
+                    catch (Exception ex)
+                    {
+                        s_Logger.HandleCatch(ex, "Unable to fetch available offers count", false);
+                    }
+                    finally
+                    {
+                        gettingOffersCountInProgress = false;
+                    }
                 };
             if (!gettingOffersCountInProgress)
             {
