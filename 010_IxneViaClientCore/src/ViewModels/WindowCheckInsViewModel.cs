@@ -489,8 +489,6 @@ namespace IxneVia.Client.Core.ViewModels
                 }
                 //// update the emblem
                 this.setNewRandomEmblem();
-                
-                throw new Exception("Depricated!!!");
             }
         }
         #endregion
