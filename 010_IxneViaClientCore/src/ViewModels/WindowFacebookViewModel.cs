@@ -401,7 +401,7 @@ namespace IxneVia.Client.Core.ViewModels
 
         /// <summary>
         /// Each capture makes a new object with its own handler, and m_ScreenCapture stays set
-        /// until replaced.
+        /// until replaced or cancelled.
         /// </summary>
         public void CaptureGameScreen()
         {
@@ -418,6 +418,7 @@ namespace IxneVia.Client.Core.ViewModels
         public void cancelCapturePicture()
         {
             ScreenCapture = null;
+            m_ScreenCapture = null;
         }
 
         #region Externally accessed properties
@@ -510,7 +511,7 @@ namespace IxneVia.Client.Core.ViewModels
 
             m_FacebookService.ImageUploadComplete -= new EventHandler(m_FacebookService_ImageUploadComplete);
 
-            // Clears only the bound ScreenCapture; m_ScreenCapture stays set.
+            // Clears both the bound ScreenCapture and m_ScreenCapture.
             cancelCapturePicture();
         }
 
