@@ -29,7 +29,7 @@ namespace IxneVia.Client.Core.ViewModels
             if (!m_AlreadyInitialized)
             {
                 // Any id other than the two login windows leaves LoginProcessViewModel unset, and
-                // the subscription below then dereferences null.
+                // the subscription below is then skipped.
                 if (i_WindowID == eWindowID.WindowGameMMORPGLogin)
                 {
                     LoginProcessViewModel = new LoginProcessMMORPGViewModel();
@@ -39,7 +39,10 @@ namespace IxneVia.Client.Core.ViewModels
                     LoginProcessViewModel = new LoginProcessGoogleViewModel();
                 }
                 m_WindowID = i_WindowID;
-                LoginProcessViewModel.LoginStateChanged += new EventHandler<LoginStateEventArgs>(LoginProcessViewModel_LoginStateChanged);
+                if (LoginProcessViewModel != null)
+                {
+                    LoginProcessViewModel.LoginStateChanged += new EventHandler<LoginStateEventArgs>(LoginProcessViewModel_LoginStateChanged);
+                }
                 CloseWindowSequence = eCloseWindowSequence.Close;
             }
             m_AlreadyInitialized = true;
