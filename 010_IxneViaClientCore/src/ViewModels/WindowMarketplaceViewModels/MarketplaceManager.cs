@@ -75,8 +75,7 @@ namespace IxneVia.Client.Core.ViewModels.WindowMarketplaceViewModels
         }
 
         /// <summary>
-        /// Nothing happens when the dock is already expanded or launching after installation is not
-        /// requested.
+        /// Nothing happens when launching after installation is not requested.
         /// </summary>
         private void handleInstalledAddon(AddOnViewModel i_AddOnViewModel, MarketplacePackage i_Package)
         {
@@ -114,6 +113,10 @@ namespace IxneVia.Client.Core.ViewModels.WindowMarketplaceViewModels
                     // is not undone at once.
                     windowDock.ForceExpandedStateUntilNextMouseIn = true;
                     collpaseToExpandedTimer.Start();
+                }
+                else
+                {
+                    LaunchAddOn(i_Package);
                 }
             }
         }
