@@ -273,8 +273,8 @@ namespace IxneVia.Client.Core.ViewModels
                 }
 
                 // A null selection here means every selector is unchecked. The old view models and
-                // the saved checked states are kept, and only the error flag is raised. Those
-                // removed view models have already been disconnected above.
+                // the saved checked states are kept, the error flag is raised and the selection is
+                // cleared. Those removed view models have already been disconnected above.
                 if (imViewModelSelected != null)
                 {
                     ShouldShowErrorMessage = false;
@@ -288,6 +288,7 @@ namespace IxneVia.Client.Core.ViewModels
                 else
                 {
                     ShouldShowErrorMessage = true;
+                    SelectedIMViewModel = null;
                 }
             }
             updateWindowMinWidth();
