@@ -73,13 +73,13 @@ namespace IxneVia.Client.Core.ViewModels
 
                         ourWindow.Show();
                         // If the content has not become ready within three seconds while the
-                        // window is still hidden, the window is closed instead of staying
+                        // window is still minimized, the window is closed instead of staying
                         // invisible.
                         DispatcherTimer timeoutToShowTimer = new DispatcherTimer();
                         timeoutToShowTimer.Interval = TimeSpan.FromSeconds(3);
                         timeoutToShowTimer.Tick += (x1, y1) =>
                         {
-                            if (ourWindow != null && ourWindow.Visibility == Visibility.Hidden &&
+                            if (ourWindow != null && ourWindow.WindowState == WindowState.Minimized &&
                                 this.PromoLayerMessageVM != null && this.PromoLayerMessageVM.IsBrowserContentReady == false)
                             {
                                 ourWindow.Close();
