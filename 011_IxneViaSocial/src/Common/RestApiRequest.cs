@@ -321,8 +321,8 @@ namespace Ixnevia.Social.Common
             else
                 response = await httpClient.PostAsync(ApplyBaseAddress(url), form);
 
-            // Only the special codes are reported as failures. Every other status is returned as
-            // Ok together with the body.
+            // The special codes get their own failures; any other status outside 200-399 is a
+            // network error, returned with the body.
             if (HandleSpecialHttpStatusCodes(response.StatusCode, out status))
             {
                 return new KeyValuePair<ApiStatus, string>(status, null);
@@ -331,6 +331,13 @@ namespace Ixnevia.Social.Common
             string responseString = await response.Content.ReadAsStringAsync();
 
             httpClient.Dispose();
+
+            if ((int)response.StatusCode < 200 || (int)response.StatusCode >= 400)
+            {
+                _logger.LogError($"Received bad status code ({response.StatusCode.ToString()}) from REST api");
+
+                return new KeyValuePair<ApiStatus, string>(ApiStatus.Create(false, ApiStatus.Error.NetworkError), responseString);
+            }
 
             return new KeyValuePair<ApiStatus, string>(ApiStatus.Create(true, ApiStatus.Error.Ok), responseString);
         }
