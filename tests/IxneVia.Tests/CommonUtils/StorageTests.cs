@@ -22,6 +22,11 @@ namespace IxneVia.Tests.CommonUtils
             public List<string> Tags { get; set; }
         }
 
+        public class RushOrder : Order
+        {
+            public int Priority;
+        }
+
         public class PageGeneral : SettingsPageBase
         {
             public SettingsProperty<int> Volume = new SettingsProperty<int>(50);
@@ -77,6 +82,23 @@ namespace IxneVia.Tests.CommonUtils
             serializer.Flags |= XmlSerializerFlags.KeepXmlDocument;
             serializer.DeserializeList(new MemoryStream(stream.ToArray()), read, out document);
             Assert.StartsWith("Array", document.DocumentElement.Name);
+        }
+
+        [Fact]
+        public void AListOfDerivedAndBaseItemsReadsBackEachItemAsItsOwnType()
+        {
+            var serializer = new XmlSerializer { Flags = XmlSerializerFlags.ReadableXml | XmlSerializerFlags.UseAttribute };
+            serializer.AddType<Order>();
+            serializer.AddType<RushOrder>();
+            var stream = new MemoryStream();
+            serializer.SerializeList(stream, new Order[] { new RushOrder { Name = "r", Count = 1, Priority = 9 }, new Order { Name = "o", Count = 2 } });
+
+            var read = new List<Order>();
+            serializer.DeserializeList(new MemoryStream(stream.ToArray()), read);
+
+            Assert.Equal(9, Assert.IsType<RushOrder>(read[0]).Priority);
+            Assert.IsType<Order>(read[1]);
+            Assert.Equal(new[] { "r", "o" }, read.Select(o => o.Name));
         }
 
         [Fact]
