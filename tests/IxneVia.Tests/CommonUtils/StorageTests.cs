@@ -129,6 +129,17 @@ namespace IxneVia.Tests.CommonUtils
             Assert.Throws<Exception>(() => reloaded.SetValue(reloaded.Volume, null, eSetFlags.NullValueTypeThrowException));
             reloaded.SetValue(reloaded.Volume, "x", eSetFlags.TypeMismatchResolveDefault);
             Assert.Equal(50, reloaded.Volume.Value);
+
+            // With every value back at its default, a save still replaces the old file.
+            reloaded.Extra.Value = null;
+            reloaded.SaveAsync();
+            for (int i = 0; i < 100 && File.ReadAllText(file).Contains("Volume"); i++) Thread.Sleep(50);
+            Thread.Sleep(200);
+            var reset = new PageGeneral(settings);
+            reset.ReloadSync();
+            Assert.Equal(50, reset.Volume.Value);
+            Assert.Null(reset.Extra.Value);
+            Assert.False(reset.WasExplicitlySet(reset.Volume));
         }
 
         [Fact]
