@@ -18,5 +18,15 @@ namespace IxneVia.Tests.Start
             Assert.True(model.IsSlient);
             Assert.False(model.UninstallAllAppsWithWindow);
         }
+
+        [Fact]
+        public void TwoSwitchesGivenTheSameValueBothGetIt()
+        {
+            CommandLineModel model = CommandLineModel.Parse(new[] { "-heartbeat-timer", "30", "-cs-sync-internal", "30", "-launchapp", "abc" });
+
+            Assert.Equal(30, model.HeartBeatTimerOveride);
+            Assert.Equal(30, model.CSSyncInternalOverride);
+            Assert.Equal("abc", model.Launchapp);
+        }
     }
 }
