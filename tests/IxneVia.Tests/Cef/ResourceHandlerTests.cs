@@ -34,6 +34,8 @@ namespace IxneVia.Tests.Cef
                 return response;
             }
 
+            public bool ReadInto(IntPtr buffer, int size, out int read) => Read(buffer, size, out read, new CefResourceReadCallback());
+
             public string ReadAll()
             {
                 var result = new MemoryStream();
@@ -94,6 +96,41 @@ namespace IxneVia.Tests.Cef
             Assert.Equal(6, length);
             Assert.Null(response.GetHeaderMap()["Cache-Control"]);
             Assert.Equal("456789", handler.ReadAll());
+
+            handler = new StreamHandler("ixnevia-extension://app/clip.mp4", Encoding.ASCII.GetBytes("0123456789"));
+            handler.HandleStreamHeader(Request("ixnevia-extension://app/clip.mp4", "bytes=2-5"));
+
+            response = handler.Headers(out length, out _);
+
+            Assert.Equal("bytes 2-5/10", response.GetHeaderMap()["Content-Range"]);
+            Assert.Equal(4, length);
+            Assert.Equal("4", response.GetHeaderMap()["Content-Length"]);
+        }
+
+        [Fact]
+        public void AReadIntoASmallerOutputThanTheLastLosesNoBytes()
+        {
+            var handler = new StreamHandler("ixnevia-extension://app/data.json", Encoding.ASCII.GetBytes("0123456789abcdef"));
+            handler.Headers(out _, out _);
+
+            var body = new StringBuilder();
+            IntPtr buffer = Marshal.AllocHGlobal(8);
+            try
+            {
+                int size = 8;
+                while (handler.ReadInto(buffer, size, out int read))
+                {
+                    var chunk = new byte[read];
+                    Marshal.Copy(buffer, chunk, 0, read);
+                    body.Append(Encoding.ASCII.GetString(chunk));
+                    size = 4;
+                }
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(buffer);
+            }
+            Assert.Equal("0123456789abcdef", body.ToString());
         }
 
         [Fact]
