@@ -29,5 +29,13 @@ namespace IxneVia.Tests.Cef
             Assert.True(web.SetMute(true));
             Assert.True(web.Host.IsAudioMuted);
         }
+
+        [Fact]
+        public void AViewStartedWithNoUrlOpensABlankPage()
+        {
+            var web = TestView.Create(null);
+            Assert.Equal("about:blank", web.StartUrl);
+            Assert.Equal("about:blank", web.Host.GetBrowser().GetMainFrame().Url);
+        }
     }
 }
