@@ -55,7 +55,8 @@ namespace Ixnevia.Social.Gfycat.ShareHandlers
                     if (!HandleStatusError(getStatusTask.Key.ErrorCode, gfyname))
                         return false;
 
-                    // No extra sleep here because HandleStatusError has already waited 5000 ms.
+                    // Waits 5000 ms instead of the normal 1000 ms after a network error.
+                    await Task.Delay(kGfyStatusPollingPeriodNetworkError);
                     continue;
                 }
 
@@ -66,8 +67,8 @@ namespace Ixnevia.Social.Gfycat.ShareHandlers
                     return true;
                 }
 
-                // Blocking sleep holds the thread during each 1000 ms wait.
-                System.Threading.Thread.Sleep(kGfyStatusPollingPeriod);
+                // Awaits each 1000 ms wait rather than holding the thread.
+                await Task.Delay(kGfyStatusPollingPeriod);
             }
 
             _logger.LogError("Gfycat share error for " + gfyname + ": polling timeout");
@@ -101,7 +102,6 @@ namespace Ixnevia.Social.Gfycat.ShareHandlers
                 return false;
             }
 
-            System.Threading.Thread.Sleep(kGfyStatusPollingPeriodNetworkError);
             _networkErrorRetries++;
             if (_networkErrorRetries >= kMaxNetworkErrorRetries)
                 return false;
