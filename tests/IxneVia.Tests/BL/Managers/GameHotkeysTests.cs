@@ -46,5 +46,43 @@ namespace IxneVia.Tests.BL.Managers
             Assert.True(settings.SetGameHotkey(k_ClassId, key("map", VirtualKeyCode.VK_F11)).Success);
             Assert.True(settings.GetGame(k_ClassId).Hotkeys.Single(k => k.Name == "map").IsUnassigned);
         }
+
+        [Fact]
+        public void WhileAGameIsPlayed_ItsOwnCopyOfAHotkeyIsFound_AndAnotherGamesCopyIsNot()
+        {
+            Assert.True(LoginSession.Instance.Initialize());
+            var settings = LoginSession.Instance.GamesManager.Settings;
+            var withCopy = new GameInfo { ID = (k_ClassId + 1) * 10, GameTitle = "Quest Two", Type = eProcessType.GameProcess, InjectionDecision = eGamelistInjectionDecision.Injectable };
+            var withoutCopy = new GameInfo { ID = (k_ClassId + 2) * 10, GameTitle = "Quest Three", Type = eProcessType.GameProcess, InjectionDecision = eGamelistInjectionDecision.Injectable };
+            // The game list, which the client fetches from the server.
+            LoginSession.Instance.GamesManager.SetGameList(new[] { withCopy, withoutCopy });
+            // The database outlives the run: what an earlier run stored goes first.
+            settings.RemoveGame(k_ClassId + 1);
+            settings.DeleteExtensionsHotkey("zoom", k_App);
+            try
+            {
+                Assert.Null(settings.SetGlobalHotkey(key("zoom", VirtualKeyCode.VK_F8)).Error);
+                Assert.NotNull(settings.UndetectedGame(withCopy));
+                Assert.True(settings.SetGameHotkey(k_ClassId + 1, key("zoom", VirtualKeyCode.VK_F7)).Success);
+
+                foreach (var game in new[] { withoutCopy, withCopy })
+                {
+                    LoginSession.Instance.GamesManager.OnGameStarted(game);
+                    try
+                    {
+                        Assert.Equal(game == withCopy ? VirtualKeyCode.VK_F7 : VirtualKeyCode.VK_F8, settings.Hotkeys.FindHotkey("zoom", k_App).VirtualKeyCode);
+                    }
+                    finally
+                    {
+                        LoginSession.Instance.GamesManager.OnGameTerminated(game);
+                    }
+                }
+            }
+            finally
+            {
+                settings.RemoveGame(k_ClassId + 1);
+                settings.DeleteExtensionsHotkey("zoom", k_App);
+            }
+        }
     }
 }
