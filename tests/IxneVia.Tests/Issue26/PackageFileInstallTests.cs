@@ -33,5 +33,13 @@ namespace IxneVia.Tests.Issue26
                 Directory.Delete(folder, true);
             }
         }
+
+        [Fact]
+        public void ALegacyAddInIdWithNoReplacementFindsNoApp()
+        {
+            Assert.True(LoginSession.Instance.Initialize());
+
+            Assert.Null(LoginSession.Instance.ExtensionDataManager.GetExtension("OW_WP_WTFast"));
+        }
     }
 }
