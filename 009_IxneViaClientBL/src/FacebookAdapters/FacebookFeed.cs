@@ -382,15 +382,18 @@ namespace IxneVia.Client.BL.FacebookAdapters
         {
             if (PropertyChanged != null)
             {
-                DispatcherObject so = PropertyChanged.Target as DispatcherObject;
+                foreach (PropertyChangedEventHandler handler in PropertyChanged.GetInvocationList())
+                {
+                    DispatcherObject so = handler.Target as DispatcherObject;
 
-                if (so != null && !so.Dispatcher.CheckAccess())
-                {
-                    so.Dispatcher.BeginInvoke(PropertyChanged, this, e);
-                }
-                else
-                {
-                    PropertyChanged(this, e);
+                    if (so != null && !so.Dispatcher.CheckAccess())
+                    {
+                        so.Dispatcher.BeginInvoke(handler, this, e);
+                    }
+                    else
+                    {
+                        handler(this, e);
+                    }
                 }
             }
         }
