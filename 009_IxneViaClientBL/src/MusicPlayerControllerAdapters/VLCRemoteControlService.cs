@@ -229,6 +229,11 @@ namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
         {
             m_Actions.RegisterSyncAction(() =>
                 {
+                    if (m_VLCRemote == null)
+                    {
+                        return;
+                    }
+
                     int newVolume = (int)(m_VLCRemote.Volume / 2.56);
                     // Changes of 5 or less are ignored. This keeps small rounding echoes from
                     // SetSoundVolume from bouncing the value back.
@@ -245,7 +250,7 @@ namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
                 {
                     // Only the error state is mapped here; connected is handled in
                     // ConnectToService.
-                    if (m_VLCRemote.VLCConnectionState == eVLCConnectionState.STATE_ERROR)
+                    if (m_VLCRemote != null && m_VLCRemote.VLCConnectionState == eVLCConnectionState.STATE_ERROR)
                     {
                         this.PlayerConnectionState = ePlayerConnectionState.Disconnected_VLCDisconnected;
                     }
@@ -256,7 +261,10 @@ namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
         {
             m_Actions.RegisterSyncAction(() =>
                 {
-                    m_CurrentPosition = m_VLCRemote.Position;
+                    if (m_VLCRemote != null)
+                    {
+                        m_CurrentPosition = m_VLCRemote.Position;
+                    }
                 });
         }
 
@@ -264,6 +272,11 @@ namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
         {
             m_Actions.RegisterSyncAction(() =>
                 {
+                    if (m_VLCRemote == null)
+                    {
+                        return;
+                    }
+
                     // A new Song is built for each change. When the title is empty, the file name
                     // is shown instead.
                     Song newPlayingSong = new Song();
@@ -307,7 +320,10 @@ namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
         {
             m_Actions.RegisterSyncAction(() =>
                 {
-                    this.PlayerState = m_VLCRemote.IsPlaying ? ePlayerState.Playing : ePlayerState.NotPlaying;
+                    if (m_VLCRemote != null)
+                    {
+                        this.PlayerState = m_VLCRemote.IsPlaying ? ePlayerState.Playing : ePlayerState.NotPlaying;
+                    }
                 });
         }
 
@@ -359,7 +375,7 @@ namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
                     {
                         // Handlers are attached only after a successful connect, and on the sync
                         // context.
-                        if (m_VLCRemote.VLCConnectionState == eVLCConnectionState.STATE_CONNECTED)
+                        if (m_VLCRemote != null && m_VLCRemote.VLCConnectionState == eVLCConnectionState.STATE_CONNECTED)
                         {
                             m_VLCRemote.IsPlayingChanged += m_VLCRemote_IsPlayingChanged;
                             m_VLCRemote.PlayingTrackChanged += m_VLCRemote_PlayingTrackChanged;
