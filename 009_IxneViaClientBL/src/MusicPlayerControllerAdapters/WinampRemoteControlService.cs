@@ -93,7 +93,10 @@ namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
         {
             m_Actions.RegisterSyncAction(delegate
             {
-                this.SoundVolume = m_WinampRemote.Volume;
+                if (m_WinampRemote != null)
+                {
+                    this.SoundVolume = m_WinampRemote.Volume;
+                }
             });
          }
         
@@ -119,6 +122,11 @@ namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
         {
             m_Actions.RegisterSyncAction(delegate
             {
+                if (m_WinampRemote == null)
+                {
+                    return;
+                }
+
                 Song song;
                 // A Song is built from the file only when the path is non-empty and exists on
                 // disk. Otherwise an empty Song is used.
@@ -155,7 +163,10 @@ namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
         {
             m_Actions.RegisterSyncAction(delegate
             {
-                this.PlayerState = m_WinampRemote.IsPlaying ? ePlayerState.Playing : ePlayerState.NotPlaying;
+                if (m_WinampRemote != null)
+                {
+                    this.PlayerState = m_WinampRemote.IsPlaying ? ePlayerState.Playing : ePlayerState.NotPlaying;
+                }
             });
         }
 
@@ -202,6 +213,11 @@ namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
 
                     m_Actions.RegisterSyncAction(delegate
                     {
+                        if (m_WinampRemote == null)
+                        {
+                            return;
+                        }
+
                         if (m_WinampRemote.ConnectionState == WinampRemote.eConnectionState.IsConnected)
                         {
                             m_WinampRemote.IsPlayingChanged += IsPlayingChangedEvent;
