@@ -380,7 +380,7 @@ namespace IxneVia.Client.BL.Managers
                 string downloadedFile = downloadSpecificFileSync(fileInfo.DownloadUrl);
                 if (downloadedFile != null)
                 {
-                    if (fileInfo.MD5 != null)
+                    if (!String.IsNullOrEmpty(fileInfo.MD5))
                     { 
                         string calculatedMD5 = FilesHelper.GetMD5HashFromFile(downloadedFile);
                         if (!fileInfo.MD5.Equals(calculatedMD5, StringComparison.OrdinalIgnoreCase))
