@@ -56,7 +56,7 @@ namespace IxneVia.Client.BL.Managers
                 return false;
             }
             string expectedMD5 = i_Params?.OutputFileMD5;
-            if (expectedMD5 != null && !expectedMD5.Equals(FilesHelper.GetMD5HashFromFile(i_OutputFile), StringComparison.OrdinalIgnoreCase))
+            if (!String.IsNullOrEmpty(expectedMD5) && !expectedMD5.Equals(FilesHelper.GetMD5HashFromFile(i_OutputFile), StringComparison.OrdinalIgnoreCase))
             {
                 s_Logger.LogError("The file patched from {0} has the wrong MD5", i_DiffFile);
                 return false;
