@@ -42,6 +42,31 @@ namespace IxneVia.Tests.BL.Managers
         }
 
         [Fact]
+        public void UpdateCheck_ASecondCheckWithinTheCacheTimeOffersTheSameVersion()
+        {
+            Assert.True(LoginSession.Instance.Initialize());
+            var updates = LoginSession.Instance.UpdatesServiceManager;
+            var service = LoginSession.Instance.IxneviaService;
+            var api = service.API;
+            using (var server = new LocalHttpServer(r => r.PathAndQuery == "/updates/info" ? Tuple.Create(200, "{\"CurrentVersion\":\"0.305.0.2\"}") : Tuple.Create(404, "")))
+            {
+                service.API = new IxneVia.Client.API.IxneviaAPI(server.BaseAddress);
+                try
+                {
+                    Assert.True(updates.TestUpdateVersion(out Version newVersion, true));
+
+                    Assert.True(updates.TestUpdateVersion(out newVersion));
+                    Assert.Equal(new Version("0.305.0.2"), newVersion);
+                    Assert.Single(server.Requests, r => r.PathAndQuery == "/updates/info");
+                }
+                finally
+                {
+                    service.API = api;
+                }
+            }
+        }
+
+        [Fact]
         public void UpdateCompleted_IsRaisedOnceForTheFirstStartOfANewVersion()
         {
             Assert.True(LoginSession.Instance.Initialize());
