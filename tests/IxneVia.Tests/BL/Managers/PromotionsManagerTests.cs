@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading;
+using IxneVia.BL.Interfaces.Games;
 using IxneVia.BL.Interfaces.Synchronization;
 using IxneVia.Client.API;
 using IxneVia.Client.BL;
@@ -41,6 +42,29 @@ namespace IxneVia.Tests.BL.Managers
             var next = new PromotionsManager(LoginSession.Instance.IxneviaService, new SyncContextWrapper(new SynchronizationContext()));
             next.Initialize();
             Assert.DoesNotContain(next.GetMessages(), m => m.Campaign.CampaignId == campaignId);
+        }
+
+        [Fact]
+        public void ATimePassConditionIsMetWhenAGameEndsAfterItsWaitPeriod()
+        {
+            Assert.True(LoginSession.Instance.Initialize());
+            string campaignId = "later" + Guid.NewGuid().ToString("N");
+            var cache = new PromotionsCachingManager();
+            var condition = new PromotionsUpdateCondition { TimePassSecs = 60, ReceivedTimestamp = DateTime.Now.AddHours(-1), Extra = campaignId };
+            cache.UpdateCampaigns(new[] { new PromotionsCampaignData { CampaignId = campaignId, Version = "1", UpdateConditions = new[] { condition } } }, new string[0]);
+            cache.Save();
+
+            var manager = new PromotionsManager(LoginSession.Instance.IxneviaService, new SyncContextWrapper(new SynchronizationContext()));
+            manager.Initialize();
+            LoginSession.Instance.GamesManager.OnGameTerminated(new GameInfo { ID = 1230, GameTitle = "Quest" });
+
+            bool met = false;
+            for (int i = 0; i < 100 && !met; i++)
+            {
+                Thread.Sleep(100);
+                met = new PromotionsCachingManager().GetAllConditions().Single(c => c.Extra == campaignId).ConditionMet;
+            }
+            Assert.True(met);
         }
     }
 }
