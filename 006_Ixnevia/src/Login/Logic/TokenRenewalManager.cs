@@ -117,6 +117,8 @@ public class TokenRenewalManager<T> where T : IRenewalToken
         catch (Exception ex)
         {
             _logger.LogErrorEx($"Renew '{serviceName}' token error", ex);
+            // The renewal is scheduled again; an expired token is reported as invalid there.
+            RunTimer();
         }
     }
 }
