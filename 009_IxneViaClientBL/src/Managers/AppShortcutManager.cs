@@ -123,7 +123,7 @@ namespace IxneVia.Client.BL.Managers
             try
             {
                 string fileDirectory = Path.GetDirectoryName(exsistingShortcutPath);
-                fileDirectory = fileDirectory + @"\" + extensionData.DisplayName + Path.GetExtension(exsistingShortcutPath);
+                fileDirectory = fileDirectory + @"\" + String.Join("_", extensionData.DisplayName.Split(Path.GetInvalidFileNameChars())) + Path.GetExtension(exsistingShortcutPath);
                 File.Move(exsistingShortcutPath, fileDirectory);
                 // Reached only if the move succeeded. On any failure the stored location stays as
                 // it was.
