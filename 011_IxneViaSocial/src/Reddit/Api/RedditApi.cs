@@ -219,9 +219,9 @@ public class RedditApi : IRedditApi, IRestApiRequestDelegate
 
     public async Task<KeyValuePair<ApiStatus, string>> SubmitLinkPost(RedditShareParams shareParams, string sharePageUrl)
     {
-        // Only the shared page address is URL-encoded; subreddit, title and flair id go into the
-        // form body as given.
-        string content = string.Format(kRedditSubmitContent, shareParams.Subreddit, shareParams.Title, "link", HttpUtility.UrlEncode(sharePageUrl), shareParams.FlairId);
+        // The title and the shared page address are URL-encoded; subreddit and flair id go into
+        // the form body as given.
+        string content = string.Format(kRedditSubmitContent, shareParams.Subreddit, HttpUtility.UrlEncode(shareParams.Title), "link", HttpUtility.UrlEncode(sharePageUrl), shareParams.FlairId);
         return await SubmitPost(content);
     }
 
@@ -313,7 +313,7 @@ public class RedditApi : IRedditApi, IRestApiRequestDelegate
             // The upload endpoint answers in XML, not JSON; the hosted image address is read from
             // PostResponse/Location and any missing element throws into the catch below.
             string imageLocation = xmlDoc["PostResponse"]["Location"].InnerText;
-            initUploadContent = string.Format(kRedditSubmitContent, shareParams.Subreddit, shareParams.Title, "image", HttpUtility.UrlEncode(imageLocation), shareParams.FlairId);
+            initUploadContent = string.Format(kRedditSubmitContent, shareParams.Subreddit, HttpUtility.UrlEncode(shareParams.Title), "image", HttpUtility.UrlEncode(imageLocation), shareParams.FlairId);
         }
         catch (Exception ex)
         {
