@@ -493,7 +493,10 @@ namespace Ixnevia.Social.Common
         {
             try
             {
-                return await new StreamReader(httpWebResponse.GetResponseStream()).ReadToEndAsync();
+                using (var reader = new StreamReader(httpWebResponse.GetResponseStream()))
+                {
+                    return await reader.ReadToEndAsync();
+                }
             }
             catch (Exception ex)
             {
