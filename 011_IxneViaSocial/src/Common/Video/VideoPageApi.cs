@@ -216,20 +216,24 @@ namespace Ixnevia.Social.Common.Video
 
                 // If this is null, reading StatusCode throws, and the catch below turns that into
                 // a null result.
-                HttpWebResponse response = await PerformRequest(request);
-
-                HttpStatusCode method_result = response.StatusCode;
-
-                // Every code outside 200–399 is handled the same way here; a 401 causes no
-                // disconnect.
-                if ((int)method_result < 200 || (int)method_result >= 400)
+                using (HttpWebResponse response = await PerformRequest(request))
                 {
-                    _logger.LogError($"Received bad status code ({method_result.ToString()}) from VideoPage API");
+                    HttpStatusCode method_result = response.StatusCode;
 
-                    return null;
+                    // Every code outside 200–399 is handled the same way here; a 401 causes no
+                    // disconnect.
+                    if ((int)method_result < 200 || (int)method_result >= 400)
+                    {
+                        _logger.LogError($"Received bad status code ({method_result.ToString()}) from VideoPage API");
+
+                        return null;
+                    }
+
+                    using (var reader = new StreamReader(response.GetResponseStream()))
+                    {
+                        return await reader.ReadToEndAsync();
+                    }
                 }
-
-                return await new StreamReader(response.GetResponseStream()).ReadToEndAsync();
             }
             catch (Exception ex)
             {
