@@ -65,5 +65,27 @@ namespace IxneVia.Tests.Social
                 }
             }
         }
+
+        [Fact]
+        public async Task ALinkPostTitleWithAnAmpersandReachesTheFormWhole()
+        {
+            using (var server = new LocalHttpServer(r => r.PathAndQuery.StartsWith("/api/submit")
+                ? Tuple.Create(200, "{\"json\":{\"errors\":[],\"data\":{\"url\":\"https://reddit.example.test/r/gaming/2\"}}}")
+                : Tuple.Create(404, "")))
+            {
+                RestApiRequest.BaseAddress = server.BaseAddress;
+                try
+                {
+                    var api = new RedditApi(new Delegate(), null);
+                    var share = new RedditShareHandler(api, new RedditShareParams(null, "gaming", "Q&A=50%", "f1") { Content = "https://pages.example.test/v/2" });
+                    Assert.True(await share.Perform());
+                    Assert.Contains("&title=Q%26A%3d50%25&", server.Requests.Last().Body);
+                }
+                finally
+                {
+                    RestApiRequest.BaseAddress = null;
+                }
+            }
+        }
     }
 }
