@@ -26,16 +26,16 @@ namespace IxneVia.Tests.Core.ODKv2
             public readonly List<string> Calls = new List<string>();
             public readonly List<HighlightTriggeredData> Highlights = new List<HighlightTriggeredData>();
             public GameConfig HighlightData { get; set; }
-            public bool HasMatchData => true;
+            public bool HasMatchData { get; set; } = true;
             public bool IsActive { get; set; } = true;
-            public void OnMatchStarted(string value) => Calls.Add("start:" + value);
-            public void OnMatchEnded(string value = "") => Calls.Add("end");
+            public void OnMatchStarted(string value) { Calls.Add("start:" + value); HasMatchData = true; }
+            public void OnMatchEnded(string value = "") { Calls.Add("end"); HasMatchData = false; }
             public void OnGameHighlight(HighlightTriggeredData data) => Highlights.Add(data);
         }
 
-        private static Recorder NewRecorder()
+        private static Recorder NewRecorder(string i_Config = kGameConfig)
         {
-            var config = JsonConvert.DeserializeObject<GameConfig>(kGameConfig);
+            var config = JsonConvert.DeserializeObject<GameConfig>(i_Config);
             config.ParseData();
             return new Recorder { HighlightData = config };
         }
@@ -110,6 +110,24 @@ namespace IxneVia.Tests.Core.ODKv2
 
             Assert.Single(recorder.Highlights);
             Assert.Equal("baron", recorder.Highlights[0].FeatureName);
+        }
+
+        [Fact]
+        public void MatchEnd_WhileAMatchRuns_EndsIt_InLolAndInNativeGames()
+        {
+            var lol = NewRecorder();
+            new LOLHandler().OnInfo(new OdkV2GameEventsInfo { feature = "match_info", category = "match_info", key = "pseudo_match_id", value = "" }, lol);
+            Assert.Equal(new[] { "end" }, lol.Calls);
+
+            var native = NewRecorder(@"{ ""is_native"": true, ""match_start"": ""round_start"", ""match_end"": ""round_end"", ""events"": { } }");
+            native.HasMatchData = false;
+            var handler = new NativeGemeEventsHandler();
+            handler.OnEvent(new GameEventsMetaData("round_start", "round_start"), native);
+            handler.OnEvent(new GameEventsMetaData("round_end", "round_end"), native);
+            Assert.Equal(2, native.Calls.Count);
+            Assert.StartsWith("start:", native.Calls[0]);
+            Assert.Equal("end", native.Calls[1]);
+            Assert.False(native.HasMatchData);
         }
     }
 }
