@@ -129,5 +129,17 @@ namespace IxneVia.Tests.Core.ODKv2
             Assert.Equal("end", native.Calls[1]);
             Assert.False(native.HasMatchData);
         }
+
+        [Fact]
+        public void LolKill_LabelWithoutItsOwnTiming_IsRecordedWithTheKillTiming()
+        {
+            var recorder = NewRecorder();
+
+            new LOLHandler().OnEvent(new GameEventsMetaData("kill", "kill", @"{ ""label"": ""1"" }"), recorder);
+
+            Assert.Single(recorder.Highlights);
+            Assert.Equal("1", recorder.Highlights[0].Data);
+            Assert.Equal(10, recorder.Highlights[0].RecordingTiming.Past);
+        }
     }
 }
