@@ -34,5 +34,20 @@ namespace IxneVia.Tests.Core.ODKv2
             Assert.True(shared.GetData(target, origin, target, out Dictionary<string, string> gone));
             Assert.Empty(gone);
         }
+
+        [Fact]
+        public void DataSharedWithAnAppWhoseIdExtendsThisOne_IsNotReadByThisOne()
+        {
+            Assert.True(LoginSession.Instance.Initialize());
+            var shared = new ExtensionSharedDataController();
+            string origin = "origin" + string.Concat(Guid.NewGuid().ToString("N").Select(c => (char)('a' + Convert.ToInt32(c.ToString(), 16))));
+            string target = "target" + Guid.NewGuid().ToString("N");
+
+            Assert.True(shared.SetData(origin, target + "b", new { level = 3 }));
+
+            Assert.True(shared.GetData(target, ExtensionSharedDataController.kAll, target, out Dictionary<string, string> byTarget));
+            Assert.Empty(byTarget);
+            Assert.True(shared.RemoveData(origin, target + "b"));
+        }
     }
 }
