@@ -141,5 +141,51 @@ namespace IxneVia.Tests.Core.ODKv2
             Assert.Equal("1", recorder.Highlights[0].Data);
             Assert.Equal(10, recorder.Highlights[0].RecordingTiming.Past);
         }
+
+        private sealed class BusConsumer : IGameEventsConsumer, IGameEventsProducer
+        {
+            public readonly List<string> Calls = new List<string>();
+            public bool LeavesOnFirstCall { get; set; }
+            public string UniqueId => "bus-test";
+            private void Got(string call)
+            {
+                Calls.Add(call);
+                if (LeavesOnFirstCall)
+                    GameEventsBus.Instance.Unregister(this);
+            }
+            public void OnEvent(int game_id, GameEventsMetaData data) => Got("event:" + data.Name);
+            public void OnInfo(int game_id, OdkV2GameEventsInfo metaData) => Got("info:" + metaData.key);
+            public void OnNativeEvent(int game_id, string name, string data) => Got("native:" + name);
+            public void OnNativeInfo(int game_id, OdkV2GameEventsInfo metaData) => Got("nativeinfo:" + metaData.key);
+        }
+
+        [Fact]
+        public void Bus_ConsumerLeavingInsideItsHandler_OtherConsumersStillGetEachEvent()
+        {
+            var leaver = new BusConsumer { LeavesOnFirstCall = true };
+            var stayer = new BusConsumer();
+            var producer = new BusConsumer();
+            var info = new OdkV2GameEventsInfo { feature = "match_info", category = "match_info", key = "pseudo_match_id", value = "m-1" };
+            try
+            {
+                GameEventsBus.Instance.Register(leaver);
+                GameEventsBus.Instance.Register(stayer);
+                GameEventsBus.Instance.TriggerEvent(producer, 5426, new GameEventsMetaData("kill", "kill", "1"));
+
+                GameEventsBus.Instance.Register(leaver);
+                GameEventsBus.Instance.UpdateInfo(producer, 5426, info);
+
+                GameEventsBus.Instance.Register(leaver);
+                GameEventsBus.Instance.TriggerNativeEvent(5426, "kill", "1");
+
+                Assert.Equal(new[] { "event:kill", "info:pseudo_match_id", "native:kill" }, leaver.Calls);
+                Assert.Equal(leaver.Calls, stayer.Calls);
+            }
+            finally
+            {
+                GameEventsBus.Instance.Unregister(leaver);
+                GameEventsBus.Instance.Unregister(stayer);
+            }
+        }
     }
 }
