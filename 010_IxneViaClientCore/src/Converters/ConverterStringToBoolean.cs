@@ -45,12 +45,10 @@ namespace IxneVia.Client.Core.Converters
     {
       object convResult = null;
 
-      // With ||, only a call where both are null is skipped; a null value alone makes the cast
-      // below throw.
-      if (value != null || parameter != null)
+      // Both value and parameter must be set before the bool cast.
+      if (value != null && parameter != null)
       {
         Boolean sourceBoolean = (Boolean)value;
-        // A null parameter throws here when value is present.
         string sourceString = parameter.ToString();
 
         // Return the sourceString if the sourceBoolean is True,
