@@ -142,10 +142,9 @@ namespace IxneVia.Client.Core.Actions
             else if (!LoginSession.Instance.GoogleService.Model.IsConnected &&
             m_VM.ElementDisplayed is Video)
             {
-                // Opens the login window and sets the YouTube explanation on its Google login
-                // process. This assumes that process is a LoginProcessGoogleViewModel; otherwise
-                // it throws and the error is shown.
-                var loginwindow = (WindowsManager.Instance.OpenWindow(typeof(WindowLogin), false, eWindowID.WindowLogin) as WindowLogin);
+                // Opens the Google login window and sets the YouTube explanation on its Google
+                // login process.
+                var loginwindow = (WindowsManager.Instance.OpenWindow(typeof(WindowLogin), false, eWindowID.WindowAccountLoginGoogle) as WindowLogin);
                 var loginwindowVM = loginwindow.DataContext as WindowLoginViewModel;
                 (loginwindowVM.LoginProcessViewModel as LoginProcessGoogleViewModel).YoutubeSecondaryMessage = k_YoutubeFurtherExplanationText;
             }
@@ -183,7 +182,7 @@ namespace IxneVia.Client.Core.Actions
             else if (!LoginSession.Instance.GoogleService.Model.IsConnected &&
                      m_VM.ElementDisplayed is Video)
             {
-                var loginwindow = (WindowsManager.Instance.OpenWindow(typeof(WindowLogin), false, eWindowID.WindowLogin) as WindowLogin);
+                var loginwindow = (WindowsManager.Instance.OpenWindow(typeof(WindowLogin), false, eWindowID.WindowAccountLoginGoogle) as WindowLogin);
                 var loginwindowVM = loginwindow.DataContext as WindowLoginViewModel;
                 (loginwindowVM.LoginProcessViewModel as LoginProcessGoogleViewModel).YoutubeSecondaryMessage = k_YoutubeFurtherExplanationText;
             }
@@ -206,7 +205,7 @@ namespace IxneVia.Client.Core.Actions
             else if (!LoginSession.Instance.GoogleService.Model.IsConnected &&
                      m_VM.ElementDisplayed is Video)
             {
-                var loginwindow = (WindowsManager.Instance.OpenWindow(typeof(WindowLogin), false, eWindowID.WindowLogin) as WindowLogin);
+                var loginwindow = (WindowsManager.Instance.OpenWindow(typeof(WindowLogin), false, eWindowID.WindowAccountLoginGoogle) as WindowLogin);
                 var loginwindowVM = loginwindow.DataContext as WindowLoginViewModel;
                 (loginwindowVM.LoginProcessViewModel as LoginProcessGoogleViewModel).YoutubeSecondaryMessage = k_YoutubeFurtherExplanationText;
             }
@@ -243,7 +242,7 @@ namespace IxneVia.Client.Core.Actions
             else if (!LoginSession.Instance.GoogleService.Model.IsConnected &&
                 m_VM.ElementDisplayed is Video)
             {
-                var loginwindow = (WindowsManager.Instance.OpenWindow(typeof(WindowLogin), false, eWindowID.WindowLogin) as WindowLogin);
+                var loginwindow = (WindowsManager.Instance.OpenWindow(typeof(WindowLogin), false, eWindowID.WindowAccountLoginGoogle) as WindowLogin);
                 var loginwindowVM = loginwindow.DataContext as WindowLoginViewModel;
                 (loginwindowVM.LoginProcessViewModel as LoginProcessGoogleViewModel).YoutubeSecondaryMessage = k_YoutubeFurtherExplanationText;
             }
