@@ -313,7 +313,7 @@ namespace IxneVia.Client.BL.Managers
             {
                 if (!m_Packages.TryGetValue(i_PackageID, out packageInfo))
                 {
-                    if (ExtensionDataManager.OldToNewPackageIdMapping.TryGetValue(i_PackageID, out string newID))
+                    if (ExtensionDataManager.OldToNewPackageIdMapping.TryGetValue(i_PackageID, out string newID) && newID != null)
                     {
                         m_Packages.TryGetValue(newID, out packageInfo);
                     }
