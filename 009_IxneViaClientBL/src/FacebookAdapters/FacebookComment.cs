@@ -80,19 +80,7 @@ namespace IxneVia.Client.BL.FacebookAdapters
             {
                 // Handlers owned by a WPF object on another thread are marshalled to its
                 // dispatcher; other handlers run on the calling thread.
-                foreach (PropertyChangedEventHandler handler in PropertyChanged.GetInvocationList())
-                {
-                    DispatcherObject so = handler.Target as DispatcherObject;
-
-                    if (so != null && !so.Dispatcher.CheckAccess())
-                    {
-                        so.Dispatcher.BeginInvoke(handler, this, e);
-                    }
-                    else
-                    {
-                        handler(this, e);
-                    }
-                }
+                PropertyChanged.RaiseOnOwnersThreads(this, e);
             }
         }
 

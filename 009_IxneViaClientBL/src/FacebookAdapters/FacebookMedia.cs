@@ -43,19 +43,7 @@ namespace IxneVia.Client.BL.FacebookAdapters
         {
             if (PropertyChanged != null)
             {
-                foreach (PropertyChangedEventHandler handler in PropertyChanged.GetInvocationList())
-                {
-                    DispatcherObject so = handler.Target as DispatcherObject;
-
-                    if (so != null && !so.Dispatcher.CheckAccess())
-                    {
-                        so.Dispatcher.BeginInvoke(handler, this, e);
-                    }
-                    else
-                    {
-                        handler(this, e);
-                    }
-                }
+                PropertyChanged.RaiseOnOwnersThreads(this, e);
             }
         }
 
