@@ -322,11 +322,16 @@ namespace IxneVia.Client.Core.ViewModels
         private void initGameInfo()
         {
             // With several matches, the first game info wins. With none, m_GameInfo stays null and
-            // the Label access below throws.
+            // the name and toggles are left unset.
             IList<GameInfo> gameInfos = LoginSession.Instance.GamesManager.GetGameInfosClassID(m_GameClassID);
             if (gameInfos != null && gameInfos.Count > 0)
             {
                 m_GameInfo = gameInfos[0];
+            }
+
+            if (m_GameInfo == null)
+            {
+                return;
             }
 
             AppName = string.Format("TouchFox for {0}", m_GameInfo.Label);
@@ -351,13 +356,13 @@ namespace IxneVia.Client.Core.ViewModels
         /// </summary>
         private void initTCResourcesForExtension(ExtensionData i_ExtensionData, TouchControlSettings i_TCSettings)
         {
-            int gameClassID = m_GameInfo.GetGameClassId();
+            int gameClassID = m_GameInfo != null ? m_GameInfo.GetGameClassId() : m_GameClassID;
 
             TopPanelBackgroundImagePath = i_TCSettings.SettingsBackgroundImage.ConvertBitmapToImageSourceAndFreeze();
             TopPanelIconPath = i_TCSettings.SettingsLargeIcon.ConvertBitmapToImageSourceAndFreeze();
             GameScreenshotPath = i_TCSettings.SettingsScreenshotImage.ConvertBitmapToImageSourceAndFreeze();
             
-            TCSettings savedSettings = TCManager.GetTCSettingsByGameClassId(gameClassID);
+            TCSettings savedSettings = m_GameInfo != null ? TCManager.GetTCSettingsByGameClassId(gameClassID) : null;
             if (savedSettings != null)
             {
                 Dictionary<string, TouchControlSkinSettings> skins = i_TCSettings.Skins;
