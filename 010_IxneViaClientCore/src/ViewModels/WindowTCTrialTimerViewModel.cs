@@ -177,7 +177,7 @@ namespace IxneVia.Client.Core.ViewModels
             // game. Both hide the timer.
             WindowsManager.Instance.MessageAndErrorWindowsManagerObj.ShowTCTrialOverMessage(gameInfo.GetGameClassId(), gameInfo.GameTitle, (i_MessageBoxResults) =>
             {
-                openAppInStore();
+                openAppInStore(gameInfo);
                 this.IsShown = false;
             }, (i_MessageBoxResults) =>
             {
@@ -186,10 +186,9 @@ namespace IxneVia.Client.Core.ViewModels
             });
         }
 
-        private void openAppInStore()
+        private void openAppInStore(GameInfo gameInfo)
         {
-            GameInfo gameInfo = LoginSession.Instance.GamesManager.GetCurrentlyPlayedGame();
-            // Assumes a game is still being played; a null gameInfo here would throw.
+            // Assumes a non-null gameInfo; a null gameInfo here would throw.
             BL.ODKAdapters.ExtensionData extData = TCManager.GetExtensionDataByGameClassId(gameInfo.GetGameClassId());
             LoginSession.Instance.IxneviaStoreAdapter.ShowStore("touchfox", false, extData.UID, "app");
         }
