@@ -89,7 +89,7 @@ namespace IxneVia.Client.Core.Web.CEF.Handlers.IxneviaResourceHandlers
 
                 string uid = url.Segments[2].Remove(url.Segments[2].Length - 1);
                 LocalAppData appData = AppsManager.Instance.GetAppData(uid);
-                string iconPath = appData.IconPathOnDisk;
+                string iconPath = appData != null ? appData.IconPathOnDisk : null;
                 if (File.Exists(iconPath))
                 {
                     //read the relevant resource.
@@ -98,7 +98,7 @@ namespace IxneVia.Client.Core.Web.CEF.Handlers.IxneviaResourceHandlers
                 else
                 {
                     // Try to load from the packages cache
-                    Stream iconStream = TryToLoadIconFromPackagesCache(appData);
+                    Stream iconStream = appData != null ? TryToLoadIconFromPackagesCache(appData) : null;
                     if (iconStream != null)
                     {
                         responseStream = iconStream;
