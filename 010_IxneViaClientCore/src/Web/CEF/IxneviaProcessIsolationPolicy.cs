@@ -133,9 +133,13 @@ namespace IxneVia.Client.Core.Web.CEF
 
             foreach (var uri in list)
             {
-                // Compares the scheme and checks whether the listed host contains the target host,
-                // so a target "b.com" matches a listed "ab.com".
-                if (uri.Scheme.Equals(targetUri.Scheme, StringComparison.OrdinalIgnoreCase) && uri.Host.Contains(targetUri.Host))
+                // Compares the scheme and checks whether the target host is the listed host or a
+                // subdomain of it, or the site (registrable domain) a listed host is under, as the
+                // effective site URL is "https://example.com" for a listed "https://www.example.com".
+                if (uri.Scheme.Equals(targetUri.Scheme, StringComparison.OrdinalIgnoreCase) &&
+                    (targetUri.Host.Equals(uri.Host, StringComparison.OrdinalIgnoreCase) ||
+                     targetUri.Host.EndsWith("." + uri.Host, StringComparison.OrdinalIgnoreCase) ||
+                     uri.Host.EndsWith("." + targetUri.Host, StringComparison.OrdinalIgnoreCase)))
                     return true;
             }
 
