@@ -60,6 +60,7 @@ namespace IxneVia.Client.Core.Web
                 {
                     i_BrowserView.Dispose();
                     _extensions_iframes.Remove(frameId);
+                    i_BrowserView = null;
                 }
             }
 
