@@ -50,7 +50,7 @@ namespace IxneVia.Client.Core.Windows
                 if (_osrWindow.Browser?.InGameOnly == true)
                     return HandleInGameDragging(onComplete);
 
-                if (!_osrWindow.IsDesktopOnly && OverlayService.Model.InForeground)
+                if (!_osrWindow.IsDesktopOnly && OverlayService?.Model.InForeground == true)
                     // Overlay is insatlled and if we are in the game - do in-game dragging 
                     return HandleInGameDragging(onComplete);
 
