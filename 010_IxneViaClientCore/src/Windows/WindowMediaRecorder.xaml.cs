@@ -447,6 +447,8 @@ namespace IxneVia.Client.Core.Windows
 			{
 			case 1:
 				Video_Capture = (WindowMediaRecorder)target;
+				Video_Capture.Loaded += WindowMediaRecorder_OnLoaded;
+				Video_Capture.Closed += WindowMediaRecorder_OnClosed;
 				break;
 			case 2:
 				((Storyboard)target).Completed += StoryboardExpansionState_Normal_Completed;
