@@ -80,7 +80,7 @@ namespace IxneVia.Client.Core.Windows
         }
 
         public static readonly DependencyProperty CommandAboutToUncheckHotzoneEnterProperty =
-            DependencyProperty.Register("CommandAboutToUncheckHotzoneEntered", typeof(ICommand), s_ThisType);
+            DependencyProperty.Register("CommandAboutToUncheckHotzoneEnter", typeof(ICommand), s_ThisType);
 
         public ICommand CommandAboutToUncheckHotzoneLeave
         {
