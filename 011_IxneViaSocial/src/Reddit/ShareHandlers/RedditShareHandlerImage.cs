@@ -68,34 +68,42 @@ namespace Ixnevia.Social.Reddit.ShareHandlers
 			{
 
 				_logger.LogInfo($"Websocket closed");
+				tcs.TrySetResult(null);
 			};
 			ws.OnError += (sender, e) =>
 			{
 				_logger.LogError("Websocket error: " + e.Message);
-				// SetResult throws if the task is already complete, so a second error or message
-				// after the first result would fault inside the socket callback.
-				tcs.SetResult(null);
+				// TrySetResult keeps the first result, so a second error or message is ignored.
+				tcs.TrySetResult(null);
 			};
 			ws.OnMessage += (sender, e) =>
 			{
 				//"{\"type\": \"failed\", \"payload\": {\"errors\": [[\"ALREADY_SUB\", \"that link has already been submitted\", \"url\"]]}}"
 				if (e.IsText)
 				{
+					try
+					{
 					dynamic json = JsonConvert.DeserializeObject(e.Data);
 					// A success message carries the post address in payload.redirect.
 					if ((string)json["type"] != "success") // i.e. - Failure
 					{
 						_logger.LogError($"Receieved bad message from websocket: {e.Data}");
-						tcs.SetResult(null);
+						tcs.TrySetResult(null);
 						return;
 					}
-					tcs.SetResult((string)json["payload"]["redirect"]);
+					tcs.TrySetResult((string)json["payload"]["redirect"]);
+					}
+					catch (Exception ex)
+					{
+						_logger.LogError("Failed to read websocket message: " + ex.Message);
+						tcs.TrySetResult(null);
+					}
 				}
 			};
 			ws.ConnectAsync();
 
-			// Waits with no timeout: if the socket never sends a text message or an error, this
-			// await never finishes.
+			// Waits with no timeout: if the socket stays open without sending a text message, an
+			// error or closing, this await never finishes.
 			var result = await tcs.Task;
 			ws.Close();
 
