@@ -120,7 +120,7 @@ namespace Ixnevia.Social.Reddit.ShareHandlers
         /// </summary>
         private async Task<bool> TrimVideo()
         {
-            if (_shareParams.Trimming == null)
+            if (_shareParams.Trimming == null || _trimmed)
             {
                 return true;
             }
