@@ -251,7 +251,7 @@ namespace Ixnevia.Social.Twitter.Api
 		}
 
 		/// <summary>
-		/// Returns the status URL on success; a null media is still placed into the media list.
+		/// Returns the status URL on success; a null media leaves the media list empty.
 		/// </summary>
 		public async Task<KeyValuePair<ApiStatus, string>> PostStatus(string text, IMedia media = null)
 		{
@@ -261,7 +261,7 @@ namespace Ixnevia.Social.Twitter.Api
 				response = await _client.Tweets.PublishTweetAsync(new PublishTweetParameters
 				{
 					Text   = text,
-					Medias = new List<IMedia> { media },
+					Medias = media == null ? new List<IMedia>() : new List<IMedia> { media },
 				});
 			}
 			catch (Exception e)
