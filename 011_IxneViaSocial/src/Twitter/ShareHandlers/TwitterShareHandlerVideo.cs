@@ -188,7 +188,7 @@ namespace Ixnevia.Social.Twitter.ShareHandlers
         /// </summary>
         private async Task<bool> TrimVideo()
         {
-            if (_shareParams.Trimming == null)
+            if (_shareParams.Trimming == null || _trimmed)
                 return true;
 
             var videoTrimmed = await _videoService.TrimVideo(ShareParams.Asset, ShareParams.Trimming);
@@ -218,6 +218,18 @@ namespace Ixnevia.Social.Twitter.ShareHandlers
 
             if (downScaledVideo == null)
                 return false;
+
+            if (_trimmed)
+            {
+                try
+                {
+                    _shareParams.Asset.Delete();
+                }
+                catch (Exception e)
+                {
+                    _logger.LogErrorEx("Failed to delete trimmed video: " + _shareParams.Asset.FullName, e);
+                }
+            }
 
             // The params object is replaced, not edited, with the downscaled file as its asset.
             // Any field not copied here is lost for later steps and callbacks.
