@@ -323,13 +323,18 @@ namespace Ixnevia.Social.YouTube.Api
             }
             RestApiRequestConfig config = new RestApiRequestConfig()
             {
-                ContentLength = shareParams.Asset.Length,
+                ContentLength = len,
                 CustomHeaders = new List<KeyValuePair<string, string>>()
                 {
                     new KeyValuePair<string, string>(kHeaderGoogleContentLength, shareParams.Asset.Length.ToString()),
                     new KeyValuePair<string, string>(kHeaderGoogleContentType, "video/*")
                 }
             };
+
+            if (start > 0)
+            {
+                config.CustomHeaders.Add(new KeyValuePair<string, string>(kHeaderUploadContentRange, string.Format("bytes {0}-{1}/{2}", start, shareParams.Asset.Length - 1, shareParams.Asset.Length)));
+            }
 
             token?.ThrowIfCancellationRequested();
             // Perform request
@@ -450,9 +455,9 @@ namespace Ixnevia.Social.YouTube.Api
                 string range = headers[kHeaderUploadRange];
                 try
                 {
-                    // Takes the text after the first dash; "bytes=0-524287" yields 524287, the
-                    // last byte index received.
-                    bytesAlreadyTransferred = long.Parse(range.Split(new char[] { '-' }, 2)[1]);
+                    // Takes the text after the first dash plus one; "bytes=0-524287" yields 524288,
+                    // the number of bytes received.
+                    bytesAlreadyTransferred = long.Parse(range.Split(new char[] { '-' }, 2)[1]) + 1;
                 }
                 catch (Exception e)
                 {
@@ -497,7 +502,7 @@ namespace Ixnevia.Social.YouTube.Api
             if (!response.Key.Success)
             {
                 _logger.LogError("Failed to check YouTube upload status");
-                return new KeyValuePair<ApiStatus, ApiResponse>(response.Key, null);
+                return new KeyValuePair<ApiStatus, ApiResponse>(response.Key, string.IsNullOrEmpty(response.Value?.Headers?[kHeaderUploadRange]) ? null : response.Value);
             }
             return new KeyValuePair<ApiStatus, ApiResponse>(response.Key, response.Value);
         }
