@@ -333,7 +333,7 @@ using IxneVia.BL.Interfaces.Synchronization;
             TriggerShareSucceeded(shareHandler);
 
             // SuccessfulYouTubeShareUri can be null if the returned URL failed to parse.
-            return new ShareResult(YouTubeApiStatus.Create(true, ApiStatus.Error.Ok), shareHandler.SuccessfulYouTubeShareUri.AbsoluteUri);
+            return new ShareResult(YouTubeApiStatus.Create(true, ApiStatus.Error.Ok), shareHandler.SuccessfulYouTubeShareUri?.AbsoluteUri);
         }
 
         private void TriggerShareUploadStarted(ShareMediaType mediaType)
