@@ -219,18 +219,18 @@ public class RedditApi : IRedditApi, IRestApiRequestDelegate
 
     public async Task<KeyValuePair<ApiStatus, string>> SubmitLinkPost(RedditShareParams shareParams, string sharePageUrl)
     {
-        // The title and the shared page address are URL-encoded; subreddit and flair id go into
+        // Subreddit, title and the shared page address are URL-encoded; the flair id goes into
         // the form body as given.
-        string content = string.Format(kRedditSubmitContent, shareParams.Subreddit, HttpUtility.UrlEncode(shareParams.Title), "link", HttpUtility.UrlEncode(sharePageUrl), shareParams.FlairId);
+        string content = string.Format(kRedditSubmitContent, HttpUtility.UrlEncode(shareParams.Subreddit), HttpUtility.UrlEncode(shareParams.Title), "link", HttpUtility.UrlEncode(sharePageUrl), shareParams.FlairId);
         return await SubmitPost(content);
     }
 
     public async Task<KeyValuePair<ApiStatus, string>> SubmitTextPost(RedditShareParams shareParams)
     {
         // Swaps every "url" in the template for "text", turning "url={3}" into "text={3}" so the
-        // fourth argument becomes the body of a self post. Unlike the link path, the content is
-        // not URL-encoded here.
-        string content = string.Format(kRedditSubmitContent.Replace("url", "text"), shareParams.Subreddit, shareParams.Title, "self", shareParams.Content, shareParams.FlairId);
+        // fourth argument becomes the body of a self post. As on the link path, subreddit, title
+        // and content are URL-encoded here.
+        string content = string.Format(kRedditSubmitContent.Replace("url", "text"), HttpUtility.UrlEncode(shareParams.Subreddit), HttpUtility.UrlEncode(shareParams.Title), "self", HttpUtility.UrlEncode(shareParams.Content), shareParams.FlairId);
         return await SubmitPost(content);
     }
 
@@ -313,7 +313,7 @@ public class RedditApi : IRedditApi, IRestApiRequestDelegate
             // The upload endpoint answers in XML, not JSON; the hosted image address is read from
             // PostResponse/Location and any missing element throws into the catch below.
             string imageLocation = xmlDoc["PostResponse"]["Location"].InnerText;
-            initUploadContent = string.Format(kRedditSubmitContent, shareParams.Subreddit, HttpUtility.UrlEncode(shareParams.Title), "image", HttpUtility.UrlEncode(imageLocation), shareParams.FlairId);
+            initUploadContent = string.Format(kRedditSubmitContent, HttpUtility.UrlEncode(shareParams.Subreddit), HttpUtility.UrlEncode(shareParams.Title), "image", HttpUtility.UrlEncode(imageLocation), shareParams.FlairId);
         }
         catch (Exception ex)
         {
