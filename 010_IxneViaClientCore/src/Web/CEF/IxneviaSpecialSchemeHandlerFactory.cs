@@ -28,7 +28,7 @@ namespace IxneVia.Client.Core.Web.CEF
         {
             // The CEF objects are released right away because the handler uses none of them.
             browser.Dispose();
-            frame.Dispose();
+            frame?.Dispose();
             request.Dispose();
             return new IxneviaSpecialSchemeHandler();
         }
