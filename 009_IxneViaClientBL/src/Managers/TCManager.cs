@@ -682,7 +682,7 @@ namespace IxneVia.Client.BL.Managers
       }
       LogInfo("Initializing TC app {0} (game id: {1})", i_AddinId, i_GameId);
       //gameinfos sorted by title. first one should be the main giame, and not modloaders and other DLCs etc
-      GameInfo mainGameInfo = LoginSession.Instance.GamesManager.GetGameInfosClassID(i_GameId)[0];
+      GameInfo mainGameInfo = LoginSession.Instance.GamesManager.GetGameInfosClassID(i_GameId).FirstOrDefault();
 
       TCSettings tcSettings = TCManager.GetTCSettingsByGameClassId(i_GameId);
       if (tcSettings == null)
