@@ -33,5 +33,11 @@ namespace IxneVia.Tests.Core.Web
 
             Assert.Equal(CefErrorCode.Aborted, new Resources().Answer("ixnevia://no-such-host/page.html").Error);
         }
+
+        [Fact]
+        public void TheStoreIconOfAnAppNotListed_IsTheDefaultIcon()
+        {
+            Assert.Equal(200, new Resources().Answer("ixnevia://store-resources/app/no-such-app/icon.png").Status);
+        }
     }
 }
