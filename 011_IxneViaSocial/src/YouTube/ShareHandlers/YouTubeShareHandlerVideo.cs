@@ -96,7 +96,7 @@ namespace Ixnevia.Social.YouTube.ShareHandlers
         private async Task<bool> TrimVideo()
         {
             // With no trim range set, the original file is uploaded unchanged.
-            if(ShareParams.Trimming == null)
+            if(ShareParams.Trimming == null || _trimmed)
             {
                 return true;
             }
