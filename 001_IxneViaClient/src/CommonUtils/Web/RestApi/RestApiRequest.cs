@@ -194,8 +194,10 @@ namespace IxneVia.Client.CommonUtils.Web.RestApi
         {
             try
             {
-                StreamReader streamReader = new StreamReader(httpWebResponse.GetResponseStream());
-                return await streamReader.ReadToEndAsync();
+                using (StreamReader streamReader = new StreamReader(httpWebResponse.GetResponseStream()))
+                {
+                    return await streamReader.ReadToEndAsync();
+                }
             }
             catch (Exception ex)
             {
