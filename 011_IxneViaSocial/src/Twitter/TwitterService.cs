@@ -517,7 +517,7 @@ namespace Ixnevia.Social.Twitter
 
             TriggerShareSucceeded(shareHandler);
 
-            return new ShareResult(ApiStatus.Create(true), shareHandler.SuccessfulTwitterShareUri.AbsoluteUri);
+            return new ShareResult(ApiStatus.Create(true), shareHandler.SuccessfulTwitterShareUri?.AbsoluteUri);
         }
 
         private void TriggerShareUploadStarted(ShareMediaType mediaType)
