@@ -366,7 +366,7 @@ namespace Ixnevia.Social.Gfycat
 			_logger.LogInfo("Successfully performed Gfycat share - {0}", shareHandler.ShareParams.AssetName);
 
 			TriggerShareSucceeded(shareHandler.LastSuccessfulGfycatUrl, shareHandler.ShareParams);
-			return new ShareResult(ApiStatus.Create(true, ApiStatus.Error.Ok), shareHandler.LastSuccessfulGfycatUrl.AbsoluteUri);
+			return new ShareResult(ApiStatus.Create(true, ApiStatus.Error.Ok), shareHandler.LastSuccessfulGfycatUrl?.AbsoluteUri);
 		}
 
 		/// <summary>
