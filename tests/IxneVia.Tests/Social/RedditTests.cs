@@ -87,5 +87,62 @@ namespace IxneVia.Tests.Social
                 }
             }
         }
+
+        [Fact]
+        public async Task ATextPostBodyWithAnAmpersandReachesTheFormWhole()
+        {
+            using (var server = new LocalHttpServer(r => r.PathAndQuery.StartsWith("/api/submit")
+                ? Tuple.Create(200, "{\"json\":{\"errors\":[],\"data\":{\"url\":\"https://reddit.example.test/r/gaming/3\"}}}")
+                : Tuple.Create(404, "")))
+            {
+                RestApiRequest.BaseAddress = server.BaseAddress;
+                try
+                {
+                    var share = new RedditShareHandler(new RedditApi(new Delegate(), null), new RedditShareParams(null, "gaming", "gg", "f1") { Content = "fish & chips" });
+                    Assert.True(await share.Perform());
+                    Assert.Contains("&text=fish+%26+chips&", server.Requests.Last().Body);
+                }
+                finally
+                {
+                    RestApiRequest.BaseAddress = null;
+                }
+            }
+        }
+
+        [Fact]
+        public async Task AnImagePostWhoseSocketCannotConnectFailsInsteadOfWaiting()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int closedPort = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            using (var server = new LocalHttpServer(r =>
+            {
+                if (r.PathAndQuery.StartsWith("/api/media/asset.json"))
+                    return Tuple.Create(200, "{\"args\":{\"action\":\"//uploads.example.test/up\",\"fields\":[]}}");
+                if (r.PathAndQuery == "/up")
+                    return Tuple.Create(201, "<PostResponse><Location>https://i.example.test/a.png</Location></PostResponse>");
+                if (r.PathAndQuery.StartsWith("/api/submit"))
+                    return Tuple.Create(200, "{\"json\":{\"errors\":[],\"data\":{\"url\":\"\",\"websocket_url\":\"wss://127.0.0.1:" + closedPort + "/rte_images/1\"}}}");
+                return Tuple.Create(404, "");
+            }))
+            {
+                RestApiRequest.BaseAddress = server.BaseAddress;
+                string image = System.IO.Path.GetTempFileName();
+                try
+                {
+                    var share = new RedditShareHandlerImage(new RedditApi(new Delegate(), null), new RedditShareParams(new System.IO.FileInfo(image), "gaming", "gg", "f1"));
+                    var perform = share.Perform();
+                    Assert.Same(perform, await Task.WhenAny(perform, Task.Delay(10000)));
+                    Assert.False(await perform);
+                    Assert.Equal(ApiStatus.Error.GenerateShareUrl, share.LastError);
+                }
+                finally
+                {
+                    RestApiRequest.BaseAddress = null;
+                    System.IO.File.Delete(image);
+                }
+            }
+        }
     }
 }
