@@ -32,6 +32,9 @@ namespace IxneVia.Tests.Social
         /// <summary>Where set and not null for a request, the answer carries it as its Location header.</summary>
         public Func<Received, string> Location { get; set; }
 
+        /// <summary>Where set and not null for a request, the answer carries it as its Range header.</summary>
+        public Func<Received, string> Range { get; set; }
+
         public LocalHttpServer(Func<Received, Tuple<int, string>> handler)
         {
             m_Handler = handler;
@@ -73,6 +76,11 @@ namespace IxneVia.Tests.Social
                 if (location != null)
                 {
                     context.Response.AddHeader("Location", location);
+                }
+                string range = Range?.Invoke(received);
+                if (range != null)
+                {
+                    context.Response.AddHeader("Range", range);
                 }
                 context.Response.ContentLength64 = bytes.Length;
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);

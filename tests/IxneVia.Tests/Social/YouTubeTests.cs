@@ -65,5 +65,42 @@ namespace IxneVia.Tests.Social
                 }
             }
         }
+
+        [Fact]
+        public async Task AnInterruptedUploadResumesAfterTheLastByteTheServerHas()
+        {
+            int puts = 0;
+            using (var server = new LocalHttpServer(r =>
+            {
+                if (r.PathAndQuery == "/oauth2/v1/userinfo?alt=json") return Tuple.Create(200, "{\"name\":\"gamer\",\"id\":\"42\"}");
+                if (r.PathAndQuery.StartsWith("/upload/youtube/v3/videos?uploadType=resumable")) return Tuple.Create(200, "");
+                if (r.PathAndQuery == "/upload/session/2" && r.Method == "PUT") return ++puts < 3 ? Tuple.Create(503, "") : Tuple.Create(200, "{\"id\":\"vid2\"}");
+                return Tuple.Create(404, "");
+            }))
+            {
+                server.Location = r => r.PathAndQuery.StartsWith("/upload/youtube/") ? "https://www.googleapis.com/upload/session/2" : null;
+                server.Range = r => r.Method == "PUT" && r.Body.Length == 0 ? "bytes=0-1023" : null;
+                RestApiRequest.BaseAddress = server.BaseAddress;
+                string video = Path.GetTempFileName();
+                File.WriteAllBytes(video, new byte[2048]);
+                try
+                {
+                    var callbacks = new Delegate();
+                    var api = new YouTubeApi(callbacks, null);
+                    api.SetToken("tok");
+                    await callbacks.LoggedIn.Task;
+
+                    var share = new YouTubeShareHandlerVideo(api, new YouTubeShareParams(new FileInfo(video), "my clip", "gg", Privacy.Unlisted));
+                    Assert.True(await share.Perform());
+                    Assert.Equal(new Uri("https://youtube.com/watch?v=vid2"), share.SuccessfulYouTubeShareUri);
+                    Assert.Equal(1024, server.Requests.Last(r => r.Method == "PUT").Body.Length);
+                }
+                finally
+                {
+                    RestApiRequest.BaseAddress = null;
+                    File.Delete(video);
+                }
+            }
+        }
     }
 }
