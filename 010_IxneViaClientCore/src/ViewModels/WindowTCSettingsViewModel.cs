@@ -356,13 +356,11 @@ namespace IxneVia.Client.Core.ViewModels
         /// </summary>
         private void initTCResourcesForExtension(ExtensionData i_ExtensionData, TouchControlSettings i_TCSettings)
         {
-            int gameClassID = m_GameInfo != null ? m_GameInfo.GetGameClassId() : m_GameClassID;
-
             TopPanelBackgroundImagePath = i_TCSettings.SettingsBackgroundImage.ConvertBitmapToImageSourceAndFreeze();
             TopPanelIconPath = i_TCSettings.SettingsLargeIcon.ConvertBitmapToImageSourceAndFreeze();
             GameScreenshotPath = i_TCSettings.SettingsScreenshotImage.ConvertBitmapToImageSourceAndFreeze();
             
-            TCSettings savedSettings = m_GameInfo != null ? TCManager.GetTCSettingsByGameClassId(gameClassID) : null;
+            TCSettings savedSettings = m_GameInfo != null ? TCManager.GetTCSettingsByGameClassId(m_GameInfo.GetGameClassId()) : null;
             if (savedSettings != null)
             {
                 Dictionary<string, TouchControlSkinSettings> skins = i_TCSettings.Skins;

@@ -286,19 +286,17 @@ namespace IxneVia.Client.Core.Web.CEF
         #endregion
 
         #region Protected Static Methods
-        protected static string ExternallyConnectableToRegex(string value) => $"^{WildcardPatternToRegex(value)}";
-
         /// <summary>
         /// A pattern without a path, as manifests list them ("https://*.example.com"), matches every
         /// page of its origin, on any port; an empty host matches any host.
         /// </summary>
-        private static string WildcardPatternToRegex(string value)
+        protected static string ExternallyConnectableToRegex(string value)
         {
             int schemeEnd = value.IndexOf("://", System.StringComparison.Ordinal);
             int pathStart = schemeEnd < 0 ? -1 : value.IndexOf('/', schemeEnd + 3);
             string origin = pathStart < 0 ? value : value.Substring(0, pathStart);
             string path = pathStart < 0 ? "(:[0-9]+)?([/?#]|$)" : Regex.Escape(value.Substring(pathStart)).Replace("\\*", ".*") + "$";
-            return Regex.Escape(origin.EndsWith("://") ? origin + "*" : origin).Replace("\\*", "[^/?#]*") + path;
+            return "^" + Regex.Escape(origin.EndsWith("://") ? origin + "*" : origin).Replace("\\*", "[^/?#]*") + path;
         }
         #endregion
 

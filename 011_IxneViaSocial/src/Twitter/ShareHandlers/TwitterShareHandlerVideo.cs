@@ -145,6 +145,11 @@ namespace Ixnevia.Social.Twitter.ShareHandlers
             if (!_trimmed && !_downscaled)
                 return;
 
+            DeleteAsset();
+        }
+
+        private void DeleteAsset()
+        {
             try
             {
                 _shareParams.Asset.Delete();
@@ -220,16 +225,7 @@ namespace Ixnevia.Social.Twitter.ShareHandlers
                 return false;
 
             if (_trimmed)
-            {
-                try
-                {
-                    _shareParams.Asset.Delete();
-                }
-                catch (Exception e)
-                {
-                    _logger.LogErrorEx("Failed to delete trimmed video: " + _shareParams.Asset.FullName, e);
-                }
-            }
+                DeleteAsset();
 
             // The params object is replaced, not edited, with the downscaled file as its asset.
             // Any field not copied here is lost for later steps and callbacks.
