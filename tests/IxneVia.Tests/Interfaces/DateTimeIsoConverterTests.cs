@@ -3,7 +3,7 @@ using IxneVia.BL.Interfaces.Service;
 using Newtonsoft.Json;
 using Xunit;
 
-namespace IxneVia.Tests.Audit1
+namespace IxneVia.Tests.Interfaces
 {
     // J22: a date the converter wrote is read back, under Json.NET's default date parsing.
     public class DateTimeIsoConverterTests
