@@ -3,7 +3,7 @@ using IxneVia.Client.BL.Managers;
 using IxneVia.Client.Core.Capture;
 using Xunit;
 
-namespace IxneVia.Tests.Audit2
+namespace IxneVia.Tests.Core.Capture
 {
     /// <summary>J95: without the app's own choice, a capture leaves out the client's windows when the recorder's setting does.</summary>
     public class ClientWindowsCaptureTests

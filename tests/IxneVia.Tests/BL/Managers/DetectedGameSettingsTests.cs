@@ -5,7 +5,7 @@ using IxneVia.BL.Interfaces.ODKv2;
 using IxneVia.Client.BL;
 using Xunit;
 
-namespace IxneVia.Tests.Audit2
+namespace IxneVia.Tests.BL.Managers
 {
     /// <summary>J52/J53: a game the user adds from its folder is a detected game in the games settings.</summary>
     public class DetectedGameSettingsTests
