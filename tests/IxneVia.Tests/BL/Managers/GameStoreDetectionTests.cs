@@ -6,7 +6,7 @@ using IxneVia.Client.BL.Managers;
 using Microsoft.Win32;
 using Xunit;
 
-namespace IxneVia.Tests.BL.Audit
+namespace IxneVia.Tests.BL.Managers
 {
     /// <summary>J52: the installed games scan finds a game that a game store installed.</summary>
     public class GameStoreDetectionTests

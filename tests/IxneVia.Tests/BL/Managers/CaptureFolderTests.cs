@@ -3,7 +3,7 @@ using IxneVia.Client.BL;
 using IxneVia.Client.BL.Framework.Settings;
 using Xunit;
 
-namespace IxneVia.Tests.BL.Audit
+namespace IxneVia.Tests.BL.Managers
 {
     /// <summary>J61: the apps' capture settings hear when the user moves the capture folder.</summary>
     public class CaptureFolderTests

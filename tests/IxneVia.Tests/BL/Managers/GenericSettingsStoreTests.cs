@@ -3,7 +3,7 @@ using IxneVia.Client.BL;
 using IxneVia.Client.BL.Managers;
 using Xunit;
 
-namespace IxneVia.Tests.BL.Audit
+namespace IxneVia.Tests.BL.Managers
 {
     /// <summary>J61: an app's install channel and the session's other generic settings share one store.</summary>
     public class GenericSettingsStoreTests

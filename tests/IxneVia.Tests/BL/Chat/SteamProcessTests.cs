@@ -3,7 +3,7 @@ using IxneVia.Client.BL.OverlayAdapters;
 using Xunit;
 using static IxneVia.Tests.BL.SessionQueues;
 
-namespace IxneVia.Tests.BL.Audit
+namespace IxneVia.Tests.BL.Chat
 {
     /// <summary>J44: the Steam service follows the Steam client's process as the overlay engine reports it.</summary>
     public class SteamProcessTests
