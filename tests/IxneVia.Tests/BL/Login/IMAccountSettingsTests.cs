@@ -3,7 +3,7 @@ using IxneVia.Client.BL;
 using IxneVia.Client.BL.Managers;
 using Xunit;
 
-namespace IxneVia.Tests.Issue26
+namespace IxneVia.Tests.BL.Login
 {
     /// <summary>J42/J43: each IM-helper network keeps the user it signed in with and its auto sign-in.</summary>
     public class IMAccountSettingsTests

@@ -6,7 +6,7 @@ using IxneVia.Client.BL;
 using Microsoft.Win32;
 using Xunit;
 
-namespace IxneVia.Tests.Issue26
+namespace IxneVia.Tests.BL.Managers
 {
     /// <summary>J52: the installed-games scan finds a game in the folder one of its launcher registry keys names.</summary>
     public class LauncherKeyDetectionTests

@@ -4,10 +4,9 @@ using Ixnevia.Social.Common;
 using Ixnevia.Social.Common.Service;
 using IxneVia.Client.BL;
 using IxneVia.Tests.BL;
-using IxneVia.Tests.Social;
 using Xunit;
 
-namespace IxneVia.Tests.Issue26
+namespace IxneVia.Tests.Social
 {
     /// <summary>J36: a social sign-in asks the accounts server at the address the setting Ixnevia.Social.BaseAddress names.</summary>
     [Collection("Social web APIs")]

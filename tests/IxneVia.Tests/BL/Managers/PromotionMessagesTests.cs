@@ -6,7 +6,7 @@ using IxneVia.Client.BL.Managers;
 using IxneVia.Tests.CommonUtils;
 using Xunit;
 
-namespace IxneVia.Tests.Issue26
+namespace IxneVia.Tests.BL.Managers
 {
     /// <summary>J59: a campaign's message as the web service sends it builds its promotion.</summary>
     [Collection("IxneviaServer")]

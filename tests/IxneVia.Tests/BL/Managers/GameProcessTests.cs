@@ -6,7 +6,7 @@ using IxneVia.BL.Interfaces.Games;
 using IxneVia.Client.BL;
 using Xunit;
 
-namespace IxneVia.Tests.Issue26
+namespace IxneVia.Tests.BL.Managers
 {
     /// <summary>J52: a known game's process that starts on this machine is played, and its quit ends the game.</summary>
     [Collection("Session games")]

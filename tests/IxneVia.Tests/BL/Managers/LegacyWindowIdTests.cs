@@ -5,7 +5,7 @@ using IxneVia.BL.Interfaces.EventArgs;
 using IxneVia.Client.BL;
 using Xunit;
 
-namespace IxneVia.Tests.Issue26
+namespace IxneVia.Tests.BL.Managers
 {
     /// <summary>J63: a message box the business layer asks for under a legacy window id keeps that id.</summary>
     public class LegacyWindowIdTests

@@ -4,7 +4,7 @@ using IxneVia.Client.BL;
 using IxneVia.Client.BL.Framework.Settings;
 using Xunit;
 
-namespace IxneVia.Tests.Issue26
+namespace IxneVia.Tests.BL.Managers
 {
     /// <summary>J56: an app package installed from a file (the command line's install) is enabled and kept in the installed apps.</summary>
     public class PackageFileInstallTests

@@ -7,7 +7,7 @@ using IxneVia.Client.BL.Managers;
 using IxneVia.Client.BL.ObjectModel;
 using Xunit;
 
-namespace IxneVia.Tests.Issue26
+namespace IxneVia.Tests.BL.Managers
 {
     /// <summary>J45/J53: the client's hotkeys that its settings hold are stored with the hotkeys once the installed apps are loaded.</summary>
     public class BuiltInHotkeysTests
