@@ -7,7 +7,7 @@ using IxneVia.Client.BL.ObjectModel;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-namespace IxneVia.Tests.Issue32
+namespace IxneVia.Tests.BL.Managers
 {
     /// <summary>J51/J75: the gallery lists the client's screenshots: those in its folder at first use, then each the engine reports taken.</summary>
     public class ScreenshotsGalleryTests
