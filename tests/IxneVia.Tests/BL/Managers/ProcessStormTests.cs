@@ -5,11 +5,10 @@ using System.IO;
 using System.Threading;
 using IxneVia.BL.Interfaces.Games;
 using IxneVia.Client.BL;
-using IxneVia.Tests.BL.Managers;
 using Microsoft.CSharp;
 using Xunit;
 
-namespace IxneVia.Tests.Issue33
+namespace IxneVia.Tests.BL.Managers
 {
     /// <summary>
     /// J50/J52: short-lived processes while the session's overlay service watches processes leave
