@@ -6,7 +6,7 @@ using Ixnevia.Extensions.Validation;
 using IxneVia.Client.CommonUtils.Features;
 using Xunit;
 
-namespace IxneVia.Tests.Parts002to007
+namespace IxneVia.Tests.Extensions
 {
     public class ExtensionsTests
     {

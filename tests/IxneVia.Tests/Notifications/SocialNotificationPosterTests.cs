@@ -7,7 +7,7 @@ using IxneVia.BL.Interfaces.Enums.Social;
 using Windows.UI.Notifications;
 using Xunit;
 
-namespace IxneVia.Tests.Parts002to007
+namespace IxneVia.Tests.Notifications
 {
     // J29: share notifications go out as client toasts; a failure offers a retry, a success a view.
     public class SocialNotificationPosterTests

@@ -3,7 +3,7 @@ using IxneVia.BL.Interfaces.Settings;
 using Newtonsoft.Json;
 using Xunit;
 
-namespace IxneVia.Tests.Parts002to007
+namespace IxneVia.Tests.Interfaces
 {
     // J21: hotkey settings as an app sends them (JSON read the way 009's settings JsonHelper reads
     // them), each binding validated and its errors gathered under the category's stored key.

@@ -7,7 +7,7 @@ using Ixnevia.Extensions;
 using Newtonsoft.Json;
 using Xunit;
 
-namespace IxneVia.Tests.Parts002to007
+namespace IxneVia.Tests.Interfaces
 {
     /// <summary>
     /// Enums that alias a value under a second name: what the store and the apps are handed

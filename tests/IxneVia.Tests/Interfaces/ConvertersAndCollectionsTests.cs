@@ -8,7 +8,7 @@ using IxneVia.BL.Interfaces.Service;
 using Newtonsoft.Json;
 using Xunit;
 
-namespace IxneVia.Tests.Parts002to007
+namespace IxneVia.Tests.Interfaces
 {
     // J22: JSON converters on the stored app and game data, and the keyed observable collection.
     public class ConvertersAndCollectionsTests

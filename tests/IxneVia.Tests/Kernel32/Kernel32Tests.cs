@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using IxneVia.Kernel32;
 using Xunit;
 
-namespace IxneVia.Tests.Parts002to007
+namespace IxneVia.Tests.Kernel32
 {
     // J27: window text with a timeout and the user32 wrappers, on the paths that need no window.
     public class Kernel32Tests

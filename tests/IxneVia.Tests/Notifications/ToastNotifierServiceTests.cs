@@ -5,7 +5,7 @@ using Ixnevia.Notifications.Toast;
 using Windows.UI.Notifications;
 using Xunit;
 
-namespace IxneVia.Tests.Parts002to007
+namespace IxneVia.Tests.Notifications
 {
     // J29: Windows toasts built and shown through ToastNotifierService (the host is the stand-in).
     public class ToastNotifierServiceTests

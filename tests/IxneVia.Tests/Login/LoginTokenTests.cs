@@ -4,7 +4,7 @@ using Ixnevia.Login.Logic;
 using Ixnevia.Login.Model;
 using Xunit;
 
-namespace IxneVia.Tests.Parts002to007
+namespace IxneVia.Tests.Login
 {
     // J28: login tokens decoded from their body, and the renewal times they give.
     public class LoginTokenTests

@@ -2,7 +2,7 @@ using IxneVia.BL.Interfaces.CEF;
 using Microsoft.Win32;
 using Xunit;
 
-namespace IxneVia.Tests.Parts002to007
+namespace IxneVia.Tests.Interfaces
 {
     // J21: browser-engine flags kept under HKCU Software\Ixnevia\CEF.
     public class CefGlobalFlagsTests

@@ -6,7 +6,7 @@ using Ixnevia.Campaigns.CrossApp;
 using IxneVia.BL.Interfaces;
 using Xunit;
 
-namespace IxneVia.Tests.Parts002to007
+namespace IxneVia.Tests.Campaigns
 {
     // J23: cross-app campaigns kept as JSON under one settings key; a conversion counts only for
     // a live campaign that targets the app reporting it.
