@@ -19,9 +19,9 @@ namespace IxneVia.Tests.BL.Managers
             var games = LoginSession.Instance.GamesManager;
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
-            string exe = Path.Combine(folder, "questgame26.exe");
+            string exe = Path.Combine(folder, "questgame.exe");
             File.Copy("/bin/sleep", exe);
-            var game = new GameInfo { ID = 2610, GameTitle = "Quest", ProcessNames = new[] { "questgame26.exe" }, InjectionDecision = eGamelistInjectionDecision.Supported };
+            var game = new GameInfo { ID = 2610, GameTitle = "Quest", ProcessNames = new[] { "questgame.exe" }, InjectionDecision = eGamelistInjectionDecision.Supported };
             var played = new ManualResetEventSlim();
             var ended = new ManualResetEventSlim();
             Action<GameInfo> onPlayed = g => { if (g.ID == game.ID) played.Set(); };

@@ -17,7 +17,7 @@ namespace IxneVia.Tests.BL.Managers
             const int classId = 876542;
             Assert.True(LoginSession.Instance.Initialize());
             var games = LoginSession.Instance.GamesManager;
-            string valueName = "t26game" + Guid.NewGuid().ToString("N");
+            string valueName = "keyedgame" + Guid.NewGuid().ToString("N");
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "keyed.exe"), "");

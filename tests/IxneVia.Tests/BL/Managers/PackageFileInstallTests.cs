@@ -19,7 +19,7 @@ namespace IxneVia.Tests.BL.Managers
             using (var zip = new Ionic.Zip.ZipFile())
             {
                 zip.AddEntry("manifest.json", "{\"manifest_version\":1,\"type\":\"ContentProvider\",\"data\":{},\"meta\":{\"name\":\"Content " + Guid.NewGuid().ToString("N") +
-                    "\",\"author\":\"t26\",\"version\":\"1.0.0\",\"minimum-ixnevia-version\":\"0.1\"}}");
+                    "\",\"author\":\"tests\",\"version\":\"1.0.0\",\"minimum-ixnevia-version\":\"0.1\"}}");
                 zip.Save(package);
             }
             try

@@ -28,9 +28,9 @@ namespace IxneVia.Tests.BL.Managers
         {
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
-            string exe = Path.Combine(folder, "stormgame33.exe");
+            string exe = Path.Combine(folder, "stormgame.exe");
             File.Copy("/bin/sleep", exe);
-            string launcher = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Issue33Launcher.exe");
+            string launcher = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MethodLauncher.exe");
             try
             {
                 var compiled = new CSharpCodeProvider().CompileAssemblyFromSource(new CompilerParameters { GenerateExecutable = true, OutputAssembly = launcher }, kLauncher);
@@ -68,7 +68,7 @@ namespace IxneVia.Tests.BL.Managers
             var games = LoginSession.Instance.GamesManager;
             var played = new ManualResetEventSlim();
             games.GameIsBeingPlayed += g => { if (g.ID == 3310) played.Set(); };
-            games.SetGameList(new[] { new GameInfo { ID = 3310, GameTitle = "Storm", ProcessNames = new[] { "stormgame33.exe" }, InjectionDecision = eGamelistInjectionDecision.Supported } });
+            games.SetGameList(new[] { new GameInfo { ID = 3310, GameTitle = "Storm", ProcessNames = new[] { "stormgame.exe" }, InjectionDecision = eGamelistInjectionDecision.Supported } });
             var until = DateTime.UtcNow.AddSeconds(5);
             for (int i = 0; i < 2000 && DateTime.UtcNow < until; i++)
             {

@@ -14,14 +14,14 @@ namespace IxneVia.Tests.Core.ODKv2
             var api = new global::ODKv2.Internal.IxneviaInternalSettingsExtensions(new TestView().WebBrowser, null, null);
 
             var stored = new RecordedCallback<global::ODKv2API.JSFunctionBaseResult>();
-            api.set("settings94", new GeneralExtensionSettings { AppChannel = "beta" }, stored);
+            api.set("settingsapp", new GeneralExtensionSettings { AppChannel = "beta" }, stored);
             Assert.True(stored.Result.Success);
 
             var read = new RecordedCallback<global::ODKv2API.Internal.GetExtensionSettingsResult>();
-            api.get("settings94", read);
+            api.get("settingsapp", read);
             Assert.True(read.Result.Success);
             Assert.Equal("beta", read.Result.Settings.AppChannel);
-            Assert.Equal("beta", LoginSession.Instance.NewSettingManager.GetExtensionChannel("settings94"));
+            Assert.Equal("beta", LoginSession.Instance.NewSettingManager.GetExtensionChannel("settingsapp"));
         }
     }
 }

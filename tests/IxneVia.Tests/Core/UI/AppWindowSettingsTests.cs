@@ -16,18 +16,18 @@ namespace IxneVia.Tests.Core.UI
         [Fact]
         public void AnAppWindowsPropertiesAreStoredUnderItsAppAndName()
         {
-            WindowSettingsHelper.SaveWindowToSettings(new WindowsPropertiesSettings { WindowId = "Window_Extension_apptest69_chat" });
+            WindowSettingsHelper.SaveWindowToSettings(new WindowsPropertiesSettings { WindowId = "Window_Extension_windowapp_chat" });
 
-            WindowsPropertiesSettings stored = LoginSession.Instance.NewSettingManager.Extensions.GetExtensionWindowProperties("apptest69", "chat");
-            Assert.Equal("Window_Extension_apptest69_chat", stored.WindowId);
+            WindowsPropertiesSettings stored = LoginSession.Instance.NewSettingManager.Extensions.GetExtensionWindowProperties("windowapp", "chat");
+            Assert.Equal("Window_Extension_windowapp_chat", stored.WindowId);
         }
 
         [Fact]
         public void AGivenUidWinsAndAWindowOfNoAppIsNotStored()
         {
-            WindowSettingsHelper.SaveWindowToSettings(new WindowsPropertiesSettings { WindowId = "Window_Extension_other69", UID = "owner69" });
-            Assert.NotNull(LoginSession.Instance.NewSettingManager.Extensions.GetExtensionWindowProperties("owner69", string.Empty));
-            Assert.Null(LoginSession.Instance.NewSettingManager.Extensions.GetExtensionWindowProperties("other69", string.Empty));
+            WindowSettingsHelper.SaveWindowToSettings(new WindowsPropertiesSettings { WindowId = "Window_Extension_windowother", UID = "windowowner" });
+            Assert.NotNull(LoginSession.Instance.NewSettingManager.Extensions.GetExtensionWindowProperties("windowowner", string.Empty));
+            Assert.Null(LoginSession.Instance.NewSettingManager.Extensions.GetExtensionWindowProperties("windowother", string.Empty));
 
             WindowSettingsHelper.SaveWindowToSettings(new WindowsPropertiesSettings { WindowId = "WindowTaskManager" });
             Assert.Null(LoginSession.Instance.NewSettingManager.Extensions.GetExtensionWindowsProperties("WindowTaskManager"));
