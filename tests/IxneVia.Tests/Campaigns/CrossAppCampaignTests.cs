@@ -8,7 +8,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Campaigns
 {
-    // J23: cross-app campaigns kept as JSON under one settings key; a conversion counts only for
+    // Cross-app campaigns kept as JSON under one settings key; a conversion counts only for
     // a live campaign that targets the app reporting it.
     public class CrossAppCampaignTests
     {

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Cef
 {
-    // J31: a browser view remembers what is asked of it before its browser exists, then drives the browser.
+    // A browser view remembers what is asked of it before its browser exists, then drives the browser.
     [Collection("CefRuntime")]
     public class BrowserViewTests
     {

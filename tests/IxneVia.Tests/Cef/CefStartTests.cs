@@ -6,7 +6,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Cef
 {
-    // J30: the browser app sets up the process switches and the custom schemes when CEF starts.
+    // The browser app sets up the process switches and the custom schemes when CEF starts.
     // CefRuntime is process-wide: tests that start it share this collection so they never overlap.
     [Collection("CefRuntime")]
     public class CefStartTests

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Cef
 {
-    // J34: the pages an app lets call it ("externally connectable") are opened to the given origin;
+    // The pages an app lets call it ("externally connectable") are opened to the given origin;
     // "*." opens the domain's subdomains too.
     [Collection("CefRuntime")]
     public class CefUtilsTests

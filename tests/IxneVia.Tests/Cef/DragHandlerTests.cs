@@ -5,7 +5,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Cef
 {
-    // J33 (drag): the page's draggable areas become one region, applied in order, so a later
+    // The page's draggable areas become one region, applied in order, so a later
     // non-draggable area cuts out of an earlier draggable one; each update replaces the last.
     [Collection("CefRuntime")]
     public class DragHandlerTests

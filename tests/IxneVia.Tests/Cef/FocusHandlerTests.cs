@@ -5,7 +5,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Cef
 {
-    // J33: a client cleared with its view gives the engine its no-focus handler, so the dead
+    // A client cleared with its view gives the engine its no-focus handler, so the dead
     // client cannot take focus from another client's browser.
     [Collection("CefRuntime")]
     public class FocusHandlerTests

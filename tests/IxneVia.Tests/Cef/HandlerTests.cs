@@ -8,7 +8,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Cef
 {
-    // J33: the browser's handler calls reach the view that owns the browser, and only that view.
+    // The browser's handler calls reach the view that owns the browser, and only that view.
     [Collection("CefRuntime")]
     public class HandlerTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Cef
 {
-    // J31: an app's main page that starts loading is written to the client's log.
+    // An app's main page that starts loading is written to the client's log.
     [Collection("CefRuntime")]
     public class LoadStartLogTests
     {

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Cef
 {
-    // J32: a page's call to a native function comes in from the renderer, is decoded and queued,
+    // A page's call to a native function comes in from the renderer, is decoded and queued,
     // reaches the view's listeners, and the callback's result goes back to the renderer.
     [Collection("CefRuntime")]
     public class MessageRouterTests

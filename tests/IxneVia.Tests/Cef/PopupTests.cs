@@ -6,7 +6,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Cef
 {
-    // J33 (life span): a popup that a page opens as a tab or url goes into an app view when the
+    // A popup that a page opens as a tab or url goes into an app view when the
     // client makes one, and is rendered in software at 60 frames per second either way.
     [Collection("CefRuntime")]
     public class PopupTests

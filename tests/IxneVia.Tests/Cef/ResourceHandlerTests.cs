@@ -9,7 +9,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Cef
 {
-    // J34: custom-scheme responses, driven the way the renderer drives a resource handler.
+    // Custom-scheme responses, driven the way the renderer drives a resource handler.
     [Collection("CefRuntime")]
     public class ResourceHandlerTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Cef
 {
-    // J32: a typed page callback stands where native code takes an untyped one (a share's result
+    // A typed page callback stands where native code takes an untyped one (a share's result
     // handed on as IShareResultCallback, an error built as a plain dictionary); the renderer still
     // gets the one typed result it waits for.
     [Collection("CefRuntime")]

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace IxneVia.Tests.CommonUtils
 {
-    // J24: an app's files are checked against the hashes of its signed verified_contents.json.
+    // An app's files are checked against the hashes of its signed verified_contents.json.
     public class ContentVerifierTests
     {
         private static string Sha256(string text)

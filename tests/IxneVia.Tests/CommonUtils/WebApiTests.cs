@@ -6,7 +6,7 @@ using Xunit;
 
 namespace IxneVia.Tests.CommonUtils
 {
-    // J14: the web API client's calls to a server on this machine.
+    // The web API client's calls to a server on this machine.
     public class WebApiTests
     {
         [Fact]

@@ -10,7 +10,7 @@ namespace IxneVia.Tests.Extensions
 {
     public class ExtensionsTests
     {
-        // J24: which apps get their content validated.
+        // Which apps get their content validated.
         [Fact]
         public void ValidationFollowsTheTypeTheFeaturesAndTheForcedList()
         {
@@ -35,7 +35,7 @@ namespace IxneVia.Tests.Extensions
             }
         }
 
-        // J25: a URL protocol needs an app id and a scheme without spaces.
+        // A URL protocol needs an app id and a scheme without spaces.
         [Fact]
         public void ProtocolRegistrationRefusesIncompleteInfo()
         {
@@ -44,7 +44,7 @@ namespace IxneVia.Tests.Extensions
             Assert.Throws<ArgumentException>(() => URLProtocolRegistration.RegisterExtension(new URLProtocolRegistration.ProtocolInfo { UID = "uid", Scheme = "my app" }));
         }
 
-        // J25: an app's schemes are registered as repairUrlProtocol does, each starting the app's copy of the launcher.
+        // An app's schemes are registered as repairUrlProtocol does, each starting the app's copy of the launcher.
         [Fact]
         public void ProtocolRegistrationCopiesTheLauncherAndRegistersItsCommand()
         {
@@ -72,7 +72,7 @@ namespace IxneVia.Tests.Extensions
                 }
             }
         }
-        // J26: whitelisted app files come from the package zip in memory, the rest from the app folder.
+        // Whitelisted app files come from the package zip in memory, the rest from the app folder.
         [Fact]
         public void PackageFilesAreReadFromTheZipAndOthersFromTheFolder()
         {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Interfaces
 {
-    // J21: browser-engine flags kept under HKCU Software\Ixnevia\CEF.
+    // Browser-engine flags kept under HKCU Software\Ixnevia\CEF.
     public class CefGlobalFlagsTests
     {
         [Fact]

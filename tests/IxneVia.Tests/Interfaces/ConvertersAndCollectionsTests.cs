@@ -10,7 +10,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Interfaces
 {
-    // J22: JSON converters on the stored app and game data, and the keyed observable collection.
+    // JSON converters on the stored app and game data, and the keyed observable collection.
     public class ConvertersAndCollectionsTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Interfaces
 {
-    // J22: a date the converter wrote is read back, under Json.NET's default date parsing.
+    // A date the converter wrote is read back, under Json.NET's default date parsing.
     public class DateTimeIsoConverterTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Kernel32
 {
-    // J27: window text with a timeout and the user32 wrappers, on the paths that need no window.
+    // Window text with a timeout and the user32 wrappers, on the paths that need no window.
     public class Kernel32Tests
     {
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Login
 {
-    // J28: login tokens decoded from their body, and the renewal times they give.
+    // Login tokens decoded from their body, and the renewal times they give.
     public class LoginTokenTests
     {
         private static string Part(string json)

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Notifications
 {
-    // J29: share notifications go out as client toasts; a failure offers a retry, a success a view.
+    // Share notifications go out as client toasts; a failure offers a retry, a success a view.
     public class SocialNotificationPosterTests
     {
         private class Service : IShareAccountService

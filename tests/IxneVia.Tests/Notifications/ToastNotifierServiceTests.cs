@@ -7,7 +7,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Notifications
 {
-    // J29: Windows toasts built and shown through ToastNotifierService (the host is the stand-in).
+    // Windows toasts built and shown through ToastNotifierService (the host is the stand-in).
     public class ToastNotifierServiceTests
     {
         [Fact]

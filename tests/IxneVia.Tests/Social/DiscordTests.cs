@@ -10,7 +10,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Social
 {
-    // J39: a video posted to a Discord channel as its video page, against a local listener.
+    // A video posted to a Discord channel as its video page, against a local listener.
     [Collection("Social web APIs")]
     public class DiscordTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Social
 {
-    // J37: Gfycat sign-in and a clip shared to the user's page, against a local listener.
+    // Gfycat sign-in and a clip shared to the user's page, against a local listener.
     [Collection("Social web APIs")]
     public class GfycatTests
     {

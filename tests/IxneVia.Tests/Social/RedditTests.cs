@@ -9,7 +9,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Social
 {
-    // J38: Reddit account and posts through RedditApi, against a local listener.
+    // Reddit account and posts through RedditApi, against a local listener.
     [Collection("Social web APIs")]
     public class RedditTests
     {

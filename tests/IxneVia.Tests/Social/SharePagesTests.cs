@@ -8,7 +8,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Social
 {
-    // J40: the share framework: video share pages and the retry rule of share handlers.
+    // The share framework: video share pages and the retry rule of share handlers.
     [Collection("Social web APIs")]
     public class SharePagesTests
     {

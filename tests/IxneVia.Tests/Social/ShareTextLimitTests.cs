@@ -14,7 +14,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Social
 {
-    // J35, J37: the session's share services cut a text longer than the network takes, as they log.
+    // The session's share services cut a text longer than the network takes, as they log.
     [Collection("Social web APIs")]
     public class ShareTextLimitTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Social
 {
-    /// <summary>J36: a social sign-in asks the accounts server at the address the setting Ixnevia.Social.BaseAddress names.</summary>
+    /// <summary>A social sign-in asks the accounts server at the address the setting Ixnevia.Social.BaseAddress names.</summary>
     [Collection("Social web APIs")]
     public class SocialSignInAddressTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Social
 {
-    // J35: Twitter sign-in, posting and sign-out through TwitterApi, against a local listener.
+    // Twitter sign-in, posting and sign-out through TwitterApi, against a local listener.
     [Collection("Social web APIs")]
     public class TwitterTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Social
 {
-    // J36: YouTube sign-in and a resumable video upload, against a local listener.
+    // YouTube sign-in and a resumable video upload, against a local listener.
     [Collection("Social web APIs")]
     public class YouTubeTests
     {

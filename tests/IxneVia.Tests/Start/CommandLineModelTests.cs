@@ -3,7 +3,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Start
 {
-    // J2: the start's and a second instance's command line as the model reads it: the old
+    // The start's and a second instance's command line as the model reads it: the old
     // single-dash switches (a restart's -wait_for_exit) count as the new ones, an unknown switch is
     // skipped, and a value switch takes the next token.
     public class CommandLineModelTests

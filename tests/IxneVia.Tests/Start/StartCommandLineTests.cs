@@ -4,7 +4,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Start
 {
-    // J1/J2: the start hands its command line to the application center before the business layer
+    // The start hands its command line to the application center before the business layer
     // starts; the switches reach the session's flags and the application center, there from now on
     // (the switch that makes the start crash once the dock is up, to test the crash handling). A
     // switch that takes a value takes the next token, whatever it is, and none when it is the last;

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Store
 {
-    /// <summary>J93: the store page asks the games API which game the user plays now, and the games settings API for the games' settings.</summary>
+    /// <summary>The store page asks the games API which game the user plays now, and the games settings API for the games' settings.</summary>
     [Collection("CefRuntime")]
     public class StoreGamesApiTests
     {

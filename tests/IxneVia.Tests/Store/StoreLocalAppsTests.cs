@@ -11,7 +11,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Store
 {
-    /// <summary>J57: the store page's list of installed apps holds only the apps the store shows.</summary>
+    /// <summary>The store page's list of installed apps holds only the apps the store shows.</summary>
     public class StoreLocalAppsTests
     {
         private class Callback : ODKv2API.JSFunctionDescriptor

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Chat
 {
-    /// <summary>J46: the session's chat rooms manager merges the rooms of every chat service.</summary>
+    /// <summary>The session's chat rooms manager merges the rooms of every chat service.</summary>
     public class ChatRoomsTests
     {
         [Fact]

@@ -6,7 +6,7 @@ using static IxneVia.Tests.BL.SessionQueues;
 namespace IxneVia.Tests.BL.Chat
 {
     /// <summary>
-    /// J43: the session's chat networks sign on through the IM helper process, which the service
+    /// The session's chat networks sign on through the IM helper process, which the service
     /// starts and drives over its standard streams (its stand-in refuses an empty password). A
     /// signed-on account carries a WPF avatar, so only the refusal runs without WPF.
     /// </summary>

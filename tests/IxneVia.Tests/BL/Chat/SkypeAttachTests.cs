@@ -5,7 +5,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Chat
 {
-    /// <summary>J45: the session's Skype service attaches to the Skype client through Skype4COM.</summary>
+    /// <summary>The session's Skype service attaches to the Skype client through Skype4COM.</summary>
     public class SkypeAttachTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using static IxneVia.Tests.BL.SessionQueues;
 
 namespace IxneVia.Tests.BL.Chat
 {
-    /// <summary>J44: the Steam service follows the Steam client's process as the overlay engine reports it.</summary>
+    /// <summary>The Steam service follows the Steam client's process as the overlay engine reports it.</summary>
     public class SteamProcessTests
     {
         [Fact]

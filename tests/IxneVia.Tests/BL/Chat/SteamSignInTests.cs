@@ -7,7 +7,7 @@ using static IxneVia.Tests.BL.SessionQueues;
 
 namespace IxneVia.Tests.BL.Chat
 {
-    /// <summary>J44: signing in to Steam through the session's Steam service and its network library.</summary>
+    /// <summary>Signing in to Steam through the session's Steam service and its network library.</summary>
     public class SteamSignInTests
     {
         [Fact]

@@ -9,7 +9,7 @@ using Xunit;
 namespace IxneVia.Tests.BL.Framework
 {
     /// <summary>
-    /// J64: a skin app's files loaded into the skin the client applies: the components the store
+    /// A skin app's files loaded into the skin the client applies: the components the store
     /// says the app has, the values of its definitions file, its sounds.
     /// </summary>
     public class SkinLoaderTests : IDisposable

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Login
 {
-    /// <summary>J42: the session's account services, found by name, and the auto-login each keeps in the account settings.</summary>
+    /// <summary>The session's account services, found by name, and the auto-login each keeps in the account settings.</summary>
     public class AccountServicesTests
     {
         [Fact]

@@ -10,7 +10,7 @@ using static IxneVia.Tests.BL.SessionQueues;
 
 namespace IxneVia.Tests.BL.Login
 {
-    /// <summary>J41: the session's client login refuses what cannot sign in and falls back offline.</summary>
+    /// <summary>The session's client login refuses what cannot sign in and falls back offline.</summary>
     public class ClientLoginTests
     {
         private static string part(string i_Json) =>

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Login
 {
-    /// <summary>J42/J43: each IM-helper network keeps the user it signed in with and its auto sign-in.</summary>
+    /// <summary>Each IM-helper network keeps the user it signed in with and its auto sign-in.</summary>
     public class IMAccountSettingsTests
     {
         [Fact]

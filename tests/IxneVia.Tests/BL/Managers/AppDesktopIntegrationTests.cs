@@ -10,7 +10,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Managers
 {
-    /// <summary>J58: an enabled app gets its entry in the installed programs, and loses it when disabled.</summary>
+    /// <summary>An enabled app gets its entry in the installed programs, and loses it when disabled.</summary>
     public class AppDesktopIntegrationTests
     {
         private static bool waitFor(Func<bool> i_Condition)

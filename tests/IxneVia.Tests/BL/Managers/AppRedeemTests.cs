@@ -10,7 +10,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Managers
 {
-    /// <summary>J57: a code the service says it redeemed counts only with the store's signature of the app for the user.</summary>
+    /// <summary>A code the service says it redeemed counts only with the store's signature of the app for the user.</summary>
     [Collection("IxneviaServer")]
     public class AppRedeemTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Managers
 {
-    /// <summary>J45/J53: the client's hotkeys that its settings hold are stored with the hotkeys once the installed apps are loaded.</summary>
+    /// <summary>The client's hotkeys that its settings hold are stored with the hotkeys once the installed apps are loaded.</summary>
     public class BuiltInHotkeysTests
     {
         [Fact]

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Managers
 {
-    /// <summary>J59: the referral campaigns, kept in step with the campaigns server (a listener on this machine, through the address setting).</summary>
+    /// <summary>The referral campaigns, kept in step with the campaigns server (a listener on this machine, through the address setting).</summary>
     [Collection("Social web APIs")]
     public class CampaignTests
     {

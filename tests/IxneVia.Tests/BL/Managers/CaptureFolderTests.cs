@@ -5,7 +5,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Managers
 {
-    /// <summary>J61: the apps' capture settings hear when the user moves the capture folder.</summary>
+    /// <summary>The apps' capture settings hear when the user moves the capture folder.</summary>
     public class CaptureFolderTests
     {
         [Fact]

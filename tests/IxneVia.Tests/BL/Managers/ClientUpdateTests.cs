@@ -8,7 +8,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Managers
 {
-    /// <summary>J60: the client's self-update asks the web service for the current client version, and tells once that an update completed.</summary>
+    /// <summary>The client's self-update asks the web service for the current client version, and tells once that an update completed.</summary>
     [Collection("Social web APIs")]
     public class ClientUpdateTests
     {

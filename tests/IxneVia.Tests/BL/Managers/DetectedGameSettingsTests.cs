@@ -7,7 +7,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Managers
 {
-    /// <summary>J52/J53: a game the user adds from its folder is a detected game in the games settings.</summary>
+    /// <summary>A game the user adds from its folder is a detected game in the games settings.</summary>
     public class DetectedGameSettingsTests
     {
         [Fact]

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Managers
 {
-    /// <summary>J53: a game's settings and hotkeys in the session's games settings (kept in the local database).</summary>
+    /// <summary>A game's settings and hotkeys in the session's games settings (kept in the local database).</summary>
     public class GameHotkeysTests
     {
         private const string k_App = "t009.hotkeys.app";

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Managers
 {
-    /// <summary>J52: which game a starting process is, and whether the overlay goes into it.</summary>
+    /// <summary>Which game a starting process is, and whether the overlay goes into it.</summary>
     public class GameInjectionScoringTests
     {
         private static readonly TimingManager s_Clock = new TimingManager();

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Managers
 {
-    /// <summary>J52: the game list, updated from the web service when it holds a newer version.</summary>
+    /// <summary>The game list, updated from the web service when it holds a newer version.</summary>
     [Collection("IxneviaServer")]
     public class GameListTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Managers
 {
-    /// <summary>J52: a known game's process that starts on this machine is played, and its quit ends the game.</summary>
+    /// <summary>A known game's process that starts on this machine is played, and its quit ends the game.</summary>
     [Collection("Session games")]
     public class GameProcessTests
     {

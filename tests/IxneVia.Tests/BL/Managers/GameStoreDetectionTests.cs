@@ -8,7 +8,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Managers
 {
-    /// <summary>J52: the installed games scan finds a game that a game store installed.</summary>
+    /// <summary>The installed games scan finds a game that a game store installed.</summary>
     public class GameStoreDetectionTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Managers
 {
-    /// <summary>J61: an app's install channel and the session's other generic settings share one store.</summary>
+    /// <summary>An app's install channel and the session's other generic settings share one store.</summary>
     public class GenericSettingsStoreTests
     {
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Managers
 {
-    /// <summary>J61: the session's generic settings store (a local database) and the stores built on it.</summary>
+    /// <summary>The session's generic settings store (a local database) and the stores built on it.</summary>
     public class GenericSettingsTests
     {
         public GenericSettingsTests()

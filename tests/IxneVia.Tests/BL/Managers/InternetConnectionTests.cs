@@ -6,7 +6,7 @@ using Xunit;
 namespace IxneVia.Tests.BL.Managers
 {
     /// <summary>
-    /// J62: the session's internet connection watch tells each change once. Its own checks ping
+    /// The session's internet connection watch tells each change once. Its own checks ping
     /// the network, whatever that answers here, so the test flips the state the way a check does
     /// and holds only to what a change must raise.
     /// </summary>

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Managers
 {
-    /// <summary>J52: the installed-games scan finds a game in the folder one of its launcher registry keys names.</summary>
+    /// <summary>The installed-games scan finds a game in the folder one of its launcher registry keys names.</summary>
     public class LauncherKeyDetectionTests
     {
         [Fact]

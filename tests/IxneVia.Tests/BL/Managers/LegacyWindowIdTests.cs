@@ -7,7 +7,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Managers
 {
-    /// <summary>J63: a message box the business layer asks for under a legacy window id keeps that id.</summary>
+    /// <summary>A message box the business layer asks for under a legacy window id keeps that id.</summary>
     public class LegacyWindowIdTests
     {
         [Fact]

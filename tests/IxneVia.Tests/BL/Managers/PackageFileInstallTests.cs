@@ -6,7 +6,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Managers
 {
-    /// <summary>J56: an app package installed from a file (the command line's install) is enabled and kept in the installed apps.</summary>
+    /// <summary>An app package installed from a file (the command line's install) is enabled and kept in the installed apps.</summary>
     public class PackageFileInstallTests
     {
         [Fact]

@@ -11,7 +11,7 @@ using Xunit;
 namespace IxneVia.Tests.BL.Managers
 {
     /// <summary>
-    /// J50/J52: short-lived processes while the session's overlay service watches processes leave
+    /// Short-lived processes while the session's overlay service watches processes leave
     /// the client running, and a known game's process that starts after them is still played.
     /// The test host keeps running past an unhandled exception on another thread (its config sets
     /// the legacy policy), where the program ends: the session runs in a child process of its own,

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Managers
 {
-    /// <summary>J59: a campaign's message as the web service sends it builds its promotion.</summary>
+    /// <summary>A campaign's message as the web service sends it builds its promotion.</summary>
     [Collection("IxneviaServer")]
     public class PromotionMessagesTests
     {

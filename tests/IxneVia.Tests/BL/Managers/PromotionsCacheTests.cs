@@ -6,7 +6,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Managers
 {
-    /// <summary>J59: the promotions the client keeps between the server's answers, and which messages it shows.</summary>
+    /// <summary>The promotions the client keeps between the server's answers, and which messages it shows.</summary>
     public class PromotionsCacheTests
     {
         public PromotionsCacheTests()

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Managers
 {
-    /// <summary>J59: the promotions layer gets the cached messages as promotions, and a closed one is not offered again.</summary>
+    /// <summary>The promotions layer gets the cached messages as promotions, and a closed one is not offered again.</summary>
     public class PromotionsManagerTests
     {
         [Fact]

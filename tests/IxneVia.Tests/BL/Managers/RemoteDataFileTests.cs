@@ -12,7 +12,7 @@ using Xunit;
 namespace IxneVia.Tests.BL.Managers
 {
     /// <summary>
-    /// J52: the remote list of games whose overlay is off is fetched gzipped, kept with its
+    /// The remote list of games whose overlay is off is fetched gzipped, kept with its
     /// last-modified stamp, and asked for again only when the server's copy is newer.
     /// </summary>
     public class RemoteDataFileTests

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Managers
 {
-    /// <summary>J51/J75: the gallery lists the client's screenshots: those in its folder at first use, then each the engine reports taken.</summary>
+    /// <summary>The gallery lists the client's screenshots: those in its folder at first use, then each the engine reports taken.</summary>
     public class ScreenshotsGalleryTests
     {
         [Fact]

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Managers
 {
-    /// <summary>J57: the store app follows the games the session sees played, and keeps a show request until it listens.</summary>
+    /// <summary>The store app follows the games the session sees played, and keeps a show request until it listens.</summary>
     [Collection("Session games")]
     public class StoreAdapterTests
     {

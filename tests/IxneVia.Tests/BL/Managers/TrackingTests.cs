@@ -4,7 +4,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Managers
 {
-    /// <summary>J54: the session's tracking follows the games played: a game session id while one runs, the games in play.</summary>
+    /// <summary>The session's tracking follows the games played: a game session id while one runs, the games in play.</summary>
     [Collection("Session games")]
     public class TrackingTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Managers
 {
-    /// <summary>J66: the user's activity state, moved on by the session's user-activity manager as the user uses the client.</summary>
+    /// <summary>The user's activity state, moved on by the session's user-activity manager as the user uses the client.</summary>
     public class UserActivityTests
     {
         [Fact]

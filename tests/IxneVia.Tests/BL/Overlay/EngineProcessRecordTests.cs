@@ -4,7 +4,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Overlay
 {
-    /// <summary>J50: a process as the overlay engine reports it, turned into the client's record.</summary>
+    /// <summary>A process as the overlay engine reports it, turned into the client's record.</summary>
     public class EngineProcessRecordTests
     {
         [Fact]

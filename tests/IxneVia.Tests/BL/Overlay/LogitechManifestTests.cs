@@ -5,7 +5,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Overlay
 {
-    /// <summary>J56: the Logitech section of an app's manifest.</summary>
+    /// <summary>The Logitech section of an app's manifest.</summary>
     public class LogitechManifestTests
     {
         [Fact]

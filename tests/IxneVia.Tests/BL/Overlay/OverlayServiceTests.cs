@@ -5,7 +5,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Overlay
 {
-    /// <summary>J50 and J51: the overlay service over the engine's bridge.</summary>
+    /// <summary>The overlay service over the engine's bridge.</summary>
     public class OverlayServiceTests
     {
         private static OverlayService newOverlay()

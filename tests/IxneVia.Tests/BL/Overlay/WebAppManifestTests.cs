@@ -7,7 +7,7 @@ using Xunit;
 
 namespace IxneVia.Tests.BL.Overlay
 {
-    /// <summary>J56: the web-app settings of an app's manifest and what is built from them.</summary>
+    /// <summary>The web-app settings of an app's manifest and what is built from them.</summary>
     public class WebAppManifestTests
     {
         private static WebAppSettings parse(string i_Json)

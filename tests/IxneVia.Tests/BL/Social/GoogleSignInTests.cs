@@ -8,7 +8,7 @@ using static IxneVia.Tests.BL.SessionQueues;
 namespace IxneVia.Tests.BL.Social
 {
     /// <summary>
-    /// J48: the session's Google service signs in through the GData client login, pointed at a
+    /// The session's Google service signs in through the GData client login, pointed at a
     /// server on this machine.
     /// </summary>
     [Collection("Social web APIs")]

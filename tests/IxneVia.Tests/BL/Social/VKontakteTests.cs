@@ -10,7 +10,7 @@ using static IxneVia.Tests.BL.SessionQueues;
 
 namespace IxneVia.Tests.BL.Social
 {
-    /// <summary>J48 and J63: the session's VKontakte service signs in through the auth window the BL asks the client to open.</summary>
+    /// <summary>The session's VKontakte service signs in through the auth window the BL asks the client to open.</summary>
     public class VKontakteTests
     {
         [Fact]

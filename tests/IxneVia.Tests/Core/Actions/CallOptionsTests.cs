@@ -9,7 +9,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Core.Actions
 {
-    /// <summary>J88 calls: the option the voice-call manager offers is the one the call action (ActionCallBuddies) answers with.</summary>
+    /// <summary>The option the voice-call manager offers is the one the call action (ActionCallBuddies) answers with.</summary>
     public class CallOptionsTests
     {
         private sealed class Buddy : ICallable

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Core.Capture
 {
-    // J95: an app's capture request turned into the engine's video options.
+    // An app's capture request turned into the engine's video options.
     public class CaptureSettingsTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Core.Capture
 {
-    /// <summary>J95: without the app's own choice, a capture leaves out the client's windows when the recorder's setting does.</summary>
+    /// <summary>Without the app's own choice, a capture leaves out the client's windows when the recorder's setting does.</summary>
     public class ClientWindowsCaptureTests
     {
         [Fact]

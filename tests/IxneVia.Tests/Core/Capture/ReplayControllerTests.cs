@@ -5,7 +5,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Core.Capture
 {
-    // J95: an app turns replays on through its replay controller; with no overlay engine running
+    // An app turns replays on through its replay controller; with no overlay engine running
     // the replay stream does not start, the app hears why, and replays stay off.
     public class ReplayControllerTests
     {

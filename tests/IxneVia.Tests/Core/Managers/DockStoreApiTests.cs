@@ -62,7 +62,7 @@ namespace IxneVia.Tests.Core.Managers
     }
 
     /// <summary>
-    /// J90: the store talks to the client over the dock's named pipe; the client's answers are
+    /// The store talks to the client over the dock's named pipe; the client's answers are
     /// the store callbacks, each sent to the store as a method name and its arguments.
     /// </summary>
     [Collection("IxneviaServer")]

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Core.Managers
 {
-    // J93: the performance monitor stores a missing frame rate as -1, so the overlay must tell
+    // The performance monitor stores a missing frame rate as -1, so the overlay must tell
     // "no frame rate yet" apart from a frame rate of 0.
     public class GameFpsTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Core.Managers
 {
-    // J98: the games radar hears of every process the engine reports, with the usage a handler
+    // The games radar hears of every process the engine reports, with the usage a handler
     // claimed for it, or None when no handler did (the ones it scores).
     public class GamesRadarFeedTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Core.Managers
 {
-    // J98: the games radar's scoring of an unknown process, against the remote radar configuration.
+    // The games radar's scoring of an unknown process, against the remote radar configuration.
     public class GamesRadarHandlersTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Core.Managers
 {
-    // J2: a web store install link (-parameters "ixnevia://install/<app>?...") hands its campaign
+    // A web store install link (-parameters "ixnevia://install/<app>?...") hands its campaign
     // fields to the app's settings and the user's e-mail hashes to the session.
     public class InstallLinkTests
     {

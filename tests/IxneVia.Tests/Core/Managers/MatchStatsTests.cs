@@ -9,7 +9,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Core.Managers
 {
-    // J93: the performance monitor's averages over the last matches kept in its database.
+    // The performance monitor's averages over the last matches kept in its database.
     public class MatchStatsTests
     {
         [Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Core.Managers
 {
-    // J77: the text of the client-updated notification.
+    // The text of the client-updated notification.
     public class NotificationTextTests
     {
         [Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Core.Managers
 {
-    // J89: the remote capture command answers for the recorder app, and only while it is installed.
+    // The remote capture command answers for the recorder app, and only while it is installed.
     public class RemoteCaptureCommandTests
     {
         [Fact]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Core.Managers
 {
-    // J89: remote-control commands, as the client registers its own in the remote controller.
+    // Remote-control commands, as the client registers its own in the remote controller.
     public class RemoteCommandsTests
     {
         private static (bool ok, JToken payload) Run(Controller controller, string json)

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Core.Managers
 {
-    // J86: the elevated side of a run-as-administrator file task: it reads its task from the file
+    // The elevated side of a run-as-administrator file task: it reads its task from the file
     // the client wrote (named "<random>_<encoding>"), does it, and writes the result back there.
     public class RunAsAdminTests
     {

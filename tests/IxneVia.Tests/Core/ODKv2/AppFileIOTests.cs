@@ -18,7 +18,7 @@ namespace IxneVia.Tests.Core.ODKv2
         public override void Invoke(T result) => Result = result;
     }
 
-    // J92: an app's file API makes and lists folders in its own space only.
+    // An app's file API makes and lists folders in its own space only.
     public class AppFileIOTests
     {
         [Fact]

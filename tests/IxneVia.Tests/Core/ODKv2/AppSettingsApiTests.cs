@@ -4,7 +4,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Core.ODKv2
 {
-    // J94: the internal settings API stores an app's settings and gives them back.
+    // The internal settings API stores an app's settings and gives them back.
     public class AppSettingsApiTests
     {
         [Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Core.ODKv2
 {
-    // J97: an app's file paths stay inside the folder the app may use.
+    // An app's file paths stay inside the folder the app may use.
     public class ExtensionPathsTests
     {
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Core.ODKv2
 {
-    // J95: an app names a capture by its media address; it is read from the captures folder only.
+    // An app names a capture by its media address; it is read from the captures folder only.
     public class MediaFileParamTests
     {
         [Fact]

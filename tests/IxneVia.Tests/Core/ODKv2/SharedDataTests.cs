@@ -7,7 +7,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Core.ODKv2
 {
-    // J97: one app shares data with another; the other reads it by its own id, keyed by the sharer.
+    // One app shares data with another; the other reads it by its own id, keyed by the sharer.
     public class SharedDataTests
     {
         [Fact]

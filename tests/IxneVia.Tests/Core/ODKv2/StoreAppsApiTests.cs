@@ -10,7 +10,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Core.ODKv2
 {
-    /// <summary>J93: the store page asks its apps API for one installed app by its id.</summary>
+    /// <summary>The store page asks its apps API for one installed app by its id.</summary>
     [Collection("CefRuntime")]
     public class StoreAppsApiTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Core.ODKv2
 {
-    // J97: an app's wake-up rule on a folder of the disk.
+    // An app's wake-up rule on a folder of the disk.
     public class WakeupRulesTests
     {
         private static global::ODKv2API.WakeupOptions FolderRule(object parameters) =>

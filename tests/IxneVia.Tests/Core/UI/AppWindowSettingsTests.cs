@@ -5,7 +5,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Core.UI
 {
-    /// <summary>J69: an app window's stored properties go to the app's settings under the app's UID and the window's name.</summary>
+    /// <summary>An app window's stored properties go to the app's settings under the app's UID and the window's name.</summary>
     public class AppWindowSettingsTests
     {
         public AppWindowSettingsTests()

@@ -9,7 +9,7 @@ using static IxneVia.Tests.BL.SessionQueues;
 namespace IxneVia.Tests.Core.UI
 {
     /// <summary>
-    /// J70: the Google sign-in box (the login window's process view model) follows the session's
+    /// The Google sign-in box (the login window's process view model) follows the session's
     /// Google service, here signing in against a server on this machine.
     /// </summary>
     [Collection("Social web APIs")]

@@ -6,7 +6,7 @@ using Xunit;
 namespace IxneVia.Tests.Core.UI
 {
     /// <summary>
-    /// J81: the newsletter window counts a partner's new newsletter on the bubblicon of that
+    /// The newsletter window counts a partner's new newsletter on the bubblicon of that
     /// partner's game (WindowNewsletterViewModel); a partner without newsletter has none.
     /// </summary>
     public class NewsletterBadgeTests

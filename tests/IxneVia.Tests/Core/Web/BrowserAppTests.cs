@@ -9,7 +9,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Core.Web
 {
-    // J91: when CEF starts with the client's browser app (as AppCenter starts it), the program's
+    // When CEF starts with the client's browser app (as AppCenter starts it), the program's
     // schemes get their handler factories: a program page may open folder links (a web page may
     // not: NavigationTests); a TeamSpeak server link is handled from any page. In an app's view, a
     // page of a site that the app's manifest lets call it ("externally connectable") reaches the

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Core.Web
 {
-    // J91: an app window's request policy for an unpacked app under development: its start page
+    // An app window's request policy for an unpacked app under development: its start page
     // loads from the developer's own machine, only that page and only from a local address, and
     // only navigations to that address pass the top-window block.
     [Collection("CefRuntime")]

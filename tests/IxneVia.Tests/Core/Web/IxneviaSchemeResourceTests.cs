@@ -4,7 +4,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Core.Web
 {
-    // J91 ixnevia:// responses: the URL's host picks the program's handler; an icon that cannot
+    // ixnevia:// responses: the URL's host picks the program's handler; an icon that cannot
     // be read is answered with the default game icon, and a host no handler serves is aborted.
     [Collection("CefRuntime")]
     public class IxneviaSchemeResourceTests

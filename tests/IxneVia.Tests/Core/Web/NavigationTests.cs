@@ -18,7 +18,7 @@ using SocialHttpServer = IxneVia.Tests.Social.LocalHttpServer;
 
 namespace IxneVia.Tests.Core.Web
 {
-    // J31/J33/J91/J92: a page that the program's browser view (its client IxneviaCefClient, as the
+    // A page that the program's browser view (its client IxneviaCefClient, as the
     // program's browser control makes it) navigates to goes through the program's handlers: the
     // request handler may cancel it, its address reaches the app API's watch, and the load ends
     // with the status that the scheme handler or the web server answers, or in the load error. A

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Core.Web
 {
-    // J91 request policy: a web page in the client's browser may not load files from the disk,
+    // Request policy: a web page in the client's browser may not load files from the disk,
     // while its network resources load.
     [Collection("CefRuntime")]
     public class ResourceRequestPolicyTests

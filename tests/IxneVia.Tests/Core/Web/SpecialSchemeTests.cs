@@ -4,7 +4,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Core.Web
 {
-    // J91: pages' links of the special schemes (steam:, mailto:, ...) go to the system; file and
+    // Pages' links of the special schemes (steam:, mailto:, ...) go to the system; file and
     // network-share addresses never do.
     [Collection("CefRuntime")]
     public class SpecialSchemeTests
