@@ -371,7 +371,7 @@ namespace Ixnevia.Social.YouTube.Api
                 long bytesToTransfer = fileLength - bytesTransferred < kMaxBytesPerChunk ? fileLength - bytesTransferred : kMaxBytesPerChunk;
                 long available = bytesTransferred;
                 //before starting to transfer the file update the state (for the progress bar)
-                var calcPercent = (((float)bytesTransferred / (float)fileLength));
+                var calcPercent = (((float)bytesTransferred / fileLength));
                 calcPercent *= 100;
                 onProgress?.Invoke(ShareState.Uploading, ((int)System.Math.Round(calcPercent)));
 
