@@ -369,7 +369,7 @@ namespace Ixnevia.Social.YouTube.Api
                 token?.ThrowIfCancellationRequested();
                 // Example: 10 MB left gives 4194304; 1000 bytes left gives 1000.
                 long bytesToTransfer = fileLength - bytesTransferred < kMaxBytesPerChunk ? fileLength - bytesTransferred : kMaxBytesPerChunk;
-                long available = bytesTransferred;
+                long chunkStart = bytesTransferred;
                 //before starting to transfer the file update the state (for the progress bar)
                 var calcPercent = (((float)bytesTransferred / fileLength));
                 calcPercent *= 100;
@@ -381,7 +381,7 @@ namespace Ixnevia.Social.YouTube.Api
                 {
                     using (BinaryReader reader = new BinaryReader(new FileStream(shareParams.Asset.FullName, FileMode.Open)))
                     {
-                        reader.BaseStream.Seek(available, SeekOrigin.Begin);
+                        reader.BaseStream.Seek(chunkStart, SeekOrigin.Begin);
                         _ = reader.Read(content, 0, (int)bytesToTransfer);
                     }
                 }
@@ -397,7 +397,7 @@ namespace Ixnevia.Social.YouTube.Api
                     ContentLength = bytesToTransfer,
                     CustomHeaders = new List<KeyValuePair<string, string>>()
                     {
-                        new KeyValuePair<string, string>(kHeaderUploadContentRange, string.Format("bytes {0}-{1}/{2}", available, available + bytesToTransfer - 1, fileLength))
+                        new KeyValuePair<string, string>(kHeaderUploadContentRange, string.Format("bytes {0}-{1}/{2}", chunkStart, chunkStart + bytesToTransfer - 1, fileLength))
                     }
                 };
 
