@@ -64,13 +64,13 @@ namespace Ixnevia.Social.Common.Login
         {
             try
             {
-                var _response = await _apiRequest.GetAsync(RestApiRequest.ApplyBaseAddress(SocialShareLoginBase.kSocialAccountsAuthRenewBaseUrl), true);
-                if (!_response.Key.Success)
+                var response = await _apiRequest.GetAsync(RestApiRequest.ApplyBaseAddress(SocialShareLoginBase.kSocialAccountsAuthRenewBaseUrl), true);
+                if (!response.Key.Success)
                 {
                     _logger.LogError(
-                        $"Failed to get token during login (Code={_response.Key.ErrorCode}) (Response={_response.Value})");
-                    if (_response.Key.StatusCode == HttpStatusCode.BadRequest ||
-                        _response.Key.StatusCode == HttpStatusCode.Unauthorized)
+                        $"Failed to get token during login (Code={response.Key.ErrorCode}) (Response={response.Value})");
+                    if (response.Key.StatusCode == HttpStatusCode.BadRequest ||
+                        response.Key.StatusCode == HttpStatusCode.Unauthorized)
                     {
                         return new TokenRenewResult(false, eTokenRenewError.eTokenRenewError_Relog);
                     }
@@ -78,7 +78,7 @@ namespace Ixnevia.Social.Common.Login
                     return new TokenRenewResult(false, eTokenRenewError.eTokenRenewError_Unknown);
                 }
 
-                JObject jsonResult = JsonUtils.Deserialize<JObject>(_response.Value);
+                JObject jsonResult = JsonUtils.Deserialize<JObject>(response.Value);
                 if (!jsonResult.TryGetValue("token", out _))
                 {
                     _logger.LogError($"Login response received does not contain a token");
