@@ -58,10 +58,10 @@ namespace Ixnevia.Social.Reddit.ShareHandlers
 
                 if (string.IsNullOrEmpty(_mediaUrl))
                 {
-                    var _chunkedUploader = new ChunkedUploader(new ChunkedUploader.Parameters(kRedditProvider, ShareParams.Asset));
+                    var chunkedUploader = new ChunkedUploader(new ChunkedUploader.Parameters(kRedditProvider, ShareParams.Asset));
                     try
                     {
-                        _mediaUrl = await _chunkedUploader.UploadFileAsync(token, Uploader_OnProgress);
+                        _mediaUrl = await chunkedUploader.UploadFileAsync(token, Uploader_OnProgress);
                     }
                     catch (Exception ex)
                     {
@@ -140,7 +140,7 @@ namespace Ixnevia.Social.Reddit.ShareHandlers
 
         private async Task<string> GenerateSharePageUrl(RedditShareParams shareParams, string mediaUrl, int retryCount)
         {
-            var p = new GenerateUrlParams()
+            var urlParams = new GenerateUrlParams()
             {
                 MediaUrl = mediaUrl,
                 Provider = kRedditProvider,
@@ -149,7 +149,7 @@ namespace Ixnevia.Social.Reddit.ShareHandlers
                 Events = shareParams.Events,
                 Metadata = shareParams.Metadata
             };
-            var url = await VideoPageApi.GenerateUrl(p);
+            var url = await VideoPageApi.GenerateUrl(urlParams);
             if (!string.IsNullOrEmpty(url))
             {
                 _logger.LogInfo("Got a Share Page url = {0}", url);
