@@ -147,7 +147,7 @@ namespace Ixnevia.Social.Gfycat
 			// Trimming runs before the size check, so the 100 MB limit (104857600 bytes) applies
 			// to the trimmed file.
 			GfycatShareParams trimmedParams = await TrimVideo(gfycatParams);
-			if (trimmedParams.Asset.Length > 100 * 1024 * 1024)
+			if (trimmedParams.Asset.Length > Common.Video.VideoPageApi.kMaxVideoFileBytes)
 			{
 				_logger.LogError("Failed to share video to Gfycat - ExceedsMaxSize");
 				return new ShareResult(ApiStatus.Create(false, ApiStatus.Error.ExceedsMaxSize));
