@@ -191,8 +191,7 @@ namespace Ixnevia.Social.Gfycat
 
 			try
 			{
-				var res = await PerformShare(share, token);
-				return res;
+				return await PerformShare(share, token);
 			}
 			catch (Exception err)
 			{
