@@ -157,10 +157,10 @@ namespace Ixnevia.Social.Gfycat
 			GfycatShareHandlerBase share;
 			// A returned user means the stored token is valid; otherwise the clip goes to the
 			// shared page without a user account.
-			var userInfoTaskTuple = await _gfycatApi.GetUserInfoAsync();
-			if (userInfoTaskTuple.Value != null)
+			var userInfo = await _gfycatApi.GetUserInfoAsync();
+			if (userInfo.Value != null)
 			{
-				share = new GfycatShareHandlerUserPage(_gfycatApi, trimmedParams, userInfoTaskTuple.Value);
+				share = new GfycatShareHandlerUserPage(_gfycatApi, trimmedParams, userInfo.Value);
 			}
 			else
 			{

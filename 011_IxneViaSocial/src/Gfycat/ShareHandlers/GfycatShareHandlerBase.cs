@@ -49,10 +49,10 @@ namespace Ixnevia.Social.Gfycat.ShareHandlers
 
             while (stopWatch.ElapsedMilliseconds < kMaxGfyStatusPollingPeriod)
             {
-                var getStatusTask = await _gfycatApi.GetGfyStatus(gfyname);
-                if (!getStatusTask.Key.Success)
+                var statusResult = await _gfycatApi.GetGfyStatus(gfyname);
+                if (!statusResult.Key.Success)
                 {
-                    if (!HandleStatusError(getStatusTask.Key.ErrorCode, gfyname))
+                    if (!HandleStatusError(statusResult.Key.ErrorCode, gfyname))
                         return false;
 
                     // Waits 5000 ms instead of the normal 1000 ms after a network error.
@@ -60,10 +60,10 @@ namespace Ixnevia.Social.Gfycat.ShareHandlers
                     continue;
                 }
 
-                if (HandleGfycatError(getStatusTask.Value, gfyname))
+                if (HandleGfycatError(statusResult.Value, gfyname))
                     return false;
 
-                if (getStatusTask.Value.Complete()) {
+                if (statusResult.Value.Complete()) {
                     return true;
                 }
 
