@@ -340,7 +340,7 @@ namespace Ixnevia.Social.Discord.Api
             List<DiscordChannel> result = new List<DiscordChannel>();
             // Only type 0 channels are considered; every other channel type is dropped before any
             // permission check, so they never appear in the result.
-            foreach (var channel in channels.Where(x => x.Type == 0)) // guild text channels
+            foreach (var channel in channels.Where(x => x.Type == (int)eChannelType.Text)) // guild text channels
             {
                 // Reset first so a channel object reused from an earlier call cannot keep a stale
                 // post level when it fails the checks below.
