@@ -51,7 +51,7 @@ public class RedditApi : IRedditApi, IRestApiRequestDelegate
         _delegate = apiDelegate;
         _ixneviaService = ixneviaService;
         _apiRequest = new RestApiRequest(this, new RestApiRequestConfig());
-        _apiRequest.SetUserAgent(string.Format(kHeaderUserAgent, RedditService.GetClientId(), "0.304.0.11"));
+        _apiRequest.SetUserAgent(string.Format(kHeaderUserAgent, RedditService.GetClientId(), Ixnevia.Client.VersionNumber.VERSION_NUMBER));
     }
 
     /// <summary>
