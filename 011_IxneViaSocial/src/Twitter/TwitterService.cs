@@ -442,7 +442,7 @@ namespace Ixnevia.Social.Twitter
             {
                 m_Actions.RegisterAsyncAction(async () =>
                 {
-                    var result = await PerformShare(share);
+                    await PerformShare(share);
                 });
 
                 return new ShareResult(ApiStatus.Create(true));

@@ -139,10 +139,9 @@ using IxneVia.BL.Interfaces.Synchronization;
                 {
                     _login.Perform().ContinueWith(task =>
                     {
-                        var result = task.Result;
                         // On failure, detach the handler and dispose the login so a later attempt
                         // starts clean.
-                        if(!result.Success)
+                        if(!task.Result.Success)
                             ClearSocialLogin();
                     });
                 });
