@@ -40,7 +40,7 @@ namespace Ixnevia.Social.YouTube.ShareHandlers
         {
             // The base step runs first. The token is not passed to it.
             await base.Perform();
-            var share = false;
+            var succeeded = false;
             try
             {
                 if(!await TrimVideo())
@@ -66,7 +66,7 @@ namespace Ixnevia.Social.YouTube.ShareHandlers
                 }
 
                 SetSuccessfulUrl(response.Value);
-                share = response.Key.Success;
+                succeeded = response.Key.Success;
             }
             catch (OperationCanceledException ex)
             {
@@ -77,7 +77,7 @@ namespace Ixnevia.Social.YouTube.ShareHandlers
                 _logger.LogErrorEx("Failed to share video", ex);
                 SetLastError(ApiStatus.Error.UnknownError);
             }
-            return share;
+            return succeeded;
         }
 
         private void SetSuccessfulUrl(string url)
