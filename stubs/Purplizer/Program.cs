@@ -77,10 +77,10 @@ namespace Purplizer
             var rest = line.Substring("Action ".Length);
             var space = rest.IndexOf(' ');
             var action = space < 0 ? rest : rest.Substring(0, space);
-            var p = ParseParams(space < 0 ? string.Empty : rest.Substring(space + 1));
-            p.TryGetValue("network", out var network);
-            p.TryGetValue("user", out var user);
-            p.TryGetValue("State", out var state);
+            var parameters = ParseParams(space < 0 ? string.Empty : rest.Substring(space + 1));
+            parameters.TryGetValue("network", out var network);
+            parameters.TryGetValue("user", out var user);
+            parameters.TryGetValue("State", out var state);
             if (string.IsNullOrEmpty(network) || string.IsNullOrEmpty(user) || string.IsNullOrEmpty(state))
             {
                 s_Out.WriteLine("ActionError " + action + ": user, network and State are required");
@@ -90,7 +90,7 @@ namespace Purplizer
             if (action == "AccountConnect")
             {
                 Reply("Network=" + network + " Account=" + user, state);
-                var reason = p.TryGetValue("password", out var password) && !string.IsNullOrEmpty(password)
+                var reason = parameters.TryGetValue("password", out var password) && !string.IsNullOrEmpty(password)
                     ? "ReasonID=NetworkError DisconnectReason=Network\\sunreachable"
                     : "ReasonID=AuthenticationFailed DisconnectReason=Incorrect\\spassword";
                 Notify("Account", "DisconnectReason", "Network=" + network + " Account=" + user + " " + reason);
