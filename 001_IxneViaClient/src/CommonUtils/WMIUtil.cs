@@ -20,12 +20,12 @@ namespace IxneVia.Client.CommonUtils
 
                 // Every matching process is visited, so the last owner read wins; with no match
                 // the result stays empty.
-                foreach (ManagementObject obj in ProcessList)
+                foreach (ManagementObject process in ProcessList)
                 {
                     // GetOwner fills this array in place: index 0 gets the user, index 1 the
                     // domain.
                     string[] argList = new string[] { string.Empty, string.Empty };
-                    obj.InvokeMethod("GetOwner", (object[])argList);
+                    process.InvokeMethod("GetOwner", (object[])argList);
 
                     if (argList.Length > 1)
                     {

@@ -62,22 +62,22 @@ namespace IxneVia.Client.CommonUtils.Web.RestApi
                 HttpStatusCode statusCode = response.StatusCode;
                 // The body is read before status mapping so error results still carry the server's
                 // message.
-                string str = await TryReadingResponseBody(response);
+                string body = await TryReadingResponseBody(response);
                 // Special codes are checked before the range test so that 400, 401, 403 and 404
                 // get specific errors instead of NetworkError.
                 if (HandleSpecialHttpStatusCodes(url, statusCode, out result, reportDisconnect))
                 {
-                    return new KeyValuePair<RestApiStatus, string>(result, str);
+                    return new KeyValuePair<RestApiStatus, string>(result, body);
                 }
                 // 3xx counts as success. Unlike PutAsync, a 500 here becomes NetworkError.
                 if ((int)statusCode < 200 || (int)statusCode >= 400)
                 {
                     _logger.LogError("Received bad status code (" + statusCode.ToString() + ") from REST api", Array.Empty<object>());
                     result = new RestApiStatus(false, RestApiError.NetworkError, statusCode);
-                    return new KeyValuePair<RestApiStatus, string>(result, str);
+                    return new KeyValuePair<RestApiStatus, string>(result, body);
                 }
                 result = new RestApiStatus(true, null, HttpStatusCode.OK);
-                return new KeyValuePair<RestApiStatus, string>(result, str);
+                return new KeyValuePair<RestApiStatus, string>(result, body);
             }
             catch (Exception ex)
             {
@@ -113,26 +113,26 @@ namespace IxneVia.Client.CommonUtils.Web.RestApi
                 // PerformRequest may return null. StatusCode then throws, and the catch below
                 // reports UnknownError.
                 HttpStatusCode statusCode = response.StatusCode;
-                string str = await TryReadingResponseBody(response);
+                string body = await TryReadingResponseBody(response);
                 if (HandleSpecialHttpStatusCodes(url, statusCode, out result, reportDisconnect: true))
                 {
-                    return new KeyValuePair<RestApiStatus, string>(result, str);
+                    return new KeyValuePair<RestApiStatus, string>(result, body);
                 }
                 // 500 gets its own error code because it sits inside the generic bad-status range
                 // checked next.
                 if (statusCode == HttpStatusCode.InternalServerError)
                 {
                     result = new RestApiStatus(false, RestApiError.InternalServerError, statusCode);
-                    return new KeyValuePair<RestApiStatus, string>(result, str);
+                    return new KeyValuePair<RestApiStatus, string>(result, body);
                 }
                 if ((int)statusCode < 200 || (int)statusCode >= 400)
                 {
                     _logger.LogError("Received bad status code (" + statusCode.ToString() + ") from REST api", Array.Empty<object>());
                     result = new RestApiStatus(false, RestApiError.NetworkError, statusCode);
-                    return new KeyValuePair<RestApiStatus, string>(result, str);
+                    return new KeyValuePair<RestApiStatus, string>(result, body);
                 }
                 result = new RestApiStatus(true);
-                return new KeyValuePair<RestApiStatus, string>(result, str);
+                return new KeyValuePair<RestApiStatus, string>(result, body);
             }
             catch (Exception ex)
             {
@@ -159,24 +159,24 @@ namespace IxneVia.Client.CommonUtils.Web.RestApi
                 HttpWebResponse response = await PerformRequest(request);
 
                 HttpStatusCode statusCode = response.StatusCode;
-                string str = await TryReadingResponseBody(response);
+                string body = await TryReadingResponseBody(response);
                 if (HandleSpecialHttpStatusCodes(url, statusCode, out result, reportDisconnect: true))
                 {
-                    return new KeyValuePair<RestApiStatus, string>(result, str);
+                    return new KeyValuePair<RestApiStatus, string>(result, body);
                 }
                 if (statusCode == HttpStatusCode.InternalServerError)
                 {
                     result = new RestApiStatus(false, RestApiError.InternalServerError, statusCode);
-                    return new KeyValuePair<RestApiStatus, string>(result, str);
+                    return new KeyValuePair<RestApiStatus, string>(result, body);
                 }
                 if ((int)statusCode < 200 || (int)statusCode >= 400)
                 {
                     _logger.LogError("Received bad status code (" + statusCode.ToString() + ") from REST api", Array.Empty<object>());
                     result = new RestApiStatus(false, RestApiError.NetworkError, statusCode);
-                    return new KeyValuePair<RestApiStatus, string>(result, str);
+                    return new KeyValuePair<RestApiStatus, string>(result, body);
                 }
                 result = new RestApiStatus(true);
-                return new KeyValuePair<RestApiStatus, string>(result, str);
+                return new KeyValuePair<RestApiStatus, string>(result, body);
             }
             catch (Exception ex)
             {
@@ -220,7 +220,7 @@ namespace IxneVia.Client.CommonUtils.Web.RestApi
                 headers.Authorization = new AuthenticationHeaderValue(token);
             }
             headers.Add(kHeaderUserAgent, UserAgents.IxneviaClientUserAgent);
-            HttpResponseMessage form2 = null;
+            HttpResponseMessage response = null;
             // Custom headers are added after User-Agent, so a custom User-Agent adds a second
             // value rather than replacing it.
             if (_config != null)
@@ -232,9 +232,9 @@ namespace IxneVia.Client.CommonUtils.Web.RestApi
                         headers.Referrer = new Uri(_config.Referrer);
                     }
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    _logger.LogErrorEx("", ex2);
+                    _logger.LogErrorEx("", ex);
                 }
                 if (_config.CustomHeaders != null)
                 {
@@ -246,16 +246,16 @@ namespace IxneVia.Client.CommonUtils.Web.RestApi
             }
 
             // Exceptions from the post are not caught here and reach the caller.
-            form2 = await httpClient.PostAsync(url, form);
+            response = await httpClient.PostAsync(url, form);
 
-            if (HandleSpecialHttpStatusCodes(url, form2.StatusCode, out restApiStatus))
+            if (HandleSpecialHttpStatusCodes(url, response.StatusCode, out restApiStatus))
             {
                 // For special codes the body is not read, so the returned string is null.
                 return new KeyValuePair<RestApiStatus, string>(restApiStatus, null);
             }
-            string json = await form2.Content.ReadAsStringAsync();
+            string json = await response.Content.ReadAsStringAsync();
             httpClient.Dispose();
-            HttpStatusCode statusCode = form2.StatusCode;
+            HttpStatusCode statusCode = response.StatusCode;
             if (statusCode == HttpStatusCode.InternalServerError)
             {
                 return new KeyValuePair<RestApiStatus, string>(new RestApiStatus(false, RestApiError.InternalServerError, statusCode), json);

@@ -19,11 +19,11 @@ namespace IxneVia.Client.CommonUtils.IxneviaAPI.DTOs.Analytics
 			jObject.Add("data", jArray);
 			foreach (KeyValuePair<DateTime, double> value in Values)
 			{
-				JObject jObject2 = new JObject();
+				JObject point = new JObject();
 				// A year below 1000 would print fewer than four digits here.
-				jObject2["date"] = $"{value.Key.Year}_{value.Key.Month:D2}_{value.Key.Day:D2}";
-				jObject2["value"] = value.Value;
-				jArray.Add(jObject2);
+				point["date"] = $"{value.Key.Year}_{value.Key.Month:D2}_{value.Key.Day:D2}";
+				point["value"] = value.Value;
+				jArray.Add(point);
 			}
 			return jObject;
 		}
@@ -34,16 +34,16 @@ namespace IxneVia.Client.CommonUtils.IxneviaAPI.DTOs.Analytics
 		/// </summary>
 		public void GetOldFormat(out string[] tmpdates, out double[] tmpvalues)
 		{
-			List<string> list = new List<string>();
-			List<double> list2 = new List<double>();
+			List<string> dateList = new List<string>();
+			List<double> valueList = new List<double>();
 			foreach (KeyValuePair<DateTime, double> value in Values)
 			{
 				// Same yyyy_MM_dd shape as the JSON form, but padded to four-digit years.
-				list.Add(value.Key.ToString("yyyy_MM_dd"));
-				list2.Add(value.Value);
+				dateList.Add(value.Key.ToString("yyyy_MM_dd"));
+				valueList.Add(value.Value);
 			}
-			tmpdates = list.ToArray();
-			tmpvalues = list2.ToArray();
+			tmpdates = dateList.ToArray();
+			tmpvalues = valueList.ToArray();
 		}
 	}
 }
