@@ -25,7 +25,7 @@ namespace IxneVia.Client.CommonUtils
                     // GetOwner fills this array in place: index 0 gets the user, index 1 the
                     // domain.
                     string[] argList = new string[] { string.Empty, string.Empty };
-                    process.InvokeMethod("GetOwner", (object[])argList);
+                    process.InvokeMethod("GetOwner", argList);
 
                     if (argList.Length > 1)
                     {
