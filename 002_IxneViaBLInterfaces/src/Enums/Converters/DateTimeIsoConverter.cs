@@ -34,8 +34,7 @@ namespace IxneVia.BL.Interfaces.Enums.Converters
         public override void WriteJson(Newtonsoft.Json.JsonWriter writer, object value, Newtonsoft.Json.JsonSerializer serializer)
         {
             DateTime dateTime = (DateTime)value;
-            string str = dateTime.ToString("O", CultureInfo.InvariantCulture);
-            writer.WriteValue(str);
+            writer.WriteValue(dateTime.ToString("O", CultureInfo.InvariantCulture));
         }
     }
 }

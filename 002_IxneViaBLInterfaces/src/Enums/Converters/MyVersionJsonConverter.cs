@@ -17,8 +17,7 @@ namespace IxneVia.BL.Interfaces.Enums.Converters
         {
             if (reader.Value is string)
             {
-                string str = (string)reader.Value;
-                Version oVersion = new Version(str);
+                Version oVersion = new Version((string)reader.Value);
                 return oVersion;
             }
             // Any token that is not a string, including JSON null, reads as null.
