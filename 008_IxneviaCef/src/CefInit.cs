@@ -23,9 +23,9 @@ namespace Ixnevia.Cef
         {
             if (args == null)
                 return false;
-            foreach (string str in args)
+            foreach (string arg in args)
             {
-                if (str.ToLower().Contains("--type=crashpad-handler"))
+                if (arg.ToLower().Contains("--type=crashpad-handler"))
                     return true;
             }
             return false;
@@ -48,9 +48,9 @@ namespace Ixnevia.Cef
             CefRuntime.Load(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "libcef.dll"));
             CefMainArgs args = new CefMainArgs(new string[0]);
             IxneviaBrowserCefApp app = i_CefBrowser ?? new IxneviaBrowserCefApp(null);
-            int num1 = CefRuntime.ExecuteProcess(args, app, IntPtr.Zero);
-            if (num1 != -1)
-                throw new Exception("CEF process failed to start. Exit code: " + num1.ToString());
+            int exitCode = CefRuntime.ExecuteProcess(args, app, IntPtr.Zero);
+            if (exitCode != -1)
+                throw new Exception("CEF process failed to start. Exit code: " + exitCode.ToString());
             CefSettings settings = new CefSettings();
             settings.BrowserSubprocessPath = Path.Combine(HelperConstants.DllDirectory, HelperCommonConfiguration.k_BrowserProcess);
             RegistryHelper.RemoveRunAsAdminProcess(settings.BrowserSubprocessPath);
@@ -58,8 +58,7 @@ namespace Ixnevia.Cef
             settings.CachePath = Path.Combine(settings.RootCachePath, "Global");
             settings.MultiThreadedMessageLoop = true;
             settings.ChromeAppIconId = 32512;
-            bool flag = CommonFeatures.kEnableCefLogger || IxneviaCommandLine.ForCurrentProcess.EnableCefLogger;
-            settings.LogSeverity = flag ? CefLogSeverity.Error : CefLogSeverity.Disable;
+            settings.LogSeverity = (CommonFeatures.kEnableCefLogger || IxneviaCommandLine.ForCurrentProcess.EnableCefLogger) ? CefLogSeverity.Error : CefLogSeverity.Disable;
 
             if (settings.LogSeverity == CefLogSeverity.Disable)
             {

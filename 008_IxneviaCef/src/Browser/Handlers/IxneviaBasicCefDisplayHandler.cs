@@ -38,8 +38,8 @@ namespace Ixnevia.Cef.Browser.Handlers
 
                 // Direct casts assume every view is a WebBrowser; a different view type throws
                 // InvalidCastException.
-                var browserView2 = (WebBrowser)browserView;
-                browserView2.OnConsoleMessage(CefSeverityToOWSeverity(level), msg, source, line);
+                var webBrowser = (WebBrowser)browserView;
+                webBrowser.OnConsoleMessage(CefSeverityToOWSeverity(level), msg, source, line);
             }
             finally
             {
@@ -88,8 +88,8 @@ namespace Ixnevia.Cef.Browser.Handlers
                 if (!frame.IsMain)
                     return;
 
-                var browserView2 = (WebBrowser)browserView;
-                browserView2.OnAddressChanged(url);
+                var webBrowser = (WebBrowser)browserView;
+                webBrowser.OnAddressChanged(url);
             }
             finally
             {
@@ -106,8 +106,8 @@ namespace Ixnevia.Cef.Browser.Handlers
                 if (browserView == null)
                     return false;
 
-                var browserView2 = (WebBrowser)browserView;
-                browserView2.OnContentSizeChanged(newSize.Width, newSize.Height);
+                var webBrowser = (WebBrowser)browserView;
+                webBrowser.OnContentSizeChanged(newSize.Width, newSize.Height);
                 // True tells CEF the resize was handled; a missing view or an error returns false.
                 return true;
             }
@@ -127,8 +127,8 @@ namespace Ixnevia.Cef.Browser.Handlers
                 if (browserView == null || browserView.Control == null)
                     return;
 
-                var view2 = (WebBrowser) browserView;
-                view2.OnTitleChange(title);
+                var webBrowser = (WebBrowser) browserView;
+                webBrowser.OnTitleChange(title);
             }
             finally
             {
@@ -171,8 +171,8 @@ namespace Ixnevia.Cef.Browser.Handlers
                 if (browserView == null)
                     return;
 
-                var browserView2 = (WebBrowser)browserView;
-                browserView2.OnStatusMessage(value);
+                var webBrowser = (WebBrowser)browserView;
+                webBrowser.OnStatusMessage(value);
             }
             finally
             {
@@ -188,8 +188,8 @@ namespace Ixnevia.Cef.Browser.Handlers
                 if (browserView == null)
                     return;
 
-                var browserView2 = (WebBrowser)browserView;
-                browserView2.OnFullscreenModeChange(fullscreen);
+                var webBrowser = (WebBrowser)browserView;
+                webBrowser.OnFullscreenModeChange(fullscreen);
             }
             finally
             {
@@ -205,8 +205,8 @@ namespace Ixnevia.Cef.Browser.Handlers
                 if (browserView == null)
                     return false;
 
-                var browserView2 = (WebBrowser)browserView;
-                browserView2.OnTooltip(text);
+                var webBrowser = (WebBrowser)browserView;
+                webBrowser.OnTooltip(text);
             }
             finally
             {

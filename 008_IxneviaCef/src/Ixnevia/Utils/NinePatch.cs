@@ -48,35 +48,35 @@ namespace Ixnevia.Utils
             // Each row is taken as 4 bytes per pixel; the marker scan reads byte 1 and byte 3 of
             // each pixel, so the source is expected in a 32-bit layout where those are green and
             // alpha (e.g. Bgra32).
-            int littleBitmap = source.PixelWidth * 4;
-            byte[] numArray = new byte[source.PixelHeight * littleBitmap];
-            source.CopyPixels((Array)numArray, source.PixelWidth * 4, 0);
-            byte[] topPixelsArr = new byte[littleBitmap];
-            byte[] bottomPixelsArr = new byte[littleBitmap];
+            int rowStride = source.PixelWidth * 4;
+            byte[] pixels = new byte[source.PixelHeight * rowStride];
+            source.CopyPixels((Array)pixels, source.PixelWidth * 4, 0);
+            byte[] topPixelsArr = new byte[rowStride];
+            byte[] bottomPixelsArr = new byte[rowStride];
             for (int index = 0; index < source.PixelWidth * 4; ++index)
             {
-                topPixelsArr[index] = numArray[index];
+                topPixelsArr[index] = pixels[index];
                 // Row PixelHeight-1 is the bottom marker row, copied alongside the top row in the
                 // same pass.
-                bottomPixelsArr[index] = numArray[index + (source.PixelHeight - 1) * littleBitmap];
+                bottomPixelsArr[index] = pixels[index + (source.PixelHeight - 1) * rowStride];
             }
 
             byte[] leftPixelsArr = new byte[source.PixelHeight * 4];
             byte[] rightPixelsArr = new byte[source.PixelHeight * 4];
-            int index1 = 0;
+            int columnOffset = 0;
             // Steps one full row (PixelWidth*4 bytes) at a time, copying the first and last pixel
             // of every row to build the left and right marker columns.
-            for (int index2 = 0; index2 < source.PixelHeight * source.PixelWidth * 4; index2 += source.PixelWidth * 4)
+            for (int rowOffset = 0; rowOffset < source.PixelHeight * source.PixelWidth * 4; rowOffset += source.PixelWidth * 4)
             {
-                leftPixelsArr[index1] = numArray[index2];
-                leftPixelsArr[index1 + 1] = numArray[index2 + 1];
-                leftPixelsArr[index1 + 2] = numArray[index2 + 2];
-                leftPixelsArr[index1 + 3] = numArray[index2 + 3];
-                rightPixelsArr[index1] = numArray[index2 + littleBitmap - 4];
-                rightPixelsArr[index1 + 1] = numArray[index2 + 1 + littleBitmap - 4];
-                rightPixelsArr[index1 + 2] = numArray[index2 + 2 + littleBitmap - 4];
-                rightPixelsArr[index1 + 3] = numArray[index2 + 3 + littleBitmap - 4];
-                index1 += 4;
+                leftPixelsArr[columnOffset] = pixels[rowOffset];
+                leftPixelsArr[columnOffset + 1] = pixels[rowOffset + 1];
+                leftPixelsArr[columnOffset + 2] = pixels[rowOffset + 2];
+                leftPixelsArr[columnOffset + 3] = pixels[rowOffset + 3];
+                rightPixelsArr[columnOffset] = pixels[rowOffset + rowStride - 4];
+                rightPixelsArr[columnOffset + 1] = pixels[rowOffset + 1 + rowStride - 4];
+                rightPixelsArr[columnOffset + 2] = pixels[rowOffset + 2 + rowStride - 4];
+                rightPixelsArr[columnOffset + 3] = pixels[rowOffset + 3 + rowStride - 4];
+                columnOffset += 4;
             }
 
             // Top and left markers set the stretch regions; bottom and right markers set the
@@ -87,13 +87,13 @@ namespace Ixnevia.Utils
 
         private void computePadding(BitmapSource src, byte[] bottomPixelsArr, byte[] rightPixelsArr)
         {
-            int first1 = findFirstWidth(src, bottomPixelsArr);
-            int last1 = findLastWidth(src, bottomPixelsArr);
-            int first2 = findFirstWidth(src, rightPixelsArr);
-            int last2 = findLastWidth(src, rightPixelsArr);
+            int left = findFirstWidth(src, bottomPixelsArr);
+            int right = findLastWidth(src, bottomPixelsArr);
+            int top = findFirstWidth(src, rightPixelsArr);
+            int bottom = findLastWidth(src, rightPixelsArr);
             // Thickness order is left, top, right, bottom: bottom-row markers give left/right,
             // right-column markers give top/bottom.
-            this.m_Padding = new Thickness(first1, first2, last1, last2);
+            this.m_Padding = new Thickness(left, top, right, bottom);
             this.InvalidateVisual();
         }
 

@@ -355,8 +355,8 @@ namespace Ixnevia.Cef.Browser.Views.Controls.OSR
                                 break;
 
                             case WM_XBUTTONUP:
-                                var button2 = GetXButtonWParam(m.WParam);
-                                _owner.OnMouseClickEvent(x, y, button2, true);
+                                var releasedButton = GetXButtonWParam(m.WParam);
+                                _owner.OnMouseClickEvent(x, y, releasedButton, true);
                                 break;
 
                             case WM_MOUSEWHEEL:

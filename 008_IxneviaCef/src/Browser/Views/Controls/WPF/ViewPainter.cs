@@ -667,15 +667,15 @@ namespace Ixnevia.Cef.Browser.Views.Controls.WPF
                 Math.Max(0, i_PopupRectangle.Y),
                 i_PopupRectangle.Width,
                 i_PopupRectangle.Height);
-            double num = _browserControl.ActualWidth;
-            double num2 = _browserControl.ActualHeight;
-            if (r.X + r.Width > num)
+            double controlWidth = _browserControl.ActualWidth;
+            double controlHeight = _browserControl.ActualHeight;
+            if (r.X + r.Width > controlWidth)
             {
-                r.X = (int)Math.Floor(num) - r.Width;
+                r.X = (int)Math.Floor(controlWidth) - r.Width;
             }
-            if (r.Y + r.Height > num2)
+            if (r.Y + r.Height > controlHeight)
             {
-                r.Y = (int)Math.Floor(num2) - r.Height;
+                r.Y = (int)Math.Floor(controlHeight) - r.Height;
             }
             if (r.X < 0)
             {
