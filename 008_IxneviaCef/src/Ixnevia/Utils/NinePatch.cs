@@ -50,7 +50,7 @@ namespace Ixnevia.Utils
             // alpha (e.g. Bgra32).
             int rowStride = source.PixelWidth * 4;
             byte[] pixels = new byte[source.PixelHeight * rowStride];
-            source.CopyPixels((Array)pixels, source.PixelWidth * 4, 0);
+            source.CopyPixels(pixels, source.PixelWidth * 4, 0);
             byte[] topPixelsArr = new byte[rowStride];
             byte[] bottomPixelsArr = new byte[rowStride];
             for (int index = 0; index < source.PixelWidth * 4; ++index)

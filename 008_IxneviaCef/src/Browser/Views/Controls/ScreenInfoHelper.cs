@@ -111,7 +111,7 @@ namespace Ixnevia.Cef.Browser.Views.Controls
                 }
             }
             catch{
-                dpiY = dpiX = (uint)(96);
+                dpiY = dpiX = 96;
             }
         }
 

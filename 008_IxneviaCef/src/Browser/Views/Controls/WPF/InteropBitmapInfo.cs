@@ -118,7 +118,7 @@ namespace Ixnevia.Cef.Browser.Views.Controls.WPF
 
             this.Bitmap = (System.Windows.Interop.InteropBitmap)System.Windows.Interop.Imaging.CreateBitmapSourceFromMemorySection(this.FileMappingHandle, base.Width, base.Height, InteropBitmapInfo.PixelFormat, stride, 0);
             
-            base.DirtyRect = new System.Windows.Rect(0.0, 0.0, (double)base.Width, (double)base.Height);
+            base.DirtyRect = new System.Windows.Rect(0.0, 0.0, base.Width, base.Height);
 
             return this.Bitmap;
         }
