@@ -369,11 +369,11 @@ namespace Ixnevia.Cef.Browser.Views.Controls.WPF
             case 109: // Subtract
             case 110: // Decimal
             case 111: // Divide
-            case 144: // Numlock
+            case VK_NUMLOCK:
                 modifiers |= CefEventFlags.IsKeyPad;
                 break;
 
-            case 16: // Shift
+            case VK_SHIFT:
                 // Left is checked first, so with both keys held only IsLeft is set.
                 if (IsKeyDown(VK_LSHIFT))
                 {
@@ -386,7 +386,7 @@ namespace Ixnevia.Cef.Browser.Views.Controls.WPF
 
                 break;
 
-            case 17: // Control
+            case VK_CONTROL:
                 if (IsKeyDown(VK_LCONTROL))
                 {
                     modifiers |= CefEventFlags.IsLeft;
@@ -398,7 +398,7 @@ namespace Ixnevia.Cef.Browser.Views.Controls.WPF
 
                 break;
 
-            case 18: // Alt
+            case VK_MENU: // Alt
                 if (IsKeyDown(VK_LMENU))
                 {
                     modifiers |= CefEventFlags.IsLeft;

@@ -48,7 +48,7 @@ namespace Ixnevia.Cef.Browser.Views.Controls.WPF.RenderBitmap
             _image.RenderTransform = new ScaleTransform { ScaleY = -1 };
 
             // The DPI is dpiScale times 96, so a scale of 1.5 gives 144 dpi on both axes.
-            _d3dImg = new D3DImageEx(dpiScale * 96, dpiScale * 96);
+            _d3dImg = new D3DImageEx(dpiScale * BitmapFactory.DefaultDpi, dpiScale * BitmapFactory.DefaultDpi);
             _d3dImg.IsFrontBufferAvailableChanged += IsFrontBufferAvailableChanged;
 
             _image.Source = _d3dImg;
