@@ -110,7 +110,7 @@ namespace IxneVia.Client.Core.Controls
             // requested.
             if (dirtyRect.Width != width || dirtyRect.Height != height) 
             {
-              UiThreadRunAsync2(
+              UiThreadRunQueued(
                 () =>  
                 {                  
                   _browserControl?.RePaintView();

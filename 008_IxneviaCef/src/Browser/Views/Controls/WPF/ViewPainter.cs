@@ -243,7 +243,7 @@ namespace Ixnevia.Cef.Browser.Views.Controls.WPF
         /// Unlike UiThreadRunAsync this always queues, even from the UI thread, so the action runs
         /// after the current call finishes.
         /// </summary>
-        protected internal void UiThreadRunAsync2(Action action, DispatcherPriority priority = System.Windows.Threading.DispatcherPriority.DataBind)
+        protected internal void UiThreadRunQueued(Action action, DispatcherPriority priority = System.Windows.Threading.DispatcherPriority.DataBind)
         {
             if(_dispatcher == null)
                 return;
