@@ -62,7 +62,7 @@ namespace IxneVia.Kernel32
 				COPYDATASTRUCT lParam = CreateForString(dwData, value, Unicode);
 				// SMTO_ABORTIFHUNG returns at once if the target is hung instead of waiting for
 				// the timeout; a zero return means failure or timeout.
-				return SendMessageTimeout(targetHandle, 74u, IntPtr.Zero, ref lParam, SendMessageTimeoutFlags.SMTO_ABORTIFHUNG, timeoutMs, out var _).ToInt32() != 0;
+				return SendMessageTimeout(targetHandle, WM_COPYDATA, IntPtr.Zero, ref lParam, SendMessageTimeoutFlags.SMTO_ABORTIFHUNG, timeoutMs, out var _).ToInt32() != 0;
 			}
 
 			[Flags]
