@@ -214,8 +214,7 @@ namespace IxneVia.Kernel32
 				// The size field must hold the struct size before the call.
 				filter.size = (uint)Marshal.SizeOf(filter);
 				filter.info = MessageFilterInfo.None;
-				CHANGEFILTERSTRUCT changeInfo = filter;
-				return ChangeWindowMessageFilterEx(i_HWnd, i_Msg, ChangeWindowMessageFilterExAction.Allow, ref changeInfo);
+				return ChangeWindowMessageFilterEx(i_HWnd, i_Msg, ChangeWindowMessageFilterExAction.Allow, ref filter);
 			}
 			catch
 			{
