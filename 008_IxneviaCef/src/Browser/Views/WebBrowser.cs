@@ -1057,8 +1057,8 @@ namespace Ixnevia.Cef.Browser.Views {
         internal void GetScreenPoint(int viewX, int viewY, ref int screenX, ref int screenY)
         {
             _control.GetScreenPoint(
-              (int)viewX,
-              (int)viewY,
+              viewX,
+              viewY,
               ref screenX,
               ref screenY);
         }
