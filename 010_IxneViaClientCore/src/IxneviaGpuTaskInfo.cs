@@ -37,7 +37,7 @@ namespace IxneVia.Client.Core
             }
         }
 
-        public IxneviaGpuTaskInfo() : base((IODKWindow)null)
+        public IxneviaGpuTaskInfo() : base(null)
         {
 
         }

@@ -26,7 +26,7 @@ namespace IxneVia.Client.Core.Actions
             DependencyProperty.Register("ChattableBuddies", typeof (BOCDictionary<ICSAccount>), typeof (ActionChatWithBuddies));
 
         public static readonly DependencyProperty ChattableBuddyProperty =
-            DependencyProperty.Register("ChattableBuddy", typeof(ICSAccount), typeof(ActionChatWithBuddies), new PropertyMetadata((PropertyChangedCallback)null));
+            DependencyProperty.Register("ChattableBuddy", typeof(ICSAccount), typeof(ActionChatWithBuddies), new PropertyMetadata(null));
 
         public static readonly DependencyProperty ChattableBuddyAsStringProperty =
             DependencyProperty.Register("ChattableBuddyAsString", typeof(string), typeof(ActionChatWithBuddies));

@@ -24,7 +24,7 @@ namespace IxneVia.Client.Core.Actions
         /// the field name differs.
         /// </summary>
         public static readonly DependencyProperty ChattableBuddyProperty =
-            DependencyProperty.Register("ChatRoom", typeof(IChatRoom), typeof(ActionCloseChatRoom), new PropertyMetadata((PropertyChangedCallback)null));
+            DependencyProperty.Register("ChatRoom", typeof(IChatRoom), typeof(ActionCloseChatRoom), new PropertyMetadata(null));
 
         #endregion
 

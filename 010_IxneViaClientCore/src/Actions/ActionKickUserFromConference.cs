@@ -19,7 +19,7 @@ namespace IxneVia.Client.Core.Actions
         #region Actions DependencyProperties
 
         public static readonly DependencyProperty CallableToKickProperty =
-             DependencyProperty.Register("CallableToKick", typeof(ICallable), typeof(ActionKickUserFromConference), new UIPropertyMetadata((PropertyChangedCallback)null));
+             DependencyProperty.Register("CallableToKick", typeof(ICallable), typeof(ActionKickUserFromConference), new UIPropertyMetadata(null));
 
         #endregion
 

@@ -172,7 +172,7 @@ namespace IxneVia.Client.Core.Capture
                 var monitors = MonitorsUtils.GetMonitorsList();
                 // The requested monitor index is clamped to the last listed monitor. For example,
                 // with 2 monitors and monitor_id 5 the index is 1. A missing id means monitor 0.
-                var monitorId = Math.Min(monitors.Count - 1, (int)(odkVideoParams.capture_desktop.monitor_id ?? 0));
+                var monitorId = Math.Min(monitors.Count - 1, odkVideoParams.capture_desktop.monitor_id ?? 0);
                 monitorHandle = monitors[monitorId].handle;
             }
 

@@ -46,7 +46,7 @@ namespace IxneVia.Client.Core.Controls
         /// </summary>
         private static readonly DependencyProperty CenterProperty =
             DependencyProperty.RegisterAttached("Center", typeof(Point), typeof(RadialPanel),
-                                                new FrameworkPropertyMetadata((Point)(new Point()),
+                                                new FrameworkPropertyMetadata(new Point(),
                                                                               FrameworkPropertyMetadataOptions.AffectsMeasure |
                                                                               FrameworkPropertyMetadataOptions.AffectsArrange |
                                                                               FrameworkPropertyMetadataOptions.AffectsParentMeasure |

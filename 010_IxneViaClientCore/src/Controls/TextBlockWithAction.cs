@@ -26,7 +26,7 @@ namespace IxneVia.Client.Core.Controls
             ActionProperty = DependencyProperty.Register(
                 nameof( Action ), typeof( TriggerAction ), s_ThisType, new PropertyMetadata( null, Action_Changed ) );
             IsActionAvailableProperty = DependencyProperty.Register(
-                nameof( IsActionAvailable ), typeof( bool ), s_ThisType, new PropertyMetadata( ( object )false ) );
+                nameof( IsActionAvailable ), typeof( bool ), s_ThisType, new PropertyMetadata( false ) );
 
             DefaultStyleKeyProperty.OverrideMetadata(
                 typeof(TextBlockWithAction), new FrameworkPropertyMetadata(typeof(TextBlockWithAction)));

@@ -12,7 +12,7 @@ namespace IxneVia.Client.Core.Data
 
         public object Source 
         { 
-            get { return (object)GetValue(SourceProperty); } 
+            get { return GetValue(SourceProperty); } 
             set { SetValue(SourceProperty, value); } 
         }
 
@@ -31,7 +31,7 @@ namespace IxneVia.Client.Core.Data
 
         public object Target
         {
-            get { return (object)GetValue(TargetProperty); }
+            get { return GetValue(TargetProperty); }
             set { SetValue(TargetProperty, value); }
         }
 

@@ -153,7 +153,7 @@ namespace IxneVia.Client.Core.HardwareMonitor
                     }
                     lastRecord = sw.ElapsedMilliseconds;
 
-                    Thread.Sleep((int)kMonitorIntervalMS);
+                    Thread.Sleep(kMonitorIntervalMS);
                 }
                 sw.Stop();
                 _matchInfo.EndTime = DateTime.UtcNow.ToUnixEpochTime();

@@ -251,7 +251,7 @@ namespace IxneVia.Client.Core.HardwareMonitor
             {
                 _isAdmin = true;
                 TaskManager.Instance.OnBenchmarkProccessCreated(processId);
-                return (int)processId;
+                return processId;
             }
 
             _isAdmin = false;

@@ -164,7 +164,7 @@ namespace IxneVia.Client.Core.ODKv2
             else
             {
                 // The manifest is sent with its data plus a success flag, in one object.
-                IxneviaExtensions.ExtensionDataWithSuccess result = new IxneviaExtensions.ExtensionDataWithSuccess((ExtensionData)WebAppExtension.ExtensionData);
+                IxneviaExtensions.ExtensionDataWithSuccess result = new IxneviaExtensions.ExtensionDataWithSuccess(WebAppExtension.ExtensionData);
                 result.Success = true;
                 callback.Invoke(result);
             }
@@ -264,7 +264,7 @@ namespace IxneVia.Client.Core.ODKv2
             {
                 if (callback == null) return;
 
-                ExtensionDataInternal convertedExtension = IxneviaExtensions.convertExtension(WebAppExtension?.ExtensionData as ExtensionData, WebAppExtension);
+                ExtensionDataInternal convertedExtension = IxneviaExtensions.convertExtension(WebAppExtension?.ExtensionData, WebAppExtension);
                 callback?.Invoke(new { success = true, data = convertedExtension });
             }
             catch (Exception ex)

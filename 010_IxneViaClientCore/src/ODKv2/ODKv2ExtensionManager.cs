@@ -68,7 +68,7 @@ namespace IxneVia.Client.Core.ODKv2
 
         public IExtensionData GetExtensionData(string i_UID)
         {
-            return (IExtensionData)GetExtension(i_UID)?.ExtensionData ?? DataManager.GetExtension(i_UID);
+            return GetExtension(i_UID)?.ExtensionData ?? DataManager.GetExtension(i_UID);
         }
 
         public IEnumerable<ExtensionWebApp> GetExtensionWebApps()
@@ -108,7 +108,7 @@ namespace IxneVia.Client.Core.ODKv2
             if (AppDispatcher.CheckAccess())
                 return extension.LaunchUIThread(parameters, silent);
 
-            return (bool)AppDispatcher.Invoke(new Func<bool>(() => extension.LaunchUIThread(parameters, silent)));
+            return AppDispatcher.Invoke(new Func<bool>(() => extension.LaunchUIThread(parameters, silent)));
         }
 
         public void CloseExtension(string uid)

@@ -35,7 +35,7 @@ namespace IxneVia.Client.Core.ViewModels
         /// </summary>
         public Window OpenMessageBoxWindow(MessageBoxWindowProperties i_Properties, eWindowID i_WindowID, bool i_Modal = false, Window i_Owner = null)
         {
-            return OpenMessageBoxWindow(i_Properties, i_WindowID.ToString(), i_Modal, (object)i_Owner);
+            return OpenMessageBoxWindow(i_Properties, i_WindowID.ToString(), i_Modal, i_Owner);
         }
 
         /// <summary>

@@ -209,8 +209,7 @@ namespace IxneVia.Client.Core.ViewModels
             // Everything below uses the live login session, so it is skipped at design time.
             if (!UIHelper.IsInDesignTime)
             {
-                var accountService = LoginSession.Instance.FacebookService;
-                this.m_FacebookService = accountService as FacebookService;
+                this.m_FacebookService = LoginSession.Instance.FacebookService;
 
                 // Runs before the event hooks are added, so the first state is computed by hand
                 // after it and again through the explicit handler call below.

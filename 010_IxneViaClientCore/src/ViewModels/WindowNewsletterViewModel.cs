@@ -33,7 +33,7 @@ namespace IxneVia.Client.Core.ViewModels
 
       private BubbliconsManager bubbliconsManager
       {
-         get { return ((ApplicationDataManager)ApplicationDataManager.Instance).ApplicationModel.BubbliconsManager; }
+         get { return ApplicationDataManager.Instance.ApplicationModel.BubbliconsManager; }
       }
 
       private eBubbliconServiceID currentPartnerBubbliconID

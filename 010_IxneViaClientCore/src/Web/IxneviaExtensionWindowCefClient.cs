@@ -130,7 +130,7 @@ namespace IxneVia.Client.Core.Web
                     // the permission flags as an int.
                     i_Arguments.SetString(0, ((Ixnevia.Extensions.IInternalExtensionData)ext).UID);
                     i_Arguments.SetBool(1, isInternalIxneviaApi);
-                    i_Arguments.SetInt(2, (int)ext.Permissions);
+                    i_Arguments.SetInt(2, ext.Permissions);
                     i_MainBrowserView.SendProcessMessage(i_ExtensionHostedWebAppPermissions, "");
                 }
             }

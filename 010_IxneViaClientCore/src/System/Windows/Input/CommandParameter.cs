@@ -38,7 +38,7 @@ namespace System.Windows.Input
 		/// </summary>
 		public object Value
 		{
-			get { return (object)GetValue(ValueProperty); }
+			get { return GetValue(ValueProperty); }
 			set { SetValue(ValueProperty, value); }
 		}
 		public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(object), s_thisType, new UIPropertyMetadata(null));

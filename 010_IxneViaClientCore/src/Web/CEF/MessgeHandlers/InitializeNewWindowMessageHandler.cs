@@ -131,7 +131,7 @@ namespace IxneVia.Client.Core.Web.CEF.MessgeHandlers
                     if (!ext.IsRendererInfoMissing(wnd))
                         return;
 
-                    var extData = ext.ExtensionData as ExtensionData;
+                    var extData = ext.ExtensionData;
 
                     var rendererInfo = new IxneviaTaskInfo(wnd)
                     {
