@@ -38,8 +38,8 @@ namespace IxneVia.Client.Core.Windows
         {
             InitializeComponent();
 
-            // BUG #27151: avoid immediate activation while showing recording indicator window, to allow immediate
-            //              recording + typing sequence w/o focus switching
+            // Avoid immediate activation while showing recording indicator window, to allow immediate
+            // recording + typing sequence w/o focus switching
             ShowActivated = false;
 
             Loaded += WindowMediaRecorderIndication_Loaded;

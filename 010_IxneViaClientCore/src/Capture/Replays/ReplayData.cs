@@ -55,7 +55,7 @@ namespace IxneVia.Client.Core.Capture.Replays
                     url += "/";
                 }
 
-                url += HttpUtility.UrlEncode(fragment); // ODK-27 variable parameter to handle # and %%%, etc
+                url += HttpUtility.UrlEncode(fragment); // variable parameter to handle # and %%%, etc
             }
 
             return url;
