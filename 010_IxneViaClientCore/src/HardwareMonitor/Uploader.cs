@@ -40,7 +40,7 @@ namespace IxneVia.Client.Core.HardwareMonitor
                         // The process monitor data is detached while the report is serialized, so
                         // it is left out of the uploaded JSON.
                         matchInfo.ProcessesMonitor = null;
-                        UploadMatchAsync(matchInfo);
+                        RequestTargetAndUpload(matchInfo);
                     }
                     catch (Exception ex)
                     {
@@ -57,19 +57,19 @@ namespace IxneVia.Client.Core.HardwareMonitor
         }
 
         /// <summary>
-        /// Runs synchronously despite its name; any status other than 200 or 204 throws and is
+        /// Runs synchronously; any status other than 200 or 204 throws and is
         /// handled by the caller's catch.
         /// </summary>
-        private static void UploadMatchAsync(MatchInfo matchInfo)
+        private static void RequestTargetAndUpload(MatchInfo matchInfo)
         {
             var phase = PartnersHelper.PersistClientPhasePrecent();
             var muid = LoginSession.Instance.IxneviaService.API.MachineGuid;
             var version = "0.300.0.11";
             var requestUrl = string.Format(kHardwareBaseUrl, phase,
                                 muid, matchInfo.GameId, version);
-            var cpuListing = WebRequest.Create(requestUrl);
-            cpuListing.Method = "GET";
-            using (WebResponse response = cpuListing.GetResponse())
+            var targetRequest = WebRequest.Create(requestUrl);
+            targetRequest.Method = "GET";
+            using (WebResponse response = targetRequest.GetResponse())
             {
                 var status = ((HttpWebResponse)response).StatusCode;
                 switch (status)
@@ -78,14 +78,14 @@ namespace IxneVia.Client.Core.HardwareMonitor
                     case HttpStatusCode.NoContent:
                         try
                         {
-                            var targetUrl = string.Empty;
+                            var targetJson = string.Empty;
                             using (StreamReader reader = new StreamReader(((HttpWebResponse)response).GetResponseStream()))
                             {
-                                targetUrl = reader.ReadToEnd();
+                                targetJson = reader.ReadToEnd();
                                 matchInfo.MUID = muid;
                                 // The body is expected to be JSON with "uploadUrl" and
                                 // "expiration"; a parse failure is reported as a response error.
-                                var uploadInfo = JsonUtils.Deserialize<UploadTargetInfo>(targetUrl, false, false);
+                                var uploadInfo = JsonUtils.Deserialize<UploadTargetInfo>(targetJson, false, false);
                                 DoUploadMatchInfo(matchInfo, uploadInfo);
                             }
                         }

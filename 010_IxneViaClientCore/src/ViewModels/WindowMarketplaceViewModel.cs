@@ -849,8 +849,8 @@ namespace IxneVia.Client.Core.ViewModels
         private static void ShowRedeemAppFlowChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             WindowMarketplaceViewModel me = (WindowMarketplaceViewModel)d;
-            bool oldValue = (bool)e.NewValue;
-            if (!oldValue)
+            bool showRedeemAppFlow = (bool)e.NewValue;
+            if (!showRedeemAppFlow)
             {
                 me.resetRedeemCode();
             }

@@ -50,7 +50,7 @@ namespace IxneVia.Client.Core.ViewModels
                     // first tick so the body runs once.
                     DispatcherTimer waitToShowTimer = new DispatcherTimer();
                     waitToShowTimer.Interval = TimeSpan.FromSeconds(1);
-                    waitToShowTimer.Tick += (x, y) =>
+                    waitToShowTimer.Tick += (waitSender, waitArgs) =>
                     {
                         waitToShowTimer.Stop();
                         
@@ -77,7 +77,7 @@ namespace IxneVia.Client.Core.ViewModels
                         // invisible.
                         DispatcherTimer timeoutToShowTimer = new DispatcherTimer();
                         timeoutToShowTimer.Interval = TimeSpan.FromSeconds(3);
-                        timeoutToShowTimer.Tick += (x1, y1) =>
+                        timeoutToShowTimer.Tick += (timeoutSender, timeoutArgs) =>
                         {
                             if (ourWindow != null && ourWindow.WindowState == WindowState.Minimized &&
                                 this.PromoLayerMessageVM != null && this.PromoLayerMessageVM.IsBrowserContentReady == false)

@@ -753,8 +753,8 @@ namespace IxneVia.Client.Core.ODKv2.Crash
                 FileInfo info = new FileInfo(filePath);
 
                 //larger the 80M user need to debug
-                const long largerFileSizeThespod = 80 * 1024 * 1024;
-                if (info.Length > largerFileSizeThespod)
+                const long largerFileSizeThreshold = 80 * 1024 * 1024;
+                if (info.Length > largerFileSizeThreshold)
                 {
                     return;
                 }
