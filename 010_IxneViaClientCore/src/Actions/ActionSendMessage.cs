@@ -47,7 +47,7 @@ namespace IxneVia.Client.Core.Actions
 
                 // Numeric range of the Key enum counted as typing keys; other keys fall through to
                 // the end-of-message checks.
-                if ((int)e.Key > 18 && (int)e.Key < 89)
+                if (e.Key > Key.Space && e.Key < Key.Divide)
                 {
                     BL.LoginSession.Instance.ChatRoomsManager.SendTypingStateToActiveRoom(eTypingState.Typing);
                 }
