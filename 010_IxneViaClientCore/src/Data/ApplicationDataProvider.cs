@@ -24,10 +24,10 @@ namespace IxneVia.Client.Core.Data
             {
                 if (!Debugger.IsAttached)
                 {
-                    var s = ex.Message;
+                    var message = ex.Message;
                     if (ex.InnerException != null)
                     {
-                        s = ex.InnerException.Message;
+                        message = ex.InnerException.Message;
                     }
                     WindowsManager.Instance.MessageAndErrorWindowsManagerObj.ShowUnexpectedError(null, ex, "Start Up");
                 }

@@ -44,13 +44,13 @@ namespace IxneVia.Client.Core.HardwareMonitor
                 if (regVal == null)
                     return;
 
-                int v = (int) regVal;
-                if (v <= 0)
+                int maxMatches = (int) regVal;
+                if (maxMatches <= 0)
                     return;
 
-                _maxDbMatches = (uint)v;
+                _maxDbMatches = (uint)maxMatches;
 
-                _logger.LogInfo("override max saved performance matches: " + v);
+                _logger.LogInfo("override max saved performance matches: " + maxMatches);
             }
             catch { }
 

@@ -292,13 +292,13 @@ namespace IxneVia.Client.Core.UserControls
                         try
                         {
                             currentItem = new TreeItem(di.Name, folderItem);
-                            string d = currentItem.GetFullPath();
-                            DirectoryInfo dir = new DirectoryInfo(d);
-                            int c = dir.GetDirectories().Count();
+                            string fullPath = currentItem.GetFullPath();
+                            DirectoryInfo dir = new DirectoryInfo(fullPath);
+                            int subfolderCount = dir.GetDirectories().Count();
                             // A folder is marked as loaded, and so shows no expander, only when it
                             // has no subfolders and, where a filter is set, no matching files
                             // directly inside it.
-                            if (c == 0 && (String.IsNullOrEmpty(BrowseForFilesExtensions) || !filesExists(d, BrowseForFilesExtensions)))
+                            if (subfolderCount == 0 && (String.IsNullOrEmpty(BrowseForFilesExtensions) || !filesExists(fullPath, BrowseForFilesExtensions)))
                             {
                                 currentItem.IsFullyLoaded = true;
                             }

@@ -30,9 +30,9 @@ namespace IxneVia.Client.Core.Windows
         /// </summary>
         public static void Show(string title = null, string description = null)
         {
-            using (var x = new StartApplicationErrorMessageBox(title, description, ""))
+            using (var messageBox = new StartApplicationErrorMessageBox(title, description, ""))
             {
-                x.ShowDialog();
+                messageBox.ShowDialog();
             }
         }
 
@@ -54,9 +54,9 @@ namespace IxneVia.Client.Core.Windows
                     errorDescription = "A .NET configuration file seems to be corrupted.\nplease contact us for support";
 
                 }
-                using (var x = new StartApplicationErrorMessageBox(null, errorDescription, supportLink))
+                using (var messageBox = new StartApplicationErrorMessageBox(null, errorDescription, supportLink))
                 {
-                    x.ShowDialog();
+                    messageBox.ShowDialog();
                 }
             }
             catch

@@ -16,11 +16,11 @@ namespace IxneVia.Client.Core.Web.CEF
 
         public static void RegisterSpecialSchemes()
         {
-            var i_Factor = new IxneviaSpecialSchemeHandlerFactory();
+            var i_Factory = new IxneviaSpecialSchemeHandlerFactory();
 
             foreach (var i_Scheme in _schemes)
             {
-                CefRuntime.RegisterSchemeHandlerFactory(i_Scheme, null, i_Factor);
+                CefRuntime.RegisterSchemeHandlerFactory(i_Scheme, null, i_Factory);
             }
         }
 
