@@ -21,7 +21,6 @@ namespace IxneVia.Client.BL.Framework
 
             using (var ms = new MemoryStream(imageBytes))
             {
-                // SEE WEE-2673
                 if (ms.Length > 0)
                 {
                     try
@@ -118,7 +117,7 @@ namespace IxneVia.Client.BL.Framework
                     }
                 }
             }
-            // TW-7717 Download personal picture fails if users use teams / fan club as their personal logo
+            // Download personal picture fails if users use teams / fan club as their personal logo
             catch(WebException twe)
             {
                 var response = twe.Response as HttpWebResponse;

@@ -153,7 +153,6 @@ namespace IxneVia.Client.BL.MMORPGAdapters
             string username = UsernameFromCredentials(i_Credentials);
             string password = PasswordFromCredentials(i_Credentials);
 
-            // TW-16472
             if (!string.IsNullOrEmpty(password))
             {
                 m_Actions.RegisterSyncAction(() => AuthorizeMMORPGAccountAsync(username, password));

@@ -348,8 +348,8 @@ namespace IxneVia.Client.BL.Managers
             int sessionEndIdleMin = LoginSession.Instance.GetSystemParam(eSystemParamTypeInt.SessionEndIdleMin, k_SessionEndIdleMinDefault);
             int sessionXforPromotionLayer = LoginSession.Instance.GetSystemParam(eSystemParamTypeInt.SessionXforPromotionLayer, k_PromoLayerMessageEachXSessionDefault);
 
-			// Measured from the last activity, because line 347 overwrites the start time on every
-			// call. The "session start" is therefore really the time of the last activity.
+			// Measured from the last activity, because the end of this method overwrites the start
+			// time on every call. The "session start" is therefore really the time of the last activity.
 			TimeSpan timespan = DateTime.Now - lastSessionOpened;
 
 
