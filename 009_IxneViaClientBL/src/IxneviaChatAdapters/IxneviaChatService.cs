@@ -565,7 +565,7 @@ namespace IxneVia.Client.BL.IxneviaChatAdapters
 
         internal void UpdateFriendStartedStreaming(IxneviaChatAccount i_IxneviaChatAccount, string i_PotentialGameName, string i_StreamTitle, Uri i_StreamUri, string i_StreamingService)
         {
-            if(BuddyListRceived && (CSAccountAdapterBase)i_IxneviaChatAccount != (IxneviaChatAccount)Model.LoggedInUser)
+            if(BuddyListRceived && i_IxneviaChatAccount != (IxneviaChatAccount)Model.LoggedInUser)
             {
                 onBuddyStartedStreaming(new BuddyCurrentlyStreamingEventArgs
 				{
@@ -580,7 +580,7 @@ namespace IxneVia.Client.BL.IxneviaChatAdapters
 
         internal void UpdateFriendStoppedStreaming(IxneviaChatAccount i_IxneviaChatAccount)
         {
-            if (BuddyListRceived && (CSAccountAdapterBase)i_IxneviaChatAccount != (IxneviaChatAccount)Model.LoggedInUser)
+            if (BuddyListRceived && i_IxneviaChatAccount != (IxneviaChatAccount)Model.LoggedInUser)
             {
                 onBuddyStoppedStreaming(new AccountEventArgs
 				{
@@ -591,7 +591,7 @@ namespace IxneVia.Client.BL.IxneviaChatAdapters
 
         internal void UpdateFriendStartedPlaying(IxneviaChatAccount i_IxneviaChatAccount, string i_PotentialGameName)
         {
-            if (BuddyListRceived && (CSAccountAdapterBase)i_IxneviaChatAccount != (IxneviaChatAccount)Model.LoggedInUser)
+            if (BuddyListRceived && i_IxneviaChatAccount != (IxneviaChatAccount)Model.LoggedInUser)
             {
                 onBuddyStartedPlaying(new BuddyCurrentlyPlayingEventArgs
 				{
@@ -603,7 +603,7 @@ namespace IxneVia.Client.BL.IxneviaChatAdapters
 
         internal void UpdateFriendStoppedPlaying(IxneviaChatAccount i_IxneviaChatAccount)
         {
-            if (BuddyListRceived && (CSAccountAdapterBase)i_IxneviaChatAccount != (IxneviaChatAccount)Model.LoggedInUser)
+            if (BuddyListRceived && i_IxneviaChatAccount != (IxneviaChatAccount)Model.LoggedInUser)
             {
                 onBuddyStoppedPlaying(new AccountEventArgs
 				{

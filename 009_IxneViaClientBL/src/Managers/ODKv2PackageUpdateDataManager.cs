@@ -68,9 +68,9 @@ namespace IxneVia.Client.BL.Managers
             m_NextCheckDelay =
                 TimeSpan.FromSeconds(LoginSession.Instance.GetSystemParam(eSystemParamTypeInt.PackagesUpdateNextCheckDelayInSeconds, (int)m_NextCheckDelay.TotalSeconds));
             m_NumberOfRetries =
-                (int)LoginSession.Instance.GetSystemParam(eSystemParamTypeInt.PackagesUpdateNumberOfRetries, (int)m_NumberOfRetries);
+                LoginSession.Instance.GetSystemParam(eSystemParamTypeInt.PackagesUpdateNumberOfRetries, m_NumberOfRetries);
             m_UpdateGizzipedJsonURL =
-                (string)LoginSession.Instance.GetSystemParam(eSystemParamTypeString.PackagesUpdateBaseUrlGzip, m_UpdateGizzipedJsonURL);
+                LoginSession.Instance.GetSystemParam(eSystemParamTypeString.PackagesUpdateBaseUrlGzip, m_UpdateGizzipedJsonURL);
         }
 
         public void Run()

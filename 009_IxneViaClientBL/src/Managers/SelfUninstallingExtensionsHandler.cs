@@ -74,7 +74,7 @@ namespace IxneVia.Client.BL.Managers
                 // Covers apps installed before the handlers were attached.
                 foreach (var extData in extDataManager.GetUserInstalledExtensions())
                 {
-                    HandleExtensionInstalled(extData as ExtensionData);
+                    HandleExtensionInstalled(extData);
                 }
             }
             catch(Exception ex)

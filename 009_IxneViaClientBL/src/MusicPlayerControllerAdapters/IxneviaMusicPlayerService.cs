@@ -53,8 +53,8 @@ namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
             // element no longer points at them.
             CurrentlyPlayingSong = null;
 
-            m_MediaElement.Source = (Uri)null;
-            m_MediaElement.Clock = (System.Windows.Media.MediaClock)null;
+            m_MediaElement.Source = null;
+            m_MediaElement.Clock = null;
 
             if (Playlist == null)
             {
@@ -156,8 +156,8 @@ namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
             CurrentlyPlayingSong = i_Song;
             // Source is cleared first so that setting it again reloads the media, even when the
             // same song is chosen again.
-            m_MediaElement.Source = (Uri)null;
-            m_MediaElement.Clock = (System.Windows.Media.MediaClock)null;
+            m_MediaElement.Source = null;
+            m_MediaElement.Clock = null;
 
             m_MediaElement.Source = i_Song.FileUri;
             
@@ -245,7 +245,7 @@ namespace IxneVia.Client.BL.MusicPlayerControllerAdapters
 			if (m_MediaElement != null)
 			{
 				m_MediaElement.Stop();
-				m_MediaElement.Source = (Uri)null;
+				m_MediaElement.Source = null;
 				m_MediaElement = null;
 			}
 		}

@@ -33,7 +33,7 @@ namespace IxneVia.Client.BL.PurplizerAdapters
             // The id is the text plus sender id plus ticks. Two identical messages from one sender
             // within the same tick would get the same id. The sender must be an ICSAccount or this
             // cast throws.
-            m_GUID = i_Message + "_" + ((ICSAccount)i_Sender).AccountID + "_" + DateTime.Now.Ticks;
+            m_GUID = i_Message + "_" + i_Sender.AccountID + "_" + DateTime.Now.Ticks;
             m_Timestamp = DateTime.Now;
             m_DisplayFormat = eChatMessageDisplayFormat.DefaultFormat;
         }
@@ -81,7 +81,7 @@ namespace IxneVia.Client.BL.PurplizerAdapters
 
         public string FromDisplayName
         {
-            get { return ((ICSAccount)m_Sender).DisplayName; }
+            get { return m_Sender.DisplayName; }
         }
 
         public string Text

@@ -32,7 +32,7 @@ namespace IxneVia.Client.BL.PurplizerAdapters
             {
                 // The room key joins the participant account IDs in enumeration order with no
                 // separator, so the same people in another order give a different key.
-                m_RoomKey += (chattable as ICSAccount).AccountID;
+                m_RoomKey += chattable.AccountID;
             }
             m_KeyTypingTimer = new ExtendedTimer()
             {

@@ -31,7 +31,7 @@ namespace IxneVia.Client.BL.SkypeAdapters
         {
             // The service is checked before the message, so a disconnected service throws even for
             // a null message.
-            if (((IAccountService) ChatService).Model.IsConnected == false)
+            if (ChatService.Model.IsConnected == false)
             {
                 throw new System.Exception("Can't send message when service is disconnected");
             }

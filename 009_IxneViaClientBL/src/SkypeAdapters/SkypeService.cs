@@ -1702,7 +1702,7 @@ namespace IxneVia.Client.BL.SkypeAdapters
             {
                 if (i_Callable != null)
                 {
-                    partnerDisplayName = (i_Callable as ICSAccount).AccountID;
+                    partnerDisplayName = i_Callable.AccountID;
                     workerQueueAddTask(() =>
                         {
                             ICall call = fetchCallByAccount_OST(partnerDisplayName);
@@ -1787,7 +1787,7 @@ namespace IxneVia.Client.BL.SkypeAdapters
 
         public void Answer(ICallable i_Callable)
         {
-            string callerHandle = (i_Callable as ICSAccount).AccountID;
+            string callerHandle = i_Callable.AccountID;
             workerQueueAddTask(() =>
             {
                 ICall incomingCall = fetchIncomingCall_OST(callerHandle);
@@ -1811,7 +1811,7 @@ namespace IxneVia.Client.BL.SkypeAdapters
         /// </summary>
         public void AnswerAndJoinToConference(ICallable i_Callable)
         {
-            string callerHandle = (i_Callable as ICSAccount).AccountID;
+            string callerHandle = i_Callable.AccountID;
             workerQueueAddTask(() =>
             {
                 ICall incomingCall = fetchIncomingCall_OST(callerHandle);
@@ -1844,7 +1844,7 @@ namespace IxneVia.Client.BL.SkypeAdapters
 
         public void DeclineIncomingCall(ICallable i_Callable)
         {
-            string callerHandle = (i_Callable as ICSAccount).AccountID;
+            string callerHandle = i_Callable.AccountID;
             workerQueueAddTask(() =>
             {
                 ICall incomingCall = fetchIncomingCall_OST(callerHandle);
@@ -1921,7 +1921,7 @@ namespace IxneVia.Client.BL.SkypeAdapters
                 int arrayIndex = 0;
                 foreach (ICallable callable in i_Callables)
                 {
-                    callabledHandles[arrayIndex] = (callable as ICSAccount).AccountID;
+                    callabledHandles[arrayIndex] = callable.AccountID;
                     arrayIndex++;
                 }
             }
@@ -1969,7 +1969,7 @@ namespace IxneVia.Client.BL.SkypeAdapters
                 int arrayIndex = 0;
                 foreach (ICallable callable in i_Callables)
                 {
-                    callabledHandles[arrayIndex] = (callable as ICSAccount).AccountID;
+                    callabledHandles[arrayIndex] = callable.AccountID;
                     arrayIndex++;
                 }
             }
@@ -2060,7 +2060,7 @@ namespace IxneVia.Client.BL.SkypeAdapters
                                 // conference, so that partner is reported as host.
                                 if (isPartnerHost)
                                 {
-                                    participantEventArgs.ConferenceHost = (ICSAccount)callable;
+                                    participantEventArgs.ConferenceHost = callable;
                                 }
 
                                 args = new GroupCallEventArgs {Callables = callables, CallEventType = callEvent, Callable = callable };

@@ -94,7 +94,7 @@ namespace IxneVia.Client.BL.SteamAdapters
         {
             get
             {
-                return ((IUniqueObject)m_Sender).Key.ToString();
+                return m_Sender.Key.ToString();
             }
         }
         
@@ -136,7 +136,7 @@ namespace IxneVia.Client.BL.SteamAdapters
         {
             get
             {
-                return ((ICSAccount)m_Sender).DisplayName;
+                return m_Sender.DisplayName;
             }
         }
 

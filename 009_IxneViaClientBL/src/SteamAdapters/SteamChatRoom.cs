@@ -39,7 +39,7 @@ namespace IxneVia.Client.BL.SteamAdapters
 
             // This throws when the service is disconnected, so no message object is created and
             // nothing is sent.
-            if (!((IAccountService)ChatService).Model.IsConnected)
+            if (!ChatService.Model.IsConnected)
             {
                 throw new Exception("Can't send message when service is disconnected");
             }

@@ -760,7 +760,7 @@ namespace IxneVia.Client.BL.TeamSpeakAdapters
                     ToClientID = i_ToClientID,
                     ServerId = serverId,
                     ServerName = serverId == m_CurrentServerConnectionID ? m_CurrentServerName : string.Empty,
-                    ChannelId = (uint)(i_TargetMode == ControllDllWrapper.TextMessageTargetMode.TextMessageTarget_CHANNEL ? (uint)m_CurrentChannelID : 0),
+                    ChannelId = i_TargetMode == ControllDllWrapper.TextMessageTargetMode.TextMessageTarget_CHANNEL ? (uint)m_CurrentChannelID : 0,
                     ChannelName = i_TargetMode == ControllDllWrapper.TextMessageTargetMode.TextMessageTarget_CHANNEL ? m_CurrentChannelName : string.Empty
                 });
         }

@@ -29,7 +29,7 @@ namespace IxneVia.Client.BL.Framework.Leveldb
 		{
 			this._name = name;
 			// Zero, the default, turns the size check off.
-			this.MaxDataSize = (long)maxDataSize;
+			this.MaxDataSize = maxDataSize;
 			// Values of 1 or less fall back to GetDBSchemaVersion, so a subclass overrides that
 			// property to change the schema.
 			this._schema = ((scheme <= 1) ? this.GetDBSchemaVersion : scheme);
@@ -169,12 +169,12 @@ namespace IxneVia.Client.BL.Framework.Leveldb
 				return;
 			}
 			// Values at or above MaxDataSize fail, not only those above it.
-			if ((long)sizeBytes < this.MaxDataSize)
+			if (sizeBytes < this.MaxDataSize)
 			{
 				return;
 			}
 			// Reported in MB rounded to two places: 3145728 gives 3.
-			double sizeMegaBytes = (double)sizeBytes / 1048576.0;
+			double sizeMegaBytes = sizeBytes / 1048576.0;
 			sizeMegaBytes = Math.Round(sizeMegaBytes, 2);
 			// Sent before the throw, so every oversized read is counted.
 			LoginSession.Instance.IxneviaService.SendAnalyticsCounterAsync(eIxneviaAnalytics.StorageKeySizeLimitExceeded, sizeMegaBytes, new global::System.Collections.Generic.Dictionary<string, string>

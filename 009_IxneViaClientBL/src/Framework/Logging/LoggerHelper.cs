@@ -131,7 +131,7 @@ namespace IxneVia.Client.BL.Framework.Logging
 					{
 						// MemorySize is treated as a byte count and shown in GB to two places, so
 						// 17179869184 gives "16GB". A parse failure drops only this key.
-						additionalInfoDict.Add(eInfo.RAMSize.ToString(), Math.Round((double)long.Parse(systemInfo.MemorySize) / 1024.0 / 1024.0 / 1024.0, 2).ToString() + "GB");
+						additionalInfoDict.Add(eInfo.RAMSize.ToString(), Math.Round(long.Parse(systemInfo.MemorySize) / 1024.0 / 1024.0 / 1024.0, 2).ToString() + "GB");
 					}
 					catch
 					{

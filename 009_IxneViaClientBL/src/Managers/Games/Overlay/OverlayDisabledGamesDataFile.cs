@@ -63,7 +63,7 @@ namespace IxneVia.Client.BL.Managers.Games.Overlay
         /// </summary>
         protected override void SetLastModified(string date = "")
         {
-            ((SettingsProperty<string>)_settingsPageCache.DisabledInjectionDataFileLastModified).Value = date;
+            _settingsPageCache.DisabledInjectionDataFileLastModified.Value = date;
             _lastUpdate = date;
         }
     }
