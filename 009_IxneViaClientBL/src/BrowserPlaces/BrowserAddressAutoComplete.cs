@@ -72,8 +72,8 @@ namespace IxneVia.Client.BL.BrowserPlaces
             // The second sort sets the order. LINQ sorting is stable, so score plus bonus only
             // orders matches of equal priority.
             return autoCompleteMatches.
-                OrderByDescending(obj => obj.Place.AutoCompleteScore + obj.ScoreBonus).
-                OrderByDescending(obj => obj.AutoCompleteMatchPriority).
+                OrderByDescending(match => match.Place.AutoCompleteScore + match.ScoreBonus).
+                OrderByDescending(match => match.AutoCompleteMatchPriority).
                 Take(MAX_AUTOCOMPLETE_SUGGESTIONS).
                 Select(autoCompleteMatch =>
                 {

@@ -73,25 +73,25 @@ namespace IxneVia.Client.BL.IxneviaAdapter
         /// <summary>
         /// Drops the game from the tracked set; removing an id that is not present does nothing.
         /// </summary>
-        private void GamesManager_AnyGameTerminated(GameInfo obj)
+        private void GamesManager_AnyGameTerminated(GameInfo game)
         {
             lock (m_TrackedGames)
             {
-                m_TrackedGames.Remove(obj.NativeID);
+                m_TrackedGames.Remove(game.NativeID);
             }
         }
 
-        private void GamesManager_GameTerminated(GameInfo obj)
+        private void GamesManager_GameTerminated(GameInfo game)
         {
-            if (obj == null)
+            if (game == null)
                 return;
 
             // Only the game most recently started gets a playtime report; closing any other game,
             // or closing when nothing was started, is logged and ignored.
-            if (m_LastGame == null || m_LastGameStart == null || m_LastGame.NativeID != obj.NativeID)
+            if (m_LastGame == null || m_LastGameStart == null || m_LastGame.NativeID != game.NativeID)
             {
                 if (LogHelper.LogVerboseEnabled)
-                    s_Logger.LogVerboseFormat("Terminating a game that wasn't started: {0}", obj.GameTitle);
+                    s_Logger.LogVerboseFormat("Terminating a game that wasn't started: {0}", game.GameTitle);
                 return;
             }
 
@@ -247,7 +247,7 @@ namespace IxneVia.Client.BL.IxneviaAdapter
 
             foreach (var genreName in genres)
             {
-                var subGenre = SettingsBL.StaticStats.GameSubGenreTracking.Value.FirstOrDefault(i_Obj => i_Obj.GameSubGenre == genreName);
+                var subGenre = SettingsBL.StaticStats.GameSubGenreTracking.Value.FirstOrDefault(track => track.GameSubGenre == genreName);
 
                 if (subGenre == null)
                 {

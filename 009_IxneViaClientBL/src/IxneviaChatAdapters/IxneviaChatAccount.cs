@@ -257,37 +257,37 @@ namespace IxneVia.Client.BL.IxneviaChatAdapters
                 CurrentlyStreaming = false;
                 return;
             }
-            object a;
-            moodTextPayload.TryGetValue("StreamingInfo", out a);
+            object streamingInfoValue;
+            moodTextPayload.TryGetValue("StreamingInfo", out streamingInfoValue);
 
-            JavaScriptObject streamingInfo = a as JavaScriptObject;
+            JavaScriptObject streamingInfo = streamingInfoValue as JavaScriptObject;
             if (streamingInfo == null)
             {
                 CurrentlyStreaming = false;
                 return;
             }
-            object tmp;
+            object value;
             string title = null;
             string service = null;
             Uri uri = null;
             bool streaming_desktop=false;
-            if (streamingInfo.TryGetValue("URL", out tmp) && tmp != null)
+            if (streamingInfo.TryGetValue("URL", out value) && value != null)
             {
                 // A non-null URL value that is not a valid absolute URI throws. The exception
                 // propagates to the setter's catch, which logs it and skips the remaining steps.
-                uri = new Uri((string)tmp);
+                uri = new Uri((string)value);
             }
-            if (streamingInfo.TryGetValue("StreamTitle", out tmp) && tmp != null)
+            if (streamingInfo.TryGetValue("StreamTitle", out value) && value != null)
             {
-                title = (string)tmp;
+                title = (string)value;
             }
-            if (streamingInfo.TryGetValue("Service", out tmp) && tmp != null)
+            if (streamingInfo.TryGetValue("Service", out value) && value != null)
             {
-                service = (string)tmp;
+                service = (string)value;
             }
-            if (streamingInfo.TryGetValue("StreamingDesktop", out tmp) && tmp != null)
+            if (streamingInfo.TryGetValue("StreamingDesktop", out value) && value != null)
             {
-                streaming_desktop = (bool)tmp;
+                streaming_desktop = (bool)value;
             }
             if (service == null || !service.Equals("Twitch", StringComparison.OrdinalIgnoreCase) || uri == null || uri.Host != "www.twitch.tv")
             {

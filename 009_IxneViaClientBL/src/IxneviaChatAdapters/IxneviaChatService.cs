@@ -389,10 +389,10 @@ namespace IxneVia.Client.BL.IxneviaChatAdapters
                 userIDList.Add(buddyAccount.IxneviaAccountID);
                 if (userIDList.Count >= 50 || i == i_Buddies.Count - 1)
                 {
-                    string[] temp = userIDList.ToArray();
+                    string[] userIDs = userIDList.ToArray();
                     Actions.RegisterAsyncAction(() =>
                     {
-                        var result = LoginSession.Instance.IxneviaService.GetProfiles(temp);
+                        var result = LoginSession.Instance.IxneviaService.GetProfiles(userIDs);
                         if (result.Result == eAPIResult.OK && result.Profiles != null)
                         {
                             Actions.RegisterSyncAction(delegate

@@ -51,13 +51,13 @@ namespace IxneVia.Client.BL.IxneviaStoreAdapters
 
         public bool HasStoreCrashed { get; set; }
 
-        private void GamesManager_GameExecuted(GameInfo obj)
+        private void GamesManager_GameExecuted(GameInfo i_GameInfo)
         {
             OnShouldCloseStoreUponGameExecution();
             OnStoreEnterGame?.Invoke(this, new StoreEnterGameEventArgs(GetRunningGameData()));
         }
 
-        private void GamesManager_GameTerminated(GameInfo obj)
+        private void GamesManager_GameTerminated(GameInfo i_GameInfo)
         {
             OnStoreLeaveGame?.Invoke(this, EventArgs.Empty);
         }

@@ -208,7 +208,7 @@ namespace IxneVia.Client.BL.Managers
                                     // someone who is already a buddy.
                                     if (m_Last50Logins[i].ToLower() != PurplizerServiceBase.Model.LoggedInUser.DisplayName.ToLower())
                                     {
-                                        var lastUser = PurplizerServiceBase.Buddies.FirstOrDefault(obj => obj.DisplayName == m_Last50Logins[i]);
+                                        var lastUser = PurplizerServiceBase.Buddies.FirstOrDefault(buddy => buddy.DisplayName == m_Last50Logins[i]);
 
                                         if (lastUser == null)
                                         {
@@ -236,7 +236,7 @@ namespace IxneVia.Client.BL.Managers
                     {
                         if (PurplizerServiceBase.Buddies.Count > 0)
                         {
-                            var onlineBuddy = PurplizerServiceBase.Buddies.FirstOrDefault(obj => obj.OnlineStatus == eOnlineStatus.ONLINE);
+                            var onlineBuddy = PurplizerServiceBase.Buddies.FirstOrDefault(buddy => buddy.OnlineStatus == eOnlineStatus.ONLINE);
                             if (onlineBuddy != null)
                             {
                                 PurplizerServiceBase.SetTypingState_OMT(null, eTypingState.STARTED_TYPING, onlineBuddy);
@@ -265,7 +265,7 @@ namespace IxneVia.Client.BL.Managers
                     {
                         if (PurplizerServiceBase.Buddies.Count > 0)
                         {
-                            var offlineBuddy = PurplizerServiceBase.Buddies.FirstOrDefault(obj => obj.OnlineStatus == eOnlineStatus.OFFLINE);
+                            var offlineBuddy = PurplizerServiceBase.Buddies.FirstOrDefault(buddy => buddy.OnlineStatus == eOnlineStatus.OFFLINE);
                             if (offlineBuddy != null)
                             {
                                 PurplizerChatMessageBase probe_message = new PurplizerChatMessageBase("Dark launch random offline message - " + random, null, PurplizerServiceBase.Model.LoggedInUser as IChattable);

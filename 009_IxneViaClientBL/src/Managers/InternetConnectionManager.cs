@@ -62,7 +62,7 @@ namespace IxneVia.Client.BL.Managers
             {
                 AllowReentrant = true,
                 IntervalMilli = 2000,
-                OnTimer = (sender, obj) => CheckConnectivity()
+                OnTimer = (sender, e) => CheckConnectivity()
             };
             m_CheckConnectionTimer.StartNow();
         }

@@ -1669,8 +1669,7 @@ namespace IxneVia.Client.BL.Managers
                 return null;
             }
 
-            Stream s = File.OpenRead(fullPath);
-            return s;
+            return File.OpenRead(fullPath);
         }
 
         private static bool isPathInsideFolder(string i_FullPath, string i_FullBasePath)

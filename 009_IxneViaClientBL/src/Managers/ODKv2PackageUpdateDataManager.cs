@@ -93,7 +93,7 @@ namespace IxneVia.Client.BL.Managers
             tryUpdate(false);
         }
 
-        private void GamesManager_GameTerminated(GameInfo obj)
+        private void GamesManager_GameTerminated(GameInfo i_GameInfo)
         {
             if (m_UpdateState == eUpdateState.WaitForEndGame)
             {

@@ -478,7 +478,7 @@ namespace IxneVia.Client.BL.Managers
         {
           // Settings are returned only when an installed add-in targets the game's class id;
           // stored settings whose add-in is gone are ignored.
-          TCSettingsForCurrentGame = SettingsBL.StaticTC.TCSettings.Value.FirstOrDefault(obj => obj.GameClassId == gameClassId);
+          TCSettingsForCurrentGame = SettingsBL.StaticTC.TCSettings.Value.FirstOrDefault(settings => settings.GameClassId == gameClassId);
         }
       }
 
@@ -651,7 +651,7 @@ namespace IxneVia.Client.BL.Managers
     {
       // Only the first settings entry with this add-in id is removed; this throws if the settings
       // list itself is null.
-      TCSettings tcSettings = SettingsBL.StaticTC.TCSettings.Value.FirstOrDefault(obj => obj.AddInId == i_AddInID);
+      TCSettings tcSettings = SettingsBL.StaticTC.TCSettings.Value.FirstOrDefault(settings => settings.AddInId == i_AddInID);
       if (tcSettings != null)
       {
         SettingsBL.StaticTC.TCSettings.Value.Remove(tcSettings);
@@ -712,7 +712,7 @@ namespace IxneVia.Client.BL.Managers
         {
           if (m_TCSkins[tcSettings.GameClassId].Count > 0)
           {
-            TCSkin tcSkin = m_TCSkins[tcSettings.GameClassId].FirstOrDefault(obj => obj.IsDefault);
+            TCSkin tcSkin = m_TCSkins[tcSettings.GameClassId].FirstOrDefault(skin => skin.IsDefault);
             tcSettings.SelectedSkinName = tcSkin.Name;
             s_Logger.LogInfo("setting selected skin to '{0}'", tcSettings.SelectedSkinName);
           }
@@ -867,7 +867,7 @@ namespace IxneVia.Client.BL.Managers
       IList<TCSkin> skins = GetSkins(i_TCSettings);
       if (skins != null)
       {
-        return skins.FirstOrDefault(obj => obj.Name == i_SkinName);
+        return skins.FirstOrDefault(skin => skin.Name == i_SkinName);
       }
 
       return null;

@@ -137,17 +137,17 @@ namespace IxneVia.Client.BL.Managers
                 // out of app_channels.
                 string[] apps = report.Apps?.Split(',');
                 string channels = string.Empty;
-                foreach (var v in apps ?? new string[0])
+                foreach (var app in apps ?? new string[0])
                 {
-                    if (string.IsNullOrEmpty(v ?? v.Trim()))
+                    if (string.IsNullOrEmpty(app ?? app.Trim()))
                         continue;
-                    var c = LoginSession.Instance.NewSettingManager.GetExtensionChannel(v);
-                    if (!string.IsNullOrEmpty(c))
+                    var channel = LoginSession.Instance.NewSettingManager.GetExtensionChannel(app);
+                    if (!string.IsNullOrEmpty(channel))
                     {
                         if (string.IsNullOrEmpty(channels))
-                            channels = c;
+                            channels = channel;
                         else
-                            channels += "," + c;
+                            channels += "," + channel;
                     }
                 }
 

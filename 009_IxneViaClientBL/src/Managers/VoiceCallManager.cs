@@ -439,10 +439,10 @@ namespace IxneVia.Client.BL.Managers
 
         protected virtual void OnPropertyChanged(PropertyChangedEventArgs e)
         {
-            var temp = PropertyChanged;
-            if (temp != null)
+            var handler = PropertyChanged;
+            if (handler != null)
             {
-                temp(this, e);
+                handler(this, e);
             }
         }
 

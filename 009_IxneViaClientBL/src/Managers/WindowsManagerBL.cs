@@ -231,7 +231,7 @@ using Microsoft.Win32;
 
         #region Private functions
 
-        private void GamesManager_GameTerminated(GameInfo obj)
+        private void GamesManager_GameTerminated(GameInfo i_GameInfo)
         {
             m_ResolutionManager?.GameTerminated();
         }

@@ -97,10 +97,10 @@ namespace IxneVia.Client.BL.ODKAdapters
             // On write the bitmap itself is never serialized; it is replaced by a resource URI
             // built from the extension UID and the property name, for example
             // ".../extension-resources/<uid>/icon".
-            IExtensionDataContainer obj = serializer.Context.Context as IExtensionDataContainer;
-            if (obj != null)
+            IExtensionDataContainer container = serializer.Context.Context as IExtensionDataContainer;
+            if (container != null)
             {
-                writer.WriteValue("ixnevia://extension-resources/" + obj.ExtensionData.UID + "/" + Name);
+                writer.WriteValue("ixnevia://extension-resources/" + container.ExtensionData.UID + "/" + Name);
             }
             else
             {
@@ -176,10 +176,10 @@ namespace IxneVia.Client.BL.ODKAdapters
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            Pair<string, string> p = value as Pair<string, string>;
-            if (p != null)
+            Pair<string, string> pair = value as Pair<string, string>;
+            if (pair != null)
             {
-                writer.WriteValue(p.B);
+                writer.WriteValue(pair.B);
             }
             else
             {

@@ -249,9 +249,9 @@ namespace IxneVia.Client.BL.ODKAdapters
             // handlers run there rather than on the cache's worker thread.
             m_Cache.OnResultThread = delegate (CacheActionDelegate action)
             {
-                i_SyncContext.Post(obj =>
+                i_SyncContext.Post(state =>
                 {
-                    CacheActionDelegate toInvoke = (CacheActionDelegate)obj;
+                    CacheActionDelegate toInvoke = (CacheActionDelegate)state;
                     toInvoke();
                 }, action);
             };

@@ -229,10 +229,10 @@ namespace IxneVia.Client.BL.TeamSpeakAdapters
                 // This kills every process with this name, not only the one this instance started.
                 // Each kill waits at most 100 ms. A process that already exited or cannot be
                 // opened is skipped.
-                var p = Process.GetProcessesByName("IxneviaTSHelper");
-                if (p != null)
+                var helperProcesses = Process.GetProcessesByName("IxneviaTSHelper");
+                if (helperProcesses != null)
                 {
-                    foreach (var process in p)
+                    foreach (var process in helperProcesses)
                     {
                         try
                         {
@@ -273,7 +273,7 @@ namespace IxneVia.Client.BL.TeamSpeakAdapters
                 }
                 // The return code is not checked. Only an exception or a status stuck at
                 // Connecting starts recovery.
-                var r = m_TSComObject.InitializeTSConnection(m_ProcessHanlde, true);
+                m_TSComObject.InitializeTSConnection(m_ProcessHanlde, true);
                 if (TCConnectionStatus == eTCConnectionStatus.Connecting)
                 {
                     m_Actions.RegisterSyncAction(() => { HandleComException(); });
@@ -324,7 +324,7 @@ namespace IxneVia.Client.BL.TeamSpeakAdapters
             {
                 if (serverId == m_CurrentServerConnectionID)
                 {
-                    TCUser TCClient = this.ChannelList.FirstOrDefault(obj => obj.clientId == ClientId);
+                    TCUser TCClient = this.ChannelList.FirstOrDefault(user => user.clientId == ClientId);
                     if (TCClient != null)
                     {
                         TCClient.IsTalking = isTalking;
@@ -482,7 +482,7 @@ namespace IxneVia.Client.BL.TeamSpeakAdapters
                 bool IsOutputMuted = clientInfo.OutputMuted;
                 m_Actions.RegisterSyncAction(() =>
                 {
-                    TCUser TCClient = this.ChannelList.FirstOrDefault(obj => obj.clientId == clientId);
+                    TCUser TCClient = this.ChannelList.FirstOrDefault(user => user.clientId == clientId);
                     if (TCClient != null)
                     {
                         TCClient.IsTalking = IsTalking;
@@ -843,10 +843,10 @@ namespace IxneVia.Client.BL.TeamSpeakAdapters
                     // The old object is dropped first so that the TSComObject getter builds a
                     // fresh one for this attempt.
                     ClearTSComObject();
-                    var r = TSComObject.InitializeTSConnection(m_ProcessHanlde, inGame);
-                    if (r != 0)
+                    var returnCode = TSComObject.InitializeTSConnection(m_ProcessHanlde, inGame);
+                    if (returnCode != 0)
                     {
-                        s_Logger.LogError(string.Format("Error connecting to TS3 [{0}]", r));
+                        s_Logger.LogError(string.Format("Error connecting to TS3 [{0}]", returnCode));
                         ClearTSComObject();
                         TCConnectionStatus = eTCConnectionStatus.ConnectionPluginError;
                     }
@@ -1000,7 +1000,7 @@ namespace IxneVia.Client.BL.TeamSpeakAdapters
 
             if (newChannelID == m_CurrentChannelID)
             {
-                TCUser client = this.ChannelList.FirstOrDefault(obj => obj.clientId == clientID);
+                TCUser client = this.ChannelList.FirstOrDefault(user => user.clientId == clientID);
                 if (client == null)
                 {
                     //Client doesn't exist - add him to the list
@@ -1017,7 +1017,7 @@ namespace IxneVia.Client.BL.TeamSpeakAdapters
             }
             else if (oldChannelID == m_CurrentChannelID) // The user was in our channel and left
             {
-                TCUser client = this.ChannelList.FirstOrDefault(obj => obj.clientId == clientID);
+                TCUser client = this.ChannelList.FirstOrDefault(user => user.clientId == clientID);
                 if (this.ChannelList.Contains(client))
                 {
                     // The event is raised before removal, so handlers still find the member in

@@ -30,16 +30,16 @@ namespace IxneVia.Client.BL.Utils
         public static string RemoveInvalidPrefix(string filePath)
         {
             if (string.IsNullOrEmpty(filePath)) { return filePath; }
-            string tmp = filePath;
-            while (tmp.StartsWith("\""))
+            string trimmedPath = filePath;
+            while (trimmedPath.StartsWith("\""))
             {
-                tmp = tmp.Remove(0, 1);
+                trimmedPath = trimmedPath.Remove(0, 1);
             }
-            while (tmp.EndsWith("\""))
+            while (trimmedPath.EndsWith("\""))
             {
-                tmp = tmp.Remove(tmp.Length - 1, 1);
+                trimmedPath = trimmedPath.Remove(trimmedPath.Length - 1, 1);
             }
-            return tmp;
+            return trimmedPath;
         }
 
         /// <summary>

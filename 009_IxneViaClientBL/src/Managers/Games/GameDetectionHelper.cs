@@ -353,10 +353,10 @@ namespace IxneVia.Client.BL.Managers.Games
         {
             foreach (var lib in GameInjectionScoringHelper.PossibleSteamLibraries)
             {
-                var p = Path.Combine(lib, processName.Replace("*", "common"));
-                if (File.Exists(p))
+                var candidatePath = Path.Combine(lib, processName.Replace("*", "common"));
+                if (File.Exists(candidatePath))
                 {
-                    processPath = p;
+                    processPath = candidatePath;
                     break;
                 }
             }

@@ -228,13 +228,13 @@ namespace IxneVia.Client.BL.Managers.Games
             else if (potentialGamesFound.Count > 1)
             {
                 // Get the one with the highest score
-                var temp = potentialGamesFound.OrderByDescending(entry => entry.Value);
+                var candidatesByScore = potentialGamesFound.OrderByDescending(entry => entry.Value);
 
                 // With candidates sorted high to low, only the first pair can raise highScore. Any
                 // later pair with the same score forces a rejection, unless its tweaks match the
                 // leader's.
                 var highScore = 0;
-                foreach (var pair in temp)
+                foreach (var pair in candidatesByScore)
                 {
                     if (pair.Value > highScore)
                     {

@@ -205,10 +205,10 @@ namespace IxneVia.Client.BL.Managers.Games
             info.Arguments = string.Format("{0} \"{1}\" \"{2}\" \"{3}\"", "/GameList", localfilePath, diffFile, path);
             try
             {
-                var p = Process.Start(info);
+                var process = Process.Start(info);
                 // Waits up to 10 seconds. A timeout counts as failure, and the full list is
                 // downloaded instead.
-                var result = p.WaitForExit(10000);
+                var result = process.WaitForExit(10000);
                 if (!result)
                 {
                     s_Logger.LogError("Game list Diff process timeout");

@@ -730,7 +730,7 @@ namespace IxneVia.Client.BL.Managers.Login
             }
         }
 
-        private void OnTokenRenew(object obj, LoginEventsArgs args)
+        private void OnTokenRenew(object sender, LoginEventsArgs args)
         {
             _logger.LogInfo("Ixnevia login token renew!");
 

@@ -69,7 +69,7 @@ namespace IxneVia.Client.BL.Skins.Framework
         public override SkinProperty GenerateProperty(string i_CurrentSkinDirectoryPath, JToken i_Definitions)
         {
             bool isProvided = false;
-            string str = null;
+            string value = null;
             if (tryLoadStringFromDefinitions(out string resultString, i_Definitions))
             {
                 var type = GetEnumTypeByName();
@@ -79,11 +79,11 @@ namespace IxneVia.Client.BL.Skins.Framework
                 {
                     // Kept as the string, not the parsed enum value; consumers parse it
                     // themselves.
-                    str = resultString;
+                    value = resultString;
                     isProvided = true;
                 }
             }
-            return new StringSkinProperty(Name, str, isProvided);
+            return new StringSkinProperty(Name, value, isProvided);
         }
 
         private System.Type GetEnumTypeByName()
