@@ -92,7 +92,7 @@ namespace IxneVia.Client.BL.OverlayAdapters
         }
 
         /// <summary>
-        /// Values from VBR_LAT up to CRF, and any value above 13, become CBR.
+        /// Values from VBR_LAT up to CRF, and any value above LA_CBR (13), become CBR.
         /// </summary>
         protected override void SetRateControl(eRateControl rateControl)
         {
@@ -100,7 +100,7 @@ namespace IxneVia.Client.BL.OverlayAdapters
             {
                 rateControl = eRateControl.RC_CBR;
             }
-            if ((int)rateControl > 13)
+            if (rateControl > eRateControl.LA_CBR)
             {
                 rateControl = eRateControl.RC_CBR;
             }

@@ -40,7 +40,7 @@ namespace IxneVia.Client.BL.OverlayAdapters
         }
 
         /// <summary>
-        /// CBR and VBR are kept, other values below 14 become CBR, and values 14 and above pass
+        /// CBR and VBR are kept, other values below ABR (14) become CBR, and ABR and above pass
         /// through.
         /// </summary>
         protected override void SetRateControl(eRateControl rateControl)
@@ -51,7 +51,7 @@ namespace IxneVia.Client.BL.OverlayAdapters
                 case eRateControl.RC_VBR:
                     break;
                 default:
-                    if ((int)rateControl < 14)
+                    if (rateControl < eRateControl.ABR)
                         rateControl = eRateControl.RC_CBR;
                     break;
             }
