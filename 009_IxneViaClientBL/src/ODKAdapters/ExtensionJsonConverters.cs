@@ -60,12 +60,12 @@ namespace IxneVia.Client.BL.ODKAdapters
                 }
                 else
                 {
-                    String path2 = Path.Combine(filePrefix, path);
+                    String fullPath = Path.Combine(filePrefix, path);
                     // A relative path that points to no file is not an error; the result stays
                     // null and falls through to the default image, if there is one.
-                    if (File.Exists(path2))
+                    if (File.Exists(fullPath))
                     {
-                        using (FileStream fs = new FileStream(path2, FileMode.Open, FileAccess.Read))
+                        using (FileStream fs = new FileStream(fullPath, FileMode.Open, FileAccess.Read))
                         {
                             try
                             {
@@ -73,7 +73,7 @@ namespace IxneVia.Client.BL.ODKAdapters
                             }
                             catch (Exception ex)
                             {
-                                throw new JsonSerializationException("Could not read image file '" + path2 + "'. Property: " + Name, ex);
+                                throw new JsonSerializationException("Could not read image file '" + fullPath + "'. Property: " + Name, ex);
                             }
                         }
                     }

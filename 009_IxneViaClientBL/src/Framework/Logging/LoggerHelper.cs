@@ -25,8 +25,7 @@ namespace IxneVia.Client.BL.Framework.Logging
 			{
 				return info;
 			}
-			object @lock = _sync;
-			lock (@lock)
+			lock (_sync)
 			{
 				try
 				{
@@ -146,7 +145,7 @@ namespace IxneVia.Client.BL.Framework.Logging
 				}
 				try
 				{
-					string monitorsInfo = systemInfo.Monitors.Aggregate("", (string current, MonitorInfo cpu) => current + cpu.Name + ", ");
+					string monitorsInfo = systemInfo.Monitors.Aggregate("", (string current, MonitorInfo monitor) => current + monitor.Name + ", ");
 					if (monitorsInfo.Length > 0)
 					{
 						monitorsInfo = monitorsInfo.Substring(0, monitorsInfo.Length - 2);
@@ -163,9 +162,9 @@ namespace IxneVia.Client.BL.Framework.Logging
 					// The OS user name goes into this dictionary only as an MD5 hash.
 					additionalInfoDict.Add(eInfo.Username.ToString(), HashAlgorithmHelper.ComputeMD5Hash(Environment.UserName, true));
 					additionalInfoDict.Add(eInfo.IxneviaVersion.ToString(), LoginSession.CurrentVersion);
-					ClientIxneviaInfo current2 = ClientIxneviaInfo.CurrentSession;
+					ClientIxneviaInfo currentSession = ClientIxneviaInfo.CurrentSession;
 					// An empty channel is reported as "Regular".
-					additionalInfoDict.Add(eInfo.IxneviaChannel.ToString(), string.IsNullOrEmpty(current2.ChannelLM) ? "Regular" : current2.ChannelLM);
+					additionalInfoDict.Add(eInfo.IxneviaChannel.ToString(), string.IsNullOrEmpty(currentSession.ChannelLM) ? "Regular" : currentSession.ChannelLM);
 					string gameTitle = LoginSession.Instance.GamesManager.GetMostRecentlyPlayedGameTitleBySettings();
 					additionalInfoDict.Add("MostRecentGame", gameTitle);
 				}
