@@ -39,31 +39,31 @@ namespace IxneVia.Client.BL.Features
 				}
 				else
 				{
-					DirectoryInfo path = new DirectoryInfo(extensionFolder);
+					DirectoryInfo extensionDirectory = new DirectoryInfo(extensionFolder);
 					// Ordered by name as text, not as version numbers: "10.0" comes before "9.0".
-					DirectoryInfo latestFolder = path.GetDirectories().OrderBy((DirectoryInfo d) => d.Name).Last<DirectoryInfo>();
+					DirectoryInfo latestFolder = extensionDirectory.GetDirectories().OrderBy((DirectoryInfo d) => d.Name).Last<DirectoryInfo>();
 					if (latestFolder == null)
 					{
 						result = false;
 					}
 					else
 					{
-						string path2 = Path.Combine(latestFolder.FullName, RemoteFeatureLoader.kFeaturesFile);
+						string featuresFilePath = Path.Combine(latestFolder.FullName, RemoteFeatureLoader.kFeaturesFile);
 						// A given path is loaded only once per process, so later changes to the
 						// same file are not reread.
-						if (RemoteFeatureLoader._lastFeaturesFile == path2)
+						if (RemoteFeatureLoader._lastFeaturesFile == featuresFilePath)
 						{
 							result = true;
 						}
-						else if (!File.Exists(path2))
+						else if (!File.Exists(featuresFilePath))
 						{
 							result = false;
 						}
 						else
 						{
-							RemoteFeatureLoader._lastFeaturesFile = path2;
+							RemoteFeatureLoader._lastFeaturesFile = featuresFilePath;
 							// LoadFeatureFile takes ownership of the stream and closes it.
-							RemoteFeatureLoader.LoadFeatureFile(new FileStream(path2, FileMode.Open, FileAccess.ReadWrite));
+							RemoteFeatureLoader.LoadFeatureFile(new FileStream(featuresFilePath, FileMode.Open, FileAccess.ReadWrite));
 							result = true;
 						}
 					}
