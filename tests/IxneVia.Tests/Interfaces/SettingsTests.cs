@@ -5,7 +5,7 @@ using Xunit;
 
 namespace IxneVia.Tests.Interfaces
 {
-    // Hotkey settings as an app sends them (JSON read the way 009's settings JsonHelper reads
+    // Hotkey settings as an app sends them (JSON read the way IxneVia.Client.BL's settings JsonHelper reads
     // them), each binding validated and its errors gathered under the category's stored key.
     public class SettingsTests
     {

@@ -2,7 +2,7 @@ namespace IxneVia.Client.CommonUtils.Utils.Taskbar
 {
     /// <summary>
     /// How a window shows in the taskbar: the app it belongs to (UID), the name and the icon
-    /// file. Only the client's windows (010) use it, so it is declared here.
+    /// file. Only the client's windows (IxneVia.Client.Core) use it, so it is declared here.
     /// </summary>
     public class TaskbarWindowOptions
     {

@@ -8,7 +8,7 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
     public static class Utils
     {
         /// <summary>
-        /// The store's publishing key, the one app contents are signed with (see 004's
+        /// The store's publishing key, the one app contents are signed with (see Ixnevia.Extensions'
         /// ContentVerifier).
         /// </summary>
         private const string k_StorePublicKeyPem = "-----BEGIN PUBLIC KEY-----\nMIGfMA0GCSqGSIb3DQEBAQUAA4GNADCBiQKBgQDTyKO+ElRBCl8lLYaCHbkk352b\npptBTKG7l6Y/uX7M1b+pYeb59MVx5z6pTihXTljHCHcjUM8e8wA9JIrkRhJrTTmq\nnKYBYo4laZlKukmhjLfqX1EcH0/ZeTo4ulMijgj6+Xy7qsSyawiFyrTVNHfFeqd5\nvb8z8ojiN93cdksvMQIDAQAB\n-----END PUBLIC KEY-----";
