@@ -176,25 +176,34 @@ namespace IxneVia.Client.Core.AttachedProperties
                     // registered element. Example: one element sets 50, then another sets 100; the
                     // window compares against 100 for both.
                     window.SetValue(NotifyWhenDistanceFromTopIsLessThenProperty, e.NewValue);
-                    // The list is shared through the window's property. Adding to it and setting
-                    // the same reference back keeps one list per window.
-                    List<DependencyObject> notifyDistanceObjects = (List<DependencyObject>)window.GetValue(NotifyDistanceObjectsProperty);
-                    if (notifyDistanceObjects == null)
-                    {
-                        notifyDistanceObjects = new List<DependencyObject>();
-                    }
-                    if (!notifyDistanceObjects.Contains(d))
-                    {
-                        notifyDistanceObjects.Add(d);
-                    }
-                    window.SetValue(NotifyDistanceObjectsProperty, notifyDistanceObjects);
-                    FrameworkElement element = d as FrameworkElement;
-                    if (element != null)
-                    {
-                        element.Unloaded -= element_Unloaded;
-                        element.Unloaded += element_Unloaded;
-                    }
+                    addToWindowList(window, d);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Puts d on the window's list once and, for an element, takes it off again when it
+        /// unloads.
+        /// </summary>
+        private static void addToWindowList(Window window, DependencyObject d)
+        {
+            // The list is shared through the window's property. Adding to it and setting
+            // the same reference back keeps one list per window.
+            List<DependencyObject> notifyDistanceObjects = (List<DependencyObject>)window.GetValue(NotifyDistanceObjectsProperty);
+            if (notifyDistanceObjects == null)
+            {
+                notifyDistanceObjects = new List<DependencyObject>();
+            }
+            if (!notifyDistanceObjects.Contains(d))
+            {
+                notifyDistanceObjects.Add(d);
+            }
+            window.SetValue(NotifyDistanceObjectsProperty, notifyDistanceObjects);
+            FrameworkElement element = d as FrameworkElement;
+            if (element != null)
+            {
+                element.Unloaded -= element_Unloaded;
+                element.Unloaded += element_Unloaded;
             }
         }
 
@@ -232,18 +241,7 @@ namespace IxneVia.Client.Core.AttachedProperties
             {
                 window.LocationChanged -= window_LocationChanged;
                 window.LocationChanged += window_LocationChanged;
-                List<DependencyObject> list = (List<DependencyObject>)window.GetValue(NotifyDistanceObjectsProperty);
-                if (list == null)
-                {
-                    list = new List<DependencyObject>();
-                    window.SetValue(NotifyDistanceObjectsProperty, list);
-                }
-                if (!list.Contains(element))
-                {
-                    list.Add(element);
-                }
-                element.Unloaded -= element_Unloaded;
-                element.Unloaded += element_Unloaded;
+                addToWindowList(window, element);
             }
         }
 
