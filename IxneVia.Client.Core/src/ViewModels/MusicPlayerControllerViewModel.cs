@@ -31,9 +31,9 @@ namespace IxneVia.Client.Core.ViewModels
 
         public override bool Equals(object obj)
         {
-            // Any other object that is not null or UnsetValue is equal only when it is
-            // a MusicPlayerControllerViewModel with the same Type.
-            return (obj != null && obj != DependencyProperty.UnsetValue && obj is Client.Core.ViewModels.MusicPlayerControllerViewModel && ((Client.Core.ViewModels.MusicPlayerControllerViewModel)obj).Type == Type) ? true : false;
+            // Equal only to another MusicPlayerControllerViewModel with the same Type; null,
+            // UnsetValue and any other object are not.
+            return obj is MusicPlayerControllerViewModel other && other.Type == Type;
         }
     }
 }
