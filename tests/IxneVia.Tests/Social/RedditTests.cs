@@ -112,10 +112,7 @@ namespace IxneVia.Tests.Social
         [Fact]
         public async Task AnImagePostWhoseSocketCannotConnectFailsInsteadOfWaiting()
         {
-            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            probe.Start();
-            int closedPort = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int closedPort = CommonUtils.LocalHttpServer.FreePort();
             using (var server = new LocalHttpServer(r =>
             {
                 if (r.PathAndQuery.StartsWith("/api/media/asset.json"))
