@@ -34,12 +34,9 @@ namespace Microsoft.Toolkit.Uwp.Notifications
 
         public string Get(string key)
         {
-            foreach (var pair in m_Pairs)
+            if (TryGetValue(key, out var value))
             {
-                if (pair.Key == key)
-                {
-                    return pair.Value;
-                }
+                return value;
             }
             throw new KeyNotFoundException(key);
         }
