@@ -199,25 +199,23 @@ namespace Xilium.CefGlue
                 return CefErrorCode.Failed;
             var request = (HttpWebRequest)WebRequest.Create(uri);
             request.Method = method;
+            HttpWebResponse response;
             try
             {
-                using (var response = (HttpWebResponse)request.GetResponse())
-                {
-                    status = (int)response.StatusCode;
-                    redirectUrl = response.ResponseUri != uri ? response.ResponseUri.AbsoluteUri : null;
-                }
+                response = (HttpWebResponse)request.GetResponse();
             }
             catch (WebException ex) when (ex.Response is HttpWebResponse answered)
             {
-                using (answered)
-                {
-                    status = (int)answered.StatusCode;
-                    redirectUrl = answered.ResponseUri != uri ? answered.ResponseUri.AbsoluteUri : null;
-                }
+                response = answered;
             }
             catch (WebException)
             {
                 return CefErrorCode.Failed;
+            }
+            using (response)
+            {
+                status = (int)response.StatusCode;
+                redirectUrl = response.ResponseUri != uri ? response.ResponseUri.AbsoluteUri : null;
             }
             return CefErrorCode.None;
         }
