@@ -122,7 +122,7 @@ namespace IxneVia.Client.BL.Utils
 
         public static String CreateIconForApp(BitmapSource i_Icon, String i_AppId)
         {
-            Bitmap bitmap = BitmapFromSource(i_Icon);
+            Bitmap bitmap = ImageUtils.BitmapSourceToBitmap(i_Icon);
 
             Random randomIntGenerator = new Random();
 
@@ -137,27 +137,6 @@ namespace IxneVia.Client.BL.Utils
             }
 
             return iconPath;
-        }
-
-        /// <summary>
-        /// Converts WPF to GDI+ by going through PNG in memory.
-        /// </summary>
-        private static Bitmap BitmapFromSource(BitmapSource bitmapsource)
-        {
-            Bitmap bitmap;
-            using (MemoryStream outStream = new MemoryStream())
-            {
-                BitmapEncoder enc = new PngBitmapEncoder();
-                enc.Frames.Add(BitmapFrame.Create(bitmapsource));
-                enc.Save(outStream);
-                 // The stream is disposed after this, and GDI+ needs its stream for the Bitmap's
-                 // lifetime, so the pixels are copied into a Bitmap that does not depend on it.
-                 using (Bitmap streamBitmap = new Bitmap(outStream))
-                 {
-                     bitmap = new Bitmap(streamBitmap);
-                 }
-            }
-            return bitmap;
         }
     }
 }
