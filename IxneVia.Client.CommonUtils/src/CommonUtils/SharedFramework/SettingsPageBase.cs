@@ -188,17 +188,12 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
         }
 
         /// <summary>
-        /// On the main thread, unless the caller holds m_Serializer, this only queues the work on the
-        /// thread pool and returns, so the file is not yet written when it returns. s_SaveLock is static, so writes from all pages
+        /// Its callers (saveSync, clearSaveBackLog) hold m_Serializer, and it writes the file before
+        /// it returns, on any thread. s_SaveLock is static, so writes from all pages
         /// happen one at a time.
         /// </summary>
         private void doSaveSync(SaveRequest i_Request)
         {
-            if (IsMainThread && !Monitor.IsEntered(m_Serializer))
-            {
-                ThreadPool.QueueUserWorkItem((o) => doSaveSync(i_Request));
-                return;
-            }
             try
             {
                 lock (s_SaveLock)
