@@ -200,9 +200,7 @@ namespace Ixnevia.Campaigns
                 return false;
             }
 
-            // The list was read under this same lock, which is held across the read and the save.
-            lock (_conversionLock)
-            {
+            // The list was read under the lock taken above, which is held across the read and the save.
                 try
                 {
                     var conversionsList = conversions.ToList();
@@ -222,7 +220,6 @@ namespace Ixnevia.Campaigns
                 {
                     return false;
                 }
-            }
 
            
             }
