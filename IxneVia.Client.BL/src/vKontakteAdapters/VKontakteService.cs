@@ -176,17 +176,17 @@ namespace IxneVia.Client.BL.vKontakteAdapters
       string response = sendVKontakteWebRequest(requestParams, requestUrl);
       IDictionary<string, object> returnValue = parseResponse(response);
             
-      if(returnValue == null || !returnValue.ContainsKey("upload_url"))
-      {
-        LogInfo("Unable to get vKontakte upload server");
-        m_Actions.RegisterSyncAction(() => i_SCapture.SetSocialNetworkStatus(eSocialNetwork.VK, eSharingStatus.FailedToShare));
-      }
       if(returnValue != null && returnValue.ContainsKey("upload_url"))
       {        
         string uploadUrl = returnValue["upload_url"].ToString();
         LoginSession.Instance.UploadManager.UploadImageAsync(i_SCapture, uploadUrl, null, uploadCallback, eSocialNetwork.VK, "photo", null,null,null);
         
         }
+      else
+      {
+        LogInfo("Unable to get vKontakte upload server");
+        m_Actions.RegisterSyncAction(() => i_SCapture.SetSocialNetworkStatus(eSocialNetwork.VK, eSharingStatus.FailedToShare));
+      }
       }, false);
     }
 
