@@ -281,10 +281,7 @@ namespace IxneVia.Client.BL.Utils
 
                     // Metrics stop once the payload is written, so the boundary bytes never count
                     // toward progress.
-                    m_CalcKbpsTimer.Stop();
-                    m_CalcKbpsTimer.OnTimer = null;
-                    m_CalcKbpsTimer.Dispose();
-                    m_CalcKbpsTimer = null;
+                    stopCalcKbpsTimer();
 
                     stream.Write(BoundaryBytes, 0, BoundaryBytes.Length);
                     stream.Flush();
@@ -329,13 +326,7 @@ namespace IxneVia.Client.BL.Utils
             }
             finally
             {
-                if (m_CalcKbpsTimer != null)
-                {
-                    m_CalcKbpsTimer.Stop();
-                    m_CalcKbpsTimer.OnTimer = null;
-                    m_CalcKbpsTimer.Dispose();
-                    m_CalcKbpsTimer = null;
-                }
+                stopCalcKbpsTimer();
 
                 /// Trigger data is uploaded event
                 UploadCompletedEventArgs args = new UploadCompletedEventArgs()
@@ -347,6 +338,18 @@ namespace IxneVia.Client.BL.Utils
             // Closes the file stream. The HttpWebRequest instance is kept.
             disposeWebRequest();
             return responseStr;
+        }
+
+        /// <summary>Stops and drops the upload-rate timer when one runs: once the payload is written, or in the finally when the send failed first.</summary>
+        private void stopCalcKbpsTimer()
+        {
+            if (m_CalcKbpsTimer != null)
+            {
+                m_CalcKbpsTimer.Stop();
+                m_CalcKbpsTimer.OnTimer = null;
+                m_CalcKbpsTimer.Dispose();
+                m_CalcKbpsTimer = null;
+            }
         }
 
         private void calcUploadMetrics()
