@@ -955,14 +955,11 @@ namespace IxneVia.Client.BL.Managers
             // The sheet is frozen straight away so its crops can be frozen and shared across
             // threads.
             BitmapImage bigImage = loadImageSourceFromPathOrDefault(imagePath, i_ImageMatrixPropertyDescription.ShouldFixDPI);
-            if (bigImage != null)
-            {
-                bigImage.Freeze();
-            }
             ImageSource[,] imageMatrix = new ImageSource[i_ImageMatrixPropertyDescription.Rows, i_ImageMatrixPropertyDescription.Columns];
 
             if (bigImage != null)
             {
+                bigImage.Freeze();
                 for (int i = 0; i < i_ImageMatrixPropertyDescription.Rows; i++)
                 {
                     for (int j = 0; j < i_ImageMatrixPropertyDescription.Columns; j++)
