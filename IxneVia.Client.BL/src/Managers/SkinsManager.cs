@@ -976,8 +976,6 @@ namespace IxneVia.Client.BL.Managers
                         imageMatrix[i, j] = croppedImage;
                     }
                 }
-
-                bigImage = null;
             }
 
             imageMatrixSkinProperty = new ImageMatrixProperty(
