@@ -13,7 +13,7 @@ namespace IxneVia.Client.BL.Managers
         private static readonly string[] s_ScreenshotExtensions = { ".png", ".jpg", ".jpeg", ".bmp" };
 
         private MemoryScreenshotCapturer m_MemoryScreenshotCapturer;
-        private BindObservCollection<SCapture> m_Screenshots;
+        private BOCDictionary<string, SCapture> m_Screenshots;
 
         /// <summary>
         /// The user's screenshots, by file path: made on first use with the pictures in the folder
@@ -36,11 +36,10 @@ namespace IxneVia.Client.BL.Managers
 
         private void onCaptureImageReady(object sender, CaptureScreenShotEventArgs e)
         {
-            var screenshots = (BOCDictionary<string, SCapture>)m_Screenshots;
             if (e.IsSucceded && string.Equals(Path.GetDirectoryName(e.FileName), ScreenshotCapturer.CapturesFolder, StringComparison.OrdinalIgnoreCase)
-                && !screenshots.ContainsKey(e.FileName))
+                && !m_Screenshots.ContainsKey(e.FileName))
             {
-                screenshots.Add(new SCapture(e.FileName));
+                m_Screenshots.Add(new SCapture(e.FileName));
             }
         }
 
