@@ -883,7 +883,7 @@ namespace IxneVia.Client.Core.Managers
             var hashedPassword = CommonUtils.SharedFramework.Utils.MD5HashUTF8(DESHelper.Decrypt(SettingsBL.StaticAccounts.Credentials_IxneviaChatEncryptedPassword));
             var username = SettingsBL.StaticAccounts.LoginUser_IxneviaChatService;
 
-            string requestUrl = string.Format("http://tracking.example/store/ClaimGiveAway?UID={0}&Password={1}&Giveaway_Id={2}", username, hashedPassword, i_UID);
+            string requestUrl = string.Format("http://tracking.example/store/ClaimGiveAway?UID={0}&Password={1}&Giveaway_Id={2}", Uri.EscapeDataString(username.Value ?? string.Empty), hashedPassword, Uri.EscapeDataString(i_UID ?? string.Empty));
 
             try
             {
