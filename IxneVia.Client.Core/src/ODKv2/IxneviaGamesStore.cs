@@ -195,7 +195,7 @@ namespace IxneVia.Client.Core.ODKv2
         {
             string pass = CommonUtils.SharedFramework.Utils.MD5HashUTF8(DESHelper.Decrypt(SettingsBL.StaticAccounts.Credentials_IxneviaChatEncryptedPassword.Value));
             string userID = SettingsBL.StaticAccounts.LoginUser_IxneviaChatService.Value;
-            string url = $"http://tracking.example/store/ClaimGiveAway?UID={userID}&Password={pass}&Giveaway_Id={i_UID}";
+            string url = $"http://tracking.example/store/ClaimGiveAway?UID={Uri.EscapeDataString(userID ?? string.Empty)}&Password={pass}&Giveaway_Id={Uri.EscapeDataString(i_UID ?? string.Empty)}";
 
             try
             {
