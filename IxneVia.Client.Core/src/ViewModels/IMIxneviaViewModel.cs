@@ -233,7 +233,7 @@ namespace IxneVia.Client.Core.ViewModels
             ActionBrowseToUri actionBrowseToUri =  new ActionBrowseToUri() { TargetTabName = "IxneviaAddFriends" };
             string username = AccountServiceBase.TryGetAutoLoginUserNameFromStoredCredentials();
             string password = AccountServiceBase.TryGetAutoLoginPasswordFromStoredCredentials();
-            actionBrowseToUri.URL = "https://portal.example/Register/AddFriends.html?Username=" + username + "&Key=" + IxneVia.Client.CommonUtils.SharedFramework.Utils.MD5HashUTF8(password);
+            actionBrowseToUri.URL = "https://portal.example/Register/AddFriends.html?Username=" + Uri.EscapeDataString(username) + "&Key=" + IxneVia.Client.CommonUtils.SharedFramework.Utils.MD5HashUTF8(password);
             actionBrowseToUri.SupressPromotions = true;
             actionBrowseToUri.InvokeManual();
             
