@@ -2074,7 +2074,7 @@ namespace IxneVia.Client.Core.ViewModels
             ActionBrowseToUri addFriendsAction = new ActionBrowseToUri() { TargetTabName = "IxneviaAddFriends" };
             string userName = LoginSession.Instance.IxneviaChatService.TryGetAutoLoginUserNameFromStoredCredentials();
             string password = LoginSession.Instance.IxneviaChatService.TryGetAutoLoginPasswordFromStoredCredentials();
-            addFriendsAction.URL = "http://client.service.example/Register/AddFriends.html?Username=" + userName + "&Key=" + IxneVia.Client.CommonUtils.SharedFramework.Utils.MD5HashUTF8(password);
+            addFriendsAction.URL = "https://client.service.example/Register/AddFriends.html?Username=" + Uri.EscapeDataString(userName) + "&Key=" + IxneVia.Client.CommonUtils.SharedFramework.Utils.MD5HashUTF8(password);
             addFriendsAction.SupressPromotions = true;
             addFriendsAction.InvokeManual();
         }
