@@ -509,7 +509,7 @@ namespace IxneVia.Client.BL.IxneviaChatAdapters
 
 			if(Model.IsConnected)
 			{
-				url = "https://client.service.example/Register/EditProfile.html?Username=" + TryGetAutoLoginUserNameFromStoredCredentials() + "&Key=" + CommonUtils.SharedFramework.Utils.MD5HashUTF8(TryGetAutoLoginPasswordFromStoredCredentials());
+				url = "https://client.service.example/Register/EditProfile.html?Username=" + Uri.EscapeDataString(TryGetAutoLoginUserNameFromStoredCredentials()) + "&Key=" + CommonUtils.SharedFramework.Utils.MD5HashUTF8(TryGetAutoLoginPasswordFromStoredCredentials());
 			}
 			else
 			{
@@ -527,7 +527,7 @@ namespace IxneVia.Client.BL.IxneviaChatAdapters
 
 			if(Model.IsConnected)
 			{
-				url = "https://client.service.example/Register/SignatureAdmin2.html?Username=" + TryGetAutoLoginUserNameFromStoredCredentials() + "&Key=" + CommonUtils.SharedFramework.Utils.MD5HashUTF8(TryGetAutoLoginPasswordFromStoredCredentials());
+				url = "https://client.service.example/Register/SignatureAdmin2.html?Username=" + Uri.EscapeDataString(TryGetAutoLoginUserNameFromStoredCredentials()) + "&Key=" + CommonUtils.SharedFramework.Utils.MD5HashUTF8(TryGetAutoLoginPasswordFromStoredCredentials());
 			}
 			else
 			{
