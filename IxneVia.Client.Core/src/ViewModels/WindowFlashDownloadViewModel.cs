@@ -136,6 +136,8 @@ namespace IxneVia.Client.Core.ViewModels
         {
             WebClient.DownloadProgressChanged -= new DownloadProgressChangedEventHandler(webClient_DownloadProgressChanged);
             WebClient.DownloadFileCompleted -= new AsyncCompletedEventHandler(webClient_DownloadFileCompleted);
+            if (e.Error != null || e.Cancelled)
+                return;
 
             DownloadProgess = 100;
             DownloadProgressLabel = ResourcesCommon.WindowFlashInstall_DownloadFlashCompleted;
