@@ -143,6 +143,17 @@ namespace IxneVia.Tests.CommonUtils
         }
 
         [Fact]
+        public void ASettingsPageSavedSynchronouslyIsInItsFileWhenTheSaveReturns()
+        {
+            var settings = new AppSettingsBase(NewFolder());
+            var page = new PageGeneral(settings);
+            page.Volume.Value = 70;
+            page.SaveSync();
+
+            Assert.Contains("70", File.ReadAllText(settings.GetPageFilename(page)));
+        }
+
+        [Fact]
         public void TheCacheDownloadsOnceServesTheFileAndDropsABadChecksum()
         {
             var cache = new DownloadableCache(NewFolder(), CacheFlags.None) { OnResultThread = action => action() };

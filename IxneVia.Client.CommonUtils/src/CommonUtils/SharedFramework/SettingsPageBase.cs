@@ -501,42 +501,39 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
         /// </summary>
         public void SaveAsync(string i_Filename)
         {
-            Task.Run(() =>
+            try
             {
-                try
+                lock (_saveSync)
                 {
-                    lock (_saveSync)
+                    Dictionary<SettingsProperty, Object> clonedValues;
+                    lock (this)
                     {
-                        Dictionary<SettingsProperty, Object> clonedValues;
-                        lock (this)
-                        {
-                            clonedValues = new Dictionary<SettingsProperty, Object>(m_Values);
-                        }
-                        var keys = new SettingsProperty[clonedValues.Count];
-                        clonedValues.Keys.CopyTo(keys, 0);
-                        foreach (var key in keys)
-                        {
-                            if (key.isEqaulToDefault(clonedValues[key]))
-                            {
-                                clonedValues.Remove(key);
-                            }
-                            else
-                            {
-                                clonedValues[key] = XmlSerializer.CloneObject(clonedValues[key], SettingsPageBase.s_SettingsSimpleTypeSerialization);
-                            }
-                        }
-                        lock (m_SaveRequests)
-                        {
-                            m_SaveRequests.AddLast(new SaveRequest() { Filename = i_Filename, ClonedValues = clonedValues });
-                        }
-                        saveSync();
+                        clonedValues = new Dictionary<SettingsProperty, Object>(m_Values);
                     }
+                    var keys = new SettingsProperty[clonedValues.Count];
+                    clonedValues.Keys.CopyTo(keys, 0);
+                    foreach (var key in keys)
+                    {
+                        if (key.isEqaulToDefault(clonedValues[key]))
+                        {
+                            clonedValues.Remove(key);
+                        }
+                        else
+                        {
+                            clonedValues[key] = XmlSerializer.CloneObject(clonedValues[key], SettingsPageBase.s_SettingsSimpleTypeSerialization);
+                        }
+                    }
+                    lock (m_SaveRequests)
+                    {
+                        m_SaveRequests.AddLast(new SaveRequest() { Filename = i_Filename, ClonedValues = clonedValues });
+                    }
+                    Task.Run(() => saveSync());
                 }
-                catch (Exception ex)
-                {
-                    s_Logger.LogErrorEx($"Save setting '{i_Filename}' async error", ex);
-                }
-            });
+            }
+            catch (Exception ex)
+            {
+                s_Logger.LogErrorEx($"Save setting '{i_Filename}' async error", ex);
+            }
         }
 
         public void LoadSync(String i_Filename)
