@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Threading;
 using IxneVia.BL.Interfaces.Web;
+using Ixnevia.Cef.Common.Protocol;
 using Xilium.CefGlue;
 
 namespace Ixnevia.Cef
@@ -297,7 +298,7 @@ namespace Ixnevia.Cef
 		{
 			// The renderer side is expected to read argument 0 as the script and argument 1 as the
 			// frame name.
-			var message = CefProcessMessage.Create(@"ExecuteJavascript");
+			var message = MessagesFactory.CreateBrowserMessage(BrowserMessage.ExecuteJavascript);
 			var args = message.Arguments;
 			args.SetString(0, i_JavaScript);
 			args.SetString(1, i_FrameName);
