@@ -678,10 +678,11 @@ namespace IxneVia.Client.Core.ViewModels
                 PromotionsMessageActionInfo[] messageActionInfo = i_MessageVM.Message.ActionInfo.Where(act => act.Trigger == i_Trigger).ToArray();
                 foreach (PromotionsMessageActionInfo actionInfo in messageActionInfo)
                 {
-                    if (actionInfo.Action == ePromotionsMessageActionKind.InstallApp)
+                    if (actionInfo.Action == ePromotionsMessageActionKind.InstallApp && i_MessageVM.ActionRelatedInfo_AddOnViewModel != null)
                     {
                         // The add-on view model was filled during ProcessMessage for
-                        // InstallApp messages with a valid AppId.
+                        // InstallApp messages with a valid AppId; one without an AppId has
+                        // none and nothing to install.
                         i_MessageVM.ActionRelatedInfo_AddOnViewModel.LaunchAppAfterInstallation = true;
                         ApplicationDataManager.Instance.ApplicationModel.ViewModelsManager.MarketplaceVM.MarketplaceManager.InstallAddOn(i_MessageVM.ActionRelatedInfo_AddOnViewModel);
                     }
