@@ -357,9 +357,9 @@ namespace IxneVia.Client.Core.Controls
                 }
                 else if (null != m_StateStoryboards)
                 {
-                    // Precondition: the template defines storyboards for the new state. The
-                    // Dictionary indexer throws KeyNotFoundException for a state with no entry.
-                    startStoryboards(m_StateStoryboards[i_NewState]);
+                    // A state with no storyboards of its own has no entry, and only stops the
+                    // current ones.
+                    startStoryboards(m_StateStoryboards.ContainsKey(i_NewState) ? m_StateStoryboards[i_NewState] : null);
                 }
             }
         }        
@@ -382,7 +382,7 @@ namespace IxneVia.Client.Core.Controls
                     m_TransitionStoryboardsCompletedCount = 0;
                     // Reads SelectedState at completion time, so the state selected last is the
                     // one that plays.
-                    startStoryboards(m_StateStoryboards[this.SelectedState]);
+                    startStoryboards(m_StateStoryboards.ContainsKey(this.SelectedState) ? m_StateStoryboards[this.SelectedState] : null);
                 }
             }
         }
