@@ -30,14 +30,13 @@ namespace IxneVia.Client.Core.ViewModels
         #region Ctor
 
         /// <summary>
-        /// The handler is subscribed before the null check, so the null check never guards the
-        /// subscription.
+        /// With no service in the session yet, nothing is subscribed and no status is shown.
         /// </summary>
         public SkypeScreenViewModel()
         {
-            SkypeService.ClientAttachmentStatusChanged += skypeService_ClientAttachmentStatusChanged;
             if (SkypeService != null)
             {
+                SkypeService.ClientAttachmentStatusChanged += skypeService_ClientAttachmentStatusChanged;
                 // Applies the status the service already holds, so the screen does not wait for
                 // the first change to show something.
                 handleSkypeAttachmentStatus(SkypeService.ClientAttachmentStatus);
