@@ -24,8 +24,8 @@ namespace IxneVia.Client.Core.Converters
                     double dNumber;
 
                     // Numeric text becomes a double so numeric format specifiers apply; a null
-                    // argument from the third value on makes ToString throw.
-                    if (double.TryParse(values[i].ToString(), out dNumber))
+                    // argument from the third value on is passed as null and formats as empty.
+                    if (values[i] != null && double.TryParse(values[i].ToString(), out dNumber))
                         objValues[i - 1] = dNumber;
                     else
                         objValues[i - 1] = values[i];
