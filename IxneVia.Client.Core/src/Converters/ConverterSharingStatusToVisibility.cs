@@ -55,9 +55,9 @@ namespace IxneVia.Client.Core.Converters
 
                 if (socialNetworkStats != null)
                 {
-                    // Indexes the dictionary with the chosen network even in "ANY" mode, where it
-                    // stays Facebook; a missing key throws.
-                    s_Logger.LogVerbose("SocialNetworkSharingStatus[{0}] == {1} ({2})", currentSocialNetwork, socialNetworkSharingStatusCheck, socialNetworkStats[currentSocialNetwork]);
+                    // Logs the chosen network's status even in "ANY" mode, where it stays
+                    // Facebook; a network with no entry is logged as "none".
+                    s_Logger.LogVerbose("SocialNetworkSharingStatus[{0}] == {1} ({2})", currentSocialNetwork, socialNetworkSharingStatusCheck, socialNetworkStats.ContainsKey(currentSocialNetwork) ? (object)socialNetworkStats[currentSocialNetwork] : "none");
                     if (!eitherNetworkOk)
                     {
                         // Visible when every bit of the current status lies within the accepted
