@@ -188,6 +188,7 @@ namespace IxneVia.Client.BL.TeamSpeakAdapters
                 // This must be set before ConnectToClient, because ConnectToClient returns early
                 // while the status is Connecting, ConnectedToTeamSpeak or ConnectedToChannel.
                 TCConnectionStatus = eTCConnectionStatus.ConnectionError;
+                m_TSHelperProcessWatcher.Stop();
 
                 // The counter is reset only by a successful connect, so with MAX_RECONNECT_TRIES
                 // at 2 the first two failures in a row reconnect and the third does not.
@@ -196,7 +197,6 @@ namespace IxneVia.Client.BL.TeamSpeakAdapters
                     s_Logger.LogInfo("TS connection  helper error.. try to reconnect: " + m_ReconnectCounter.ToString());
                     ConnectToClient(true);
                 }
-                m_TSHelperProcessWatcher.Stop();
 
             }
             catch (Exception ex)
