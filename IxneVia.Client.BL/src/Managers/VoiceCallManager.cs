@@ -46,13 +46,16 @@ namespace IxneVia.Client.BL.Managers
                 LoginSession.Instance.KeyBindingManager.HotKeyReleased += KeyBindingManager_HotKeyPressedReleased;
             }
 
+            private bool m_WasInProgress;
+
             public void UpdatePttKeyboardBinding()
             {
                 //If no call is in progress - PTT is deactivated
                 if (m_VoiceCallManager.IsInProgress)
                 {
-                    // In live mode a call in progress leaves the PTT key unbound.
-                    if (VoiceStreamMode == eVoiceStreamMode.PTTMode)
+                    // In live mode a call in progress leaves the PTT key unbound; in PTT mode the key
+                    // is bound once, when the call starts.
+                    if (VoiceStreamMode == eVoiceStreamMode.PTTMode && !m_WasInProgress)
                     {
                         IxneviaHotKey ixneviaHotKey = LoginSession.Instance.KeyBindingManager.GetHotKey("PTT");
                         ixneviaHotKey.HotKeyBindingScope = eHotKeyBindingScope.InGame;
@@ -69,6 +72,7 @@ namespace IxneVia.Client.BL.Managers
                     LoginSession.Instance.KeyBindingManager.GetHotKey("PTT").HotKeyBindingScope = eHotKeyBindingScope.General;
                     LoginSession.Instance.OverlayService.RemoveHotKey("PTT");
                 }
+                m_WasInProgress = m_VoiceCallManager.IsInProgress;
             }
 
             private eVoiceStreamMode m_VoiceStreamMode;
