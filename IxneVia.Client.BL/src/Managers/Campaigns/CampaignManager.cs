@@ -197,8 +197,7 @@ namespace IxneVia.Client.BL.Managers.Campaigns
                     }
                 }
 
-                // Reads Data without a null check, unlike the neighbouring lines.
-                SendCampaignAnalytic(eIxneviaAnalytics.CampaignReferralRequested, campaignID, referralResult.Data.PublicToken);
+                SendCampaignAnalytic(eIxneviaAnalytics.CampaignReferralRequested, campaignID, referralResult.Data?.PublicToken);
                 return new ODKv2API.Internal.GetReferralUrlResult()
                 {
                     Success = true,

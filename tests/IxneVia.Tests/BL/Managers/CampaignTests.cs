@@ -84,6 +84,18 @@ namespace IxneVia.Tests.BL.Managers
         }
 
         [Fact]
+        public async Task AnInviteTheServerConfirmsWithoutABodyIsAnsweredNotThrown()
+        {
+            var campaigns = NewCampaigns();
+            await WithServer(r => Tuple.Create(r.PathAndQuery == "/campaigns/r1/invite" ? 200 : 500, ""), async server =>
+            {
+                var referral = await campaigns.GetReferralUrl("r1", null);
+                Assert.True(referral.Success);
+                Assert.Null(referral.URL);
+            });
+        }
+
+        [Fact]
         public async Task ACampaignTheServerRevokesIsReportedRevokedOnce()
         {
             var campaigns = NewCampaigns();
