@@ -82,6 +82,9 @@ namespace IxneVia.Client.BL.Managers
                 OnTimer = (sender, e) => { paramsCycleTick(); },
                 IntervalMilli = 120000 * 60, //2 hours
             };
+
+            LoginSession.Instance.IxneviaShutsDown += Instance_IxneviaShutsDown;
+            m_XMPPParamsCycleTimer.StartNow();
         }
 
         private void Instance_IxneviaShutsDown(object sender, EventArgs e)
