@@ -316,9 +316,9 @@ namespace IxneVia.Client.BL.Managers.Campaigns
         var t = Task.Delay(delayMs).ContinueWith(task => SyncCampaigns());
         var res = await t;
 
-        // The delay starts at 10000, already at least 1280, so a failure also stops the loop after
-        // one attempt. At most one delayed sync is made per call.
-        if (res.Result.Success || syncRetryTimer >= 1280)
+        // The delay doubles from 10000 up to 1280000, so a failing sync is tried at most eight
+        // times.
+        if (res.Result.Success || syncRetryTimer >= 1280 * 1000)
         {
           stopRetrying = true;
           syncRetryTimer = 10000;

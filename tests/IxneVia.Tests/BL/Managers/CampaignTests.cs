@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using IxneVia.Client.BL;
 using IxneVia.Client.BL.Managers.Campaigns;
@@ -92,6 +93,27 @@ namespace IxneVia.Tests.BL.Managers
                 var referral = await campaigns.GetReferralUrl("r1", null);
                 Assert.True(referral.Success);
                 Assert.Null(referral.URL);
+            });
+        }
+
+        /// <summary>The retry waits 10 seconds before the first sync and 20 before the second.</summary>
+        [Fact]
+        public async Task ASyncWithRetryThatFailsOnceSyncsOnTheRetry()
+        {
+            Assert.True(LoginSession.Instance.Initialize());
+            int asked = 0;
+            await WithServer(r => Tuple.Create(Interlocked.Increment(ref asked) == 1 ? 500 : 200, "{\"campaigns\":[]}"), async server =>
+            {
+                using (var syncer = new CampaignSyncer("c" + Guid.NewGuid().ToString("N")))
+                {
+                    syncer.SyncWithRetry();
+                    for (int i = 0; i < 450 && !syncer.SyncedSinceStartup; i++)
+                    {
+                        await Task.Delay(100);
+                    }
+
+                    Assert.True(syncer.SyncedSinceStartup);
+                }
             });
         }
 
