@@ -777,11 +777,11 @@ namespace IxneVia.Client.BL.Managers
         private void handleIncomingCallGroupAnswered(GroupCallEventArgs i_GroupCallEventArgs)
         {
             RemoteConferenceHost = i_GroupCallEventArgs.Callable;
-            // Keeps the list already recorded when ringing and uses the event's list only when
-            // none was stored.
+            // Keeps the list already recorded when ringing and uses a copy of the event's list
+            // only when none was stored.
             if (RingingCallerConferenceParticipants.Count == 0)
             {
-                RingingCallerConferenceParticipants = i_GroupCallEventArgs.Callables;
+                RingingCallerConferenceParticipants = new List<ICallable>(i_GroupCallEventArgs.Callables);
             }
 
             if (CurrentVoiceCallService == null)
