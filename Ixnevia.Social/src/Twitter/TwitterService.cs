@@ -69,7 +69,7 @@ namespace Ixnevia.Social.Twitter
           window.onload = function() {
             function signOut() {
               let signOutForm = document.querySelector('form.signout');
-              if (signOutForm != 'undefined') {
+              if (signOutForm) {
                 signOutForm.submit();
               } else {
                 setTimeout(signOut, 2000);
