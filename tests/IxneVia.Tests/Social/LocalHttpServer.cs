@@ -35,6 +35,9 @@ namespace IxneVia.Tests.Social
         /// <summary>Where set and not null for a request, the answer carries it as its Range header.</summary>
         public Func<Received, string> Range { get; set; }
 
+        /// <summary>Where set and not null for a request, the answer carries it as its Retry-After header.</summary>
+        public Func<Received, string> RetryAfter { get; set; }
+
         public LocalHttpServer(Func<Received, Tuple<int, string>> handler)
         {
             m_Handler = handler;
@@ -81,6 +84,11 @@ namespace IxneVia.Tests.Social
                 if (range != null)
                 {
                     context.Response.AddHeader("Range", range);
+                }
+                string retryAfter = RetryAfter?.Invoke(received);
+                if (retryAfter != null)
+                {
+                    context.Response.AddHeader("Retry-After", retryAfter);
                 }
                 context.Response.ContentLength64 = bytes.Length;
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);

@@ -102,5 +102,44 @@ namespace IxneVia.Tests.Social
                 }
             }
         }
+
+        [Fact]
+        public async Task AnUploadThatKeepsFailingWaitsTheServersRetryAfterAndThenFails()
+        {
+            using (var server = new LocalHttpServer(r =>
+            {
+                if (r.PathAndQuery == "/oauth2/v1/userinfo?alt=json") return Tuple.Create(200, "{\"name\":\"gamer\",\"id\":\"42\"}");
+                if (r.PathAndQuery.StartsWith("/upload/youtube/v3/videos?uploadType=resumable")) return Tuple.Create(200, "");
+                return Tuple.Create(503, "");
+            }))
+            {
+                server.Location = r => r.PathAndQuery.StartsWith("/upload/youtube/") ? "https://www.googleapis.com/upload/session/3" : null;
+                server.Range = r => r.Method == "PUT" && r.Body.Length == 0 ? "bytes=0-1023" : null;
+                server.RetryAfter = r => r.Method == "PUT" && r.Body.Length == 0 ? "1" : null;
+                RestApiRequest.BaseAddress = server.BaseAddress;
+                string video = Path.GetTempFileName();
+                File.WriteAllBytes(video, new byte[2048]);
+                try
+                {
+                    var callbacks = new Delegate();
+                    var api = new YouTubeApi(callbacks, null);
+                    api.SetToken("tok");
+                    await callbacks.LoggedIn.Task;
+
+                    var share = new YouTubeShareHandlerVideo(api, new YouTubeShareParams(new FileInfo(video), "my clip", "gg", Privacy.Unlisted));
+                    var watch = System.Diagnostics.Stopwatch.StartNew();
+                    Task<bool> perform = share.Perform();
+                    Assert.Same(perform, await Task.WhenAny(perform, Task.Delay(20000)));
+                    Assert.False(await perform);
+                    Assert.True(watch.ElapsedMilliseconds >= 2000);
+                    Assert.Equal(2, server.Requests.Count(r => r.Method == "PUT" && r.Body.Length > 0));
+                }
+                finally
+                {
+                    RestApiRequest.BaseAddress = null;
+                    File.Delete(video);
+                }
+            }
+        }
     }
 }

@@ -290,12 +290,16 @@ namespace Ixnevia.Social.YouTube.Api
             }
 
             KeyValuePair<YouTubeApiStatus, string> uploadResult = await uploadMethod(shareParams, uploadUrl, 0, onProgress, token);
-            //resume is needed
+            long resumedFrom = -1;
+            //resume is needed; a second resume from the same byte ends the upload as failed
             while(uploadResult.Key.ErrorCode == Ixnevia.Social.Common.ApiStatus.Error.ResumeProgress)
             {
                 // If the value does not parse, the offset becomes 0 and the next attempt restarts
-                // from the first byte.
+                // from the first byte, or, after an earlier resume, the upload ends.
                 long.TryParse(uploadResult.Value, out long bytesAlreadyTransferred);
+                if (bytesAlreadyTransferred <= resumedFrom)
+                    break;
+                resumedFrom = bytesAlreadyTransferred;
                 uploadResult = await uploadMethod(shareParams, uploadUrl, bytesAlreadyTransferred, onProgress, token);
             }
 
@@ -352,6 +356,7 @@ namespace Ixnevia.Social.YouTube.Api
                 }
 
                 _logger.LogInfo(string.Format("...but can be resumed! Resuming in {0} seconds from {1}th byte", resumeResult.Value.SecondsToWait, resumeResult.Value.BytesTransferred));
+                await Task.Delay(resumeResult.Value.SecondsToWait * 1000, token ?? CancellationToken.None);
                 return new KeyValuePair<YouTubeApiStatus, string>(YouTubeApiStatus.Create(false, Ixnevia.Social.Common.ApiStatus.Error.ResumeProgress), resumeResult.Value.BytesTransferred.ToString());
             }
 
@@ -422,6 +427,7 @@ namespace Ixnevia.Social.YouTube.Api
                     long keepSendingBytes = resumeResult.Value.BytesTransferred;
 
                     _logger.LogInfo(string.Format("...but can be resumed! Resuming in {0} seconds from {1}th byte", resumeResult.Value.SecondsToWait, keepSendingBytes));
+                    await Task.Delay(resumeResult.Value.SecondsToWait * 1000, token ?? CancellationToken.None);
                     // The offset returned is this method's own bytesTransferred, not
                     // keepSendingBytes from the server.
                     return new KeyValuePair<YouTubeApiStatus, string>(YouTubeApiStatus.Create(false, Ixnevia.Social.Common.ApiStatus.Error.ResumeProgress), bytesTransferred.ToString());
