@@ -216,8 +216,8 @@ namespace IxneVia.Client.BL.SocialAdapters.Common
 
         /// <summary>
         /// Unlike the other methods, exceptions here propagate, and the stored config is used
-        /// instead of a per-call one. Any status other than the special ones, including 3xx, 4xx
-        /// and 5xx, is reported as success.
+        /// instead of a per-call one. Any other status outside 200-399, such as 429 or 502, is a
+        /// NetworkError, as in the other methods.
         /// </summary>
         public async Task<System.Collections.Generic.KeyValuePair<ApiStatus, string>> SubmitFormAsync(string url,
             MultipartFormDataContent form, bool includeAuthorizationHeader = true)
@@ -261,6 +261,11 @@ namespace IxneVia.Client.BL.SocialAdapters.Common
 
             var responseBody = await response.Content.ReadAsStringAsync();
             httpClient.Dispose();
+            if (((int)response.StatusCode) < 200 || ((int)response.StatusCode) >= 400)
+            {
+                _logger.LogError(string.Format("Received bad status code ({0}) from REST api", response.StatusCode.ToString()));
+                return new System.Collections.Generic.KeyValuePair<ApiStatus, string>(ApiStatus.Create(false, ApiStatus.Error.NetworkError), responseBody);
+            }
             return new System.Collections.Generic.KeyValuePair<ApiStatus, string>(ApiStatus.Create(true), responseBody);
         }
 
