@@ -297,8 +297,7 @@ namespace IxneVia.Client.BL.YouTubeAdapters.Api
                 _logger.LogError("YouTube upload failed...", res.Key.ErrorCode);
 
                 // After a failed PUT, the server is asked how much it received, and the upload
-                // resumes once. There is no loop, and no wait for Retry-After even though that
-                // value is parsed.
+                // resumes once, after the Retry-After wait. There is no loop.
                 KeyValuePair<ApiStatus, ResumeUploadParams> resumeRes = await CheckResumeUpload(shareParams, uploadUrl);
                 if (!resumeRes.Key.Success)
                 {
@@ -306,6 +305,7 @@ namespace IxneVia.Client.BL.YouTubeAdapters.Api
                     return new KeyValuePair<ApiStatus, string>(res.Key, null);
                 }
                 _logger.LogInfo(String.Format("...but can be resumed! Resuming in {0} seconds from {1}th byte",resumeRes.Value.SecondsToWait,resumeRes.Value.BytesTransferred));
+                await Task.Delay(resumeRes.Value.SecondsToWait * 1000);
 
                 return await ResumeUpload(shareParams, uploadUrl, resumeRes.Value);
             }
