@@ -241,7 +241,7 @@ namespace IxneVia.Client.Core.ViewModels
 
         /// <summary>
         /// Maps updater states to view states. DownloadUpdateFail leaves the current view state
-        /// unchanged. UpToDate maps to the same view state as a finished install.
+        /// unchanged. UpToDate maps to the view state of the same name.
         /// </summary>
         void updatesManager_UpdateFromUpdater(dtoSMUpdatesInfo i_UpdatesInfo)
         {
@@ -283,7 +283,7 @@ namespace IxneVia.Client.Core.ViewModels
                     LastDownloadSize = i_UpdatesInfo.DownloadedCurrentSize;
                     break;
                 case eUpdatorState.UpToDate:
-                    UpdateViewState = eUpdateViewState.InstalledNewVersion;
+                    UpdateViewState = eUpdateViewState.UpToDate;
                     break;
                 default:
                     break;
