@@ -253,17 +253,21 @@ namespace IxneVia.Client.Core.ViewModels
         }
 
         /// <summary>
-        /// Subscribes to three long-lived singletons. Nothing in this class unsubscribes, so the
-        /// session keeps this instance reachable after the window closes.
+        /// Subscribes to three long-lived singletons, once: a subscription of an earlier window's
+        /// Initialize is removed first. None is removed when the window closes, so the session
+        /// keeps this instance reachable after the window closes.
         /// </summary>
         private void initAppInfo()
         {
             updateIsAppRedeemed();
+            LoginSession.Instance.AppsManager.AppRedeemed -= AppsManager_AppRedeemed;
             LoginSession.Instance.AppsManager.AppRedeemed += AppsManager_AppRedeemed;
 
+            ((PurplizerServiceModelBase)LoginSession.Instance.IxneviaChatService.Model).StateChanged -= IxneviaChatServiceModel_StateChanged;
             ((PurplizerServiceModelBase)LoginSession.Instance.IxneviaChatService.Model).StateChanged += IxneviaChatServiceModel_StateChanged;
 
             WasTCEverDisplayedIngame = BL.Framework.Settings.SettingsBL.StaticGeneral.WasTCEverDisplayedIngame.Value;
+            LoginSession.Instance.TCManager.TCEverDisplayedIngame -= TCManager_TCEverDisplayedIngame;
             LoginSession.Instance.TCManager.TCEverDisplayedIngame += TCManager_TCEverDisplayedIngame;
         }
 
@@ -408,7 +412,9 @@ namespace IxneVia.Client.Core.ViewModels
             }
 
             // Subscribed even when no skins were built. The handler then does nothing because
-            // AvailableSkins is null.
+            // AvailableSkins is null. The view model is kept per game class and initialised again
+            // by each window, so a subscription of an earlier window is removed first.
+            TCManagerObj.SkinChangeRequested -= TCManagerObj_SkinChangeRequested;
             TCManagerObj.SkinChangeRequested += TCManagerObj_SkinChangeRequested;
         }
 
