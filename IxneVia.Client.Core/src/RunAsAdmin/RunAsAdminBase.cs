@@ -136,12 +136,12 @@ namespace IxneVia.Client.Core.RunAsAdmin
                 try
                 {
                     var process = ProcessHelper.Start(processStartInfo, false);
-                    // Waits at most 5 seconds; the result only reports whether the process exited
-                    // in that time. The task result itself is still read from the file by the
-                    // timer.
+                    // Waits at most 5 seconds; the result only reports whether the updater was
+                    // started (no process means none was). The task result itself is read from
+                    // the file by the timer, which allows it 30 seconds.
                     process?.WaitForExit(5000);
 
-                    return process.HasExited;
+                    return process != null;
                 }
                 catch (System.ComponentModel.Win32Exception e)
                 {
