@@ -267,18 +267,18 @@ namespace IxneVia.Client.Core.ViewModels.WindowMarketplaceViewModels
             ButtonDock button = null;
             try
             {
-                // Removal runs only when at least 6 installed packages exist; with fewer, nothing
-                // is uninstalled.
+                // The removal indication is watched only when at least 6 installed packages
+                // exist; the package is uninstalled either way.
                 Boolean haveEnoughPackagesForRemovalIndication = LoginSession.Instance.PackageManager.GetInstalledPackagesByOrder().Count >= 6;
                 if (haveEnoughPackagesForRemovalIndication)
                 {
                     button = dockButtonsManager.GetButton(i_Package.Data.Name, false);
                     button.MarketplaceAddOnViewModel = i_AddOnViewModel;
                     button.RemovingIndicationCompleted += button_RemovingIndicationCompleted;
-                    // The handler is attached before uninstalling so the removal indication cannot
-                    // finish unobserved.
-                    i_Package.Uninstall();
                 }
+                // The handler is attached before uninstalling so the removal indication cannot
+                // finish unobserved.
+                i_Package.Uninstall();
             }
             catch (Exception ex)
             {
