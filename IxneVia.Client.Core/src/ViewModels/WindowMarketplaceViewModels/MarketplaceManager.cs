@@ -291,41 +291,38 @@ namespace IxneVia.Client.Core.ViewModels.WindowMarketplaceViewModels
 
         private void uninstall3rdPartyAddOn(AddOnViewModel i_AddOnViewModel, MarketplacePackage package)
         {
-            // Same 6-package threshold as for built-ins; below it the package stays marked
-            // Removing.
+            // Same 6-package threshold as for built-ins: below it there is no removal indication
+            // (no button is looked up), and the extension is removed at once.
             Boolean haveEnoughPackagesForRemovalIndication = LoginSession.Instance.PackageManager.GetInstalledPackagesByOrder().Count >= 6;
-            if (haveEnoughPackagesForRemovalIndication)
+            // Runs synchronously on the UI thread because dock buttons and extension data are
+            // touched.
+            Application.Current.Dispatcher.Invoke(new Action<string>((string uid) =>
             {
-                // Runs synchronously on the UI thread because dock buttons and extension data are
-                // touched.
-                Application.Current.Dispatcher.Invoke(new Action<string>((string uid) =>
+                ButtonDock button = haveEnoughPackagesForRemovalIndication ? ApplicationDataManager.Instance.ApplicationModel.DockButtonsManager.GetButton("Extension_" + uid, false) : null;
+                ExtensionData ext = LoginSession.Instance.ExtensionDataManager.GetExtension(uid);
+                if (ext == null)
                 {
-                    ButtonDock button = ApplicationDataManager.Instance.ApplicationModel.DockButtonsManager.GetButton("Extension_" + uid, false);
-                    ExtensionData ext = LoginSession.Instance.ExtensionDataManager.GetExtension(uid);
-                    if (ext == null)
-                    {
-                        return;
-                    }
-                    // With a button the state becomes NotInstalled only after its removing
-                    // animation; without one it changes at once.
-                    if (button != null)
-                    {
-                        ext.InstallState = eInstallState.Removing;
-                        button.RemovingIndicationCompleted += (sender, args) =>
-                        {
-                            ext.InstallState = eInstallState.NotInstalled;
-                        };
-                    }
-                    else
+                    return;
+                }
+                // With a button the state becomes NotInstalled only after its removing
+                // animation; without one it changes at once.
+                if (button != null)
+                {
+                    ext.InstallState = eInstallState.Removing;
+                    button.RemovingIndicationCompleted += (sender, args) =>
                     {
                         ext.InstallState = eInstallState.NotInstalled;
-                    }
-                    if (ext != null)
-                    {
-                        LoginSession.Instance.ExtensionDataManager.UnregisterExtension(ext);
-                    }
-                }),package.Data.PackageId);
-            }
+                    };
+                }
+                else
+                {
+                    ext.InstallState = eInstallState.NotInstalled;
+                }
+                if (ext != null)
+                {
+                    LoginSession.Instance.ExtensionDataManager.UnregisterExtension(ext);
+                }
+            }),package.Data.PackageId);
         }
 
         /// <summary>
