@@ -421,9 +421,9 @@ namespace IxneVia.Client.BL.Managers
                 BOCDictionary<ICallable> newCallables = new BOCDictionary<ICallable>();
                 foreach (ICallable callable in i_Callables)
                 {
-                    // Skips existing participants so the service is asked to add only the new
-                    // ones.
-                    if (!m_CurrentConferenceParticipants.Contains(callable))
+                    // Skips existing participants and the callables that cannot join (offline or
+                    // on another service), so the service is asked to add only the new ones.
+                    if (callable != null && callable.OnlineStatus != eOnlineStatus.Offline && callable.VoiceCallService == CurrentVoiceCallService && !m_CurrentConferenceParticipants.Contains(callable))
                     {
                         m_CurrentConferenceParticipants.Add(callable);
                         newCallables.Add(callable);

@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using IxneVia.BL.Interfaces.AccountServices;
+using IxneVia.BL.Interfaces.DataStructures;
+using IxneVia.BL.Interfaces.EventArgs;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.BL.Interfaces.ObjectModel;
 using IxneVia.Client.BL;
@@ -14,7 +17,12 @@ namespace IxneVia.Tests.Core.Actions
     {
         private sealed class Buddy : ICallable
         {
-            public Buddy(string i_Id) { AccountID = i_Id; }
+            public Buddy(string i_Id, IVoiceCallService i_Service = null, eOnlineStatus i_Status = eOnlineStatus.Online)
+            {
+                AccountID = i_Id;
+                VoiceCallService = i_Service;
+                OnlineStatus = i_Status;
+            }
             public event PropertyChangedEventHandler PropertyChanged { add { } remove { } }
             public event EventHandler VoiceCallStatusChanged { add { } remove { } }
             public object Key => AccountID;
@@ -23,13 +31,59 @@ namespace IxneVia.Tests.Core.Actions
             public string AccountID { get; }
             public string DisplayName { get; set; }
             public string MoodText { get; set; }
-            public eOnlineStatus OnlineStatus => eOnlineStatus.Online;
+            public eOnlineStatus OnlineStatus { get; }
             public bool IsOffline => false;
             public IAvatar Avatar => null;
             public DateTime? ProfileUpdateTime => null;
-            public IVoiceCallService VoiceCallService => null;
+            public IVoiceCallService VoiceCallService { get; }
             public eVoiceCallStatus VoiceCallStatus { get; set; }
             public eCallableStatuses StatusInConference { get; set; }
+        }
+
+        /// <summary>A voice service that takes every call; it records the callables it is asked to add.</summary>
+        private sealed class VoiceService : IVoiceCallService
+        {
+            public readonly List<ICallable> Added = new List<ICallable>();
+            public event EventHandler<CallEventArgs> VoiceCallEvent { add { } remove { } }
+            public event EventHandler<ConferenceParticipantsEventArgs> ConferenceParticipantsChanged { add { } remove { } }
+            public event EventHandler AccountSignedOut { add { } remove { } }
+            public ICSModel Model => null;
+            public string ServiceName => "voice";
+            public string PrettyServiceName => "voice";
+            public eAccountServiceFlags Flags => default(eAccountServiceFlags);
+            public eIMServiceFeatures IMServiceFeatures { get; set; }
+            public void SignOut() { }
+            public void SignIn() { }
+            public void CheckSync() { }
+            public void Call(ICallable i_Target) { }
+            public void KickParticipants(BOCDictionary<ICallable> i_Targets) { }
+            public void KickParticipant(ICallable i_Target) { }
+            public void HangUp() { }
+            public void AddToConference(ICallable i_Target) { Added.Add(i_Target); }
+            public void AddToConference(IEnumerable<ICallable> i_Target) { Added.AddRange(i_Target); }
+            public void CreateConference(IEnumerable<ICallable> i_Target) { }
+            public void Mute(bool i_Mute) { }
+            public bool IsConferenceCallSupported() => true;
+            public bool IsAvailableToDial() => true;
+            public bool IsIdle() => true;
+            public void Answer(ICallable i_Caller) { }
+            public void AnswerAndJoinToConference(ICallable i_Caller) { }
+            public void DeclineIncomingCall(ICallable i_Target) { }
+            public BOCDictionary<ICallable> GetCurrentVoiceCallParticipants() => null;
+            public void SendPTTSignal(string i_ConferenceRoomId, bool i_PTTActivated) { }
+        }
+
+        /// <summary>Test helper: a manager in a call, answered, with the caller on the given service.</summary>
+        private static VoiceCallManager InACallOn(IVoiceCallService i_Service)
+        {
+            Assert.True(LoginSession.Instance.Initialize());
+            var calls = new VoiceCallManager();
+            var caller = new Buddy("caller", i_Service);
+            calls.RingingCaller = caller;
+            calls.AnswerIncomingCall();
+            calls.RingingCaller = null;
+            calls.CurrentConferenceParticipants.Add(caller);
+            return calls;
         }
 
         [Fact]
@@ -42,6 +96,19 @@ namespace IxneVia.Tests.Core.Actions
 
             calls.CurrentConferenceParticipants.Add(new Buddy("in call"));
             Assert.Equal(VoiceCallManager.eCurrentApplicableActions.AnswerConference, calls.GetApplicableActions(new ICallable[0]));
+        }
+
+        [Fact]
+        public void OnlyTheSelectedBuddiesThatCanJoinAreAddedToTheConference()
+        {
+            var service = new VoiceService();
+            var calls = InACallOn(service);
+            var online = new Buddy("online", service);
+
+            calls.AddToConference(new ICallable[] { online, new Buddy("offline", service, eOnlineStatus.Offline), new Buddy("elsewhere", new VoiceService()) });
+
+            Assert.Equal(new ICallable[] { online }, service.Added);
+            Assert.Equal(2, calls.CurrentConferenceParticipants.Count);
         }
     }
 }
