@@ -148,10 +148,13 @@ namespace IxneVia.Client.BL.Managers
                         if (m_VoiceCallManager.CurrentVoiceCallService != null)
                         {
                             m_PTTActivated = value;
-                            // Muted whenever the key is up; the signal sent to the chat room
-                            // carries true when the key is released.
+                            // Muted whenever the key is up; the signal sent to the chat room,
+                            // when there is one, carries true when the key is released.
                             m_VoiceCallManager.CurrentVoiceCallService.Mute(!m_PTTActivated);
-                            m_VoiceCallManager.CurrentVoiceCallService.SendPTTSignal(m_VoiceCallManager.ActiveConferenceChatRoom.Key.ToString(), m_PTTActivated == false);
+                            if (m_VoiceCallManager.ActiveConferenceChatRoom != null)
+                            {
+                                m_VoiceCallManager.CurrentVoiceCallService.SendPTTSignal(m_VoiceCallManager.ActiveConferenceChatRoom.Key.ToString(), m_PTTActivated == false);
+                            }
                             (LoginSession.Instance.SkypeService.Model.LoggedInUser as ICallable).StatusInConference = m_PTTActivated ?
                                 eCallableStatuses.TalkingPTT : eCallableStatuses.Idle;
                             OnPTTActivationChanged();

@@ -1,13 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using IxneVia.BL.Interfaces.AccountServices;
 using IxneVia.BL.Interfaces.DataStructures;
 using IxneVia.BL.Interfaces.EventArgs;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.BL.Interfaces.ObjectModel;
+using IxneVia.BL.Interfaces.Settings;
 using IxneVia.Client.BL;
+using IxneVia.Client.BL.BaseAdapters;
 using IxneVia.Client.BL.Managers;
+using IxneVia.Client.BL.ObjectModel;
 using Xunit;
 
 namespace IxneVia.Tests.Core.Actions
@@ -44,10 +48,11 @@ namespace IxneVia.Tests.Core.Actions
         private sealed class VoiceService : IVoiceCallService
         {
             public readonly List<ICallable> Added = new List<ICallable>();
+            public bool Muted;
             public event EventHandler<CallEventArgs> VoiceCallEvent { add { } remove { } }
             public event EventHandler<ConferenceParticipantsEventArgs> ConferenceParticipantsChanged { add { } remove { } }
             public event EventHandler AccountSignedOut { add { } remove { } }
-            public ICSModel Model => null;
+            public ICSModel Model => LoginSession.Instance.SkypeService.Model;
             public string ServiceName => "voice";
             public string PrettyServiceName => "voice";
             public eAccountServiceFlags Flags => default(eAccountServiceFlags);
@@ -62,7 +67,7 @@ namespace IxneVia.Tests.Core.Actions
             public void AddToConference(ICallable i_Target) { Added.Add(i_Target); }
             public void AddToConference(IEnumerable<ICallable> i_Target) { Added.AddRange(i_Target); }
             public void CreateConference(IEnumerable<ICallable> i_Target) { }
-            public void Mute(bool i_Mute) { }
+            public void Mute(bool i_Mute) { Muted = i_Mute; }
             public bool IsConferenceCallSupported() => true;
             public bool IsAvailableToDial() => true;
             public bool IsIdle() => true;
@@ -109,6 +114,36 @@ namespace IxneVia.Tests.Core.Actions
 
             Assert.Equal(new ICallable[] { online }, service.Added);
             Assert.Equal(2, calls.CurrentConferenceParticipants.Count);
+        }
+
+        [Fact]
+        public void ThePushToTalkKeyPressedAfterTheCallEndedUnmutesWithNoConferenceChatRoom()
+        {
+            var service = new VoiceService();
+            var calls = InACallOn(service);
+            calls.CurrentConferenceParticipants.Clear();
+            var stored = (GamesSettingsManagerHotkeys)LoginSession.Instance.GamesManager.Settings.Hotkeys;
+            Action dropStored = () => stored.SetGlobalHotkeys((stored.GetGlobalHotkeys() ?? new List<Hotkey>()).Where(k => !k.OriginEqual(null, IxneviaHotKeyFeatureNames.PTT)).ToList());
+            dropStored();
+            stored.SetGlobalHotkeys(stored.GetGlobalHotkeys().Concat(new[] { new Hotkey { Name = IxneviaHotKeyFeatureNames.PTT } }).ToList());
+            var skype = (ASBaseModel)LoginSession.Instance.SkypeService.Model;
+            skype.internalSetLoggedInUser(new Buddy("me"));
+            try
+            {
+                calls.VoiceStreamMode = VoiceCallManager.eVoiceStreamMode.PTTMode;
+                Assert.True(service.Muted);
+
+                var key = LoginSession.Instance.KeyBindingManager;
+                key.NotifyHotKey(new IxneviaHotKeyEventArgs { IxneviaHotKey = key.GetHotKey(IxneviaHotKeyFeatureNames.PTT), KeyState = eKeyState.Down });
+
+                Assert.False(service.Muted);
+            }
+            finally
+            {
+                calls.VoiceStreamMode = VoiceCallManager.eVoiceStreamMode.LiveMode;
+                skype.internalSetLoggedInUser(null);
+                dropStored();
+            }
         }
     }
 }
