@@ -1172,6 +1172,8 @@ namespace IxneVia.Client.BL.PurplizerAdapters
             CheckSync();
 
             string reply = ServiceName + "-Action-AuthorizeBuddy-" + PurplizerActionIndex();
+            m_PurplizerService.WriteLine_OMT(string.Format(@"Action AccountAddBuddy user={0} Buddy={1} network={2} State={3}", Model.LoggedInUser.AccountID, i_Account.AccountID, m_PurplizerNetworkID, reply));
+
             BuddiesWaitingForMyAuthorization.Remove(i_Account);
             onNotification_FriendRequestHandeledEvent(new AccountEventArgs() { Account = i_Account });
         }
