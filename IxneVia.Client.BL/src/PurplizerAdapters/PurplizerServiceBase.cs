@@ -1218,6 +1218,9 @@ namespace IxneVia.Client.BL.PurplizerAdapters
         public void AddBuddy_OMT(string i_BuddyUsername)
         {
             CheckSync();
+
+            string reply = ServiceName + "-Action-AddBuddy-" + PurplizerActionIndex();
+            m_PurplizerService.WriteLine_OMT(string.Format(@"Action AccountAddBuddy user={0} Buddy={1} network={2} State={3}", Model.LoggedInUser.AccountID, i_BuddyUsername, m_PurplizerNetworkID, reply));
         }
 
         public void SendMessageToAccount_OMT(IChatMessage I_Message, ICSAccount i_PurplizerAccount)
