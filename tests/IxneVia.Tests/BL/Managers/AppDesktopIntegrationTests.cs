@@ -41,7 +41,8 @@ namespace IxneVia.Tests.BL.Managers
             var data = LoginSession.Instance.ExtensionDataManager;
 
             data.NotifyExtensionEnabled(app, true);
-            Assert.True(waitFor(() => AppUninstallHelper.AppHasUninsallerKey(uid)));
+            // The key is made before its values are written, so the wait is for its last value.
+            Assert.True(waitFor(() => AppUninstallHelper.AppHasUninsallerKey(uid) && Registry.GetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Uninstall\Ixnevia_" + uid, "NoRepair", null) != null));
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\Ixnevia_" + uid))
             {
                 Assert.Equal("Desk App", key.GetValue("DisplayName"));
