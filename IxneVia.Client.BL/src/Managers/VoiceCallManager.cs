@@ -426,7 +426,7 @@ namespace IxneVia.Client.BL.Managers
                 {
                     // Skips existing participants and the callables that cannot join (offline or
                     // on another service), so the service is asked to add only the new ones.
-                    if (callable != null && callable.OnlineStatus != eOnlineStatus.Offline && callable.VoiceCallService == CurrentVoiceCallService && !m_CurrentConferenceParticipants.Contains(callable))
+                    if (canJoinConference(callable))
                     {
                         m_CurrentConferenceParticipants.Add(callable);
                         newCallables.Add(callable);
@@ -903,7 +903,7 @@ namespace IxneVia.Client.BL.Managers
                 {
                     // Passes if at least one callable is online, uses the current service and is
                     // not already a participant; other entries in the list may fail these checks.
-                    if (iCallable != null && iCallable.OnlineStatus != IxneVia.BL.Interfaces.Enums.eOnlineStatus.Offline && iCallable.VoiceCallService != null && iCallable.VoiceCallService == CurrentVoiceCallService && !m_CurrentConferenceParticipants.Contains(iCallable))
+                    if (canJoinConference(iCallable))
                     {
                         retVal = true;
                     }
@@ -911,6 +911,12 @@ namespace IxneVia.Client.BL.Managers
             }
 
             return retVal;
+        }
+
+        /// <summary>Online, on the current service and not yet a participant.</summary>
+        private bool canJoinConference(ICallable i_Callable)
+        {
+            return i_Callable != null && i_Callable.OnlineStatus != IxneVia.BL.Interfaces.Enums.eOnlineStatus.Offline && i_Callable.VoiceCallService != null && i_Callable.VoiceCallService == CurrentVoiceCallService && !m_CurrentConferenceParticipants.Contains(i_Callable);
         }
 
         private bool canCreateConference(IEnumerable<ICallable> i_Callables)
