@@ -23,6 +23,16 @@ namespace IxneVia.Tests.Social
             public void OnLoggingIn() { }
         }
 
+        /// <summary>Signs in through the local listener's user info and makes a share of the video.</summary>
+        private static async Task<YouTubeShareHandlerVideo> signedInShare(string i_Video)
+        {
+            var callbacks = new Delegate();
+            var api = new YouTubeApi(callbacks, null);
+            api.SetToken("tok");
+            Assert.Equal("gamer", (await callbacks.LoggedIn.Task).Name);
+            return new YouTubeShareHandlerVideo(api, new YouTubeShareParams(new FileInfo(i_Video), "my clip", "gg", Privacy.Unlisted));
+        }
+
         [Fact]
         public async Task AVideoGoesUpThroughItsUploadSessionAndARefusedSessionFailsTheShare()
         {
@@ -41,12 +51,7 @@ namespace IxneVia.Tests.Social
                 File.WriteAllBytes(video, new byte[2048]);
                 try
                 {
-                    var callbacks = new Delegate();
-                    var api = new YouTubeApi(callbacks, null);
-                    api.SetToken("tok");
-                    Assert.Equal("gamer", (await callbacks.LoggedIn.Task).Name);
-
-                    var share = new YouTubeShareHandlerVideo(api, new YouTubeShareParams(new FileInfo(video), "my clip", "gg", Privacy.Unlisted));
+                    var share = await signedInShare(video);
                     Assert.True(await share.Perform());
                     Assert.Equal(new Uri("https://youtube.com/watch?v=vid1"), share.SuccessfulYouTubeShareUri);
                     var init = server.Requests.Single(r => r.Method == "POST");
@@ -85,12 +90,7 @@ namespace IxneVia.Tests.Social
                 File.WriteAllBytes(video, new byte[2048]);
                 try
                 {
-                    var callbacks = new Delegate();
-                    var api = new YouTubeApi(callbacks, null);
-                    api.SetToken("tok");
-                    await callbacks.LoggedIn.Task;
-
-                    var share = new YouTubeShareHandlerVideo(api, new YouTubeShareParams(new FileInfo(video), "my clip", "gg", Privacy.Unlisted));
+                    var share = await signedInShare(video);
                     Assert.True(await share.Perform());
                     Assert.Equal(new Uri("https://youtube.com/watch?v=vid2"), share.SuccessfulYouTubeShareUri);
                     Assert.Equal(1024, server.Requests.Last(r => r.Method == "PUT").Body.Length);
@@ -121,12 +121,7 @@ namespace IxneVia.Tests.Social
                 File.WriteAllBytes(video, new byte[2048]);
                 try
                 {
-                    var callbacks = new Delegate();
-                    var api = new YouTubeApi(callbacks, null);
-                    api.SetToken("tok");
-                    await callbacks.LoggedIn.Task;
-
-                    var share = new YouTubeShareHandlerVideo(api, new YouTubeShareParams(new FileInfo(video), "my clip", "gg", Privacy.Unlisted));
+                    var share = await signedInShare(video);
                     var watch = System.Diagnostics.Stopwatch.StartNew();
                     Task<bool> perform = share.Perform();
                     Assert.Same(perform, await Task.WhenAny(perform, Task.Delay(20000)));
